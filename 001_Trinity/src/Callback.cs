@@ -1,0 +1,5 @@
+/// <summary>
+/// Every argument is passed by ref, so the handler can reassign any of the six and the caller sees
+/// the new values.
+/// </summary>
+public delegate void Callback<Type1, Type2, Type3, Type4, Type5, Type6>(ref Type1 Argument1, ref Type2 Argument2, ref Type3 Argument3, ref Type4 Argument4, ref Type5 Argument5, ref Type6 Argument6);

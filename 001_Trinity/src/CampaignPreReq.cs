@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[System.Serializable]
+public class CampaignPreReq{
+	public int m_OptionID;
+	public float m_MinProgress;
+}
