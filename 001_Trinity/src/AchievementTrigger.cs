@@ -394,7 +394,7 @@ public class AchievementTrigger : MonoBehaviour
         if (this.m_Achievement.m_KillCount > 0)
         {
             // The tag filter is skipped when there is no victim.
-            if (this.m_Achievement.m_KillTag != KillTag.KillTagType.None && null != Victim)
+            if (this.m_Achievement.m_KillTag != KillTag.KillTagType.Unset && null != Victim)
             {
                 // Self counts only self-kills. Player rules self-kills out before asking the
                 // victim whether it matches the tag.
@@ -821,7 +821,7 @@ public class AchievementTrigger : MonoBehaviour
             {
                 return;
             }
-            if (this.m_Achievement.m_DamageTag != KillTag.KillTagType.None && null != Victim)
+            if (this.m_Achievement.m_DamageTag != KillTag.KillTagType.Unset && null != Victim)
             {
                 if (this.m_Achievement.m_DamageTag == KillTag.KillTagType.Self)
                 {
@@ -943,7 +943,7 @@ public class AchievementTrigger : MonoBehaviour
             this.m_Achievement.m_HitTime >= 0 && null != this.m_Achievement.m_HitGroups && this.m_Achievement.m_HitGroups.Length > 0 &&
             this.m_Achievement.m_HitVictimCount > 0 && null != Victim && null != Instigator && null != HittingProjectile)
         {
-            if (this.m_Achievement.m_HitTag != KillTag.KillTagType.None)
+            if (this.m_Achievement.m_HitTag != KillTag.KillTagType.Unset)
             {
                 if (this.m_Achievement.m_HitTag == KillTag.KillTagType.Self)
                 {
@@ -1127,7 +1127,7 @@ public class AchievementTrigger : MonoBehaviour
                 return;
             }
             // For Damaged, the tag filter looks at the attacker rather than the victim.
-            if (this.m_Achievement.m_DamagedTag != KillTag.KillTagType.None && null != Instigator)
+            if (this.m_Achievement.m_DamagedTag != KillTag.KillTagType.Unset && null != Instigator)
             {
                 if (this.m_Achievement.m_DamagedTag == KillTag.KillTagType.Self)
                 {

@@ -28,6 +28,7 @@ public class Alert : MonoBehaviour
 		Capture_LostCP,
 		Capture_GainedCP,
 		Capture_UnderAttackCP,
+		NONE,
 	}
 
 	/// <summary>

@@ -20,6 +20,6 @@ public class ChallengeBase : MonoBehaviour
 
     public virtual string GetTitle(string initData)
     {
-        return QuavaVo.Localization.LocalizationManager.Translate(m_TitleLocalizeTag);
+        return LocalizationManager.Translate(m_TitleLocalizeTag);
     }
 }

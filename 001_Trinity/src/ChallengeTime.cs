@@ -36,7 +36,7 @@ public class ChallengeTime : ChallengeBase
         // The limit is in seconds, so 125 shows "2:05". Hours are not shown: 3660 shows "1:00".
         System.TimeSpan span = new System.TimeSpan(0, 0, timeLimit);
         string formattedTimeLimit = span.Minutes.ToString() + ":" + span.Seconds.ToString("D2");
-        return QuavaVo.Localization.LocalizationManager.Translate(m_TitleLocalizeTag, null, formattedTimeLimit);
+        return LocalizationManager.Translate(m_TitleLocalizeTag, null, formattedTimeLimit);
     }
 
     protected static int ParseTime(string initData)

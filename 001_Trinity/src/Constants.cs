@@ -152,6 +152,7 @@ public static class Constants
         Veteran             = 53,
         VictoryMedal        = 39,
         VorpAde             = 65,
+        INVALID             = 0,    // none set (a field's default)
     }
     /// <summary>
     /// Values are sparse and are not a sequence, for example 2, then 5 to 7, then 9.

@@ -935,8 +935,8 @@ public class EnergyPool : MonoBehaviour
 			
 			if(isCloaked)
 			{
-				LoadoutCloak.ECloakType breakType = (Instigator == gameObject) ? LoadoutCloak.ECloakType.ECT_Damaged :
-						(IsAOE ? LoadoutCloak.ECloakType.ECT_Aoe : LoadoutCloak.ECloakType.ECT_Attack);
+				LoadoutCloak.ECloakType breakType = (Instigator == gameObject) ? LoadoutCloak.ECloakType.SELF :
+						(IsAOE ? LoadoutCloak.ECloakType.AOE : LoadoutCloak.ECloakType.HIT);
 				BroadcastMessage("OnDecloak", breakType, SendMessageOptions.DontRequireReceiver);
 			}
 		}

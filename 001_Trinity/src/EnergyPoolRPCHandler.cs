@@ -1,5 +1,6 @@
 using UnityEngine;
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 
 /// <summary>
 /// Client-side receiver for server updates to this object's energy pools. Every handler does
@@ -85,7 +86,7 @@ public class EnergyPoolRPCHandler : MonoBehaviour
             {
                 // Alerts go out only through Health pools, whatever the alert type is. With no
                 // Health pool, nothing is broadcast.
-                if (m_EnergyPools[i].m_EnergyType == EnergyPool.Type.Health)
+                if (m_EnergyPools[i].m_EnergyType == EnergyPool.Type.HEALTH)
                 {
                     m_EnergyPools[i].BroadcastAlert(type);
                 }

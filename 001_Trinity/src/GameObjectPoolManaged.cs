@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 
 /// <summary>
 /// Added to every pooled instance. It resets trails, particles, animations and renderer states on

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Constants;
+using static Constants;
 
 /// <summary>
 /// Routes desktop hotkeys, scroll zoom and automatic upgrade spending. It also attaches an

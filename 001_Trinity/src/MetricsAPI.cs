@@ -4,11 +4,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 using QuavaVo.Localization;
 using QuavaVo.Achievements;
 using QuavaVo.GameEvents;
 using QuavaVo.Events.Holidays;
-using QuavaVoAPIModels = QuavaVoAPIModelsV1;
 
 public class MetricsAPI : MonoBehaviour
 {
@@ -669,7 +669,7 @@ public class MetricsAPI : MonoBehaviour
             {
                 // QuavaVoAPI.s_Instance must already exist when this runs.
                 if (s.Platform == platform &&
-                   (QuavaVoAPI.Environment.Local == s.Environment || s.Environment == env) &&
+                   (QuavaVoAPI.Environment.DEFAULT == s.Environment || s.Environment == env) &&
                    (null == settings || (bIpad && s.ForIpad)))
                 {
                     settings = s;

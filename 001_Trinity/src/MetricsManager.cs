@@ -369,15 +369,15 @@ public partial class MetricsManager
 	/// </summary>
 	public int GetLoadoutLevel(int loadout)
 	{
-		return loadout switch
+		switch (loadout)
 		{
-			0 => Loadout0, 
-			1 => Loadout1, 
-			2 => Loadout2, 
-			3 => Loadout3, 
-			10 => ShipLevel, 
-			_ => 0, 
-		};
+			case 0: return Loadout0;
+			case 1: return Loadout1;
+			case 2: return Loadout2;
+			case 3: return Loadout3;
+			case 10: return ShipLevel;
+			default: return 0;
+		}
 	}
 
 	public void LeftMatch(GameMode.GameModeEnum gameMode)
@@ -401,7 +401,7 @@ public partial class MetricsManager
 		string key = achievement.ToString();
 		// The reward is worked out before the lookup, so repeats and first unlocks get the same
 		// per-call value.
-		int finalIgcReward = AchievementManager.GetFinalIgcReward((int)achievement, EndAccountID, autoClaim: false);
+		int finalIgcReward = AchievementManager.GetFinalIgcReward((int)achievement, EndAccountID, IncludeBoost: false);
 		if (UnlockedAchievements.TryGetValue(key, out var value))
 		{
 			value.Count++;
@@ -442,13 +442,13 @@ public partial class MetricsManager
 		float leaverTime = 0f;
 		Messenger<float>.BroadcastToAllListeners("GetLeaverTime", ref leaverTime);
 		// Gold, silver and bronze are checked at sorted positions 0, 1 and 2 by score.
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.GoldMedal, new SortComparerPlayerNodeByScore(leaverTime), 0, playerList, EndAccountID, bTeamCheck: false);
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.SilverMedal, new SortComparerPlayerNodeByScore(leaverTime), 1, playerList, EndAccountID, bTeamCheck: false);
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.BronzeMedal, new SortComparerPlayerNodeByScore(leaverTime), 2, playerList, EndAccountID, bTeamCheck: false);
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.NiceGuy, new SortComparerPlayerNodeByKillsPlayer(), -1, playerList, EndAccountID, bTeamCheck: false);
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.DroneWars, new SortComparerPlayerNodeByKillsAI(), 0, playerList, EndAccountID, bTeamCheck: false);
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.TopGun, new SortComparerPlayerNodeByKDRatio(), 0, playerList, EndAccountID, bTeamCheck: false);
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.ATOMHound, new SortComparerPlayerNodeByATOMS(), 0, playerList, EndAccountID, bTeamCheck: false);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.GoldMedal, new SortComparerPlayerNodeByScore(leaverTime), 0, playerList, EndAccountID, ResetProgressIfNotAwarded: false);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.SilverMedal, new SortComparerPlayerNodeByScore(leaverTime), 1, playerList, EndAccountID, ResetProgressIfNotAwarded: false);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.BronzeMedal, new SortComparerPlayerNodeByScore(leaverTime), 2, playerList, EndAccountID, ResetProgressIfNotAwarded: false);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.NiceGuy, new SortComparerPlayerNodeByKillsPlayer(), -1, playerList, EndAccountID, ResetProgressIfNotAwarded: false);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.DroneWars, new SortComparerPlayerNodeByKillsAI(), 0, playerList, EndAccountID, ResetProgressIfNotAwarded: false);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.TopGun, new SortComparerPlayerNodeByKDRatio(), 0, playerList, EndAccountID, ResetProgressIfNotAwarded: false);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.ATOMHound, new SortComparerPlayerNodeByATOMS(), 0, playerList, EndAccountID, ResetProgressIfNotAwarded: false);
 		Constants.Achievements achievement = Constants.Achievements.CleanFinish;
 		Messenger<Constants.Achievements>.Broadcast(listener, "AchieveMatchEnd", ref achievement);
 		// KdRatio counts only player kills but all deaths.
@@ -537,8 +537,8 @@ public partial class MetricsManager
 				teamOnePlayers.Add(player);
 			}
 		}
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.KindOfABigDeal, new SortComparerPlayerNodeByKillsPlayer(), 0, teamZeroPlayers, EndAccountID, bTeamCheck: true);
-		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.KindOfABigDeal, new SortComparerPlayerNodeByKillsPlayer(), 0, teamOnePlayers, EndAccountID, bTeamCheck: true);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.KindOfABigDeal, new SortComparerPlayerNodeByKillsPlayer(), 0, teamZeroPlayers, EndAccountID, ResetProgressIfNotAwarded: true);
+		AchievementTrigger.CheckStatsAchievement(Constants.Achievements.KindOfABigDeal, new SortComparerPlayerNodeByKillsPlayer(), 0, teamOnePlayers, EndAccountID, ResetProgressIfNotAwarded: true);
 		if (isPvP)
 		{
 			achievement = Constants.Achievements.PvP;

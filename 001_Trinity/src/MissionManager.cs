@@ -259,7 +259,7 @@ public class MissionManager : MonoBehaviour
 	void OnPurchaseResponse(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, 
 		ref string message, ref TransactionResult result)
 	{
-		if (QuavaVoAPI.PurchaseResponse.Success == response && null != m_CurrentMission)
+		if (QuavaVoAPI.PurchaseResponse.SUCCESS == response && null != m_CurrentMission)
 		{
 			// The purchased option is the mission itself, which is a paid skip. Recording it as
 			// previous makes SetNextMission drop it and choose another.

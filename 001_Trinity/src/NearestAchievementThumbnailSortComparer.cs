@@ -5,8 +5,8 @@ public class NearestAchievementThumbnailSortComparer : IComparer
 {
 	public int Compare(object x, object y)
 	{
-		Achievement achievement = (Achievement)x;
-		Achievement achievement2 = (Achievement)y;
+		QuavaVoAPIModels.Achievement achievement = (QuavaVoAPIModels.Achievement)x;
+		QuavaVoAPIModels.Achievement achievement2 = (QuavaVoAPIModels.Achievement)y;
 		// Locked achievements come first; with equal lock state, non-repeatable ones come before
 		// repeatable ones.
 		if (achievement.IsUnlocked && !achievement2.IsUnlocked)

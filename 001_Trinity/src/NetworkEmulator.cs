@@ -1,5 +1,6 @@
 using UnityEngine;
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 
 public class NetworkEmulator : MonoBehaviour
 {

@@ -221,7 +221,7 @@ public class NetworkHints : uLink.MonoBehaviour
 
         foreach (EnergyPool pool in poolList)
         {
-            if (pool.m_EnergyType == EnergyPool.Type.ENERGY)
+            if (pool.m_EnergyType == EnergyPool.Type.HEALTH)
             {
                 m_EnergyPool = pool;
             }

@@ -53,6 +53,12 @@ public class NetworkLobbyBase : MonoBehaviour
       MAX_PARTY_CHANGED,
    }
 
+   // The discipline type sent with a ban (EndAPI:BanPlayer).
+   public enum BanReasons
+   {
+      CANCEL_OR_DISCONNECT = 2,
+   }
+
    public enum MatchTypes
    {
       PVP,

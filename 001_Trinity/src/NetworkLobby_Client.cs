@@ -4,6 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Threading;
 using uLink;
+using MonoBehaviour = UnityEngine.MonoBehaviour;
 using QuavaVo.Localization;
 
 public class NetworkLobby_Client : NetworkLobbyPeer
@@ -32,7 +33,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		public bool IsPartyLeader = false;
 	}
 	
-	public NetworkLobbyBase.PlayerState m_currentState = NetworkLobbyBase.PlayerState.InLobby;
+	public NetworkLobbyBase.PlayerState m_currentState = NetworkLobbyBase.PlayerState.InMenu;
 	public SpriteText m_loadingPercentText;	//Text to update with the progress of the loading
 	public GameObject m_loadingPercentObject;
 	
@@ -99,7 +100,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 
         // Time scale and the tutorial and adventure globals reset only when this starts in the
         // lobby or forge state.
-        if (m_currentState == NetworkLobbyBase.PlayerState.InLobby || m_currentState == NetworkLobbyBase.PlayerState.InForge)
+        if (m_currentState == NetworkLobbyBase.PlayerState.InMenu || m_currentState == NetworkLobbyBase.PlayerState.InForge)
         {
 	        Time.timeScale = 1.0f;
 	        
@@ -677,7 +678,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		
 		if (joined)
 		{
-			MainMenuManager.Menu menu = joined ? MainMenuManager.Menu.Preview : MainMenuManager.Menu.HomeMenu;
+			MainMenuManager.Menu menu = joined ? MainMenuManager.Menu.CharacterSelect : MainMenuManager.Menu.Main;
 			Messenger<MainMenuManager.Menu>.BroadcastToAllListeners(MsgKeys.DisplayMenu, ref menu);
 		}
 		
@@ -855,7 +856,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	{
 		Utilities.LogDate("Room Chat Message - [" + Username + "]" + (Developer ? " {dev}" : string.Empty) + (IsAdmin ? " {admin}" : string.Empty) + ": " + Message);
 		
-		SendChat(Username, Message, team ? ChatManager.MessageType.MSG_TEAM : ChatManager.MessageType.MSG_GLOBAL, Developer, Locale.xx, IsPremium, endID, platformUserID, IsAdmin, platform);
+		SendChat(Username, Message, team ? ChatManager.MessageType.CHAT_TEAM : ChatManager.MessageType.CHAT_GLOBAL, Developer, Locale.xx, IsPremium, endID, platformUserID, IsAdmin, platform);
 	}
 	
 	[RPC]
@@ -863,7 +864,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	{
 		Utilities.LogDate("Idle Chat Message - [" + Username + "]" + (Developer ? " {dev} " : " ") + "(" + LanguageCode.ToString() + "): " + Message);
 
-		SendChat(Username, Message, team ? ChatManager.MessageType.MSG_TEAM : ChatManager.MessageType.MSG_GLOBAL, Developer, LanguageCode, IsPremium, endID, platformUserID, IsAdmin, platform);
+		SendChat(Username, Message, team ? ChatManager.MessageType.CHAT_TEAM : ChatManager.MessageType.CHAT_GLOBAL, Developer, LanguageCode, IsPremium, endID, platformUserID, IsAdmin, platform);
 	}
 	
 	private void SendChat(string Username, string Message, ChatManager.MessageType Type, bool Developer, QuavaVo.Localization.Locale LanguageCode, bool IsPremium, long endID, string platformUserID, bool IsAdmin, PlatformExtraInfo.Platform platform)
@@ -1157,7 +1158,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		m_ExpectDisconnect = true;
 		Disconnect();
 		
-		message += LocalizationManager.Translate("Error_Yourbanwillexpireontime", utcBanEndDate.ToLocalTime());
+		message += LocalizationManager.Translate("Error_Yourbanwillexpireontime", null, utcBanEndDate.ToLocalTime());
 		if (!string.IsNullOrEmpty(message))
 		{
 			DialogOK(message);
@@ -2660,7 +2661,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 	
 	private void OnMadePurchase(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
-		if (response == QuavaVoAPI.PurchaseResponse.Successful)
+		if (response == QuavaVoAPI.PurchaseResponse.SUCCESS)
 		{
 			SendLobbyPurchaseNotification();
 		}

@@ -767,6 +767,9 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         m_HasNotifiedShutdownComplete = true ;
     }
 
+    // The news category the maintenance message is read from.
+    private string mNewsSubject = NewsAPI.NewsCategories.notifications.ToString();
+
     private void CheckForMaintenanceNews()
     {
         int? category = (int)NewsAPI.NewsCategories.notifications;

@@ -719,6 +719,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 		client.Ready = false;
 		// Party is cleared on entry, so later party checks no longer see this client as a member.
 		client.Party = null;
+		client.IsInPreRoom = false;
 		
 		room.Clients.Add( client );
 		room.TimeLastClientChange = Time.time;

@@ -63,7 +63,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         if (numExistingPlayers > 0)
         {
             RoomInfo room = newInfo.Room = new RoomInfo();
-            List<ServerPlayerInfo> players = UnserializePlayerInfo(numExistingPlayers, playerData);
+            ServerPlayerInfo[] players = UnserializePlayerInfo(numExistingPlayers, playerData);
             foreach (ServerPlayerInfo playerInfo in players)
             {
                 if (playerInfo.IsBot)

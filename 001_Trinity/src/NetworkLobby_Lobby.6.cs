@@ -40,6 +40,580 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 
     #endregion
 
+    #region Ships
+
+    #region RPCs
+
+    [RPC]
+    void ClientSelectShip(int shipIndex, uLink.NetworkP2PMessageInfo info)
+    {
+        ShipSelect(SelectionType.Ship, shipIndex, info.sender);
+    }
+
+    [RPC]
+    void ClientSelectWeapon(int weaponIndex, uLink.NetworkP2PMessageInfo info)
+    {
+        ShipSelect(SelectionType.Weapon, weaponIndex, info.sender);
+    }
+
+    [RPC]
+    void ClientSelectAvatar(int avatarIndex, uLink.NetworkP2PMessageInfo info)
+    {
+        ShipSelect(SelectionType.Avatar, avatarIndex, info.sender);
+    }
+
+    [RPC]
+    void ClientSelectSkin(int skinIndex, uLink.NetworkP2PMessageInfo info)
+    {
+        SkinSelect(SelectionType.Ship, skinIndex, info.sender);
+    }
+
+    [RPC]
+    void ClientSelectWSkin(int skinIndex, uLink.NetworkP2PMessageInfo info)
+    {
+        SkinSelect(SelectionType.Weapon, skinIndex, info.sender);
+    }
+
+    [RPC]
+    void ClientSelectASkin(int skinIndex, uLink.NetworkP2PMessageInfo info)
+    {
+        SkinSelect(SelectionType.Avatar, skinIndex, info.sender);
+    }
+
+    [RPC]
+    void ClientReady(uLink.NetworkP2PMessageInfo info)
+    {
+        SetReady(true, info.sender);
+    }
+
+    #endregion
+
+    #region Functions
+
+    bool GetClientInRoomOrPreRoom(uLink.NetworkPeer peer, out ClientInfo cInfo)
+    {
+        return m_ClientsInRooms.TryGetValue(peer, out cInfo) || m_ClientsInPreRoom.TryGetValue(peer, out cInfo);
+    }
+
+    /// <summary>
+    /// While the account reloads (UserInfoWaitCounter above 0) the selection is kept as pending and applied by
+    /// OnLoadUserInfo. A changed selection resets that slot's skin and takes the client out of ready state.
+    /// </summary>
+    void ShipSelect(SelectionType sel, int index, uLink.NetworkPeer peer)
+    {
+        ClientInfo cInfo;
+        if (!GetClientInRoomOrPreRoom(peer, out cInfo))
+        {
+            return;
+        }
+        if (cInfo.UserInfoWaitCounter > 0)
+        {
+            cInfo.PendingShipSelection[(int)sel] = index;
+            return;
+        }
+        cInfo.PendingShipSelection[(int)sel] = -1;
+
+        if (!PlayerCanUseShip(sel, cInfo, index, true))
+        {
+            RPCtoPeer(c_RPCSendSelectionFail[(int)sel], peer);
+            return;
+        }
+
+        if (cInfo.SelectedShip[(int)sel] != index)
+        {
+            ClaimFavorite(cInfo, sel, false);
+            cInfo.SelectedShip[(int)sel] = index;
+            cInfo.SelectedSkin[(int)sel] = -1;
+            ClaimFavorite(cInfo, sel, true);
+            if (cInfo.Ready)
+            {
+                Debug.Log("Client (" + cInfo.Uid + ") Selecting " + sel + " Was Ready, No Longer Ready");
+                cInfo.Ready = cInfo.PendingReady = false;
+                SendClientReadyState(cInfo);
+            }
+        }
+
+        Debug.Log("Client (" + cInfo.Uid + ") Selected " + sel + " " + index);
+        SendShipSelection(sel, cInfo);
+
+        if (SelectionType.Weapon == sel)
+        {
+            cInfo.ForgeLoadout = cInfo.GetSelectedForgeLoadout();
+            AutoSelectWeaponSkin(cInfo);
+        }
+    }
+
+    /// <summary>
+    /// Keeps the room's team claim lists holding the favorites that team members have selected.
+    /// </summary>
+    void ClaimFavorite(ClientInfo cInfo, SelectionType sel, bool claim)
+    {
+        RoomInfo room = cInfo.Room;
+        int favorite = (SelectionType.Ship == sel) ? cInfo.FavoriteDragonOption : (SelectionType.Weapon == sel) ? cInfo.FavoriteWeaponOption : -1;
+        if (null == room || favorite == -1 || cInfo.SelectedShip[(int)sel] < 0 || (cInfo.Team != 0 && cInfo.Team != 1))
+        {
+            return;
+        }
+        int optionID = -1;
+        Messenger<int, int>.BroadcastToAllListeners(c_GetSelectionIDFromIndex[(int)sel], ref cInfo.SelectedShip[(int)sel], ref optionID);
+        if (optionID != favorite)
+        {
+            return;
+        }
+        List<int> claims = (SelectionType.Ship == sel) ? (cInfo.Team == 0 ? room.ClaimedDragonsListTeam0 : room.ClaimedDragonsListTeam1)
+                                                       : (cInfo.Team == 0 ? room.ClaimedWeaponsListTeam0 : room.ClaimedWeaponsListTeam1);
+        if (claim)
+        {
+            claims.Add(favorite);
+        }
+        else
+        {
+            claims.Remove(favorite);
+        }
+    }
+
+    void SendShipSelection(SelectionType sel, ClientInfo cInfo)
+    {
+        object[] args = new object[] { cInfo.ID, cInfo.SelectedShip[(int)sel], cInfo.GetMasteryLevel(sel) };
+        if (cInfo.IsInPreRoom)
+        {
+            if (cInfo.Party != null)
+            {
+                for (int i = 0; i < cInfo.Party.Members.Count; ++i)
+                {
+                    RPCtoPeer(c_RPCSendSelection[(int)sel], cInfo.Party.Members[i].Peer, args);
+                }
+            }
+            else
+            {
+                RPCtoPeer(c_RPCSendSelection[(int)sel], cInfo.Peer, args);
+            }
+        }
+        else
+        {
+            RPCtoPeer(c_RPCSendSelection[(int)sel],
+                m_SendShipSelectionToEnemies ? GetPeersInRoom(cInfo.Room) : GetTeammatesInRoom(cInfo.Room, cInfo.Team), args);
+        }
+    }
+
+    /// <summary>
+    /// A selection is usable when the index is in range and the option is free this rotation (global or the room's
+    /// AutoSet options), unlocked by the player, or allowed to developers. With checkTeammates, a category that allows
+    /// no duplicates also refuses what a teammate (or, in the pre-room, a party member) already selected.
+    /// </summary>
+    bool PlayerCanUseShip(SelectionType sel, ClientInfo cInfo, int index, bool checkTeammates)
+    {
+        int count = 0;
+        Messenger<int>.BroadcastToAllListeners(c_GetSelectionCount[(int)sel], ref count);
+        if (index < 0 || index >= count)
+        {
+            return false;
+        }
+
+        int optionID = -1;
+        Messenger<int, int>.BroadcastToAllListeners(c_GetSelectionIDFromIndex[(int)sel], ref index, ref optionID);
+        bool usable = debugModeAllowAllShips
+            || m_GlobalAvailableShips[(int)sel].Contains(optionID)
+            || (null != cInfo.Room && cInfo.Room.AvailableShips[(int)sel].Contains(optionID))
+            || PlayerHasUnlocked(cInfo, optionID, m_AllowDeveloperOnlyShips);
+        if (!usable)
+        {
+            return false;
+        }
+
+        if (checkTeammates && !c_AllowDuplicateSelections[(int)sel])
+        {
+            List<ClientInfo> teammates = new List<ClientInfo>();
+            if (null != cInfo.Room)
+            {
+                foreach (ClientInfo client in cInfo.Room.Clients)
+                {
+                    if (client.Team == cInfo.Team)
+                    {
+                        teammates.Add(client);
+                    }
+                }
+            }
+            else if (null != cInfo.Party)
+            {
+                teammates.AddRange(cInfo.Party.Members);
+            }
+            foreach (ClientInfo mate in teammates)
+            {
+                if (mate != cInfo && mate.SelectedShip[(int)sel] == index)
+                {
+                    return false;
+                }
+            }
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Gives the client the first usable selection, not taken by a teammate if possible, and otherwise the first
+    /// usable one or index 0, so that a player always goes into a match with something selected.
+    /// </summary>
+    void AssignFirstAvailableShip(SelectionType sel, ClientInfo cInfo)
+    {
+        int count = 0;
+        Messenger<int>.BroadcastToAllListeners(c_GetSelectionCount[(int)sel], ref count);
+        int chosen = -1;
+        for (int pass = 0; pass < 2 && chosen < 0; ++pass)
+        {
+            for (int index = 0; index < count; ++index)
+            {
+                if (PlayerCanUseShip(sel, cInfo, index, pass == 0))
+                {
+                    chosen = index;
+                    break;
+                }
+            }
+        }
+        if (chosen < 0)
+        {
+            chosen = 0;
+        }
+
+        ClaimFavorite(cInfo, sel, false);
+        cInfo.SelectedShip[(int)sel] = chosen;
+        cInfo.SelectedSkin[(int)sel] = -1;
+        ClaimFavorite(cInfo, sel, true);
+        Debug.Log("Client (" + cInfo.Uid + ") Assigned " + sel + " " + chosen);
+        SendShipSelection(sel, cInfo);
+        if (SelectionType.Weapon == sel)
+        {
+            cInfo.ForgeLoadout = cInfo.GetSelectedForgeLoadout();
+            AutoSelectWeaponSkin(cInfo);
+        }
+    }
+
+    /// <summary>
+    /// Skin -1 is the default skin. Otherwise it must be one of the selection's skins that the player has unlocked;
+    /// the forged weapon skin (option -99) needs a completely forged weapon.
+    /// </summary>
+    void SkinSelect(SelectionType sel, int skinIndex, uLink.NetworkPeer peer)
+    {
+        ClientInfo cInfo;
+        if (!GetClientInRoomOrPreRoom(peer, out cInfo))
+        {
+            return;
+        }
+        if (cInfo.UserInfoWaitCounter > 0)
+        {
+            cInfo.PendingSkinSelection[(int)sel] = skinIndex;
+            return;
+        }
+        cInfo.PendingSkinSelection[(int)sel] = -1;
+
+        bool canSelect = (skinIndex == -1);
+        if (!canSelect && cInfo.SelectedShip[(int)sel] >= 0 && skinIndex >= 0)
+        {
+            PlayerShipListUI.SShipInfo shipInfo = null;
+            Messenger<int, PlayerShipListUI.SShipInfo>.BroadcastToAllListeners(c_GetInfoFromIndex[(int)sel], ref cInfo.SelectedShip[(int)sel], ref shipInfo);
+            if (shipInfo != null && shipInfo.skinInfo != null && skinIndex < shipInfo.skinInfo.Length)
+            {
+                int skinOptionID = shipInfo.skinInfo[skinIndex].optionID;
+                if (skinOptionID == -99)
+                {
+                    canSelect = m_ForgeDefinition != null && (m_ForgeDefinition.m_DebugForceForgeSkins || m_ForgeDefinition.IsCompletelyForged(cInfo.ForgeLoadout));
+                }
+                else
+                {
+                    canSelect = debugModeAllowAllShips || PlayerHasUnlocked(cInfo, skinOptionID, m_AllowDeveloperOnlySkins);
+                }
+            }
+        }
+
+        if (!canSelect)
+        {
+            RPCtoPeer(c_RPCSendSkinSelectionFail[(int)sel], peer);
+            return;
+        }
+
+        cInfo.SelectedSkin[(int)sel] = skinIndex;
+        Debug.Log("Client (" + cInfo.Uid + ") Selected " + sel + " Skin " + skinIndex);
+        SendSkinSelection(sel, cInfo);
+    }
+
+    #endregion
+
+    #endregion
+
+    #region Ready
+
+    /// <summary>
+    /// While the account reloads the requested state is kept in PendingReady and applied by OnLoadUserInfo.
+    /// </summary>
+    void SetReady(bool ready, uLink.NetworkPeer peer)
+    {
+        ClientInfo cInfo;
+        if (!GetClientInRoomOrPreRoom(peer, out cInfo))
+        {
+            if (ready && IsConnected(peer))
+            {
+                RPCtoPeer("ReadyFail", peer);
+            }
+            return;
+        }
+        if (cInfo.UserInfoWaitCounter > 0)
+        {
+            cInfo.PendingReady = ready;
+            return;
+        }
+        bool changed = cInfo.Ready != ready;
+        cInfo.Ready = cInfo.PendingReady = ready;
+        Debug.Log("Client (" + cInfo.Uid + ") Ready: " + ready);
+        if (changed)
+        {
+            SendClientReadyState(cInfo);
+        }
+    }
+
+    /// <summary>
+    /// In the pre-room the party (or the client alone) hears it; in a room everyone in the room.
+    /// </summary>
+    void SendClientReadyState(ClientInfo cInfo)
+    {
+        if (cInfo.IsInPreRoom)
+        {
+            if (cInfo.Party != null)
+            {
+                for (int i = 0; i < cInfo.Party.Members.Count; ++i)
+                {
+                    RPCtoPeer("Ready", cInfo.Party.Members[i].Peer, cInfo.ID, cInfo.Ready);
+                }
+            }
+            else
+            {
+                RPCtoPeer("Ready", cInfo.Peer, cInfo.ID, cInfo.Ready);
+            }
+        }
+        else if (null != cInfo.Room)
+        {
+            RPCtoPeer("Ready", GetPeersInRoom(cInfo.Room), cInfo.ID, cInfo.Ready);
+        }
+    }
+
+    #endregion
+
+    #region Queue
+
+    [RPC]
+    void ClientJoinQueue(MatchTypes queueType, uLink.NetworkP2PMessageInfo info)
+    {
+        if (m_Shutdown)
+        {
+            RPCtoPeer("LobbyShutdown", info.sender, m_ShutdownMessage, false);
+            return;
+        }
+        ClientInfo cInfo;
+        if (!m_IdleClientList.TryGetValue(info.sender, out cInfo))
+        {
+            return;
+        }
+        if (m_RequireValidSessionID && cInfo.SessionID == 0L)
+        {
+            RPCtoPeer("InvalidSession", info.sender);
+            return;
+        }
+        Debug.Log("Received Client Join Queue Request: " + cInfo.Uid + "," + queueType);
+        cInfo.QueueType = queueType;
+
+        ClientInfo activeClient;
+        ServerInfo activeServer;
+        if (GetActiveClient(cInfo.Uid, out activeClient, out activeServer))
+        {
+            // Still in a running match: offered the rejoin instead, as for the pre-room.
+            RPCtoPeer("ExistingMatch", cInfo.Peer);
+            if (!m_ClientsWaitingOnRejoin.ContainsKey(cInfo.Peer))
+            {
+                m_ClientsWaitingOnRejoin.Add(cInfo.Peer, cInfo);
+            }
+            return;
+        }
+
+        List<ClientInfo> joining = (cInfo.Party != null) ? new List<ClientInfo>(cInfo.Party.Members) : new List<ClientInfo> { cInfo };
+        foreach (ClientInfo member in joining)
+        {
+            m_IdleClientList.Remove(member.Peer);
+            member.QueueType = queueType;
+            AddClientToQueue(member);
+        }
+    }
+
+    /// <summary>
+    /// Takes the client out of the queue, the pre-room or its room (RemoveClientFromQueues, with its leaver ban) back to
+    /// the idle list. Party members waiting with it are sent back too and told the party has left the queue.
+    /// </summary>
+    [RPC]
+    void ClientLeaveQueue(uLink.NetworkP2PMessageInfo info)
+    {
+        ClientInfo cInfo;
+        if (!ReturnClientToIdle(info.sender, out cInfo))
+        {
+            return;
+        }
+        Debug.Log("Client (" + cInfo.Uid + ") Left Queue");
+        if (cInfo.Party != null)
+        {
+            foreach (ClientInfo member in cInfo.Party.Members)
+            {
+                ClientInfo memberInfo;
+                if (member != cInfo && ReturnClientToIdle(member.Peer, out memberInfo))
+                {
+                    RPCtoPeer("PartyLeaderHasLeftQueue", member.Peer);
+                }
+            }
+        }
+    }
+
+    bool ReturnClientToIdle(uLink.NetworkPeer peer, out ClientInfo cInfo)
+    {
+        if (!RemoveClientFromQueues(peer, out cInfo))
+        {
+            return false;
+        }
+        cInfo.IsInPreRoom = false;
+        cInfo.Room = null;
+        cInfo.Ready = cInfo.PendingReady = false;
+        m_IdleClientList[peer] = cInfo;
+        return true;
+    }
+
+    #endregion
+
+    #region Chat
+
+    [RPC]
+    void ClientRoomChat(string message, uLink.NetworkP2PMessageInfo info)
+    {
+        ClientInfo cInfo;
+        if (!m_ClientsInRooms.TryGetValue(info.sender, out cInfo) || null == cInfo.Room || !CanChat(cInfo) || string.IsNullOrEmpty(message))
+        {
+            return;
+        }
+        LogChat(cInfo, message, "Room", cInfo.LanguageCode.ToString());
+        RPCtoPeer("RoomChat", GetTeammatesInRoom(cInfo.Room, cInfo.Team), cInfo.Username, message, true, cInfo.IsDeveloper, cInfo.IsPremium, cInfo.Uid, cInfo.PlatformUserID, cInfo.IsAdmin, cInfo.Platform);
+    }
+
+    /// <summary>
+    /// Lobby chat goes to every connected client outside a room (idle, queued, pre-room, solo, adventure), only to the
+    /// sender's chat group when chat is split by platform, and is kept for clients who log in later.
+    /// </summary>
+    [RPC]
+    void ClientIdleChat(string message, QuavaVo.Localization.Locale languageCode, uLink.NetworkP2PMessageInfo info)
+    {
+        ClientInfo cInfo;
+        if (!GetClientInAnyList(info.sender, out cInfo) || m_ClientsInRooms.ContainsKey(info.sender) || m_ClientsWaitingOnUserInfo.ContainsKey(info.sender) || !CanChat(cInfo) || string.IsNullOrEmpty(message))
+        {
+            return;
+        }
+        LogChat(cInfo, message, "Idle", languageCode.ToString());
+
+        List<uLink.NetworkPeer> peers = new List<uLink.NetworkPeer>();
+        foreach (Dictionary<uLink.NetworkPeer, ClientInfo> list in new Dictionary<uLink.NetworkPeer, ClientInfo>[] { m_IdleClientList, m_QueuedClientList, m_QueuedClientListLevel1, m_ClientsInPreRoom, m_SoloClientList, m_ClientsInAdventure })
+        {
+            foreach (ClientInfo client in list.Values)
+            {
+                if (IsConnected(client.Peer) && (!m_ChatSplitByPlatform || client.ChatGroupID == cInfo.ChatGroupID))
+                {
+                    peers.Add(client.Peer);
+                }
+            }
+        }
+        if (peers.Count > 0)
+        {
+            RPCtoPeer("IdleChat", peers, IdleChatArgs(cInfo, message, languageCode));
+        }
+
+        ChatHistoryItem item = new ChatHistoryItem();
+        item.speaker = cInfo;
+        item.message = message;
+        item.languageCode = languageCode;
+        item.timestamp = Time.time;
+        m_RecentChatMessages.Enqueue(item);
+        while (m_RecentChatMessages.Count > m_OldChatMessageCount)
+        {
+            m_RecentChatMessages.Dequeue();
+        }
+    }
+
+    object[] IdleChatArgs(ClientInfo speaker, string message, QuavaVo.Localization.Locale languageCode)
+    {
+        return new object[] { speaker.Username, message, languageCode, speaker.IsDeveloper, speaker.IsPremium, speaker.Uid, speaker.PlatformUserID, false, speaker.IsAdmin, speaker.Platform };
+    }
+
+    /// <summary>
+    /// Muted clients are told so. Messages sent less than m_AllowableSecondsPerChat apart count as spam; at
+    /// m_ChatSpamCountLimit the client is muted for m_SpamMuteTimeInMinutes. The count resets after
+    /// m_SpamCountResetTimeSeconds without chat. Developers may spam when m_DevsCanSpamChat is set.
+    /// </summary>
+    bool CanChat(ClientInfo cInfo)
+    {
+        if (cInfo.MutedUntil.HasValue && cInfo.MutedUntil.Value > DateTime.UtcNow)
+        {
+            RPCtoPeer("Muted", cInfo.Peer, (cInfo.MutedUntil.Value - DateTime.UtcNow).Ticks, string.Empty);
+            return false;
+        }
+        if (m_DevsCanSpamChat && cInfo.IsDeveloper)
+        {
+            return true;
+        }
+        float sinceLast = Time.time - cInfo.TimeLastChatSent;
+        cInfo.TimeLastChatSent = Time.time;
+        if (sinceLast > m_SpamCountResetTimeSeconds)
+        {
+            cInfo.SpamCount = 0;
+        }
+        else if (sinceLast < m_AllowableSecondsPerChat)
+        {
+            cInfo.SpamCount++;
+        }
+        if (cInfo.SpamCount >= m_ChatSpamCountLimit)
+        {
+            cInfo.SpamCount = 0;
+            TimeSpan muteTime = TimeSpan.FromMinutes(m_SpamMuteTimeInMinutes);
+            cInfo.MutedUntil = DateTime.UtcNow + muteTime;
+            RPCtoPeer("Muted", cInfo.Peer, muteTime.Ticks, string.Empty);
+            return false;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// Replays the kept lobby chat younger than m_OldChatMessageDuration (of the client's chat group when split).
+    /// </summary>
+    void SendBackLoggedMessagesToNewClient(ClientInfo newClient)
+    {
+        foreach (ChatHistoryItem item in m_RecentChatMessages)
+        {
+            if (Time.time - item.timestamp <= m_OldChatMessageDuration && (!m_ChatSplitByPlatform || item.speaker.ChatGroupID == newClient.ChatGroupID))
+            {
+                RPCtoPeer("IdleChat", newClient.Peer, IdleChatArgs(item.speaker, item.message, item.languageCode));
+            }
+        }
+    }
+
+    #endregion
+
+    #region Moderation
+
+    /// <summary>
+    /// Only admins and developers may kick.
+    /// </summary>
+    [RPC]
+    void KickByEndAccountID(long endAccountID, uLink.NetworkP2PMessageInfo info)
+    {
+        ClientInfo cInfo;
+        if (GetClientInAnyList(info.sender, out cInfo) && (cInfo.IsAdmin || cInfo.IsDeveloper))
+        {
+            Debug.Log("Client (" + cInfo.Uid + ") kick request: " + endAccountID);
+            DisconnectPlayerByEndAccountID(endAccountID);
+        }
+    }
+
+    #endregion
+
     #region Skins
 
     bool PlayerHasUnlocked(ClientInfo cInfo, int optionID, bool allowDeveloperOnly, bool allowNullOption = true)

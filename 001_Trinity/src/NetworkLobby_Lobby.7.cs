@@ -197,14 +197,14 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     if (clientInfo == null || clientInfo.Party == null)
       return;
     // A leader leaving disbands the party; any other member just leaves it.
-    this.RemoveClientFromParty(clientInfo, clientInfo.Party.Leader == clientInfo ? NetworkLobbyBase.PartyLeaveReasons.Disbanded : NetworkLobbyBase.PartyLeaveReasons.Left);
+    this.RemoveClientFromParty(clientInfo, clientInfo.Party.Leader == clientInfo ? NetworkLobbyBase.PartyLeaveReasons.LEADER_LEFT : NetworkLobbyBase.PartyLeaveReasons.PLAYER_LEFT);
   }
 
   [UnityEngine.RPC]
   private void RequestForgeLoadout(int weaponID, NetworkP2PMessageInfo info)
   {
     ClientInfo clientInfo = (ClientInfo) null;
-    if (!this.GetClientInAnyList(info.sender, out clientInfo) || clientInfo.CurrentState != PlayerState.InForge && clientInfo.CurrentState != PlayerState.None)
+    if (!this.GetClientInAnyList(info.sender, out clientInfo) || clientInfo.CurrentState != PlayerState.InForge && clientInfo.CurrentState != PlayerState.InMenu)
       return;
     // NeedsForgeLoadout stays set while the initial load is pending, so a later non-silent
     // UpdatePlayerForgeLoadouts call still sends the active loadout.
@@ -218,7 +218,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
   private void RequestUpgradeForgeElement(int weaponID, string forgeElement, NetworkP2PMessageInfo info)
   {
     ClientInfo clientInfo = (ClientInfo) null;
-    if (!this.GetClientInAnyList(info.sender, out clientInfo) || clientInfo.CurrentState != PlayerState.InForge && clientInfo.CurrentState != PlayerState.None || clientInfo.WaitingOnInitialLoad || this.m_ForgeDefinition == null)
+    if (!this.GetClientInAnyList(info.sender, out clientInfo) || clientInfo.CurrentState != PlayerState.InForge && clientInfo.CurrentState != PlayerState.InMenu || clientInfo.WaitingOnInitialLoad || this.m_ForgeDefinition == null)
       return;
     // An upgrade already in progress for this weapon is passed through to UpgradeForgeEntry.
     bool updateInProgress = false;
@@ -246,7 +246,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
   private void RequestFinishForgeElement(int weaponID, string forgeElement, NetworkP2PMessageInfo info)
   {
     ClientInfo clientInfo = (ClientInfo) null;
-    if (!this.GetClientInAnyList(info.sender, out clientInfo) || clientInfo.CurrentState != PlayerState.InForge && clientInfo.CurrentState != PlayerState.None)
+    if (!this.GetClientInAnyList(info.sender, out clientInfo) || clientInfo.CurrentState != PlayerState.InForge && clientInfo.CurrentState != PlayerState.InMenu)
       return;
     List<string> delta;
     if (clientInfo.WaitingOnInitialLoad || this.m_ForgeDefinition == null || !this.m_ForgeDefinition.PlayerRequestFinishForgeEntry(clientInfo.Uid, weaponID, forgeElement, out delta))
@@ -282,7 +282,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
   /// </summary>
   private void UpdatePlayerForgeLoadouts(ClientInfo cInfo, bool silent = false)
   {
-    if (this.m_ForgeDefinition == null || cInfo.CurrentState != PlayerState.InForge && cInfo.CurrentState != PlayerState.None)
+    if (this.m_ForgeDefinition == null || cInfo.CurrentState != PlayerState.InForge && cInfo.CurrentState != PlayerState.InMenu)
       return;
     // The active loadout goes first and only once per request, because NeedsForgeLoadout is
     // cleared after sending.
@@ -356,7 +356,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
   private void ForgeUpdaterCallback(NetworkPeer client)
   {
     ClientInfo clientInfo = (ClientInfo) null;
-    if (!this.GetClientInAnyList(client, out clientInfo) || clientInfo.CurrentState != PlayerState.InForge && clientInfo.CurrentState != PlayerState.None || clientInfo.WaitingOnInitialLoad)
+    if (!this.GetClientInAnyList(client, out clientInfo) || clientInfo.CurrentState != PlayerState.InForge && clientInfo.CurrentState != PlayerState.InMenu || clientInfo.WaitingOnInitialLoad)
       return;
     this.UpdatePlayerForgeLoadouts(clientInfo, false);
   }

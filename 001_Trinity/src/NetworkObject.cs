@@ -6,7 +6,6 @@ using System.Linq;
 using UnityEngine;
 using System.IO;
 
-using JsonWrapper = JsonExts.JsonWrapper;
 
 //Handles client to server connection requests.
 public partial class NetworkObject : uLink.MonoBehaviour
@@ -1785,6 +1784,104 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		}
 	}
 
+	/// <summary>
+	/// Registers a player's ship with its player node. On the server (no SpawnerNode given) the ship is network-
+	/// instantiated at a valid spawn position of the player's team, carrying the login parameters (the client whose
+	/// player they name takes the ship as its own); each client's NetworkHints passes those back here with the SpawnerNode it built. The node is
+	/// created when the player has none yet. viewID and SpawnPoint come back as the ship's.
+	/// </summary>
+	public void AddPlayer(ref uLink.NetworkViewID viewID, ref Vector3 SpawnPoint, LoginParameters Params, PlayerNode node, SpawnerNode spawnedObject)
+	{
+		if(null == spawnedObject)
+		{
+			if(!uLink.Network.isServerOrCellServer)
+			{
+				return;
+			}
+			Spawnable shipPrefab = null;
+			Messenger<int, Spawnable>.BroadcastToAllListeners(MsgKeys.GetShipSpawnableFromIndex, ref Params.ShipType, ref shipPrefab);
+			if(null == shipPrefab)
+			{
+				Debug.LogError("AddPlayer: no ship prefab for ship type " + Params.ShipType + " (" + Params.uid + ")");
+				return;
+			}
+			int team = Params.Team;
+			Vector3 position = SpawnPoint;
+			Messenger<Vector3, int>.BroadcastToAllListeners("GetValidSpawnPosition", ref position, ref team);
+			Spawnable ship = uLink.Network.Instantiate(shipPrefab, position, Quaternion.identity, 0, Params);
+			spawnedObject = new SpawnerNode();
+			spawnedObject.m_ShipInstance = ship;
+			spawnedObject.m_NView = ship.GetComponent<uLink.NetworkView>();
+		}
+
+		if(null == node)
+		{
+			node = new PlayerNode();
+			node.Metrics.EndAccountID = Params.uid;
+			int teamIndex = 1;
+			foreach(PlayerNode pn in m_PlayerList)
+			{
+				if(pn.Metrics.Team == Params.Team && !pn.m_IsMe)
+				{
+					++teamIndex;
+				}
+			}
+			node.m_TeamIndex = teamIndex;
+			m_PlayerList.Add(node);
+		}
+
+		node.Metrics.Handle = Params.UserHandle;
+		node.Metrics.SessionID = Params.sessionID;
+		node.Metrics.Team = Params.Team;
+		node.Metrics.ShipType = Params.ShipType;
+		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetShipIDFromIndex, ref Params.ShipType, ref node.Metrics.ShipOptionID);
+		node.Metrics.SkinType = Params.ShipSkinType;
+		node.Metrics.WeaponType = Params.WeaponType;
+		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetWeaponIDFromIndex, ref Params.WeaponType, ref node.Metrics.WeaponOptionID);
+		node.Metrics.WeaponSkinType = Params.WeaponSkinType;
+		node.Metrics.AvatarType = Params.AvatarType;
+		node.Metrics.AvatarSkinType = Params.AvatarSkinType;
+		node.Metrics.ShipMasteryLevel = Params.ShipMasteryLevel;
+		node.Metrics.WeaponMasteryLevel = Params.WeaponMasteryLevel;
+		node.Metrics.ShipTier = Params.ShipTier;
+		node.m_Perks[0].Index = Params.Perk1;
+		node.m_Perks[1].Index = Params.Perk2;
+		node.m_Boosts[0].Index = Params.Boost1;
+		node.m_Boosts[1].Index = Params.Boost2;
+		if(!string.IsNullOrEmpty(Params.Tech))
+		{
+			node.UpdateTechLoadout(Params.Tech);
+		}
+		node.UpdateForgeLoadout(Params.ForgeLoadout);
+		node.m_NetworkPlayer = Params.player;
+		if(uLink.Network.isClient && Params.player == uLink.Network.player)
+		{
+			node.m_IsMe = true;
+		}
+
+		node.m_SpawnedObject = spawnedObject;
+		viewID = (null != spawnedObject.m_NView) ? spawnedObject.m_NView.viewID : uLink.NetworkViewID.unassigned;
+
+		GameObject shipObject = spawnedObject.m_ShipInstance.gameObject;
+		SpawnPoint = shipObject.transform.position;
+		spawnedObject.m_ShipInstance.m_Team = Params.Team;
+		int shipTeam = Params.Team;
+		Messenger<int>.Broadcast(shipObject, "SetTeam", ref shipTeam);
+		foreach(EnergyPool pool in shipObject.GetComponentsInChildren<EnergyPool>(true))
+		{
+			pool.SetPlayerNode(node);
+		}
+		Messenger<PlayerNode>.Broadcast(shipObject, "SetPlayerNode", ref node, true);
+		Messenger<PlayerNode>.Broadcast(shipObject, "RestoreStats", ref node, true);
+		Messenger<int>.Broadcast(shipObject, "SetUserShipSkinType", ref node.Metrics.SkinType, true);
+		Messenger<int>.Broadcast(shipObject, "SetUserAvatarType", ref node.Metrics.AvatarType);
+		Messenger<int>.Broadcast(shipObject, "SetUserAvatarSkinType", ref node.Metrics.AvatarSkinType);
+		Messenger<int>.Broadcast(shipObject, "SetUserWeaponType", ref node.Metrics.WeaponType);
+		Messenger<int>.Broadcast(shipObject, "SetUserWeaponSkinType", ref node.Metrics.WeaponSkinType);
+		shipObject.BroadcastMessage("SetUserShipTier", node.Metrics.ShipTier, SendMessageOptions.DontRequireReceiver);
+		Messenger<PlayerNode>.BroadcastToAllListeners("PlayerSpawned", ref node);
+	}
+
 	private void FinishPlayerToServer(PendingPlayerContainer Container, uLink.NetworkViewID viewID)
 	{
 		string displayName = string.Empty;
@@ -2151,7 +2248,7 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		{
 			foreach(NetworkLobbyBase.ServerPlayerInfo spi in m_RestrictedPlayerList)
 			{
-				PanelLoading.LoadingStatus status = spi.IsBot ? PanelLoading.LoadingStatus.BOT : PanelLoading.LoadingStatus.PENDING;
+				PanelLoading.LoadingStatus status = spi.IsBot ? PanelLoading.LoadingStatus.BOT : PanelLoading.LoadingStatus.LOADING;
 				PendingPlayerContainer p = null;
 				if(m_PendingPlayers.TryGetValue(spi.Uid, out p))
 				{

@@ -159,7 +159,7 @@ public class NewItemList : PanelUtility
 
 	private void OnPurchaseResponse(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
-		if (response != QuavaVoAPI.PurchaseResponse.OkResult || result == null || result.Unlocks == null || result.Unlocks.Count == 0)
+		if (response != QuavaVoAPI.PurchaseResponse.SUCCESS || result == null || result.Unlocks == null || result.Unlocks.Count == 0)
 			return;
 			
 		OnItemsUnlocked(ref result.Unlocked);

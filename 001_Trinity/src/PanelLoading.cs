@@ -58,7 +58,8 @@ public class PanelLoading : PanelUtility
     {
         DISCONNECTED,
         LOADING,
-        READY
+        READY,
+        BOT
     };
     
     private struct PlayerInfo

@@ -456,7 +456,7 @@ public class PanelLord : PanelUtility
     private void OnLoadDragonPlayerAchievements(object objResponse)
     {
         PlayerAchievementsResponse achievementsResponse = objResponse as PlayerAchievementsResponse;
-        List<Achievement> achievements = achievementsResponse.Achievements;
+        List<QuavaVoAPIModels.Achievement> achievements = achievementsResponse.Achievements;
 
         // Both lists are cleared even when the response holds no achievements, so an empty
         // response leaves them empty.
@@ -477,7 +477,7 @@ public class PanelLord : PanelUtility
         }
     }
 
-    private IEnumerator CreateAchievementThumbnails(List<Achievement> achievements)
+    private IEnumerator CreateAchievementThumbnails(List<QuavaVoAPIModels.Achievement> achievements)
     {
         QuavaVoStartup.IncrementLoadingCount();
 
@@ -499,7 +499,7 @@ public class PanelLord : PanelUtility
             for (int cntNearestAchievements = 0; (cntNearestAchievements < m_NumNearestAchievements) && (cntNearestAchievements < sortedEntries.Count); ++cntNearestAchievements)
             {
                 Vector3 position = Constants.Infinity;
-                Achievement nearestAchievement = (Achievement)sortedEntries[cntNearestAchievements];
+                QuavaVoAPIModels.Achievement nearestAchievement = (QuavaVoAPIModels.Achievement)sortedEntries[cntNearestAchievements];
                 // If there is no nearest-thumbnail prefab, the full-list prefab is used instead.
                 // The same fallback applies to masteries.
                 AchievementThumbnail thumb = Instantiate((null != m_NearestAchievementThumbnailPrefab) ? m_NearestAchievementThumbnailPrefab : m_AchievementThumbnailPrefab, position, Quaternion.identity) as AchievementThumbnail;
@@ -753,7 +753,7 @@ public class PanelLord : PanelUtility
     private void OnPurchaseResponse(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref TransactionResult result)
     {
         // This reacts only to a successful purchase that actually unlocked something.
-        if ((response != QuavaVoAPI.PurchaseResponse.OK) || (null == result) || (null == result.Unlocks) || (result.Unlocks.Count == 0))
+        if ((response != QuavaVoAPI.PurchaseResponse.SUCCESS) || (null == result) || (null == result.Unlocks) || (result.Unlocks.Count == 0))
             return;
 
         MissionManager.Mission mission = MissionManager.GetCurrentMission();

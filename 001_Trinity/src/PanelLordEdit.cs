@@ -241,7 +241,7 @@ public class PanelLordEdit : PanelUtility
 		// Purchase responses for other options are ignored.
 		if (optionID == m_NameChangeOptionID)
 		{
-			if (response == QuavaVoAPI.PurchaseResponse.Success)
+			if (response == QuavaVoAPI.PurchaseResponse.SUCCESS)
 			{
 				ChangeName();
 			}

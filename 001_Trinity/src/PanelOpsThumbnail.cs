@@ -4,7 +4,7 @@ using System.CodeDom;
 using QuavaVoAPIModels;
 
 #if !WEB_BUILD
-using Steamworks;
+using static Steamworks;
 #endif
 
 public class PanelOpsThumbnail : PanelUtility {

@@ -21,7 +21,7 @@ public class PanelVictoryOrDefeat : MonoBehaviour
     public int m_FacebookFeedOptionID = 0;
     public GameObject m_ContinueButton = null;
     public AnimationClip m_CameraAnim = null;
-    public MenuState m_MenuState = null;
+    public MenuState m_MenuState = MenuState.None;
     
     private UIPanel m_MyUIPanel = null;
     /// <summary>

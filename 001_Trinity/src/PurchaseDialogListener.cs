@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Steamworks;
+using static Steamworks;
 using ManagedSteam;
 
 /// <summary>

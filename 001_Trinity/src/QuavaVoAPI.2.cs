@@ -5,7 +5,6 @@ using System.Net.Security;
 using System;
 using System.Linq;
 using QuavaVo.Localization;
-using ServerRoomListElement = NetworkRoomInfo;
 
 public partial class QuavaVoAPI : MonoBehaviour
 {
@@ -339,7 +338,7 @@ public partial class QuavaVoAPI : MonoBehaviour
 
         // Options are reloaded only if an earlier options load has finished, and never under
         // NEVERLOAD.
-        if (m_OptionsLoading != LoadStyle.NEVERLOAD)
+        if (m_OptionsLoading != LoadStyle.NONE)
         {
             if (HasLoaded(LoadType.OPTIONS))
             {
@@ -428,11 +427,11 @@ public partial class QuavaVoAPI : MonoBehaviour
             if (m_UserLoading == LoadStyle.PRELOAD) m_Preloading.Add(LoadType.USER_INFO);
 
             // LAZYLOAD entries also load now; they are simply not awaited.
-            if (m_GameInfoLoading != LoadStyle.NEVERLOAD)
+            if (m_GameInfoLoading != LoadStyle.NONE)
             {
                 LoadGameInfo();
             }
-            if (m_OptionsLoading != LoadStyle.NEVERLOAD)
+            if (m_OptionsLoading != LoadStyle.NONE)
             {
                 if (m_LocalUserID == DragonAccountID)
                 {
@@ -440,7 +439,7 @@ public partial class QuavaVoAPI : MonoBehaviour
                     LoadAllDragonShopDetails();
                 }
             }
-            if (m_UserLoading != LoadStyle.NEVERLOAD)
+            if (m_UserLoading != LoadStyle.NONE)
             {
                 if (m_LocalUserID > 0)
                 {

@@ -15,7 +15,7 @@ public partial class QuavaVoAPI : MonoBehaviour
 	/// Records the end of a load and broadcasts its outcome. A failed load still moves from loading
 	/// to has-loaded, so a later request for the same type is not blocked by IsLoading.
 	/// </summary>
-	private void LoadFinished(long EndAccountID, LoadType type, bool success, string msg)
+	private void LoadFinished(long EndAccountID, LoadType type, bool success, string msg = null)
 	{
 		ApiLog(LogLevel.NOTIFICATION, "API: LoadFinished: " + type.ToString() + ", Success: " + success + ", Msg: " + msg);
 		

@@ -7,19 +7,6 @@ using _root.Code.Scripts.Utils;
 
 public partial class QuavaVoAPI : MonoBehaviour {
 
-    public string m_SecretKey;
-    public Agent m_Agent = Agent.Unknown;
-    public RequestEncryption m_RequestEncryption = RequestEncryption.NONE;
-    public bool m_SaveUserOptionsLocally = false;
-    public bool m_SaveUserOptionsRemotely = false;
-    public bool m_ReloadAfterSaveUserOptions = true;
-
-    Dictionary<int,QuavaVoAPIModels.Option> m_Options;
-
-    Dictionary<long, UserInfo> m_Users;
-    long m_LocalUserID;
-    UserInfo m_LocalUser;
-
     /// <summary>
     /// Saves the account info first, then the options. request.finished is set only after both have
     /// completed.
@@ -627,13 +614,13 @@ public partial class QuavaVoAPI : MonoBehaviour {
         StartCoroutine(BanPlayerAsync(endAccountID, banMinutes, disciplineAction, banMessage, platform));
     }
 
-    IEnumerator BanPlayerAsync(long endAccountID, int banMinutes, int disciplineAction, string banMessage, PlatformExtraInfo.Platform platform = PlatformExtraInfo.Platform.NONE) {
+    IEnumerator BanPlayerAsync(long endAccountID, int banMinutes, int disciplineAction, string banMessage, PlatformExtraInfo.Platform platform = PlatformExtraInfo.Platform.UNKNOWN) {
         Hashtable parameters = new Hashtable();
         parameters.Add("id", endAccountID);
         parameters.Add("BanTimeMinutes", banMinutes);
         parameters.Add("DisciplineAction", disciplineAction);
         // The platform key is only sent for a known platform.
-        if(platform != PlatformExtraInfo.Platform.NONE && platform != PlatformExtraInfo.Platform.UNKNOWN)
+        if(platform != PlatformExtraInfo.Platform.UNKNOWN)
             parameters.Add("PlatformKey", platform.ToString());
 
         Hashtable postData = new Hashtable();

@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Localization = QuavaVo.Localization;
 using Models = QuavaVoAPIModels;
-using Utilities = QuavaVoAPIUtilities;
 
 ///
 /// QuavaVoAPIStoreItem
@@ -33,9 +32,9 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 	public bool						m_ParentUpdates;			// If true, this item will not update itself, but wait for the parent to tell it to update.  This is used when grouping items together, like the puppies.
 	public int						m_HideTillLevel;			// If the user is less than this level, show item in an unavailable state.
 	public int						m_OptionIdRedirectOnBuy = -1;		// If this is set, the option id will be changed to this option at time of the buy.  This is used for upgrades.
-	public Utilities.InvalidButtonBehavior m_BuyButtonCantBuyBehavior = Utilities.InvalidButtonBehavior.Hide;
-	public Utilities.InvalidButtonBehavior m_BuyButtonCantBuyAnotherBehavior;
-	public Utilities.InvalidButtonBehavior m_UseButtonCantUseBehavior;
+	public QuavaVoAPIUtilities.InvalidButtonBehavior m_BuyButtonCantBuyBehavior = QuavaVoAPIUtilities.InvalidButtonBehavior.Hide;
+	public QuavaVoAPIUtilities.InvalidButtonBehavior m_BuyButtonCantBuyAnotherBehavior;
+	public QuavaVoAPIUtilities.InvalidButtonBehavior m_UseButtonCantUseBehavior;
 	public int						m_PurchaseCount = 1;		// The number of item to purchase or increment, 1 equal means a single item one time.
 	public string					m_IapCostText = "{0:C2}";	// The format string to use to display the IAP cost.
 	public string					m_IgcCostText = "{0:N0}";	// The format string to use to display the IGC cost.
@@ -207,7 +206,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 		{
 			// Determine whether or not to show buy button according to rules.
 			bool ShowButton = false;
-			Utilities.InvalidButtonBehavior InvalidBehavior = Utilities.InvalidButtonBehavior.Hide;
+			QuavaVoAPIUtilities.InvalidButtonBehavior InvalidBehavior = QuavaVoAPIUtilities.InvalidButtonBehavior.Hide;
 			if(null==Option)
 			{
 				ShowButton = false;
@@ -230,22 +229,22 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 			// Update buy button based on determination above.
 			if(true==ShowButton)
 			{
-				Utilities.HideControl(m_BuyButton.gameObject, false);
+				QuavaVoAPIUtilities.HideControl(m_BuyButton.gameObject, false);
 				if(false==m_BuyButton.controlIsEnabled)
 					m_BuyButton.controlIsEnabled = true;
-				Utilities.SetControlAlpha(m_BuyButton.gameObject,m_EnabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_BuyButton.gameObject,m_EnabledControlAlpha);
 			}
 			else
 			{
-				if(Utilities.InvalidButtonBehavior.Hide==InvalidBehavior)
-					Utilities.HideControl(m_BuyButton.gameObject, true);
-				else if(Utilities.InvalidButtonBehavior.Disable==InvalidBehavior)
+				if(QuavaVoAPIUtilities.InvalidButtonBehavior.Hide==InvalidBehavior)
+					QuavaVoAPIUtilities.HideControl(m_BuyButton.gameObject, true);
+				else if(QuavaVoAPIUtilities.InvalidButtonBehavior.Disable==InvalidBehavior)
 				{
-					Utilities.HideControl(m_BuyButton.gameObject, false);
+					QuavaVoAPIUtilities.HideControl(m_BuyButton.gameObject, false);
 					if(true==m_BuyButton.controlIsEnabled)
 						m_BuyButton.controlIsEnabled = false;
 				}
-				Utilities.SetControlAlpha(m_BuyButton.gameObject,m_DisabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_BuyButton.gameObject,m_DisabledControlAlpha);
 			}
 		}
 	}
@@ -268,24 +267,24 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 				CanUse = true;
 			
 			// Show buttons based on whether or not we can use.
-			Utilities.InvalidButtonBehavior InvalidBehavior = m_UseButtonCantUseBehavior;
+			QuavaVoAPIUtilities.InvalidButtonBehavior InvalidBehavior = m_UseButtonCantUseBehavior;
 			if(true==CanUse)
 			{
-				Utilities.HideControl(m_UseButton.gameObject, false);
+				QuavaVoAPIUtilities.HideControl(m_UseButton.gameObject, false);
 				if(false == m_UseButton.controlIsEnabled)
 					m_UseButton.controlIsEnabled = true;
-				Utilities.SetControlAlpha(m_UseButton.gameObject,m_EnabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_UseButton.gameObject,m_EnabledControlAlpha);
 			}
 			else
 			{
-				if(Utilities.InvalidButtonBehavior.Hide==InvalidBehavior)
-					Utilities.HideControl(m_UseButton.gameObject, true);
-				else if(Utilities.InvalidButtonBehavior.Disable==InvalidBehavior)
+				if(QuavaVoAPIUtilities.InvalidButtonBehavior.Hide==InvalidBehavior)
+					QuavaVoAPIUtilities.HideControl(m_UseButton.gameObject, true);
+				else if(QuavaVoAPIUtilities.InvalidButtonBehavior.Disable==InvalidBehavior)
 				{
 					if(true==m_UseButton.controlIsEnabled)
 						m_UseButton.controlIsEnabled = false;
 				}
-				Utilities.SetControlAlpha(m_UseButton.gameObject,m_DisabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_UseButton.gameObject,m_DisabledControlAlpha);
 			}
 		}
 	}
@@ -312,7 +311,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 			}
 			
 			// Update controls
-			Utilities.HideControl(m_CantBuyMask.gameObject,!ShowMask);
+			QuavaVoAPIUtilities.HideControl(m_CantBuyMask.gameObject,!ShowMask);
 		}
 	}
 	
@@ -348,13 +347,13 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 			{
 				if(m_IapCostSpriteText.Text!=CostText)
 					m_IapCostSpriteText.Text = CostText;
-				Utilities.SetControlAlpha(m_IapCostSpriteText.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_IapCostSpriteText.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
 			}
 			
 			// Submit icon if found
 			if(null!=m_IapCostIcon)
 			{
-				Utilities.SetControlAlpha(m_IapCostIcon.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_IapCostIcon.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
 			}
 		}
 	}
@@ -391,13 +390,13 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 			{
 				if(m_IgcCostSpriteText.Text!=CostText)
 					m_IgcCostSpriteText.Text = CostText;
-				Utilities.SetControlAlpha(m_IgcCostSpriteText.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_IgcCostSpriteText.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
 			}
 			
 			// Submit icon if found
 			if(null!=m_IgcCostIcon)
 			{
-				Utilities.SetControlAlpha(m_IgcCostIcon.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_IgcCostIcon.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
 			}
 		}
 	}
@@ -434,13 +433,13 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 			{
 				if(m_PcCostSpriteText.Text!=CostText)
 					m_PcCostSpriteText.Text = CostText;
-				Utilities.SetControlAlpha(m_PcCostSpriteText.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_PcCostSpriteText.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
 			}
 			
 			// Submit icon if found
 			if(null!=m_PcCostIcon)
 			{
-				Utilities.SetControlAlpha(m_PcCostIcon.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
+				QuavaVoAPIUtilities.SetControlAlpha(m_PcCostIcon.gameObject,ControlEnabled?m_EnabledControlAlpha:m_DisabledControlAlpha);
 			}
 		}
 	}
@@ -460,7 +459,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 			if(null!=OwnedIndicator)
 			{
 				bool ShouldShow = HasOption;
-				Utilities.HideControl(OwnedIndicator,!ShouldShow);
+				QuavaVoAPIUtilities.HideControl(OwnedIndicator,!ShouldShow);
 			}
 		}
 	}
@@ -480,7 +479,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 			if(null!=NotOwnedIndicator)
 			{
 				bool ShouldShow = !HasOption;
-				Utilities.HideControl(NotOwnedIndicator,!ShouldShow);
+				QuavaVoAPIUtilities.HideControl(NotOwnedIndicator,!ShouldShow);
 			}
 		}
 	}
@@ -516,7 +515,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 			}
 			
 			// Show or hide as necessary
-			Utilities.HideControl(m_CountSpriteText.gameObject,!CanDisplay);
+			QuavaVoAPIUtilities.HideControl(m_CountSpriteText.gameObject,!CanDisplay);
 		}
 	}
 	
@@ -540,8 +539,8 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 				if(Option.Type=="dragontier" && null!=ParentOption)
 				{
 					// Special case that uses the parent image and prepends the tier name to the item name. Localized through the text files.
-					int TierLevel = Utilities.GetTierFromOption(Option);
-					Title = Utilities.GetTieredName(ParentOption.OptionID,TierLevel,Localization.Locale.xx);
+					int TierLevel = QuavaVoAPIUtilities.GetTierFromOption(Option);
+					Title = QuavaVoAPIUtilities.GetTieredName(ParentOption.OptionID,TierLevel,Localization.Locale.xx);
 				}
 				else if(Option.Type!="dragontier" && null!=Option.Name)
 				{
@@ -694,11 +693,11 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 	{
 		// Determine whether we have this option to build methods.
 		Models.Option Option = null;
-		bool HasOption = Utilities.GetHasOption(m_OptionID, out Option);
+		bool HasOption = QuavaVoAPIUtilities.GetHasOption(m_OptionID, out Option);
 		
 		// Get parent option for update
 		Models.Option ParentOption = null;
-		Utilities.GetHasOption(parentOptionID,out ParentOption);
+		QuavaVoAPIUtilities.GetHasOption(parentOptionID,out ParentOption);
 		
 		// See if the item should be hidden till the user is high enough level.
 		if(0!=m_HideTillLevel)
@@ -940,7 +939,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 	{
 		// Get the option
 		Models.Option Option = null;
-		bool HasOption = Utilities.GetHasOption(m_OptionID,out Option);
+		bool HasOption = QuavaVoAPIUtilities.GetHasOption(m_OptionID,out Option);
 		if(null==Option || (HasOption && false==Option.IsRepeatable))
 			return;
 		
@@ -1055,8 +1054,8 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 		BasicEffect.PlayEffect(gameObject, m_BuySuccessEffect, null, false, -2, false);
 		
 		// Save option changes if needed
-		Utilities.IncrementOptionCount(m_OptionIdRedirectOnBuy!=-1 ? m_OptionIdRedirectOnBuy : m_OptionID, m_PurchaseCount);
-		Utilities.SaveOptions();
+		QuavaVoAPIUtilities.IncrementOptionCount(m_OptionIdRedirectOnBuy!=-1 ? m_OptionIdRedirectOnBuy : m_OptionID, m_PurchaseCount);
+		QuavaVoAPIUtilities.SaveOptions();
 		
 		// Alert everyone about the bought item
 		int OptionIdBought = m_OptionID;
@@ -1165,7 +1164,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 		{
 			// Get the option
 			Models.Option Option = null;
-			Utilities.GetOption(m_OptionID,out Option, Localization.Locale.xx);
+			QuavaVoAPIUtilities.GetOption(m_OptionID,out Option, Localization.Locale.xx);
 			if(null != Option)
 			{
 				// Tell ourselves about the buy
@@ -1194,7 +1193,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 	{
 		// Get the option
 		Models.Option Option = null;
-		Utilities.GetOption(m_OptionID,out Option, Localization.Locale.xx);
+		QuavaVoAPIUtilities.GetOption(m_OptionID,out Option, Localization.Locale.xx);
 		if(null!=Option)
 		{
 			// All currently only support IGC and are always successful
@@ -1230,7 +1229,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 	{
 		// Get the option
 		Models.Option Option = null;
-		Utilities.GetOption(m_OptionID, out Option, Localization.Locale.xx);
+		QuavaVoAPIUtilities.GetOption(m_OptionID, out Option, Localization.Locale.xx);
 		if(null != Option)
 		{
 			// All are currently successfull
@@ -1293,7 +1292,7 @@ public class QuavaVoAPIStoreItem : QuavaVoAPIUsuableItem
 	{
 		// Get the option
 		Models.Option Option = null;
-		bool HasOption = Utilities.GetHasOption(m_OptionID,out Option);
+		bool HasOption = QuavaVoAPIUtilities.GetHasOption(m_OptionID,out Option);
 		if(null==Option || false==HasOption)
 			return;
 		

@@ -46,7 +46,7 @@ public class SpawnForgeCollectable : MonoBehaviour
         {
             NetworkLobbyBase.MatchTypes TheMatchType = NetworkObject.GetMatchType();
             // Only these two match types get the larger cap; OnSetMatchType repeats the same test.
-            if ((NetworkLobbyBase.MatchTypes.PVE_WITH_HUMANS == TheMatchType) || (NetworkLobbyBase.MatchTypes.PVP_WITH_AI == TheMatchType))
+            if ((NetworkLobbyBase.MatchTypes.COOP == TheMatchType) || (NetworkLobbyBase.MatchTypes.PVP_WITH_AI == TheMatchType))
             {
                 m_MaxSpawnForThisMatch = m_MaxSpawnsPvP;
             }
@@ -138,7 +138,7 @@ public class SpawnForgeCollectable : MonoBehaviour
 
     void OnSetMatchType(ref NetworkLobbyBase.MatchTypes matchType)
     {
-        if ((NetworkLobbyBase.MatchTypes.PVE_WITH_HUMANS == matchType) || (NetworkLobbyBase.MatchTypes.PVP_WITH_AI == matchType))
+        if ((NetworkLobbyBase.MatchTypes.COOP == matchType) || (NetworkLobbyBase.MatchTypes.PVP_WITH_AI == matchType))
         {
             m_MaxSpawnForThisMatch = m_MaxSpawnsPvP;
         }

@@ -6,6 +6,10 @@ using System.Collections.Generic;
 	
 public class Spawner : uLink.MonoBehaviour
 {
+    // Messenger keys that spawners listen on (sent by TutorialManager, GameMode and the triggers).
+    public static string kEnableAISpawningMessage = "SetAISpawningEnabled";
+    public static string kSetTutorialModeMessage = "SetTutorialMode";
+
     //list of prefabs to spawn as the UberObjects.
     public Spawnable[] m_SpawnablePrefabs;
 

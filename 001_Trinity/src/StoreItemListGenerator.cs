@@ -96,6 +96,27 @@ public partial class StoreItemListGenerator : MonoBehaviour
 		if (optionIDs.Count > 0) StartCoroutine(AddNewOptions(optionIDs));
     }
 
+    // Options with an icon come first, in icon order; the rest follow by category order, then option ID.
+    int OptionSorting(Option a, Option b)
+    {
+        int result = IconRank(a).CompareTo(IconRank(b));
+        if (result == 0) result = CategoryRank(a).CompareTo(CategoryRank(b));
+        return (result != 0) ? result : a.OptionID.CompareTo(b.OptionID);
+    }
+
+    int IconRank(Option option)
+    {
+        for (var i = 0; i < _icons.Length; ++i)
+            if (_icons[i].optionID == option.OptionID) return i;
+        return int.MaxValue;
+    }
+
+    int CategoryRank(Option option)
+    {
+        var rank = System.Array.IndexOf(_categories, option.Type);
+        return rank < 0 ? int.MaxValue : rank;
+    }
+
     IEnumerator AddNewOptions(Dictionary<int, Option> optionIDs)
     {
         var sortedOptionIDs = new List<Option>();

@@ -540,6 +540,34 @@ public class StoreItemThumbnail : MonoBehaviour
 		}
 	}
 	
+	/// <summary>
+	/// Takes the values the store list worked out; Start still loads the option for its image.
+	/// </summary>
+	public void SetValues(int ID, string name, bool comingSoon, bool free, bool owned, bool onSale, double iapCost, double igcCost, double pcCost)
+	{
+		optionID = ID;
+		itemName = name;
+		isComingSoon = comingSoon;
+		isFree = free;
+		isOwned = owned;
+		isOnSale = onSale;
+		canBuyWithIap = iapCost > 0;
+		canBuyWithIgc = igcCost > 0;
+		canBuyWithPc = pcCost > 0 && PlatformExtraInfo.AllowPcPurchasing();
+		UpdateUnselectedFrameColorFromOwnedStatus();
+		controlsAreDirty = true;
+	}
+
+	/// <summary>
+	/// A higher depth puts the tile (and its rollovers) nearer the camera, over the tiles after it.
+	/// </summary>
+	public void SetDepth(int depth)
+	{
+		Vector3 position = transform.localPosition;
+		position.z = -0.01f * depth;
+		transform.localPosition = position;
+	}
+
 	public bool ComingSoon()
 	{
 		return isComingSoon;

@@ -259,7 +259,7 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 	
 	private void OnMadePurchase(ref int optionID, ref QuavaVoAPI.PurchaseResponse response, ref string message, ref QuavaVoAPIModels.TransactionResult result)
 	{
-		if (response == QuavaVoAPI.PurchaseResponse.SUCCEEDED)
+		if (response == QuavaVoAPI.PurchaseResponse.SUCCESS)
 		{
 			// The flag is set only where this panel requests the war mark option. The count is
 			// rechecked because any success response lands here.

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using QuavaVo.Localization;
 using QuavaVoAPIModels;
-using QuavaVoAPIUtilities = QuavaVoAPIModels.Utilities;
 
 /// <summary>
 /// This allows players to join parties and invite each other to join parties.

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using QuavaVoAPIModels;
-using QuavaVoAPIUtilities = QuavaVoAPIModels.Utilities;
 using QuavaVo.Localization;
 
 public class TechThumbnailContainer : UnityEngine.MonoBehaviour

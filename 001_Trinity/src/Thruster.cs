@@ -22,7 +22,7 @@ public class Thruster : MonoBehaviour
     /// </summary>
     public float m_ReverseThrustModifier = 1.0f;
 
-    public EnergyPool.Type m_AfterburnerEnergyCostType = EnergyPool.Type.SHIP_0;
+    public EnergyPool.Type m_AfterburnerEnergyCostType = EnergyPool.Type.HEALTH;
     public float m_AfterburnerEnergyPerSecondCost = 35.0f;
     /// <summary>
     /// Energy at or below which the afterburner overheats. Awake raises

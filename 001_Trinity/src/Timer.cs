@@ -14,6 +14,10 @@ public class Timer
     /// Length is clamped to zero or more. BeginElapsed starts the timer already finished. m_Running
     /// stays true either way.
     /// </summary>
+    public Timer(float Length) : this(Length, false)
+    {
+    }
+
     public Timer(float Length, bool BeginElapsed)
     {
         m_Length = Mathf.Max(Length, 0f);

@@ -45,6 +45,11 @@ public class UIGaugeNumber : MonoBehaviour
         Set(Value, Total);
     }
 
+    public virtual void SetValue(float Value)
+    {
+        Set(Value, m_MaxValue);
+    }
+
     public virtual void SetValue(int Value)
     {
         // Keeps the current maximum.

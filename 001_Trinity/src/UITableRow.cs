@@ -30,7 +30,7 @@ public class UITableRow : MonoBehaviour
 		, HonorButton	// 11		
 		, AddFriendButton	// 12
 	};
-	public GameMode.GameModeEnum m_GameTypeIndex = GameMode.GameModeEnum.STANDARD;
+	public GameMode.GameModeEnum m_GameTypeIndex = GameMode.GameModeEnum.DOTA;
 
     UITableCell[] m_Cells; 	
 	UIListItem myListItem = null;

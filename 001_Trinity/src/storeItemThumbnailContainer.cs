@@ -430,7 +430,7 @@ public class StoreItemThumbnailContainer : MonoBehaviour
                 // appear in the order given
                 thumbnail.SetDepth( 1 + (itemList.Count - (thumbnailCount+1) ) );
 
-                containerContents.Add(thumbnail);
+                containerContents.Add(thumbnailObj.GetComponent(typeof(IUIListObject)) as IUIListObject);
             }
             
             ++thumbnailCount;

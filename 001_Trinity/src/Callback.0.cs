@@ -1,0 +1,4 @@
+/// <summary>
+/// Messenger handler without arguments.
+/// </summary>
+public delegate void Callback();

@@ -1,0 +1,8 @@
+// News categories of the web API's news feed.
+public class NewsAPI
+{
+	public enum NewsCategories
+	{
+		notifications = 1,
+	}
+}

@@ -1,0 +1,8 @@
+// The game's web API data model: reply to account/getsocialrequests.
+namespace QuavaVoAPIModels
+{
+    public class GetSocialRequestsResponse : EndApiResponse
+    {
+        public SocialRequest[] SocialRequests;
+    }
+}

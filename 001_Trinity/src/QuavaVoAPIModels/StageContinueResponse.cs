@@ -1,0 +1,7 @@
+// The game's web API data model: reply to adventure/stagecontinue.
+namespace QuavaVoAPIModels
+{
+    public class StageContinueResponse : EndApiResponse
+    {
+    }
+}

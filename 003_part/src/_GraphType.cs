@@ -1,0 +1,2 @@
+/// <summary>How NodeGeneratorJS builds its graph: grid cells, merged rectangles or waypoints.</summary>
+public enum _GraphType { Grid, AGrid, Line }

@@ -1,0 +1,2 @@
+/// <summary>PatrolChase's mode.</summary>
+public enum _State { Patroling, Chasing }

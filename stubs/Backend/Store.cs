@@ -1,0 +1,156 @@
+// Stand-in for the game's web API server: its in-memory store (option catalogue, accounts with their options, currencies, loadouts, matches, friends).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace Backend
+{
+    public class UserOpt
+    {
+        public int OptionID, ParentOptionID, Count;
+        public float Progress;
+        public bool Unlocked;
+        public string Data;
+        public DateTime DateObtained;
+
+        public JsonObject ToJson() => new JsonObject
+        {
+            ["OptionID"] = OptionID, ["ParentOptionID"] = ParentOptionID, ["Count"] = Count, ["Progress"] = Progress,
+            ["Unlocked"] = Unlocked, ["Data"] = Data, ["DateObtained"] = DateObtained,
+        };
+    }
+
+    public class Appointment
+    {
+        public long UserAppointmentID;
+        public int AppointmentID, ExtraOptionID;
+        public DateTime Finish;
+    }
+
+    public class Account
+    {
+        public long Id;
+        public string PlatformUserID, PlatformUserID2, Token, Handle, ImageUrl, Locale, Email, AppSettings, MatchToken;
+        public int TimezoneOffset, XP, XPCount, IgcCount, Logins;
+        public short Rating, DailyConsecutive;
+        public double Igc;
+        public float Pc;
+        public DateTime? LastDailyPlay;
+        public int? FavoriteDragon, FavoriteWeapon;
+        public readonly Dictionary<(int parent, int id), UserOpt> Options = new Dictionary<(int, int), UserOpt>();
+        public readonly Dictionary<int, int> Masteries = new Dictionary<int, int>();
+        public readonly List<Appointment> Appointments = new List<Appointment>();
+        public readonly Dictionary<int, string> Loadouts = new Dictionary<int, string>();
+        public readonly List<JsonObject> Disciplines = new List<JsonObject>();
+        public readonly HashSet<long> Friends = new HashSet<long>();
+        public readonly List<JsonObject> Inbox = new List<JsonObject>();
+        public readonly List<JsonObject> Matches = new List<JsonObject>();
+        public readonly HashSet<long> ClaimedMatches = new HashSet<long>();
+        public readonly Dictionary<string, long> Stats = new Dictionary<string, long>();
+
+        public UserOpt Opt(int id, int parent = 0, bool create = false)
+        {
+            if (parent < 0) parent = 0;
+            if (!Options.TryGetValue((parent, id), out UserOpt o) && create)
+                Options[(parent, id)] = o = new UserOpt { OptionID = id, ParentOptionID = parent };
+            return o;
+        }
+
+        public void Stat(string key, long delta) => Stats[key] = Stats.GetValueOrDefault(key) + delta;
+    }
+
+    public class Store
+    {
+        public readonly Dictionary<int, JsonObject> Options = new Dictionary<int, JsonObject>();
+        public readonly Dictionary<long, Account> Accounts = new Dictionary<long, Account>();
+        public readonly Dictionary<long, JsonObject> Matches = new Dictionary<long, JsonObject>();
+        public readonly List<JsonObject> News = new List<JsonObject>(), Reports = new List<JsonObject>();
+        public readonly List<(short Lvl, int XP)> Levels = new List<(short, int)>(), MasteryLevels = new List<(short, int)>();
+        public readonly List<int[]> FreeRotation = new List<int[]>();
+        public JsonObject Game;
+        public double StartIgc;
+        public float StartPc;
+        long m_NextId = 1000;
+
+        /// <summary>
+        /// data: JSON {"Options":[...], "News":[...], "Game":{...}, "Levels":[{"Lvl","XP"}], "MasteryLevels":[...],
+        /// "FreeRotation":[[ids per week]], "StartIgc", "StartPc"}; without it a small built-in catalogue.
+        /// </summary>
+        public Store(string data, string lobbyAddress)
+        {
+            JsonObject d = data != null ? JsonNode.Parse(data).AsObject() : new JsonObject
+            {
+                ["Options"] = new JsonArray(
+                    Opt(1, "ship", "Starter dragon", igc: 0, autoSet: true),
+                    Opt(2, "weapon", "Starter weapon", igc: 0, autoSet: true),
+                    Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
+                    Opt(4, "pack", "Gem pack", iap: 199),
+                    Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true)),
+            };
+            foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
+                Options[(int)o["OptionID"]] = o.AsObject();
+            foreach (JsonNode n in d["News"]?.AsArray() ?? new JsonArray())
+                News.Add(n.AsObject());
+            foreach (JsonNode n in d["Levels"]?.AsArray() ?? new JsonArray())
+                Levels.Add(((short)n["Lvl"], (int)n["XP"]));
+            foreach (JsonNode n in d["MasteryLevels"]?.AsArray() ?? new JsonArray())
+                MasteryLevels.Add(((short)n["Lvl"], (int)n["XP"]));
+            foreach (JsonNode n in d["FreeRotation"]?.AsArray() ?? new JsonArray())
+                FreeRotation.Add(n.AsArray().Select(x => (int)x).ToArray());
+            Levels.Sort((a, b) => a.XP.CompareTo(b.XP));
+            StartIgc = (double?)d["StartIgc"] ?? 0;
+            StartPc = (float?)d["StartPc"] ?? 0;
+            Game = d["Game"]?.AsObject() ?? new JsonObject { ["GameID"] = 1, ["CdnPath"] = "", ["SecureCdnPath"] = "", ["LanguageFile"] = null };
+            Game["PlatformSettings"] ??= new JsonObject { ["SceneBundle"] = "" };
+            Game["PlatformSettings"]["MPServerIP"] ??= lobbyAddress;
+        }
+
+        static JsonObject Opt(int id, string type, string name, int igc = 0, int iap = 0, int igcReward = 0, bool autoSet = false,
+            bool repeatable = false, JsonObject extras = null) => new JsonObject
+        {
+            ["OptionID"] = id, ["ParentOptionID"] = 0, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = 0,
+            ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
+            ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
+        };
+
+        public long NextId() => ++m_NextId;
+
+        public JsonObject Option(int id) => Options.TryGetValue(id, out JsonObject o) ? o : throw new ApiError(5, "No option " + id);
+
+        public static int Num(JsonObject o, string key) =>
+            o[key] is JsonValue v ? (v.TryGetValue(out int i) ? i : v.TryGetValue(out double f) ? (int)f : 0) : 0;
+        public static bool Flag(JsonObject o, string key) => o[key] != null && (bool)o[key];
+        public static string Extra(JsonObject o, string key) => o["Extras"]?[key]?.ToString();
+
+        public Account Account(long id) => Accounts.TryGetValue(id, out Account a) ? a : throw new ApiError(3, "No account " + id);
+
+        public Account ByPlatformId(string platformId) => Accounts.Values.FirstOrDefault(a => a.PlatformUserID == platformId);
+
+        /// <summary>Level from XP with the level table (1 when there is none).</summary>
+        public (short Lvl, int Cur, int Next) Level(int xp, List<(short Lvl, int XP)> table)
+        {
+            (short Lvl, int XP) cur = (1, 0), next = (1, 0);
+            foreach (var l in table) { if (l.XP <= xp) cur = l; else { next = l; break; } }
+            return (cur.Lvl, cur.XP, next.Lvl > cur.Lvl ? next.XP : cur.XP);
+        }
+
+        public JsonObject Record(Account a)
+        {
+            var lvl = Level(a.XP, Levels);
+            return new JsonObject
+            {
+                ["EndAccountID"] = a.Id, ["Handle"] = a.Handle, ["ImageUrl"] = a.ImageUrl, ["PlatformUserID"] = a.PlatformUserID,
+                ["Locale"] = a.Locale, ["TimezoneOffset"] = a.TimezoneOffset, ["Lvl"] = lvl.Lvl, ["XP"] = a.XP, ["XPCount"] = a.XPCount,
+                ["CurrentLvlXP"] = lvl.Cur, ["NextLvlXP"] = lvl.Next, ["Rating"] = a.Rating, ["IgcBalance"] = a.Igc, ["PcBalance"] = a.Pc,
+                ["IgcCount"] = a.IgcCount, ["Bonus"] = 0, ["PremiumUser"] = false, ["IsDeveloper"] = false, ["IsAdmin"] = false,
+                ["NumOfLogins"] = a.Logins, ["LastDailyPlay"] = a.LastDailyPlay, ["DailyConsecutive"] = a.DailyConsecutive,
+                ["FavoriteDragonOption"] = a.FavoriteDragon, ["FavoriteWeaponOption"] = a.FavoriteWeapon, ["AppSettings"] = a.AppSettings,
+            };
+        }
+
+        public static JsonArray List(IEnumerable<UserOpt> opts) => new JsonArray(opts.Select(o => (JsonNode)o.ToJson()).ToArray());
+
+        public static JsonArray Ints(IEnumerable<int> ids) => new JsonArray(ids.Select(i => (JsonNode)i).ToArray());
+    }
+}

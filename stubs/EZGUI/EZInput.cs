@@ -1,0 +1,123 @@
+// Stand-in for EZ GUI (Above and Beyond Software): pointer records, delegates and control interfaces.
+using UnityEngine;
+
+public struct POINTER_INFO
+{
+    public enum INPUT_EVENT { NO_CHANGE, PRESS, RELEASE, TAP, MOVE, MOVE_OFF, RELEASE_OFF, DRAG, HOVER, DEHOVER }
+    public enum POINTER_TYPE { MOUSE = 1, TOUCHPAD = 2, MOUSE_TOUCHPAD = 3, RAY = 4, MOUSE_RAY = 5, TOUCHPAD_RAY = 6, ALL = 7 }
+
+    public POINTER_TYPE type;
+    public Camera camera;
+    public int id;
+    public int actualID;
+    public INPUT_EVENT evt;
+    public Vector3 devicePos;
+    public Vector3 origPos;
+    public Vector3 inputDelta;
+    public bool isTap;
+    public float rayDepth;
+    public IUIObject targetObj;
+    public int layerMask;
+    public bool callerIsControl;
+    public float activeTime;
+
+    public void Reset(int actID)
+    {
+        actualID = actID;
+        evt = INPUT_EVENT.NO_CHANGE;
+        devicePos = Vector3.zero;
+        origPos = Vector3.zero;
+        inputDelta = Vector3.zero;
+        isTap = true;
+        targetObj = null;
+        callerIsControl = false;
+    }
+}
+
+public delegate void EZInputDelegate(ref POINTER_INFO ptr);
+public delegate void EZValueChangedDelegate(IUIObject obj);
+public delegate void EZDragDropDelegate(EZDragDropParams parms);
+public delegate void EZKeyboardCommitDelegate(IKeyFocusable control);
+
+public enum EZDragDropEvent { Begin, Update, Dragged, DragEnter, DragExit, Dropped, Cancelled, CancelDone }
+
+public struct EZDragDropParams
+{
+    public EZDragDropEvent evt;
+    public IUIObject dragObj;
+    public POINTER_INFO ptr;
+
+    public EZDragDropParams(EZDragDropEvent e, IUIObject obj, POINTER_INFO p)
+    {
+        evt = e;
+        dragObj = obj;
+        ptr = p;
+    }
+}
+
+public interface IUIObject
+{
+    bool controlIsEnabled { get; set; }
+    IUIContainer Container { get; set; }
+    GameObject DropTarget { get; set; }
+    void CancelDrag();
+    GameObject gameObject { get; }
+    Transform transform { get; }
+    void OnInput(POINTER_INFO ptr);
+    void AddInputDelegate(EZInputDelegate del);
+    void RemoveInputDelegate(EZInputDelegate del);
+    void AddValueChangedDelegate(EZValueChangedDelegate del);
+    void RemoveValueChangedDelegate(EZValueChangedDelegate del);
+}
+
+public interface IUIContainer
+{
+    GameObject gameObject { get; }
+    Transform transform { get; }
+    void AddChild(GameObject go);
+    void RemoveChild(GameObject go);
+    void OnInput(POINTER_INFO ptr);
+}
+
+public interface IUIListObject : IUIObject
+{
+    int Index { get; set; }
+    UIScrollList ParentList { get; set; }
+    string Text { get; set; }
+    bool IsContainer();
+    void Hide(bool tf);
+}
+
+public interface IKeyFocusable
+{
+    string Content { get; }
+    void GotFocus();
+    void LostFocus();
+    void Commit();
+    string SetInputText(string inputText, ref int insert);
+}
+
+[System.Serializable]
+public class EZCameraSettings
+{
+    public Camera camera;
+    public int mask = -1;
+    public float rayDepth = Mathf.Infinity;
+}
+
+static class EZContainment
+{
+    // Whether cont is the nearest container above obj; a scroll list in between keeps its items to itself.
+    public static bool IsNearest(IUIContainer cont, IUIObject obj)
+    {
+        for (Transform t = obj.transform.parent; t != null; t = t.parent)
+        {
+            if (t.GetComponent(typeof(UIScrollList)) != null)
+                return false;
+            Component c = t.GetComponent(typeof(IUIContainer));
+            if (c != null)
+                return c == (Component)cont;
+        }
+        return false;
+    }
+}

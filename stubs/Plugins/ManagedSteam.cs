@@ -1,0 +1,86 @@
+// Stand-in for ManagedSteam (C# binding of the Steam client API): no Steam user is logged on, the overlay is off,
+// there are no friends or avatars, and achievements and rich presence are only kept.
+using System.Collections.Generic;
+
+namespace ManagedSteam
+{
+    using SteamID = SteamTypes.SteamID;
+    using AppID = SteamTypes.AppID;
+    using OverlayToStoreFlag = SteamTypes.OverlayToStoreFlag;
+
+    public static class SteamTypes
+    {
+        public struct SteamID
+        {
+            public readonly ulong Value;
+            public SteamID(ulong value) { Value = value; }
+            public override string ToString() { return Value.ToString(); }
+        }
+
+        public struct AppID
+        {
+            public readonly uint Value;
+            public AppID(ulong value) { Value = (uint)value; }
+            public override string ToString() { return Value.ToString(); }
+        }
+
+        public enum OverlayToStoreFlag { None, AddToCart, AddToCartAndShow }
+    }
+
+    public class Steam
+    {
+        public readonly SteamUser User = new SteamUser();
+        public readonly SteamFriends Friends = new SteamFriends();
+        public readonly SteamUtils Utils = new SteamUtils();
+        public readonly SteamUserStats Stats = new SteamUserStats();
+        public readonly SteamApps Apps = new SteamApps();
+
+        public static Steam Initialize() { return new Steam(); }
+    }
+
+    public class SteamUser
+    {
+        public bool IsLoggedOn() { return false; }
+        public SteamID GetSteamID() { return new SteamID(0); }
+    }
+
+    public class SteamFriends
+    {
+        readonly Dictionary<string, string> m_RichPresence = new Dictionary<string, string>();
+
+        public int GetFriendCount() { return 0; }
+        public SteamID GetFriendByIndex(int index) { return new SteamID(0); }
+        public string GetFriendPersonaName(SteamID id) { return string.Empty; }
+        public int GetSmallFriendAvatar(SteamID id) { return 0; }
+        public int GetMediumFriendAvatar(SteamID id) { return 0; }
+        public int GetLargeFriendAvatar(SteamID id) { return 0; }
+        public bool SetRichPresence(string key, string value) { m_RichPresence[key] = value; return true; }
+        public void ActivateGameOverlayToStore(AppID appID, OverlayToStoreFlag flag) { }
+    }
+
+    public class SteamUtils
+    {
+        public bool IsOverlayEnabled() { return false; }
+
+        public bool GetImageSize(int image, out uint width, out uint height)
+        {
+            width = height = 0;
+            return false;
+        }
+
+        public bool GetImageRGBA(int image, byte[] buffer) { return false; }
+    }
+
+    public class SteamUserStats
+    {
+        readonly HashSet<string> m_Achievements = new HashSet<string>();
+
+        public bool SetAchievement(string name) { m_Achievements.Add(name); return true; }
+        public bool StoreStats() { return true; }
+    }
+
+    public class SteamApps
+    {
+        public string GetCurrentGameLanguage() { return "english"; }
+    }
+}

@@ -1,0 +1,103 @@
+// Stand-in for UnityEngine's legacy animation (Unity 4 engine): Animation, AnimationState, AnimationClip, Animator keep clips and play state; nothing moves.
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class AnimationClip : Object
+    {
+        public float length { get; set; } = 1f;
+        public float frameRate { get; set; } = 30f;
+        public WrapMode wrapMode { get; set; }
+    }
+
+
+    public sealed class AnimationState
+    {
+        internal AnimationState(string name, AnimationClip clip) { this.name = name; this.clip = clip; }
+        public string name { get; set; }
+        public AnimationClip clip { get; }
+        public bool enabled { get; set; }
+        public float weight { get; set; }
+        public float time { get; set; }
+        public float speed { get; set; } = 1f;
+        public int layer { get; set; }
+        public WrapMode wrapMode { get; set; }
+        public float length => clip != null ? clip.length : 0f;
+        public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
+        public float normalizedSpeed { get => length > 0f ? speed / length : 0f; set => speed = value * length; }
+    }
+
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+
+    public class Animation : Behaviour, IEnumerable
+    {
+        readonly List<AnimationState> m_States = new List<AnimationState>();
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public WrapMode wrapMode { get; set; }
+
+        public AnimationState this[string name] => m_States.Find(s => s.name == name);
+        public bool isPlaying => m_States.Exists(s => s.enabled);
+        public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            RemoveClip(newName);
+            m_States.Add(new AnimationState(newName, clip));
+        }
+        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName);
+        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame) => AddClip(clip, newName);
+        public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
+        public void RemoveClip(AnimationClip clip) => m_States.RemoveAll(s => s.clip == clip);
+        public AnimationClip GetClip(string name) => this[name]?.clip;
+
+        AnimationState StateFor(string name)
+        {
+            if (name == null) return clip != null ? (this[clip.name] ?? AddDefault()) : null;
+            return this[name];
+        }
+        AnimationState AddDefault() { var s = new AnimationState(clip.name, clip); m_States.Add(s); return s; }
+
+        public bool Play() => Play(null, PlayMode.StopSameLayer);
+        public bool Play(PlayMode mode) => Play(null, mode);
+        public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
+        public bool Play(string animation, PlayMode mode)
+        {
+            AnimationState s = StateFor(animation);
+            if (s == null) return false;
+            foreach (AnimationState o in m_States) if (o != s && (mode == PlayMode.StopAll || o.layer == s.layer)) o.enabled = false;
+            s.enabled = true; s.time = 0f; s.weight = 1f;
+            return true;
+        }
+        public void CrossFade(string animation) => Play(animation);
+        public void CrossFade(string animation, float fadeLength) => Play(animation);
+        public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation, mode);
+        public void Blend(string animation) => Blend(animation, 1f, 0.3f);
+        public void Blend(string animation, float targetWeight) => Blend(animation, targetWeight, 0.3f);
+        public void Blend(string animation, float targetWeight, float fadeLength)
+        {
+            AnimationState s = this[animation];
+            if (s != null) { s.enabled = true; s.weight = targetWeight; }
+        }
+        public void Stop() { foreach (AnimationState s in m_States) { s.enabled = false; s.time = 0f; } }
+        public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
+        public void Rewind() { foreach (AnimationState s in m_States) s.time = 0f; }
+        public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
+        public void Sample() { }
+
+        public IEnumerator GetEnumerator() => m_States.ToArray().GetEnumerator();
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
+        public float speed { get; set; } = 1f;
+        public void SetFloat(string name, float value) => m_Params[name] = value;
+        public float GetFloat(string name) => m_Params.TryGetValue(name, out object v) && v is float f ? f : 0f;
+        public void Play(string stateName) => m_Params["@state"] = stateName;
+        public void Play(string stateName, int layer) => Play(stateName);
+        public void Play(string stateName, int layer, float normalizedTime) => Play(stateName);
+        public void CrossFade(string stateName, float transitionDuration) => Play(stateName);
+    }
+}

@@ -1,0 +1,41 @@
+// Stand-in for UnityEngine's coroutine types (Unity 4 engine): Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame, WaitForFixedUpdate, AsyncOperation.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal MonoBehaviour m_Owner;
+        internal IEnumerator m_Routine;
+        internal string m_MethodName;
+        internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
+        internal object m_Wait;
+        internal float m_WaitUntil;
+        internal int m_YieldFrame, m_YieldPhase, m_YieldFixed;
+        internal bool m_Done;
+        internal Coroutine() { }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal float m_Seconds;
+        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed class WaitForFixedUpdate : YieldInstruction { }
+
+    public class AsyncOperation : YieldInstruction
+    {
+        internal bool m_Done;
+        internal float m_Progress;
+        public bool isDone => m_Done;
+        public float progress => m_Done ? 1f : m_Progress;
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+    }
+}

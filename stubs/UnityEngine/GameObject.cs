@@ -1,0 +1,219 @@
+// Stand-in for UnityEngine.GameObject (Unity 4 engine): holds components, active state, tag, layer; Find by name/tag.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class GameObject : Object
+    {
+        internal readonly List<Component> m_Components = new List<Component>();
+        Transform m_Transform;
+        internal bool m_ActiveSelf = true;
+        internal bool m_IsAsset;      // a prefab or loaded asset: not in the scene, gets no messages
+        internal bool m_Building;     // being cloned: messages wait until it is complete
+        internal bool m_DontDestroy;
+        string m_Tag = "Untagged";
+        public int layer;
+
+        public GameObject() : this("New Game Object") { }
+        public GameObject(string name) : this(name, Player.s_MakingAsset) { }
+        public GameObject(string name, params Type[] components) : this(name, Player.s_MakingAsset)
+        {
+            foreach (Type t in components) AddComponent(t);
+        }
+        internal GameObject(string name, bool asset)
+        {
+            this.name = name;
+            m_IsAsset = asset;
+            m_Transform = new Transform();
+            m_Transform.m_GameObject = this;
+            m_Components.Add(m_Transform);
+            if (!asset) Player.Register(this);
+        }
+
+        public GameObject gameObject => this;
+        public Transform transform => m_Transform;
+
+        public bool activeSelf => m_ActiveSelf;
+        public bool activeInHierarchy
+        {
+            get
+            {
+                if (m_Destroyed || m_IsAsset) return false;
+                for (Transform t = m_Transform; t != null; t = t.m_Parent)
+                    if (!t.m_GameObject.m_ActiveSelf) return false;
+                return true;
+            }
+        }
+        public bool active { get => activeInHierarchy; set => SetActive(value); }
+        public void SetActive(bool value)
+        {
+            if (m_ActiveSelf == value) return;
+            bool was = activeInHierarchy;
+            m_ActiveSelf = value;
+            bool now = activeInHierarchy;
+            if (was != now) Player.ActiveChanged(this, now);
+        }
+
+        public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
+        public bool CompareTag(string tag) => m_Tag == tag;
+
+        // components
+        public Component GetComponent(Type type)
+        {
+            foreach (Component c in m_Components)
+                if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
+            return null;
+        }
+        public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
+        public Component GetComponent(string type)
+        {
+            foreach (Component c in m_Components)
+                if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c;
+            return null;
+        }
+        public Component[] GetComponents(Type type)
+        {
+            var list = new List<Component>();
+            foreach (Component c in m_Components)
+                if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
+            return Player.Typed<Component>(list, type);
+        }
+        public T[] GetComponents<T>() => Array.ConvertAll(GetComponents(typeof(T)), c => (T)(object)c);
+
+        public Component GetComponentInChildren(Type type)
+        {
+            foreach (Component c in GetComponentsInChildren(type, false)) return c;
+            return null;
+        }
+        public T GetComponentInChildren<T>() => (T)(object)GetComponentInChildren(typeof(T));
+        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
+        public Component[] GetComponentsInChildren(Type type, bool includeInactive)
+        {
+            var list = new List<Component>();
+            Collect(m_Transform, type, includeInactive, list);
+            return Player.Typed<Component>(list, type);
+        }
+        public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
+            => Array.ConvertAll(GetComponentsInChildren(typeof(T), includeInactive), c => (T)(object)c);
+        static void Collect(Transform t, Type type, bool includeInactive, List<Component> list)
+        {
+            GameObject go = t.m_GameObject;
+            if (!includeInactive && !go.m_IsAsset && !go.activeInHierarchy) return;
+            if (!includeInactive && go.m_IsAsset && !go.m_ActiveSelf) return;
+            foreach (Component c in go.m_Components)
+                if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
+            foreach (Transform child in t.m_Children.ToArray()) Collect(child, type, includeInactive, list);
+        }
+
+        public Component GetComponentInParent(Type type)
+        {
+            for (Transform t = m_Transform; t != null; t = t.m_Parent)
+            {
+                Component c = t.m_GameObject.GetComponent(type);
+                if (c != null) return c;
+            }
+            return null;
+        }
+        public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
+        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
+        {
+            var list = new List<Component>();
+            for (Transform t = m_Transform; t != null; t = t.m_Parent)
+                if (includeInactive || t.m_GameObject.activeInHierarchy) list.AddRange(t.m_GameObject.GetComponents(type));
+            return Player.Typed<Component>(list, type);
+        }
+        public T[] GetComponentsInParent<T>(bool includeInactive = false)
+            => Array.ConvertAll(GetComponentsInParent(typeof(T), includeInactive), c => (T)(object)c);
+
+        public Component AddComponent(Type componentType) => Player.AddComponent(this, componentType);
+        public T AddComponent<T>() where T : Component => (T)Player.AddComponent(this, typeof(T));
+        public Component AddComponent(string className)
+        {
+            Type t = Player.FindType(className);
+            if (t == null) { Debug.LogError("AddComponent asking for invalid class name '" + className + "'"); return null; }
+            return AddComponent(t);
+        }
+
+        // messages
+        public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+        public void SendMessage(string methodName, object value, SendMessageOptions options)
+        {
+            bool got = Messages.SendTo(this, methodName, value);
+            if (!got && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+        }
+        public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
+        public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+        public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
+        {
+            bool got = false;
+            foreach (Transform t in GetComponentsInChildren<Transform>(false)) got |= Messages.SendTo(t.gameObject, methodName, parameter);
+            if (!got && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
+        }
+        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
+        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
+        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
+        {
+            bool got = false;
+            for (Transform t = m_Transform; t != null; t = t.m_Parent) got |= Messages.SendTo(t.gameObject, methodName, value);
+            if (!got && options == SendMessageOptions.RequireReceiver)
+                Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
+        }
+
+        // shortcut properties
+        public Renderer renderer => GetComponent<Renderer>();
+        public Collider collider => GetComponent<Collider>();
+        public Rigidbody rigidbody => GetComponent<Rigidbody>();
+        public Camera camera => GetComponent<Camera>();
+        public Light light => GetComponent<Light>();
+        public Animation animation => GetComponent<Animation>();
+        public AudioSource audio => GetComponent<AudioSource>();
+        public ParticleEmitter particleEmitter => GetComponent<ParticleEmitter>();
+        public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
+
+        // finding
+        public static GameObject Find(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return null;
+            if (name.Contains("/"))
+            {
+                bool rooted = name.StartsWith("/");
+                string path = name.TrimStart('/');
+                int i = path.IndexOf('/');
+                string first = i < 0 ? path : path.Substring(0, i);
+                foreach (GameObject go in rooted ? Player.Roots() : Player.AllObjects())
+                {
+                    if (go.name != first || !go.activeInHierarchy) continue;
+                    if (i < 0) return go;
+                    Transform t = go.transform.Find(path.Substring(i + 1));
+                    if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
+                }
+                return null;
+            }
+            foreach (GameObject go in Player.AllObjects())
+                if (go.name == name && go.activeInHierarchy) return go;
+            return null;
+        }
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+        public static GameObject FindGameObjectWithTag(string tag)
+        {
+            foreach (GameObject go in Player.AllObjects())
+                if (go.m_Tag == tag && go.activeInHierarchy) return go;
+            return null;
+        }
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            var list = new List<GameObject>();
+            foreach (GameObject go in Player.AllObjects())
+                if (go.m_Tag == tag && go.activeInHierarchy) list.Add(go);
+            return list.ToArray();
+        }
+    }
+}

@@ -1,0 +1,132 @@
+// Stand-in for UnityEngine.Input (Unity 4 engine): input state that the start program or a test sets (SetKey, SetAxis, ...).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public sealed class Input
+    {
+        static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Prev = new HashSet<KeyCode>();
+        static readonly HashSet<string> s_ButtonsHeld = new HashSet<string>(), s_ButtonsPrev = new HashSet<string>();
+        static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
+        static readonly List<Touch> s_Touches = new List<Touch>();
+        static Vector3 s_MousePosition;
+        static string s_InputString = "", s_NextInputString = "";
+
+        // ---- what a program or test sets ----
+        public static void SetKey(KeyCode key, bool down) { if (down) s_Held.Add(key); else s_Held.Remove(key); }
+        public static void SetButton(string buttonName, bool down) { if (down) s_ButtonsHeld.Add(buttonName); else s_ButtonsHeld.Remove(buttonName); }
+        public static void SetAxis(string axisName, float value) => s_Axes[axisName] = value;
+        public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
+        public static void SetMousePosition(Vector3 position) => s_MousePosition = position;
+        public static void SetTouches(params Touch[] touches) { s_Touches.Clear(); s_Touches.AddRange(touches); }
+        public static void TypeText(string text) => s_NextInputString += text;
+
+        internal static void BeginFrame() { s_InputString = s_NextInputString; s_NextInputString = ""; }
+        internal static void EndFrame()
+        {
+            s_Prev.Clear(); s_Prev.UnionWith(s_Held);
+            s_ButtonsPrev.Clear(); s_ButtonsPrev.UnionWith(s_ButtonsHeld);
+        }
+        internal static void ResetState()
+        {
+            s_Held.Clear(); s_Prev.Clear(); s_ButtonsHeld.Clear(); s_ButtonsPrev.Clear(); s_Axes.Clear(); s_Touches.Clear();
+            s_MousePosition = Vector3.zero; s_InputString = s_NextInputString = "";
+        }
+
+        // ---- keys ----
+        public static bool GetKey(KeyCode key) => s_Held.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => s_Held.Contains(key) && !s_Prev.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => !s_Held.Contains(key) && s_Prev.Contains(key);
+        public static bool GetKey(string name) => GetKey(KeyFromName(name));
+        public static bool GetKeyDown(string name) => GetKeyDown(KeyFromName(name));
+        public static bool GetKeyUp(string name) => GetKeyUp(KeyFromName(name));
+        public static string inputString => s_InputString;
+
+        static KeyCode KeyFromName(string name)
+        {
+            string n = name.Trim().ToLowerInvariant();
+            switch (n)
+            {
+                case "space": return KeyCode.Space;
+                case "return": case "enter": return KeyCode.Return;
+                case "escape": return KeyCode.Escape;
+                case "backspace": return KeyCode.Backspace;
+                case "tab": return KeyCode.Tab;
+                case "up": return KeyCode.UpArrow;
+                case "down": return KeyCode.DownArrow;
+                case "left": return KeyCode.LeftArrow;
+                case "right": return KeyCode.RightArrow;
+                case "left shift": return KeyCode.LeftShift;
+                case "right shift": return KeyCode.RightShift;
+                case "left ctrl": return KeyCode.LeftControl;
+                case "right ctrl": return KeyCode.RightControl;
+                case "left alt": return KeyCode.LeftAlt;
+                case "right alt": return KeyCode.RightAlt;
+            }
+            if (n.Length == 1 && n[0] >= 'a' && n[0] <= 'z') return (KeyCode)n[0];
+            if (n.Length == 1 && n[0] >= '0' && n[0] <= '9') return KeyCode.Alpha0 + (n[0] - '0');
+            if (n.StartsWith("[") && n.EndsWith("]") && n.Length == 3 && char.IsDigit(n[1])) return KeyCode.Keypad0 + (n[1] - '0');
+            if (n.StartsWith("mouse ") && int.TryParse(n.Substring(6), out int b)) return KeyCode.Mouse0 + b;
+            if (Enum.TryParse(n.Replace(" ", ""), true, out KeyCode k)) return k;
+            throw new ArgumentException("Input Key named: " + name + " is unknown");
+        }
+
+        // ---- axes and virtual buttons (Unity's default input settings) ----
+        public static float GetAxis(string axisName)
+        {
+            if (s_Axes.TryGetValue(axisName, out float v)) return v;
+            switch (axisName)
+            {
+                case "Horizontal": return KeyAxis(KeyCode.LeftArrow, KeyCode.A, KeyCode.RightArrow, KeyCode.D);
+                case "Vertical": return KeyAxis(KeyCode.DownArrow, KeyCode.S, KeyCode.UpArrow, KeyCode.W);
+            }
+            return 0f;
+        }
+        public static float GetAxisRaw(string axisName) => GetAxis(axisName);
+        static float KeyAxis(KeyCode neg, KeyCode neg2, KeyCode pos, KeyCode pos2)
+            => (GetKey(pos) || GetKey(pos2) ? 1f : 0f) - (GetKey(neg) || GetKey(neg2) ? 1f : 0f);
+
+        static bool ButtonKeys(string name, Func<KeyCode, bool> test)
+        {
+            switch (name)
+            {
+                case "Fire1": return test(KeyCode.LeftControl) || test(KeyCode.Mouse0);
+                case "Fire2": return test(KeyCode.LeftAlt) || test(KeyCode.Mouse1);
+                case "Fire3": return test(KeyCode.LeftCommand) || test(KeyCode.Mouse2);
+                case "Jump": return test(KeyCode.Space);
+                case "Submit": return test(KeyCode.Return) || test(KeyCode.KeypadEnter);
+                case "Cancel": return test(KeyCode.Escape);
+            }
+            return false;
+        }
+        public static bool GetButton(string buttonName) => s_ButtonsHeld.Contains(buttonName) || ButtonKeys(buttonName, GetKey);
+        public static bool GetButtonDown(string buttonName)
+            => (s_ButtonsHeld.Contains(buttonName) && !s_ButtonsPrev.Contains(buttonName)) || ButtonKeys(buttonName, GetKeyDown);
+        public static bool GetButtonUp(string buttonName)
+            => (!s_ButtonsHeld.Contains(buttonName) && s_ButtonsPrev.Contains(buttonName)) || ButtonKeys(buttonName, GetKeyUp);
+        public static string[] GetJoystickNames() => new string[0];
+
+        // ---- mouse and touch ----
+        public static Vector3 mousePosition => s_MousePosition;
+        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+        public static int touchCount => s_Touches.Count;
+        public static Touch[] touches => s_Touches.ToArray();
+        public static Touch GetTouch(int index) => s_Touches[index];
+        public static bool multiTouchEnabled { get; set; } = true;
+        public static Vector3 acceleration { get; set; }
+    }
+
+    public struct Touch
+    {
+        public int fingerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 deltaPosition { get; set; }
+        public float deltaTime { get; set; }
+        public int tapCount { get; set; }
+        public TouchPhase phase { get; set; }
+    }
+
+    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
+}

@@ -1,0 +1,104 @@
+// Stand-in for small UnityEngine services (Unity 4 engine): Gizmos, Graphics, RenderSettings, lightmaps, SystemInfo, Security, Caching, Android bridge, UnityException.
+using System;
+
+namespace UnityEngine
+{
+    public sealed class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+    }
+
+    public sealed class Graphics
+    {
+        public static void DrawTexture(Rect screenRect, Texture texture) { }
+        public static void DrawTexture(Rect screenRect, Texture texture, Material mat) { }
+        public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
+    }
+
+    public sealed class RenderSettings
+    {
+        public static bool fog { get; set; }
+        public static FogMode fogMode { get; set; } = FogMode.ExponentialSquared;
+        public static Color fogColor { get; set; } = Color.gray;
+        public static float fogDensity { get; set; } = 0.01f;
+        public static float fogStartDistance { get; set; }
+        public static float fogEndDistance { get; set; } = 300f;
+        public static Color ambientLight { get; set; } = new Color(0.2f, 0.2f, 0.2f, 1f);
+        public static float haloStrength { get; set; } = 0.5f;
+        public static float flareStrength { get; set; } = 1f;
+        public static Material skybox { get; set; }
+    }
+
+    public sealed class LightmapData
+    {
+        public Texture2D lightmapFar { get; set; }
+        public Texture2D lightmapNear { get; set; }
+    }
+
+    public sealed class LightmapSettings
+    {
+        public static LightmapData[] lightmaps { get; set; } = new LightmapData[0];
+    }
+
+    public sealed class SystemInfo
+    {
+        static string s_Id;
+        /// <summary>A per-machine id (kept in the player preferences file so it stays the same between runs).</summary>
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                if (s_Id != null) return s_Id;
+                s_Id = PlayerPrefs.GetString("__deviceUniqueIdentifier", "");
+                if (s_Id.Length == 0) { s_Id = Guid.NewGuid().ToString("N"); PlayerPrefs.SetString("__deviceUniqueIdentifier", s_Id); }
+                return s_Id;
+            }
+        }
+        public static bool supportsImageEffects => true;
+    }
+
+    public sealed class Security
+    {
+        public static bool PrefetchSocketPolicy(string ip, int atPort) => true;
+        public static bool PrefetchSocketPolicy(string ip, int atPort, int timeout) => true;
+    }
+
+    public sealed class Caching
+    {
+        public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
+        public static bool enabled { get; set; } = true;
+        public static bool ready => true;
+        public static bool MarkAsUsed(string url, int version) => false;
+    }
+
+    /// <summary>Android's Java bridge: there is no Java VM here, so every call fails as it does off Android.</summary>
+    public class AndroidJavaObject : IDisposable
+    {
+        public AndroidJavaObject(string className, params object[] args) => throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
+        internal AndroidJavaObject() { }
+        public T Call<T>(string methodName, params object[] args) => throw new AndroidJavaException("No Java VM");
+        public void Call(string methodName, params object[] args) => throw new AndroidJavaException("No Java VM");
+        public T Get<T>(string fieldName) => throw new AndroidJavaException("No Java VM");
+        public T GetStatic<T>(string fieldName) => throw new AndroidJavaException("No Java VM");
+        public void Dispose() { }
+    }
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) { }
+    }
+    public sealed class AndroidJavaException : Exception
+    {
+        public AndroidJavaException(string message) : base(message) { }
+    }
+
+    public class UnityException : SystemException
+    {
+        public UnityException() : base("A Unity Runtime error occurred!") { }
+        public UnityException(string message) : base(message) { }
+        public UnityException(string message, Exception innerException) : base(message, innerException) { }
+    }
+}

@@ -1,0 +1,42 @@
+// Stand-in for UnityEngine.MonoBehaviour (Unity 4 engine): script base with Invoke timers and coroutines.
+using System;
+using System.Collections;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool m_Awoken, m_Live, m_Started, m_StartQueued;
+
+
+        public static void print(object message) => Debug.Log(message);
+
+        // Invoke timers
+        public void Invoke(string methodName, float time) => Player.AddInvoke(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.AddInvoke(this, methodName, time, repeatRate);
+        public void CancelInvoke() => Player.CancelInvoke(this, null);
+        public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
+        public bool IsInvoking() => Player.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
+
+        // coroutines
+        public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine, null);
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            MethodInfo m = Messages.Find(GetType(), methodName, value);
+            if (m == null || !typeof(IEnumerator).IsAssignableFrom(m.ReturnType))
+            {
+                Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+                return null;
+            }
+            var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
+            return Player.StartCoroutine(this, routine, methodName);
+        }
+        public void StopCoroutine(string methodName) => Player.StopCoroutines(this, c => c.m_MethodName == methodName);
+        public void StopCoroutine(IEnumerator routine) => Player.StopCoroutines(this, c => c.m_Routine == routine);
+        public void StopCoroutine(Coroutine routine) => Player.StopCoroutines(this, c => c == routine);
+        public void StopAllCoroutines() => Player.StopCoroutines(this, c => true);
+    }
+}

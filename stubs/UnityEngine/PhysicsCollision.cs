@@ -1,0 +1,20 @@
+// Stand-in for UnityEngine.Collision and ContactPoint (the data Unity passes to OnCollision* messages).
+namespace UnityEngine
+{
+    public class Collision
+    {
+        public Collider collider;
+        public ContactPoint[] contacts = new ContactPoint[0];
+        public Vector3 relativeVelocity;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point;
+        public Vector3 normal;
+        public Collider thisCollider;
+        public Collider otherCollider;
+    }
+}
