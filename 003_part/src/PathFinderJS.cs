@@ -110,7 +110,7 @@ public class PathFinderJS : MonoBehaviour
 		float gridSize = NodeGeneratorJS.GetGridSize();
 		Node[] nodeGraph = NodeGeneratorJS.GetNodeGraph();
 		int rowLength = (int) (area.widthZ / gridSize);
-		if (!(point.x < area.startX) && !(point.x > area.startX + area.widthX) && !(point.z < area.startZ) && !(point.z > area.startZ + area.widthZ))
+		if (!(point.x < area.startX) && !(point.x >= area.startX + area.widthX) && !(point.z < area.startZ) && !(point.z >= area.startZ + area.widthZ))
 		{
 			int column = (int) ((point.x - area.startX) / gridSize);
 			int row = (int) ((point.z - area.startZ) / gridSize);
@@ -137,7 +137,7 @@ public class PathFinderJS : MonoBehaviour
 		Node[] nodeGraph = NodeGeneratorJS.GetNodeGraph();
 		int rowLength = (int) (area.widthZ / gridSize);
 		int columnLength = (int) (area.widthX / gridSize);
-		if (!(point.x < area.startX) && !(point.x > area.startX + area.widthX) && !(point.z < area.startZ) && !(point.z > area.startZ + area.widthZ))
+		if (!(point.x < area.startX) && !(point.x >= area.startX + area.widthX) && !(point.z < area.startZ) && !(point.z >= area.startZ + area.widthZ))
 		{
 			int column = (int) ((point.x - area.startX) / gridSize);
 			int row = (int) ((point.z - area.startZ) / gridSize);

@@ -5,11 +5,13 @@ using System.IO;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
+using System.Text.Encodings.Web;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 
 namespace Backend
 {
-    /// <summary>A request as the client sends it: function path, its parameters (query, form and the decrypted "e" fields).</summary>
+    // A request as the client sends it: function path, its parameters (query, form and the decrypted "e" fields).
     public class Req
     {
         public string Path;
@@ -31,6 +33,7 @@ namespace Backend
     public static class Program
     {
         static string s_Secret;
+        static readonly JsonSerializerOptions s_Json = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
         public static int Main(string[] args)
         {
@@ -85,7 +88,7 @@ namespace Backend
             Console.WriteLine(ctx.Request.HttpMethod + " /" + req.Path + " -> " + ((bool)reply["success"] ? "ok" : "error " + reply["error"] + ": " + reply["error_description"]));
 
             // Always 200: the client reads success/error/error_description from the body and treats other statuses as lost requests.
-            byte[] bytes = Encoding.UTF8.GetBytes(reply.ToJsonString());
+            byte[] bytes = Encoding.UTF8.GetBytes(reply.ToJsonString(s_Json));
             ctx.Response.StatusCode = 200;
             ctx.Response.ContentType = "application/json; charset=utf-8";
             ctx.Response.ContentLength64 = bytes.Length;
@@ -96,7 +99,7 @@ namespace Backend
         static JsonObject Error(int code, string description) =>
             new JsonObject { ["success"] = false, ["error"] = code, ["error_description"] = description };
 
-        /// <summary>Form or query text (k=v&amp;k=v, escaped); an "e" field holds the same text encrypted with the shared secret.</summary>
+        // Form or query text (k=v&k=v, escaped); an "e" field holds the same text encrypted with the shared secret.
         static void Parse(string text, Dictionary<string, string> into)
         {
             foreach (string pair in text.Split('&', StringSplitOptions.RemoveEmptyEntries))
@@ -114,7 +117,7 @@ namespace Backend
 
         static string Unescape(string s) => Uri.UnescapeDataString(s.Replace('+', ' '));
 
-        /// <summary>The signature the client appends: "auth=" API key ":" HMAC-MD5 (hex) of key + lower-cased query, with the signed length put in after the fifth character.</summary>
+        // "auth=KEY:" HMAC-MD5 (hex) of KEY + lower-cased query, with the signed length put in after the fifth character.
         static void CheckAuth(string query)
         {
             int at = query.LastIndexOf("&auth=", StringComparison.Ordinal);
@@ -132,7 +135,7 @@ namespace Backend
             }
         }
 
-        /// <summary>The client's request encryption: base64 of a 16-byte IV and AES-CBC (PKCS7) text, keyed by the shared secret's UTF-8 bytes.</summary>
+        // The client's request encryption: base64 of a 16-byte IV and AES-CBC (PKCS7) text, keyed by the shared secret's UTF-8 bytes.
         public static string Decrypt(string text)
         {
             if (s_Secret == null) throw new ApiError(9, "Encrypted data, but the backend has no --secret");
@@ -148,7 +151,7 @@ namespace Backend
             }
         }
 
-        /// <summary>A payload field that the client encrypts when request encryption is on (saved options, batched achievements).</summary>
+        // A payload field that the client encrypts when request encryption is on (saved options, batched achievements).
         public static string Payload(string text) =>
             string.IsNullOrEmpty(text) || text.StartsWith("[") || text.StartsWith("{") ? text : Decrypt(text);
     }

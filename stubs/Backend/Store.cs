@@ -73,10 +73,7 @@ namespace Backend
         public float StartPc;
         long m_NextId = 1000;
 
-        /// <summary>
-        /// data: JSON {"Options":[...], "News":[...], "Game":{...}, "Levels":[{"Lvl","XP"}], "MasteryLevels":[...],
-        /// "FreeRotation":[[ids per week]], "StartIgc", "StartPc"}; without it a small built-in catalogue.
-        /// </summary>
+        // data: {"Options","News","Game","Levels","MasteryLevels","FreeRotation":[[ids per week]],"StartIgc","StartPc"}; else a small catalogue.
         public Store(string data, string lobbyAddress)
         {
             JsonObject d = data != null ? JsonNode.Parse(data).AsObject() : new JsonObject
@@ -127,7 +124,7 @@ namespace Backend
 
         public Account ByPlatformId(string platformId) => Accounts.Values.FirstOrDefault(a => a.PlatformUserID == platformId);
 
-        /// <summary>Level from XP with the level table (1 when there is none).</summary>
+        // Level from XP with the level table (1 when there is none).
         public (short Lvl, int Cur, int Next) Level(int xp, List<(short Lvl, int XP)> table)
         {
             (short Lvl, int XP) cur = (1, 0), next = (1, 0);

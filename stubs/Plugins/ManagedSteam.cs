@@ -1,4 +1,4 @@
-// Stand-in for ManagedSteam (C# binding of the Steam client API): no Steam user is logged on, the overlay is off,
+// Stand-in for ManagedSteam (C# binding of the Steam client API): no Steam user is logged on unless the host sets one, the overlay is off,
 // there are no friends or avatars, and achievements and rich presence are only kept.
 using System.Collections.Generic;
 
@@ -40,8 +40,10 @@ namespace ManagedSteam
 
     public class SteamUser
     {
-        public bool IsLoggedOn() { return false; }
-        public SteamID GetSteamID() { return new SteamID(0); }
+        /// <summary>The Steam client's logged-on user as the machine has it (0: none); only a start program or test sets it.</summary>
+        public static ulong LoggedOnUser;
+        public bool IsLoggedOn() { return LoggedOnUser != 0; }
+        public SteamID GetSteamID() { return new SteamID(LoggedOnUser); }
     }
 
     public class SteamFriends

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's legacy animation (Unity 4 engine): Animation, AnimationState, AnimationClip, Animator keep clips and play state; nothing moves.
+// Stand-in for UnityEngine's legacy animation (Unity 4 engine): Animation, AnimationState, AnimationClip, Animator keep clips and play state; clip time runs with Time.time (a non-looping clip ends after its length), nothing is posed.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -14,15 +14,36 @@ namespace UnityEngine
 
     public sealed class AnimationState
     {
-        internal AnimationState(string name, AnimationClip clip) { this.name = name; this.clip = clip; }
+        internal AnimationState(string name, AnimationClip clip, Animation owner) { this.name = name; this.clip = clip; m_Owner = owner; }
+        readonly Animation m_Owner;
+        bool m_Enabled;
+        float m_Time, m_Since, m_Speed = 1f;   // time = m_Time + (Time.time - m_Since) * speed while enabled
         public string name { get; set; }
         public AnimationClip clip { get; }
-        public bool enabled { get; set; }
         public float weight { get; set; }
-        public float time { get; set; }
-        public float speed { get; set; } = 1f;
         public int layer { get; set; }
         public WrapMode wrapMode { get; set; }
+        bool Loops
+        {
+            get
+            {
+                WrapMode w = wrapMode != WrapMode.Default ? wrapMode : clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : m_Owner.wrapMode;
+                return w == WrapMode.Loop || w == WrapMode.PingPong || w == WrapMode.ClampForever;
+            }
+        }
+        internal bool Finished => m_Enabled && !enabled;
+        float Raw => m_Enabled ? m_Time + (Time.time - m_Since) * m_Speed : m_Time;
+        public bool enabled
+        {
+            get => m_Enabled && (Loops || m_Speed == 0f || (m_Speed > 0f ? Raw < length : Raw > 0f));
+            set { m_Time = time; m_Since = Time.time; m_Enabled = value; }
+        }
+        public float time
+        {
+            get { float t = Raw; return Loops ? t : Mathf.Clamp(t, 0f, length); }
+            set { m_Time = value; m_Since = Time.time; }
+        }
+        public float speed { get => m_Speed; set { m_Time = Raw; m_Since = Time.time; m_Speed = value; } }
         public float length => clip != null ? clip.length : 0f;
         public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
         public float normalizedSpeed { get => length > 0f ? speed / length : 0f; set => speed = value * length; }
@@ -44,7 +65,7 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip, string newName)
         {
             RemoveClip(newName);
-            m_States.Add(new AnimationState(newName, clip));
+            m_States.Add(new AnimationState(newName, clip, this));
         }
         public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName);
         public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame) => AddClip(clip, newName);
@@ -57,7 +78,7 @@ namespace UnityEngine
             if (name == null) return clip != null ? (this[clip.name] ?? AddDefault()) : null;
             return this[name];
         }
-        AnimationState AddDefault() { var s = new AnimationState(clip.name, clip); m_States.Add(s); return s; }
+        AnimationState AddDefault() { var s = new AnimationState(clip.name, clip, this); m_States.Add(s); return s; }
 
         public bool Play() => Play(null, PlayMode.StopSameLayer);
         public bool Play(PlayMode mode) => Play(null, mode);
@@ -67,7 +88,8 @@ namespace UnityEngine
             AnimationState s = StateFor(animation);
             if (s == null) return false;
             foreach (AnimationState o in m_States) if (o != s && (mode == PlayMode.StopAll || o.layer == s.layer)) o.enabled = false;
-            s.enabled = true; s.time = 0f; s.weight = 1f;
+            if (s.Finished) s.time = s.speed < 0f ? s.length : 0f;   // a clip that ran out starts again; a playing one goes on
+            s.enabled = true; s.weight = 1f;
             return true;
         }
         public void CrossFade(string animation) => Play(animation);

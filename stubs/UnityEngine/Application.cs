@@ -21,28 +21,28 @@ namespace UnityEngine
             try { cb(condition, stackTrace, type); } finally { if (s_LogCallback == null) s_LogCallback = cb; }
         }
 
-        /// <summary>Registers a scene by name (same as Player.RegisterScene).</summary>
-        public static void RegisterScene(string name, Action build) => Player.RegisterScene(name, build);
+        /// <summary>Registers a scene by name (same as PlayerLoop.RegisterScene).</summary>
+        public static void RegisterScene(string name, Action build) => PlayerLoop.RegisterScene(name, build);
 
         public static int loadedLevel => s_LoadedLevel;
         public static string loadedLevelName => s_LoadedLevelName;
-        public static bool isLoadingLevel { get; internal set; }
+        public static bool isLoadingLevel => PlayerLoop.LoadsPending;
 
-        static string NameOf(int index) => index >= 0 && index < Player.s_Scenes.Count ? Player.s_Scenes[index].Key : "#" + index;
-        public static void LoadLevel(string name) => Player.QueueLoad(name, false);
-        public static void LoadLevel(int index) => Player.QueueLoad(NameOf(index), false);
-        public static void LoadLevelAdditive(string name) => Player.QueueLoad(name, true);
-        public static void LoadLevelAdditive(int index) => Player.QueueLoad(NameOf(index), true);
-        public static AsyncOperation LoadLevelAsync(string name) => Player.QueueLoad(name, false);
-        public static AsyncOperation LoadLevelAsync(int index) => Player.QueueLoad(NameOf(index), false);
-        public static AsyncOperation LoadLevelAdditiveAsync(string name) => Player.QueueLoad(name, true);
-        public static AsyncOperation LoadLevelAdditiveAsync(int index) => Player.QueueLoad(NameOf(index), true);
-        public static bool CanStreamedLevelBeLoaded(string levelName) => Player.s_Scenes.Exists(s => s.Key == levelName);
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < Player.s_Scenes.Count;
+        static string NameOf(int index) => index >= 0 && index < PlayerLoop.s_Scenes.Count ? PlayerLoop.s_Scenes[index].Key : "#" + index;
+        public static void LoadLevel(string name) => PlayerLoop.QueueLoad(name, false);
+        public static void LoadLevel(int index) => PlayerLoop.QueueLoad(NameOf(index), false);
+        public static void LoadLevelAdditive(string name) => PlayerLoop.QueueLoad(name, true);
+        public static void LoadLevelAdditive(int index) => PlayerLoop.QueueLoad(NameOf(index), true);
+        public static AsyncOperation LoadLevelAsync(string name) => PlayerLoop.QueueLoad(name, false);
+        public static AsyncOperation LoadLevelAsync(int index) => PlayerLoop.QueueLoad(NameOf(index), false);
+        public static AsyncOperation LoadLevelAdditiveAsync(string name) => PlayerLoop.QueueLoad(name, true);
+        public static AsyncOperation LoadLevelAdditiveAsync(int index) => PlayerLoop.QueueLoad(NameOf(index), true);
+        public static bool CanStreamedLevelBeLoaded(string levelName) => PlayerLoop.s_Scenes.Exists(s => s.Key == levelName);
+        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < PlayerLoop.s_Scenes.Count;
         public static float GetStreamProgressForLevel(string levelName) => CanStreamedLevelBeLoaded(levelName) ? 1f : 0f;
         public static float GetStreamProgressForLevel(int levelIndex) => CanStreamedLevelBeLoaded(levelIndex) ? 1f : 0f;
 
-        public static void Quit() { Player.QuitRequested = true; }
+        public static void Quit() { PlayerLoop.QuitRequested = true; }
 
         /// <summary>Folder that stands for the game's data folder; persistentDataPath is under it unless set.</summary>
         public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Data");

@@ -20,12 +20,16 @@ namespace UnityEngine
             var map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(src.transform, null, map);
             foreach (var pair in new List<KeyValuePair<Object, Object>>(map))
-                if (pair.Key is Component c && !(c is Transform)) CopyFields(c, (Component)pair.Value, map);
+                if (pair.Key is Component c && !(c is Transform))
+                {
+                    CopyFields(c, (Component)pair.Value, map);
+                    if (c is MonoBehaviour) FillDefaults(pair.Value);
+                }
             copy.name = src.name + "(Clone)";
             if (position.HasValue) copy.transform.position = position.Value;
             if (rotation.HasValue) copy.transform.rotation = rotation.Value;
             foreach (Object o in map.Keys) if (map[o] is GameObject g) g.m_Building = false;
-            if (copy.activeInHierarchy) Player.ActiveChanged(copy, true);
+            if (copy.activeInHierarchy) PlayerLoop.ActiveChanged(copy, true);
             return map[original];
         }
 
@@ -44,7 +48,7 @@ namespace UnityEngine
             {
                 if (c is Transform || c.m_Destroyed) continue;
                 var nc = (Component)Activator.CreateInstance(c.GetType(), true);
-                Player.Attach(go, nc);
+                PlayerLoop.Attach(go, nc);
                 map[c] = nc;
             }
             foreach (Transform child in t.m_Children) CopyTree(child, nt, map);
@@ -57,13 +61,39 @@ namespace UnityEngine
             bool script = from is MonoBehaviour;
             for (Type t = from.GetType(); t != null && t != typeof(Component) && t != typeof(Object); t = t.BaseType)
             {
-                bool engine = t.Assembly == typeof(Object).Assembly;
+                bool engine = t.Namespace == "UnityEngine";
                 foreach (FieldInfo f in t.GetFields(Fields))
                 {
                     if (f.IsInitOnly && !engine || f.IsNotSerialized) continue;
                     if (script && !engine && !Serialized(f)) continue;
                     if (engine && t == typeof(MonoBehaviour)) continue;
                     f.SetValue(to, Copy(f.GetValue(from), map, script && !engine, 0));
+                }
+            }
+        }
+
+        // What Unity's deserializer leaves in a scene or prefab script: no null arrays, lists, strings or [Serializable] objects.
+        internal static void FillDefaults(object o, int depth = 0)
+        {
+            if (depth > 7) return;
+            for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+            {
+                if (t.Namespace == "UnityEngine") continue;
+                foreach (FieldInfo f in t.GetFields(Fields))
+                {
+                    if (f.IsInitOnly || !Serialized(f)) continue;
+                    Type ft = f.FieldType;
+                    object v = f.GetValue(o);
+                    if (v == null)
+                    {
+                        if (ft == typeof(string)) v = "";
+                        else if (ft.IsArray) v = Array.CreateInstance(ft.GetElementType(), 0);
+                        else if (typeof(Object).IsAssignableFrom(ft)) continue;
+                        else if (!ft.IsValueType && ft.GetConstructor(Type.EmptyTypes) != null) v = Activator.CreateInstance(ft);
+                        else continue;
+                        f.SetValue(o, v);
+                    }
+                    if (!ft.IsValueType && !(v is string) && !(v is IEnumerable) && !(v is Object)) FillDefaults(v, depth + 1);
                 }
             }
         }

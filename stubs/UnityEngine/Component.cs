@@ -65,7 +65,7 @@ namespace UnityEngine
             {
                 if (m_Enabled == value) return;
                 m_Enabled = value;
-                if (this is MonoBehaviour mb) Player.EnabledChanged(mb);
+                if (this is MonoBehaviour mb) PlayerLoop.EnabledChanged(mb);
             }
         }
     }

@@ -16,8 +16,8 @@ namespace UnityEngine
         public int layer;
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, Player.s_MakingAsset) { }
-        public GameObject(string name, params Type[] components) : this(name, Player.s_MakingAsset)
+        public GameObject(string name) : this(name, PlayerLoop.s_MakingAsset) { }
+        public GameObject(string name, params Type[] components) : this(name, PlayerLoop.s_MakingAsset)
         {
             foreach (Type t in components) AddComponent(t);
         }
@@ -28,7 +28,7 @@ namespace UnityEngine
             m_Transform = new Transform();
             m_Transform.m_GameObject = this;
             m_Components.Add(m_Transform);
-            if (!asset) Player.Register(this);
+            if (!asset) PlayerLoop.Register(this);
         }
 
         public GameObject gameObject => this;
@@ -52,7 +52,7 @@ namespace UnityEngine
             bool was = activeInHierarchy;
             m_ActiveSelf = value;
             bool now = activeInHierarchy;
-            if (was != now) Player.ActiveChanged(this, now);
+            if (was != now) PlayerLoop.ActiveChanged(this, now);
         }
 
         public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
@@ -77,7 +77,7 @@ namespace UnityEngine
             var list = new List<Component>();
             foreach (Component c in m_Components)
                 if (!c.m_Destroyed && type.IsInstanceOfType(c)) list.Add(c);
-            return Player.Typed<Component>(list, type);
+            return PlayerLoop.Typed<Component>(list, type);
         }
         public T[] GetComponents<T>() => Array.ConvertAll(GetComponents(typeof(T)), c => (T)(object)c);
 
@@ -92,7 +92,7 @@ namespace UnityEngine
         {
             var list = new List<Component>();
             Collect(m_Transform, type, includeInactive, list);
-            return Player.Typed<Component>(list, type);
+            return PlayerLoop.Typed<Component>(list, type);
         }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive)
@@ -122,16 +122,16 @@ namespace UnityEngine
             var list = new List<Component>();
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
                 if (includeInactive || t.m_GameObject.activeInHierarchy) list.AddRange(t.m_GameObject.GetComponents(type));
-            return Player.Typed<Component>(list, type);
+            return PlayerLoop.Typed<Component>(list, type);
         }
         public T[] GetComponentsInParent<T>(bool includeInactive = false)
             => Array.ConvertAll(GetComponentsInParent(typeof(T), includeInactive), c => (T)(object)c);
 
-        public Component AddComponent(Type componentType) => Player.AddComponent(this, componentType);
-        public T AddComponent<T>() where T : Component => (T)Player.AddComponent(this, typeof(T));
+        public Component AddComponent(Type componentType) => PlayerLoop.AddComponent(this, componentType);
+        public T AddComponent<T>() where T : Component => (T)PlayerLoop.AddComponent(this, typeof(T));
         public Component AddComponent(string className)
         {
-            Type t = Player.FindType(className);
+            Type t = PlayerLoop.FindType(className);
             if (t == null) { Debug.LogError("AddComponent asking for invalid class name '" + className + "'"); return null; }
             return AddComponent(t);
         }
@@ -188,7 +188,7 @@ namespace UnityEngine
                 string path = name.TrimStart('/');
                 int i = path.IndexOf('/');
                 string first = i < 0 ? path : path.Substring(0, i);
-                foreach (GameObject go in rooted ? Player.Roots() : Player.AllObjects())
+                foreach (GameObject go in rooted ? PlayerLoop.Roots() : PlayerLoop.AllObjects())
                 {
                     if (go.name != first || !go.activeInHierarchy) continue;
                     if (i < 0) return go;
@@ -197,21 +197,21 @@ namespace UnityEngine
                 }
                 return null;
             }
-            foreach (GameObject go in Player.AllObjects())
+            foreach (GameObject go in PlayerLoop.AllObjects())
                 if (go.name == name && go.activeInHierarchy) return go;
             return null;
         }
         public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag)
         {
-            foreach (GameObject go in Player.AllObjects())
+            foreach (GameObject go in PlayerLoop.AllObjects())
                 if (go.m_Tag == tag && go.activeInHierarchy) return go;
             return null;
         }
         public static GameObject[] FindGameObjectsWithTag(string tag)
         {
             var list = new List<GameObject>();
-            foreach (GameObject go in Player.AllObjects())
+            foreach (GameObject go in PlayerLoop.AllObjects())
                 if (go.m_Tag == tag && go.activeInHierarchy) list.Add(go);
             return list.ToArray();
         }

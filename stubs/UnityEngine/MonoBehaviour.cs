@@ -13,15 +13,15 @@ namespace UnityEngine
         public static void print(object message) => Debug.Log(message);
 
         // Invoke timers
-        public void Invoke(string methodName, float time) => Player.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Player.AddInvoke(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Player.CancelInvoke(this, null);
-        public void CancelInvoke(string methodName) => Player.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Player.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Player.IsInvoking(this, methodName);
+        public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
+        public void CancelInvoke() => PlayerLoop.CancelInvoke(this, null);
+        public void CancelInvoke(string methodName) => PlayerLoop.CancelInvoke(this, methodName);
+        public bool IsInvoking() => PlayerLoop.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
 
         // coroutines
-        public Coroutine StartCoroutine(IEnumerator routine) => Player.StartCoroutine(this, routine, null);
+        public Coroutine StartCoroutine(IEnumerator routine) => PlayerLoop.StartCoroutine(this, routine, null);
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
@@ -32,11 +32,11 @@ namespace UnityEngine
                 return null;
             }
             var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-            return Player.StartCoroutine(this, routine, methodName);
+            return PlayerLoop.StartCoroutine(this, routine, methodName);
         }
-        public void StopCoroutine(string methodName) => Player.StopCoroutines(this, c => c.m_MethodName == methodName);
-        public void StopCoroutine(IEnumerator routine) => Player.StopCoroutines(this, c => c.m_Routine == routine);
-        public void StopCoroutine(Coroutine routine) => Player.StopCoroutines(this, c => c == routine);
-        public void StopAllCoroutines() => Player.StopCoroutines(this, c => true);
+        public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
+        public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutines(this, c => c.m_Routine == routine);
+        public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutines(this, c => c == routine);
+        public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, c => true);
     }
 }

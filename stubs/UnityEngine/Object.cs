@@ -42,7 +42,7 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t)
         {
             if (IsNull(obj)) return;
-            Player.ScheduleDestroy(obj, t);
+            PlayerLoop.ScheduleDestroy(obj, t);
         }
         public static void DestroyObject(Object obj) => Destroy(obj, 0f);
         public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
@@ -50,7 +50,7 @@ namespace UnityEngine
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
             if (IsNull(obj)) return;
-            Player.DestroyNow(obj);
+            PlayerLoop.DestroyNow(obj);
         }
 
         public static void DontDestroyOnLoad(Object target)
@@ -68,8 +68,8 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static Object[] FindObjectsOfType(Type type) => Player.Typed<Object>(Player.FindObjects(type, false), type);
-        public static T[] FindObjectsOfType<T>() where T : Object => Player.FindObjects(typeof(T), false).ConvertAll(o => (T)o).ToArray();
+        public static Object[] FindObjectsOfType(Type type) => PlayerLoop.Typed<Object>(PlayerLoop.FindObjects(type, false), type);
+        public static T[] FindObjectsOfType<T>() where T : Object => PlayerLoop.FindObjects(typeof(T), false).ConvertAll(o => (T)o).ToArray();
     }
 
 }

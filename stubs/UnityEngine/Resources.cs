@@ -12,7 +12,7 @@ namespace UnityEngine
         /// <summary>The folder that stands for the game's Resources folders.</summary>
         public static string Folder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        /// <summary>Registers an asset (for example a prefab from Player.MakePrefab) under a Resources path.</summary>
+        /// <summary>Registers an asset (for example a prefab from PlayerLoop.MakePrefab) under a Resources path.</summary>
         public static void Add(string path, Object asset) => s_Assets[path] = asset;
 
         public static Object Load(string path) => Load(path, typeof(Object));
@@ -49,7 +49,7 @@ namespace UnityEngine
         static Object Placeholder(string path, Type type)
         {
             string name = Path.GetFileName(path);
-            if (type == typeof(Object) || type == typeof(GameObject)) return Player.MakePrefab(name);
+            if (type == typeof(Object) || type == typeof(GameObject)) return PlayerLoop.MakePrefab(name);
             if (type == typeof(Texture) || type == typeof(Texture2D)) return new Texture2D(2, 2) { name = name };
             if (type == typeof(Material)) return new Material((Shader)null) { name = name };
             if (type == typeof(AudioClip)) return new AudioClip { name = name };
@@ -61,9 +61,9 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { m_Done = true };
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
-            var list = Player.FindObjects(type, true);
+            var list = PlayerLoop.FindObjects(type, true);
             foreach (Object o in s_Assets.Values) if (type.IsInstanceOfType(o) && !list.Contains(o)) list.Add(o);
-            return Player.Typed<Object>(list, type);
+            return PlayerLoop.Typed<Object>(list, type);
         }
     }
 

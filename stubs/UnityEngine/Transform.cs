@@ -129,7 +129,7 @@ namespace UnityEngine
                 localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
             }
             bool isActive = m_GameObject.activeInHierarchy;
-            if (wasActive != isActive) Player.ActiveChanged(m_GameObject, isActive);
+            if (wasActive != isActive) PlayerLoop.ActiveChanged(m_GameObject, isActive);
         }
         static float Div(float a, float b) => b == 0f ? a : a / b;
 

@@ -8,7 +8,7 @@ public class EffectsTests
     [Fact]
     public void Job45_LookAtTurns_LifeBarFollowsMouse_RandomTintSetsColour()
     {
-        UnityEngine.Player.Reset();
+        PlayerLoop.Reset();
         Screen.SetResolution(800, 600, false);
         var target = new GameObject("target").transform;
         target.position = new Vector3(0, 0, 10);
@@ -23,10 +23,10 @@ public class EffectsTests
         tinted.AddComponent<RandomTint>();
         Input.SetMousePosition(new Vector3(200, 300, 0));
 
-        UnityEngine.Player.RunFrames(1);
+        PlayerLoop.RunFrames(1);
         float firstTurn = Vector3.Angle(looker.transform.forward, Vector3.forward);
         Assert.InRange(firstTurn, 1f, 89f);
-        UnityEngine.Player.RunFrames(120);
+        PlayerLoop.RunFrames(120);
         Assert.True(Vector3.Angle(looker.transform.forward, Vector3.forward) < 0.5f);
         Assert.Equal(0.25f, bar.renderer.material.GetFloat("_Cutoff"), 4);
         Color c = tinted.renderer.material.color;

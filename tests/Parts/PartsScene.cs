@@ -19,7 +19,7 @@ static class PartsScene
     // A 20x20 floor (top at y=0) with a wall 3 high over x 9..11 from z=0 to wallEnd; a Grid graph built over it.
     public static NodeGeneratorJS Grid(float wallEnd, _PathSmoothing smoothing = _PathSmoothing.MeanLOS)
     {
-        UnityEngine.Player.Reset();
+        PlayerLoop.Reset();
         Box(new Vector3(10, -0.5f, 10), new Vector3(20, 1, 20));
         Box(new Vector3(10, 1.5f, wallEnd / 2), new Vector3(2, 3, wallEnd));
         var gen = new GameObject("nav").AddComponent<NodeGeneratorJS>();
@@ -28,7 +28,7 @@ static class PartsScene
         gen.walkableLayer = 1;
         gen.agentRadius = 0.4f;
         gen.GetComponent<PathFinderJS>().pathSmoothing = smoothing;
-        UnityEngine.Player.RunFrames(1);
+        PlayerLoop.RunFrames(1);
         return gen;
     }
 
@@ -36,7 +36,7 @@ static class PartsScene
     {
         Array got = null;
         PathFinderJS.GetPath(from, to, new CompilerGenerated.ab(p => got = p));
-        UnityEngine.Player.RunUntil(() => got != null, 100);
+        PlayerLoop.RunUntil(() => got != null, 100);
         return (Vector3[])got.ToBuiltin(typeof(Vector3));
     }
 

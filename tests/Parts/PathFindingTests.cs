@@ -48,7 +48,7 @@ public class PathFindingTests
         guard.transform.position = A;
         guard.AddComponent<Patrol>().waypoints = new[] { w0, w1 };
         bool hitWall = false;
-        Assert.True(UnityEngine.Player.RunUntil(() =>
+        Assert.True(PlayerLoop.RunUntil(() =>
         {
             hitWall |= PartsScene.InWall(guard.transform.position, 14);
             return Vector3.Distance(guard.transform.position, B) < 0.02f;

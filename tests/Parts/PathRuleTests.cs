@@ -56,6 +56,16 @@ public class PathRuleTests
         Assert.All(p.Take(p.Length - 1), v => Assert.True(v.x < 9));
     }
 
+    [Fact]
+    public void TargetOnTheAreasFarEdgeIsReachedAroundTheWall()
+    {
+        PartsScene.Grid(14, _PathSmoothing.LOS);
+        var edge = new Vector3(20, 1, 10);
+        Vector3[] p = PartsScene.Path(new Vector3(4.5f, 1, 4.5f), edge);
+        Assert.Equal(edge, p[p.Length - 1]);
+        for (int i = 1; i < p.Length; i++) Assert.False(Physics.Linecast(p[i - 1], p[i]));
+    }
+
     class FloatTolerance : System.Collections.Generic.IEqualityComparer<float>
     {
         public bool Equals(float x, float y) => System.Math.Abs(x - y) < 1e-3f;

@@ -8,7 +8,7 @@ public class StereoRigTests
     [Fact]
     public void Job41_EyesGetHalfScreenAndOffsetView_TuningKeyMovesThem()
     {
-        UnityEngine.Player.Reset();
+        PlayerLoop.Reset();
         Screen.SetResolution(800, 600, false);
         var rig = new GameObject("rig").AddComponent<VelsaZoStereoscopicCameras>();
         rig.m_PositionOffset = 0.05f;
@@ -21,7 +21,7 @@ public class StereoRigTests
         rig.m_LeftCamera = Eye();
         rig.m_RightCamera = Eye();
         rig.gameObject.AddComponent<VelsaZoDebugInputManager>().m_StereoscopicCameras = rig;
-        UnityEngine.Player.RunFrames(1);
+        PlayerLoop.RunFrames(1);
 
         Camera right = rig.m_RightCamera.camera;
         Assert.Equal(new Rect(400, 0, 400, 600), right.pixelRect);
@@ -33,9 +33,9 @@ public class StereoRigTests
         Assert.Equal(-5f, v.z, 4);
 
         Input.SetKey(KeyCode.O, true);
-        UnityEngine.Player.RunFrames(10);
+        PlayerLoop.RunFrames(10);
         Input.SetKey(KeyCode.O, false);
-        UnityEngine.Player.RunFrames(1);
+        PlayerLoop.RunFrames(1);
         Assert.Equal(0.06f, rig.GetPositionOffset(), 4);
         Assert.Equal(0.06f, rig.m_RightCamera.transform.localPosition.x, 4);
         Assert.Equal(-0.06f, rig.m_LeftCamera.transform.localPosition.x, 4);
