@@ -82,7 +82,7 @@ public class POIManager : uLink.MonoBehaviour
     {
         if (null == POIManager.s_POIManagerGameObject)
         {
-
+            new GameObject("POIManager").AddComponent<POIManager>();
         }
     }
     

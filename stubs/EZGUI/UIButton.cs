@@ -187,16 +187,11 @@ public class UIStateToggleBtn : AutoSpriteControlBase
         }
     }
 
-    public void SetToggleState(int s, bool suppressCallback)
+    // As in the kit, setting the state only shows it (the bool suppresses the state transition); a press invokes.
+    public void SetToggleState(int s, bool suppressTransition)
     {
         curStateIndex = Mathf.Clamp(s, 0, states.Length - 1);
         UseStateLabel(curStateIndex);
-        if (!suppressCallback)
-        {
-            InvokeMethod(scriptWithMethodToInvoke, methodToInvoke, delay);
-            if (changeDelegate != null)
-                changeDelegate(this);
-        }
     }
 
     public void SetToggleState(int s)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's audio (Unity 4 engine): AudioSource and AudioListener keep their settings and play state; nothing sounds.
+// Stand-in for UnityEngine's audio (Unity 4 engine): AudioSource and AudioListener keep their settings and play state (a clip plays for its length); nothing sounds.
 namespace UnityEngine
 {
     public class AudioSource : Behaviour
@@ -12,15 +12,17 @@ namespace UnityEngine
         public float maxDistance { get; set; } = 500f;
         public float pan { get; set; }
         public int priority { get; set; } = 128;
-        public bool isPlaying { get; private set; }
+        bool m_Playing;
+        float m_Since;
+        public bool isPlaying => m_Playing && (loop || clip == null || pitch <= 0f || Time.time - m_Since < clip.length / pitch);
         /// <summary>The last clip given to PlayOneShot (kept for programs and tests).</summary>
 
-        public void Play() { isPlaying = clip != null; time = 0f; }
+        public void Play() { m_Playing = clip != null; m_Since = Time.time; time = 0f; }
         public void Play(ulong delay) => Play();
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
-        public void Stop() { isPlaying = false; }
-        public void Pause() { isPlaying = false; }
+        public void Stop() { m_Playing = false; }
+        public void Pause() { m_Playing = false; }
     }
 
     public class AudioListener : Behaviour

@@ -9,7 +9,7 @@ public class MessengerTests
     [Fact]
     public void Messenger_ListenersAnswerQueriesByRef_OnlyForTheirOwnHierarchy()
     {
-        UnityEngine.Player.Reset();
+        UnityEngine.PlayerLoop.Reset();
         var ship = new GameObject("ship");
         var hardpoint = new GameObject("hardpoint");
         hardpoint.transform.parent = ship.transform;
@@ -17,7 +17,7 @@ public class MessengerTests
         var other = new GameObject("other");
         other.AddComponent<BoostList>().m_Boosts = new Loadout[5];
         var empty = new GameObject("empty");
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
 
         int count = -1;
         Assert.True(Messenger<int>.Broadcast(ship, "GetBoostCount", ref count));
@@ -33,7 +33,7 @@ public class MessengerTests
         Assert.Equal(-1, count);
 
         UnityEngine.Object.Destroy(other);
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
         Assert.False(Messenger<int>.BroadcastToAllListeners("GetBoostCount", ref count));
     }
 

@@ -1,0 +1,75 @@
+// Start program: the client's scenes — "Zone-Startup" (the persistent boot singletons) and "UI - Main Menu" (menu, lobby client, menu mode).
+using UnityEngine;
+using static SceneKit;
+
+public static class BootScenes
+{
+    /// <summary>Where the game's web API is (the backend stand-in by default) and the boot choices the launch gives.</summary>
+    public class Options
+    {
+        public string ApiUrl;              // null: the SYLELIX_LOCAL environment's address
+        public bool CheckTutorial = true;
+    }
+
+    public static void Register(Options o)
+    {
+        Scene("Zone-Startup", () => Startup(o));
+        Scene("UI - Main Menu", Menu);
+        Scene("UI - Main Menu - NEW", Menu);
+    }
+
+    static void Startup(Options o)
+    {
+        Add<GlobalSettings>("GlobalSettings");
+        // A desktop build: the player signs in through Steam (the launcher's user), as the Steam path of the login code expects.
+        Add<PlatformExtraInfo>("PlatformExtraInfo", p => p.m_PlatformOverride = PlatformExtraInfo.Platform.STEAM);
+        Add<LocalizationManager>("LocalizationManager");
+        Add<AudioAssetManager>("AudioAssetManager");
+        Add<JavaScriptCommunicator>("JavaScriptCommunicator");
+        Api(o, api =>
+        {
+            // The account is made by the sign-in after preload, so the start-up user is the pending one.
+            api.m_TestEndAccountIDs = new[] { (int)QuavaVoAPI.PendingAccountID };
+            api.m_OptionsLoading = QuavaVoAPI.LoadStyle.LAZYLOAD;
+            api.m_UserLoading = QuavaVoAPI.LoadStyle.LAZYLOAD;
+        });
+        Add<SceneLoadHelper>("SceneLoadHelper");
+        Add<GameModeStartup>("GameMode");
+        Add<QuavaVoStartup>("Startup", s =>
+        {
+            s.m_ScenesToPreload = new[] { "UI - Main Menu" };
+            s.m_CheckTutorial = o.CheckTutorial;
+            s.m_loadingPanel = Add<UIPanel>(Obj("PanelInitialLoading", s.gameObject));
+            s.m_loadingPanel.gameObject.SetActive(false);
+        });
+    }
+
+    /// <summary>The web API client every role holds, pointed at the API address by its environment setting.</summary>
+    public static QuavaVoAPI Api(Options o, System.Action<QuavaVoAPI> set) => Add<QuavaVoAPI>("QuavaVoAPI", api =>
+    {
+        api.m_Environment = QuavaVoAPI.Environment.SYLELIX_LOCAL;
+        if (o.ApiUrl != null) api.m_ApiUrls[QuavaVoAPI.Environment.SYLELIX_LOCAL] = o.ApiUrl;
+        api.m_GameInfoLoading = api.m_OptionsLoading = QuavaVoAPI.LoadStyle.PRELOAD;
+        api.m_SaveUserOptionsRemotely = true;
+        set(api);
+    });
+
+    /// <summary>A lobby peer (client, lobby or game server side) with its uLink P2P link and the lobby settings' defaults.</summary>
+    public static T LobbyPeer<T>(System.Action<T> set = null) where T : NetworkLobbyBase
+    {
+        var go = Obj(typeof(T).Name);
+        var settings = Add<NetworkLobbySettings>(go);
+        Add<uLinkNetworkP2P>(go);
+        return Add<T>(go, l => { l.m_Settings = settings; set?.Invoke(l); });
+    }
+
+    static void Menu()
+    {
+        var ui = Obj("MainMenu");
+        Add<UIPanelManager>(ui);
+        var menu = Add<MainMenuManager>(ui);
+        menu.m_PlayerNameField = Add<SpriteText>(Obj("PlayerName", ui));
+        Add<GameModeMainMenu>("GameMode");
+        LobbyPeer<NetworkLobby_Client>(l => l.m_AutoConnect = true);
+    }
+}

@@ -1,0 +1,38 @@
+// Start program: the server roles' scenes — the lobby server, and the game server's start scene (it hosts, then loads the zone the lobby asks for).
+using UnityEngine;
+using static SceneKit;
+
+public static class ServerScenes
+{
+    public const string Lobby = "Lobby", Server = "Server";
+
+    public static void Register(BootScenes.Options o)
+    {
+        Scene(Lobby, () =>
+        {
+            var api = Common(o);
+            BootScenes.LobbyPeer<NetworkLobby_Lobby>(l => l.m_QuavaVoAPI = api);
+        });
+        Scene(Server, () =>
+        {
+            Common(o);
+            Add<ServerSelectZone>("ServerSelectZone");
+            BootScenes.LobbyPeer<NetworkLobby_Server>();
+            var cam = Obj("ServerCamera");
+            Add<Camera>(cam);
+            Add<ServerStartup>(cam);
+            Add<POIManager>("POIManager");
+            var net = Obj("NetworkObject");
+            Add<uLink.NetworkView>(net);
+            Add<NetworkObject>(net);
+        });
+    }
+
+    // What every server holds: platform info, localization and the web API client as the server agent (its host comes from the server's config).
+    static QuavaVoAPI Common(BootScenes.Options o)
+    {
+        Add<PlatformExtraInfo>("PlatformExtraInfo");
+        Add<LocalizationManager>("LocalizationManager");
+        return BootScenes.Api(o, a => { a.m_Agent = QuavaVoAPI.Agent.Server; a.m_WaitForExternalSettings = true; });
+    }
+}
