@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -12,6 +12,7 @@ public static class Program
         int frames = 0;
         var boot = new BootScenes.Options();
         ulong steamUser = 0;
+        var presses = new System.Collections.Generic.Queue<string>();
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
@@ -20,6 +21,7 @@ public static class Program
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
+            else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
             else if (a.StartsWith("-") && !a.StartsWith("--")) { if (next != null && !next.StartsWith("-")) i++; }   // the game's own arguments
             else { Console.Error.WriteLine(Usage); return 2; }
@@ -33,8 +35,44 @@ public static class Program
 
         PlayerLoop.Paced = true;
         Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
-        for (int n = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++) PlayerLoop.RunFrames(1);
+        for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
+        {
+            PlayerLoop.RunFrames(1);
+            // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
+            if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            if (n % 300 == 299) Watch();
+        }
         PlayerLoop.Quit();
         return 0;
+    }
+
+    static bool MenuUp()
+    {
+        var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+        return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
+    }
+
+    // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
+    static void Watch()
+    {
+        var mode = UnityEngine.Object.FindObjectOfType<GameMode>();
+        if (mode == null || mode.m_MatchTimer == null) return;
+        var line = new System.Text.StringBuilder("[watch] clock " + mode.GetRemainingGameTime().ToString("0") + "s left;");
+        System.Collections.ArrayList players = null;
+        Messenger<System.Collections.ArrayList>.BroadcastToAllListeners("GetPlayerList", ref players);
+        foreach (PlayerNode p in players ?? new System.Collections.ArrayList())
+        {
+            Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
+            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")"));
+        }
+        Console.WriteLine(line);
+    }
+
+    static void Press(string target)
+    {
+        int dot = target.LastIndexOf('.');
+        GameObject go = GameObject.Find(target.Substring(0, dot));
+        Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));
+        if (go != null) go.SendMessage(target.Substring(dot + 1));
     }
 }

@@ -186,8 +186,8 @@ public class PanelActChallengeButton : MonoBehaviour
 
     public void BuyNow()
     {
-        // Only the first required item that is found and passes HasAnyTier is acted on. Ships and
-        // weapons open their web details, and anything else opens the purchase dialog with
+        // Only the first required item that is found and not yet owned (no tier) is acted on. Ships
+        // and weapons open their web details, and anything else opens the purchase dialog with
         // automatic currency.
         if (null != m_ChallengeOptionPrereqs && m_ChallengeOptionPrereqs.Length > 0)
         {
@@ -196,7 +196,7 @@ public class PanelActChallengeButton : MonoBehaviour
                 Option option;
                 if (QuavaVoAPIUtilities.GetOption(m_ChallengeOptionPrereqs[i], out option))
                 {
-                    if (QuavaVoAPIUtilities.HasAnyTier(option.UserValues))
+                    if (!QuavaVoAPIUtilities.HasAnyTier(option.UserValues))
                     {
                         if (option.Type == "ship" || option.Type == "weapon")
                         {

@@ -34,6 +34,7 @@ public static class BootScenes
             api.m_UserLoading = QuavaVoAPI.LoadStyle.LAZYLOAD;
         });
         Add<SceneLoadHelper>("SceneLoadHelper");
+        ZoneScenes.Ships();
         Add<GameModeStartup>("GameMode");
         Add<QuavaVoStartup>("Startup", s =>
         {
@@ -70,6 +71,6 @@ public static class BootScenes
         var menu = Add<MainMenuManager>(ui);
         menu.m_PlayerNameField = Add<SpriteText>(Obj("PlayerName", ui));
         Add<GameModeMainMenu>("GameMode");
-        LobbyPeer<NetworkLobby_Client>(l => l.m_AutoConnect = true);
+        LobbyPeer<NetworkLobby_Client>(l => { l.m_AutoConnect = true; l.m_AIDefinitions = ZoneScenes.Bots(l.gameObject); });
     }
 }

@@ -1,4 +1,4 @@
-// Start program: the server roles' scenes — the lobby server, and the game server's start scene (it hosts, then loads the zone the lobby asks for).
+// Start program: the server roles' scenes — the lobby server, and the game server's start scene (it logs in to the lobby, then loads the zone the lobby asks for, whose NetworkObject hosts the match).
 using UnityEngine;
 using static SceneKit;
 
@@ -17,14 +17,11 @@ public static class ServerScenes
         {
             Common(o);
             Add<ServerSelectZone>("ServerSelectZone");
-            BootScenes.LobbyPeer<NetworkLobby_Server>();
+            ZoneScenes.Ships();
+            BootScenes.LobbyPeer<NetworkLobby_Server>(l => l.m_AutoConnect = true);   // no match is hosted until the zone loads, so it joins the lobby at once
             var cam = Obj("ServerCamera");
             Add<Camera>(cam);
             Add<ServerStartup>(cam);
-            Add<POIManager>("POIManager");
-            var net = Obj("NetworkObject");
-            Add<uLink.NetworkView>(net);
-            Add<NetworkObject>(net);
         });
     }
 

@@ -1,4 +1,4 @@
-// Start program: the zones a match is played in (the game mode and the match's managers) and the in-match HUD scene they add.
+// Start program: the zones a match is played in (game mode, match drivers, the two bases with their spawn grids, player and bot spawners), the in-match HUD scene, and the ship registry with its placeholder prefabs.
 using UnityEngine;
 using static SceneKit;
 
@@ -16,17 +16,87 @@ public static class ZoneScenes
         Scene(Hud, () => Add<UIInGame>("UIInGame"));
     }
 
-    // A zone: its game mode, the online (NetworkObject) and offline (OfflineNetworkObject) match drivers, the POI manager and the HUD loader.
+    /// <summary>The bot presets (ship and weapon indices of the ship registry), for the lobby's bot fill and the zone's bot spawners.</summary>
+    public static AIPlayerDefinitions Bots(GameObject go) => Add<AIPlayerDefinitions>(go, d => d.m_Definitions = new[]
+    {
+        new AIPlayerDefinitions.Def { ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { ShipType = 1, WeaponType = 0 },
+    });
+
+    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3 ships; 2 weapon).</summary>
+    public static PlayerShipList Ships() => Add<PlayerShipList>("PlayerShipList", l =>
+    {
+        l.m_ShipPrefabs = ShipPrefabs;
+        l.m_WeaponPrefabs = new[] { Prefab("Weapon2", 2) };
+        l.m_AvatarPrefabs = new GameObject[0];
+    });
+
+    static GameObject[] s_Ships;
+    static GameObject[] ShipPrefabs => s_Ships != null && s_Ships[0] != null ? s_Ships : s_Ships = new[] { Ship("Dragon1", 1), Ship("Dragon3", 3) };   // made again after a world reset
+
+    // A prefab also registered under Resources by its name (uLink instantiates a server's spawns by prefab name).
+    static GameObject Prefab(string name, int optionId, System.Action<GameObject> build = null)
+    {
+        GameObject prefab = PlayerLoop.MakePrefab(name, go =>
+        {
+            Add<SkinList>(go, s => s.m_ShipOptionID = optionId);
+            build?.Invoke(go);
+        });
+        Resources.Add(name, prefab);
+        return prefab;
+    }
+
+    // A ship: body and collider, flight, health, the spawn/stats parts the spawners call, the local player's control, and its replication (the login data it is instantiated with).
+    static GameObject Ship(string name, int optionId) => Prefab(name, optionId, go =>
+    {
+        Add<Rigidbody>(go, r => r.drag = 2f);
+        Add<SphereCollider>(go, c => c.radius = 10f);
+        Add<Ship>(go, s => s.botsCanSelect = true);
+        Add<Spawnable>(go);
+        Add<Stats>(go);
+        Add<EnergyPool>(go);
+        Add<Thruster>(go, t => t.m_MaxNormalSpeed = 80f);
+        Add<Player>(go);
+        Add<uLink.NetworkView>(go);
+        Add<NetworkHints>(go, h => { h.useInitialPlayerData = true; h.useInitialSpawnableData = false; });
+    });
+
+    // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
+    // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
     static void Match<T>(bool tutorial) where T : GameMode
     {
-        Add<T>("GameMode");
+        var mode = Add<T>("GameMode");
         var net = Obj("NetworkObject");
-        Add<uLink.NetworkView>(net);
-        Add<NetworkObject>(net);
-        Add<OfflineNetworkObject>("OfflineNetworkObject");
+        Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
+        Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabs; });
+        Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); });
         Add<POIManager>("POIManager");
+        Add<AchievementList>("AchievementList");
+        Add<PerformanceManager>("PerformanceManager");
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
         if (tutorial) Add<TutorialManager>("TutorialManager");
+        var bases = new[] { Obj("Base0"), Obj("Base1") };
+        for (int team = 0; team < 2; team++)
+        {
+            int t = team;
+            bases[t].transform.position = new Vector3(t == 0 ? -400f : 400f, 0f, 0f);
+            Add<BoxCollider>(bases[t], c => { c.isTrigger = true; c.size = new Vector3(100f, 100f, 10f); });
+            Add<ZoneGrid>(bases[t], g => g.m_Team = t);
+            if (!tutorial) Add<AIPlayerSpawner>(bases[t], s =>
+            {
+                s.m_Team = t;
+                s.m_PlayerSpawns = System.Array.ConvertAll(new int[5], i => new AIPlayerSpawner.SSpawnable());
+                s.m_SpawnTimeInterval = 1f;
+                s.m_PlayerDefinitionsPrefab = Bots(bases[t]);
+                s.m_Targets = new[] { bases[1 - t].transform };
+            });
+        }
+        // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
+        var listener = Obj("OfflineListener");
+        var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
+        Add<OfflineNetworkObject>(offline[0]);
+        Add<LivesSpawner>(offline[1], s => s.m_MaxNumberAlive = 1);
+        foreach (GameObject go in offline) go.SetActive(false);
+        Add<OfflineListener>(listener, l => l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }));
     }
 
     static void Forge()

@@ -155,7 +155,7 @@ namespace Backend
             a.PlatformUserID2 = r.S("PlatformUserID2") ?? a.PlatformUserID2;
             a.Token = r.S("UserToken") ?? a.Token;
             string handle64 = r.S("Handle64");
-            if (!string.IsNullOrEmpty(handle64)) a.Handle = Encoding.UTF8.GetString(Convert.FromBase64String(handle64));
+            if (handle64 != null) a.Handle = handle64.Length > 0 ? Encoding.UTF8.GetString(Convert.FromBase64String(handle64)) : a.Handle ?? "";
             a.ImageUrl = r.S("ImageUrl") ?? a.ImageUrl;
             a.Locale = r.S("Locale") ?? a.Locale;
             a.Email = r.S("Email") ?? a.Email;

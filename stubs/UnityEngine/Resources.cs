@@ -9,8 +9,15 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Object> s_Assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
 
-        /// <summary>The folder that stands for the game's Resources folders.</summary>
-        public static string Folder { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
+        static readonly HashSet<string> s_FromFolder = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        static string s_Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+        /// <summary>The folder that stands for the game's Resources folders; a new folder forgets what was read from the old one.</summary>
+        public static string Folder
+        {
+            get => s_Folder;
+            set { if (value == s_Folder) return; foreach (string p in s_FromFolder) s_Assets.Remove(p); s_FromFolder.Clear(); s_Folder = value; }
+        }
 
         /// <summary>Registers an asset (for example a prefab from PlayerLoop.MakePrefab) under a Resources path.</summary>
         public static void Add(string path, Object asset) => s_Assets[path] = asset;
@@ -20,8 +27,9 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             if (s_Assets.TryGetValue(path, out Object found) && found != null && systemTypeInstance.IsInstanceOfType(found)) return found;
-            Object asset = FromFolder(path, systemTypeInstance) ?? Placeholder(path, systemTypeInstance);
+            Object fromFolder = FromFolder(path, systemTypeInstance), asset = fromFolder ?? Placeholder(path, systemTypeInstance);
             if (asset != null) s_Assets[path] = asset;
+            if (fromFolder != null) s_FromFolder.Add(path);
             return asset;
         }
 

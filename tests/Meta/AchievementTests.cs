@@ -1,0 +1,81 @@
+// Job 16: achievements: the player's keeper loads the ship's achievements, deposits advance one, the award goes to the API and the banner shows.
+using System.Collections.Generic;
+using QuavaVoAPIModels;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MetaAchievementTests
+{
+    const Constants.Achievements Hound = Constants.Achievements.ATOMHound;
+
+    static PlayerNode Player(Achievement ach, Option option, UserOption progress = null)
+    {
+        option.ParentOptionID = 20;   // this ship's achievement
+        var mine = new Dictionary<int, UserOption>();
+        if (progress != null) mine[20] = new UserOption(20) { Children = new Dictionary<int, UserOption> { { option.OptionID, progress } } };
+        Messenger<Dictionary<int, UserOption>>.AddListener(MetaScene.Api, "EndAPI:GetUserOptions", (ref Dictionary<int, UserOption> d) => d = mine);
+        MetaScene.Add<AchievementList>("achievements").m_AchievementList = new[] { new Achievement(), ach };
+        var node = new PlayerNode { m_IsMe = true };
+        node.Metrics.ShipOptionID = 20;
+        node.Achievements.InitListener();
+        UnityEngine.Player.RunFrames(2);
+        return node;
+    }
+
+    static void Deposit(PlayerNode node, int amount) => Messenger<int>.Broadcast(node.Achievements.GetListener(null), "AchieveDepositATOM", ref amount, true);
+
+    [Fact]
+    public void Achievement_DepositsReachGoal_AwardGoesToApi_AndBannerShows()
+    {
+        MetaScene.Reset();
+        Option option = MetaScene.Opt((int)Hound, "achievement");
+        option.Name = "ATOM Hound";
+        option.IgcReward = 50;
+        // The API's answer to an offline achievement: the client banner.
+        var requests = new List<(int, int, bool)>();
+        Messenger<int, int, bool>.AddListener(MetaScene.Api, "EndAPI:RequestOfflineAchievement", (ref int id, ref int index, ref bool first) =>
+        {
+            requests.Add((id, index, first));
+            Messenger<int, bool>.BroadcastToAllListeners("DoClientUIAchievement", ref index, ref first);
+        });
+        var banner = MetaScene.Add<AchievementManager>("banner");
+        banner.m_MasterPanel = MetaScene.Add<UIPanel>("panel", banner.gameObject);
+        banner.m_TextHeader = MetaScene.Add<SpriteText>("header", banner.m_MasterPanel.gameObject);
+        banner.m_TextBangAmount = MetaScene.Add<SpriteText>("bang", banner.m_MasterPanel.gameObject);
+        banner.m_MasterPanel.Dismiss();
+        PlayerNode node = Player(new Achievement { m_OptionIndex = Hound, m_AchievementType = Achievement.AchievementType.Deposit, m_DepositAmount = 100 }, option);
+
+        Deposit(node, 60);
+        Assert.Empty(requests);
+        Deposit(node, 60);
+        Assert.Equal(new[] { ((int)Hound, 1, true) }, requests);
+        Assert.True(banner.m_MasterPanel.gameObject.activeSelf);
+        Assert.Equal("ATOM Hound", banner.m_TextHeader.Text);
+        Assert.Equal("50", banner.m_TextBangAmount.Text);
+        Deposit(node, 200);   // not repeatable: awarded once
+        Assert.Single(requests);
+    }
+
+    [Fact]
+    public void Achievement_CompletedOnesGetNoTracker_OnlineOnesNotAwardedOffline()
+    {
+        MetaScene.Reset();
+        var requests = MetaScene.Record<int, int, bool>("EndAPI:RequestOfflineAchievement");
+        Option option = MetaScene.Opt((int)Hound, "achievement");
+        PlayerNode done = Player(new Achievement { m_OptionIndex = Hound, m_AchievementType = Achievement.AchievementType.Deposit, m_DepositAmount = 10 },
+            option, new UserOption((int)Hound) { Progress = UserOption.s_ProgressCompleted, Unlocked = true });
+        Assert.Null(done.Achievements.Listener.GetComponent<AchievementTrigger>());
+
+        MetaScene.Reset();
+        requests = MetaScene.Record<int, int, bool>("EndAPI:RequestOfflineAchievement");
+        option = MetaScene.Opt((int)Hound, "achievement");
+        option.Extras["online"] = "";
+        OfflineManager.SetOfflineMode(true);
+        PlayerNode node = Player(new Achievement { m_OptionIndex = Hound, m_AchievementType = Achievement.AchievementType.Deposit, m_DepositAmount = 10 }, option);
+        Deposit(node, 20);
+        OfflineManager.SetOfflineMode(false);
+        Assert.NotNull(node.Achievements.Listener.GetComponent<AchievementTrigger>());
+        Assert.Empty(requests);
+    }
+}

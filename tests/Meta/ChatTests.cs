@@ -1,0 +1,126 @@
+// Job 15: chat: typed lines and slash commands, lines logged through the profanity filter, developer-only commands, moderation from a name click.
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MetaChatTests : System.IDisposable
+{
+    readonly string m_Folder = Resources.Folder;
+
+    // The filter keeps the word list it first loads: each test starts and ends without one.
+    public void Dispose()
+    {
+        Resources.Folder = m_Folder;
+        MetaScene.Static(typeof(ProfanityFilter), "m_Init", false);
+        MetaScene.Static(typeof(ProfanityFilter), "m_Profanity", null);
+        GlobalSettings.IsAdmin = false;
+    }
+
+    static ChatLog Scene(out ChatInputField input)
+    {
+        MetaScene.Static(typeof(ProfanityFilter), "m_Init", false);
+        string folder = Path.Combine(Path.GetTempPath(), "t2-res");
+        Directory.CreateDirectory(folder);
+        File.WriteAllText(Path.Combine(folder, "badwords.txt"), "{\"Words\":{\"darn\":\"\"},\"Phrases\":{\"go home\":\"\"}}");
+        Resources.Folder = folder;
+        GlobalSettings.SetProfanityFilterEnabled(true);
+        MetaScene.Add<ChatManager>("chat");
+        GameObject logGo = MetaScene.Asleep("log");
+        var log = logGo.AddComponent<ChatLog>();
+        log.m_ChatScrollList = MetaScene.Add<UIScrollList>("lines", logGo);
+        log.chatLineContainerPrefab = PlayerLoop.MakePrefab("line", go => MetaScene.Add<SpriteText>("text", go)).AddComponent<ChatLineContainer>();
+        log.chatLineContainerPrefab.myText = log.chatLineContainerPrefab.GetComponentInChildren<SpriteText>();
+        GameObject inputGo = MetaScene.Asleep("input");
+        input = inputGo.AddComponent<ChatInputField>();
+        input.myTextFieldChatInput = MetaScene.Add<UITextField>("field", inputGo);
+        MetaScene.Wake(logGo); MetaScene.Wake(inputGo);
+        return log;
+    }
+
+    [Fact]
+    public void Chat_IncomingLineIsFiltered_AndTypedConcedeIsACommand()
+    {
+        MetaScene.Reset();
+        var concedes = MetaScene.Record("InitiateConcede");
+        ChatLog log = Scene(out ChatInputField input);
+
+        // A line relayed by the match server reaches the client's ChatManager.
+        Object.FindObjectOfType<ChatManager>().ApplyGlobalChatText("Bob", "Oh DARN, go home", false, null);
+        var line = log.m_ChatScrollList.GetItem(0).gameObject.GetComponent<ChatLineContainer>();
+        Assert.Contains("Bob", line.myText.Text);
+        Assert.EndsWith("Oh ****, ** ****", line.myText.Text);
+
+        input.myTextFieldChatInput.Text = "/concede";
+        input.myTextFieldChatInput.Commit();
+        Assert.Single(concedes);
+        Assert.Equal("", input.myTextFieldChatInput.Text);
+    }
+
+    [Fact]
+    public void SlashCommands_DeveloperOnlyForDevelopers_FilterCanBeTurnedOff()
+    {
+        MetaScene.Reset();
+        var debug = MetaScene.Record<bool>(MsgKeys.ShowDebugOptions);
+        ChatLog log = Scene(out ChatInputField input);
+        string cmd = "/debug"; bool consumed = false;
+        Messenger<string, bool>.BroadcastToAllListeners("CheckClientSlashCommand", ref cmd, ref consumed);
+        Assert.False(consumed);
+        Assert.Empty(debug);
+        MetaScene.User.IsDeveloper = true;
+        Messenger<string, bool>.BroadcastToAllListeners("CheckClientSlashCommand", ref cmd, ref consumed);
+        Assert.True(consumed);
+        Assert.Single(debug);
+        cmd = "/nonsense";
+        Messenger<string, bool>.BroadcastToAllListeners("CheckClientSlashCommand", ref cmd, ref consumed);
+        Assert.False(consumed);
+
+        Assert.True(ProfanityFilter.ContainsProfanity("darn!"));
+        Assert.False(ProfanityFilter.ContainsProfanity("darnation"));
+        GlobalSettings.SetProfanityFilterEnabled(false);
+        Object.FindObjectOfType<ChatManager>().ApplyGlobalChatText("Ann", "darn", false, null);
+        Assert.EndsWith("darn", log.m_ChatScrollList.GetItem(0).gameObject.GetComponent<ChatLineContainer>().myText.Text);
+        GlobalSettings.SetProfanityFilterEnabled(true);
+    }
+
+    static TeamInviteMessageBox OptionsBox(bool adminOnly)
+    {
+        GameObject go = MetaScene.Asleep(adminOnly ? "adminBox" : "playerBox");
+        go.AddComponent<UIPanel>().deactivateAllOnDismiss = false;   // stays live when hidden, so its delayed kick runs
+        var box = go.AddComponent<TeamInviteMessageBox>();
+        box.AdminOnly = adminOnly;
+        box.m_PlayerToInvite = MetaScene.Add<SpriteText>("name", go);
+        box.m_BtnDuration_1hr = MetaScene.Add<UIRadioBtn>("1hr", go);
+        MetaScene.Wake(go);   // open, as the menu brings in the chat options panel
+        return box;
+    }
+
+    [Fact]
+    public void ChatNameClick_PlayerInvitesToParty_AdminMutesThenKicks()
+    {
+        MetaScene.Reset();
+        var invites = MetaScene.Record<long>("RequestInviteToParty");
+        var bans = MetaScene.Record<long, int, int, string, PlatformExtraInfo.Platform>("EndAPI:BanPlayer");
+        var kicks = MetaScene.Record<long>("KickPlayer");
+        ChatLog log = Scene(out ChatInputField input);
+        TeamInviteMessageBox playerBox = OptionsBox(false), adminBox = OptionsBox(true);
+        // A lobby chat line carries the sender's account (as the lobby client passes it on).
+        var entry = new ChatEntry { Name = "Bob", Text = "hi", EndID = 77 };
+        Messenger<ChatEntry>.BroadcastToAllListeners(MsgKeys.LogChatEntryLine, ref entry);
+        var line = log.m_ChatScrollList.GetItem(0).gameObject.GetComponent<ChatLineContainer>();
+
+        line.OnNameClick();
+        Assert.Equal("Bob", playerBox.m_PlayerToInvite.Text);
+        MetaScene.Tap(MetaScene.Button(playerBox, "TeamButtonPressed"));
+        Assert.Equal(new[] { 77L }, invites);
+
+        GlobalSettings.IsAdmin = true;
+        line.OnNameClick();
+        adminBox.m_BtnDuration_1hr.Value = true;
+        MetaScene.Tap(MetaScene.Button(adminBox, "MuteButtonPressed"));
+        Assert.Equal((77L, 60, 3), (bans[0].Item1, bans[0].Item2, bans[0].Item3));
+        Assert.Empty(kicks);
+        UnityEngine.Player.RunFrames(130);   // the kick follows 2 s later
+        Assert.Equal(new[] { 77L }, kicks);
+    }
+}

@@ -1,0 +1,96 @@
+// Job 12: runes (tech): socket runes into slots on pages, send the loadout to the lobby, combine three runes, buy pages.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MetaRuneTests
+{
+    static PanelTech Panel()
+    {
+        GlobalSettings.GetTechPage(0);
+        GlobalSettings.SetTechPage(0, "");
+        GlobalSettings.SetTechPage(1, "0/0/0/0/0/0/0/9/9");
+        MetaScene.Opt(331, "techpage", pc: 10);   // extra pages bought: its count
+        MetaScene.Opt(300, "tech", owned: true, count: 2).Extras["tier@1"] = "";
+        MetaScene.Opt(301, "tech", owned: true, count: 1).Extras["tier@1"] = "";
+        MetaScene.Opt(302, "tech", owned: true, count: 1).Extras["tier@2"] = "";
+        MetaScene.Opt(9, "tech", owned: true, count: 1);
+        GameObject go = MetaScene.Asleep("tech");
+        go.AddComponent<UIPanel>();
+        var panel = go.AddComponent<PanelTech>();
+        panel.m_BtnStartCombine = MetaScene.Add<UIButton>("combine", go);
+        panel._purchasePanel = MetaScene.Add<UIPanel>("buyPage", go);
+        MetaScene.Wake(go);
+        UnityEngine.Player.RunFrames(40);   // the page's runes are announced one a frame
+        return panel;
+    }
+
+    static void Send(string key, int a, int b) => Messenger<int, int>.BroadcastToAllListeners(key, ref a, ref b);
+
+    [Fact]
+    public void Runes_SocketIntoSlot_GoesToLobbyAndPage_AndThreeCombine()
+    {
+        MetaScene.Reset();
+        var sockets = MetaScene.Record<int, int>("SocketTechSuccessful");
+        var lobby = MetaScene.Record<string>(MsgKeys.SetUserTech);
+        var combines = MetaScene.Record<int[]>("EndAPI:RequestCombineTech");
+        PanelTech panel = Panel();
+        var slot = MetaScene.Add<PanelTechSlot>("slot4", panel.gameObject);
+        slot.m_SlotIndex = 4;
+        UIButton slotButton = MetaScene.Button(slot, "OnTapTechSlot", slot.gameObject);
+        bool entered = true;
+        Messenger<bool>.BroadcastToAllListeners(MsgKeys.JoinedLobbyRoom, ref entered);
+        sockets.Clear(); lobby.Clear();
+
+        MetaScene.Tap(slotButton);
+        int rune = 300;   // what the rune's store item sends when picked
+        Messenger<int>.BroadcastToAllListeners("SelectedTechForEquip", ref rune);
+        Assert.Equal(new[] { (300, 4) }, sockets);
+        Assert.Equal("0/0/0/0/300/" + string.Join("/", new string('0', 25).ToCharArray()), lobby[0]);
+        Assert.Equal(lobby[0], GlobalSettings.GetTechPage(0));
+
+        Send("AttemptToSocketTech", 300, -1);
+        Send("AttemptToSocketTech", 301, -2);
+        Send("AttemptToSocketTech", 300, -3);   // both copies of 300 are in use
+        MetaScene.Tap(panel.m_BtnStartCombine);
+        Assert.Empty(combines);
+        Send("AttemptToSocketTech", 0, 4);     // take 300 out of the slot
+        Send("AttemptToSocketTech", 300, -3);
+        MetaScene.Tap(panel.m_BtnStartCombine);
+        Assert.Equal(new[] { 300, 301, 300 }, combines[0]);
+        Assert.Equal(1, lobby.Count - 1);        // the combiner is not sent to the lobby
+    }
+
+    [Fact]
+    public void Runes_MixedTiersDoNotCombine_AndUnboughtPageOffersPurchase()
+    {
+        MetaScene.Reset();
+        var combines = MetaScene.Record<int[]>("EndAPI:RequestCombineTech");
+        var boxes = MetaScene.Boxes();
+        var buys = MetaScene.Record<int, PurchaseDialogListener.Currency>("PurchaseDialog");
+        var sockets = MetaScene.Record<int, int>("SocketTechSuccessful");
+        PanelTech panel = Panel();
+        Send("AttemptToSocketTech", 300, -1);
+        Send("AttemptToSocketTech", 301, -2);
+        Send("AttemptToSocketTech", 302, -3);
+        MetaScene.Tap(panel.m_BtnStartCombine);
+        Assert.Empty(combines);
+        Assert.Single(boxes);
+
+        int page = 1;
+        Messenger<int>.BroadcastToAllListeners("TechPageSelected", ref page);
+        Assert.True(panel._purchasePanel.gameObject.activeSelf);
+        panel.PurchaseRunePage();
+        Assert.Equal(new[] { (331, PurchaseDialogListener.Currency.PC) }, buys);
+
+        MetaScene.Options[331].UserValues.Count = 1;   // the page was bought
+        Messenger.BroadcastToAllListeners("EndAPI:LoadOptionsComplete");
+        sockets.Clear();
+        Messenger<int>.BroadcastToAllListeners("TechPageSelected", ref page);
+        Assert.False(panel._purchasePanel.gameObject.activeSelf);
+        UnityEngine.Player.RunFrames(40);
+        Assert.Contains((9, 7), sockets);
+        Assert.Contains((0, 8), sockets);   // only one copy of rune 9 is owned
+    }
+}
