@@ -1,0 +1,124 @@
+// Job 2: settings: the options panel, player prefs, the settings blob kept by the API, and key bindings.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class BootSettingsTests : BootTest
+{
+    static List<string> HearBlob()
+    {
+        var saved = new List<string>();
+        Messenger<string>.AddListener(new GameObject("api"), "EndAPI:SetAppSettings", (ref string s) => saved.Add(s));
+        return saved;
+    }
+
+    [Fact]
+    public void Options_MuteToggleAppliesAndStoresTheSetting_AndClosingThePanelSavesTheBlob()
+    {
+        BootScene.Reset();
+        PlayerPrefs.SetInt("ProfanityFilter", 0);
+        BootScene.Add<GlobalSettings>();
+        Assert.False(GlobalSettings.GetProfanityFilterEnabled());
+        var panel = new GameObject("options");
+        panel.AddComponent<UIPanel>();
+        var options = panel.AddComponent<PanelOptions>();
+        var mute = new GameObject("mute").AddComponent<UIStateToggleBtn>();
+        mute.transform.parent = panel.transform;
+        mute.scriptWithMethodToInvoke = options;
+        mute.methodToInvoke = "OnToggleAudioMute";
+        options.m_ButtonMuteAudio = mute;
+        var muted = new List<bool>();
+        Messenger<bool>.AddListener(new GameObject("audio"), MsgKeys.SetAudioMuted, (ref bool m) => muted.Add(m));
+        var saved = HearBlob();
+        PlayerLoop.RunFrames(1);
+        Assert.Equal(1, mute.StateNum);
+
+        Messenger.BroadcastToAllListeners(MsgKeys.ToggleOptions);
+        BootScene.Tap(mute);
+        Assert.Equal(new[] { true }, muted);
+        Assert.Equal(0.0001f, AudioListener.volume);
+        Assert.Equal(1, PlayerPrefs.GetInt("IsAudioMuted"));
+        Assert.Equal(0, mute.StateNum);
+        Assert.Empty(saved);
+
+        Messenger.BroadcastToAllListeners(MsgKeys.ToggleOptions);
+        Assert.False(panel.activeSelf);
+        Assert.NotEmpty(saved);
+        Assert.Contains("\"sIsAudioMuted\":true", saved[^1]);
+        Assert.Contains("\"sProfanityFilter\":false", saved[^1]);
+    }
+
+    [Fact]
+    public void Settings_TheApiBlobWinsOverLocalPrefs_IsAppliedWithoutSavingBack_AndABadBlobChangesNothing()
+    {
+        BootScene.Reset();
+        var saved = HearBlob();
+        var muted = new List<bool>();
+        Messenger<bool>.AddListener(new GameObject("audio"), MsgKeys.SetAudioMuted, (ref bool m) => muted.Add(m));
+        GlobalSettings.Load("{\"sIsAudioMuted\":true,\"sUserLanguage\":\"ru\",\"sProfanityFilter\":false}");
+        Assert.Equal(new[] { true }, muted);
+        Assert.True(GlobalSettings.GetIsAudioMuted());
+        Assert.Equal("ru", GlobalSettings.GetUserLanguage());
+        Assert.Empty(saved);
+
+        PlayerPrefs.SetInt("ProfanityFilter", 1);
+        BootScene.Add<GlobalSettings>();
+        Assert.False(GlobalSettings.GetProfanityFilterEnabled());
+
+        GlobalSettings.Load("{not json");
+        Assert.True(GlobalSettings.GetIsAudioMuted());
+        GlobalSettings.SetUserLanguage("de");
+        Assert.Single(saved);
+        GlobalSettings.Load(saved[0]);
+        Assert.Equal("de", GlobalSettings.GetUserLanguage());
+    }
+
+    [Fact]
+    public void KeyBindings_AnswerByScheme_AndOnlyTheFirstInitializerStays()
+    {
+        BootScene.Reset();
+        foreach (string map in new[] { "sm_KeyCTMBindIDs", "sm_KeyLegacyBindIDs", "sm_KeyJoystickBindIDs" })
+            BootScene.Static(typeof(InputAdapter), map, new Dictionary<Constants.KeyBindID, string>());
+        BootScene.Static(typeof(InputAdapter), "sm_This", null);
+        BootScene.Static(typeof(cInputInitializer), "sm_This", null);
+        BootScene.Add<InputAdapter>();
+        BootScene.Add<cInputInitializer>();
+        var second = BootScene.Add<cInputInitializer>("second");
+        PlayerLoop.RunFrames(1);
+        Assert.True(second == null);
+
+        Input.SetKey(KeyCode.X, true);
+        PlayerLoop.RunFrames(1);
+        Assert.False(InputAdapter.GetKey(Constants.KeyBindID.KeyFireDragonSecondary));
+        InputAdapter.SetCurrentInputMode(InputAdapter.InputType.Input_Legacy);
+        Assert.True(InputAdapter.GetKey(Constants.KeyBindID.KeyFireDragonSecondary));
+        Assert.False(InputAdapter.GetKeyDown(Constants.KeyBindID.KeyFireDragonSecondary));
+        InputAdapter.SetCurrentInputMode(InputAdapter.InputType.Input_CTM);
+    }
+
+    [Fact]
+    public void Graphics_QualitySliderSetsTheLevel_LowQualityDropsColliders_AndTheBlobKeepsOnePerDevice()
+    {
+        BootScene.Reset();
+        BootScene.Add<GlobalSettings>();
+        var slider = BootScene.Add<RenderQualitySlider>().GetComponent<UISlider>();
+        var level = BootScene.Add<RemoveAllColliders>();
+        var wall = new GameObject("wall").AddComponent<BoxCollider>();
+        wall.transform.parent = level.transform;
+        PlayerLoop.RunFrames(1);
+        Assert.False(wall.enabled);
+
+        slider.Value = 1f;
+        Assert.Equal(5, QualitySettings.GetQualityLevel());
+        Assert.Equal(5, PlayerPrefs.GetInt("QualityLevel"));
+        Assert.True(wall.enabled);
+
+        GlobalSettings.Load("{\"sGraphicsDict\":{\"other-pc\":{\"sRenderQualityLevel\":4}}}");
+        Assert.Equal(0, GlobalSettings.GetRenderQualityLevel());
+        Assert.False(wall.enabled);
+        GlobalSettings.Load("{\"sGraphicsDict\":{\"" + SystemInfo.deviceUniqueIdentifier + "\":{\"sRenderQualityLevel\":3}}}");
+        Assert.Equal(3, GlobalSettings.GetRenderQualityLevel());
+        Assert.Equal(0.6f, slider.Value, 3);
+    }
+}
