@@ -372,7 +372,7 @@ public class MsgKeys
    public static string FacebookLoggedIn = "FacebookLoggedIn";
    public static string FacebookLoggedOut = "FacebookLoggedOut";
    public static string FullScreenToolTipClosed = "FullScreenToolTipClosed";
-   public static string GetAlreadyFriended = "GetAlreadyFriended";
+   public static string GetAlreadyFriended = "OnGetAlreadyFriend";
    public static string GetCurrentBang = "GetCurrentBang";
    public static string GetCurrentQueueType = "GetCurrentQueueType";
    public static string GetGameTimeElapsed = "GetGameTimeElapsed";
@@ -458,9 +458,9 @@ public class MsgKeys
    public static string ShowPartyInvite = "ShowPartyInvite";
    public static string ShowPlayerPreview = "ShowPlayerPreview";
    public static string SinglePlayerMapSelected = "SinglePlayerMapSelected";
-   public static string SpawnableDestroyed = "SpawnableDestroyed";
+   public static string SpawnableDestroyed = "OnSpawnableDestroyed";
    public static string SteamLoggedIn = "SteamLoggedIn";
-   public static string ToolTip_AbilitySelected = "ToolTip_AbilitySelected";
+   public static string ToolTip_AbilitySelected = "ToolTipAbilitySelected";
    public static string TurnOffPilotName = "TurnOffPilotName";
    public static string UICurrentMapIDUpdated = "UICurrentMapIDUpdated";
    public static string UIShowStartupLeaderboard = "UIShowStartupLeaderboard";

@@ -1,0 +1,198 @@
+// Jobs 27 (combat: loadouts, projectiles, health and mana) and 32 (kills, assists, bounties): a ship fires its
+// launcher through Hardpoints, the projectile hits an enemy unit, and the kill pays the bounty.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MatchCombatTests
+{
+    internal static GameObject Fireball(float damage) => PlayerLoop.MakePrefab("fireball", go =>
+    {
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<SphereCollider>().isTrigger = true;
+        var p = go.AddComponent<Projectile>();
+        p.m_EnergyDamage = damage; p.m_IsTrigger = true; p.m_Speed = 20f; p.m_Lifetime = 5f;
+    });
+
+    // A ship (team 0) with 200 mana whose primary slot is a launcher costing 50 mana.
+    public static GameObject Ship(GameObject projectile)
+    {
+        GameObject launcher = PlayerLoop.MakePrefab("breath", go =>
+        {
+            var l = go.AddComponent<LoadoutLauncher>();
+            l.m_ProjectilePrefab = projectile.GetComponent<Projectile>();
+            l.m_EnergyCostType = EnergyPool.Type.MANA; l.m_EnergyCostPerShot = 50f; l.m_Cooldown = 1f;
+        });
+        GameObject ship = MatchScene.Inactive("ship");
+        ship.AddComponent<Spawnable>().m_Team = 0;
+        var mana = ship.AddComponent<EnergyPool>();
+        mana.m_EnergyType = EnergyPool.Type.MANA; mana.m_Current = mana.m_Max = 200f; mana.m_RegenerationAmount = 0f;
+        ship.AddComponent<Hardpoints>().m_LoadoutPrefabs = new[] { launcher.GetComponent<Loadout>() };
+        ship.SetActive(true);
+        return ship;
+    }
+
+    public static GameObject Unit(string name, int team, float health)
+    {
+        GameObject unit = MatchScene.Inactive(name);
+        unit.AddComponent<SphereCollider>();
+        unit.AddComponent<Spawnable>().m_Team = team;
+        var pool = unit.AddComponent<EnergyPool>();
+        pool.m_Current = health; pool.m_Max = 1000f;
+        unit.AddComponent<AggroList>();
+        unit.SetActive(true);
+        return unit;
+    }
+
+    public static float Energy(GameObject go, EnergyPool.Type type)
+    {
+        float e = -1f;
+        Messenger<EnergyPool.Type, float>.Broadcast(go, "GetCurrentEnergy", ref type, ref e, true);
+        return e;
+    }
+
+    public static Projectile Fire(GameObject ship, int slot = 0)
+    {
+        bool on = true, ignore = false;
+        Messenger<int, bool, bool>.Broadcast(ship, "FireLoadoutTrigger", ref slot, ref on, ref ignore);
+        on = false;
+        Messenger<int, bool, bool>.Broadcast(ship, "FireLoadoutTrigger", ref slot, ref on, ref ignore);
+        Projectile[] flying = Object.FindObjectsOfType<Projectile>();
+        return flying.Length > 0 ? flying[flying.Length - 1] : null;
+    }
+
+    [Fact]
+    public void Combat_ShipFiresLauncher_ProjectileHitsEnemy_ManaPaidAndHealthLost()
+    {
+        MatchScene.Reset();
+        GameObject ship = Ship(Fireball(300f));
+        GameObject enemy = Unit("enemy", 1, 1000f);
+        var altered = MatchScene.Record<EnergyPool.Type, float, float>("EnergyAltered", enemy);
+        MatchScene.Run(0.1f);
+
+        Projectile shot = Fire(ship);
+        Assert.NotNull(shot);
+        Assert.Equal(150f, Energy(ship, EnergyPool.Type.MANA));
+        MatchScene.Run(0.1f);
+        Assert.True(shot.transform.position.x > 1f);   // launched along the ship's facing
+
+        shot.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+        Assert.Equal(700f, Energy(enemy, EnergyPool.Type.HEALTH));
+        Assert.Contains((EnergyPool.Type.HEALTH, 700f, 1000f), altered);
+        MatchScene.Run(0.1f);
+        Assert.False(shot.gameObject.activeInHierarchy);   // blown up on the hit
+        Assert.Empty(MatchScene.Errors);
+    }
+
+    [Fact]
+    public void Kill_LethalHit_DestroysEnemy_CreditsKiller_AndPaysTeamBounty()
+    {
+        MatchScene.Reset();
+        GameObject ship = Ship(Fireball(300f));
+        GameObject enemy = Unit("enemy", 1, 250f);
+        enemy.SetActive(false);
+        enemy.AddComponent<BountyOnDeath>().bountyLevels = new[] { 40, 90 };
+        MatchScene.Answer(MsgKeys.GetPlayerLevel, 2, enemy);
+        enemy.SetActive(true);
+        var bounties = MatchScene.Record<BountyOnDeath.BountyParams>(MsgKeys.RewardTeamBounty);
+        var depleted = new List<GameObject>();
+        Messenger<GameObject, GameObject, PlayerNode, GameObject>.AddListener(MatchScene.Ears, MsgKeys.EnergyPoolDepleted,
+            (ref GameObject dead, ref GameObject killer, ref PlayerNode node, ref GameObject bullet) => depleted.Add(killer));
+        MatchScene.Run(0.1f);
+
+        Fire(ship).SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+        Assert.Equal(new[] { ship }, depleted);
+        MatchScene.Run(0.1f);
+
+        Assert.False(enemy.activeInHierarchy);
+        BountyOnDeath.BountyParams paid = Assert.Single(bounties);
+        Assert.Equal(90, paid.BountyAmount);
+        Assert.Equal(0, paid.ReceivingTeam);
+        Assert.Equal(ship, paid.DestroyingPlayer);
+        Assert.Empty(MatchScene.Errors);
+    }
+
+    [Fact]
+    public void Loadout_WaitsForCooldown_AndNeedsMoreManaThanItsCost_PoolRegensAfterAQuietInterval()
+    {
+        MatchScene.Reset();
+        GameObject ship = Ship(Fireball(10f));
+        var health = ship.AddComponent<EnergyPool>();   // 20 per second by default
+        health.m_Current = 900f;
+        MatchScene.Run(0.1f);
+
+        Fire(ship); Fire(ship);
+        Assert.Equal(150f, Energy(ship, EnergyPool.Type.MANA));   // the second press is inside the cooldown
+        foreach (float left in new[] { 100f, 50f, 50f })   // at 50 left a 50 shot is refused
+        {
+            MatchScene.Run(1.05f);
+            Fire(ship);
+            Assert.Equal(left, Energy(ship, EnergyPool.Type.MANA));
+        }
+
+        MatchScene.Hit(ship, -100f);
+        float hurt = Energy(ship, EnergyPool.Type.HEALTH);
+        MatchScene.Run(0.9f);
+        Assert.Equal(hurt, Energy(ship, EnergyPool.Type.HEALTH));   // a hit restarts the interval
+        MatchScene.Run(0.2f);
+        Assert.Equal(hurt + 20f, Energy(ship, EnergyPool.Type.HEALTH));
+        MatchScene.Hit(ship, 5000f);
+        Assert.Equal(1000f, Energy(ship, EnergyPool.Type.HEALTH));
+    }
+
+    [Fact]
+    public void Kill_CreditsRecentDamagersAsAssists_NotTheKillerNorStaleHits()
+    {
+        MatchScene.Reset();
+        GameObject enemy = Unit("enemy", 1, 1000f);
+        enemy.SetActive(false);
+        enemy.AddComponent<BountyOnDeath>().bountyLevels = new[] { 40 };
+        enemy.SetActive(true);
+        GameObject stale = Unit("stale", 0, 1000f), helper = Unit("helper", 0, 1000f), killer = Unit("killer", 0, 1000f);
+        var bounties = MatchScene.Record<BountyOnDeath.BountyParams>(MsgKeys.RewardTeamBounty);
+        MatchScene.Run(0.1f);
+
+        MatchScene.Hit(enemy, -300f, stale);
+        MatchScene.Run(11f);   // older than the 10 s decay
+        MatchScene.Hit(enemy, -200f, helper);
+        MatchScene.Hit(enemy, -100f, killer);
+        MatchScene.Hit(enemy, -600f, killer);
+        MatchScene.Run(0.1f);
+
+        BountyOnDeath.BountyParams paid = Assert.Single(bounties);
+        Assert.Equal(killer, paid.DestroyingPlayer);   // the highest recent damager
+        Assert.Equal(new[] { helper }, paid.DestroyingAssists.ConvertAll(d => d.Damager));
+        Assert.Equal(40, paid.BountyAmount);   // no level answer: the first entry
+    }
+
+    [Fact]
+    public void StatusEffect_SlowOnHit_DoesNotStack_ARepeatHitRefreshesIt_ThenItWearsOff()
+    {
+        MatchScene.Reset();
+        GameObject frost = Fireball(10f);
+        StatusEffect slowPrefab = PlayerLoop.MakePrefab("slow", go =>
+        {
+            var s = go.AddComponent<StatusEffectMovementAdjust>();
+            s.m_TopSpeedAdjust = -0.5f; s.m_Duration = 2f;
+        }).GetComponent<StatusEffect>();
+        frost.GetComponent<Projectile>().m_TargetStatusEffects = new[] { slowPrefab };
+        GameObject ship = Ship(frost);
+        Thruster enemy = MatchFlightTests.Ship();
+        enemy.gameObject.AddComponent<Spawnable>().m_Team = 1;
+        enemy.gameObject.AddComponent<SphereCollider>();
+        enemy.gameObject.AddComponent<EnergyPool>();
+        Rigidbody body = enemy.GetComponent<Rigidbody>();
+        MatchFlightTests.Steer(enemy, 3f, false);
+        Assert.InRange(body.velocity.magnitude, 78f, 80.01f);
+
+        Fire(ship).SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+        MatchFlightTests.Steer(enemy, 1.1f, false);
+        Fire(ship).SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());   // a second slow while slowed
+        MatchFlightTests.Steer(enemy, 1.5f, false);
+        Assert.InRange(body.velocity.magnitude, 38f, 40.01f);   // half speed, not a quarter: 2.6 s after the first hit
+        MatchFlightTests.Steer(enemy, 3f, false);
+        Assert.InRange(body.velocity.magnitude, 78f, 80.01f);
+        Assert.Empty(MatchScene.Errors);
+    }
+}

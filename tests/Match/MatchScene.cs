@@ -1,0 +1,63 @@
+// Scene helpers for the match tests: a fresh offline world, objects with components, and ears that record broadcasts.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+static class MatchScene
+{
+    public static GameObject Ears;
+    public static List<string> Errors;
+
+    // A fresh world, offline (uLink not started); exceptions logged by the engine are kept in Errors.
+    public static void Reset()
+    {
+        UnityEngine.Player.Reset();
+        Time.timeScale = 1f;
+        TutorialManager.SetTutorialActive(false);
+        Ears = new GameObject("ears");
+        var errors = Errors = new List<string>();
+        Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) errors.Add(text + "\n" + stack); });
+    }
+
+    public static T Add<T>(string name, GameObject parent = null) where T : Component
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent.transform;
+        return go.AddComponent<T>();
+    }
+
+    public static GameObject Inactive(string name, GameObject parent = null)
+    {
+        var go = new GameObject(name);
+        if (parent != null) go.transform.parent = parent.transform;
+        go.SetActive(false);
+        return go;
+    }
+
+    public static void Run(float seconds) => UnityEngine.Player.RunFrames(Mathf.CeilToInt(seconds / PlayerLoop.FrameTime));
+
+    // Records the broadcasts of a key (sent to all listeners, or to the given object).
+    public static List<int> Count(string key) { var l = new List<int>(); Messenger.AddListener(Ears, key, () => l.Add(1)); return l; }
+    public static List<T1> Record<T1>(string key) { var l = new List<T1>(); Messenger<T1>.AddListener(Ears, key, (ref T1 a) => l.Add(a)); return l; }
+    public static List<(T1, T2)> Record<T1, T2>(string key, GameObject on = null) { var l = new List<(T1, T2)>(); Messenger<T1, T2>.AddListener(on ?? Ears, key, (ref T1 a, ref T2 b) => l.Add((a, b))); return l; }
+    public static List<(T1, T2, T3)> Record<T1, T2, T3>(string key, GameObject on = null) { var l = new List<(T1, T2, T3)>(); Messenger<T1, T2, T3>.AddListener(on ?? Ears, key, (ref T1 a, ref T2 b, ref T3 c) => l.Add((a, b, c))); return l; }
+
+    public static List<(T1, T2, T3, T4)> Record<T1, T2, T3, T4>(string key) { var l = new List<(T1, T2, T3, T4)>(); Messenger<T1, T2, T3, T4>.AddListener(Ears, key, (ref T1 a, ref T2 b, ref T3 c, ref T4 d) => l.Add((a, b, c, d))); return l; }
+
+    // Answers a one-argument query (a broadcast whose listener fills the ref).
+    public static void Answer<T1>(string key, T1 value, GameObject owner = null) => Messenger<T1>.AddListener(owner ?? Ears, key, (ref T1 a) => a = value);
+
+    // Damage (negative) or healing sent to a unit's health, as a hit from the instigator would.
+    public static void Hit(GameObject target, float delta, GameObject by = null)
+    {
+        var p = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = delta, Instigator = by, Team = 0 };
+        Messenger<EnergyPool.AlterEnergyParams>.Broadcast(target, "AlterEnergy", ref p, true);
+    }
+
+    public static void Tap(UIButton b, int frames = 1)
+    {
+        var p = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
+        b.OnInput(ref p);
+        UnityEngine.Player.RunFrames(frames);
+    }
+}

@@ -1,0 +1,140 @@
+// Job 33: scripted scenarios and triggers (ContentTrigger volumes and actions driving Scenario objectives).
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MatchScenarioTests
+{
+    static ScenarioObjective Objective(string name, int required, ScenarioObjective.ObjectiveTypeEnum type = ScenarioObjective.ObjectiveTypeEnum.Triggered, bool locked = false)
+    {
+        var o = MatchScene.Add<ScenarioObjective>(name);
+        o.m_ObjectiveName = name; o.m_RequiredCount = required; o.m_Type = type; o.m_Locked = locked;
+        o.m_UnlockedObjectives = new ScenarioObjective[0];
+        return o;
+    }
+
+    static Scenario NewScenario(bool endsMatch, params ScenarioObjective[] objectives)
+    {
+        var s = MatchScene.Inactive("scenario").AddComponent<Scenario>();
+        s.m_Objectives = objectives; s.m_EndsMatch = endsMatch; s.m_ScenarioOptionID = 77;
+        s.gameObject.SetActive(true);
+        return s;
+    }
+
+    static ContentTrigger Trigger(string name, ContentTrigger.TriggerType type, params ContentTrigger.TriggerAction[] actions)
+    {
+        var t = MatchScene.Inactive(name).AddComponent<ContentTrigger>();
+        t.m_Type = type; t.m_TriggerActions = new List<ContentTrigger.TriggerAction>(actions);
+        t.gameObject.SetActive(true);
+        return t;
+    }
+
+    static ContentTrigger.TriggerAction Act(ContentTrigger.TriggerActionType type, params GameObject[] targets)
+        => new ContentTrigger.TriggerAction { m_TriggerType = type, m_TargetGameObjects = new List<GameObject>(targets), m_ObjectiveIncrementAmount = 1 };
+
+    static Collider Ship(int team)
+    {
+        var ship = MatchScene.Add<SphereCollider>("ship");
+        ship.gameObject.AddComponent<Spawnable>().m_Team = team;
+        return ship;
+    }
+
+    static SphereCollider Volume(ContentTrigger trigger)
+    {
+        var v = MatchScene.Add<SphereCollider>("volume", trigger.gameObject);
+        v.isTrigger = true;
+        v.gameObject.AddComponent<ContentTriggerCollider>().m_myContentTrigger = trigger;
+        return v;
+    }
+
+    [Fact]
+    public void Scenario_ShipEntersVolume_CompletesObjective_OpensDoor_AndEndsMatch()
+    {
+        MatchScene.Reset();
+        ScenarioObjective gate = Objective("Reach the gate", 1);
+        NewScenario(true, gate);
+        GameObject door = MatchScene.Inactive("door");
+        ContentTrigger opener = Trigger("opener", ContentTrigger.TriggerType.ObjectiveComplete, Act(ContentTrigger.TriggerActionType.Activate, door));
+        opener.m_AnyObjective = false; opener.m_TriggerObjectiveName = "Reach the gate";
+        SphereCollider volume = Volume(Trigger("gateTrigger", ContentTrigger.TriggerType.Collision, Act(ContentTrigger.TriggerActionType.ObjectiveIncrement, gate.gameObject)));
+        var complete = MatchScene.Record<int>("ScenarioComplete");
+        var endMatch = MatchScene.Count("RequestEndMatch");
+        Collider ship = Ship(0);
+        MatchScene.Run(1f);
+
+        volume.SendMessage("OnTriggerEnter", ship);
+        MatchScene.Run(0.1f);
+
+        Assert.Equal(1, gate.m_CurrentCount);
+        Assert.Equal(new[] { 77 }, complete);
+        Assert.Single(endMatch);
+        Assert.True(door.activeSelf);
+        Assert.False(volume.transform.parent.gameObject.activeSelf);   // a one-shot trigger switches itself off
+        Assert.Empty(MatchScene.Errors);
+    }
+
+    [Fact]
+    public void Scenario_LockedObjectivesWait_CollectCountsOnlyRises_AndMayNotEndMatch()
+    {
+        MatchScene.Reset();
+        ScenarioObjective collect = Objective("Collect", 20, ScenarioObjective.ObjectiveTypeEnum.Collect);
+        ScenarioObjective boss = Objective("Boss", 1, locked: true);
+        collect.m_UnlockedObjectives = new[] { boss };
+        NewScenario(false, collect, boss);
+        var added = MatchScene.Record<string, string, int, int>("AddObjective");
+        var done = MatchScene.Record<string>("ObjectiveComplete");
+        var complete = MatchScene.Record<int>("ScenarioComplete");
+        var endMatch = MatchScene.Count("RequestEndMatch");
+        MatchScene.Run(1f);
+
+        GameObject bossGo = boss.gameObject; int one = 1;
+        Messenger<GameObject, int>.BroadcastToAllListeners("IncrementObjective", ref bossGo, ref one);
+        Assert.Equal(0, boss.m_CurrentCount);   // locked: ignored
+        foreach (int carried in new[] { 10, 4, 9, 15 })   // 10, a drop to 4, then +5 and +6
+        {
+            int c = carried, cap = 100;
+            Messenger<int, int>.BroadcastToAllListeners("LocalPlayerScrapAltered", ref c, ref cap);
+        }
+        Assert.Equal(21, collect.m_CurrentCount);
+        Assert.Equal(new[] { "Collect" }, done);
+        Assert.Equal("Boss", Assert.Single(added).Item1);
+        Assert.Empty(complete);   // the unlocked boss is still to do
+
+        Messenger<GameObject, int>.BroadcastToAllListeners("IncrementObjective", ref bossGo, ref one);
+        Assert.Equal(new[] { 77 }, complete);
+        Assert.Empty(endMatch);
+    }
+
+    [Fact]
+    public void ContentTrigger_IgnoresOtherTeams_RearmsWhenRepeating_AndFiresRemoteTriggers()
+    {
+        MatchScene.Reset();
+        GameObject lamp = MatchScene.Inactive("lamp");
+        ContentTrigger remote = Trigger("remote", ContentTrigger.TriggerType.Remote, Act(ContentTrigger.TriggerActionType.Activate, lamp));
+        ContentTrigger repeating = Trigger("repeating", ContentTrigger.TriggerType.Collision,
+            Act(ContentTrigger.TriggerActionType.FireTrigger, remote.gameObject), Act(ContentTrigger.TriggerActionType.ScenarioComplete));
+        repeating.m_OneShotTrigger = false; repeating.m_triggerInterval = 2f;
+        SphereCollider volume = Volume(repeating);
+        var requested = MatchScene.Count("CompleteScenarioRequested");
+        MatchScene.Run(0.1f);
+
+        volume.SendMessage("OnTriggerEnter", Ship(1));
+        MatchScene.Run(0.1f);
+        Assert.Empty(requested);
+
+        Collider ship = Ship(0);
+        volume.SendMessage("OnTriggerEnter", ship);
+        volume.SendMessage("OnTriggerEnter", ship);
+        MatchScene.Run(0.1f);
+        Assert.Single(requested);
+        Assert.True(lamp.activeSelf);
+        Assert.False(remote.gameObject.activeSelf);
+        Assert.True(repeating.gameObject.activeSelf);
+
+        MatchScene.Run(2f);
+        volume.SendMessage("OnTriggerEnter", ship);
+        MatchScene.Run(0.1f);
+        Assert.Equal(2, requested.Count);
+    }
+}
