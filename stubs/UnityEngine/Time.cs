@@ -37,6 +37,7 @@ namespace UnityEngine
             s_FrameCount = 0;
             s_InFixed = false;
             timeScale = 1f;
+            fixedDeltaTime = 0.02f;
         }
     }
 }
