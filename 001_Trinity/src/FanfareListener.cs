@@ -8,6 +8,7 @@ public class FanfareListener : MonoBehaviour
 	
 	private string m_FocusKey;
 	public BasicEffect m_FanfareBasicEffect;
+	private BasicEffect m_FanfareInstance;
 	
 	//Used if we want this to play on its own, not requiring initial focus keys (for effects like the diagonal shine on the pirate button)
 	public bool m_RunAutomaticallyForDarrin;
@@ -18,7 +19,7 @@ public class FanfareListener : MonoBehaviour
 		if (m_RunAutomaticallyForDarrin)
 		{
 			// Automatic play happens before the focus key is read and does not depend on it.
-			BasicEffect.PlayEffect(gameObject, m_FanfareBasicEffect);
+			m_FanfareInstance = BasicEffect.PlayEffect(gameObject, m_FanfareBasicEffect);
 		}
 		
 		//retrieve variables
@@ -57,16 +58,16 @@ public class FanfareListener : MonoBehaviour
 		// the key it is null, so an early broadcast is ignored.
 		if (!string.IsNullOrEmpty(focusKey) && string.Equals(focusKey, m_FocusKey) && m_FanfareBasicEffect != null)
 		{
-			BasicEffect.PlayEffect(gameObject, m_FanfareBasicEffect);
+			m_FanfareInstance = BasicEffect.PlayEffect(gameObject, m_FanfareBasicEffect);
 		}
 	}
 	
 	//Stop diagonal shine / fanfare if still playing
 	private void OnStopAllFanfare()
 	{
-		if (m_FanfareBasicEffect != null)
+		if (m_FanfareInstance != null)
 		{
-			BasicEffect.StopEffect(ref m_FanfareBasicEffect);
+			BasicEffect.StopEffect(ref m_FanfareInstance);
 		}
 	}
 }
