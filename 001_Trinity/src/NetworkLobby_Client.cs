@@ -662,6 +662,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 			m_AvailableAvatars.Add(AvailableAvatars[i]);
 		
 		m_InQueue = false;
+		RoomChange(true);
 		
 		// The default avatar is re-sent on every room entry, because the player list was just
 		// cleared.

@@ -434,6 +434,9 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		Messenger<int>.AddListener(gameObject, "GetNoCollisionLayer", OnGetNoCollisionLayer);
 		Messenger<int>.AddListener(gameObject, "GetNoShipCollisionLayer", OnGetNoShipCollisionLayer);
 		Messenger.AddListener(gameObject, "MatchOver", OnMatchOver);
+		Messenger.AddListener(gameObject, "InitiateConcede", OnInitiateConcede);
+		Messenger<bool>.AddListener(gameObject, "SendConcedeVote", OnSendConcedeVote);
+		Messenger<bool, int>.AddListener(gameObject, "GetFinalConcedeState", OnGetFinalConcedeState);
 		Messenger<int>.AddListener(gameObject, "SendLoadoutUpgraded", OnLoadoutUpgraded);
 		Messenger.AddListener(gameObject, "SendShipUpgraded", OnShipUpgraded);
 		Messenger<Vector3>.AddListener(gameObject, "SendPingToTeam", OnSendPingToTeam);	
@@ -486,6 +489,9 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		Messenger<int>.RemoveListener(gameObject, "GetNoCollisionLayer", OnGetNoCollisionLayer);
 		Messenger<int>.RemoveListener(gameObject, "GetNoShipCollisionLayer", OnGetNoShipCollisionLayer);
 		Messenger.RemoveListener(gameObject, "MatchOver", OnMatchOver);
+		Messenger.RemoveListener(gameObject, "InitiateConcede", OnInitiateConcede);
+		Messenger<bool>.RemoveListener(gameObject, "SendConcedeVote", OnSendConcedeVote);
+		Messenger<bool, int>.RemoveListener(gameObject, "GetFinalConcedeState", OnGetFinalConcedeState);
 		Messenger<int>.RemoveListener(gameObject, "SendLoadoutUpgraded", OnLoadoutUpgraded);
 		Messenger.RemoveListener(gameObject, "SendShipUpgraded", OnShipUpgraded);
 		Messenger<Vector3>.RemoveListener(gameObject, "SendPingToTeam", OnSendPingToTeam);				

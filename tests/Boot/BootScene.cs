@@ -20,7 +20,7 @@ static class BootScene
     // A fresh world; the game's "first instance" statics are cleared so singletons start again.
     public static void Reset()
     {
-        UnityEngine.Player.Reset();
+        UnityEngine.PlayerLoop.Reset();
         Handle = "Bob";
         Static(typeof(QuavaVoAPI), "m_Init", false);
         QuavaVoAPICache.Reset();
@@ -109,7 +109,7 @@ static class BootScene
         QuavaVoAPICache.DiskCacheEnabled = true;
         Time.fixedDeltaTime = 0.02f;
         AudioListener.volume = 1f;
-        UnityEngine.Player.Reset();
+        UnityEngine.PlayerLoop.Reset();
     }
 
     public static void Static(Type t, string field, object value)

@@ -68,7 +68,7 @@ public class MatchFlightTests
         {
             float thrust = 1f; bool ab = afterburner;
             Messenger<float, bool>.Broadcast(ship.gameObject, "SetThrust", ref thrust, ref ab);
-            UnityEngine.Player.RunFrames(1);
+            UnityEngine.PlayerLoop.RunFrames(1);
         }
     }
 

@@ -11,7 +11,7 @@ static class MatchScene
     // A fresh world, offline (uLink not started); exceptions logged by the engine are kept in Errors.
     public static void Reset()
     {
-        UnityEngine.Player.Reset();
+        UnityEngine.PlayerLoop.Reset();
         Time.timeScale = 1f;
         TutorialManager.SetTutorialActive(false);
         Ears = new GameObject("ears");
@@ -34,7 +34,7 @@ static class MatchScene
         return go;
     }
 
-    public static void Run(float seconds) => UnityEngine.Player.RunFrames(Mathf.CeilToInt(seconds / PlayerLoop.FrameTime));
+    public static void Run(float seconds) => UnityEngine.PlayerLoop.RunFrames(Mathf.CeilToInt(seconds / PlayerLoop.FrameTime));
 
     // Records the broadcasts of a key (sent to all listeners, or to the given object).
     public static List<int> Count(string key) { var l = new List<int>(); Messenger.AddListener(Ears, key, () => l.Add(1)); return l; }
@@ -58,6 +58,6 @@ static class MatchScene
     {
         var p = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
         b.OnInput(ref p);
-        UnityEngine.Player.RunFrames(frames);
+        UnityEngine.PlayerLoop.RunFrames(frames);
     }
 }

@@ -19,7 +19,7 @@ public class MetaAchievementTests
         var node = new PlayerNode { m_IsMe = true };
         node.Metrics.ShipOptionID = 20;
         node.Achievements.InitListener();
-        UnityEngine.Player.RunFrames(2);
+        UnityEngine.PlayerLoop.RunFrames(2);
         return node;
     }
 

@@ -47,10 +47,10 @@ public class MetaAdventureTests
         // In the stage: the map load activates the chosen challenge.
         HeartKeeper hearts = Stage(out UIButton resume, out UIButton restart);
         Assert.True(ChallengeManager.Instance.ActivateChallenges(GlobalSettings.sAdventureAct, GlobalSettings.sAdventureStage, GlobalSettings.sAdventureChallenge, GlobalSettings.sAdventureDifficulty));
-        UnityEngine.Player.RunFrames(2);
+        UnityEngine.PlayerLoop.RunFrames(2);
         Assert.False(hearts.m_TimeFailedPanel.gameObject.activeSelf);
         elapsed = 91;
-        UnityEngine.Player.RunFrames(2);
+        UnityEngine.PlayerLoop.RunFrames(2);
         Assert.True(hearts.m_TimeFailedPanel.gameObject.activeSelf);
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal(new[] { true }, locks);
@@ -96,7 +96,7 @@ public class MetaAdventureTests
 
         GlobalSettings.sAdventureAct = 1; GlobalSettings.sAdventureStage = 3;
         MetaScene.Add<BoostCollectable>("chest");
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
         Assert.Equal(1, chests.Count);
         var opened = new StageChestResponse { AlreadyOpened = true, RewardOptionIDs = new[] { 7 } };
         Messenger<StageChestResponse>.BroadcastToAllListeners("StageChestResponse", ref opened);

@@ -30,7 +30,7 @@ public class MetaBoostTests
         grid.m_ThumbnailsPerRow = 3;
         grid.m_ScrollList = MetaScene.Add<UIScrollList>("scroll");
         MetaScene.Wake(go2);
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
         return grid;
     }
 
@@ -63,7 +63,7 @@ public class MetaBoostTests
         MetaScene.Options[501].UserValues.Count = 3;   // bought three of boost 1
         int id = 501; var ok = QuavaVoAPI.PurchaseResponse.SUCCESS; string msg = ""; QuavaVoAPIModels.TransactionResult tr = null;
         Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.BroadcastToAllListeners("EndAPI:PurchaseResponse", ref id, ref ok, ref msg, ref tr);
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
         Assert.Equal(new[] { "x1", "x3", "x0" }, System.Array.ConvertAll(Thumbs(grid), t => t.textSelectedSlotNumber.Text));
         picks.Clear();
         Messenger.BroadcastToAllListeners("DoAutoSelectBoost");

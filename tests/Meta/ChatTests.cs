@@ -120,7 +120,7 @@ public class MetaChatTests : System.IDisposable
         MetaScene.Tap(MetaScene.Button(adminBox, "MuteButtonPressed"));
         Assert.Equal((77L, 60, 3), (bans[0].Item1, bans[0].Item2, bans[0].Item3));
         Assert.Empty(kicks);
-        UnityEngine.Player.RunFrames(130);   // the kick follows 2 s later
+        UnityEngine.PlayerLoop.RunFrames(130);   // the kick follows 2 s later
         Assert.Equal(new[] { 77L }, kicks);
     }
 }

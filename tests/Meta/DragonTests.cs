@@ -27,7 +27,7 @@ public class MetaDragonTests
         panel.m_Tier2Option = 21;
         panel.m_CombineTier1 = Row(panel, "tier1", "CombineTier1");
         panel.m_CombineTier2 = Row(panel, "tier2", "CombineTier2");
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
         // The store thumbnail's Evolve button opens the panel this way.
         panel.gameObject.BroadcastMessage("OpenCombineDragonsPanel", new PanelShipThumbnail.CombiningData { ShipID = 20, ShipType = PanelShipThumbnail.Type.SHIP });
         return panel;

@@ -42,7 +42,7 @@ public class MetaForgeTests
         forge.m_ForgeDefinition = forge.gameObject.AddComponent<ForgeDefinition>();
         ForgeElement a = Element("a");
         ForgeElement b = Element("b", a.gameObject);
-        UnityEngine.Player.RunFrames(3);
+        UnityEngine.PlayerLoop.RunFrames(3);
         Assert.Equal(new[] { 12 }, loadRequests);
 
         var loadout = new ForgeLoadout("");   // the lobby's answer: nothing forged yet
@@ -54,13 +54,13 @@ public class MetaForgeTests
         Assert.Equal(new[] { (12, "a") }, upgrades);
 
         Delta("a:1/" + (DateTime.UtcNow + TimeSpan.FromHours(1)).Ticks);
-        UnityEngine.Player.RunFrames(30);
+        UnityEngine.PlayerLoop.RunFrames(30);
         Assert.Equal(ForgeElement.State.FORGING, a.ElementState);
         Assert.StartsWith("00:59:", a.m_ForgeingState.GetComponent<ForgeElementUI>().m_ProgressText.Text);
         Assert.True(b.m_LockedState.activeSelf);
 
         Delta("a:");
-        UnityEngine.Player.RunFrames(30);
+        UnityEngine.PlayerLoop.RunFrames(30);
         Assert.True(a.m_ForgedState.activeSelf);
         Assert.Equal(ForgeElement.State.UNLOCKED, b.ElementState);
         ForgeManager.ActiveWeaponID = -1;
@@ -112,7 +112,7 @@ public class MetaForgeTests
         ForgeManager.ActiveWeaponID = 12;
         MetaScene.Add<ForgeManager>("forge").m_LoadDefaultLoadout = false;
         ForgeElement a = Element("a");
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
         var loadout = new ForgeLoadout("");
         Messenger<ForgeLoadout>.BroadcastToAllListeners("SetCurrentForgeLoadout", ref loadout);
         // The lobby's loadout of another weapon has an element still forging.

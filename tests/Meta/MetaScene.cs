@@ -12,7 +12,7 @@ static class MetaScene
 
     public static void Reset()
     {
-        UnityEngine.Player.Reset();
+        UnityEngine.PlayerLoop.Reset();
         Api = new GameObject("api");
         Options = new Dictionary<int, Option>();
         User = new UserRecord();
@@ -53,7 +53,7 @@ static class MetaScene
 
     // A GameObject that wakes (Awake/OnEnable) only when Wake is called, so fields read in Awake can be set first.
     public static GameObject Asleep(string name) { var go = new GameObject(name); go.SetActive(false); return go; }
-    public static void Wake(GameObject go) { go.SetActive(true); UnityEngine.Player.RunFrames(1); }
+    public static void Wake(GameObject go) { go.SetActive(true); UnityEngine.PlayerLoop.RunFrames(1); }
 
     public static List<object[]> Record(string key) { var l = new List<object[]>(); Messenger.AddListener(Api, key, () => l.Add(new object[0])); return l; }
     public static List<T1> Record<T1>(string key) { var l = new List<T1>(); Messenger<T1>.AddListener(Api, key, (ref T1 a) => l.Add(a)); return l; }
@@ -79,7 +79,7 @@ static class MetaScene
     {
         var p = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };
         b.OnInput(ref p);
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
     }
 
     public static UIButton Button(MonoBehaviour script, string method, GameObject parent = null)

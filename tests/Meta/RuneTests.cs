@@ -22,7 +22,7 @@ public class MetaRuneTests
         panel.m_BtnStartCombine = MetaScene.Add<UIButton>("combine", go);
         panel._purchasePanel = MetaScene.Add<UIPanel>("buyPage", go);
         MetaScene.Wake(go);
-        UnityEngine.Player.RunFrames(40);   // the page's runes are announced one a frame
+        UnityEngine.PlayerLoop.RunFrames(40);   // the page's runes are announced one a frame
         return panel;
     }
 
@@ -89,7 +89,7 @@ public class MetaRuneTests
         sockets.Clear();
         Messenger<int>.BroadcastToAllListeners("TechPageSelected", ref page);
         Assert.False(panel._purchasePanel.gameObject.activeSelf);
-        UnityEngine.Player.RunFrames(40);
+        UnityEngine.PlayerLoop.RunFrames(40);
         Assert.Contains((9, 7), sockets);
         Assert.Contains((0, 8), sockets);   // only one copy of rune 9 is owned
     }

@@ -36,7 +36,7 @@ public class MetaSocialTests
 
         Messenger.BroadcastToAllListeners("EndAPI:LoadFriendsComplete");
         Assert.Equal(2, list._ScrollList.Count);
-        UnityEngine.Player.RunFrames(11 * 60);   // status is asked every 10 s
+        UnityEngine.PlayerLoop.RunFrames(11 * 60);   // status is asked every 10 s
         Assert.Equal(new[] { 7L }, byAccount);
         Assert.Equal(new[] { "p2" }, byPlatform);
 
@@ -78,7 +78,7 @@ public class MetaSocialTests
         // Inbox requests are answered where they come from the Facebook SDK (mobile).
         object platform = MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.ANDROID);
         MetaScene.Wake(go2);
-        UnityEngine.Player.RunFrames(1);   // the first fetch is invoked at once
+        UnityEngine.PlayerLoop.RunFrames(1);   // the first fetch is invoked at once
 
         var row = inbox.m_InboxScrollList.GetItem(0).gameObject.GetComponent<InboxItemThumbnail>();
         Assert.Equal("A gift", row.m_Title.Text);

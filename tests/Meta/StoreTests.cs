@@ -33,7 +33,7 @@ public class MetaStoreTests
         UIButton press = MetaScene.Button(shopItem, "OnPress", shopItem.gameObject);
         var balance = MetaScene.Add<SpriteText>("balance");
         balance.gameObject.AddComponent<CurrencyListener>().m_Type = CurrencyListener.Type.IGC;
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
         Assert.Equal(1500.ToString("N0"), balance.Text);
 
         MetaScene.Tap(press);
@@ -61,7 +61,7 @@ public class MetaStoreTests
         var purchases = MetaScene.Record<int, int, QuavaVoAPI.CurrencyType>("EndAPI:PurchaseOption");
         var boxes = MetaScene.Boxes();
         PurchaseDialogListener dialog = Dialog(out UIButton buyIgc);
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
         int id; var cur = PurchaseDialogListener.Currency.AUTO;
 
         id = 9;   // unknown option
@@ -100,7 +100,7 @@ public class MetaStoreTests
         slot.m_ShipTier = MetaScene.Add<SpriteText>("tier", slot.gameObject);
         reveal.m_Slots = new[] { slot };
         UIButton hatch = MetaScene.Button(reveal, "OnOpenDragonPack", reveal.gameObject);
-        UnityEngine.Player.RunFrames(1);
+        UnityEngine.PlayerLoop.RunFrames(1);
 
         MetaScene.Tap(hatch);
         Assert.Equal(new[] { (50, 0) }, uses);
