@@ -462,7 +462,7 @@ public class MsgKeys
    public static string SteamLoggedIn = "SteamLoggedIn";
    public static string ToolTip_AbilitySelected = "ToolTipAbilitySelected";
    public static string TurnOffPilotName = "TurnOffPilotName";
-   public static string UICurrentMapIDUpdated = "UICurrentMapIDUpdated";
+   public static string UICurrentMapIDUpdated = "UpdateSelectionStages";
    public static string UIShowStartupLeaderboard = "UIShowStartupLeaderboard";
    public static string UpdateLoadingShip = "UpdateLoadingShip";
    public static string UpdatePlayerStats = "UpdatePlayerStats";
