@@ -1,4 +1,4 @@
-// Start program: the client's scenes — "Zone-Startup" (the persistent boot singletons) and "UI - Main Menu" (menu, lobby client, menu mode).
+// Start program: the client's scenes — "Zone-Startup" (the persistent boot singletons) and "UI - Main Menu" (menu with its panels, lobby client, menu mode).
 using UnityEngine;
 using static SceneKit;
 
@@ -70,6 +70,7 @@ public static class BootScenes
         Add<UIPanelManager>(ui);
         var menu = Add<MainMenuManager>(ui);
         menu.m_PlayerNameField = Add<SpriteText>(Obj("PlayerName", ui));
+        MenuPanels.Build(menu, ui);
         Add<GameModeMainMenu>("GameMode");
         LobbyPeer<NetworkLobby_Client>(l => { l.m_AutoConnect = true; l.m_AIDefinitions = ZoneScenes.Bots(l.gameObject); });
     }

@@ -1,0 +1,128 @@
+// Start program: the main menu's panels as the "UI - Main Menu" scene holds them — one hidden panel per menu entry, with the game's panel scripts.
+using System;
+using UnityEngine;
+using static SceneKit;
+using Menu = MainMenuManager.Menu;
+using Entry = MainMenuManager.PanelEntry;
+
+public static class MenuPanels
+{
+    public static void Build(MainMenuManager mm, GameObject ui)
+    {
+        Add<UIManager>("UIManager");   // EZ GUI's input focus
+        // The menu's managers stay awake behind the panels: chat lines, friends' status and the forge loadout come in at any time.
+        GameObject managers = Obj("Managers", ui);
+        Add<ChatManager>(managers);
+        Add<FriendsManager>(managers);
+        Add<ForgeManager>(managers, f => f.m_ForgeDefinition = Add<ForgeDefinition>(managers));
+        // The store: a tab per shop page (opened by name), each page a thumbnail list of its option type; the crystal balance.
+        Panel(mm, ui, Menu.Shop, true, p =>
+        {
+            Add<PanelStore>(p);
+            StoreItemThumbnail thumb = Prefab<StoreItemThumbnail>("StoreThumbnail", t => { t.textName = Label("Name", t.gameObject); t.buttonBuyIGC = Add<UIButton>(Obj("BuyIgc", t.gameObject)); });
+            foreach (var (tab, type) in new[] { ("Button - Dragons", "ship"), ("Button - Weapons", "weapon"), ("Button - Skins", "skin"), ("Button - Avatar", "avatar") })
+            {
+                GameObject page = Obj(tab, p);
+                Add<UIPanelTab>(page);
+                Add<StoreItemThumbnailContainer>(page, c => { c.m_Categories = new[] { type }; c.m_ThumbnailPrefab = thumb; c.m_ScrollList = Add<UIScrollList>(Obj("List", page)); });
+            }
+            Add<CurrencyListener>(Label("Crystals", p).gameObject, c => c.m_Type = CurrencyListener.Type.IGC);
+        });
+        // The purchase box, a prefab the menu makes on the first buy: price texts, a part per currency, its buttons.
+        UIPanel purchase = Prefab<UIPanel>("PurchaseDialog", p => Add<PurchaseDialogListener>(p.gameObject, d =>
+        {
+            GameObject go = p.gameObject;
+            d._itemNameText = Label("Name", go); d._igcAmountText = Label("Igc", go); d._pcAmountText = Label("Pc", go);
+            d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go)); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go));
+            d._buttonBuyWithIgc = Add<UIButton>(Obj("BuyWithIgc", d._panelBuyWithIgc.gameObject)); d._buttonBuyWithPc = Add<UIButton>(Obj("BuyWithPc", d._panelBuyWithPc.gameObject));
+            d._buttonCancel = Add<UIButton>(Obj("Cancel", go));
+        }));
+        mm.m_UIPanels[(int)Menu.Purchase] = new Entry { label = "Purchase", prefabPanel = purchase, parentInScene = ui.transform };
+        // The commander (profile): name, rating, match stats and the achievements (the catalogue and the player's list).
+        Panel(mm, ui, Menu.Lord, true, p => Add<PanelLord>(Add<AchievementList>(p).gameObject, l =>
+        {
+            l.m_UsernameSpriteText = Label("Name", p); l.m_Rating = Label("Rating", p);
+            l.m_Wins = Label("Wins", p); l.m_KDR = Label("KDR", p); l.m_Score = Label("Score", p);
+            l.m_AchievementScrollList = Add<UIScrollList>(Obj("Achievements", p));
+            l.m_AchievementThumbnailPrefab = Prefab<AchievementThumbnail>("AchievementThumbnail", t => { Add<UIListItemContainer>(t.gameObject); t.textTitle = Label("Title", t.gameObject); });
+        }));
+        // Runes: the page name, the rune list and the combiner's before/during parts; ops (the lobby's spell pick) beside it.
+        Panel(mm, ui, Menu.Tech, true, p =>
+        {
+            Add<PanelTech>(p, t =>
+            {
+                t.m_PageNumberTextOnly = Label("Page", p); t.m_TechScrollList = Add<UIScrollList>(Obj("Runes", p));
+                t.m_PreCombineObjects = Obj("PreCombine", p); t.m_MidCombineObjects = Obj("MidCombine", p);
+                t.m_BtnStartCombine = Add<UIButton>(Obj("StartCombine", t.m_PreCombineObjects)); t.m_BtnFinishCombine = Add<UIButton>(Obj("FinishCombine", t.m_MidCombineObjects));
+            });
+            Add<SurfaceRuneAutomator>(p);
+        });
+        Panel(mm, ui, Menu.OpSelect, false, p => Add<PanelOps>(p));
+        // The forge: the visit notice and an element with its locked/unlocked/forging/forged looks.
+        Panel(mm, ui, Menu.Forge, true, p =>
+        {
+            Add<ForgeUpdateNotification>(p);
+            Add<ForgeElement>(Obj("Element", p), e =>
+            {
+                e.m_ElementName = "Element"; e.m_IsForgebale = true;
+                e.m_LockedState = Obj("Locked", e.gameObject); e.m_ForgedState = Obj("Forged", e.gameObject);
+                e.m_UnlockedState = Add<ForgeElementUI>(Obj("Unlocked", e.gameObject)).gameObject;
+                e.m_ForgeingState = Add<ForgeElementUI>(Obj("Forging", e.gameObject), u => u.m_ProgressText = Label("Progress", u.gameObject)).gameObject;
+            });
+        });
+        // Friends (the team page): the list of friend rows.
+        Panel(mm, ui, Menu.Team, true, p =>
+        {
+            Add<PanelTeam>(p);
+            FriendItem row = Prefab<FriendItem>("FriendRow", f => { Add<UIListItemContainer>(f.gameObject); f.m_FriendName = Label("Name", f.gameObject); f.m_BtnParty = Add<UIButton>(Obj("Party", f.gameObject)); });
+            Add<FriendItemListGenerator>(Obj("Friends", p), l => { l._ScrollList = Add<UIScrollList>(Obj("List", l.gameObject)); l._FriendItemPrefab = row; });
+        });
+        Panel(mm, ui, Menu.Inbox, false, p => Add<PanelInbox>(p, i => i.m_InboxScrollList = Add<UIScrollList>(Obj("Requests", p))));
+        // Chat: the log of lines and the input field.
+        Panel(mm, ui, Menu.Chat, true, p =>
+        {
+            ChatLineContainer line = Prefab<ChatLineContainer>("ChatLine", c => c.myText = Label("Text", c.gameObject));
+            Add<ChatLog>(p, l => { l.m_ChatScrollList = Add<UIScrollList>(Obj("Lines", p)); l.chatLineContainerPrefab = line; });
+            GameObject input = Obj("InputPanel", p);
+            Add<ChatInputField>(p, c => { c.myTextFieldChatInput = Add<UITextField>(Obj("Input", input)); c.myPanel = Add<UIPanel>(input); });
+        });
+        Panel(mm, ui, Menu.Stats, true, p => Add<PanelStatsLeaderboard>(p, l =>
+        {
+            l.m_ScrollList = Add<UIScrollList>(Obj("Leaders", p));
+            l.m_ListEntryPrefab = Prefab<LeaderboardEntry>("Leader", e => { Add<UIListItemContainer>(e.gameObject); e.m_Rank = Label("Rank", e.gameObject); e.m_Handle = Label("Handle", e.gameObject); e.m_Rating = Label("Rating", e.gameObject); });
+        }));
+        // Adventure: the mode page brings in its world map; an act's page shows its stages.
+        Panel(mm, ui, Menu.Adventure, true, p =>
+        {
+            GameObject map = Obj("WorldMap", p);
+            Add<PanelWorldMap>(map);
+            Add<PanelAdventureMode>(p, a => a.PanelsToActivate = new[] { Add<UIPanel>(map) });
+        });
+        Panel(mm, ui, Menu.Act, false, p => Add<PanelAct>(p, a => a.m_ActTitle = Label("Title", p)));
+        Panel(mm, ui, Menu.Options, false, p => Add<PanelOptions>(p, o =>
+        {
+            o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
+            o.m_TextUID = Label("UID", p);
+        }));
+    }
+
+    static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
+
+    static T Prefab<T>(string name, Action<T> build) where T : Component
+    {
+        T c = null;
+        PlayerLoop.MakePrefab(name, go => build(c = Add<T>(go)));
+        return c;
+    }
+
+    static void Panel(MainMenuManager mm, GameObject ui, Menu menu, bool main, Action<GameObject> fill)
+    {
+        GameObject go = Obj("Panel" + menu, ui);
+        go.SetActive(false);   // out of view until brought in
+        UIPanel panel = Add<UIPanel>(go);
+        fill(go);
+        mm.m_UIPanels[(int)menu] = new Entry { label = menu.ToString(), scenePanel = panel, type = main ? Entry.Type.MAIN_PANEL : Entry.Type.POPUP };
+        // The menu bar's button that opens it (a press: Button<Menu>.OnPress).
+        Add<PrefabLoaderButton>(Obj("Button" + menu, ui), b => b.m_MenuToLoadOnPress = menu);
+    }
+}
