@@ -83,7 +83,8 @@ namespace Backend
                     Opt(2, "weapon", "Starter weapon", igc: 0, autoSet: true),
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
-                    Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true)),
+                    Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
+                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" })),
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
