@@ -209,8 +209,29 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
             Text = stateLabels[i];
     }
 
-    // Base handling: passes the event up to the container holding the control (a list item, a panel).
+    // The start of every control's own input handling: nothing once deleted; a disabled or hidden control only gets
+    // the base handling; else the input delegate runs first. True when the control goes on to handle the event.
+    protected bool TakesInput(ref POINTER_INFO ptr)
+    {
+        if (deleted)
+            return false;
+        if (!m_controlIsEnabled || IsHidden())
+        {
+            BaseInput(ref ptr);
+            return false;
+        }
+        if (inputDelegate != null)
+            inputDelegate(ref ptr);
+        return true;
+    }
+
     public virtual void OnInput(ref POINTER_INFO ptr)
+    {
+        BaseInput(ref ptr);
+    }
+
+    // Base handling: passes the event up to the container holding the control (a list item, a panel).
+    void BaseInput(ref POINTER_INFO ptr)
     {
         if (container != null && !ptr.callerIsControl)
         {

@@ -54,16 +54,8 @@ public class UIButton : AutoSpriteControlBase
 
     public override void OnInput(ref POINTER_INFO ptr)
     {
-        if (deleted)
+        if (!TakesInput(ref ptr))
             return;
-        if (!m_controlIsEnabled || IsHidden())
-        {
-            base.OnInput(ref ptr);
-            return;
-        }
-
-        if (inputDelegate != null)
-            inputDelegate(ref ptr);
 
         switch (ptr.evt)
         {
@@ -228,15 +220,8 @@ public class UIStateToggleBtn : AutoSpriteControlBase
 
     public override void OnInput(ref POINTER_INFO ptr)
     {
-        if (deleted)
+        if (!TakesInput(ref ptr))
             return;
-        if (!m_controlIsEnabled || IsHidden())
-        {
-            base.OnInput(ref ptr);
-            return;
-        }
-        if (inputDelegate != null)
-            inputDelegate(ref ptr);
         if (ptr.evt == whenToInvoke)
         {
             ToggleState();
@@ -303,15 +288,8 @@ public class UIRadioBtn : AutoSpriteControlBase
 
     public override void OnInput(ref POINTER_INFO ptr)
     {
-        if (deleted)
+        if (!TakesInput(ref ptr))
             return;
-        if (!m_controlIsEnabled || IsHidden())
-        {
-            base.OnInput(ref ptr);
-            return;
-        }
-        if (inputDelegate != null)
-            inputDelegate(ref ptr);
         base.OnInput(ref ptr);
         if (ptr.evt == whenToInvoke)
         {

@@ -106,15 +106,8 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
 
     public override void OnInput(ref POINTER_INFO ptr)
     {
-        if (deleted)
+        if (!TakesInput(ref ptr))
             return;
-        if (!m_controlIsEnabled || IsHidden())
-        {
-            base.OnInput(ref ptr);
-            return;
-        }
-        if (inputDelegate != null)
-            inputDelegate(ref ptr);
         if (ptr.evt == POINTER_INFO.INPUT_EVENT.TAP || ptr.evt == POINTER_INFO.INPUT_EVENT.PRESS)
         {
             if (UIManager.Exists())
