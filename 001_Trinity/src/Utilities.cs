@@ -760,7 +760,7 @@ public static class Utilities
 
 	/// <summary>
 	/// Rewards of a past match: XP by the match-end rule (minutes played, win, PvP); claimed once a
-	/// war mark (option 128) was spent on it. The history record carries no IGC, so IGC is 0.
+	/// war mark (option 128) was spent on it. IGC is what the history record carries.
 	/// </summary>
 	public static void CalculatePreviousRewards(PlayerMatch match, out int igc, out int xp, out bool claimed)
 	{
@@ -773,6 +773,7 @@ public static class Utilities
 		}
 		bool pvp = match.Team0Players > 0 && match.Team1Players > 0;
 		xp = MetricsManager.CalcXpForMatch(match.MatchLength, match.Team == match.WinningTeam, pvp);
+		igc = match.Igc;
 		claimed = match.RewardOptionID == 128;
 	}
 

@@ -45,6 +45,7 @@ public static class MenuPanels
             l.m_Wins = Label("Wins", p); l.m_KDR = Label("KDR", p); l.m_Score = Label("Score", p);
             l.m_AchievementScrollList = Add<UIScrollList>(Obj("Achievements", p));
             l.m_AchievementThumbnailPrefab = Prefab<AchievementThumbnail>("AchievementThumbnail", t => { Add<UIListItemContainer>(t.gameObject); t.textTitle = Label("Title", t.gameObject); });
+            ProfilePanels.Lord(l, p);
         }));
         // Runes: the page name, the rune list and the combiner's before/during parts; ops (the lobby's spell pick) beside it.
         Panel(mm, ui, Menu.Tech, true, p =>
@@ -104,18 +105,19 @@ public static class MenuPanels
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
             o.m_TextUID = Label("UID", p);
         }));
+        HomePanels.Build(mm, ui);
     }
 
-    static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
+    public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
 
-    static T Prefab<T>(string name, Action<T> build) where T : Component
+    public static T Prefab<T>(string name, Action<T> build) where T : Component
     {
         T c = null;
         PlayerLoop.MakePrefab(name, go => build(c = Add<T>(go)));
         return c;
     }
 
-    static void Panel(MainMenuManager mm, GameObject ui, Menu menu, bool main, Action<GameObject> fill)
+    public static void Panel(MainMenuManager mm, GameObject ui, Menu menu, bool main, Action<GameObject> fill)
     {
         GameObject go = Obj("Panel" + menu, ui);
         go.SetActive(false);   // out of view until brought in

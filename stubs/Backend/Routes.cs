@@ -221,6 +221,9 @@ namespace Backend
                     u.Unlocked = sent.Unlocked;
                     u.DateObtained = sent.DateObtained;
                 }
+                // A mission saved as claimed (progress -1) pays its reward once per claim.
+                if (o != null && (string)o["Type"] == "missions" && sent.Progress == -1f && u.Progress != -1f)
+                    Grant(a, sent.OptionID, sent.ParentOptionID, 1);
                 u.Progress = sent.Progress;
                 u.Data = sent.Data;
             }
@@ -238,14 +241,14 @@ namespace Backend
             return new JsonObject();
         }
 
-        // Evolve: "combine" (extra, default 3) copies make one of the next "tier" option (by id), kept under the base option.
+        // Evolve: "combine" (extra, default 3) copies make one of the next "dragontier" option (by id), kept under the base option.
         JsonObject CombineTier(Req r)
         {
             Account a = Acc(r);
             int id = r.I("CombineTierOptionID"), parent = r.I("ParentOptionID");
             JsonObject o = Store.Option(id);
             int need = int.TryParse(Store.Extra(o, "combine"), out int c) ? c : 3;
-            List<int> tiers = Store.Options.Values.Where(t => (string)t["Type"] == "tier").Select(t => Store.Num(t, "OptionID")).OrderBy(t => t).ToList();
+            List<int> tiers = Store.Options.Values.Where(t => (string)t["Type"] == "dragontier").Select(t => Store.Num(t, "OptionID")).OrderBy(t => t).ToList();
             int index = parent > 0 ? tiers.IndexOf(id) + 1 : 0;
             Require(index < tiers.Count && (parent <= 0 || index > 0), 5, "No next tier for option " + id);
             UserOpt u = Take(Owned(a, id, parent, need), need);
@@ -277,6 +280,7 @@ namespace Backend
                     });
                     a.Stat("Matches", 1); a.Stat("Wins", r.B("won") ? 1 : 0); a.Stat("TotalScore", r.I("score"));
                     if (Store.Options.ContainsKey(r.I("mark"))) Grant(a, r.I("mark"), 0, 1, reply);
+                    a.Matches[^1]["Igc"] = (int)(a.Igc - igcBefore);
                     break;
                 case 2:
                     // One achievement, or a batch {optionID: times}; a non-repeatable one pays once.
@@ -362,7 +366,7 @@ namespace Backend
                 JsonObject rewards = Parse(Store.Extra(o, "daily"))?["Rewards"]?.AsObject();
                 Require(rewards != null && rewards.Count > 0, 5, "Option " + optionId + " has no daily rewards");
                 JsonNode reward = rewards[(((days - 1) % rewards.Count) + 1).ToString()] ?? rewards.Last().Value;
-                Grant(a, Store.Num(reward.AsObject(), "OptionID"), 0, Math.Max(1, Store.Num(reward.AsObject(), "Count")), reply);
+                a.Igc += Store.Num(reward.AsObject(), "Count");   // the client's day reward is a crystal count
                 u.Data = new JsonObject { ["Days"] = days, ["Last"] = DateTime.UtcNow }.ToJsonString();
                 u.Unlocked = true;
                 reply["UserOptions"].AsArray().Add(u.ToJson());
@@ -372,7 +376,11 @@ namespace Backend
             Require(a.LastDailyPlay == null || a.LastDailyPlay.Value.Date < today, 10, "Daily game already played today");
             a.DailyConsecutive = (short)(a.LastDailyPlay?.Date == today.AddDays(-1) ? a.DailyConsecutive + 1 : 1);
             a.LastDailyPlay = DateTime.UtcNow;
-            reply["MatchToken"] = new string('*', a.DailyConsecutive);
+            // One die (a digit 0-5) per day in a row, up to the seven the client shows; a face under 5 pays face+1 crystals, a 5 pays 25.
+            string dice = "";
+            for (int i = 0; i < Math.Min((int)a.DailyConsecutive, 7); i++) dice += Random.Shared.Next(6);
+            a.Igc += dice.Sum(c => c - '0' < 5 ? c - '0' + 1 : 25);
+            reply["MatchToken"] = dice;
         }
 
         // ---- social ----
@@ -499,7 +507,15 @@ namespace Backend
             int id = r.I("OptionID"), parent = r.I("ParentOptionID");
             UserOpt u = Take(Owned(a, id, parent), 1);
             u.Progress = -3f;
-            return new JsonObject { ["UserOptions"] = new JsonArray(u.ToJson()), ["Transaction"] = null };
+            var reply = new JsonObject { ["UserOptions"] = new JsonArray(u.ToJson()), ["Transaction"] = null };
+            // A pack gives what its "bundle" extra lists (after a '*' when there is one): "id" or "id@count" entries.
+            string bundle = Store.Extra(Store.Option(id), "bundle");
+            foreach (string entry in (bundle ?? "").Split('*').Last().Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] part = entry.Trim().Split('@');
+                Grant(a, int.Parse(part[0]), 0, part.Length > 1 ? int.Parse(part[1]) : 1, reply);
+            }
+            return reply;
         }
 
         // ---- adventure: stage progress is kept in the stage option's data ({"Difficulty":[{"Stars","Chests","BestTimes"}]}) ----
@@ -676,7 +692,7 @@ namespace Backend
                 a.Matches.Add(new JsonObject
                 {
                     ["MatchID"] = id, ["TimeEnded"] = DateTime.UtcNow, ["MatchLength"] = Store.Num(started, "Length"), ["Team"] = Store.Num(p, "Team"),
-                    ["WinningTeam"] = Store.Num(started, "WinningTeam"), ["Conceded"] = Store.Flag(started, "Conceded"), ["Score"] = Store.Num(p, "Score"),
+                    ["WinningTeam"] = Store.Num(started, "WinningTeam"), ["Conceded"] = Store.Flag(started, "Conceded"), ["Score"] = Store.Num(p, "Score"), ["Igc"] = Store.Num(p, "Igc"),
                     ["Team0Players"] = started["Players"].AsArray().Count(x => Store.Num(x.AsObject(), "Team") == 0),
                     ["Team1Players"] = started["Players"].AsArray().Count(x => Store.Num(x.AsObject(), "Team") == 1),
                 });

@@ -84,7 +84,26 @@ namespace Backend
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
-                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" })),
+                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
+                    // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
+                    Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
+                    Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }),
+                    Opt(1101, "pack", "Dragon egg pack", igc: 300, pc: 30, iap: 299, repeatable: true, extras: new JsonObject { ["bundle"] = "2*1102,1103" }),
+                    Opt(1102, "ship", "Ember dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
+                    Opt(1103, "ship", "Frost dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
+                    Opt(1104, "dragontier", "Tier II", extras: new JsonObject { ["tier"] = "2" }),
+                    Opt(1105, "dragontier", "Tier III", extras: new JsonObject { ["tier"] = "3" }),
+                    Opt(1106, "skin", "Ember skin", igc: 150, parent: 1102),
+                    Opt(1107, "avatar", "Knight", igc: 100),
+                    Opt(1110, "tech", "Rune of vigor", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxHealth|val@25|icon@vigor"),
+                    Opt(1111, "tech", "Rune of haste", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxSpeed|val@5|icon@haste"),
+                    Opt(1120, "forge", "Ember ore", igc: 50, repeatable: true),
+                    Opt(1121, "forge", "Frost ore", igc: 50, repeatable: true)),
+                ["News"] = new JsonArray(new JsonObject
+                {
+                    ["NewsID"] = 1100, ["Category"] = "unity_featured", ["Featured"] = true, ["Subject"] = "Dragon eggs are here",
+                    ["Summary"] = "Two dragons in every egg pack.", ["Body"] = "Open an egg pack in the store to hatch an Ember and a Frost dragon.", ["Extra"] = "1101",
+                }),
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
@@ -105,9 +124,9 @@ namespace Backend
         }
 
         static JsonObject Opt(int id, string type, string name, int igc = 0, int iap = 0, int igcReward = 0, bool autoSet = false,
-            bool repeatable = false, JsonObject extras = null) => new JsonObject
+            bool repeatable = false, JsonObject extras = null, int pc = 0, int parent = 0, string extra = null) => new JsonObject
         {
-            ["OptionID"] = id, ["ParentOptionID"] = 0, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = 0,
+            ["OptionID"] = id, ["ParentOptionID"] = parent, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = pc, ["Extra"] = extra,
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
             ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
         };

@@ -17,5 +17,6 @@ namespace QuavaVoAPIModels
         public int KillsPlayer;
         public int DeathsTotal;
         public int RewardOptionID;
+        public int Igc;
     }
 }

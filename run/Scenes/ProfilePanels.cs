@@ -1,0 +1,55 @@
+// Start program: the commander page's profile parts — the rename panel, the match history list with its rows, and the match details panel.
+using UnityEngine;
+using static SceneKit;
+using static MenuPanels;
+
+public static class ProfilePanels
+{
+    /// <summary>Fills the commander page p (its PanelLord l) with the edit panel, the history list and the details panel.</summary>
+    public static void Lord(PanelLord l, GameObject p)
+    {
+        // Rename: the name field, continue (renames, through the name change option) and cancel.
+        GameObject edit = Obj("PanelLordEdit", p);
+        edit.SetActive(false);
+        l.m_EditProfile = Add<UIPanel>(edit);
+        Add<PanelLordEdit>(edit, e =>
+        {
+            e.m_EditName = Add<UITextField>(Obj("Name", edit));
+            e.m_BtnEditName = Add<UIButton>(Obj("Edit", edit)); e.m_BtnContinue = Add<UIButton>(Obj("Continue", edit)); e.m_BtnCancel = Add<UIButton>(Obj("Cancel", edit));
+        });
+        Add<UIButton>(Obj("ButtonEditProfile", p), b => { b.scriptWithMethodToInvoke = l.m_EditProfile; b.methodToInvoke = "BringIn"; });
+        // Match history: the matches tab loads the player's matches into the list, a row per match; a row's details button opens the details.
+        l.m_MatchesScrollList = Add<UIScrollList>(Obj("Matches", p));
+        l.m_PlayerMatchThumbnailPrefab = Prefab<PlayerMatchThumbnail>("PlayerMatchRow", t =>
+        {
+            GameObject go = t.gameObject;
+            Add<UIListItemContainer>(go);
+            t.textName = Label("Name", go); t.textDate = Label("Date", go); t.textLength = Label("Length", go); t.textPlayers = Label("Players", go);
+            t.textOutcome = Label("Outcome", go); t.textScore = Label("Score", go); t.textKDR = Label("KDR", go); t.textXP = Label("XP", go); t.textIGC = Label("IGC", go);
+            t.buttonDetails = Add<UIButton>(Obj("Details", go)); t.buttonUnclaimed = Add<UIButton>(Obj("Unclaimed", go));
+        });
+        Add<UIButton>(Obj("ButtonMatches", p), b => { b.scriptWithMethodToInvoke = l; b.methodToInvoke = "LoadMatches"; });
+        // The details panel listens while the page is up and brings itself in when a match's details arrive.
+        GameObject details = Obj("PanelMatchDetails", p);
+        Add<UIPanel>(details, d => d.deactivateAllOnDismiss = false);
+        Add<PanelMatchDetails>(details, d =>
+        {
+            d.m_TextMatchID = Label("MatchID", details); d.m_TextMatchWinner = Label("Winner", details);
+            d.m_TextMatchEndTime = Label("EndTime", details); d.m_TextMatchDuration = Label("Duration", details);
+            d.m_ButtonClose = Add<UIButton>(Obj("Close", details));
+            d.m_Team0Players = Players("Team0", details, d.m_Team0Players.Length);
+            d.m_Team1Players = Players("Team1", details, d.m_Team1Players.Length);
+        });
+    }
+
+    static PlayerMatchDetailThumbnail[] Players(string team, GameObject parent, int n)
+    {
+        var players = new PlayerMatchDetailThumbnail[n];
+        for (int i = 0; i < n; i++)
+        {
+            GameObject go = Obj(team + "-" + i, parent);
+            players[i] = Add<PlayerMatchDetailThumbnail>(go, t => { t.textUsername = Label("Name", go); t.textScore = Label("Score", go); });
+        }
+        return players;
+    }
+}
