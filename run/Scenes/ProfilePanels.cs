@@ -10,7 +10,6 @@ public static class ProfilePanels
     {
         // Rename: the name field, continue (renames, through the name change option) and cancel.
         GameObject edit = Obj("PanelLordEdit", p);
-        edit.SetActive(false);
         l.m_EditProfile = Add<UIPanel>(edit);
         Add<PanelLordEdit>(edit, e =>
         {
