@@ -40,7 +40,7 @@ public static class BootScenes
         {
             s.m_ScenesToPreload = new[] { "UI - Main Menu" };
             s.m_CheckTutorial = o.CheckTutorial;
-            s.m_loadingPanel = Add<UIPanel>(Obj("PanelInitialLoading", s.gameObject));
+            s.m_loadingPanel = Add<UIPanel>(Obj("PanelInitialLoading", s.gameObject), p => p.deactivateAllOnDismiss = true);
             s.m_loadingPanel.gameObject.SetActive(false);
         });
     }

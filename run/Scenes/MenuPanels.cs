@@ -33,7 +33,7 @@ public static class MenuPanels
         {
             GameObject go = p.gameObject;
             d._itemNameText = Label("Name", go); d._igcAmountText = Label("Igc", go); d._pcAmountText = Label("Pc", go);
-            d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go)); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go));
+            d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go), x => x.deactivateAllOnDismiss = true); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go), x => x.deactivateAllOnDismiss = true);
             d._buttonBuyWithIgc = Add<UIButton>(Obj("BuyWithIgc", d._panelBuyWithIgc.gameObject)); d._buttonBuyWithPc = Add<UIButton>(Obj("BuyWithPc", d._panelBuyWithPc.gameObject));
             d._buttonCancel = Add<UIButton>(Obj("Cancel", go));
         }));
@@ -118,8 +118,8 @@ public static class MenuPanels
     static void Panel(MainMenuManager mm, GameObject ui, Menu menu, bool main, Action<GameObject> fill)
     {
         GameObject go = Obj("Panel" + menu, ui);
-        go.SetActive(false);   // out of view until brought in
-        UIPanel panel = Add<UIPanel>(go);
+        go.SetActive(false);   // out of view until brought in, and again when dismissed
+        UIPanel panel = Add<UIPanel>(go, x => x.deactivateAllOnDismiss = true);
         fill(go);
         mm.m_UIPanels[(int)menu] = new Entry { label = menu.ToString(), scenePanel = panel, type = main ? Entry.Type.MAIN_PANEL : Entry.Type.POPUP };
         // The menu bar's button that opens it (a press: Button<Menu>.OnPress).

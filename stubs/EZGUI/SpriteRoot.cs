@@ -1,6 +1,7 @@
-// Stand-in for EZ GUI / SpriteManager 2 sprites (SpriteRoot, SimpleSprite, SpriteBase, AutoSpriteBase, PackedSprite): keeps size, colour, anchor and visibility; draws nothing.
+// Stand-in for EZ GUI / SpriteManager 2 sprites (SpriteRoot, SimpleSprite, SpriteBase, AutoSpriteBase, PackedSprite): keeps size, colour, anchor and visibility; draws nothing (their MeshRenderer is kept, as in the kit).
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]
 public abstract class SpriteRoot : MonoBehaviour
 {
     public enum ANCHOR_METHOD { UPPER_LEFT, UPPER_CENTER, UPPER_RIGHT, MIDDLE_LEFT, MIDDLE_CENTER, MIDDLE_RIGHT, BOTTOM_LEFT, BOTTOM_CENTER, BOTTOM_RIGHT, TEXTURE_OFFSET }

@@ -1,7 +1,8 @@
-// Stand-in for EZ GUI SpriteText (bitmap-font text label): keeps text, colour, font settings and layout measures; draws nothing.
+// Stand-in for EZ GUI SpriteText (bitmap-font text label): keeps text, colour, font settings and layout measures; draws nothing (its MeshRenderer is kept, as in the kit).
 using System.Text.RegularExpressions;
 using UnityEngine;
 
+[RequireComponent(typeof(MeshRenderer))]
 public class SpriteText : MonoBehaviour
 {
     public enum Anchor_Pos { Upper_Left, Upper_Center, Upper_Right, Middle_Left, Middle_Center, Middle_Right, Lower_Left, Lower_Center, Lower_Right }

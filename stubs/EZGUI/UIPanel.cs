@@ -93,7 +93,7 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
     public delegate void TransitionCompleteDelegate(UIPanelBase panel, EZTransition transition);
 
     public int index;
-    public bool deactivateAllOnDismiss = true;
+    public bool deactivateAllOnDismiss;
     protected bool m_started;
     protected bool m_controlIsEnabled = true;
     protected IUIContainer container;

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Physics (PhysX queries): ray, line and sphere casts and overlap tests
-// against the colliders the program places. No rigid bodies are simulated.
+// against the colliders the program places, and the contacts each fixed step finds (OnTrigger*/OnCollision*
+// messages); bodies pass through each other (no forces are solved).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -38,8 +39,73 @@ namespace UnityEngine
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float distance = Inf, int layerMask = DefaultRaycastLayers)
             => All(ray.origin, radius, ray.direction, distance, layerMask);
 
-        // bodies are not solved, so there are no contacts to ignore
-        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true) { }
+        static readonly HashSet<(Collider, Collider)> s_Ignored = new HashSet<(Collider, Collider)>();
+        static HashSet<(Collider, Collider)> s_Touching = new HashSet<(Collider, Collider)>();
+
+        public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
+        {
+            if (ignore) { s_Ignored.Add((a, b)); s_Ignored.Add((b, a)); }
+            else { s_Ignored.Remove((a, b)); s_Ignored.Remove((b, a)); }
+        }
+
+        // The fixed step's contacts: overlapping colliders, at least one on a Rigidbody (a non-kinematic one for a
+        // collision), get Enter once, Stay while they touch and Exit once when they part, on both objects (and on the
+        // bodies the colliders belong to). As in Unity, a pair ends without Exit when one is destroyed or deactivated.
+        internal static void Contacts()
+        {
+            List<Collider> live = Collider.Live(AllLayers);
+            Rigidbody[] body = live.ConvertAll(c => c.GetComponentInParent<Rigidbody>()).ToArray();
+            Bounds[] box = live.ConvertAll(c => c.bounds).ToArray();
+            var now = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < live.Count; i++)
+                for (int j = i + 1; j < live.Count; j++)
+                {
+                    Collider a = live[i], b = live[j];
+                    Rigidbody ra = body[i], rb = body[j];
+                    if (ra == rb || !(a.isTrigger || b.isTrigger) && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
+                    if (box[i].Intersects(box[j]) && !s_Ignored.Contains((a, b)) && Overlap(a, b)) now.Add(s_Touching.Contains((b, a)) ? (b, a) : (a, b));
+                }
+            foreach (var p in now) Touch(p.Item1, p.Item2, s_Touching.Contains(p) ? "Stay" : "Enter");
+            foreach (var p in s_Touching)
+                if (!now.Contains(p) && live.Contains(p.Item1) && live.Contains(p.Item2)) Touch(p.Item1, p.Item2, "Exit");
+            s_Touching = now;
+        }
+
+        // Convex shapes overlap when alternately taking the nearest point of one to the other meets.
+        static bool Overlap(Collider a, Collider b)
+        {
+            Vector3 q = b.bounds.center;
+            for (int i = 0; i < 32; i++)
+            {
+                Vector3 p = a.ClosestPoint(q);
+                q = b.ClosestPoint(p);
+                if ((p - q).sqrMagnitude < 1e-8f) return true;
+            }
+            return false;
+        }
+
+        static void Touch(Collider a, Collider b, string phase)
+        {
+            bool trigger = a.isTrigger || b.isTrigger;
+            Tell(a, b, trigger, phase);
+            Tell(b, a, trigger, phase);
+        }
+
+        static void Tell(Collider self, Collider other, bool trigger, string phase)
+        {
+            if (self == null || other == null) return;
+            Rigidbody mine = self.GetComponentInParent<Rigidbody>(), theirs = other.GetComponentInParent<Rigidbody>();
+            Vector3 point = self.ClosestPoint(other.bounds.center);
+            object arg = trigger ? (object)other : new Collision
+            {
+                collider = other,
+                relativeVelocity = (theirs != null ? theirs.velocity : Vector3.zero) - (mine != null ? mine.velocity : Vector3.zero),
+                contacts = new[] { new ContactPoint { point = point, normal = (point - other.ClosestPoint(point)).normalized, thisCollider = self, otherCollider = other } }
+            };
+            string message = (trigger ? "OnTrigger" : "OnCollision") + phase;
+            Messages.SendTo(self.gameObject, message, arg);
+            if (mine != null && mine.gameObject != self.gameObject) Messages.SendTo(mine.gameObject, message, arg);
+        }
 
         public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers)
             => OverlapSphere(position, radius, layerMask).Length > 0;
@@ -82,7 +148,7 @@ namespace UnityEngine
             if (len < 1e-9f || c.Distance(origin) <= radius) return false;
             Vector3 d = direction / len;
             float t = c.Enter(origin, d, radius);
-            if (!(t <= maxDistance)) return false;
+            if (float.IsPositiveInfinity(t) || t > maxDistance) return false;
             // The entry into the inflated shape is exact for spheres and faces; near box edges and
             // corners it is refined by stepping the free distance.
             int i = 0;

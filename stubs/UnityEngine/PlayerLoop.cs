@@ -119,6 +119,7 @@ namespace UnityEngine
                 s_FixedSteps++;
                 CallAll("FixedUpdate");
                 Rigidbody.StepAll(Time.fixedDeltaTime);
+                Physics.Contacts();
                 RunCoroutines(PhaseFixed);
                 Time.s_InFixed = false;
             }
@@ -127,6 +128,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(PhaseUpdate);
             CallAll("LateUpdate");
+            CallAll("OnGUI");
             RunCoroutines(PhaseEnd);
             ProcessDestroys();
             Input.EndFrame();

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody (Unity 4 engine): forces and velocities moved on each fixed step; no gravity, contacts or collisions are solved.
+// Stand-in for UnityEngine.Rigidbody (Unity 4 engine): forces and velocities moved on each fixed step; no gravity; contacts send their messages (Physics) but push nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine

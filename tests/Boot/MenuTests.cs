@@ -24,6 +24,7 @@ public class BootMenuTests : BootTest
         var go = new GameObject(name);
         go.transform.parent = parent;
         var p = go.AddComponent<UIPanel>();
+        p.deactivateAllOnDismiss = true;
         go.SetActive(false);
         return p;
     }

@@ -21,7 +21,7 @@ public class BootSettingsTests : BootTest
         BootScene.Add<GlobalSettings>();
         Assert.False(GlobalSettings.GetProfanityFilterEnabled());
         var panel = new GameObject("options");
-        panel.AddComponent<UIPanel>();
+        panel.AddComponent<UIPanel>().deactivateAllOnDismiss = true;
         var options = panel.AddComponent<PanelOptions>();
         var mute = new GameObject("mute").AddComponent<UIStateToggleBtn>();
         mute.transform.parent = panel.transform;

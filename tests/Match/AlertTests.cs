@@ -24,6 +24,7 @@ public class MatchAlertTests
         {
             MatchScene.Answer(MsgKeys.GetLocalTeam, 0);
             PanelAlerts panel = MatchScene.Add<UIPanel>("alertsPanel").gameObject.AddComponent<PanelAlerts>();
+            panel.GetComponent<UIPanel>().deactivateAllOnDismiss = true;
             SpriteText line = MatchScene.Add<SpriteText>("text", panel.gameObject);
             panel.displayText = new[] { line };
             AlertManager alerts = MatchScene.Add<AlertManager>("alerts");

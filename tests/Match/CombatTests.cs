@@ -68,6 +68,7 @@ public class MatchCombatTests
         MatchScene.Reset();
         GameObject ship = Ship(Fireball(300f));
         GameObject enemy = Unit("enemy", 1, 1000f);
+        enemy.transform.position = new Vector3(5f, 0f, 0f);   // ahead of the ship, in the shot's path
         var altered = MatchScene.Record<EnergyPool.Type, float, float>("EnergyAltered", enemy);
         MatchScene.Run(0.1f);
 
@@ -77,7 +78,7 @@ public class MatchCombatTests
         MatchScene.Run(0.1f);
         Assert.True(shot.transform.position.x > 1f);   // launched along the ship's facing
 
-        shot.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
+        MatchScene.Run(0.2f);   // the fixed step finds the contact: one hit
         Assert.Equal(700f, Energy(enemy, EnergyPool.Type.HEALTH));
         Assert.Contains((EnergyPool.Type.HEALTH, 700f, 1000f), altered);
         MatchScene.Run(0.1f);

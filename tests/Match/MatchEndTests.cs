@@ -9,7 +9,7 @@ public class MatchEndTests
     static UIButton Panel(bool victory)
     {
         GameObject go = MatchScene.Inactive(victory ? "victory" : "defeat");
-        go.AddComponent<UIPanel>();
+        go.AddComponent<UIPanel>().deactivateAllOnDismiss = true;
         var p = go.AddComponent<PanelVictoryOrDefeat>();
         p.isVictory = victory; p.teamOverride = 0;
         UIButton next = MatchScene.Add<UIButton>("continue", go);

@@ -73,6 +73,7 @@ public class MatchTooltipTests
         MatchScene.Reset();
         UIPanel mobile = MatchScene.Add<UIPanel>("mobileTooltip");
         UIPanel overlay = MatchScene.Add<UIPanel>("detailsOverlay");
+        overlay.deactivateAllOnDismiss = true;
         MatchScene.Add<PanelDetailsModeOverlay>("overlayListener").m_MyPanel = overlay;
         MatchScene.Answer("GetIsInShowTooltipMode", true);
         UIButtonLoadout button = Scene(out PlayerNode node, mobile);

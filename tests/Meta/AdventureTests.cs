@@ -16,6 +16,7 @@ public class MetaAdventureTests
         hearts.m_DiedPanel = MetaScene.Add<UIPanel>("died", go);
         hearts.m_OutOfLivesPanel = MetaScene.Add<UIPanel>("out", go);
         hearts.m_TimeFailedPanel = MetaScene.Add<UIPanel>("timeFailed", go);
+        hearts.m_TimeFailedPanel.deactivateAllOnDismiss = true;
         resume = MetaScene.Button(hearts, "ResumePlay", go);
         restart = MetaScene.Button(hearts, "PlayerRestart", go);
         MetaScene.Wake(go);

@@ -21,6 +21,7 @@ public class MetaRuneTests
         var panel = go.AddComponent<PanelTech>();
         panel.m_BtnStartCombine = MetaScene.Add<UIButton>("combine", go);
         panel._purchasePanel = MetaScene.Add<UIPanel>("buyPage", go);
+        panel._purchasePanel.deactivateAllOnDismiss = true;
         MetaScene.Wake(go);
         UnityEngine.PlayerLoop.RunFrames(40);   // the page's runes are announced one a frame
         return panel;

@@ -14,6 +14,7 @@ public class MetaStoreTests
         dialog._igcAmountText = MetaScene.Add<SpriteText>("igc", go);
         dialog._panelBuyWithIgc = MetaScene.Add<UIPanel>("igcPanel", go);
         dialog._panelBuyWithPc = MetaScene.Add<UIPanel>("pcPanel", go);
+        dialog._panelBuyWithIgc.deactivateAllOnDismiss = dialog._panelBuyWithPc.deactivateAllOnDismiss = true;
         dialog._buttonBuyWithIgc = buyIgc = MetaScene.Add<UIButton>("buyIgc", go);
         MetaScene.Wake(go);   // OnEnable hooks the buy buttons
         dialog._panelBuyWithIgc.Dismiss(); dialog._panelBuyWithPc.Dismiss();
@@ -43,7 +44,9 @@ public class MetaStoreTests
 
         MetaScene.Tap(buyIgc);
         Assert.Equal(new[] { (7, 0, QuavaVoAPI.CurrencyType.IGC) }, purchases);
-        Assert.False(dialog.gameObject.activeSelf);
+        MetaScene.Tap(press);   // the box closed with the purchase; a second buy in the session opens it again
+        MetaScene.Tap(buyIgc);
+        Assert.Equal(2, purchases.Count);
 
         MetaScene.User.IgcBalance = 1400;   // the API's refresh after the purchase
         Messenger.BroadcastToAllListeners("EndAPI:UserInfoRefreshed");

@@ -29,7 +29,7 @@ public class NetMapVoteTests : System.IDisposable
     {
         NetScene.World(dev: true);
         var panel = new GameObject("map vote");
-        panel.AddComponent<UIPanel>();
+        panel.AddComponent<UIPanel>().deactivateAllOnDismiss = true;
         panel.AddComponent<MapVotePanel>();
         var list = new GameObject("maps");
         list.transform.parent = panel.transform;

@@ -167,6 +167,7 @@ static class NetScene
         var exit = go.AddComponent<UserPressedExit>();
         exit.m_Delay = delay;
         exit.m_LeaverMenu = leaverMenu = new GameObject("leaver menu").AddComponent<UIPanel>();
+        leaverMenu.deactivateAllOnDismiss = true;
         leaverMenu.gameObject.SetActive(false);
         button.scriptWithMethodToInvoke = exit;
         button.methodToInvoke = "UserClickedExit";

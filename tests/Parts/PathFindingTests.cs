@@ -56,4 +56,26 @@ public class PathFindingTests
         Assert.False(hitWall);
         Assert.True(Time.time > 1 + 22 / 5f);   // waited at w0, then walked round at speed 5
     }
+
+    [Fact]
+    public void Job44_RightClickOnEmptyGround_KeepsTheUnitsRoute()
+    {
+        PartsScene.Grid(14);
+        var errors = new System.Collections.Generic.List<string>();
+        Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) errors.Add(text); });
+        var cam = new GameObject("camera") { tag = "MainCamera" }.AddComponent<Camera>();
+        cam.transform.position = new Vector3(10, 30, 10);
+        cam.transform.rotation = Quaternion.Euler(90, 0, 0);
+        var unit = new GameObject("unit").AddComponent<RTSUnit>();
+        unit.transform.position = A;
+        unit.moveSpeed = 5;
+        unit.SearchPath(B);
+        PlayerLoop.RunFrames(2);
+        Input.SetMousePosition(Vector3.zero);   // the screen's corner looks past the floor
+        Input.SetMouseButton(1, true);
+        PlayerLoop.RunFrames(1);
+        Input.SetMouseButton(1, false);
+        Assert.True(PlayerLoop.RunUntil(() => Vector3.Distance(unit.transform.position, B) < 0.1f, 600));
+        Assert.Empty(errors);
+    }
 }
