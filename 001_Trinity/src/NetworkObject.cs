@@ -1863,6 +1863,11 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		if(uLink.Network.isClient && Params.player == uLink.Network.player)
 		{
 			node.m_IsMe = true;
+			NetworkHints hints = spawnedObject.m_ShipInstance.GetComponent<NetworkHints>();
+			if(null != hints)
+			{
+				hints.SetIsLocalClient(true);
+			}
 		}
 
 		node.m_SpawnedObject = spawnedObject;

@@ -33,7 +33,7 @@ public static class BootScenes
             api.m_OptionsLoading = QuavaVoAPI.LoadStyle.LAZYLOAD;
             api.m_UserLoading = QuavaVoAPI.LoadStyle.LAZYLOAD;
         });
-        Add<SceneLoadHelper>("SceneLoadHelper");
+        Add<MakeSingleton>(Add<SceneLoadHelper>("SceneLoadHelper").gameObject);   // kept across loads: a match after the first (or a rejoin) is loaded from the menu
         ZoneScenes.Ships();
         Add<GameModeStartup>("GameMode");
         Add<QuavaVoStartup>("Startup", s =>

@@ -11,7 +11,7 @@ public static class ServerScenes
         Scene(Lobby, () =>
         {
             var api = Common(o);
-            BootScenes.LobbyPeer<NetworkLobby_Lobby>(l => l.m_QuavaVoAPI = api);
+            LobbyScenes.Lobby(BootScenes.LobbyPeer<NetworkLobby_Lobby>(l => l.m_QuavaVoAPI = api));
         });
         Scene(Server, () =>
         {
@@ -30,6 +30,7 @@ public static class ServerScenes
     {
         Add<PlatformExtraInfo>("PlatformExtraInfo");
         Add<LocalizationManager>("LocalizationManager");
+        LobbyScenes.Server();
         return BootScenes.Api(o, a => { a.m_Agent = QuavaVoAPI.Agent.Server; a.m_WaitForExternalSettings = true; });
     }
 }

@@ -9,6 +9,7 @@ public static class ZoneScenes
     public static void Register()
     {
         Scene("Zone-MOBA", () => Match<GameModeDOTA>(false));
+        Scene("Zone-MOBA-3v3", () => Match<GameModeDOTA>(false));
         Scene("Zone-Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-MOBA-3v3_Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-Forge", Forge);
@@ -22,16 +23,17 @@ public static class ZoneScenes
         new AIPlayerDefinitions.Def { ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { ShipType = 1, WeaponType = 0 },
     });
 
-    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3 ships; 2 weapon).</summary>
+    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303 ships;
+    /// 2, 1310-1313 weapons; 1300 avatar).</summary>
     public static PlayerShipList Ships() => Add<PlayerShipList>("PlayerShipList", l =>
     {
         l.m_ShipPrefabs = ShipPrefabs;
-        l.m_WeaponPrefabs = new[] { Prefab("Weapon2", 2) };
-        l.m_AvatarPrefabs = new GameObject[0];
+        l.m_WeaponPrefabs = new[] { Prefab("Weapon2", 2), Prefab("Weapon1310", 1310), Prefab("Weapon1311", 1311), Prefab("Weapon1312", 1312), Prefab("Weapon1313", 1313) };
+        l.m_AvatarPrefabs = new[] { Prefab("Avatar1300", 1300) };
     });
 
     static GameObject[] s_Ships;
-    static GameObject[] ShipPrefabs => s_Ships != null && s_Ships[0] != null ? s_Ships : s_Ships = new[] { Ship("Dragon1", 1), Ship("Dragon3", 3) };   // made again after a world reset
+    static GameObject[] ShipPrefabs => s_Ships != null && s_Ships[0] != null ? s_Ships : s_Ships = new[] { Ship("Dragon1", 1), Ship("Dragon3", 3), Ship("Dragon1301", 1301), Ship("Dragon1302", 1302), Ship("Dragon1303", 1303) };   // made again after a world reset
 
     // A prefab also registered under Resources by its name (uLink instantiates a server's spawns by prefab name).
     static GameObject Prefab(string name, int optionId, System.Action<GameObject> build = null)

@@ -39,6 +39,7 @@ namespace Backend
         {
             int port = 37748;
             string data = null, lobby = "127.0.0.1";
+            var developers = new List<string>();
             for (int i = 0; i < args.Length; i++)
             {
                 string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
@@ -46,11 +47,13 @@ namespace Backend
                 else if (a == "--data" && next != null) { data = next; i++; }
                 else if (a == "--secret" && next != null) { s_Secret = next; i++; }
                 else if (a == "--lobby" && next != null) { lobby = next; i++; }
+                else if (a == "--developer" && next != null) { developers.Add(next); i++; }
                 else if (int.TryParse(a, out int p)) port = p;
-                else { Console.Error.WriteLine("usage: Backend [port] [--data store.json] [--secret KEY] [--lobby ADDRESS]"); return 2; }
+                else { Console.Error.WriteLine("usage: Backend [port] [--data store.json] [--secret KEY] [--lobby ADDRESS] [--developer PLATFORM_USER_ID ...]"); return 2; }
             }
 
             var routes = new Routes(new Store(data == null ? null : File.ReadAllText(data), lobby));
+            routes.Store.Developers.UnionWith(developers);
             var listener = new HttpListener();
             // Both names of the loopback address, so that http://localhost:PORT/ (the client's SYLELIX_LOCAL URL) is answered too.
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");

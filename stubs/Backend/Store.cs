@@ -68,12 +68,13 @@ namespace Backend
         public readonly List<JsonObject> News = new List<JsonObject>(), Reports = new List<JsonObject>();
         public readonly List<(short Lvl, int XP)> Levels = new List<(short, int)>(), MasteryLevels = new List<(short, int)>();
         public readonly List<int[]> FreeRotation = new List<int[]>();
+        public readonly HashSet<string> Developers = new HashSet<string>();   // platform user ids of developer accounts
         public JsonObject Game;
         public double StartIgc;
         public float StartPc;
         long m_NextId = 1000;
 
-        // data: {"Options","News","Game","Levels","MasteryLevels","FreeRotation":[[ids per week]],"StartIgc","StartPc"}; else a small catalogue.
+        // data: {"Options","News","Game","Levels","MasteryLevels","FreeRotation":[[ids per week]],"StartIgc","StartPc","Developers":[platform user ids]}; else a small catalogue.
         public Store(string data, string lobbyAddress)
         {
             JsonObject d = data != null ? JsonNode.Parse(data).AsObject() : new JsonObject
@@ -84,7 +85,13 @@ namespace Backend
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
-                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" })),
+                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
+                    // lobby: the avatar, a second free ship and weapon, the ships and weapons bots fill rooms with, and the zones (MetricKey: the zone's scene).
+                    Opt(1300, "avatar", "Starter avatar", autoSet: true),
+                    Opt(1301, "ship", "Wing dragon", autoSet: true), Opt(1302, "ship", "Storm dragon", igc: 800), Opt(1303, "ship", "Ember dragon", igc: 800),
+                    Opt(1310, "weapon", "Wing weapon", autoSet: true), Opt(1311, "weapon", "Storm weapon", igc: 300),
+                    Opt(1312, "weapon", "Ember weapon", igc: 300), Opt(1313, "weapon", "Frost weapon", igc: 300),
+                    Zone(1320, "Arena", "Zone-MOBA"), Zone(1321, "Arena 3v3", "Zone-MOBA-3v3")),
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
@@ -94,6 +101,8 @@ namespace Backend
                 Levels.Add(((short)n["Lvl"], (int)n["XP"]));
             foreach (JsonNode n in d["MasteryLevels"]?.AsArray() ?? new JsonArray())
                 MasteryLevels.Add(((short)n["Lvl"], (int)n["XP"]));
+            foreach (JsonNode n in d["Developers"]?.AsArray() ?? new JsonArray())
+                Developers.Add(n.ToString());
             foreach (JsonNode n in d["FreeRotation"]?.AsArray() ?? new JsonArray())
                 FreeRotation.Add(n.AsArray().Select(x => (int)x).ToArray());
             Levels.Sort((a, b) => a.XP.CompareTo(b.XP));
@@ -111,6 +120,13 @@ namespace Backend
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
             ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
         };
+
+        static JsonObject Zone(int id, string name, string scene)
+        {
+            JsonObject o = Opt(id, "zone", name);
+            o["MetricKey"] = scene;
+            return o;
+        }
 
         public long NextId() => ++m_NextId;
 
@@ -141,7 +157,7 @@ namespace Backend
                 ["EndAccountID"] = a.Id, ["Handle"] = a.Handle, ["ImageUrl"] = a.ImageUrl, ["PlatformUserID"] = a.PlatformUserID,
                 ["Locale"] = a.Locale, ["TimezoneOffset"] = a.TimezoneOffset, ["Lvl"] = lvl.Lvl, ["XP"] = a.XP, ["XPCount"] = a.XPCount,
                 ["CurrentLvlXP"] = lvl.Cur, ["NextLvlXP"] = lvl.Next, ["Rating"] = a.Rating, ["IgcBalance"] = a.Igc, ["PcBalance"] = a.Pc,
-                ["IgcCount"] = a.IgcCount, ["Bonus"] = 0, ["PremiumUser"] = false, ["IsDeveloper"] = false, ["IsAdmin"] = false,
+                ["IgcCount"] = a.IgcCount, ["Bonus"] = 0, ["PremiumUser"] = false, ["IsDeveloper"] = Developers.Contains(a.PlatformUserID), ["IsAdmin"] = false,
                 ["NumOfLogins"] = a.Logins, ["LastDailyPlay"] = a.LastDailyPlay, ["DailyConsecutive"] = a.DailyConsecutive,
                 ["FavoriteDragonOption"] = a.FavoriteDragon, ["FavoriteWeaponOption"] = a.FavoriteWeapon, ["AppSettings"] = a.AppSettings,
             };
