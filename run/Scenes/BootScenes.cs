@@ -33,14 +33,14 @@ public static class BootScenes
             api.m_OptionsLoading = QuavaVoAPI.LoadStyle.LAZYLOAD;
             api.m_UserLoading = QuavaVoAPI.LoadStyle.LAZYLOAD;
         });
-        Add<SceneLoadHelper>("SceneLoadHelper");
+        Add<MakeSingleton>(Add<SceneLoadHelper>("SceneLoadHelper").gameObject);   // kept across loads: a match after the first (or a rejoin) is loaded from the menu
         ZoneScenes.Ships();
         Add<GameModeStartup>("GameMode");
         Add<QuavaVoStartup>("Startup", s =>
         {
             s.m_ScenesToPreload = new[] { "UI - Main Menu" };
             s.m_CheckTutorial = o.CheckTutorial;
-            s.m_loadingPanel = Add<UIPanel>(Obj("PanelInitialLoading", s.gameObject));
+            s.m_loadingPanel = Add<UIPanel>(Obj("PanelInitialLoading", s.gameObject), p => p.deactivateAllOnDismiss = true);
             s.m_loadingPanel.gameObject.SetActive(false);
         });
     }

@@ -68,12 +68,13 @@ namespace Backend
         public readonly List<JsonObject> News = new List<JsonObject>(), Reports = new List<JsonObject>();
         public readonly List<(short Lvl, int XP)> Levels = new List<(short, int)>(), MasteryLevels = new List<(short, int)>();
         public readonly List<int[]> FreeRotation = new List<int[]>();
+        public readonly HashSet<string> Developers = new HashSet<string>();   // platform user ids of developer accounts
         public JsonObject Game;
         public double StartIgc;
         public float StartPc;
         long m_NextId = 1000;
 
-        // data: {"Options","News","Game","Levels","MasteryLevels","FreeRotation":[[ids per week]],"StartIgc","StartPc"}; else a small catalogue.
+        // data: {"Options","News","Game","Levels","MasteryLevels","FreeRotation":[[ids per week]],"StartIgc","StartPc","Developers":[platform user ids]}; else a small catalogue.
         public Store(string data, string lobbyAddress)
         {
             JsonObject d = data != null ? JsonNode.Parse(data).AsObject() : new JsonObject
@@ -98,7 +99,13 @@ namespace Backend
                     Opt(1110, "tech", "Rune of vigor", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxHealth|val@25|icon@vigor"),
                     Opt(1111, "tech", "Rune of haste", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxSpeed|val@5|icon@haste"),
                     Opt(1120, "forge", "Ember ore", igc: 50, repeatable: true),
-                    Opt(1121, "forge", "Frost ore", igc: 50, repeatable: true)),
+                    Opt(1121, "forge", "Frost ore", igc: 50, repeatable: true),
+                    // lobby: the avatar, a second free ship and weapon, the ships and weapons bots fill rooms with, and the zones (MetricKey: the zone's scene).
+                    Opt(1300, "avatar", "Starter avatar", autoSet: true),
+                    Opt(1301, "ship", "Wing dragon", autoSet: true), Opt(1302, "ship", "Storm dragon", igc: 800), Opt(1303, "ship", "Sky dragon", igc: 800),
+                    Opt(1310, "weapon", "Wing weapon", autoSet: true), Opt(1311, "weapon", "Storm weapon", igc: 300),
+                    Opt(1312, "weapon", "Ember weapon", igc: 300), Opt(1313, "weapon", "Frost weapon", igc: 300),
+                    Zone(1320, "Arena", "Zone-MOBA"), Zone(1321, "Arena 3v3", "Zone-MOBA-3v3")),
                 ["News"] = new JsonArray(new JsonObject
                 {
                     ["NewsID"] = 1100, ["Category"] = "unity_featured", ["Featured"] = true, ["Subject"] = "Dragon eggs are here",
@@ -113,6 +120,8 @@ namespace Backend
                 Levels.Add(((short)n["Lvl"], (int)n["XP"]));
             foreach (JsonNode n in d["MasteryLevels"]?.AsArray() ?? new JsonArray())
                 MasteryLevels.Add(((short)n["Lvl"], (int)n["XP"]));
+            foreach (JsonNode n in d["Developers"]?.AsArray() ?? new JsonArray())
+                Developers.Add(n.ToString());
             foreach (JsonNode n in d["FreeRotation"]?.AsArray() ?? new JsonArray())
                 FreeRotation.Add(n.AsArray().Select(x => (int)x).ToArray());
             Levels.Sort((a, b) => a.XP.CompareTo(b.XP));
@@ -130,6 +139,13 @@ namespace Backend
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
             ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
         };
+
+        static JsonObject Zone(int id, string name, string scene)
+        {
+            JsonObject o = Opt(id, "zone", name);
+            o["MetricKey"] = scene;
+            return o;
+        }
 
         public long NextId() => ++m_NextId;
 
@@ -160,7 +176,7 @@ namespace Backend
                 ["EndAccountID"] = a.Id, ["Handle"] = a.Handle, ["ImageUrl"] = a.ImageUrl, ["PlatformUserID"] = a.PlatformUserID,
                 ["Locale"] = a.Locale, ["TimezoneOffset"] = a.TimezoneOffset, ["Lvl"] = lvl.Lvl, ["XP"] = a.XP, ["XPCount"] = a.XPCount,
                 ["CurrentLvlXP"] = lvl.Cur, ["NextLvlXP"] = lvl.Next, ["Rating"] = a.Rating, ["IgcBalance"] = a.Igc, ["PcBalance"] = a.Pc,
-                ["IgcCount"] = a.IgcCount, ["Bonus"] = 0, ["PremiumUser"] = false, ["IsDeveloper"] = false, ["IsAdmin"] = false,
+                ["IgcCount"] = a.IgcCount, ["Bonus"] = 0, ["PremiumUser"] = false, ["IsDeveloper"] = Developers.Contains(a.PlatformUserID), ["IsAdmin"] = false,
                 ["NumOfLogins"] = a.Logins, ["LastDailyPlay"] = a.LastDailyPlay, ["DailyConsecutive"] = a.DailyConsecutive,
                 ["FavoriteDragonOption"] = a.FavoriteDragon, ["FavoriteWeaponOption"] = a.FavoriteWeapon, ["AppSettings"] = a.AppSettings,
             };
