@@ -13,7 +13,6 @@ public static class HomePanels
         {
             n.m_PageNumber = Label("PageNumber", p);
             GameObject page = Obj("Page", p);
-            page.SetActive(false);
             Add<UIPanel>(page);
             n.m_PageTemplate = Add<PanelNewsPage>(page, g =>
             {

@@ -1,33 +1,42 @@
-// Jobs 8-13: the client boots the start program's scenes against the backend stand-in (run in this process on a free port) and the player presses menu buttons.
+// Jobs 8-13: the client boots the start program's scenes against the backend stand-in (its own program on a free port) and the player presses menu buttons.
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Threading;
+using System.Diagnostics;
 using UnityEngine;
 
 static class MenuBoot
 {
     static int s_Port;
+    static Process s_Backend;
     static ulong s_User = 9000;
+    static string s_DataPath;
 
+    // The backend stand-in as its own program (built beside the tests), on a free port; up once it says it listens.
     static void StartBackend()
     {
-        if (s_Port != 0) return;
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        s_Port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        new Thread(() => Backend.Program.Main(new[] { port.ToString() })) { IsBackground = true }.Start();
-        for (int i = 0; i < 200; i++, Thread.Sleep(20))
-            try { using (new TcpClient("127.0.0.1", port)) { s_Port = port; return; } } catch (SocketException) { }
-        throw new Exception("backend stand-in did not start");
+        var psi = new ProcessStartInfo("dotnet", "\"" + typeof(Backend.Program).Assembly.Location + "\" " + s_Port) { RedirectStandardOutput = true };
+        s_Backend = Process.Start(psi);
+        string line;
+        while ((line = s_Backend.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
+        Process backend = s_Backend;
+        System.Threading.Tasks.Task.Run(() => backend.StandardOutput.ReadToEnd());   // its request lines, read so that it never blocks
     }
 
     /// <summary>A new player (a new backend account) signs in and reaches the main menu, as the start program's client does.</summary>
     public static void SignIn()
     {
         StartBackend();
-        PlayerLoop.Reset();
+        BootScene.Cleanup();   // a new program on a new machine: the game's statics as at launch, no saved prefs or web cache
+        s_DataPath = Application.persistentDataPath;
+        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-test-" + Environment.ProcessId + "-" + s_User);
+        PlayerPrefs.DeleteAll();
+        BootScene.Static(typeof(PlatformExtraInfo), "s_Init", false);
+        QuavaVoAPICache.Reset();
         BootScene.Static(typeof(MissionManager), "m_Init", false);
         BootScene.Static(typeof(MissionManager), "m_CurrentMission", null);
         ManagedSteam.SteamUser.LoggedOnUser = ++s_User;
@@ -60,6 +69,9 @@ static class MenuBoot
     public static void Cleanup()
     {
         PlayerLoop.Paced = false;
+        if (s_DataPath != null) Application.persistentDataPath = s_DataPath;
+        s_Backend?.Kill(true);
+        s_Backend = null;
         ManagedSteam.SteamUser.LoggedOnUser = 0;
         PlayerLoop.Reset();
     }

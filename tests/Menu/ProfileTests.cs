@@ -20,13 +20,13 @@ public class MenuProfileTests : MenuTest
         }
 
         MenuBoot.Press("ButtonLord.OnPress");
-        MenuBoot.Find<UITextField>("PanelLordEdit/Name").Text = "Renamed";
-        MenuBoot.Press("PanelLordEdit.OnContinue");
-        Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.Handle == "Renamed"));
-
         MenuBoot.Press("PanelLord.LoadMatches");
         UIScrollList list = MenuBoot.Find<UIScrollList>("Matches");
         Assert.True(MenuBoot.RunUntil(() => list.Count == 1));
         Assert.Equal("250", list.GetItem(0).gameObject.GetComponent<PlayerMatchThumbnail>().textIGC.Text);
+
+        MenuBoot.Find<UITextField>("PanelLordEdit/Name").Text = "Renamed";
+        MenuBoot.Press("PanelLordEdit.OnContinue");
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.Handle == "Renamed"));
     }
 }
