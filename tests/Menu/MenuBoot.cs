@@ -70,6 +70,8 @@ static class MenuBoot
     {
         PlayerLoop.Paced = false;
         if (s_DataPath != null) Application.persistentDataPath = s_DataPath;
+        BootScene.Static(typeof(ProfanityFilter), "m_Init", false);   // the word list the rename read
+        BootScene.Static(typeof(ProfanityFilter), "m_Profanity", null);
         s_Backend?.Kill(true);
         s_Backend = null;
         ManagedSteam.SteamUser.LoggedOnUser = 0;
