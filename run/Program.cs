@@ -38,8 +38,8 @@ public static class Program
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, or the tutorial's welcome) is up, one a second, each the method a menu button invokes on its script's object.
+            if (presses.Count > 0 && (MenuUp() || BoxUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
         }
         PlayerLoop.Quit();
@@ -51,6 +51,9 @@ public static class Program
         var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
     }
+
+    // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).
+    static bool BoxUp() => System.Array.Exists(UnityEngine.Object.FindObjectsOfType<PanelUtility>(), p => (p is PanelMessageBox || p is PanelTutorialWelcome) && p.gameObject.activeInHierarchy);
 
     // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
     static void Watch()

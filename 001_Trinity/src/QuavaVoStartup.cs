@@ -120,9 +120,11 @@ public class QuavaVoStartup : MonoBehaviour
 		
 		// If the user is already loaded, the completion event may already have fired, so the
 		// handler is called directly. The listener is added first because the handler removes it.
+		// The options are requested once the local account arrives, so their completion is when
+		// both the user and the missions the tutorial decision reads are there.
 		if (!m_UserLoaded || (m_UserLoaded && m_LoadGlobalSettingsRemotely))
 		{
-			Messenger.AddListener(gameObject, "EndAPI:LoadUserInfoComplete", OnUserInfoLoaded);
+			Messenger.AddListener(gameObject, "EndAPI:LoadOptionsComplete", OnUserInfoLoaded);
 			if (m_UserLoaded)
 				OnUserInfoLoaded();
 		}
@@ -251,7 +253,7 @@ public class QuavaVoStartup : MonoBehaviour
 	/// </summary>
 	void OnUserInfoLoaded()
 	{
-		Messenger.RemoveListener(gameObject, "EndAPI:LoadUserInfoComplete", OnUserInfoLoaded);
+		Messenger.RemoveListener(gameObject, "EndAPI:LoadOptionsComplete", OnUserInfoLoaded);
 		
 		if (m_LoadGlobalSettingsRemotely && !m_LoadedGlobalSettings)
 		{

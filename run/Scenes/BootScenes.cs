@@ -43,6 +43,7 @@ public static class BootScenes
             s.m_loadingPanel = Add<UIPanel>(Obj("PanelInitialLoading", s.gameObject));
             s.m_loadingPanel.gameObject.SetActive(false);
         });
+        BoxScenes.SceneBox("MessageBox_Login");   // the sign-in's error box (no Steam user)
     }
 
     /// <summary>The web API client every role holds, pointed at the API address by its environment setting.</summary>

@@ -104,6 +104,7 @@ public static class MenuPanels
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
             o.m_TextUID = Label("UID", p);
         }));
+        BoxScenes.Menu(mm, ui);
     }
 
     static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));

@@ -64,6 +64,8 @@ public static class ZoneScenes
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
     static void Match<T>(bool tutorial) where T : GameMode
     {
+        // Woken first: it sets a tutorial's offline mode (the start loads a tutorial straight, with no lobby) before the match driver reads it.
+        var listener = Obj("OfflineListener");
         var mode = Add<T>("GameMode");
         var net = Obj("NetworkObject");
         Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
@@ -74,6 +76,7 @@ public static class ZoneScenes
         Add<PerformanceManager>("PerformanceManager");
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
         if (tutorial) Add<TutorialManager>("TutorialManager");
+        if (tutorial) BoxScenes.Tutorial();
         var bases = new[] { Obj("Base0"), Obj("Base1") };
         for (int team = 0; team < 2; team++)
         {
@@ -91,12 +94,11 @@ public static class ZoneScenes
             });
         }
         // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
-        var listener = Obj("OfflineListener");
         var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
         Add<OfflineNetworkObject>(offline[0]);
         Add<LivesSpawner>(offline[1], s => s.m_MaxNumberAlive = 1);
         foreach (GameObject go in offline) go.SetActive(false);
-        Add<OfflineListener>(listener, l => l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }));
+        Add<OfflineListener>(listener, l => { l.m_ForceOfflineMode = tutorial; l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }); });
     }
 
     static void Forge()

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -51,6 +52,8 @@ namespace Backend
             }
 
             var routes = new Routes(new Store(data == null ? null : File.ReadAllText(data), lobby));
+            // The data files (language files) are served from the stand-in's own address, the game info's CDN path.
+            if (string.IsNullOrEmpty((string)routes.Store.Game["SecureCdnPath"])) routes.Store.Game["SecureCdnPath"] = "http://127.0.0.1:" + port + "/";
             var listener = new HttpListener();
             // Both names of the loopback address, so that http://localhost:PORT/ (the client's SYLELIX_LOCAL URL) is answered too.
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
@@ -69,6 +72,7 @@ namespace Backend
         static void Serve(HttpListenerContext ctx, Routes routes)
         {
             var req = new Req { Path = ctx.Request.Url.AbsolutePath.Trim('/') };
+            if (LangFile(req.Path) != null) { ServeFile(ctx, req.Path); return; }
             JsonObject reply;
             try
             {
@@ -90,6 +94,24 @@ namespace Backend
             // Always 200: the client reads success/error/error_description from the body and treats other statuses as lost requests.
             byte[] bytes = Encoding.UTF8.GetBytes(reply.ToJsonString(s_Json));
             ctx.Response.StatusCode = 200;
+            ctx.Response.ContentType = "application/json; charset=utf-8";
+            ctx.Response.ContentLength64 = bytes.Length;
+            ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
+            ctx.Response.Close();
+        }
+
+        // A language file shipped beside the stand-in ("lang/<code>.json"), or null.
+        public static string LangFile(string path)
+        {
+            string code = path.StartsWith("lang/") && path.EndsWith(".json") ? path.Substring(5, path.Length - 10) : null;
+            string file = code != null && code.Length > 0 && code.All(char.IsLetter) ? Path.Combine(AppContext.BaseDirectory, "lang", code + ".json") : null;
+            return file != null && File.Exists(file) ? file : null;
+        }
+
+        static void ServeFile(HttpListenerContext ctx, string path)
+        {
+            byte[] bytes = File.ReadAllBytes(LangFile(path));
+            Console.WriteLine(ctx.Request.HttpMethod + " /" + path + " -> ok");
             ctx.Response.ContentType = "application/json; charset=utf-8";
             ctx.Response.ContentLength64 = bytes.Length;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);

@@ -115,11 +115,18 @@ namespace Backend
 
         JsonObject GameInfo(Req r) => new JsonObject
         {
-            ["GameInfo"] = Store.Game.DeepClone(),
+            ["GameInfo"] = Lang(Store.Game.DeepClone().AsObject(), r.S("lang")),
             ["Levels"] = r.B("GetLevels") ? new JsonArray(Store.Levels.Select(l => (JsonNode)new JsonObject { ["Lvl"] = l.Lvl, ["XP"] = l.XP }).ToArray()) : null,
             ["MasteryLevels"] = r.B("GetMasteryLevels") ? new JsonArray(Store.MasteryLevels.Select(l => (JsonNode)new JsonObject { ["Lvl"] = l.Lvl, ["XP"] = l.XP }).ToArray()) : null,
             ["ServerUTCTime"] = DateTime.UtcNow,
         };
+
+        // The game info names the language file for the request's language when the stand-in ships one.
+        static JsonObject Lang(JsonObject game, string lang)
+        {
+            if (game["LanguageFile"] == null && Program.LangFile("lang/" + lang + ".json") != null) game["LanguageFile"] = "lang/" + lang + ".json";
+            return game;
+        }
 
         JsonObject OptionList(Req r)
         {

@@ -84,7 +84,10 @@ namespace Backend
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
-                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" })),
+                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
+                    // boot: the first-flight mission, current for a new player until played (the start offers the tutorial while it is)
+                    Opt(1000, "missions", "First flight", extras: new JsonObject { ["first"] = "1", ["mission"] = "play*all@1" }),
+                    Opt(172, "tutorial", "Basic tutorial complete", userSettable: true)),   // the ID the code fixes (Constants.Achievements.BasicTutorialComplete)
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
@@ -105,11 +108,11 @@ namespace Backend
         }
 
         static JsonObject Opt(int id, string type, string name, int igc = 0, int iap = 0, int igcReward = 0, bool autoSet = false,
-            bool repeatable = false, JsonObject extras = null) => new JsonObject
+            bool repeatable = false, JsonObject extras = null, bool userSettable = false) => new JsonObject
         {
             ["OptionID"] = id, ["ParentOptionID"] = 0, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = 0,
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
-            ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
+            ["IsActive"] = true, ["UserSettable"] = userSettable, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
         };
 
         public long NextId() => ++m_NextId;

@@ -1,4 +1,4 @@
-// Job 1 (start-up): the start program's own scenes boot the client against the backend stand-in (a child process on a free port).
+// Jobs 1, 3 and 7 from the start: the start program's own scenes boot the client against the backend stand-in (a child process on a free port).
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -9,57 +9,104 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class StartBootTests
+public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
 {
+    public sealed class Backend : IDisposable
+    {
+        public readonly int Port;
+        readonly Process m_Process;
+
+        public Backend()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            Port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            m_Process = Process.Start(new ProcessStartInfo("dotnet", $"run --project \"{Path.Combine(Repo(), "stubs", "Backend")}\" -- {Port}") { RedirectStandardOutput = true });
+            string line;
+            while ((line = m_Process.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
+        }
+
+        public void Dispose() => m_Process.Kill(true);
+    }
+
+    readonly Backend m_Backend;
+    readonly string m_DataPath = Application.persistentDataPath;
+
+    // The client's own data folder (the web API's disk cache), as a client started with its own TMPDIR has.
+    public StartBootTests(Backend backend)
+    {
+        m_Backend = backend;
+        Application.persistentDataPath = Directory.CreateTempSubdirectory("start-boot").FullName;
+    }
+
     static string Repo([CallerFilePath] string f = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(f), "..", ".."));
 
-    static int FreePort()
+    public void Dispose()
     {
-        var l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
+        PlayerLoop.Paced = false;
+        Directory.Delete(Application.persistentDataPath, true);
+        Application.persistentDataPath = m_DataPath;
+        ManagedSteam.SteamUser.LoggedOnUser = 0;
+        BootScene.Cleanup();
+    }
+
+    // A start of the client as run/Program does it (a new process: the game's once-per-process statics cleared), run until done.
+    bool Start(ulong steamUser, Func<bool> done, bool checkTutorial = true)
+    {
+        BootScene.Reset();
+        BootScene.Static(typeof(QuavaVoStartup), "m_Init", false);
+        BootScene.Static(typeof(QuavaVoStartup), "m_LoadedGlobalSettings", false);
+        BootScene.Static(typeof(PlatformExtraInfo), "s_Init", false);
+        ManagedSteam.SteamUser.LoggedOnUser = steamUser;
+        BootScenes.Register(new BootScenes.Options { ApiUrl = $"http://127.0.0.1:{m_Backend.Port}/", CheckTutorial = checkTutorial });
+        ZoneScenes.Register();
+        Application.LoadLevel("Zone-Startup");
+        PlayerLoop.Paced = true;   // web requests take wall-clock time; game-time timeouts must not outrun them
+        return PlayerLoop.RunUntil(done, 900);
+    }
+
+    static bool MenuUp() => UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && UnityEngine.Object.FindObjectOfType<QuavaVoStartup>()?.m_loadingPanel.gameObject.activeSelf != true;
+
+    static PanelMessageBox Box(string id) => GameObject.Find(id)?.GetComponent<PanelMessageBox>();
+
+    static bool Shown(string id) => Box(id) != null && Box(id).gameObject.activeInHierarchy;
+
+    [Fact]
+    public void NewUserGetsTheTutorialOnceAndThenTheMenu()
+    {
+        Assert.True(Start(77, () => Application.loadedLevelName == "Zone-Tutorial"), "a new user's first start did not reach the tutorial");
+        GameObject.Find("TutorialWelcome").SendMessage("Skip");
+        Assert.True(PlayerLoop.RunUntil(() => Shown("MessageBox_TutorialSkip"), 30));
+        BootScene.Tap(Box("MessageBox_TutorialSkip").m_AcceptButton);
+        Assert.True(PlayerLoop.RunUntil(MenuUp, 900), "skipping the tutorial did not reach the menu");
+
+        Assert.True(Start(77, MenuUp), "the second start did not reach the menu");
+        Assert.Equal("Zone-Startup", Application.loadedLevelName);
     }
 
     [Fact]
-    public void ClientSignsUpWithTheBackendAndReachesTheMainMenu()
+    public void WithoutASteamUserTheLoginBoxShowsAndClosingItQuits()
     {
-        int port = FreePort();
-        var psi = new ProcessStartInfo("dotnet", $"run --project \"{Path.Combine(Repo(), "stubs", "Backend")}\" -- {port}") { RedirectStandardOutput = true };
-        using Process backend = Process.Start(psi);
-        try
-        {
-            string line;
-            while ((line = backend.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
-            Assert.NotNull(line);
+        Assert.True(Start(0, () => Shown("MessageBox_Login")), "no login box");
+        PanelMessageBox box = Box("MessageBox_Login");
+        Assert.Contains("(Steam Error)", box.m_MessageText.Text);
+        Assert.False(box.m_AcceptButton.gameObject.activeSelf);
+        bool open = false;
+        string id = "MessageBox_Login";
+        Messenger<string, bool>.BroadcastToAllListeners("IsMessageBoxOpen", ref id, ref open);
+        Assert.True(open);
+        BootScene.Tap(box.m_CancelButton);
+        Assert.True(PlayerLoop.RunUntil(() => PlayerLoop.QuitRequested, 30));
+    }
 
-            UnityEngine.PlayerLoop.Reset();
-            ManagedSteam.SteamUser.LoggedOnUser = 77;
-            BootScenes.Register(new BootScenes.Options { ApiUrl = $"http://127.0.0.1:{port}/" });
-            Application.LoadLevel("Zone-Startup");
-            PlayerLoop.Paced = true;   // web requests take wall-clock time; game-time timeouts must not outrun them
-            var startup = (QuavaVoStartup)null;
-            bool menu = PlayerLoop.RunUntil(() =>
-            {
-                startup = startup ?? UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
-                return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && !startup.m_loadingPanel.gameObject.activeSelf;
-            }, 900);
-
-            long id = 0;
-            Messenger<long>.BroadcastToAllListeners("EndAPI:GetLocalAccountID", ref id);
-            QuavaVoAPIModels.UserRecord record = null;
-            Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("EndAPI:GetUserInfo", ref record);
-            Assert.True(menu, "main menu not reached");
-            Assert.True(id > 0);
-            Assert.Equal(id, record.EndAccountID);
-        }
-        finally
-        {
-            PlayerLoop.Paced = false;
-            ManagedSteam.SteamUser.LoggedOnUser = 0;
-            UnityEngine.PlayerLoop.Reset();
-            backend.Kill(true);
-        }
+    [Fact]
+    public void TheMenuSpeaksTheLanguageFileTheBackendNames()
+    {
+        Assert.True(Start(78, MenuUp, checkTutorial: false));
+        GameObject.Find("MainMenu").SendMessage("ShowMultiplayerMenu");   // no lobby here: the menu says so in a box
+        Assert.True(Shown("MessageBox_YesNo"));
+        Assert.Equal("There is no connection with the server right now. Please try again later.", Box("MessageBox_YesNo").m_MessageText.Text);
+        Assert.Equal("OK", Box("MessageBox_YesNo").m_CancelButton.Text);
     }
 }
