@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -12,6 +12,7 @@ public static class Program
         int frames = 0;
         var boot = new BootScenes.Options();
         ulong steamUser = 0;
+        string steamName = null;
         var presses = new System.Collections.Generic.Queue<string>();
         for (int i = 0; i < args.Length; i++)
         {
@@ -20,6 +21,8 @@ public static class Program
             else if (a == "--api" && next != null) { boot.ApiUrl = next.EndsWith("/") ? next : next + "/"; i++; }
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
+            else if (a == "--steam-name" && next != null) { steamName = next; i++; }
+            else if (a == "--steam-friend" && next != null) { SocialScenes.SteamFriend(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
@@ -29,6 +32,7 @@ public static class Program
 
         // The Steam sign-in stand-in gives no account by itself: only the one who starts the client names a user.
         ManagedSteam.SteamUser.LoggedOnUser = steamUser;
+        if (steamName != null) ManagedSteam.SteamFriends.PersonaNames[steamUser] = steamName;
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();

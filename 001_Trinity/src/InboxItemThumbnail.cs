@@ -91,9 +91,20 @@ public class InboxItemThumbnail : MonoBehaviour
 
 	void Answer(QuavaVoAPI.SocialRequestAction action)
 	{
-		if (null != m_Request && Constants.SocialRequestType.ask != m_Request.type)
+		if (null == m_Request || Constants.SocialRequestType.ask == m_Request.type)
+		{
+			return;
+		}
+		if (Application.isWebPlayer || PlatformExtraInfo.IsMobile(true))
 		{
 			JavaScriptCommunicator.ProcessRequest(m_RequestID, action, m_Request.from, QuavaVoAPI.SocialRequestSource.Inbox);
+		}
+		else
+		{
+			// Elsewhere (Steam) the request lives in the web API alone: answer it there.
+			string requestID = m_RequestID;
+			QuavaVoAPIModels.ResponseDelegate none = null;
+			Messenger<string, QuavaVoAPI.SocialRequestAction, QuavaVoAPIModels.ResponseDelegate>.BroadcastToAllListeners("EndAPI:AcceptSocialRequest", ref requestID, ref action, ref none);
 		}
 	}
 }

@@ -718,6 +718,14 @@ public class JavaScriptCommunicator : MonoBehaviour
                 FacebookInterface.SendRequests(request, requestIdList, source);
             }
         }
+        else
+        {
+            // Elsewhere (Steam) the web API alone carries the request to each recipient's inbox.
+            Dictionary<string, string> to = new Dictionary<string, string>();
+            foreach (string id in idList.Keys)
+                to[id] = id;
+            Messenger<SocialRequest, Dictionary<string, string>, QuavaVoAPI.SocialRequestSource>.BroadcastToAllListeners("EndAPI:LogSocialRequest", ref request, ref to, ref source);
+        }
     }
 
     public static void ProcessRequest(string requestID, QuavaVoAPI.SocialRequestAction action, string from, QuavaVoAPI.SocialRequestSource source, SocialRequest reply = null)

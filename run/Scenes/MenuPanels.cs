@@ -74,10 +74,10 @@ public static class MenuPanels
         Panel(mm, ui, Menu.Team, true, p =>
         {
             Add<PanelTeam>(p);
-            FriendItem row = Prefab<FriendItem>("FriendRow", f => { Add<UIListItemContainer>(f.gameObject); f.m_FriendName = Label("Name", f.gameObject); f.m_BtnParty = Add<UIButton>(Obj("Party", f.gameObject)); });
+            FriendItem row = Prefab<FriendItem>("FriendRow", SocialScenes.FriendRow);
             Add<FriendItemListGenerator>(Obj("Friends", p), l => { l._ScrollList = Add<UIScrollList>(Obj("List", l.gameObject)); l._FriendItemPrefab = row; });
         });
-        Panel(mm, ui, Menu.Inbox, false, p => Add<PanelInbox>(p, i => i.m_InboxScrollList = Add<UIScrollList>(Obj("Requests", p))));
+        Panel(mm, ui, Menu.Inbox, false, SocialScenes.Inbox);
         // Chat: the log of lines and the input field.
         Panel(mm, ui, Menu.Chat, true, p =>
         {
@@ -104,18 +104,19 @@ public static class MenuPanels
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
             o.m_TextUID = Label("UID", p);
         }));
+        SocialScenes.Build(mm, ui);
     }
 
-    static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
+    public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
 
-    static T Prefab<T>(string name, Action<T> build) where T : Component
+    public static T Prefab<T>(string name, Action<T> build) where T : Component
     {
         T c = null;
         PlayerLoop.MakePrefab(name, go => build(c = Add<T>(go)));
         return c;
     }
 
-    static void Panel(MainMenuManager mm, GameObject ui, Menu menu, bool main, Action<GameObject> fill)
+    public static void Panel(MainMenuManager mm, GameObject ui, Menu menu, bool main, Action<GameObject> fill)
     {
         GameObject go = Obj("Panel" + menu, ui);
         go.SetActive(false);   // out of view until brought in

@@ -84,7 +84,10 @@ namespace Backend
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
-                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" })),
+                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
+                    // social (issue 17): the friend invite and the inbox's ask-friends row (ids the game's code fixes)
+                    Text(Opt(175, "request", "Invite friends to play", extras: new JsonObject { ["type"] = "invite" }), "{handle} invites you to play", "Accept to become friends."),
+                    Text(Opt(189, "request", "Ask friends", extras: new JsonObject { ["type"] = "ask" }), "Ask your friends for help", "Invite friends to fill your inbox.")),
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
@@ -111,6 +114,8 @@ namespace Backend
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
             ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
         };
+
+        static JsonObject Text(JsonObject o, string longName, string description) { o["LongName"] = longName; o["Description"] = description; return o; }
 
         public long NextId() => ++m_NextId;
 

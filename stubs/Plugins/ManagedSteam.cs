@@ -1,5 +1,5 @@
 // Stand-in for ManagedSteam (C# binding of the Steam client API): no Steam user is logged on unless the host sets one, the overlay is off,
-// there are no friends or avatars, and achievements and rich presence are only kept.
+// friends and persona names are those the host names (none by default), there are no avatars, and achievements and rich presence are only kept.
 using System.Collections.Generic;
 
 namespace ManagedSteam
@@ -48,11 +48,15 @@ namespace ManagedSteam
 
     public class SteamFriends
     {
+        /// <summary>The Steam user's friends and the persona names (the user's own too) as the Steam client has them; only a start program or test sets them.</summary>
+        public static readonly List<ulong> FriendIDs = new List<ulong>();
+        public static readonly Dictionary<ulong, string> PersonaNames = new Dictionary<ulong, string>();
+
         readonly Dictionary<string, string> m_RichPresence = new Dictionary<string, string>();
 
-        public int GetFriendCount() { return 0; }
-        public SteamID GetFriendByIndex(int index) { return new SteamID(0); }
-        public string GetFriendPersonaName(SteamID id) { return string.Empty; }
+        public int GetFriendCount() { return FriendIDs.Count; }
+        public SteamID GetFriendByIndex(int index) { return new SteamID(index >= 0 && index < FriendIDs.Count ? FriendIDs[index] : 0); }
+        public string GetFriendPersonaName(SteamID id) { string name; return PersonaNames.TryGetValue(id.Value, out name) ? name : string.Empty; }
         public int GetSmallFriendAvatar(SteamID id) { return 0; }
         public int GetMediumFriendAvatar(SteamID id) { return 0; }
         public int GetLargeFriendAvatar(SteamID id) { return 0; }

@@ -83,41 +83,28 @@ public class MetaChatTests : System.IDisposable
         GlobalSettings.SetProfanityFilterEnabled(true);
     }
 
-    static TeamInviteMessageBox OptionsBox(bool adminOnly)
-    {
-        GameObject go = MetaScene.Asleep(adminOnly ? "adminBox" : "playerBox");
-        go.AddComponent<UIPanel>().deactivateAllOnDismiss = false;   // stays live when hidden, so its delayed kick runs
-        var box = go.AddComponent<TeamInviteMessageBox>();
-        box.AdminOnly = adminOnly;
-        box.m_PlayerToInvite = MetaScene.Add<SpriteText>("name", go);
-        box.m_BtnDuration_1hr = MetaScene.Add<UIRadioBtn>("1hr", go);
-        MetaScene.Wake(go);   // open, as the menu brings in the chat options panel
-        return box;
-    }
-
+    // The start program's menu: a name in the chat opens its options box, for a player (party invite) or an admin (mute, then kick).
     [Fact]
     public void ChatNameClick_PlayerInvitesToParty_AdminMutesThenKicks()
     {
-        MetaScene.Reset();
+        RunMenu.Load();
         var invites = MetaScene.Record<long>("RequestInviteToParty");
         var bans = MetaScene.Record<long, int, int, string, PlatformExtraInfo.Platform>("EndAPI:BanPlayer");
         var kicks = MetaScene.Record<long>("KickPlayer");
-        ChatLog log = Scene(out ChatInputField input);
-        TeamInviteMessageBox playerBox = OptionsBox(false), adminBox = OptionsBox(true);
+        RunMenu.Press("ButtonChat.OnPress");
         // A lobby chat line carries the sender's account (as the lobby client passes it on).
         var entry = new ChatEntry { Name = "Bob", Text = "hi", EndID = 77 };
         Messenger<ChatEntry>.BroadcastToAllListeners(MsgKeys.LogChatEntryLine, ref entry);
-        var line = log.m_ChatScrollList.GetItem(0).gameObject.GetComponent<ChatLineContainer>();
 
-        line.OnNameClick();
-        Assert.Equal("Bob", playerBox.m_PlayerToInvite.Text);
-        MetaScene.Tap(MetaScene.Button(playerBox, "TeamButtonPressed"));
+        RunMenu.Press("ChatLine(Clone).OnNameClick");
+        Assert.Equal("Bob", GameObject.Find("PanelChatOptions(Clone)").GetComponent<TeamInviteMessageBox>().m_PlayerToInvite.Text);
+        RunMenu.Press("PanelChatOptions(Clone).TeamButtonPressed");
         Assert.Equal(new[] { 77L }, invites);
 
         GlobalSettings.IsAdmin = true;
-        line.OnNameClick();
-        adminBox.m_BtnDuration_1hr.Value = true;
-        MetaScene.Tap(MetaScene.Button(adminBox, "MuteButtonPressed"));
+        RunMenu.Press("ChatLine(Clone).OnNameClick");
+        GameObject.Find("PanelChatOptionsAdmin(Clone)").GetComponent<TeamInviteMessageBox>().m_BtnDuration_1hr.Value = true;
+        RunMenu.Press("PanelChatOptionsAdmin(Clone).MuteButtonPressed");
         Assert.Equal((77L, 60, 3), (bans[0].Item1, bans[0].Item2, bans[0].Item3));
         Assert.Empty(kicks);
         UnityEngine.PlayerLoop.RunFrames(130);   // the kick follows 2 s later

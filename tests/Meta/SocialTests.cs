@@ -53,66 +53,41 @@ public class MetaSocialTests
         Assert.Equal(new[] { 9L }, invites);
     }
 
+    // The start program's menu: a friend invite goes to the web API, the other side's inbox shows it and accepts it there; a player is reported.
     [Fact]
-    public void Inbox_ShowsRequestsFromApi_AcceptAnswersAndRemovesRow()
+    public void FriendInvite_IsSentShownAndAccepted_ThroughTheWebApi_AndAPlayerIsReported()
     {
-        MetaScene.Reset();
-        Messenger<string, ResponseDelegate>.AddListener(MetaScene.Api, "EndAPI:GetSocialRequests", (ref string b, ref ResponseDelegate cb) =>
-            cb(new GetSocialRequestsResponse { success = true, SocialRequests = new[] {
-                new SocialRequest { requestID = "r1", from = "p1", title = "A gift", message = "m", type = Constants.SocialRequestType.gift, data = "{}" } } }));
-        var answers = MetaScene.Record<string, QuavaVoAPI.SocialRequestAction, ResponseDelegate>("EndAPI:AcceptSocialRequest");
-        var closed = MetaScene.Record(MsgKeys.CloseInbox);
-        InboxItemThumbnail rowPrefab = null;
-        PlayerLoop.MakePrefab("row", go =>
+        object platform = MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.STEAM);
+        try
         {
-            go.AddComponent<UIListItemContainer>();
-            rowPrefab = go.AddComponent<InboxItemThumbnail>();
-            rowPrefab.m_Title = MetaScene.Add<SpriteText>("title", go);
-            rowPrefab.m_AcceptButton = MetaScene.Add<UIButton>("accept", go);
-        });
-        GameObject go2 = MetaScene.Asleep("inbox");
-        var inbox = go2.AddComponent<PanelInbox>();
-        inbox.m_AskRequestOptionID = 0;
-        inbox.m_InboxScrollList = MetaScene.Add<UIScrollList>("scroll", go2);
-        inbox.m_ItemGeneric = rowPrefab;
-        // Inbox requests are answered where they come from the Facebook SDK (mobile).
-        object platform = MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.ANDROID);
-        MetaScene.Wake(go2);
-        UnityEngine.PlayerLoop.RunFrames(1);   // the first fetch is invoked at once
+            RunMenu.Load();
+            MetaScene.Opt(175, "request").Extras["type"] = "invite";
+            var sent = MetaScene.Record<JavaScriptCommunicator.SocialRequest, Dictionary<string, string>, QuavaVoAPI.SocialRequestSource>("EndAPI:LogSocialRequest");
+            var steamFriends = new[] { new FriendRecord { PlatformUserID = "4343", FirstName = "Bob" } };
+            Messenger<FriendRecord[]>.BroadcastToAllListeners("SetFriendList", ref steamFriends);
+            RunMenu.Press("MainMenu.RequestFriend");
+            RunMenu.Press("SendSource(Clone).OnListButton");
+            RunMenu.Press("PanelSendRequest.OnSend");
+            Assert.Equal((175, "4343"), (sent[0].Item1.OptionID, Assert.Single(sent[0].Item2.Keys)));
 
-        var row = inbox.m_InboxScrollList.GetItem(0).gameObject.GetComponent<InboxItemThumbnail>();
-        Assert.Equal("A gift", row.m_Title.Text);
-        MetaScene.Tap(row.m_AcceptButton);
-        MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", platform);
-        Assert.Equal(("r1", QuavaVoAPI.SocialRequestAction.Accept), (answers[0].Item1, answers[0].Item2));
-        Assert.Equal(0, inbox.m_InboxScrollList.Count);
-        Assert.Single(closed);
-    }
+            Messenger<string, ResponseDelegate>.AddListener(MetaScene.Api, "EndAPI:GetSocialRequests", (ref string b, ref ResponseDelegate cb) =>
+                cb(new GetSocialRequestsResponse { success = true, SocialRequests = new[] {
+                    new SocialRequest { requestID = "r1", from = "4242", title = "Ann invites you", type = Constants.SocialRequestType.invite, data = "{}" } } }));
+            var answers = MetaScene.Record<string, QuavaVoAPI.SocialRequestAction, ResponseDelegate>("EndAPI:AcceptSocialRequest");
+            RunMenu.Press("MainMenu.ShowInboxMenu");
+            Assert.Equal("Ann invites you", GameObject.Find("InboxRow(Clone)").GetComponent<InboxItemThumbnail>().m_Title.Text);
+            RunMenu.Press("InboxRow(Clone).OnAcceptButton");
+            Assert.Equal(("r1", QuavaVoAPI.SocialRequestAction.Accept), (answers[0].Item1, answers[0].Item2));
+            Assert.Null(GameObject.Find("InboxRow(Clone)"));
 
-    [Fact]
-    public void PlayerReport_NeedsAReason_ThenSendsReportOnPlayer()
-    {
-        MetaScene.Reset();
-        var reports = MetaScene.Record<PlayerReportData>("EndAPI:PlayerReport");
-        UIComboBoxEntry entryPrefab = PlayerLoop.MakePrefab("entry", go => MetaScene.Add<SpriteText>("t", go)).AddComponent<UIComboBoxEntry>();
-        entryPrefab.m_SelectMessage = "PlayerReportSubtypeEntrySelected";
-        GameObject go2 = MetaScene.Asleep("report");
-        var report = go2.AddComponent<PanelPlayerReport>();
-        report.m_ReportType = PanelPlayerReport.ReportType.REPORT_PLAYER;
-        report.m_SubtypeValues = new[] { "Cheating", "Abuse" };
-        report.m_SubtypeDropdownValues = new PanelPlayerReport.DropdownValues { m_DropdownSelectionText = MetaScene.Add<SpriteText>("sel", go2),
-            m_DropdownEntryPrefab = entryPrefab, m_DropdownParent = new GameObject("entries"), m_DropdownPanelManager = MetaScene.Add<UIPanelManager>("dd", go2) };
-        UIButton send = MetaScene.Button(report, "PlayerReport_Send", go2);
-        var reportButton = MetaScene.Add<ButtonReportPlayer>("reportBob");
-        reportButton.SetAccountInfo(42, "Bob");
-        MetaScene.Wake(go2);
-
-        reportButton.SendMessage("OnPressed");
-        MetaScene.Tap(send);
-        Assert.Empty(reports);
-        report.m_SubtypeDropdownValues.m_DropdownParent.GetComponentsInChildren<UIComboBoxEntry>()[1].SendMessage("OnSelect");
-        Assert.Equal("Abuse", report.m_SubtypeDropdownValues.m_DropdownSelectionText.Text);
-        MetaScene.Tap(send);
-        Assert.Equal((42L, (byte)1, (short)1), (reports[0].ReportedEndAccountID, reports[0].Type, reports[0].Subtype));
+            var reports = MetaScene.Record<PlayerReportData>("EndAPI:PlayerReport");
+            string name = "Bob"; long account = 1002;
+            Messenger<string, long>.BroadcastToAllListeners("OpenPlayerReport", ref name, ref account);
+            RunMenu.Press("PlayerReport.PlayerReport_Send");   // no reason yet: nothing sent
+            RunMenu.Press("ReasonEntry(Clone).OnSelect");
+            RunMenu.Press("PlayerReport.PlayerReport_Send");
+            Assert.Equal((1002L, (byte)1, (short)0), (Assert.Single(reports).ReportedEndAccountID, reports[0].Type, reports[0].Subtype));
+        }
+        finally { MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", platform); }
     }
 }

@@ -1,0 +1,92 @@
+// Start program: the main menu's social pieces (issue 17) — friend rows' buttons, the send-request panel, inbox rows, the player report,
+// the chat name options box — and the Steam friends the launch names.
+using UnityEngine;
+using static SceneKit;
+using static MenuPanels;
+using Menu = MainMenuManager.Menu;
+using Entry = MainMenuManager.PanelEntry;
+
+public static class SocialScenes
+{
+    /// <summary>A Steam friend as the launch names it: "ID" or "ID:NAME" (--steam-friend).</summary>
+    public static void SteamFriend(string arg)
+    {
+        string[] parts = arg.Split(new[] { ':' }, 2);
+        ulong id = ulong.Parse(parts[0]);
+        ManagedSteam.SteamFriends.FriendIDs.Add(id);
+        if (parts.Length > 1) ManagedSteam.SteamFriends.PersonaNames[id] = parts[1];
+    }
+
+    /// <summary>A friend row: name, status and its invite-to-game, party, gift and endorsement buttons.</summary>
+    public static void FriendRow(FriendItem f)
+    {
+        Add<UIListItemContainer>(f.gameObject);
+        f.m_FriendName = Label("Name", f.gameObject); f.m_FriendStatus = Label("Status", f.gameObject);
+        f.m_BtnAddFriend = Add<UIButton>(Obj("AddFriend", f.gameObject)); f.m_BtnParty = Add<UIButton>(Obj("Party", f.gameObject));
+        f.m_BtnGift = Add<UIButton>(Obj("Gift", f.gameObject)); f.m_BtnRequest = Add<UIButton>(Obj("Request", f.gameObject));
+    }
+
+    /// <summary>The inbox: its list with a row per request (title, message, accept and ignore) under a header per request type.</summary>
+    public static void Inbox(GameObject p) => Add<PanelInbox>(p, i =>
+    {
+        i.m_InboxScrollList = Add<UIScrollList>(Obj("Requests", p));
+        i.m_ItemHeader = PlayerLoop.MakePrefab("InboxHeader", h => { Add<UIListItemContainer>(h); Label("Title", h); });
+        i.m_ItemGeneric = Prefab<InboxItemThumbnail>("InboxRow", r =>
+        {
+            Add<UIListItemContainer>(r.gameObject);
+            r.m_Title = Label("Title", r.gameObject); r.m_Message = Label("Message", r.gameObject);
+            r.m_AcceptButton = Add<UIButton>(Obj("Accept", r.gameObject)); r.m_IgnoreButton = Add<UIButton>(Obj("Ignore", r.gameObject));
+        });
+    });
+
+    public static void Build(MainMenuManager mm, GameObject ui)
+    {
+        // Send a request (invite, gift, endorsement) to friends: the friends to pick from and the picked ones, the filter, the request's texts.
+        Panel(mm, ui, Menu.SendRequest, false, p => Add<PanelSendRequest>(p, s =>
+        {
+            SendRequestItem Row(string name) => Prefab<SendRequestItem>(name, r =>
+            {
+                Add<UIListItemContainer>(r.gameObject);
+                r.m_TargetName = Label("Name", r.gameObject); r.m_ListButton = Add<UIButton>(Obj("Pick", r.gameObject));
+            });
+            s.m_SourceList = Add<UIScrollList>(Obj("Friends", p)); s.m_SendList = Add<UIScrollList>(Obj("SendTo", p));
+            s.m_SourceItemPrefab = Row("SendSource"); s.m_SendItemPrefab = Row("SendTarget");
+            s.m_Prompt = Label("Prompt", p); s.m_Title = Label("Title", p); s.m_Message = Label("Message", p);
+            s.m_SendButton = Add<UIButton>(Obj("Send", p)); s.m_CloseButton = Add<UIButton>(Obj("Close", p));
+            s.m_FilterTextField = Add<UITextField>(Obj("Filter", p)); s.m_FilterAll = Add<UIRadioBtn>(Obj("FilterAll", p));
+            s.m_FilterGameFriends = Add<UIRadioBtn>(Obj("FilterGameFriends", p));
+        }));
+        // The player report box stays awake to hear "OpenPlayerReport" (from a report button), and sends the report with its reason.
+        GameObject report = Obj("PlayerReport", ui);
+        Add<UIPanel>(report);
+        Add<PanelPlayerReport>(report, r =>
+        {
+            r.m_ReportType = PanelPlayerReport.ReportType.REPORT_PLAYER;
+            r.m_SubtypeValues = new[] { "Cheating", "Abuse", "Leaving" };
+            r.m_EditBox = Add<UITextField>(Obj("Message", report)); r.m_ReportedPlayerName = Label("Player", report); r.m_SubtypeLabel = Label("Reason", report);
+            GameObject reasons = Obj("Reasons", report);
+            r.m_SubtypeDropdownValues = new PanelPlayerReport.DropdownValues
+            {
+                m_DropdownSelectionText = Label("Selected", report), m_DropdownParent = reasons, m_DropdownPanelManager = Add<UIPanelManager>(reasons),
+                m_DropdownEntryPrefab = Prefab<UIComboBoxEntry>("ReasonEntry", e => { e.m_SelectMessage = "PlayerReportSubtypeEntrySelected"; Label("Text", e.gameObject); }),
+            };
+        });
+        // A chat name's options (invite to party, friend, ignore; the admin's mute, kick and ban): a box the menu makes on the first click.
+        foreach (bool admin in new[] { false, true })
+        {
+            Menu menu = admin ? Menu.ChatOptionsAdmin : Menu.ChatOptions;
+            UIPanel box = Prefab<UIPanel>("Panel" + menu, p => Add<TeamInviteMessageBox>(p.gameObject, b =>
+            {
+                p.deactivateAllOnDismiss = false;   // stays live when hidden, so a mute's delayed kick runs
+                GameObject go = p.gameObject;
+                b.AdminOnly = admin;
+                b.m_PlayerToInvite = Label("Player", go);
+                b.m_TextFieldReason = Add<UITextField>(Obj("Reason", go));
+                b.m_BtnDuration_15min = Add<UIRadioBtn>(Obj("15min", go)); b.m_BtnDuration_1hr = Add<UIRadioBtn>(Obj("1hr", go)); b.m_BtnDuration_1day = Add<UIRadioBtn>(Obj("1day", go));
+                b.m_BtnDuration_Indefinite = Add<UIRadioBtn>(Obj("Indefinite", go));
+                b.m_BtnKick = Add<UIButton>(Obj("Kick", go)); b.m_BtnBan = Add<UIButton>(Obj("Ban", go));
+            }));
+            mm.m_UIPanels[(int)menu] = new Entry { label = menu.ToString(), prefabPanel = box, parentInScene = ui.transform };
+        }
+    }
+}
