@@ -45,6 +45,7 @@ public static class MenuPanels
             l.m_Wins = Label("Wins", p); l.m_KDR = Label("KDR", p); l.m_Score = Label("Score", p);
             l.m_AchievementScrollList = Add<UIScrollList>(Obj("Achievements", p));
             l.m_AchievementThumbnailPrefab = Prefab<AchievementThumbnail>("AchievementThumbnail", t => { Add<UIListItemContainer>(t.gameObject); t.textTitle = Label("Title", t.gameObject); });
+            ProfilePanels.Lord(l, p);
         }));
         // Runes: the page name, the rune list and the combiner's before/during parts; ops (the lobby's spell pick) beside it.
         Panel(mm, ui, Menu.Tech, true, p =>
@@ -104,6 +105,7 @@ public static class MenuPanels
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
             o.m_TextUID = Label("UID", p);
         }));
+        HomePanels.Build(mm, ui);
         SocialScenes.Build(mm, ui);
     }
 
