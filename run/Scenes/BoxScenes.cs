@@ -42,7 +42,7 @@ public static class BoxScenes
     public static void Tutorial()
     {
         GameObject welcome = Obj("TutorialWelcome");
-        Add<UIPanel>(welcome);
+        Add<UIPanel>(welcome, p => p.deactivateAllOnDismiss = true);
         Add<PanelTutorialWelcome>(welcome);
         SceneBox("MessageBox_TutorialSkip");
     }
@@ -50,7 +50,7 @@ public static class BoxScenes
     // A box: its panel, text, and accept / cancel buttons (Yes / No unless the request labels them).
     static void Box(GameObject go, string text)
     {
-        Add<UIPanel>(go);
+        Add<UIPanel>(go, p => p.deactivateAllOnDismiss = true);
         Add<PanelMessageBox>(go, b =>
         {
             b.m_MessageText = Add<SpriteText>(Obj("Text", go), t => t.Text = text);

@@ -58,6 +58,7 @@ public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
         BootScene.Static(typeof(QuavaVoStartup), "m_Init", false);
         BootScene.Static(typeof(QuavaVoStartup), "m_LoadedGlobalSettings", false);
         BootScene.Static(typeof(PlatformExtraInfo), "s_Init", false);
+        MakeSingleton._LoadedSingletons.Clear();
         ManagedSteam.SteamUser.LoggedOnUser = steamUser;
         BootScenes.Register(new BootScenes.Options { ApiUrl = $"http://127.0.0.1:{m_Backend.Port}/", CheckTutorial = checkTutorial });
         ZoneScenes.Register();
