@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -45,6 +45,7 @@ public static class Program
             // The player's presses: once the menu (or a box, or the tutorial's welcome) is up, one a second, each the method a menu button invokes on its script's object.
             if (presses.Count > 0 && (MenuUp() || BoxUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
+            Loading();
         }
         PlayerLoop.Quit();
         return 0;
@@ -58,6 +59,18 @@ public static class Program
 
     // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).
     static bool BoxUp() => System.Array.Exists(UnityEngine.Object.FindObjectsOfType<PanelUtility>(), p => (p is PanelMessageBox || p is PanelTutorialWelcome) && p.gameObject.activeInHierarchy);
+
+    // What the loading screens show: the start-up's percent, and the battle loading panel's players (friendly and enemy rows).
+    static string s_Loading;
+    static void Loading()
+    {
+        var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+        var battle = UnityEngine.Object.FindObjectOfType<PanelLoading>();
+        string line = (startup?.m_loadingPercent != null && startup.m_loadingPanel.gameObject.activeSelf ? " boot " + startup.m_loadingPercent.Text : "")
+            + (battle != null && battle._friendlies != null && battle._friendlies.Count + battle._enemies.Count > 0 ? " battle " + battle._friendlies.Count + " friendly, " + battle._enemies.Count + " enemy players" : "");
+        if (line != s_Loading && line.Length > 0) Console.WriteLine("[loading]" + line);
+        s_Loading = line;
+    }
 
     // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
     static void Watch()
@@ -77,6 +90,16 @@ public static class Program
 
     static void Press(string target)
     {
+        // "key:NAME" is a key of the keyboard, pressed for one frame (e.g. the next key a rebinding waits for).
+        if (target.StartsWith("key:"))
+        {
+            var key = (KeyCode)Enum.Parse(typeof(KeyCode), target.Substring(4));
+            Console.WriteLine("[press] " + target);
+            Input.SetKey(key, true);
+            PlayerLoop.RunFrames(1);
+            Input.SetKey(key, false);
+            return;
+        }
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));

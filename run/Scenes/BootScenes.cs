@@ -42,7 +42,9 @@ public static class BootScenes
             s.m_CheckTutorial = o.CheckTutorial;
             s.m_loadingPanel = Add<UIPanel>(Obj("PanelInitialLoading", s.gameObject), p => p.deactivateAllOnDismiss = true);
             s.m_loadingPanel.gameObject.SetActive(false);
+            LoadingScenes.Boot(s);
         });
+        ControlScenes.Bindings();
         BoxScenes.SceneBox("MessageBox_Login");   // the sign-in's error box (no Steam user)
     }
 

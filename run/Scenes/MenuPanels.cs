@@ -104,9 +104,11 @@ public static class MenuPanels
         {
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
             o.m_TextUID = Label("UID", p);
+            ControlScenes.Rebind(mm, ui, o);
         }));
         HomePanels.Build(mm, ui);
         SocialScenes.Build(mm, ui);
+        LoadingScenes.Battle(mm);
         BoxScenes.Menu(mm, ui);
     }
 

@@ -46,6 +46,7 @@ public class cInput : MonoBehaviour
             string[] parts = line.Split('\t');
             if (parts.Length == 3) s_Saved[parts[0]] = new[] { parts[1], parts[2] };
         }
+        if (s_Saved.Count > 0) Debug.Log("cInput: " + s_Saved.Count + " saved rebinding(s) read");
     }
 
     /// <summary>Defines a key binding; a saved rebinding of the same name wins over these defaults.</summary>
@@ -238,6 +239,7 @@ public class cInput : MonoBehaviour
         Binding b = s_Keys[s_ScanIndex];
         if (s_ScanSlot == 1) b.primary = found; else b.secondary = found;
         scanning = false;
+        Debug.Log("cInput: " + b.name + (s_ScanSlot == 1 ? " primary" : " secondary") + " bound to " + found);
         Save();
     }
 

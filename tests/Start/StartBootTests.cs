@@ -1,7 +1,8 @@
-// Jobs 1, 3 and 7 from the start: the start program's own scenes boot the client against the backend stand-in (a child process on a free port).
+// Jobs 1, 2, 3, 5 and 7 from the start: the start program's own scenes boot the client against the backend stand-in (a child process on a free port).
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
@@ -52,9 +53,18 @@ public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
     }
 
     // A start of the client as run/Program does it (a new process: the game's once-per-process statics cleared), run until done.
-    bool Start(ulong steamUser, Func<bool> done, bool checkTutorial = true)
+    bool Start(ulong steamUser, Func<bool> done, bool checkTutorial = true, bool samePrefs = false)
     {
+        PlayerPrefs.Save();
+        string prefs = samePrefs ? File.ReadAllText(PlayerPrefs.FilePath) : null;
         BootScene.Reset();
+        if (prefs != null)   // the same machine: the player's preferences stay
+        {
+            File.WriteAllText(PlayerPrefs.FilePath, prefs);
+            BootScene.Static(typeof(PlayerPrefs), "s_Values", null);
+        }
+        BootScene.Static(typeof(cInputInitializer), "sm_This", null);
+        BootScene.Static(typeof(InputAdapter), "sm_This", null);
         BootScene.Static(typeof(QuavaVoStartup), "m_Init", false);
         BootScene.Static(typeof(QuavaVoStartup), "m_LoadedGlobalSettings", false);
         BootScene.Static(typeof(PlatformExtraInfo), "s_Init", false);
@@ -109,5 +119,45 @@ public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
         Assert.True(Shown("MessageBox_YesNo"));
         Assert.Equal("There is no connection with the server right now. Please try again later.", Box("MessageBox_YesNo").m_MessageText.Text);
         Assert.Equal("OK", Box("MessageBox_YesNo").m_CancelButton.Text);
+    }
+
+    [Fact]
+    public void AKeyReboundFromTheOptionsReadsBackOnTheNextStart()
+    {
+        Assert.True(Start(79, MenuUp, checkTutorial: false));
+        GameObject.Find("MainMenu").SendMessage("ShowOptionsMenu");
+        PlayerLoop.RunFrames(1);
+        BootScene.Tap(UnityEngine.Object.FindObjectOfType<PanelOptions>().m_KeyBindButton);
+        PlayerLoop.RunFrames(2);
+        var row = (RebindControlsItemContainer)GameObject.Find("Keys").GetComponent<UIScrollList>().GetItem(0);
+        Assert.False(string.IsNullOrEmpty(row.m_KeyNameText.Text));
+        BootScene.Tap(row.m_PrimaryButton);
+        PlayerLoop.RunFrames(1);
+        Input.SetKey(KeyCode.F, true);
+        PlayerLoop.RunFrames(2);
+        Input.SetKey(KeyCode.F, false);
+        Assert.Equal("F", row.m_PrimaryKeyNameText.Text);
+        string binding = cInput.GetText(Enumerable.Range(0, cInput.length).First(i => cInput.GetText(i, 1) == "F"), 0);
+
+        Assert.True(Start(79, MenuUp, checkTutorial: false, samePrefs: true));
+        Assert.Equal("F", cInput.GetText(Enumerable.Range(0, cInput.length).First(i => cInput.GetText(i, 0) == binding), 1));
+    }
+
+    [Fact]
+    public void LoadingShowsTheBootProgressAndEachPlayerOfTheBattle()
+    {
+        Assert.True(Start(80, MenuUp, checkTutorial: false));
+        QuavaVoStartup startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+        Assert.True(startup.m_LoadProgressBar.Value >= 0.9f);
+        Assert.Equal(startup.m_LoadProgressBar.Text, startup.m_loadingPercent.Text);
+        Assert.EndsWith("%", startup.m_loadingPercent.Text);
+        Assert.False(startup.m_LoadProgressBar.gameObject.activeSelf);
+
+        GameObject.Find("MainMenu").SendMessage("JoinGameBox_SinglePlayer");
+        PlayerLoop.RunFrames(2);
+        GameObject.Find("MainMenu").SendMessage("OnReady");
+        PanelLoading loading = UnityEngine.Object.FindObjectOfType<PanelLoading>();
+        Assert.True(PlayerLoop.RunUntil(() => loading._friendlies.Count == 5 && loading._enemies.Count == 5, 300), "the loading panel did not list the ten players");
+        Assert.True(PlayerLoop.RunUntil(() => loading == null, 900), "the loading panel was not dismissed once the match began");
     }
 }
