@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -16,7 +16,7 @@ public static class Program
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
-            if (a == "client" || a == "lobby" || a == "server") role = a;
+            if (a == "client" || a == "lobby" || a == "server" || a == "parts") role = a;
             else if (a == "--api" && next != null) { boot.ApiUrl = next.EndsWith("/") ? next : next + "/"; i++; }
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
@@ -32,15 +32,17 @@ public static class Program
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        PartsScenes.Register();
 
         PlayerLoop.Paced = true;
-        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
+        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : role == "parts" ? PartsScenes.Parts : ServerScenes.Server);
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
             // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
             if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
+            if (role == "parts") PartsScenes.Frame(n);
         }
         PlayerLoop.Quit();
         return 0;

@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The stereo rig: holds the stereo settings and, while split, gives each eye half the screen and
-/// its view for the frame (left eye at -offset, right eye at +offset, skews mirrored).
+/// its view for the frame (left eye at -offset, right eye at +offset, skews mirrored). Un-split,
+/// both eyes see the whole screen from the rig's centre.
 /// </summary>
 public class VelsaZoStereoscopicCameras : MonoBehaviour
 {
@@ -20,17 +21,39 @@ public class VelsaZoStereoscopicCameras : MonoBehaviour
 
     public void LateUpdate()
     {
-        if (!m_IsSplit || null == m_LeftCamera || null == m_RightCamera)
+        if (null == m_LeftCamera || null == m_RightCamera)
         {
             return;
+        }
+
+        if (!m_IsSplit)
+        {
+            foreach (VelsaZoStereoscopicCamera Eye in new[] { m_LeftCamera, m_RightCamera })
+            {
+                Eye.camera.rect = new Rect(0.0f, 0.0f, 1.0f, 1.0f);
+                Eye.PrepareForRender((float)Screen.width / Screen.height, 0.0f, 0.0f);
+            }
+            return;
+        }
+
+        float PositionOffset = m_PositionOffset;
+        float Skew = m_Skew;
+        if (m_UseAutoCam)
+        {
+            // The auto camera converges the eyes on the screen's plane, as far ahead as a viewer sits
+            // from the screen (ScreenWidth * CameraRatio), and parts them by DBANu times 1/30 of that
+            // distance (the 1/30 rule of stereo photography), kept between the min and max separation.
+            float Convergence = m_AutoCamScreenWidth * m_AutoCamCameraRatio;
+            PositionOffset = Mathf.Clamp(m_DBANu * Convergence / 30.0f, m_AutoCamMinSeparation, m_AutoCamMaxSeparation) * 0.5f;
+            Skew = PositionOffset / Convergence;
         }
 
         // Each eye's aspect is that of its half of the screen.
         float Aspect = (Screen.width * 0.5f) / Screen.height;
         m_LeftCamera.SetPixelRectXOffset(0.0f);
         m_RightCamera.SetPixelRectXOffset(Screen.width * 0.5f);
-        m_LeftCamera.PrepareForRender(Aspect, -m_PositionOffset, -m_Skew);
-        m_RightCamera.PrepareForRender(Aspect, m_PositionOffset, m_Skew);
+        m_LeftCamera.PrepareForRender(Aspect, -PositionOffset, -Skew);
+        m_RightCamera.PrepareForRender(Aspect, PositionOffset, Skew);
     }
 
     public bool GetIsSplit() { return m_IsSplit; }

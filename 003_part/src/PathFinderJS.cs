@@ -574,7 +574,7 @@ public class PathFinderJS : MonoBehaviour
 			if (startNode.section != endNode.section)
 			{
 				if (pathFinder.searchToNearestCluster)
-					endNode = GetNearestNodeToCluster(endNode, startNode.section);
+					endPoint = (endNode = GetNearestNodeToCluster(endNode, startNode.section)).pos;
 				else
 				{
 					path = new UnityScript.Lang.Array();
@@ -595,7 +595,7 @@ public class PathFinderJS : MonoBehaviour
 			if (startNode.section != endNode.section)
 			{
 				if (pathFinder.searchToNearestCluster)
-					endNode = GetNearestNodeToCluster(endNode, startNode.section);
+					endPoint = (endNode = GetNearestNodeToCluster(endNode, startNode.section)).pos;
 				else
 				{
 					path = new UnityScript.Lang.Array();

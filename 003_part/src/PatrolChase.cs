@@ -72,8 +72,8 @@ public class PatrolChase : MonoBehaviour
             // range.
             if (!(Vector3.Distance(target.position, transform.position) > chaseRange))
             {
-                int walkableMask = 1 << (NodeGeneratorJS.nodeGenerator.walkableLayer.value & 31);
-                // Any hit on a layer other than the derived walkable bit counts as blocked sight.
+                int walkableMask = NodeGeneratorJS.nodeGenerator.walkableLayer.value;
+                // Any hit on a layer outside the walkable layers counts as blocked sight.
                 if (!Physics.Linecast(transform.position, target.position, ~walkableMask))
                 {
                     if (state != _State.Chasing)

@@ -7,7 +7,9 @@ namespace UnityEngine
     {
         public static Color color { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static void DrawLine(Vector3 from, Vector3 to) { }
+        /// <summary>The lines drawn since the host last cleared them: what the editor's scene view shows of OnDrawGizmos.</summary>
+        public static readonly System.Collections.Generic.List<(Vector3 from, Vector3 to)> Lines = new System.Collections.Generic.List<(Vector3, Vector3)>();
+        public static void DrawLine(Vector3 from, Vector3 to) => Lines.Add((from, to));
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
         public static void DrawWireSphere(Vector3 center, float radius) { }
     }

@@ -1,4 +1,4 @@
-// Scene helpers for the tests of 002_part and 003_part: objects and frames through the engine stand-in.
+// Scene helpers for the tests of 002_part and 003_part: the start program's parts scene, and a floor whose wall may cut it in two.
 using UnityEngine;
 using Xunit;
 using Array = UnityScript.Lang.Array;
@@ -8,6 +8,15 @@ public class EngineCollection { }
 
 static class PartsScene
 {
+    // The start program's "Parts" scene, loaded as `run parts` loads it.
+    public static void Load()
+    {
+        PlayerLoop.Reset();
+        PartsScenes.Register();
+        Application.LoadLevel(PartsScenes.Parts);
+        PlayerLoop.RunFrames(1);
+    }
+
     public static GameObject Box(Vector3 centre, Vector3 size)
     {
         var go = new GameObject("box");

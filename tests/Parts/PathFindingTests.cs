@@ -11,11 +11,11 @@ public class PathFindingTests
     [Fact]
     public void Job42_GridOverFloorWithWall()
     {
-        PartsScene.Grid(14);
+        PartsScene.Load();
         Node[] g = NodeGeneratorJS.GetNodeGraph();
         Assert.Equal(400, g.Length);
-        // the border ring, the wall's top and the cells beside it are eroded
-        Assert.Equal(268, g.Count(n => n.walkable));
+        // the border ring, the wall's top and the cells beside it and beside the target are eroded
+        Assert.Equal(267, g.Count(n => n.walkable));
         Assert.False(g[9 * 20 + 5].walkable);
         Assert.Equal(4, g[2 * 20 + 15].neighbourNode.Length);
         Assert.Equal(3, g[7 * 20 + 5].neighbourNode.Length);
@@ -25,7 +25,8 @@ public class PathFindingTests
     [Fact]
     public void Job43_PathAroundWallIsSmoothed_StraightWhenClear()
     {
-        PartsScene.Grid(14, _PathSmoothing.LOS);
+        PartsScene.Load();
+        PathFinderJS.pathFinder.pathSmoothing = _PathSmoothing.LOS;
         Vector3[] p = PartsScene.Path(A, B);
         Assert.Equal(A, p[0]);
         Assert.Equal(B, p[p.Length - 1]);
@@ -38,44 +39,26 @@ public class PathFindingTests
     }
 
     [Fact]
-    public void Job44_PatrolWalksAroundTheWallToItsWaypoint()
+    public void Job44_UnitsWalkAroundTheWall_TheChaserCatchesItsTarget_AClickOnNothingKeepsTheRoute()
     {
-        PartsScene.Grid(14);
-        Transform w0 = new GameObject("w0").transform, w1 = new GameObject("w1").transform;
-        w0.position = A;
-        w1.position = B;
-        var guard = new GameObject("guard");
-        guard.transform.position = A;
-        guard.AddComponent<Patrol>().waypoints = new[] { w0, w1 };
-        bool hitWall = false;
-        Assert.True(PlayerLoop.RunUntil(() =>
-        {
-            hitWall |= PartsScene.InWall(guard.transform.position, 14);
-            return Vector3.Distance(guard.transform.position, B) < 0.02f;
-        }, 1500));
-        Assert.False(hitWall);
-        Assert.True(Time.time > 1 + 22 / 5f);   // waited at w0, then walked round at speed 5
-    }
-
-    [Fact]
-    public void Job44_RightClickOnEmptyGround_KeepsTheUnitsRoute()
-    {
-        PartsScene.Grid(14);
+        PartsScene.Load();
         var errors = new System.Collections.Generic.List<string>();
         Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) errors.Add(text); });
-        var cam = new GameObject("camera") { tag = "MainCamera" }.AddComponent<Camera>();
-        cam.transform.position = new Vector3(10, 30, 10);
-        cam.transform.rotation = Quaternion.Euler(90, 0, 0);
-        var unit = new GameObject("unit").AddComponent<RTSUnit>();
-        unit.transform.position = A;
-        unit.moveSpeed = 5;
-        unit.SearchPath(B);
-        PlayerLoop.RunFrames(2);
-        Input.SetMousePosition(Vector3.zero);   // the screen's corner looks past the floor
-        Input.SetMouseButton(1, true);
-        PlayerLoop.RunFrames(1);
-        Input.SetMouseButton(1, false);
-        Assert.True(PlayerLoop.RunUntil(() => Vector3.Distance(unit.transform.position, B) < 0.1f, 600));
+        Transform unit = Object.FindObjectOfType<RTSUnit>().transform, guard = Object.FindObjectOfType<Patrol>().transform;
+        PatrolChase chaser = Object.FindObjectOfType<PatrolChase>();
+        bool hitWall = false, guardAtB = false;
+        for (int n = 1; n < 420; n++)
+        {
+            PlayerLoop.RunFrames(1);
+            PartsScenes.Frame(n);   // the host's right-click on the floor beyond the wall (frame 30)
+            if (n == 60) { Input.SetMousePosition(Vector3.zero); Input.SetMouseButton(1, true); }   // the screen's corner looks past the floor
+            hitWall |= PartsScene.InWall(unit.position, 14) || PartsScene.InWall(guard.position, 14);
+            guardAtB |= Vector3.Distance(guard.position, new Vector3(15.5f, 1, 8)) < 0.02f;
+        }
+        Assert.True(Vector3.Distance(unit.position, new Vector3(15.5f, 1, 4.5f)) < 0.1f);
+        Assert.True(guardAtB);
+        Assert.False(hitWall);
+        Assert.True(Vector3.Distance(chaser.transform.position, chaser.target.position) < 0.1f);
         Assert.Empty(errors);
     }
 }

@@ -52,8 +52,8 @@ public class PathRuleTests
 
         PathFinderJS.pathFinder.searchToNearestCluster = true;
         Vector3[] p = PartsScene.Path(a, b);
-        Assert.Equal(new Vector3(7.5f, 1, 4.5f), p[p.Length - 2]);
-        Assert.All(p.Take(p.Length - 1), v => Assert.True(v.x < 9));
+        Assert.Equal(new Vector3(7.5f, 1, 4.5f), p[p.Length - 1]);
+        Assert.All(p, v => Assert.True(v.x < 9));
     }
 
     [Fact]
