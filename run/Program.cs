@@ -32,6 +32,7 @@ public static class Program
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        ObjectiveScenes.Listen();
 
         PlayerLoop.Paced = true;
         Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
@@ -63,7 +64,7 @@ public static class Program
         foreach (PlayerNode p in players ?? new System.Collections.ArrayList())
         {
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
-            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")"));
+            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")") + ObjectiveScenes.Status(p, ship));
         }
         Console.WriteLine(line);
     }

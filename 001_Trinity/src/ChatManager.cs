@@ -159,7 +159,7 @@ public class ChatManager : uLink.MonoBehaviour
 		}
 		else if (!Network.isClient || Network.status != uLink.NetworkStatus.Connected)
 		{
-			RPCPlayerDestroyedDetails(msg);
+			LogChatLine(string.Empty, msg, MessageType.NOTIFICATION_PLAYER_DEATH);
 		}
 	}
 	

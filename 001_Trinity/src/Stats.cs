@@ -221,7 +221,12 @@ public class Stats : uLink.MonoBehaviour
 		{
 			if (m_StatsNode != null)
 			{
+				bool wasOnKillingSpree = GetIsOnKillingSpree();
 				m_StatsNode.Metrics.AddKill(DepletedGameObject, Instigator, GetProjectileFromObject(ProjectileGameObject), depletedPlayerNode);
+				if (GetOpponentType(DepletedGameObject, base.gameObject, depletedPlayerNode, m_StatsNode) == OpponentType.Player)
+				{
+					OnKilledOtherPlayer(DepletedGameObject, ProjectileGameObject, wasOnKillingSpree);
+				}
 			}
 			SendNumKillsAlteredNotification();
 		}
@@ -241,13 +246,12 @@ public class Stats : uLink.MonoBehaviour
 		SendNumDeathsAlteredNotification();
 	}
 
-	private void OnKilledOtherPlayer(GameObject OtherPlayerGameObject, GameObject ProjectileGameObject)
+	private void OnKilledOtherPlayer(GameObject OtherPlayerGameObject, GameObject ProjectileGameObject, bool isOnKillingSpree)
 	{
 		if (m_StatsNode != null)
 		{
 			int shipOptionID = -1;
 			Messenger<int>.Broadcast(OtherPlayerGameObject, "GetCurrentShipOptionID", ref shipOptionID, true);
-			bool isOnKillingSpree = GetIsOnKillingSpree();
 			if (uLink.Network.isServerOrCellServer && m_StatsNode.m_SpawnedObject != null)
 			{
 				NetworkManager.RPC(base.networkView, "RPCPlayKillTaunt", uLink.RPCMode.Others, m_StatsNode.m_SpawnedObject.m_NView.viewID);

@@ -13,7 +13,7 @@ public static class ZoneScenes
         Scene("Zone-MOBA-3v3_Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-Forge", Forge);
         Scene("Zone-Forge - Mobile", Forge);
-        Scene(Hud, () => Add<UIInGame>("UIInGame"));
+        Scene(Hud, () => ObjectiveScenes.Hud(Add<UIInGame>("UIInGame").gameObject));
     }
 
     /// <summary>The bot presets (ship and weapon indices of the ship registry), for the lobby's bot fill and the zone's bot spawners.</summary>
@@ -58,6 +58,7 @@ public static class ZoneScenes
         Add<Player>(go);
         Add<uLink.NetworkView>(go);
         Add<NetworkHints>(go, h => { h.useInitialPlayerData = true; h.useInitialSpawnableData = false; });
+        ObjectiveScenes.Ship(go);
     });
 
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
@@ -74,6 +75,7 @@ public static class ZoneScenes
         Add<PerformanceManager>("PerformanceManager");
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
         if (tutorial) Add<TutorialManager>("TutorialManager");
+        ObjectiveScenes.Zone(mode);
         var bases = new[] { Obj("Base0"), Obj("Base1") };
         for (int team = 0; team < 2; team++)
         {
@@ -89,6 +91,7 @@ public static class ZoneScenes
                 s.m_PlayerDefinitionsPrefab = Bots(bases[t]);
                 s.m_Targets = new[] { bases[1 - t].transform };
             });
+            ObjectiveScenes.Base(bases[t], t);
         }
         // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
         var listener = Obj("OfflineListener");

@@ -1,0 +1,151 @@
+// Start program: what a match is played for, as the zones hold it — gold carried home and deposited for levels, each base's core behind its
+// shields and batteries, bounties and killing sprees, alerts, the team kill counts and the kill feed.
+using UnityEngine;
+using static SceneKit;
+
+public static class ObjectiveScenes
+{
+    // A ship's gold: its cargo (deposited at its team's depot toward the next level), its pickup reach, the bounty its killers' team gets
+    // by its level, and its cargo dropped where it dies.
+    public static void Ship(GameObject ship)
+    {
+        Add<ScrapPool>(ship);
+        Add<Collector>(ship, c => c.m_Radius = 20f);
+        Add<BountyOnDeath>(ship, b => b.bountyLevels = new[] { 300, 350, 400, 450, 500, 550, 600, 650, 700, 750, 800, 850, 900, 950, 1000 });
+        Add<DropScrapPoolOnDeath>(ship, d => d.m_ScrapCollectablePrefabs = new[] { Gold(100) });
+    }
+
+    /// <summary>A gold pickup of the given worth (the gold source's, and what ships and creeps drop).</summary>
+    public static ScrapCollectable Gold(int worth) => PlayerLoop.MakePrefab("Gold" + worth, go =>
+    {
+        Add<SphereCollider>(go, c => { c.isTrigger = true; c.radius = 2f; });
+        Add<Spawnable>(go, s => s.m_DiscriptorText = "Gold");
+        Add<ScrapCollectable>(go, g => g.m_Worth = worth);
+    }).GetComponent<ScrapCollectable>();
+
+    // The zone-wide parts: the Arbiter (game mode, player mode, killing spree threshold) and the gold source, a neutral spawner keeping
+    // gold lying between the bases.
+    public static void Zone(GameMode mode)
+    {
+        Add<Arbiter>("Arbiter", a => a.m_GameMode = mode);
+        var source = Obj("GoldSource");
+        Add<BoxCollider>(source, c => { c.isTrigger = true; c.size = new Vector3(400f, 200f, 10f); });
+        Add<BatchSpawner>(source, s =>
+        {
+            s.m_SpawnablePrefabs = new[] { Gold(200).GetComponent<Spawnable>() };
+            s.m_MaxNumberAlive = 12;
+            s.m_BatchSize = 3;
+            s.m_NumBatchesToSpawn = 1000;
+            s.m_SpawnTimeInterval = 5f;
+            s.m_PreRandomPosition = true;
+            s.m_SpawnAtZeroHeight = true;
+        });
+    }
+
+    static GameObject[] s_Bases = new GameObject[2];
+    static Transform[][] s_Objectives = new Transform[2][];
+
+    // A base's objectives: its depot (deposit, heal, mana, invulnerability for its team), two shield batteries and the core behind them
+    // (immune while a battery stands, its capital shields taking the hits until they are down), whose death ends the match for the other
+    // team. Once both bases stand, each team's bots aim at the other's batteries, then its core, then its base.
+    public static void Base(GameObject home, int team)
+    {
+        Add<Depot>(home, d => d.m_Team = team);
+        Vector3 at = home.transform.position;
+        var batteries = new Transform[2];
+        for (int i = 0; i < 2; i++)
+        {
+            GameObject battery = Structure("ShieldBattery" + team + i, team, at + new Vector3(team == 0 ? 80f : -80f, i == 0 ? 60f : -60f, 0f), 1500f, KillTag.KillTagType.DotaShield);
+            Add<ShieldBattery>(battery, b => { b.teamID = team; b.shieldsLostOnDestroy = -500f; b.batteryID = i; });
+            battery.GetComponent<EnergyPool>().alertOnDestroyType = Alert.AlertType.Destroyed_ShieldBattery;
+            batteries[i] = battery.transform;
+        }
+        GameObject core = Structure("Core" + team, team, at, 5000f, KillTag.KillTagType.DotaBase);
+        core.GetComponent<Spawnable>().m_ImmunityObjects = batteries;
+        core.GetComponent<EnergyPool>().alertOnDamageType = Alert.AlertType.UnderAttack_Base;
+        Add<CapitalShieldsPool>(core, p => { p.m_TeamID = team; p.m_DestroyWhenEmpty = false; p.alertOnDestroyType = Alert.AlertType.UnderAttack_CoreShieldsDown; });
+        Add<KillGameOver>(core, k => k.m_WinningTeam = 1 - team);
+
+        if (team == 0) s_Bases[1] = null;
+        s_Bases[team] = home;
+        s_Objectives[team] = new[] { batteries[0], batteries[1], core.transform };
+        if (s_Bases[0] == null || s_Bases[1] == null) return;
+        for (int t = 0; t < 2; t++)
+        {
+            AIPlayerSpawner bots = s_Bases[t].GetComponent<AIPlayerSpawner>();
+            if (bots != null) bots.m_Targets = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(s_Objectives[1 - t], bots.m_Targets));
+        }
+    }
+
+    // A structure: body, team, health that does not regenerate, its kill tag and the aggro list that names its killer.
+    static GameObject Structure(string name, int team, Vector3 at, float health, KillTag.KillTagType tag)
+    {
+        GameObject go = Obj(name);
+        go.transform.position = at;
+        Add<SphereCollider>(go, c => c.radius = 15f);
+        Add<Spawnable>(go, s => { s.m_Team = team; s.m_DiscriptorText = name; });
+        Add<EnergyPool>(go, e => { e.m_Current = e.m_Max = health; e.m_RegenerationAmount = 0f; e.m_BonusPerLevel = 0f; });
+        Add<KillTag>(go, k => k.m_KillTagType = tag);
+        Add<AggroList>(go);
+        return go;
+    }
+
+    // The HUD's part: the alerts panel and its manager with an alert per kind the zone raises, the team kill counts, and the kill feed
+    // (the chat manager that turns kills into lines, and the notification list showing them).
+    public static void Hud(GameObject ui)
+    {
+        GameObject panel = Obj("PanelAlerts", ui);
+        Add<UIPanel>(panel);
+        PanelAlerts alerts = Add<PanelAlerts>(panel, p => p.displayText = new[] { Add<SpriteText>(Obj("Text", panel)) });
+        Add<AlertManager>(Obj("AlertManager", ui), m =>
+        {
+            m.masterPanel = alerts;
+            m.alertPrefabs = new[]
+            {
+                AlertPrefab(Alert.AlertType.UnderAttack_Base, "Our core is under attack!", "The enemy core is under attack!"),
+                AlertPrefab(Alert.AlertType.UnderAttack_CoreShieldsDown, "Our core's shields are down!", "The enemy core's shields are down!"),
+                AlertPrefab(Alert.AlertType.Destroyed_ShieldBattery, "We lost a shield battery!", "An enemy shield battery is destroyed!"),
+            };
+        });
+        GameObject kills = Obj("KillsKeeper", ui);
+        Add<KillsKeeper>(kills, k => k.m_GaugesByTeam = new[] { Add<UIGaugeNumber>(Obj("Team0", kills)), Add<UIGaugeNumber>(Obj("Team1", kills)) });
+        GameObject feed = Obj("KillFeed", ui);
+        Add<ChatManager>(feed);
+        ChatLineContainer line = PlayerLoop.MakePrefab("FeedLine", go => Add<ChatLineContainer>(go, c => c.myText = Add<SpriteText>(go))).GetComponent<ChatLineContainer>();
+        Add<ChatLog>(feed, l =>
+        {
+            l.m_ChatScrollList = Add<UIScrollList>(Obj("Chat", feed));
+            l.m_NotifyScrollList = Add<UIScrollList>(Obj("Notify", feed));
+            l.chatLineContainerPrefab = line;
+        });
+    }
+
+    /// <summary>The start program's ear on a match: prints the kill feed's lines and the bounties paid.</summary>
+    public static void Listen()
+    {
+        var ear = new GameObject("ObjectiveEar");
+        Object.DontDestroyOnLoad(ear);
+        Messenger<ChatEntry>.AddListener(ear, MsgKeys.LogChatEntryLine, (ref ChatEntry e) =>
+        {
+            if (e.Type == ChatManager.MessageType.NOTIFICATION_PLAYER_DEATH) System.Console.WriteLine("[feed] " + e.Text);
+        });
+        Messenger<BountyOnDeath.BountyParams>.AddListener(ear, MsgKeys.RewardTeamBounty, (ref BountyOnDeath.BountyParams b) =>
+        {
+            PlayerNode victim = null;
+            Messenger<PlayerNode>.Broadcast(b.DestroyedObject, "GetPlayerNode", ref victim, true);
+            System.Console.WriteLine("[bounty] " + b.BountyAmount + " gold to team " + b.ReceivingTeam + " for " + (victim != null ? victim.Metrics.Handle : b.DestroyedObject.name)
+                + (b.DestroyingPlayerNode != null ? ", killed by " + b.DestroyingPlayerNode.Metrics.Handle : ""));
+        });
+    }
+
+    /// <summary>What the start program's watch shows of a player: level, kills and deaths, gold carried and deposited toward the next level.</summary>
+    public static string Status(PlayerNode p, Spawnable ship)
+    {
+        ScrapPool gold = ship != null ? ship.GetComponent<ScrapPool>() : null;
+        return " L" + p.Metrics.Level + " k" + p.Metrics.Totals.TotalKills + "/d" + p.Metrics.Totals.TotalDeaths
+            + (gold != null ? " $" + gold.GetCurrentScrapInCargo() + "+" + gold.GetDeposited() : "");
+    }
+
+    static Alert AlertPrefab(Alert.AlertType type, string friendly, string enemy) => PlayerLoop.MakePrefab("Alert" + type, go =>
+        Add<Alert>(go, a => { a.typeOfAlert = type; a.displayTextFriendly = friendly; a.displayTextEnemy = enemy; a.displayTime = 4f; })).GetComponent<Alert>();
+}
