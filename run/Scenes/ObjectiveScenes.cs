@@ -45,9 +45,9 @@ public static class ObjectiveScenes
     static GameObject[] s_Bases = new GameObject[2];
     static Transform[][] s_Objectives = new Transform[2][];
 
-    // A base's objectives: its depot (deposit, heal, mana, invulnerability for its team), two shield batteries and the core behind them
-    // (immune while a battery stands, its capital shields taking the hits until they are down), whose death ends the match for the other
-    // team. Once both bases stand, each team's bots aim at the other's batteries, then its core, then its base.
+    // A base's objectives: its depot (deposit, heal, mana, invulnerability for its team), two shield batteries and the core, immune while its
+    // capital shields stand (they go down with the last battery), whose death ends the match for the other team. Once both bases stand,
+    // each team's bots aim at the other's batteries, then its core.
     public static void Base(GameObject home, int team)
     {
         Add<Depot>(home, d => d.m_Team = team);
@@ -61,10 +61,12 @@ public static class ObjectiveScenes
             batteries[i] = battery.transform;
         }
         GameObject core = Structure("Core" + team, team, at, 5000f, KillTag.KillTagType.DotaBase);
-        core.GetComponent<Spawnable>().m_ImmunityObjects = batteries;
         core.GetComponent<EnergyPool>().alertOnDamageType = Alert.AlertType.UnderAttack_Base;
-        Add<CapitalShieldsPool>(core, p => { p.m_TeamID = team; p.m_DestroyWhenEmpty = false; p.alertOnDestroyType = Alert.AlertType.UnderAttack_CoreShieldsDown; });
         Add<KillGameOver>(core, k => k.m_WinningTeam = 1 - team);
+        GameObject shields = Obj("CapitalShields", core);
+        Add<Spawnable>(shields, s => { s.m_Team = team; s.m_ImmunityObjects = batteries; });
+        Add<CapitalShieldsPool>(shields, p => { p.m_TeamID = team; p.alertOnDestroyType = Alert.AlertType.UnderAttack_CoreShieldsDown; });
+        core.GetComponent<Spawnable>().m_ImmunityObjects = new[] { shields.transform };
 
         if (team == 0) s_Bases[1] = null;
         s_Bases[team] = home;
@@ -73,7 +75,7 @@ public static class ObjectiveScenes
         for (int t = 0; t < 2; t++)
         {
             AIPlayerSpawner bots = s_Bases[t].GetComponent<AIPlayerSpawner>();
-            if (bots != null) bots.m_Targets = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Concat(s_Objectives[1 - t], bots.m_Targets));
+            if (bots != null) bots.m_Targets = s_Objectives[1 - t];   // the core last: the bots go for it once it is no longer immune
         }
     }
 
@@ -127,7 +129,7 @@ public static class ObjectiveScenes
         Object.DontDestroyOnLoad(ear);
         Messenger<ChatEntry>.AddListener(ear, MsgKeys.LogChatEntryLine, (ref ChatEntry e) =>
         {
-            if (e.Type == ChatManager.MessageType.NOTIFICATION_PLAYER_DEATH) System.Console.WriteLine("[feed] " + e.Text);
+            if (e.Type == ChatManager.MessageType.NOTIFICATION_PLAYER_DEATH) System.Console.WriteLine("[feed] " + System.Text.RegularExpressions.Regex.Replace(e.Text, @"\[#\w+#\]", ""));
         });
         Messenger<BountyOnDeath.BountyParams>.AddListener(ear, MsgKeys.RewardTeamBounty, (ref BountyOnDeath.BountyParams b) =>
         {
@@ -142,7 +144,7 @@ public static class ObjectiveScenes
     public static string Status(PlayerNode p, Spawnable ship)
     {
         ScrapPool gold = ship != null ? ship.GetComponent<ScrapPool>() : null;
-        return " L" + p.Metrics.Level + " k" + p.Metrics.Totals.TotalKills + "/d" + p.Metrics.Totals.TotalDeaths
+        return " " + p.Metrics.Handle + " L" + p.Metrics.Level + " k" + p.Metrics.Totals.TotalKills + "/d" + p.Metrics.Totals.TotalDeaths
             + (gold != null ? " $" + gold.GetCurrentScrapInCargo() + "+" + gold.GetDeposited() : "");
     }
 

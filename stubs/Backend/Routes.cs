@@ -711,7 +711,7 @@ namespace Backend
         JsonObject ShopDetail(Req r)
         {
             int only = r.I("optionID", -1);
-            var details = Store.Options.Values.Where(o => only > 0 ? Store.Num(o, "OptionID") == only : (string)o["Type"] == "ship").Select(o => (JsonNode)new JsonObject
+            var details = Store.Options.Values.Where(o => only > 0 ? Store.Num(o, "OptionID") == only : (string)o["Type"] is "ship" or "weapon").Select(o => (JsonNode)new JsonObject
             {
                 ["OptionID"] = Store.Num(o, "OptionID"), ["Name"] = (string)o["Name"], ["NamePart"] = (string)o["LongName"], ["Role"] = Store.Extra(o, "role"),
                 ["ImageUrl"] = (string)o["ImageUrl"], ["ShortDescription"] = r.B("getText") ? Store.Extra(o, "short") : null,

@@ -114,6 +114,10 @@ namespace Backend
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
+            // objectives (1500-1599): the name parts of the built-in ships and weapons (the shop details' NamePart), a bot's name being its ship's then its weapon's.
+            if (data == null)
+                foreach (var (id, part) in new[] { (1, "Ash"), (3, "Gold"), (1301, "Wing"), (1302, "Storm"), (1303, "Sky"), (2, "fang"), (1310, "claw"), (1311, "bolt"), (1312, "flare"), (1313, "shard") })
+                    Options[id]["LongName"] = part;
             foreach (JsonNode n in d["News"]?.AsArray() ?? new JsonArray())
                 News.Add(n.AsObject());
             foreach (JsonNode n in d["Levels"]?.AsArray() ?? new JsonArray())

@@ -81,6 +81,7 @@ static class BootScene
         File.WriteAllText(Path.Combine(dir, "badwords.json"), json);
         Resources.Folder = dir;
         Resources.Load<TextAsset>("badwords");   // read as text, in place of any blank stand-in an earlier load left
+        Static(typeof(ProfanityFilter), "m_Init", false);   // a filter an earlier test started reads the list again
         try { run(); }
         finally
         {

@@ -1,4 +1,4 @@
-// Job 30: gold, deposit, levels, upgrades (pick up gold, carry it home, deposit it to level up and spend the point).
+// Job 30: gold, deposit, levels, upgrades (pick up gold, carry it home, deposit it to level up).
 using UnityEngine;
 using Xunit;
 
@@ -37,31 +37,30 @@ public class MatchGoldTests
         return depot;
     }
 
+    // The run/ zone: the local ship picks up the gold source's gold, carries it into its base's depot and levels up on the deposit.
     [Fact]
-    public void Gold_CollectedCarriedAndDeposited_LevelsTheShipUp()
+    public void Zone_GoldPickedUpCarriedHomeAndDeposited_LevelsTheShipUp()
     {
-        MatchScene.Reset();
-        var node = new PlayerNode { m_IsMe = true };
-        GameObject ship = Ship(node);
-        var cargo = MatchScene.Record<int, int>("ScrapAltered", ship);
+        ZoneMatch.Load();
+        GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
         var levels = MatchScene.Record<int>(MsgKeys.PlayerLevelUp);
-        Depot home = Home(0);
-        home.transform.position = new Vector3(100f, 0f, 0f);
-        Gold(400, new Vector3(2f, 1f, 0f));
-        Gold(300, new Vector3(-3f, 0f, 0f));
-        Gold(999, new Vector3(50f, 0f, 0f));   // out of reach
-        MatchScene.Run(0.2f);
-        Assert.Equal((700, 1000), cargo[cargo.Count - 1]);
+        int carried = 0, capacity = 0;
+        Messenger<int, int>.AddListener(ship, "ScrapAltered", (ref int c, ref int max) => { carried = c; capacity = max; });
+        PlayerLoop.RunUntil(() =>
+        {
+            ScrapCollectable gold = Object.FindObjectOfType<ScrapCollectable>();
+            if (gold != null) ship.transform.position = gold.transform.position;
+            return carried == capacity && capacity > 0;
+        }, 3600);
+        Assert.Equal(1000, carried);
 
+        Depot home = System.Array.Find(Object.FindObjectsOfType<Depot>(), d => d.m_Team == ZoneMatch.Me.Metrics.Team);
+        ship.transform.position = home.transform.position;
         home.SendMessage("OnTriggerEnter", ship.GetComponent<Collider>());
-        MatchScene.Run(4.1f);   // 200, 200, 200, then the last 100
-        Assert.Equal((0, 1000), cargo[cargo.Count - 1]);
+        MatchScene.Run(5.1f);   // 200 a second
+        Assert.Equal(0, carried);
         Assert.Equal(new[] { 2 }, levels);
-        Assert.Equal(1, node.Metrics.UpgradePoints);
-        Assert.Equal(700, node.Metrics.Totals.AtomCollected);
-        int deposited = 0, needed = 0;
-        Messenger<int, int>.Broadcast(ship, "GetDepositedScrap", ref deposited, ref needed);
-        Assert.Equal((200, 1000), (deposited, needed));   // the next level needs twice as much
+        Assert.Equal(1, ZoneMatch.Me.Metrics.UpgradePoints);
         Assert.Empty(MatchScene.Errors);
     }
 

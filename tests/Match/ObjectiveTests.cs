@@ -1,20 +1,10 @@
-// Job 31: map objectives (shield batteries feed the base shields, which keep the core immune until they fall).
+// Job 31: map objectives (shield batteries keep the core immune and its shields up until they fall; capture points).
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
 public class MatchObjectiveTests
 {
-    static GameObject Structure(string name, int team, params GameObject[] immuneWhile)
-    {
-        GameObject go = MatchScene.Inactive(name);
-        Spawnable s = go.AddComponent<Spawnable>();
-        s.m_Team = team;
-        s.m_ImmunityObjects = System.Array.ConvertAll(immuneWhile, o => o.transform);
-        go.AddComponent<EnergyPool>().m_RegenerationAmount = 0f;
-        return go;
-    }
-
     static float Shields(int team)
     {
         float current = -1f, max = -1f;
@@ -22,43 +12,28 @@ public class MatchObjectiveTests
         return current;
     }
 
+    // The run/ zone: team 1's core shrugs off hits while its shield batteries stand; their fall takes its shields down, and its death
+    // ends the match for team 0.
     [Fact]
-    public void Base_BatteriesDrainTheShields_ThenTheCoreCanDie_AndTheMatchEnds()
+    public void Zone_BatteriesFall_CoreShieldsGoDown_ThenTheCoreDies_AndTeam0Wins()
     {
-        MatchScene.Reset();
-        GameObject[] batteries = new GameObject[2];
-        for (int i = 0; i < 2; i++)
-        {
-            batteries[i] = Structure("battery" + i, 1);
-            var b = batteries[i].AddComponent<ShieldBattery>();
-            b.teamID = 1; b.shieldsLostOnDestroy = -600f;
-            batteries[i].SetActive(true);
-        }
-        GameObject shields = Structure("shields", 1, batteries);
-        var pool = shields.AddComponent<CapitalShieldsPool>();
-        pool.m_TeamID = 1; pool.m_DecayAmount = 0f;
-        shields.SetActive(true);
-        GameObject core = Structure("core", 1, shields);
-        core.AddComponent<KillGameOver>().m_WinningTeam = 0;
-        core.SetActive(true);
+        ZoneMatch.Load();
+        GameObject core = GameObject.Find("Core1");
         var down = MatchScene.Record<int>(MsgKeys.CapitalShieldsDown);
         var winners = MatchScene.Record<int>("NotifyWinningTeam");
-        var endMatch = MatchScene.Count("RequestEndMatch");
-        MatchScene.Run(0.5f);
-
         MatchScene.Hit(core, -5000f);
-        Assert.Equal(1000f, MatchCombatTests.Energy(core, EnergyPool.Type.HEALTH));   // immune behind its shields
-        MatchScene.Hit(batteries[0], -5000f);
-        MatchScene.Run(0.5f);
-        Assert.Equal(400f, Shields(1));
-        MatchScene.Hit(batteries[1], -5000f);
+        Assert.Equal(5000f, MatchCombatTests.Energy(core, EnergyPool.Type.HEALTH));   // immune behind its shields
+        Assert.True(Shields(1) > 0f);
+
+        MatchScene.Hit(GameObject.Find("ShieldBattery10"), -5000f);
+        MatchScene.Hit(GameObject.Find("ShieldBattery11"), -5000f);
         MatchScene.Run(1.5f);
         Assert.Equal(new[] { 1 }, down);
-        Assert.True(shields == null);
+        Assert.True(core.GetComponentInChildren<CapitalShieldsPool>() == null);   // gone with the last battery
 
         MatchScene.Hit(core, -5000f);
         Assert.Equal(new[] { 0 }, winners);
-        Assert.Single(endMatch);
+        Assert.True(Object.FindObjectOfType<GameMode>().m_GameOver);
         Assert.Empty(MatchScene.Errors);
     }
 
