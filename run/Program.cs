@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -12,6 +12,7 @@ public static class Program
         int frames = 0;
         var boot = new BootScenes.Options();
         ulong steamUser = 0;
+        string steamName = null;
         var presses = new System.Collections.Generic.Queue<string>();
         for (int i = 0; i < args.Length; i++)
         {
@@ -20,6 +21,8 @@ public static class Program
             else if (a == "--api" && next != null) { boot.ApiUrl = next.EndsWith("/") ? next : next + "/"; i++; }
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
+            else if (a == "--steam-name" && next != null) { steamName = next; i++; }
+            else if (a == "--steam-friend" && next != null) { SocialScenes.SteamFriend(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
@@ -29,6 +32,7 @@ public static class Program
 
         // The Steam sign-in stand-in gives no account by itself: only the one who starts the client names a user.
         ManagedSteam.SteamUser.LoggedOnUser = steamUser;
+        if (steamName != null) ManagedSteam.SteamFriends.PersonaNames[steamUser] = steamName;
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
@@ -39,8 +43,8 @@ public static class Program
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, or the tutorial's welcome) is up, one a second, each the method a menu button invokes on its script's object.
+            if (presses.Count > 0 && (MenuUp() || BoxUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
         }
         PlayerLoop.Quit();
@@ -52,6 +56,9 @@ public static class Program
         var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
     }
+
+    // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).
+    static bool BoxUp() => System.Array.Exists(UnityEngine.Object.FindObjectsOfType<PanelUtility>(), p => (p is PanelMessageBox || p is PanelTutorialWelcome) && p.gameObject.activeInHierarchy);
 
     // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
     static void Watch()
