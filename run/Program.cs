@@ -36,6 +36,7 @@ public static class Program
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        ObjectiveScenes.Listen();
         PartsScenes.Register();
 
         PlayerLoop.Paced = true;
@@ -72,7 +73,7 @@ public static class Program
         foreach (PlayerNode p in players ?? new System.Collections.ArrayList())
         {
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
-            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")"));
+            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")") + ObjectiveScenes.Status(p, ship));
         }
         Console.WriteLine(line);
     }
