@@ -75,10 +75,10 @@ public static class MenuPanels
         Panel(mm, ui, Menu.Team, true, p =>
         {
             Add<PanelTeam>(p);
-            FriendItem row = Prefab<FriendItem>("FriendRow", f => { Add<UIListItemContainer>(f.gameObject); f.m_FriendName = Label("Name", f.gameObject); f.m_BtnParty = Add<UIButton>(Obj("Party", f.gameObject)); });
+            FriendItem row = Prefab<FriendItem>("FriendRow", SocialScenes.FriendRow);
             Add<FriendItemListGenerator>(Obj("Friends", p), l => { l._ScrollList = Add<UIScrollList>(Obj("List", l.gameObject)); l._FriendItemPrefab = row; });
         });
-        Panel(mm, ui, Menu.Inbox, false, p => Add<PanelInbox>(p, i => i.m_InboxScrollList = Add<UIScrollList>(Obj("Requests", p))));
+        Panel(mm, ui, Menu.Inbox, false, SocialScenes.Inbox);
         // Chat: the log of lines and the input field.
         Panel(mm, ui, Menu.Chat, true, p =>
         {
@@ -104,8 +104,12 @@ public static class MenuPanels
         {
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
             o.m_TextUID = Label("UID", p);
+            ControlScenes.Rebind(mm, ui, o);
         }));
         HomePanels.Build(mm, ui);
+        SocialScenes.Build(mm, ui);
+        LoadingScenes.Battle(mm);
+        BoxScenes.Menu(mm, ui);
     }
 
     public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));

@@ -14,7 +14,7 @@ public static class ZoneScenes
         Scene("Zone-MOBA-3v3_Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-Forge", Forge);
         Scene("Zone-Forge - Mobile", Forge);
-        Scene(Hud, () => Add<UIInGame>("UIInGame"));
+        Scene(Hud, () => ObjectiveScenes.Hud(Add<UIInGame>("UIInGame").gameObject));
     }
 
     /// <summary>The bot presets (ship and weapon indices of the ship registry), for the lobby's bot fill and the zone's bot spawners.</summary>
@@ -60,12 +60,15 @@ public static class ZoneScenes
         Add<Player>(go);
         Add<uLink.NetworkView>(go);
         Add<NetworkHints>(go, h => { h.useInitialPlayerData = true; h.useInitialSpawnableData = false; });
+        ObjectiveScenes.Ship(go);
     });
 
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
     static void Match<T>(bool tutorial) where T : GameMode
     {
+        // Woken first: it sets a tutorial's offline mode (the start loads a tutorial straight, with no lobby) before the match driver reads it.
+        var listener = Obj("OfflineListener");
         var mode = Add<T>("GameMode");
         var net = Obj("NetworkObject");
         Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
@@ -76,6 +79,8 @@ public static class ZoneScenes
         Add<PerformanceManager>("PerformanceManager");
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
         if (tutorial) Add<TutorialManager>("TutorialManager");
+        if (tutorial) BoxScenes.Tutorial();
+        ObjectiveScenes.Zone(mode);
         var bases = new[] { Obj("Base0"), Obj("Base1") };
         for (int team = 0; team < 2; team++)
         {
@@ -91,14 +96,14 @@ public static class ZoneScenes
                 s.m_PlayerDefinitionsPrefab = Bots(bases[t]);
                 s.m_Targets = new[] { bases[1 - t].transform };
             });
+            ObjectiveScenes.Base(bases[t], t);
         }
         // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
-        var listener = Obj("OfflineListener");
         var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
         Add<OfflineNetworkObject>(offline[0]);
         Add<LivesSpawner>(offline[1], s => s.m_MaxNumberAlive = 1);
         foreach (GameObject go in offline) go.SetActive(false);
-        Add<OfflineListener>(listener, l => l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }));
+        Add<OfflineListener>(listener, l => { l.m_ForceOfflineMode = tutorial; l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }); });
     }
 
     static void Forge()
