@@ -31,16 +31,19 @@ static class MenuBoot
     public static void SignIn()
     {
         StartBackend();
-        BootScene.Cleanup();   // a new program on a new machine: the game's statics as at launch, no saved prefs or web cache
+        BootScene.Cleanup();   // a new program on a new machine: the game's once-per-process statics cleared, no saved prefs or web cache
         s_DataPath = Application.persistentDataPath;
         Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-test-" + Environment.ProcessId + "-" + s_User);
         PlayerPrefs.DeleteAll();
-        BootScene.Static(typeof(PlatformExtraInfo), "s_Init", false);
         QuavaVoAPICache.Reset();
-        BootScene.Static(typeof(MissionManager), "m_Init", false);
-        BootScene.Static(typeof(MissionManager), "m_CurrentMission", null);
+        foreach (var (type, field, value) in new (Type, string, object)[] { (typeof(MissionManager), "m_Init", false), (typeof(MissionManager), "m_CurrentMission", null),
+            (typeof(QuavaVoStartup), "m_Init", false), (typeof(QuavaVoStartup), "m_LoadedGlobalSettings", false), (typeof(PlatformExtraInfo), "s_Init", false),
+            (typeof(cInputInitializer), "sm_This", null), (typeof(InputAdapter), "sm_This", null) })
+            BootScene.Static(type, field, value);
+        MakeSingleton._LoadedSingletons.Clear();
         ManagedSteam.SteamUser.LoggedOnUser = ++s_User;
-        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/" });
+        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/", CheckTutorial = false });   // as --no-tutorial
+        ZoneScenes.Register();
         Application.LoadLevel("Zone-Startup");
         PlayerLoop.Paced = true;   // web requests take wall-clock time
         QuavaVoStartup startup = null;
