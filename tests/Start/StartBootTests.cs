@@ -49,6 +49,7 @@ public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
         Directory.Delete(Application.persistentDataPath, true);
         Application.persistentDataPath = m_DataPath;
         ManagedSteam.SteamUser.LoggedOnUser = 0;
+        MakeSingleton._LoadedSingletons.Clear();
         BootScene.Cleanup();
     }
 
