@@ -40,6 +40,14 @@ public static class SceneKit
 
     public static T Add<T>(string name, Action<T> set = null) where T : Component => Add(Obj(name), set);
 
+    /// <summary>A serialized plain value (an array element of a component, say) as Unity's serializer makes it, then the scene's values.</summary>
+    public static T Value<T>(Action<T> set) where T : class
+    {
+        var v = (T)New(typeof(T), 0);
+        set(v);
+        return v;
+    }
+
     static void Serialized(object o, int depth)
     {
         for (Type t = o.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)

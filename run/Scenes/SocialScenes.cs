@@ -1,5 +1,5 @@
 // Start program: the main menu's social pieces (issue 17) — friend rows' buttons, the send-request panel, inbox rows, the player report,
-// the chat name options box — and the Steam friends the launch names.
+// the chat name options box — the Steam friends the launch names, and a zone's achievement definitions with their banner.
 using UnityEngine;
 using static SceneKit;
 using static MenuPanels;
@@ -88,5 +88,23 @@ public static class SocialScenes
             }));
             mm.m_UIPanels[(int)menu] = new Entry { label = menu.ToString(), prefabPanel = box, parentInScene = ui.transform };
         }
+    }
+
+    /// <summary>The zone's achievement definitions, one per achievement option of the backend's catalogue, and the banner that shows an award.</summary>
+    public static void Achievements()
+    {
+        Add<AchievementList>("AchievementList", l => l.m_AchievementList = new[]
+        {
+            Value<Achievement>(a => { a.m_Title = "Repeatable feat"; a.m_OptionIndex = (Constants.Achievements)5; a.m_AchievementType = Achievement.AchievementType.Kill; a.m_KillCount = 1; }),
+            Value<Achievement>(a => { a.m_Title = "Fully operational"; a.m_OptionIndex = Constants.Achievements.FullyOperational; a.m_AchievementType = Achievement.AchievementType.Energy; a.m_EnergyMinPercent = 100f; a.m_EnergyTime = 20f; }),
+            Value<Achievement>(a => { a.m_Title = "Clean finish"; a.m_OptionIndex = Constants.Achievements.CleanFinish; a.m_AchievementType = Achievement.AchievementType.MatchEnd; }),
+            Value<Achievement>(a => { a.m_Title = "ATOM hound"; a.m_OptionIndex = Constants.Achievements.ATOMHound; a.m_AchievementType = Achievement.AchievementType.Deposit; a.m_DepositAmount = 300; }),
+        });
+        Add<AchievementManager>("AchievementBanner", m =>
+        {
+            m.m_MasterPanel = Add<UIPanel>(Obj("Banner", m.gameObject), p => p.deactivateAllOnDismiss = true);
+            m.m_TextHeader = Label("Title", m.m_MasterPanel.gameObject); m.m_TextBangAmount = Label("Crystals", m.m_MasterPanel.gameObject);
+            m.m_MasterPanel.gameObject.SetActive(false);
+        });
     }
 }

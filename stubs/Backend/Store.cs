@@ -84,11 +84,15 @@ namespace Backend
                     Opt(2, "weapon", "Starter weapon", igc: 0, autoSet: true),
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
-                    Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
+                    Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true, extras: new JsonObject { ["All"] = "" }),
                     Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
                     // social (issue 17): the friend invite and the inbox's ask-friends row (ids the game's code fixes)
                     Text(Opt(175, "request", "Invite friends to play", extras: new JsonObject { ["type"] = "invite" }), "{handle} invites you to play", "Accept to become friends."),
                     Text(Opt(189, "request", "Ask friends", extras: new JsonObject { ["type"] = "ask" }), "Ask your friends for help", "Invite friends to fill your inbox."),
+                    // achievements the zone's list defines (ids of the game's achievement list), for any ship and mode
+                    Opt(46, "achievement", "Fully operational", igcReward: 25, extras: new JsonObject { ["All"] = "" }),
+                    Opt(31, "achievement", "Clean finish", igcReward: 50, extras: new JsonObject { ["All"] = "" }),
+                    Opt(35, "achievement", "ATOM hound", igcReward: 75, extras: new JsonObject { ["All"] = "" }),
                     // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
                     Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
                     Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }),

@@ -25,13 +25,18 @@ public class MetaAchievementTests
 
     static void Deposit(PlayerNode node, int amount) => Messenger<int>.Broadcast(node.Achievements.GetListener(null), "AchieveDepositATOM", ref amount, true);
 
+    // The start program's zone: its list defines the catalogue's achievements; an offline match's end counts one, the API's answer shows the banner.
     [Fact]
-    public void Achievement_DepositsReachGoal_AwardGoesToApi_AndBannerShows()
+    public void Zone_MatchEndCountsAnAchievement_AwardGoesToApi_AndBannerShows()
     {
         MetaScene.Reset();
-        Option option = MetaScene.Opt((int)Hound, "achievement");
-        option.Name = "ATOM Hound";
+        Object.DontDestroyOnLoad(MetaScene.Api);
+        Option option = MetaScene.Opt((int)Constants.Achievements.CleanFinish, "achievement");
+        option.Name = "Clean finish";
         option.IgcReward = 50;
+        option.Extras["All"] = "";
+        var mine = new Dictionary<int, UserOption>();
+        Messenger<Dictionary<int, UserOption>>.AddListener(MetaScene.Api, "EndAPI:GetUserOptions", (ref Dictionary<int, UserOption> d) => d = mine);
         // The API's answer to an offline achievement: the client banner.
         var requests = new List<(int, int, bool)>();
         Messenger<int, int, bool>.AddListener(MetaScene.Api, "EndAPI:RequestOfflineAchievement", (ref int id, ref int index, ref bool first) =>
@@ -39,22 +44,22 @@ public class MetaAchievementTests
             requests.Add((id, index, first));
             Messenger<int, bool>.BroadcastToAllListeners("DoClientUIAchievement", ref index, ref first);
         });
-        var banner = MetaScene.Add<AchievementManager>("banner");
-        banner.m_MasterPanel = MetaScene.Add<UIPanel>("panel", banner.gameObject);
-        banner.m_TextHeader = MetaScene.Add<SpriteText>("header", banner.m_MasterPanel.gameObject);
-        banner.m_TextBangAmount = MetaScene.Add<SpriteText>("bang", banner.m_MasterPanel.gameObject);
-        banner.m_MasterPanel.Dismiss();
-        PlayerNode node = Player(new Achievement { m_OptionIndex = Hound, m_AchievementType = Achievement.AchievementType.Deposit, m_DepositAmount = 100 }, option);
+        OfflineManager.SetOfflineMode(true);
+        try
+        {
+            ZoneScenes.Register();
+            Object.DontDestroyOnLoad(ZoneScenes.Ships().gameObject);   // the ship registry, which the start scene holds
+            Application.LoadLevel("Zone-MOBA");
+            UnityEngine.PlayerLoop.RunFrames(120);
+            Messenger.BroadcastToAllListeners("MatchOver");
+        }
+        finally { OfflineManager.SetOfflineMode(false); }
 
-        Deposit(node, 60);
-        Assert.Empty(requests);
-        Deposit(node, 60);
-        Assert.Equal(new[] { ((int)Hound, 1, true) }, requests);
+        Assert.Contains(((int)Constants.Achievements.CleanFinish, 2, true), requests);
+        var banner = Object.FindObjectOfType<AchievementManager>();
         Assert.True(banner.m_MasterPanel.gameObject.activeSelf);
-        Assert.Equal("ATOM Hound", banner.m_TextHeader.Text);
+        Assert.Equal("Clean finish", banner.m_TextHeader.Text);
         Assert.Equal("50", banner.m_TextBangAmount.Text);
-        Deposit(node, 200);   // not repeatable: awarded once
-        Assert.Single(requests);
     }
 
     [Fact]
