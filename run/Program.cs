@@ -36,14 +36,15 @@ public static class Program
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        ObjectiveScenes.Listen();
 
         PlayerLoop.Paced = true;
         Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, or the tutorial's welcome) is up, one a second, each the method a menu button invokes on its script's object.
+            if (presses.Count > 0 && (MenuUp() || BoxUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
         }
         PlayerLoop.Quit();
@@ -56,6 +57,9 @@ public static class Program
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
     }
 
+    // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).
+    static bool BoxUp() => System.Array.Exists(UnityEngine.Object.FindObjectsOfType<PanelUtility>(), p => (p is PanelMessageBox || p is PanelTutorialWelcome) && p.gameObject.activeInHierarchy);
+
     // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
     static void Watch()
     {
@@ -67,7 +71,7 @@ public static class Program
         foreach (PlayerNode p in players ?? new System.Collections.ArrayList())
         {
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
-            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")"));
+            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")") + ObjectiveScenes.Status(p, ship));
         }
         Console.WriteLine(line);
     }

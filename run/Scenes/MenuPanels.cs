@@ -107,6 +107,7 @@ public static class MenuPanels
         }));
         HomePanels.Build(mm, ui);
         SocialScenes.Build(mm, ui);
+        BoxScenes.Menu(mm, ui);
     }
 
     public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
