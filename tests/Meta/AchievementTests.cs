@@ -45,6 +45,7 @@ public class MetaAchievementTests
             Messenger<int, bool>.BroadcastToAllListeners("DoClientUIAchievement", ref index, ref first);
         });
         OfflineManager.SetOfflineMode(true);
+        GlobalSettings.sAdventureMapName = string.Empty;   // a match, not an adventure stage
         try
         {
             ZoneScenes.Register();
