@@ -14,7 +14,7 @@ public static class MenuPanels
         GameObject managers = Obj("Managers", ui);
         Add<ChatManager>(managers);
         Add<FriendsManager>(managers);
-        Add<ForgeManager>(managers, f => f.m_ForgeDefinition = Add<ForgeDefinition>(managers));
+        Add<ForgeManager>(managers, f => f.m_ForgeDefinition = ForgeScenes.Definition(managers));
         // The store: a tab per shop page (opened by name), each page a thumbnail list of its option type; the crystal balance.
         Panel(mm, ui, Menu.Shop, true, p =>
         {
@@ -59,17 +59,11 @@ public static class MenuPanels
             Add<SurfaceRuneAutomator>(p);
         });
         Panel(mm, ui, Menu.OpSelect, false, p => Add<PanelOps>(p));
-        // The forge: the visit notice and an element with its locked/unlocked/forging/forged looks.
+        // The forge: the visit notice and the definition's elements with their locked/unlocked/forging/forged looks.
         Panel(mm, ui, Menu.Forge, true, p =>
         {
             Add<ForgeUpdateNotification>(p);
-            Add<ForgeElement>(Obj("Element", p), e =>
-            {
-                e.m_ElementName = "Element"; e.m_IsForgebale = true;
-                e.m_LockedState = Obj("Locked", e.gameObject); e.m_ForgedState = Obj("Forged", e.gameObject);
-                e.m_UnlockedState = Add<ForgeElementUI>(Obj("Unlocked", e.gameObject)).gameObject;
-                e.m_ForgeingState = Add<ForgeElementUI>(Obj("Forging", e.gameObject), u => u.m_ProgressText = Label("Progress", u.gameObject)).gameObject;
-            });
+            ForgeScenes.Elements(p, managers.GetComponent<ForgeDefinition>());
         });
         // Friends (the team page): the list of friend rows.
         Panel(mm, ui, Menu.Team, true, p =>

@@ -11,7 +11,7 @@ public static class ServerScenes
         Scene(Lobby, () =>
         {
             var api = Common(o);
-            LobbyScenes.Lobby(BootScenes.LobbyPeer<NetworkLobby_Lobby>(l => l.m_QuavaVoAPI = api));
+            LobbyScenes.Lobby(BootScenes.LobbyPeer<NetworkLobby_Lobby>(l => { l.m_QuavaVoAPI = api; l.m_ForgeDefinition = ForgeScenes.Definition(l.gameObject); }));
         });
         Scene(Server, () =>
         {

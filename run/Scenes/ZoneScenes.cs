@@ -108,7 +108,7 @@ public static class ZoneScenes
 
     static void Forge()
     {
-        Add<ForgeManager>("ForgeManager");
+        Add<ForgeManager>("ForgeManager", f => f.m_ForgeDefinition = ForgeScenes.Definition(f.gameObject));
         BootScenes.LobbyPeer<NetworkLobby_Client>(l => { l.m_currentState = NetworkLobbyBase.PlayerState.InForge; l.m_AutoConnect = true; });
     }
 }

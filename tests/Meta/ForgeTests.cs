@@ -30,39 +30,43 @@ public class MetaForgeTests
     static void Delta(string change) => Messenger<string>.BroadcastToAllListeners("QueueForgeElementChange", ref change);
 
     [Fact]
-    public void Forge_LoadsLoadout_StartsElement_ShowsForgingThenUnlocksNext()
+    public void Forge_TheLobbyHoldsTheDefinition_TheMenuPageShowsItsElements_StartsOne_ShowsItForgingThenUnlocksTheNext()
     {
-        MetaScene.Reset();
-        MetaScene.Opt(401, "forgeelement", count: 1);
+        // The lobby server's scene holds the forge definition; its elements spend catalogue options.
+        UnityEngine.PlayerLoop.Reset();
+        ServerScenes.Register(new BootScenes.Options());
+        Application.LoadLevel(ServerScenes.Lobby);
+        UnityEngine.PlayerLoop.RunFrames(1);
+        ForgeDefinition lobbyForge = UnityEngine.Object.FindObjectOfType<NetworkLobby_Lobby>().m_ForgeDefinition;
+        var catalogue = new Backend.Store(null, "127.0.0.1").Options;
+        Assert.All(lobbyForge.m_Elements, e => Assert.True(catalogue.ContainsKey(e.OptionID)));
+
+        RunMenu.Load();
+        MetaScene.Opt(1120, "forge", count: 1);
         Messenger<bool>.AddListener(MetaScene.Api, MsgKeys.IsConnectedToLobby, (ref bool c) => c = true);
-        var loadRequests = MetaScene.Record<int>("RequestCurrentForgeLoadout");
         var upgrades = MetaScene.Record<int, string>("RequestUpgradeForgeElement");
         ForgeManager.ActiveWeaponID = 12;
-        var forge = MetaScene.Add<ForgeManager>("forge");
-        forge.m_ForgeDefinition = forge.gameObject.AddComponent<ForgeDefinition>();
-        ForgeElement a = Element("a");
-        ForgeElement b = Element("b", a.gameObject);
-        UnityEngine.PlayerLoop.RunFrames(3);
-        Assert.Equal(new[] { 12 }, loadRequests);
+        RunMenu.Press("ButtonForge.OnPress");
+        ForgeElement ember = GameObject.Find("Ember").GetComponent<ForgeElement>(), frost = GameObject.Find("Frost").GetComponent<ForgeElement>();
 
         var loadout = new ForgeLoadout("");   // the lobby's answer: nothing forged yet
         Messenger<ForgeLoadout>.BroadcastToAllListeners("SetCurrentForgeLoadout", ref loadout);
-        Assert.True(a.m_UnlockedState.activeSelf);
-        Assert.True(b.m_LockedState.activeSelf);
+        Assert.True(ember.m_UnlockedState.activeSelf);
+        Assert.True(frost.m_LockedState.activeSelf);
 
-        MetaScene.Tap(a.m_UnlockedState.GetComponentInChildren<UIButton>());
-        Assert.Equal(new[] { (12, "a") }, upgrades);
+        RunMenu.Press("EmberUnlocked.Forge");
+        Assert.Equal(new[] { (12, "Ember") }, upgrades);
 
-        Delta("a:1/" + (DateTime.UtcNow + TimeSpan.FromHours(1)).Ticks);
+        Delta("Ember:1/" + (DateTime.UtcNow + TimeSpan.FromHours(1)).Ticks);
         UnityEngine.PlayerLoop.RunFrames(30);
-        Assert.Equal(ForgeElement.State.FORGING, a.ElementState);
-        Assert.StartsWith("00:59:", a.m_ForgeingState.GetComponent<ForgeElementUI>().m_ProgressText.Text);
-        Assert.True(b.m_LockedState.activeSelf);
+        Assert.Equal(ForgeElement.State.FORGING, ember.ElementState);
+        Assert.StartsWith("00:59:", ember.m_ForgeingState.GetComponent<ForgeElementUI>().m_ProgressText.Text);
+        Assert.True(frost.m_LockedState.activeSelf);
 
-        Delta("a:");
+        Delta("Ember:");
         UnityEngine.PlayerLoop.RunFrames(30);
-        Assert.True(a.m_ForgedState.activeSelf);
-        Assert.Equal(ForgeElement.State.UNLOCKED, b.ElementState);
+        Assert.True(ember.m_ForgedState.activeSelf);
+        Assert.Equal(ForgeElement.State.UNLOCKED, frost.ElementState);
         ForgeManager.ActiveWeaponID = -1;
     }
 
