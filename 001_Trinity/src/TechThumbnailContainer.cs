@@ -212,6 +212,49 @@ public class TechThumbnailContainer : UnityEngine.MonoBehaviour
 		Messenger<int, int>.Broadcast(obj, "UpdateOptionStoreItem", ref OptionID, ref detOptionID);
 	}
 
+	/// <summary>
+	/// Lays the sorted runes out as m_ThumbnailsPerRow thumbnails a row (a row a frame), each an instance of
+	/// m_ThumbnailPrefab showing its option; CancelBuildScrollList undoes the loading count taken here.
+	/// </summary>
+	private IEnumerator BuildScrollList(object[] args)
+	{
+		ArrayList itemList = (ArrayList)args[0];
+		m_BuildingScrollList = true;
+		QuavaVoStartup.IncrementLoadingCount();
+		int perRow = Math.Max(1, m_ThumbnailsPerRow);
+		UIListItemContainer row = null;
+		List<IUIListObject> contents = null;
+		for(int i = 0; i < itemList.Count; i++)
+		{
+			if(i % perRow == 0)
+			{
+				UnityEngine.GameObject container = new UnityEngine.GameObject("TechListUIItemContainer");
+				container.transform.parent = m_ScrollList.Panel.cachedTransform;
+				container.transform.localPosition = m_ThumbnailOffset;
+				row = container.AddComponent<UIListItemContainer>();
+				contents = new List<IUIListObject>();
+			}
+			SortValues values = (SortValues)itemList[i];
+			UnityEngine.GameObject thumb = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(m_ThumbnailPrefab);
+			thumb.name = values.name;
+			thumb.transform.parent = row.ListPanel.cachedTransform;
+			thumb.transform.localPosition = new UnityEngine.Vector3(m_ThumbnailSpacing.x * (i % perRow), 0.0f, 0.0f);
+			thumb.GetComponent<QuavaVoAPIStoreItem>().m_OptionID = values.optionID;
+			contents.Add(thumb.GetComponent(typeof(IUIListObject)) as IUIListObject);
+			StartCoroutine(UpdateStoreItem(thumb, values.optionID));
+			if(i % perRow == perRow - 1 || i == itemList.Count - 1)
+			{
+				row.Initialize(contents);
+				m_ScrollList.AddItem(row, false);
+				m_Containers.Add(row);
+				yield return null;
+			}
+		}
+		m_BuildingScrollList = false;
+		QuavaVoStartup.DecrementLoadingCount();
+		m_ScrollList.UpdateList();
+	}
+
 	private void CancelBuildScrollList()
 	{
 		if(m_BuildingScrollList)

@@ -19,8 +19,9 @@ public static class MenuPanels
         Panel(mm, ui, Menu.Shop, true, p =>
         {
             Add<PanelStore>(p);
-            StoreItemThumbnail thumb = Prefab<StoreItemThumbnail>("StoreThumbnail", t => { t.textName = Label("Name", t.gameObject); t.buttonBuyIGC = Add<UIButton>(Obj("BuyIgc", t.gameObject)); });
-            foreach (var (tab, type) in new[] { ("Button - Dragons", "ship"), ("Button - Weapons", "weapon"), ("Button - Skins", "skin"), ("Button - Avatar", "avatar") })
+            StoreItemThumbnail thumb = Prefab<StoreItemThumbnail>("StoreThumbnail", t => { t.textName = Label("Name", t.gameObject); t.buttonBuyIGC = Add<UIButton>(Obj("BuyIgc", t.gameObject)); StorePanels.Thumbnail(t); });
+            foreach (var (tab, type) in new[] { ("Button - Dragons", "ship"), ("Button - Weapons", "weapon"), ("Button - Skins", "skin"), ("Button - Avatar", "avatar"),
+                ("Button - Packs", "pack"), ("Button - Runes", "tech"), ("Button - Forge", "forge") })
             {
                 GameObject page = Obj(tab, p);
                 Add<UIPanelTab>(page);
@@ -36,6 +37,7 @@ public static class MenuPanels
             d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go), x => x.deactivateAllOnDismiss = true); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go), x => x.deactivateAllOnDismiss = true);
             d._buttonBuyWithIgc = Add<UIButton>(Obj("BuyWithIgc", d._panelBuyWithIgc.gameObject)); d._buttonBuyWithPc = Add<UIButton>(Obj("BuyWithPc", d._panelBuyWithPc.gameObject));
             d._buttonCancel = Add<UIButton>(Obj("Cancel", go));
+            StorePanels.Purchase(d);
         }));
         mm.m_UIPanels[(int)Menu.Purchase] = new Entry { label = "Purchase", prefabPanel = purchase, parentInScene = ui.transform };
         // The commander (profile): name, rating, match stats and the achievements (the catalogue and the player's list).
@@ -55,6 +57,7 @@ public static class MenuPanels
                 t.m_PageNumberTextOnly = Label("Page", p); t.m_TechScrollList = Add<UIScrollList>(Obj("Runes", p));
                 t.m_PreCombineObjects = Obj("PreCombine", p); t.m_MidCombineObjects = Obj("MidCombine", p);
                 t.m_BtnStartCombine = Add<UIButton>(Obj("StartCombine", t.m_PreCombineObjects)); t.m_BtnFinishCombine = Add<UIButton>(Obj("FinishCombine", t.m_MidCombineObjects));
+                RunePanels.Tech(t, p);
             });
             Add<SurfaceRuneAutomator>(p);
         });
@@ -101,6 +104,7 @@ public static class MenuPanels
             ControlScenes.Rebind(mm, ui, o);
         }));
         HomePanels.Build(mm, ui);
+        StorePanels.Build(mm, ui);
         SocialScenes.Build(mm, ui);
         LoadingScenes.Battle(mm);
         BoxScenes.Menu(mm, ui);
