@@ -36,6 +36,7 @@ public static class Program
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        AdventureScenes.Register();
         ObjectiveScenes.Listen();
         PartsScenes.Register();
 
@@ -44,8 +45,8 @@ public static class Program
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu (or a box, or the tutorial's welcome) is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && (MenuUp() || BoxUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel) is up, one a second, each the method a menu button invokes on its script's object.
+            if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
             Loading();
             if (role == "parts") PartsScenes.Frame(n);

@@ -92,14 +92,8 @@ public static class MenuPanels
             l.m_ScrollList = Add<UIScrollList>(Obj("Leaders", p));
             l.m_ListEntryPrefab = Prefab<LeaderboardEntry>("Leader", e => { Add<UIListItemContainer>(e.gameObject); e.m_Rank = Label("Rank", e.gameObject); e.m_Handle = Label("Handle", e.gameObject); e.m_Rating = Label("Rating", e.gameObject); });
         }));
-        // Adventure: the mode page brings in its world map; an act's page shows its stages.
-        Panel(mm, ui, Menu.Adventure, true, p =>
-        {
-            GameObject map = Obj("WorldMap", p);
-            Add<PanelWorldMap>(map);
-            Add<PanelAdventureMode>(p, a => a.PanelsToActivate = new[] { Add<UIPanel>(map) });
-        });
-        Panel(mm, ui, Menu.Act, false, p => Add<PanelAct>(p, a => a.m_ActTitle = Label("Title", p)));
+        // Adventure: the world map's act buttons, an act's stages, a stage's challenges (run/Scenes/AdventureScenes.cs).
+        Panel(mm, ui, Menu.Adventure, true, p => AdventureScenes.Map(mm, p));
         Panel(mm, ui, Menu.Options, false, p => Add<PanelOptions>(p, o =>
         {
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));

@@ -65,7 +65,7 @@ public static class ZoneScenes
 
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
-    static void Match<T>(bool tutorial) where T : GameMode
+    public static void Match<T>(bool tutorial) where T : GameMode
     {
         // Woken first: it sets a tutorial's offline mode (the start loads a tutorial straight, with no lobby) before the match driver reads it.
         var listener = Obj("OfflineListener");

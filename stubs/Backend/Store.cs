@@ -96,6 +96,12 @@ namespace Backend
                     Opt(46, "achievement", "Fully operational", igcReward: 25, extras: new JsonObject { ["All"] = "" }),
                     Opt(31, "achievement", "Clean finish", igcReward: 50, extras: new JsonObject { ["All"] = "" }),
                     Opt(35, "achievement", "ATOM hound", igcReward: 75, extras: new JsonObject { ["All"] = "" }),
+                    // adventure: the world map, act 1 with two stages (first challenge: finish within a time, the others: finish), the paid continue (4513 in the client)
+                    Opt(1200, "worldmap", "World map"),
+                    Text(Opt(1210, "act", "Act 1", autoSet: true, extras: new JsonObject { ["act"] = "1" }), "The Ember Coast", ""),
+                    Text(Opt(1211, "stage", "Stage 1", igcReward: 100, autoSet: true, parent: 1210, extras: new JsonObject { ["stage"] = "1", ["cA1"] = "time@45", ["chest"] = "1220" }), "Landfall", ""),
+                    Text(Opt(1212, "stage", "Stage 2", igcReward: 150, pc: 10, parent: 1210, extras: new JsonObject { ["stage"] = "2", ["cA1"] = "time@240" }), "The Cliffs", ""),
+                    Opt(4513, "continue", "Continue", pc: 20),
                     // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
                     Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
                     Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }),

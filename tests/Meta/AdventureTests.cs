@@ -25,46 +25,62 @@ public class MetaAdventureTests
         return hearts;
     }
 
+    // The start program's menu and act scenes: act 1's map button lists its stages, a stage's first challenge loads "Act1-BG" with the stage's
+    // sub-map; the challenge's time runs out, a paid continue resumes; a death takes a heart.
     [Fact]
-    public void Adventure_StageChallengeTimesOut_PaidContinueResumes()
+    public void Adventure_Act1StageLoads_ItsTimeChallengeFails_PaidContinueResumes_DeathTakesAHeart()
     {
-        MetaScene.Reset();
-        MetaScene.Opt(100, "act").Extras["act"] = "1";
-        Option stage = MetaScene.Opt(120, "stage");
-        stage.Extras["stage"] = "2"; stage.Extras["cB1"] = "time@90";
-        MetaScene.Options[100].Children = new Dictionary<int, Option> { { 120, stage } };
-        float elapsed = 0;
-        Messenger<float>.AddListener(MetaScene.Api, MsgKeys.GetGameTimeElapsed, (ref float t) => t = elapsed);
+        RunMenu.Load();
+        Option act = MetaScene.Opt(1210, "act");
+        act.Extras["act"] = "1"; act.AutoSet = true; act.Visible = true;
+        Option stage = MetaScene.Opt(1211, "stage");
+        stage.Extras["stage"] = "1"; stage.Extras["cA1"] = "time@1"; stage.AutoSet = true; stage.Visible = true; stage.Parent = act;
+        act.Children = new Dictionary<int, Option> { { 1211, stage } };
+        MetaScene.Opt(4513, "continue", pc: 20);
         var continues = MetaScene.Record<int, int, int, int>("EndAPI:RequestStageContinue");
-        var locks = MetaScene.Record<bool>("SetPlayerControlsLocked");
-        GameObject cm = MetaScene.Asleep("challenges");
-        cm.AddComponent<ChallengeManager>().m_ChallengeList = new[] { new ChallengeManager.ChallengeEntry { label = "time", challenge = PlayerLoop.MakePrefab("time").AddComponent<ChallengeTime>() } };
-        MetaScene.Wake(cm);
-        var pick = MetaScene.Add<PanelActChallengeButton>("normal1");
-        pick.SetFromOption(stage, 1, 2, 0, 1);
-        pick.LoadStage();
-        Assert.Equal("Act1-2", GlobalSettings.sSubMapName);
+        RunMenu.Press("ButtonAdventure.OnPress");
+        RunMenu.Press("Act1.BringInActStages");
+        UnityEngine.PlayerLoop.RunFrames(5);
+        RunMenu.Press("ActStage(Clone).LoadStage");
+        RunMenu.Press("ChallengeButton(Clone).LoadStage");
+        UnityEngine.PlayerLoop.RunFrames(5);
+        Assert.Equal(("Act1-BG", "Act1-1"), (GlobalSettings.sAdventureMapName, GlobalSettings.sSubMapName));
 
-        // In the stage: the map load activates the chosen challenge.
-        HeartKeeper hearts = Stage(out UIButton resume, out UIButton restart);
-        Assert.True(ChallengeManager.Instance.ActivateChallenges(GlobalSettings.sAdventureAct, GlobalSettings.sAdventureStage, GlobalSettings.sAdventureChallenge, GlobalSettings.sAdventureDifficulty));
-        UnityEngine.PlayerLoop.RunFrames(2);
-        Assert.False(hearts.m_TimeFailedPanel.gameObject.activeSelf);
-        elapsed = 91;
-        UnityEngine.PlayerLoop.RunFrames(2);
-        Assert.True(hearts.m_TimeFailedPanel.gameObject.activeSelf);
-        Assert.Equal(0f, Time.timeScale);
-        Assert.Equal(new[] { true }, locks);
+        try
+        {
+            ZoneScenes.Register();
+            AdventureScenes.Register();
+            Object.DontDestroyOnLoad(ZoneScenes.Ships().gameObject);   // the ship registry, which the start scene holds
+            TutorialManager.SetTutorialActive(true, TutorialManager.Type.ADVENTURE);   // as the lobby client's offline start loads it
+            Application.LoadLevel(GlobalSettings.sAdventureMapName);
+            UnityEngine.PlayerLoop.RunFrames(10);
+            Assert.NotNull(GameObject.Find("Stage"));   // the sub-map came in (its chest waits for the stage's end)
+            HeartKeeper hearts = Object.FindObjectOfType<HeartKeeper>();
+            UnityEngine.PlayerLoop.RunFrames(150);
+            Assert.True(hearts.m_TimeFailedPanel.gameObject.activeSelf);
+            Assert.Equal(0f, Time.timeScale);
 
-        MetaScene.User.PcBalance = 25;
-        MetaScene.Tap(restart);
-        MetaScene.Tap(restart);   // one request until the answer
-        Assert.Equal(new[] { (1, 2, 1, 0) }, continues);
-        var answer = new StageContinueResponse { success = true };
-        Messenger<StageContinueResponse>.BroadcastToAllListeners("StageContinueResponse", ref answer);
-        Assert.False(hearts.m_TimeFailedPanel.gameObject.activeSelf);
-        Assert.Equal(1f, Time.timeScale);
-        Assert.Equal(new[] { true, false }, locks);
+            MetaScene.User.PcBalance = 25;
+            RunMenu.Press("AdventureUI.PlayerRestart");
+            Assert.Equal(new[] { (1, 1, 0, 0) }, continues);
+            var answer = new StageContinueResponse { success = true };
+            Messenger<StageContinueResponse>.BroadcastToAllListeners("StageContinueResponse", ref answer);
+            Assert.False(hearts.m_TimeFailedPanel.gameObject.activeSelf);
+            Assert.Equal(1f, Time.timeScale);
+
+            Messenger.BroadcastToAllListeners("LocalPlayerDied");
+            Assert.False(hearts.m_Hearts[2].GetComponent<Renderer>().enabled);
+            Assert.True(hearts.m_DiedPanel.gameObject.activeSelf);
+            RunMenu.Press("AdventureUI.ResumePlay");
+            Assert.False(hearts.m_DiedPanel.gameObject.activeSelf);
+        }
+        finally
+        {
+            Time.timeScale = 1f;
+            GlobalSettings.sAdventureMapName = GlobalSettings.sSubMapName = string.Empty;
+            TutorialManager.SetTutorialActive(false, TutorialManager.Type.NOT_SET);
+            OfflineManager.SetOfflineMode(false);
+        }
     }
 
     [Fact]
