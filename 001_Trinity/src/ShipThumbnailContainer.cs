@@ -577,6 +577,77 @@ public class ShipThumbnailContainer : MonoBehaviour
 		m_Containers.Clear ();
 	}
 	
+	/// <summary>
+	/// Fills the scroll list from the sorted entries (args: the entries, the scroll position and snapped index to put back):
+	/// the pack thumbnail first when there is one (made once), then a thumbnail per entry not hidden (kept ones are reused), each its own
+	/// list item when a row holds one, else m_ShipsPerRow to a row; a row a frame. CancelBuildScrollList undoes the loading count.
+	/// </summary>
+	private IEnumerator BuildScrollList( object[] args )
+	{
+		ArrayList entries = (ArrayList)args[ 0 ];
+		float scrollPos = (float)args[ 1 ];
+		int lastSnapIndex = (int)args[ 2 ];
+		m_BuildingScrollList = true;
+		QuavaVoStartup.IncrementLoadingCount();
+		
+		List<Component> thumbs = new List<Component>();
+		if( null != m_BuyPackThumbnailPrefab )
+		{
+			// The one made by an earlier build stays under the list when its items are cleared.
+			PanelPackThumbnail[] made = m_ScrollList.GetComponentsInChildren<PanelPackThumbnail>( true );
+			thumbs.Add( made.Length > 0 ? made[ 0 ] : (PanelPackThumbnail)Instantiate( m_BuyPackThumbnailPrefab ) );
+		}
+		foreach( ShipValues value in entries )
+		{
+			if( value.hidden )
+			{
+				continue;
+			}
+			if( null == value.thumb )
+			{
+				value.thumb = (PanelShipThumbnail)Instantiate( m_ThumbnailPrefab );
+			}
+			value.thumb.gameObject.SetActive( true );
+			value.thumb.ChangeShipType( value.index );
+			value.thumb.SetRecommended( value.recommended );
+			thumbs.Add( value.thumb );
+		}
+		
+		int perRow = Mathf.Max( 1, m_ShipsPerRow );
+		for( int i = 0; i < thumbs.Count; i += perRow )
+		{
+			if( 1 == perRow )
+			{
+				thumbs[ i ].transform.parent = m_ScrollList.transform;
+				m_ScrollList.AddItem( thumbs[ i ].GetComponent( typeof( IUIListObject ) ) as IUIListObject );
+			}
+			else
+			{
+				UIListItemContainer row = new GameObject( "ShipListUIItemContainer" ).AddComponent<UIListItemContainer>();
+				row.transform.parent = m_ScrollList.transform;
+				List<IUIListObject> contents = new List<IUIListObject>();
+				for( int j = i; j < i + perRow && j < thumbs.Count; j++ )
+				{
+					thumbs[ j ].transform.parent = row.ListPanel.transform;
+					thumbs[ j ].transform.localPosition = m_ShipThumbnailOffset + new Vector3( m_ShipThumbnailSpacing.x * ( j - i ), 0.0f, 0.0f );
+					contents.Add( thumbs[ j ].GetComponent( typeof( IUIListObject ) ) as IUIListObject );
+				}
+				row.Initialize( contents );
+				m_ScrollList.AddItem( row );
+				m_Containers.Add( row );
+			}
+			yield return null;
+		}
+		
+		m_BuildingScrollList = false;
+		QuavaVoStartup.DecrementLoadingCount();
+		m_ScrollList.ScrollPosition = scrollPos;
+		if( m_ScrollList.snap && lastSnapIndex >= 0 && lastSnapIndex < m_ScrollList.Count )
+		{
+			m_ScrollList.ScrollToItem( lastSnapIndex, 0.0f );
+		}
+	}
+	
 	private void CancelBuildScrollList()
 	{
 		// The loading count is decremented only while a build is flagged as running. Clearing the

@@ -102,6 +102,7 @@ public static class MenuPanels
         SocialScenes.Build(mm, ui);
         LoadingScenes.Battle(mm);
         BoxScenes.Menu(mm, ui);
+        DragonPanels.Build(mm, ui);
     }
 
     public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));

@@ -47,14 +47,12 @@ public static class StorePanels
                     s.m_Identifier = id; s.m_ShowPlayerPreviewOnReveal = false;
                     s.m_ShipName = Label("Name", slot); s.m_ShipTier = Label("Tier", slot);
                     s.m_DragonUnrevealed = Obj("Egg", slot); s.m_ItemRevealed = Obj("Revealed", slot);
-                    s.m_OpenButton = Add<UIButton>(Obj("Open", slot));
+                    s.m_OpenButton = Add<UIButton>(Obj("Open" + (i + 1), slot));
                     Add<RandomPackItemButton>(s.m_OpenButton.gameObject, o => o.m_Identifier = id);
                     s.m_OpenButton.scriptWithMethodToInvoke = s.m_OpenButton.GetComponent<RandomPackItemButton>(); s.m_OpenButton.methodToInvoke = "OnButtonPress";
                 });
             }
         });
-        // The pack's thumbnail on the packs page: pressing it brings in the reveal.
-        Add<PanelPackThumbnail>(Obj("DragonPackThumbnail", reveal), t => { t.m_OptionID = DragonPack; t.m_Type = PanelPackThumbnail.PackType.SHIP; t.m_ButtonShip = Add<UIButton>(t.gameObject); });
         // What a purchase, pack or reward unlocked: a row per item in the list.
         Panel(mm, ui, Menu.NewItems, false, p => Add<NewItemList>(p, l =>
         {
@@ -62,6 +60,13 @@ public static class StorePanels
             l._defaultPrefab = PlayerLoop.MakePrefab("NewItem", go => { Add<UIListItemContainer>(go); Label("Name", go); });
         }));
     }
+
+    /// <summary>The dragon pack's thumbnail that heads the dragon list: pressing it scrolls the list to it, which brings in the reveal.</summary>
+    public static PanelPackThumbnail PackThumbnail() => Prefab<PanelPackThumbnail>("PackThumbnail", t =>
+    {
+        Add<UIListItemContainer>(t.gameObject);
+        t.m_OptionID = DragonPack; t.m_Type = PanelPackThumbnail.PackType.SHIP; t.m_ButtonShip = Add<UIButton>(Obj("Buy", t.gameObject));
+    });
 
     static UIButton Button(string name, GameObject parent, MonoBehaviour script, string method) =>
         Add<UIButton>(Obj(name, parent), b => { b.scriptWithMethodToInvoke = script; b.methodToInvoke = method; });

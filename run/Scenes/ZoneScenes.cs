@@ -23,7 +23,7 @@ public static class ZoneScenes
         new AIPlayerDefinitions.Def { ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { ShipType = 1, WeaponType = 0 },
     });
 
-    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303 ships;
+    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303, 1102-1103 ships;
     /// 2, 1310-1313 weapons; 1300 avatar).</summary>
     public static PlayerShipList Ships() => Add<PlayerShipList>("PlayerShipList", l =>
     {
@@ -33,7 +33,7 @@ public static class ZoneScenes
     });
 
     static GameObject[] s_Ships;
-    static GameObject[] ShipPrefabs => s_Ships != null && s_Ships[0] != null ? s_Ships : s_Ships = new[] { Ship("Dragon1", 1), Ship("Dragon3", 3), Ship("Dragon1301", 1301), Ship("Dragon1302", 1302), Ship("Dragon1303", 1303) };   // made again after a world reset
+    static GameObject[] ShipPrefabs => s_Ships != null && s_Ships[0] != null ? s_Ships : s_Ships = new[] { Ship("Dragon1", 1), Ship("Dragon3", 3), Ship("Dragon1301", 1301), Ship("Dragon1302", 1302), Ship("Dragon1303", 1303), Ship("Dragon1102", 1102), Ship("Dragon1103", 1103) };   // made again after a world reset
 
     // A prefab also registered under Resources by its name (uLink instantiates a server's spawns by prefab name).
     static GameObject Prefab(string name, int optionId, System.Action<GameObject> build = null)

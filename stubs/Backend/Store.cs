@@ -105,7 +105,7 @@ namespace Backend
                     // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
                     Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
                     Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }),
-                    Opt(1101, "pack", "Dragon egg pack", igc: 300, pc: 30, iap: 299, repeatable: true, extras: new JsonObject { ["bundle"] = "2*1102,1103" }),
+                    Opt(1101, "pack", "Dragon egg pack", igc: 100, pc: 30, iap: 299, repeatable: true, extras: new JsonObject { ["bundle"] = "2*1102,1103" }),
                     Opt(1102, "ship", "Ember dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
                     Opt(1103, "ship", "Frost dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
                     Opt(1104, "dragontier", "Tier II", extras: new JsonObject { ["tier"] = "2" }),

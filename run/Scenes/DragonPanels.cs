@@ -1,0 +1,76 @@
+// Start program: the dragons page — the dragon list (headed by the dragon pack) with a thumbnail per dragon, the evolve panel with a row per tier,
+// the sell-back box's item, the skin choice of a thumbnail and the avatar page.
+using UnityEngine;
+using static SceneKit;
+using static MenuPanels;
+using Menu = MainMenuManager.Menu;
+
+public static class DragonPanels
+{
+    public const int Tier2 = 1104, Tier3 = 1105;   // the catalogue's dragon tier options
+
+    public static void Build(MainMenuManager mm, GameObject ui)
+    {
+        // A dragon's thumbnail: name, copies owned, buy buttons per currency, the evolve button (three copies) and its skin buttons.
+        PanelShipThumbnail thumb = Prefab<PanelShipThumbnail>("DragonThumbnail", t =>
+        {
+            GameObject go = t.gameObject;
+            Add<UIListItemContainer>(go);
+            t.m_Type = PanelShipThumbnail.Type.SHIP; t.m_Tier2Option = Tier2; t.m_Tier3Option = Tier3; t.hasRolloverPopup = false;
+            t.textShipName = Label("Name", go); t.amountOwned = Label("Owned", go);
+            t.buttonShip = Add<UIButton>(Obj("Dragon", go));
+            foreach (UIButton b in new[] { t.buttonBuyIGC = Add<UIButton>(Obj("BuyIgc", go)), t.buttonBuyPC = Add<UIButton>(Obj("BuyPc", go)), t.buttonBuyIAP = Add<UIButton>(Obj("BuyIap", go)) })
+                Label("Price", b.gameObject);
+            t.m_CombineButton = Add<UIButton>(Obj("Evolve", go), b => { b.scriptWithMethodToInvoke = t; b.methodToInvoke = "OnCombineDragon"; });
+            t.buttonSkin = new[] { Skin("Skin0", go, 0), Skin("Skin1", go, 1) };
+        });
+        // The dragons page: the list snaps to the pressed entry (the pack's thumbnail brings in its reveal).
+        Panel(mm, ui, Menu.Dragons, true, p =>
+        {
+            GameObject list = Obj("DragonList", p);
+            Add<ShipThumbnailContainer>(list, c =>
+            {
+                c.m_Type = ShipThumbnailContainer.Type.SHIPS; c.m_ThumbnailPrefab = thumb; c.m_BuyPackThumbnailPrefab = StorePanels.PackThumbnail();
+                c.m_ScrollList = Add<UIScrollList>(list); c.m_CenterSelectionMode = true; c.m_ShipsPerRow = 1;
+            });
+        });
+        // Evolve: a row per tier with its copies, evolve buttons for tiers 1 and 2 (asked through a box), sell-back per row.
+        Panel(mm, ui, Menu.CombinePanel, false, p => Add<PanelCombineDragons>(p, c =>
+        {
+            c.m_Tier2Option = Tier2; c.m_Tier3Option = Tier3;
+            c.m_PanelTitleText = Label("Title", p); c.m_Tier2UpgradeText = Label("Tier2Upgrade", p); c.m_Tier3UpgradeText = Label("Tier3Upgrade", p);
+            c.m_DragonsCombinePanel = Obj("Dragons", p); c.m_WeaponsCombinePanel = Obj("Weapons", p);
+            c.m_CombineButton1 = Add<UIButton>(Obj("EvolveTier1", p), b => { b.scriptWithMethodToInvoke = c; b.methodToInvoke = "CombineTier1"; });
+            c.m_CombineButton2 = Add<UIButton>(Obj("EvolveTier2", p), b => { b.scriptWithMethodToInvoke = c; b.methodToInvoke = "CombineTier2"; });
+            c.m_CombineTier1 = Row("Tier1", c.m_DragonsCombinePanel); c.m_CombineTier2 = Row("Tier2", c.m_DragonsCombinePanel); c.m_CombineTier3 = Row("Tier3", c.m_DragonsCombinePanel);
+        }));
+        // The sell-back box shows the item sold and its crystals (the box the menu makes from its MessageBoxSellItem entry).
+        foreach (MainMenuManager.PanelEntry e in mm.m_UIPanels)
+            if (e != null && e.label == "MessageBoxSellItem")
+            {
+                GameObject item = Obj("MessageBoxSellItem", e.prefabPanel.gameObject);
+                Add<PanelSellItem>(item, s => s.m_SellReward = Label("Reward", item));
+            }
+        // Avatars: the chosen avatar's name and description.
+        Panel(mm, ui, Menu.AvatarsMobile, false, p => Add<PanelAvatars>(p, a => { a.m_SelectedAvatarName = Label("Name", p); a.m_SelectedAvatarDescription = Label("Description", p); }));
+    }
+
+    // A skin button of a thumbnail (its lock image shows until the skin is owned).
+    static UISkinSelect Skin(string name, GameObject parent, int index)
+    {
+        GameObject go = Obj(name, parent);
+        Add<UIButton>(go);
+        return Add<UISkinSelect>(go, s => { s.m_SkinIndex = index; s.m_LockImage = Add<PackedSprite>(Obj("Lock", go)); });
+    }
+
+    static PanelCombineDragonsItem Row(string name, GameObject parent)
+    {
+        GameObject go = Obj(name, parent);
+        return Add<PanelCombineDragonsItem>(go, r =>
+        {
+            r.m_CombineText = Label("Evolve", go); r.m_TierCountText = Label("Count", go);
+            r.m_SellButton = Add<UIButton>(Obj("Sell" + name, go), b => { b.scriptWithMethodToInvoke = r; b.methodToInvoke = "SellBackSingleItem"; });
+            Label("Price", r.m_SellButton.gameObject);
+        });
+    }
+}
