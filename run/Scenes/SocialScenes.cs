@@ -1,5 +1,6 @@
 // Start program: the main menu's social pieces (issue 17) — friend rows' buttons, the send-request panel, inbox rows, the player report,
-// the chat name options box — the Steam friends the launch names, and a zone's achievement definitions with their banner.
+// the chat name options box — the Steam friends the launch names, a zone's achievement definitions with their banner, and the pre-match boosts
+// (the menu's boost picker and the zone's boost loadouts, index for index).
 using UnityEngine;
 using static SceneKit;
 using static MenuPanels;
@@ -41,6 +42,7 @@ public static class SocialScenes
 
     public static void Build(MainMenuManager mm, GameObject ui)
     {
+        Boosts(mm, ui);
         // Send a request (invite, gift, endorsement) to friends: the friends to pick from and the picked ones, the filter, the request's texts.
         Panel(mm, ui, Menu.SendRequest, false, p => Add<PanelSendRequest>(p, s =>
         {
@@ -90,9 +92,10 @@ public static class SocialScenes
         }
     }
 
-    /// <summary>The zone's achievement definitions, one per achievement option of the backend's catalogue, and the banner that shows an award.</summary>
-    public static void Achievements()
+    /// <summary>A zone's achievement definitions (one per achievement option of the backend's catalogue), the banner that shows an award, and the boosts.</summary>
+    public static void Zone()
     {
+        BoostList();
         Add<AchievementList>("AchievementList", l => l.m_AchievementList = new[]
         {
             Value<Achievement>(a => { a.m_Title = "Repeatable feat"; a.m_OptionIndex = (Constants.Achievements)5; a.m_AchievementType = Achievement.AchievementType.Kill; a.m_KillCount = 1; }),
@@ -107,4 +110,28 @@ public static class SocialScenes
             m.m_MasterPanel.gameObject.SetActive(false);
         });
     }
+
+    // The boosts of the backend's catalogue (options 1220, 1221): the menu lists them by these indices, the zone equips the loadout of the same index.
+    static readonly int[] BoostOptions = { 1220, 1221 };
+
+    /// <summary>The menu's boosts: the list the picker asks (awake all along) and the boost picker, a thumbnail per boost with its count, buy and pick.</summary>
+    public static void Boosts(MainMenuManager mm, GameObject ui)
+    {
+        Add<BoostListUI>(Obj("BoostListUI", ui), l => l.m_BoostInfo = System.Array.ConvertAll(BoostOptions, id => Value<BoostListUI.SBoostInfo>(b => b.optionID = id)));
+        PanelBoostThumbnail thumb = Prefab<PanelBoostThumbnail>("BoostThumb", t =>
+        {
+            t.buttonMain = Add<UIButton>(Obj("Pick", t.gameObject), b => { b.scriptWithMethodToInvoke = t; b.methodToInvoke = "OnBoostClicked"; }); t.textSelectedSlotNumber = Label("Count", t.gameObject);
+            t.m_BoostDescriptionText = Label("Description", t.gameObject); t.m_BuyCostText = Label("Cost", t.gameObject);
+            t.m_BuyButton = Add<UIButton>(Obj("Buy", t.gameObject), b => { b.scriptWithMethodToInvoke = t; b.methodToInvoke = "OnBuyButtonPressed"; }).gameObject;
+        });
+        foreach (Menu menu in new[] { Menu.BoostSelector, Menu.BoostSelect })
+            Panel(mm, ui, menu, false, p => Add<BoostThumbnailContainer>(p, c => { c.m_ScrollList = Add<UIScrollList>(Obj("List", p)); c.m_ThumbnailsPerRow = 4; c.m_ThumbnailPrefab = thumb; }));
+    }
+
+    /// <summary>The zone's boost loadouts, by the menu's boost index: a healing draught and a cooldown charm.</summary>
+    public static void BoostList() => Add<BoostList>("BoostList", l => l.m_Boosts = new Loadout[]
+    {
+        Prefab<LoadoutHeal>("BoostHeal", h => { h.m_DisplayName = "Healing draught"; h.m_EnergyHealType = EnergyPool.Type.HEALTH; h.m_PercentageHeal = 0.25f; }),
+        Prefab<LoadoutCooldown>("BoostCooldown", c => c.m_DisplayName = "Cooldown charm"),
+    });
 }

@@ -75,7 +75,7 @@ public static class ZoneScenes
         Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabs; });
         Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); });
         Add<POIManager>("POIManager");
-        SocialScenes.Achievements();
+        SocialScenes.Zone();
         Add<PerformanceManager>("PerformanceManager");
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
         if (tutorial) Add<TutorialManager>("TutorialManager");

@@ -102,6 +102,9 @@ namespace Backend
                     Text(Opt(1211, "stage", "Stage 1", igcReward: 100, autoSet: true, parent: 1210, extras: new JsonObject { ["stage"] = "1", ["cA1"] = "time@45", ["chest"] = "1220" }), "Landfall", ""),
                     Text(Opt(1212, "stage", "Stage 2", igcReward: 150, pc: 10, parent: 1210, extras: new JsonObject { ["stage"] = "2", ["cA1"] = "time@240" }), "The Cliffs", ""),
                     Opt(4513, "continue", "Continue", pc: 20),
+                    // pre-match boosts (the menu's and the zone's boost lists hold them in this order)
+                    Text(Opt(1220, "boost", "Healing draught", pc: 10, repeatable: true), "", "Heals a quarter of your health."),
+                    Text(Opt(1221, "boost", "Cooldown charm", pc: 10, repeatable: true), "", "Resets your cooldowns."),
                     // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
                     Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
                     Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }),

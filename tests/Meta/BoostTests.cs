@@ -36,19 +36,27 @@ public class MetaBoostTests
 
     static PanelBoostThumbnail[] Thumbs(BoostThumbnailContainer grid) => grid.GetComponentsInChildren<PanelBoostThumbnail>();
 
+    // The start program's menu: the boost picker lists the catalogue's boosts (owned first), buys one with premium currency, picks an owned one in the pre-room.
     [Fact]
-    public void Boosts_GridListsOwnedFirst_ClickPicksOwnedOnly()
+    public void BoostPicker_ListsOwnedFirst_BuysWithPremiumCurrency_PicksOwnedInThePreRoom()
     {
-        MetaScene.Reset();
+        RunMenu.Load();
+        MetaScene.Opt(1220, "boost", pc: 10);
+        MetaScene.Opt(1221, "boost", pc: 10, count: 1);
+        MetaScene.User.PcBalance = 25;
+        Messenger<bool>.AddListener(MetaScene.Api, "GetIsInPreRoom", (ref bool b) => b = true);   // the lobby client in its pre-room
+        var buys = MetaScene.Record<int, PurchaseDialogListener.Currency>("PurchaseDialog");
         var picks = MetaScene.Record<int, int>(MsgKeys.SetUserBoostType);
-        BoostThumbnailContainer grid = Grid(new[] { 2, 0, 1 });
-        PanelBoostThumbnail[] thumbs = Thumbs(grid);
-        Assert.Equal(new[] { 0, 2, 1 }, System.Array.ConvertAll(thumbs, t => t.boostIndex));
-        Assert.Equal(new[] { "x2", "x1", "x0" }, System.Array.ConvertAll(thumbs, t => t.textSelectedSlotNumber.Text));
+        PanelBoostThumbnail.SetCurrentSlot(0);
+        RunMenu.Press("ButtonBoostSelect.OnPress");
+        PanelBoostThumbnail[] thumbs = GameObject.Find("PanelBoostSelect").GetComponentsInChildren<PanelBoostThumbnail>();
+        Assert.Equal(new[] { (1, "x1"), (0, "x0") }, System.Array.ConvertAll(thumbs, t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
 
-        MetaScene.Tap(thumbs[2].buttonMain);   // not owned
-        MetaScene.Tap(thumbs[1].buttonMain);
-        Assert.Equal(new[] { (2, 0) }, picks);
+        MetaScene.Tap(thumbs[1].buttonMain);   // not owned: no pick
+        thumbs[1].SendMessage("OnBuyButtonPressed");
+        MetaScene.Tap(thumbs[0].buttonMain);
+        Assert.Equal(new[] { (1220, PurchaseDialogListener.Currency.PC) }, buys);
+        Assert.Equal(new[] { (1, 0) }, picks);
     }
 
     [Fact]
