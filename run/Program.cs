@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|pad:AXIS=VALUE|pad:BUTTON ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -48,6 +48,7 @@ public static class Program
             // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel) is up, one a second, each the method a menu button invokes on its script's object.
             if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
+            SocialScenes.Focus();
             Loading();
             if (role == "parts") PartsScenes.Frame(n);
         }
@@ -104,6 +105,8 @@ public static class Program
             Input.SetKey(key, false);
             return;
         }
+        // "pad:AXIS=VALUE" flicks a gamepad stick, "pad:BUTTON" presses a gamepad button.
+        if (target.StartsWith("pad:")) { Console.WriteLine("[press] " + target); SocialScenes.Pad(target.Substring(4)); return; }
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));

@@ -100,6 +100,7 @@ public static class MenuPanels
         HomePanels.Build(mm, ui);
         StorePanels.Build(mm, ui);
         SocialScenes.Build(mm, ui);
+        SocialScenes.Gamepad(ui);   // after every menu bar button is made
         LoadingScenes.Battle(mm);
         BoxScenes.Menu(mm, ui);
     }

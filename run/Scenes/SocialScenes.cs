@@ -1,6 +1,6 @@
 // Start program: the main menu's social pieces (issue 17) — friend rows' buttons, the send-request panel, inbox rows, the player report,
 // the chat name options box — the Steam friends the launch names, a zone's achievement definitions with their banner, and the pre-match boosts
-// (the menu's boost picker and the zone's boost loadouts, index for index).
+// (the menu's boost picker and the zone's boost loadouts, index for index), and the menu bar's gamepad navigation.
 using UnityEngine;
 using static SceneKit;
 using static MenuPanels;
@@ -134,4 +134,42 @@ public static class SocialScenes
         Prefab<LoadoutHeal>("BoostHeal", h => { h.m_DisplayName = "Healing draught"; h.m_EnergyHealType = EnergyPool.Type.HEALTH; h.m_PercentageHeal = 0.25f; }),
         Prefab<LoadoutCooldown>("BoostCooldown", c => c.m_DisplayName = "Cooldown charm"),
     });
+
+    /// <summary>Gamepad navigation of the menu bar: the manager, and on each menu bar button its button (the press) and its compass, linked left to right.</summary>
+    public static void Gamepad(GameObject ui)
+    {
+        Add<UIGamepadManager>(Obj("UIGamepadManager", ui));
+        UIGamepadCompass previous = null;
+        foreach (Transform child in ui.transform)
+        {
+            PrefabLoaderButton bar = child.GetComponent<PrefabLoaderButton>();
+            if (bar == null) continue;
+            Add<UIButton>(child.gameObject, b => { b.scriptWithMethodToInvoke = bar; b.methodToInvoke = "OnPress"; });
+            UIGamepadCompass compass = Add<UIGamepadCompass>(child.gameObject, c => c.startHovered = previous == null);
+            if (previous != null) previous.nextRight = child.gameObject;
+            previous = compass;
+        }
+    }
+
+    /// <summary>The player's gamepad as the start program's --press gives it: "AXIS=VALUE" flicks a stick axis, "BUTTON" presses a button, each for a few frames.</summary>
+    public static void Pad(string press)
+    {
+        string[] axis = press.Split('=');
+        if (axis.Length == 2) Input.SetAxis(axis[0], float.Parse(axis[1], System.Globalization.CultureInfo.InvariantCulture));
+        else Input.SetButton(press, true);
+        PlayerLoop.RunFrames(3);
+        if (axis.Length == 2) Input.SetAxis(axis[0], 0f);
+        else Input.SetButton(press, false);
+    }
+
+    static string s_Hovered;
+
+    /// <summary>What the menu bar shows under the gamepad's focus (the button in its hover state), printed when it moves.</summary>
+    public static void Focus()
+    {
+        UIGamepadCompass over = System.Array.Find(Object.FindObjectsOfType<UIGamepadCompass>(), c => c.GetComponent<UIButton>()?.controlState == UIButton.CONTROL_STATE.OVER);
+        if (over == null || over.name == s_Hovered) return;
+        s_Hovered = over.name;
+        System.Console.WriteLine("[gamepad] focus " + s_Hovered);
+    }
 }

@@ -1,50 +1,26 @@
-// Job 40: gamepad menu navigation (the stick moves the hover between linked buttons, A presses the hovered one).
+// Job 40: gamepad menu navigation (the stick moves the focus along the menu bar's linked buttons, A presses the focused one).
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
 public class MatchGamepadTests
 {
-    static UIButton Button(string name, UIPanel opens)
-    {
-        UIButton b = MatchScene.Add<UIButton>(name);
-        b.scriptWithMethodToInvoke = opens; b.methodToInvoke = "BringIn";
-        b.gameObject.AddComponent<UIGamepadCompass>();
-        return b;
-    }
+    static UIButton.CONTROL_STATE State(string button) => GameObject.Find(button).GetComponent<UIButton>().controlState;
 
-    static void Stick(float vertical, float seconds = 0.05f)
-    {
-        Input.SetAxis("Vertical", vertical);
-        MatchScene.Run(seconds);
-    }
-
+    // The start program's menu scene, with the gamepad as the start program's presses give it.
     [Fact]
-    public void Gamepad_StickMovesHoverAlongTheLinks_AndAPressesTheHoveredButton()
+    public void Gamepad_StickMovesFocusAlongTheMenuBar_AndAOpensTheFocusedPanel()
     {
-        MatchScene.Reset();
-        MatchScene.Add<UIManager>("ui");
-        MatchScene.Add<UIGamepadManager>("gamepad");
-        UIPanel play = MatchScene.Add<UIPanel>("playPanel"), options = MatchScene.Add<UIPanel>("optionsPanel");
-        play.gameObject.SetActive(false); options.gameObject.SetActive(false);
-        UIButton top = Button("Play", play), bottom = Button("Options", options);
-        top.GetComponent<UIGamepadCompass>().nextDown = bottom.gameObject;
-        MatchScene.Run(0.1f);
+        RunMenu.Load();
+        SocialScenes.Pad("Horizontal=1");   // right, from the bar's first button
+        Assert.Equal(UIButton.CONTROL_STATE.OVER, State("ButtonLord"));
+        Assert.Equal(UIButton.CONTROL_STATE.NORMAL, State("ButtonShop"));
+        SocialScenes.Pad("Horizontal=-1");   // back, by the link mirrored on the way
+        Assert.Equal(UIButton.CONTROL_STATE.OVER, State("ButtonShop"));
 
-        Stick(-1f);   // down
-        Assert.Equal(UIButton.CONTROL_STATE.OVER, bottom.controlState);
-        Assert.Equal(UIButton.CONTROL_STATE.NORMAL, top.controlState);
-        Stick(0f);
-        Stick(1f);    // up again, by the link mirrored on the way down
-        Assert.Equal(UIButton.CONTROL_STATE.OVER, top.controlState);
-        Stick(0f);
-
-        Input.SetButton("Fire1", true);
-        MatchScene.Run(0.3f);
-        Input.SetButton("Fire1", false);
-        MatchScene.Run(0.1f);
-        Assert.True(play.gameObject.activeSelf);
-        Assert.False(options.gameObject.activeSelf);
-        Assert.Empty(MatchScene.Errors);
+        SocialScenes.Pad("Fire1");
+        UnityEngine.PlayerLoop.RunFrames(30);
+        Assert.NotNull(GameObject.Find("PanelShop"));
+        Assert.Null(GameObject.Find("PanelLord"));
     }
 }
