@@ -38,10 +38,11 @@ public static class Program
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or the match's HUD) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
+            if (presses.Count > 0 && (MenuUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
         }
+        foreach (string p in presses) Console.WriteLine("[press] " + p + " (no such object)");
         PlayerLoop.Quit();
         return 0;
     }
@@ -65,7 +66,13 @@ public static class Program
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
             line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")"));
         }
-        Console.WriteLine(line);
+        Console.WriteLine(line.Append(HudScenes.Watch()));
+    }
+
+    static bool InView(string target)
+    {
+        string name = target.Substring(0, target.LastIndexOf('.'));
+        return GameObject.Find(name) != null && HudScenes.InView(name);
     }
 
     static void Press(string target)

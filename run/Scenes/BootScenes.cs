@@ -26,6 +26,7 @@ public static class BootScenes
         Add<LocalizationManager>("LocalizationManager");
         Add<AudioAssetManager>("AudioAssetManager");
         Add<JavaScriptCommunicator>("JavaScriptCommunicator");
+        HudScenes.Boot();
         Api(o, api =>
         {
             // The account is made by the sign-in after preload, so the start-up user is the pending one.
@@ -71,6 +72,7 @@ public static class BootScenes
         var menu = Add<MainMenuManager>(ui);
         menu.m_PlayerNameField = Add<SpriteText>(Obj("PlayerName", ui));
         MenuPanels.Build(menu, ui);
+        HudScenes.Fanfare(ui);
         Add<GameModeMainMenu>("GameMode");
         LobbyPeer<NetworkLobby_Client>(l => { l.m_AutoConnect = true; l.m_AIDefinitions = ZoneScenes.Bots(l.gameObject); });
     }

@@ -13,7 +13,7 @@ public static class ZoneScenes
         Scene("Zone-MOBA-3v3_Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-Forge", Forge);
         Scene("Zone-Forge - Mobile", Forge);
-        Scene(Hud, () => Add<UIInGame>("UIInGame"));
+        HudScenes.Register();
     }
 
     /// <summary>The bot presets (ship and weapon indices of the ship registry), for the lobby's bot fill and the zone's bot spawners.</summary>
@@ -56,6 +56,7 @@ public static class ZoneScenes
         Add<EnergyPool>(go);
         Add<Thruster>(go, t => t.m_MaxNormalSpeed = 80f);
         Add<Player>(go);
+        HudScenes.Ship(go);
         Add<uLink.NetworkView>(go);
         Add<NetworkHints>(go, h => { h.useInitialPlayerData = true; h.useInitialSpawnableData = false; });
     });
@@ -68,12 +69,12 @@ public static class ZoneScenes
         var net = Obj("NetworkObject");
         Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
         Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabs; });
-        Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); });
+        HudScenes.Camera(Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); }));
         Add<POIManager>("POIManager");
         Add<AchievementList>("AchievementList");
         Add<PerformanceManager>("PerformanceManager");
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
-        if (tutorial) Add<TutorialManager>("TutorialManager");
+        if (tutorial) TutorialScenes.Steps();
         var bases = new[] { Obj("Base0"), Obj("Base1") };
         for (int team = 0; team < 2; team++)
         {
@@ -90,13 +91,13 @@ public static class ZoneScenes
                 s.m_Targets = new[] { bases[1 - t].transform };
             });
         }
-        // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
+        // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on; the tutorials always play offline.
         var listener = Obj("OfflineListener");
         var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
-        Add<OfflineNetworkObject>(offline[0]);
+        Add<OfflineNetworkObject>(offline[0], n => { if (tutorial) n.m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.ONLY_TUTORIAL_FIRST_TIME; });   // a first tutorial is a match with rewards
         Add<LivesSpawner>(offline[1], s => s.m_MaxNumberAlive = 1);
         foreach (GameObject go in offline) go.SetActive(false);
-        Add<OfflineListener>(listener, l => l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }));
+        Add<OfflineListener>(listener, l => { l.m_ForceOfflineMode = tutorial; l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }); });
     }
 
     static void Forge()

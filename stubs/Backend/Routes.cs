@@ -270,12 +270,20 @@ namespace Backend
                     Require(a.MatchToken != null && r.S("token") == a.MatchToken, 4, "No offline match started with this token");
                     a.MatchToken = null;
                     long matchId = Store.NextId();
+                    int length = (int)float.Parse(r.S("elapsed") ?? "0", System.Globalization.CultureInfo.InvariantCulture), minutes = length / 60;
+                    // The match's rewards as the end screen shows them: 5 XP a minute (10 at most) and 25 for a win; 4 crystals a minute (80 at most).
+                    int xp = 5 * Math.Min(minutes, 10) + (r.B("won") ? 25 : 0), igc = Math.Min(4 * minutes, 80);
                     a.Matches.Add(new JsonObject
                     {
-                        ["MatchID"] = matchId, ["TimeEnded"] = DateTime.UtcNow, ["MatchLength"] = (int)float.Parse(r.S("elapsed") ?? "0", System.Globalization.CultureInfo.InvariantCulture),
-                        ["Team"] = 0, ["WinningTeam"] = r.B("won") ? 0 : 1, ["Score"] = r.I("score"), ["RewardOptionID"] = r.I("mark"),
+                        ["MatchID"] = matchId, ["TimeEnded"] = DateTime.UtcNow, ["MatchLength"] = length,
+                        ["Team"] = 0, ["WinningTeam"] = r.B("won") ? 0 : 1, ["Score"] = r.I("score"), ["RewardOptionID"] = r.I("mark"), ["Xp"] = xp, ["Igc"] = igc,
                     });
                     a.Stat("Matches", 1); a.Stat("Wins", r.B("won") ? 1 : 0); a.Stat("TotalScore", r.I("score"));
+                    a.Igc += igc;
+                    AddXp(a, xp);
+                    foreach (string k in new[] { "ShipOptionID", "WeaponOptionID" })
+                        if (r.I(k) > 0) a.Masteries[r.I(k)] = a.Masteries.GetValueOrDefault(r.I(k)) + xp;
+                    reply["XP"] = xp;
                     if (Store.Options.ContainsKey(r.I("mark"))) Grant(a, r.I("mark"), 0, 1, reply);
                     break;
                 case 2:

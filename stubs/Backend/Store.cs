@@ -84,7 +84,9 @@ namespace Backend
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
-                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" })),
+                    Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
+                    // hud: the basic tutorial's completion mark, which the client sets itself when the tutorial ends
+                    Settable(Opt(172, "achievement", "Basic tutorial complete"))),
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
@@ -111,6 +113,8 @@ namespace Backend
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
             ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
         };
+
+        static JsonObject Settable(JsonObject o) { o["UserSettable"] = true; return o; }
 
         public long NextId() => ++m_NextId;
 

@@ -1,0 +1,189 @@
+// Start program: the in-match HUD scene "UI - InGame" (values, clock, gold, radar and minimap, ability buttons with tooltips, the match end panels),
+// the effect prefabs the HUD and the match spawn, the ship's and camera's parts that follow the player, and the boot's analytics, anti-cheat and fanfare pieces.
+using System;
+using UnityEngine;
+using static SceneKit;
+
+public static class HudScenes
+{
+    public static void Register() => Scene(ZoneScenes.Hud, InGame);
+
+    static void InGame()
+    {
+        GameObject ui = Obj("UIInGame");
+        Add<UIInGame>(ui);
+        // Score, kills, deaths, level, upgrade points and the respawn countdown: the StatsKeeper the game mode looks up by tag.
+        GameObject stats = Obj("StatsKeeper", ui);
+        stats.tag = "StatsKeeper";
+        Add<StatsKeeper>(stats, s =>
+        {
+            s.m_ScoreUITextGauge = Gauge("Score", stats); s.m_NumKillsUITextGauge = Gauge("Kills", stats); s.m_NumDeathsUITextGauge = Gauge("Deaths", stats);
+            s.m_LevelUITextGauge = Gauge("Level", stats); s.m_UpgradesUITextGauge = Gauge("Upgrades", stats);
+            s.m_PanelRespawn = Panel("PanelRespawn", stats);
+            s.m_RespawnTimeGauge = Add<UIGaugeTime>(Label("RespawnTime", s.m_PanelRespawn.gameObject).gameObject);
+        });
+        // The local ship's health and mana, the match clock, cargo and deposited gold.
+        foreach (var (name, type) in new[] { ("Health", EnergyPool.Type.HEALTH), ("Mana", EnergyPool.Type.MANA) })
+            Add<EnergyKeeper>(Obj(name, ui), k =>
+            {
+                k.m_IsPlayerHUD = true; k.m_EnergyTypeToMonitor = type; k.m_HideWhenInvulnerable = false;
+                k.m_UIGaugeNumber = Gauge("Value", k.gameObject); k.m_UIProgressBar = Add<UIProgressBar>(Obj("Bar", k.gameObject));
+            });
+        GameObject clock = Label("Clock", ui).gameObject;
+        Add<UIGaugeTime>(clock, g => g.m_CooldownMode = false);
+        Add<GameTimerGauge>(clock);
+        Add<ScrapKeeper>(Obj("Gold", ui), k =>
+        {
+            k.m_CargoUIGaugeNumber = Gauge("Cargo", k.gameObject); k.m_CargoUIProgressBar = Add<UIProgressBar>(Obj("CargoBar", k.gameObject));
+            k.m_DepositedScrapUIGaugeNumber = Gauge("Deposited", k.gameObject); k.m_DepositedScrapUIProgressBar = Add<UIProgressBar>(Obj("DepositedBar", k.gameObject));
+            k.m_DepositedScrapNeededUIGaugeNumber = Gauge("Needed", k.gameObject);
+        });
+        // The minimap: an orthographic camera over the whole map into a texture, shown on a panel that places the pings.
+        Add<MinimapCamera>(Add<Camera>("MinimapCamera", c =>
+        {
+            c.orthographic = true; c.orthographicSize = 500f; c.targetTexture = new RenderTexture(256, 256, 0);
+            c.transform.position = new Vector3(0f, 0f, -100f);
+        }).gameObject);
+        Add<PingDisplay>(Add<UIInteractivePanel>(Obj("Minimap", ui)).gameObject, p => { p._PingFX = Effect("PingFX", 1f); p.transform.localScale = new Vector3(20f, 20f, 1f); });
+        // The ability buttons (a button per hardpoint: the ship's two, the weapon's two), each with its loadout's tooltip on hover.
+        GameObject loadouts = Obj("PanelHUDLoadouts", ui);
+        Add<PanelHUDLoadouts>(loadouts);
+        for (int i = 0; i < 4; i++)
+        {
+            int index = i;
+            Add<UIButtonLoadout>(Obj("Ability" + i, loadouts), b =>
+            {
+                b.m_HardpointIndex = index;
+                b.m_GaugeCooldown = Add<UIGaugeTime>(Label("Cooldown", b.gameObject).gameObject);
+                b.m_GaugeUpgradeLevel = Gauge("Upgrade", b.gameObject);
+            });
+        }
+        MatchEnd(ui);
+    }
+
+    // The end of a match: the victory and defeat panels (one shows, by the local team), the reward choice, the scoreboard; Continue leads back to the start zone.
+    static void MatchEnd(GameObject ui)
+    {
+        foreach (bool victory in new[] { true, false })
+        {
+            UIPanel panel = Panel(victory ? "PanelVictory" : "PanelDefeat", ui);
+            Add<PanelVictoryOrDefeat>(panel.gameObject, p =>
+            {
+                p.isVictory = p.m_VictoryPanel = victory;
+                p.audioEffect = Effect(victory ? "VictoryFX" : "DefeatFX", 3f);
+                p.m_EndMessageText = Label("Message", panel.gameObject);
+                p.m_ContinueButton = Button("Continue", panel.gameObject, p, "OnDisplayMatchEndScoreboard").gameObject;
+            });
+        }
+        UIPanel rewards = Panel("PanelRewardSelect", ui);
+        Add<PanelRewardSelect>(rewards.gameObject, r =>
+        {
+            GameObject go = rewards.gameObject;
+            r.m_XpReward = Label("Xp", go); r.m_IgcReward = Label("Crystals", go); r.m_BattleMarkCount = Label("BattleMarks", go);
+            r.m_BattleMarkButton = Button("BattleMark", go, r, "BattleMark");
+            Button("Skip", go, r, "Skip");
+        });
+        UIPanel board = Panel("PanelScoreboard", ui);
+        Add<PanelScoreboard>(board.gameObject, s =>
+        {
+            GameObject table = Obj("Table", board.gameObject);
+            s.m_StatsTable = Add<StatsTableMultiplayer>(table, t =>
+            {
+                t.m_RowsScrollList = Add<UIScrollList>(Obj("Rows", table));
+                t.m_DataRowTemplatePrefab = Prefab("ScoreRow", go =>
+                {
+                    Add<UIListItem>(go);
+                    Add<UITableRow>(go);
+                    foreach (UITableRow.DataColumns c in Enum.GetValues(typeof(UITableRow.DataColumns)))
+                        Add<UITableCell>(Label(c.ToString(), go).gameObject, cell => cell.m_ColumnIndex = (int)c);
+                });
+            });
+            Button("Continue", board.gameObject, s, "Continue");
+        });
+    }
+
+    /// <summary>A ship's parts for the HUD: its point of interest (the camera follows the local one), its minimap contact, its death effect.</summary>
+    public static void Ship(GameObject ship)
+    {
+        Add<POI>(ship);
+        Add<UIRadarContact>(Obj("RadarContact", ship));
+        ship.GetComponent<Spawnable>().m_DeathEffect = Effect("ExplosionFX", 2f);
+    }
+
+    /// <summary>The main camera's parts: it follows the points of interest (zooming between two heights) and points arrows at off-screen ships.</summary>
+    public static void Camera(Camera cam)
+    {
+        Add<POIFollower>(cam.gameObject, f => f.m_CameraZoomWaypoints = new[]
+        {
+            new POIFollower.CameraWaypoint { Position = new Vector3(0f, 0f, -30f) }, new POIFollower.CameraWaypoint { Position = new Vector3(0f, 0f, -90f) },
+        });
+        Add<RadarArrows>(cam.gameObject);
+    }
+
+    /// <summary>The boot scene's lasting pieces: the analytics hub (match metrics, events) and the anti-cheat handler.</summary>
+    public static void Boot()
+    {
+        Add<MetricsAPI>("MetricsAPI");
+        Add<CheatDetectionHandler>("CheatDetectionHandler");
+    }
+
+    /// <summary>The menu's fanfare: played a second after the menu loads, on the button whose focus key a finished match or tutorial left.</summary>
+    public static void Fanfare(GameObject ui)
+    {
+        Add<FanfareManager>(Obj("FanfareManager", ui));
+        foreach (string key in new[] { "battle", "grounds" })
+        {
+            GameObject go = Obj("Fanfare-" + key, ui);
+            Add<OptionOwnedUIToggle>(go, t => t.m_FocusKey = key);
+            Add<FanfareListener>(go, l => l.m_FanfareBasicEffect = Effect("FanfareFX", 2f));
+        }
+    }
+
+    /// <summary>An effect prefab: a sound of the given length played where it is spawned (a lightning bolt to its target when asked), back to its pool when done.</summary>
+    public static BasicEffect Effect(string name, float seconds, bool lightning = false) => Prefab(name, go =>
+    {
+        Add<BasicEffect>(go);
+        Add<AudioSource>(go, a => a.clip = new AudioClip { length = seconds });
+        Add<AudioEmitter>(go);
+        if (lightning) Add<Lightning>(Obj("Lightning", go), l => Add<LineRenderer>(l.gameObject));
+    }).GetComponent<BasicEffect>();
+
+    /// <summary>A loadout's tooltip prefab: its tooltip script over the text fields the tooltips fill.</summary>
+    public static T Tooltip<T>(string name) where T : UITooltip => Prefab(name, go =>
+    {
+        Add<T>(go);
+        foreach (string f in UITooltip.sStatFieldStrings) Label(f, go);
+        foreach (string f in UITooltip.sStatFieldNextStrings) if (go.transform.Find(f) == null) Label(f, go);
+    }).GetComponent<T>();
+
+    /// <summary>What the HUD shows now (for the start program's watch line).</summary>
+    public static string Watch()
+    {
+        string Text(string path) => GameObject.Find(path)?.GetComponent<SpriteText>()?.Text ?? "-";
+        return " hud: health " + Text("Health/Value") + " mana " + Text("Mana/Value") + " clock " + Text("Clock") + " gold " + Text("Gold/Deposited")
+            + " score " + Text("StatsKeeper/Score") + " level " + Text("StatsKeeper/Level") + " kills " + Text("StatsKeeper/Kills")
+            + (UnityEngine.Camera.main == null ? "" : "; camera (" + UnityEngine.Camera.main.transform.position.x.ToString("0") + "," + UnityEngine.Camera.main.transform.position.y.ToString("0") + ")");
+    }
+
+    static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
+
+    static UIGaugeNumber Gauge(string name, GameObject parent) => Add<UIGaugeNumber>(Label(name, parent).gameObject, g => g.m_FormatString = "F0");
+
+    static UIButton Button(string name, GameObject parent, MonoBehaviour script, string method) =>
+        Add<UIButton>(Obj(name, parent), b => { b.scriptWithMethodToInvoke = script; b.methodToInvoke = method; });
+
+    static readonly System.Collections.Generic.Dictionary<string, bool> s_InView = new System.Collections.Generic.Dictionary<string, bool>();
+
+    /// <summary>A HUD panel; the start program prints when one comes in, and keeps whether it is in view.</summary>
+    public static UIPanel Panel(string name, GameObject parent) => Add<UIPanel>(Obj(name, parent), p =>
+    {
+        s_InView[name] = false;
+        p.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => { s_InView[name] = true; Console.WriteLine("[panel] " + name); });
+        p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_InView[name] = false);
+    });
+
+    /// <summary>Whether the player could press on an object: any object but a HUD panel out of view.</summary>
+    public static bool InView(string name) => !s_InView.TryGetValue(name, out bool shown) || shown;
+
+    static GameObject Prefab(string name, Action<GameObject> build) => PlayerLoop.MakePrefab(name, build);
+}
