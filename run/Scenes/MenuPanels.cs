@@ -33,7 +33,7 @@ public static class MenuPanels
         {
             GameObject go = p.gameObject;
             d._itemNameText = Label("Name", go); d._igcAmountText = Label("Igc", go); d._pcAmountText = Label("Pc", go);
-            d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go)); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go));
+            d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go), x => x.deactivateAllOnDismiss = true); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go), x => x.deactivateAllOnDismiss = true);
             d._buttonBuyWithIgc = Add<UIButton>(Obj("BuyWithIgc", d._panelBuyWithIgc.gameObject)); d._buttonBuyWithPc = Add<UIButton>(Obj("BuyWithPc", d._panelBuyWithPc.gameObject));
             d._buttonCancel = Add<UIButton>(Obj("Cancel", go));
         }));
@@ -45,6 +45,7 @@ public static class MenuPanels
             l.m_Wins = Label("Wins", p); l.m_KDR = Label("KDR", p); l.m_Score = Label("Score", p);
             l.m_AchievementScrollList = Add<UIScrollList>(Obj("Achievements", p));
             l.m_AchievementThumbnailPrefab = Prefab<AchievementThumbnail>("AchievementThumbnail", t => { Add<UIListItemContainer>(t.gameObject); t.textTitle = Label("Title", t.gameObject); });
+            ProfilePanels.Lord(l, p);
         }));
         // Runes: the page name, the rune list and the combiner's before/during parts; ops (the lobby's spell pick) beside it.
         Panel(mm, ui, Menu.Tech, true, p =>
@@ -74,10 +75,10 @@ public static class MenuPanels
         Panel(mm, ui, Menu.Team, true, p =>
         {
             Add<PanelTeam>(p);
-            FriendItem row = Prefab<FriendItem>("FriendRow", f => { Add<UIListItemContainer>(f.gameObject); f.m_FriendName = Label("Name", f.gameObject); f.m_BtnParty = Add<UIButton>(Obj("Party", f.gameObject)); });
+            FriendItem row = Prefab<FriendItem>("FriendRow", SocialScenes.FriendRow);
             Add<FriendItemListGenerator>(Obj("Friends", p), l => { l._ScrollList = Add<UIScrollList>(Obj("List", l.gameObject)); l._FriendItemPrefab = row; });
         });
-        Panel(mm, ui, Menu.Inbox, false, p => Add<PanelInbox>(p, i => i.m_InboxScrollList = Add<UIScrollList>(Obj("Requests", p))));
+        Panel(mm, ui, Menu.Inbox, false, SocialScenes.Inbox);
         // Chat: the log of lines and the input field.
         Panel(mm, ui, Menu.Chat, true, p =>
         {
@@ -104,22 +105,24 @@ public static class MenuPanels
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
             o.m_TextUID = Label("UID", p);
         }));
+        HomePanels.Build(mm, ui);
+        SocialScenes.Build(mm, ui);
     }
 
-    static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
+    public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
 
-    static T Prefab<T>(string name, Action<T> build) where T : Component
+    public static T Prefab<T>(string name, Action<T> build) where T : Component
     {
         T c = null;
         PlayerLoop.MakePrefab(name, go => build(c = Add<T>(go)));
         return c;
     }
 
-    static void Panel(MainMenuManager mm, GameObject ui, Menu menu, bool main, Action<GameObject> fill)
+    public static void Panel(MainMenuManager mm, GameObject ui, Menu menu, bool main, Action<GameObject> fill)
     {
         GameObject go = Obj("Panel" + menu, ui);
-        go.SetActive(false);   // out of view until brought in
-        UIPanel panel = Add<UIPanel>(go);
+        go.SetActive(false);   // out of view until brought in, and again when dismissed
+        UIPanel panel = Add<UIPanel>(go, x => x.deactivateAllOnDismiss = true);
         fill(go);
         mm.m_UIPanels[(int)menu] = new Entry { label = menu.ToString(), scenePanel = panel, type = main ? Entry.Type.MAIN_PANEL : Entry.Type.POPUP };
         // The menu bar's button that opens it (a press: Button<Menu>.OnPress).

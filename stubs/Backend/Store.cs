@@ -68,12 +68,13 @@ namespace Backend
         public readonly List<JsonObject> News = new List<JsonObject>(), Reports = new List<JsonObject>();
         public readonly List<(short Lvl, int XP)> Levels = new List<(short, int)>(), MasteryLevels = new List<(short, int)>();
         public readonly List<int[]> FreeRotation = new List<int[]>();
+        public readonly HashSet<string> Developers = new HashSet<string>();   // platform user ids of developer accounts
         public JsonObject Game;
         public double StartIgc;
         public float StartPc;
         long m_NextId = 1000;
 
-        // data: {"Options","News","Game","Levels","MasteryLevels","FreeRotation":[[ids per week]],"StartIgc","StartPc"}; else a small catalogue.
+        // data: {"Options","News","Game","Levels","MasteryLevels","FreeRotation":[[ids per week]],"StartIgc","StartPc","Developers":[platform user ids]}; else a small catalogue.
         public Store(string data, string lobbyAddress)
         {
             JsonObject d = data != null ? JsonNode.Parse(data).AsObject() : new JsonObject
@@ -85,8 +86,36 @@ namespace Backend
                     Opt(4, "pack", "Gem pack", iap: 199),
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
                     Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
+                    // social (issue 17): the friend invite and the inbox's ask-friends row (ids the game's code fixes)
+                    Text(Opt(175, "request", "Invite friends to play", extras: new JsonObject { ["type"] = "invite" }), "{handle} invites you to play", "Accept to become friends."),
+                    Text(Opt(189, "request", "Ask friends", extras: new JsonObject { ["type"] = "ask" }), "Ask your friends for help", "Invite friends to fill your inbox."),
+                    // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
+                    Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
+                    Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }),
+                    Opt(1101, "pack", "Dragon egg pack", igc: 300, pc: 30, iap: 299, repeatable: true, extras: new JsonObject { ["bundle"] = "2*1102,1103" }),
+                    Opt(1102, "ship", "Ember dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
+                    Opt(1103, "ship", "Frost dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
+                    Opt(1104, "dragontier", "Tier II", extras: new JsonObject { ["tier"] = "2" }),
+                    Opt(1105, "dragontier", "Tier III", extras: new JsonObject { ["tier"] = "3" }),
+                    Opt(1106, "skin", "Ember skin", igc: 150, parent: 1102),
+                    Opt(1107, "avatar", "Knight", igc: 100),
+                    Opt(1110, "tech", "Rune of vigor", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxHealth|val@25|icon@vigor"),
+                    Opt(1111, "tech", "Rune of haste", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxSpeed|val@5|icon@haste"),
+                    Opt(1120, "forge", "Ember ore", igc: 50, repeatable: true),
+                    Opt(1121, "forge", "Frost ore", igc: 50, repeatable: true),
+                    // lobby: the avatar, a second free ship and weapon, the ships and weapons bots fill rooms with, and the zones (MetricKey: the zone's scene).
+                    Opt(1300, "avatar", "Starter avatar", autoSet: true),
+                    Opt(1301, "ship", "Wing dragon", autoSet: true), Opt(1302, "ship", "Storm dragon", igc: 800), Opt(1303, "ship", "Sky dragon", igc: 800),
+                    Opt(1310, "weapon", "Wing weapon", autoSet: true), Opt(1311, "weapon", "Storm weapon", igc: 300),
+                    Opt(1312, "weapon", "Ember weapon", igc: 300), Opt(1313, "weapon", "Frost weapon", igc: 300),
+                    Zone(1320, "Arena", "Zone-MOBA"), Zone(1321, "Arena 3v3", "Zone-MOBA-3v3"),
                     // hud: the basic tutorial's completion mark, which the client sets itself when the tutorial ends
                     Settable(Opt(172, "achievement", "Basic tutorial complete"))),
+                ["News"] = new JsonArray(new JsonObject
+                {
+                    ["NewsID"] = 1100, ["Category"] = "unity_featured", ["Featured"] = true, ["Subject"] = "Dragon eggs are here",
+                    ["Summary"] = "Two dragons in every egg pack.", ["Body"] = "Open an egg pack in the store to hatch an Ember and a Frost dragon.", ["Extra"] = "1101",
+                }),
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
@@ -96,6 +125,8 @@ namespace Backend
                 Levels.Add(((short)n["Lvl"], (int)n["XP"]));
             foreach (JsonNode n in d["MasteryLevels"]?.AsArray() ?? new JsonArray())
                 MasteryLevels.Add(((short)n["Lvl"], (int)n["XP"]));
+            foreach (JsonNode n in d["Developers"]?.AsArray() ?? new JsonArray())
+                Developers.Add(n.ToString());
             foreach (JsonNode n in d["FreeRotation"]?.AsArray() ?? new JsonArray())
                 FreeRotation.Add(n.AsArray().Select(x => (int)x).ToArray());
             Levels.Sort((a, b) => a.XP.CompareTo(b.XP));
@@ -107,12 +138,21 @@ namespace Backend
         }
 
         static JsonObject Opt(int id, string type, string name, int igc = 0, int iap = 0, int igcReward = 0, bool autoSet = false,
-            bool repeatable = false, JsonObject extras = null) => new JsonObject
+            bool repeatable = false, JsonObject extras = null, int pc = 0, int parent = 0, string extra = null) => new JsonObject
         {
-            ["OptionID"] = id, ["ParentOptionID"] = 0, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = 0,
+            ["OptionID"] = id, ["ParentOptionID"] = parent, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = pc, ["Extra"] = extra,
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
             ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
         };
+
+        static JsonObject Text(JsonObject o, string longName, string description) { o["LongName"] = longName; o["Description"] = description; return o; }
+
+        static JsonObject Zone(int id, string name, string scene)
+        {
+            JsonObject o = Opt(id, "zone", name);
+            o["MetricKey"] = scene;
+            return o;
+        }
 
         static JsonObject Settable(JsonObject o) { o["UserSettable"] = true; return o; }
 
@@ -145,7 +185,7 @@ namespace Backend
                 ["EndAccountID"] = a.Id, ["Handle"] = a.Handle, ["ImageUrl"] = a.ImageUrl, ["PlatformUserID"] = a.PlatformUserID,
                 ["Locale"] = a.Locale, ["TimezoneOffset"] = a.TimezoneOffset, ["Lvl"] = lvl.Lvl, ["XP"] = a.XP, ["XPCount"] = a.XPCount,
                 ["CurrentLvlXP"] = lvl.Cur, ["NextLvlXP"] = lvl.Next, ["Rating"] = a.Rating, ["IgcBalance"] = a.Igc, ["PcBalance"] = a.Pc,
-                ["IgcCount"] = a.IgcCount, ["Bonus"] = 0, ["PremiumUser"] = false, ["IsDeveloper"] = false, ["IsAdmin"] = false,
+                ["IgcCount"] = a.IgcCount, ["Bonus"] = 0, ["PremiumUser"] = false, ["IsDeveloper"] = Developers.Contains(a.PlatformUserID), ["IsAdmin"] = false,
                 ["NumOfLogins"] = a.Logins, ["LastDailyPlay"] = a.LastDailyPlay, ["DailyConsecutive"] = a.DailyConsecutive,
                 ["FavoriteDragonOption"] = a.FavoriteDragon, ["FavoriteWeaponOption"] = a.FavoriteWeapon, ["AppSettings"] = a.AppSettings,
             };
