@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -17,7 +17,7 @@ public static class Program
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
-            if (a == "client" || a == "lobby" || a == "server") role = a;
+            if (a == "client" || a == "lobby" || a == "server" || a == "parts") role = a;
             else if (a == "--api" && next != null) { boot.ApiUrl = next.EndsWith("/") ? next : next + "/"; i++; }
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
@@ -36,15 +36,19 @@ public static class Program
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        ObjectiveScenes.Listen();
+        PartsScenes.Register();
 
         PlayerLoop.Paced = true;
-        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
+        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : role == "parts" ? PartsScenes.Parts : ServerScenes.Server);
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu (or the match's HUD) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
-            if (presses.Count > 0 && (MenuUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, or the match's HUD) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
+            if (presses.Count > 0 && (MenuUp() || BoxUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
+            Loading();
+            if (role == "parts") PartsScenes.Frame(n);
         }
         foreach (string p in presses) Console.WriteLine("[press] " + p + " (no such object)");
         PlayerLoop.Quit();
@@ -55,6 +59,21 @@ public static class Program
     {
         var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
+    }
+
+    // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).
+    static bool BoxUp() => System.Array.Exists(UnityEngine.Object.FindObjectsOfType<PanelUtility>(), p => (p is PanelMessageBox || p is PanelTutorialWelcome) && p.gameObject.activeInHierarchy);
+
+    // What the loading screens show: the start-up's percent, and the battle loading panel's players (friendly and enemy rows).
+    static string s_Loading;
+    static void Loading()
+    {
+        var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+        var battle = UnityEngine.Object.FindObjectOfType<PanelLoading>();
+        string line = (startup?.m_loadingPercent != null && startup.m_loadingPanel.gameObject.activeSelf ? " boot " + startup.m_loadingPercent.Text : "")
+            + (battle != null && battle._friendlies != null && battle._friendlies.Count + battle._enemies.Count > 0 ? " battle " + battle._friendlies.Count + " friendly, " + battle._enemies.Count + " enemy players" : "");
+        if (line != s_Loading && line.Length > 0) Console.WriteLine("[loading]" + line);
+        s_Loading = line;
     }
 
     // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
@@ -68,19 +87,30 @@ public static class Program
         foreach (PlayerNode p in players ?? new System.Collections.ArrayList())
         {
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
-            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")"));
+            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")") + ObjectiveScenes.Status(p, ship));
         }
         Console.WriteLine(line.Append(HudScenes.Watch()));
     }
 
     static bool InView(string target)
     {
+        if (target.StartsWith("key:")) return true;
         string name = target.Substring(0, target.LastIndexOf('.'));
         return GameObject.Find(name) != null && HudScenes.InView(name);
     }
 
     static void Press(string target)
     {
+        // "key:NAME" is a key of the keyboard, pressed for one frame (e.g. the next key a rebinding waits for).
+        if (target.StartsWith("key:"))
+        {
+            var key = (KeyCode)Enum.Parse(typeof(KeyCode), target.Substring(4));
+            Console.WriteLine("[press] " + target);
+            Input.SetKey(key, true);
+            PlayerLoop.RunFrames(1);
+            Input.SetKey(key, false);
+            return;
+        }
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));

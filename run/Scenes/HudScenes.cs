@@ -59,6 +59,7 @@ public static class HudScenes
             });
         }
         MatchEnd(ui);
+        ObjectiveScenes.Hud(ui);
     }
 
     // The end of a match: the victory and defeat panels (one shows, by the local team), the reward choice, the scoreboard; Continue leads back to the start zone.

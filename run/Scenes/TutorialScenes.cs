@@ -9,13 +9,14 @@ public static class TutorialScenes
     {
         Add<TutorialManager>("TutorialManager", m => m.m_TutorialCompletionAchievement = Constants.Achievements.Proven);
         // 1. The welcome panel: Play (its listener's button) goes on, Skip asks first, then marks the tutorial done and leaves.
-        TutorialPopup welcome = Popup("PanelTutorialWelcome", "welcome", "fly", "WelcomePanelDismissed", 20f);
+        TutorialPopup welcome = Popup("TutorialWelcome", "welcome", "fly", "WelcomePanelDismissed", 20f);
         welcome.m_IsFirstSequence = true;
         GameObject go = welcome.gameObject;
         Add<PanelTutorialWelcome>(go, w => w.m_EffectOnBringIn = HudScenes.Effect("WelcomeFX", 1f));
         Add<TutorialListener>(go, l => l.m_SequenceID = "welcome");
         Add<UIButton>(Obj("Play", go), b => { b.scriptWithMethodToInvoke = go.GetComponent<TutorialListener>(); b.methodToInvoke = "onStayWindowed"; });
         Add<UIButton>(Obj("Skip", go), b => { b.scriptWithMethodToInvoke = go.GetComponent<PanelTutorialWelcome>(); b.methodToInvoke = "Skip"; });
+        BoxScenes.SceneBox("MessageBox_TutorialSkip");
         // 2. Fly through the gate ahead of the home base (shown only during this step); the step closes itself after a minute.
         Popup("PanelTutorialFly", "fly", "done", "TutorialGateReached", 60f);
         GameObject gate = Obj("TutorialGate");

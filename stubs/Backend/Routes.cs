@@ -115,11 +115,18 @@ namespace Backend
 
         JsonObject GameInfo(Req r) => new JsonObject
         {
-            ["GameInfo"] = Store.Game.DeepClone(),
+            ["GameInfo"] = Lang(Store.Game.DeepClone().AsObject(), r.S("lang")),
             ["Levels"] = r.B("GetLevels") ? new JsonArray(Store.Levels.Select(l => (JsonNode)new JsonObject { ["Lvl"] = l.Lvl, ["XP"] = l.XP }).ToArray()) : null,
             ["MasteryLevels"] = r.B("GetMasteryLevels") ? new JsonArray(Store.MasteryLevels.Select(l => (JsonNode)new JsonObject { ["Lvl"] = l.Lvl, ["XP"] = l.XP }).ToArray()) : null,
             ["ServerUTCTime"] = DateTime.UtcNow,
         };
+
+        // The game info names the language file for the request's language when the stand-in ships one.
+        static JsonObject Lang(JsonObject game, string lang)
+        {
+            if (game["LanguageFile"] == null && Program.LangFile("lang/" + lang + ".json") != null) game["LanguageFile"] = "lang/" + lang + ".json";
+            return game;
+        }
 
         JsonObject OptionList(Req r)
         {
@@ -719,7 +726,7 @@ namespace Backend
         JsonObject ShopDetail(Req r)
         {
             int only = r.I("optionID", -1);
-            var details = Store.Options.Values.Where(o => only > 0 ? Store.Num(o, "OptionID") == only : (string)o["Type"] == "ship").Select(o => (JsonNode)new JsonObject
+            var details = Store.Options.Values.Where(o => only > 0 ? Store.Num(o, "OptionID") == only : (string)o["Type"] is "ship" or "weapon").Select(o => (JsonNode)new JsonObject
             {
                 ["OptionID"] = Store.Num(o, "OptionID"), ["Name"] = (string)o["Name"], ["NamePart"] = (string)o["LongName"], ["Role"] = Store.Extra(o, "role"),
                 ["ImageUrl"] = (string)o["ImageUrl"], ["ShortDescription"] = r.B("getText") ? Store.Extra(o, "short") : null,
