@@ -45,19 +45,8 @@ public static class HudScenes
             c.transform.position = new Vector3(0f, 0f, -100f);
         }).gameObject);
         Add<PingDisplay>(Add<UIInteractivePanel>(Obj("Minimap", ui)).gameObject, p => { p._PingFX = Effect("PingFX", 1f); p.transform.localScale = new Vector3(20f, 20f, 1f); });
-        // The ability buttons (a button per hardpoint: the ship's two, the weapon's two), each with its loadout's tooltip on hover.
-        GameObject loadouts = Obj("PanelHUDLoadouts", ui);
-        Add<PanelHUDLoadouts>(loadouts);
-        for (int i = 0; i < 4; i++)
-        {
-            int index = i;
-            Add<UIButtonLoadout>(Obj("Ability" + i, loadouts), b =>
-            {
-                b.m_HardpointIndex = index;
-                b.m_GaugeCooldown = Add<UIGaugeTime>(Label("Cooldown", b.gameObject).gameObject);
-                b.m_GaugeUpgradeLevel = Gauge("Upgrade", b.gameObject);
-            });
-        }
+        // The ability panel (its tooltip mode).
+        Add<PanelHUDLoadouts>(Obj("PanelHUDLoadouts", ui));
         MatchEnd(ui);
         ObjectiveScenes.Hud(ui);
     }

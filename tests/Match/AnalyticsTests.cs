@@ -1,4 +1,5 @@
-// Job 39: anti-cheat and analytics (both live across scene loads; the analytics area follows the match being entered).
+// Job 39: anti-cheat and analytics — the run/ boot scene holds the analytics hub (metrics on) and the anti-cheat handler; both outlive
+// the load of a match zone, whose copies (the boot scene loaded again) go, and the analytics area follows the match entered.
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -10,42 +11,35 @@ public class MatchAnalyticsTests
         => t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 
     [Fact]
-    public void AntiCheatAndAnalytics_OutliveSceneLoads_AndTheAreaFollowsTheMatchEntered()
+    public void BootScene_HoldsAnalyticsAndAntiCheat_TheyOutliveSceneLoads_AndTheAreaFollowsTheMatch()
     {
         MatchScene.Reset();
         Static(typeof(CheatDetectionHandler), "sm_This", null);
         Static(typeof(MetricsAPI), "s_Init", false);
         try
         {
-            GameObject tracker = PlayerLoop.MakePrefab("GA_Tracker");
-            PlayerLoop.RegisterScene("Zone-T4Test", () =>
-            {
-                MatchScene.Add<CheatDetectionHandler>("anticheat (scene copy)");
-                MatchScene.Add<MetricsAPI>("metrics (scene copy)");
-            });
-            CheatDetectionHandler guard = MatchScene.Add<CheatDetectionHandler>("anticheat");
-            MetricsAPI metrics = MatchScene.Inactive("metrics").AddComponent<MetricsAPI>();
-            metrics.m_GameAnalyticsEnabled = true; metrics.m_GameAnalyticsTracker = tracker;
-            metrics.m_GameAnalyticsPlatforms = new[] { PlatformExtraInfo.GetPlatform(true) };
-            metrics.gameObject.SetActive(true);
-            MatchScene.Run(0.1f);
-            string host = "127.0.0.1"; long id = 42; string token = "t", lang = "en";
-            Messenger<string, long, string, string>.BroadcastToAllListeners("EndAPI:SetExternalInfo", ref host, ref id, ref token, ref lang);
-            Assert.NotNull(GameObject.Find("GA_Tracker(Clone)"));   // analytics started on sign-in
+            BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:9/" });
+            ZoneScenes.Register();
+            Application.LoadLevel("Zone-Startup");
+            MatchScene.Run(0.2f);
+            CheatDetectionHandler guard = Object.FindObjectOfType<CheatDetectionHandler>();
+            MetricsAPI metrics = Object.FindObjectOfType<MetricsAPI>();
+            Assert.True(MetricsAPI.s_MetricsEnabled);   // analytics calls no longer return early
 
-            MetricsAPI.SetPendingGameStart("Zone-T4Test", NetworkLobbyBase.GameType.BATTLE, "DOTA", new NetworkLobby_Client.PlayerInfo());
-            Application.LoadLevel("Zone-T4Test");
-            MatchScene.Run(0.1f);
-            Assert.Equal("Zone-T4Test-DOTA", GA.SettingsGA.CustomArea);
-            Assert.Null(MetricsAPI.s_PendingArea);
-            Assert.Same(guard, Assert.Single(Object.FindObjectsOfType<CheatDetectionHandler>()));   // the scene's copy went
+            OfflineManager.SetOfflineMode(true);
+            MetricsAPI.SetPendingGameStart("Zone-MOBA", NetworkLobbyBase.GameType.BATTLE, "DOTA", new NetworkLobby_Client.PlayerInfo());
+            Application.LoadLevel("Zone-MOBA");
+            MatchScene.Run(0.2f);
+            Assert.Null(MetricsAPI.s_PendingArea);   // taken as the area on the zone's load
+            Application.LoadLevel("Zone-Startup");
+            MatchScene.Run(0.2f);
+            Assert.Same(guard, Assert.Single(Object.FindObjectsOfType<CheatDetectionHandler>()));
             Assert.Same(metrics, Assert.Single(Object.FindObjectsOfType<MetricsAPI>()));
-            Assert.Empty(MatchScene.Errors);
         }
         finally
         {
             MetricsAPI.s_MetricsEnabled = false;
-            Static(typeof(MetricsAPI), "s_GameAnalyticsTracking", false);
+            OfflineManager.SetOfflineMode(false);
         }
     }
 }

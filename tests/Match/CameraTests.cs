@@ -1,4 +1,4 @@
-// Job 36: cameras and points of interest (the camera follows the local ship's POI, then its killer's).
+// Job 36 (cameras; its job test is HudTests): the camera follows the local ship's POI, zooms, then glides to its killer.
 using UnityEngine;
 using Xunit;
 

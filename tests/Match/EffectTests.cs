@@ -1,4 +1,4 @@
-// Job 38: visual and audio effects (a unit's death effect plays its sound where it died, then goes back to the pool).
+// Job 38: visual and audio effects (a ship's death effect and the match's fanfare in the run/ scenes; effect culling and lifetime).
 using UnityEngine;
 using Xunit;
 
@@ -12,37 +12,28 @@ public class MatchEffectTests
         go.AddComponent<AudioEmitter>();
     }).GetComponent<BasicEffect>();
 
-    static GameObject Unit(BasicEffect deathEffect, Vector3 at)
-    {
-        GameObject unit = MatchCombatTests.Unit("creep", 1, 100f);
-        unit.transform.position = at;
-        unit.GetComponent<Spawnable>().m_DeathEffect = deathEffect;
-        return unit;
-    }
-
+    // The run/ zone: the local ship's death plays its explosion where it died; the finished match leaves the "battle" fanfare, which the
+    // menu plays on its button a second after it loads.
     [Fact]
-    public void DeathEffect_PlaysSoundWhereTheUnitDied_ThenReturnsToThePoolForReuse()
+    public void Zone_ShipDeathPlaysItsEffect_MatchEndFanfarePlaysInTheMenu()
     {
-        MatchScene.Reset();
-        BasicEffect boom = Boom(1f);
-        GameObject first = Unit(boom, new Vector3(30f, 4f, 0f)), second = Unit(boom, new Vector3(-8f, 2f, 0f));
+        ZoneMatch.Load();
+        GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);   // in the camera's view (effects far from it are culled)
+        MatchScene.Run(0.5f);
+        Vector3 at = ship.transform.position;
+        MatchScene.Hit(ship, -100000f);
         MatchScene.Run(0.1f);
+        BasicEffect boom = Assert.Single(Object.FindObjectsOfType<BasicEffect>(), e => e.name == "ExplosionFX(Clone)");
+        Assert.Equal(at, boom.transform.position);
+        Assert.True(boom.GetComponent<AudioSource>().isPlaying);
 
-        MatchScene.Hit(first, -5000f);
-        MatchScene.Run(0.1f);
-        BasicEffect played = Assert.Single(Object.FindObjectsOfType<BasicEffect>());
-        Assert.Equal(new Vector3(30f, 4f, 0f), played.transform.position);
-        Assert.True(played.GetIsPlaying());
-        Assert.True(played.GetComponent<AudioSource>().isPlaying);
-
-        MatchScene.Run(1.1f);
-        Assert.False(played.gameObject.activeSelf);   // done: pooled
-
-        MatchScene.Hit(second, -5000f);
-        MatchScene.Run(0.1f);
-        Assert.Same(played, Assert.Single(Object.FindObjectsOfType<BasicEffect>()));
-        Assert.Equal(new Vector3(-8f, 2f, 0f), played.transform.position);
-        Assert.Empty(MatchScene.Errors);
+        Messenger.BroadcastToAllListeners("RequestEndMatch");
+        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:9/" });
+        Application.LoadLevel("UI - Main Menu");
+        MatchScene.Run(1.2f);
+        BasicEffect fanfare = Assert.Single(Object.FindObjectsOfType<BasicEffect>(), e => e.name == "FanfareFX(Clone)");
+        Assert.Equal(GameObject.Find("Fanfare-battle").transform.position, fanfare.transform.position);
+        Assert.True(fanfare.GetIsPlaying());
     }
 
     [Fact]

@@ -1,50 +1,31 @@
-// Job 36 (HUD): the match clock counts down from the game mode's timer; level and upgrade points follow the local ship.
+// Job 36 (HUD, radar, pings, cameras): in the run/ zone the HUD follows the match — the clock counts down, the local ship's health drops
+// when it is hit, a ping lands on the minimap — and the main camera follows the local ship.
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
 public class MatchHudTests
 {
-    static T Gauge<T>(string name) where T : UIGaugeNumber
-    {
-        GameObject go = MatchScene.Inactive(name);
-        go.AddComponent<SpriteText>();
-        T g = go.AddComponent<T>();
-        g.m_FormatString = "F0";
-        return g;
-    }
+    static string Text(string path) => GameObject.Find(path).GetComponent<SpriteText>().Text;
 
     [Fact]
-    public void Hud_ClockCountsDownTheMatch_LevelAndPointsFollowTheLocalShip()
+    public void Zone_HudShowsClockHealthAndPings_CameraFollowsTheShip()
     {
-        MatchScene.Reset();
-        MatchScene.Add<GameModeDOTA>("gameMode");
-        UIGaugeTime clock = MatchScene.Inactive("clock").AddComponent<SpriteText>().gameObject.AddComponent<UIGaugeTime>();
-        clock.m_CooldownMode = false;
-        clock.gameObject.AddComponent<MeshRenderer>();   // the text mesh
-        clock.gameObject.AddComponent<GameTimerGauge>();
-        clock.gameObject.SetActive(true);
-        StatsKeeper hud = MatchScene.Add<StatsKeeper>("hud");
-        hud.m_LevelUITextGauge = Gauge<UIGaugeNumber>("level");
-        hud.m_UpgradesUITextGauge = Gauge<UIGaugeNumber>("points");
-        hud.m_LevelUITextGauge.gameObject.SetActive(true); hud.m_UpgradesUITextGauge.gameObject.SetActive(true);
-        GameObject ship = MatchScene.Inactive("ship");
-        ship.AddComponent<Spawnable>().m_Team = 0;
-        ship.AddComponent<Stats>();
-        ship.AddComponent<ScrapPool>();
-        ship.AddComponent<Player>();
-        ship.SetActive(true);
-        var node = new PlayerNode { m_IsMe = true };
-        Messenger<PlayerNode>.Broadcast(ship, "SetPlayerNode", ref node);
-        Messenger<PlayerNode>.Broadcast(ship, "RestoreStats", ref node);
-        MatchScene.Run(65f);
-        Assert.Equal("08:55", clock.GetComponent<SpriteText>().Text);   // 600 s less 65
-        Assert.Equal("1", hud.m_LevelUITextGauge.GetComponent<SpriteText>().Text);
+        ZoneMatch.Load();
+        GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
+        MatchScene.Run(2f);
+        Assert.StartsWith("09:5", Text("Clock"));
+        string health = Text("Health/Value");
+        MatchScene.Hit(ship, -100f);
+        MatchScene.Run(0.1f);
+        Assert.Equal(float.Parse(health) - 100f, float.Parse(Text("Health/Value")), 0);
+        Vector3 cam = Camera.main.transform.position;
+        Assert.Equal(ship.transform.position.x, cam.x, 1);
+        Assert.Equal(ship.transform.position.y, cam.y, 1);
 
-        int gold = 1000;
-        Messenger<int>.Broadcast(ship, MsgKeys.AlterDepositedScrap, ref gold);
-        Assert.Equal("2", hud.m_LevelUITextGauge.GetComponent<SpriteText>().Text);
-        Assert.Equal("1", hud.m_UpgradesUITextGauge.GetComponent<SpriteText>().Text);
+        Vector3 at = Vector3.zero; bool silent = false;
+        Messenger<Vector3, bool>.BroadcastToAllListeners(MsgKeys.ShowPingFromWorldSpace, ref at, ref silent);
+        Assert.Contains(Object.FindObjectsOfType<BasicEffect>(), e => e.name == "PingFX(Clone)");
         Assert.Empty(MatchScene.Errors);
     }
 }

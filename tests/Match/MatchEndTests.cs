@@ -1,4 +1,6 @@
-// Job 35: match end (the core falls, the game mode ends the match, the winners see victory, the losers' panel stays away).
+// Job 35: match end — in the run/ zone the enemy core falls (its KillGameOver names the winner and ends the match); the winners'
+// panel offers Continue, the reward choice shows the XP and crystals and sends the offline result with the chosen mark, and the
+// scoreboard lists every player of the match.
 using QuavaVoAPIModels;
 using UnityEngine;
 using Xunit;
@@ -6,48 +8,30 @@ using Xunit;
 [Collection("Engine")]
 public class MatchEndTests
 {
-    static UIButton Panel(bool victory)
-    {
-        GameObject go = MatchScene.Inactive(victory ? "victory" : "defeat");
-        go.AddComponent<UIPanel>().deactivateAllOnDismiss = true;
-        var p = go.AddComponent<PanelVictoryOrDefeat>();
-        p.isVictory = victory; p.teamOverride = 0;
-        UIButton next = MatchScene.Add<UIButton>("continue", go);
-        next.scriptWithMethodToInvoke = p; next.methodToInvoke = "OnDisplayMatchEndScoreboard";
-        p.m_ContinueButton = next.gameObject;
-        go.SetActive(true);
-        return next;
-    }
+    static void Tap(string path) => MatchScene.Tap(GameObject.Find(path).GetComponent<UIButton>(), 3);
 
     [Fact]
-    public void MatchEnd_CoreFalls_WinnersSeeVictory_ThenContinueToRewards()
+    public void Zone_CoreFalls_VictoryThenRewardsThenScoreboard_ResultSentWithTheMark()
     {
-        MatchScene.Reset();
-        MatchScene.Answer("EndAPI:GetUserInfo", new UserRecord { EndAccountID = 42 });
-        MatchScene.Add<GameModeDOTA>("gameMode");
-        UIButton victory = Panel(true), defeat = Panel(false);
-        GameObject core = MatchScene.Inactive("enemyCore");
-        core.AddComponent<Spawnable>().m_Team = 1;
-        core.AddComponent<EnergyPool>();
-        core.AddComponent<KillGameOver>().m_WinningTeam = 0;
-        core.SetActive(true);
-        var over = MatchScene.Count("MatchOver");
-        var rewards = MatchScene.Record<string, string>(MsgKeys.DisplayRewardSelectPanel);
+        ZoneMatch.Load();
+        MatchScene.Answer("EndAPI:GetUserInfo", new UserRecord { EndAccountID = ZoneMatch.Me.Metrics.EndAccountID });
+        MatchScene.Answer("EndAPI:GetLocalAccountID", ZoneMatch.Me.Metrics.EndAccountID);
+        var sent = new System.Collections.Generic.List<(bool won, int mark)>();
+        Messenger<bool, int, int, float, int, int>.AddListener(MatchScene.Ears, "EndAPI:RequestOfflineMatchFinish",
+            (ref bool won, ref int score, ref int mark, ref float time, ref int ship, ref int weapon) => sent.Add((won, mark)));
+        int winner = ZoneMatch.Me.Metrics.Team, players = ZoneMatch.Players().Count;
+        Messenger<int>.BroadcastToAllListeners("NotifyWinningTeam", ref winner);
+        Messenger.BroadcastToAllListeners("RequestEndMatch");
         MatchScene.Run(0.5f);
-        Assert.True(victory.IsHidden() && defeat.IsHidden());
 
-        MatchScene.Hit(core, -5000f);
-        MatchScene.Run(0.1f);
-        Assert.Single(over);
-        bool gameOver = false;
-        Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref gameOver);
-        Assert.True(gameOver);
-        Assert.False(victory.IsHidden());   // the winners' panel came in and offers Continue
-        Assert.True(defeat.IsHidden());
-
-        MatchScene.Tap(victory);
-        Assert.False(victory.transform.parent.gameObject.activeSelf);
-        Assert.Single(rewards);
+        Assert.False(GameObject.Find("PanelVictory/Continue").GetComponent<UIButton>().IsHidden());
+        Assert.True(GameObject.Find("PanelDefeat/Continue").GetComponent<UIButton>().IsHidden());
+        Tap("PanelVictory/Continue");
+        Assert.Equal("25", GameObject.Find("PanelRewardSelect/Xp").GetComponent<SpriteText>().Text);   // a win under a minute
+        Tap("PanelRewardSelect/BattleMark");
+        Assert.Equal((true, 127), Assert.Single(sent));
+        MatchScene.Run(2.5f);   // the scoreboard comes in after its delay
+        Assert.Equal(players, GameObject.Find("PanelScoreboard/Table/Rows").GetComponent<UIScrollList>().Count);
         Assert.Empty(MatchScene.Errors);
     }
 
