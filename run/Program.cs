@@ -36,6 +36,7 @@ public static class Program
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        AdventureScenes.Register();
         ObjectiveScenes.Listen();
         PartsScenes.Register();
 
@@ -44,8 +45,8 @@ public static class Program
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu (or a box, or the match's HUD) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
-            if (presses.Count > 0 && (MenuUp() || BoxUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
+            if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
             Loading();
             if (role == "parts") PartsScenes.Frame(n);

@@ -14,7 +14,7 @@ public static class MenuPanels
         GameObject managers = Obj("Managers", ui);
         Add<ChatManager>(managers);
         Add<FriendsManager>(managers);
-        Add<ForgeManager>(managers, f => f.m_ForgeDefinition = Add<ForgeDefinition>(managers));
+        Add<ForgeManager>(managers, f => f.m_ForgeDefinition = ForgeScenes.Definition(managers));
         // The store: a tab per shop page (opened by name), each page a thumbnail list of its option type; the crystal balance.
         Panel(mm, ui, Menu.Shop, true, p =>
         {
@@ -59,17 +59,11 @@ public static class MenuPanels
             Add<SurfaceRuneAutomator>(p);
         });
         Panel(mm, ui, Menu.OpSelect, false, p => Add<PanelOps>(p));
-        // The forge: the visit notice and an element with its locked/unlocked/forging/forged looks.
+        // The forge: the visit notice and the definition's elements with their locked/unlocked/forging/forged looks.
         Panel(mm, ui, Menu.Forge, true, p =>
         {
             Add<ForgeUpdateNotification>(p);
-            Add<ForgeElement>(Obj("Element", p), e =>
-            {
-                e.m_ElementName = "Element"; e.m_IsForgebale = true;
-                e.m_LockedState = Obj("Locked", e.gameObject); e.m_ForgedState = Obj("Forged", e.gameObject);
-                e.m_UnlockedState = Add<ForgeElementUI>(Obj("Unlocked", e.gameObject)).gameObject;
-                e.m_ForgeingState = Add<ForgeElementUI>(Obj("Forging", e.gameObject), u => u.m_ProgressText = Label("Progress", u.gameObject)).gameObject;
-            });
+            ForgeScenes.Elements(p, managers.GetComponent<ForgeDefinition>());
         });
         // Friends (the team page): the list of friend rows.
         Panel(mm, ui, Menu.Team, true, p =>
@@ -92,14 +86,8 @@ public static class MenuPanels
             l.m_ScrollList = Add<UIScrollList>(Obj("Leaders", p));
             l.m_ListEntryPrefab = Prefab<LeaderboardEntry>("Leader", e => { Add<UIListItemContainer>(e.gameObject); e.m_Rank = Label("Rank", e.gameObject); e.m_Handle = Label("Handle", e.gameObject); e.m_Rating = Label("Rating", e.gameObject); });
         }));
-        // Adventure: the mode page brings in its world map; an act's page shows its stages.
-        Panel(mm, ui, Menu.Adventure, true, p =>
-        {
-            GameObject map = Obj("WorldMap", p);
-            Add<PanelWorldMap>(map);
-            Add<PanelAdventureMode>(p, a => a.PanelsToActivate = new[] { Add<UIPanel>(map) });
-        });
-        Panel(mm, ui, Menu.Act, false, p => Add<PanelAct>(p, a => a.m_ActTitle = Label("Title", p)));
+        // Adventure: the world map's act buttons, an act's stages, a stage's challenges (run/Scenes/AdventureScenes.cs).
+        Panel(mm, ui, Menu.Adventure, true, p => AdventureScenes.Map(mm, p));
         Panel(mm, ui, Menu.Options, false, p => Add<PanelOptions>(p, o =>
         {
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
