@@ -286,7 +286,7 @@ namespace Backend
                     a.Matches.Add(new JsonObject
                     {
                         ["MatchID"] = matchId, ["TimeEnded"] = DateTime.UtcNow, ["MatchLength"] = length,
-                        ["Team"] = 0, ["WinningTeam"] = r.B("won") ? 0 : 1, ["Score"] = r.I("score"), ["RewardOptionID"] = r.I("mark"), ["Xp"] = xp, ["Igc"] = igc,
+                        ["Team"] = 0, ["WinningTeam"] = r.B("won") ? 0 : 1, ["Score"] = r.I("score"), ["RewardOptionID"] = r.I("mark"), ["Xp"] = xp,
                     });
                     a.Stat("Matches", 1); a.Stat("Wins", r.B("won") ? 1 : 0); a.Stat("TotalScore", r.I("score"));
                     a.Igc += igc;

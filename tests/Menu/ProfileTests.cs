@@ -10,7 +10,7 @@ public class MenuProfileTests : MenuTest
     public void RenameSetsTheHandle_MatchHistoryRowsShowTheMatchCrystals()
     {
         MenuBoot.SignIn();
-        // An offline match won with a reward mark of 250 crystals (as the match end sends it).
+        // An offline match of 5 minutes won with a reward mark of 250 crystals (as the match end sends it), plus 4 crystals a minute.
         string api = QuavaVoAPI.m_Url, id = "ID=" + MenuBoot.User.EndAccountID;
         using (var http = new HttpClient())
         {
@@ -23,7 +23,7 @@ public class MenuProfileTests : MenuTest
         MenuBoot.Press("PanelLord.LoadMatches");
         UIScrollList list = MenuBoot.Find<UIScrollList>("Matches");
         Assert.True(MenuBoot.RunUntil(() => list.Count == 1));
-        Assert.Equal("250", list.GetItem(0).gameObject.GetComponent<PlayerMatchThumbnail>().textIGC.Text);
+        Assert.Equal("270", list.GetItem(0).gameObject.GetComponent<PlayerMatchThumbnail>().textIGC.Text);
 
         MenuBoot.Find<UITextField>("PanelLordEdit/Name").Text = "Renamed";
         MenuBoot.Press("PanelLordEdit.OnContinue");
