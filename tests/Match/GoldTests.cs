@@ -56,8 +56,7 @@ public class MatchGoldTests
 
         Depot home = System.Array.Find(Object.FindObjectsOfType<Depot>(), d => d.m_Team == ZoneMatch.Me.Metrics.Team);
         ship.transform.position = home.transform.position;
-        home.SendMessage("OnTriggerEnter", ship.GetComponent<Collider>());
-        MatchScene.Run(5.1f);   // 200 a second
+        MatchScene.Run(5.2f);   // 200 a second
         Assert.Equal(0, carried);
         Assert.Equal(new[] { 2 }, levels);
         Assert.Equal(1, ZoneMatch.Me.Metrics.UpgradePoints);
