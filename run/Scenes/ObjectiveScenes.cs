@@ -1,5 +1,5 @@
 // Start program: what a match is played for, as the zones hold it — gold carried home and deposited for levels, each base's core behind its
-// shields and batteries, bounties and killing sprees, alerts, the team kill counts and the kill feed.
+// shields and batteries, bounties and killing sprees, alerts, the team kill counts and the kill feed, and the adventure stages' scenarios.
 using UnityEngine;
 using static SceneKit;
 
@@ -121,6 +121,41 @@ public static class ObjectiveScenes
             l.chatLineContainerPrefab = line;
         });
     }
+
+    /// <summary>An adventure stage's scenario: deliver gold home, then reach the beacon by the enemy's base (a trigger volume per team, each
+    /// counting its team's ship); completing it ends the match, and the last objective's completion shows the stage's chest.</summary>
+    public static void Scenario(GameObject stage, GameObject chest)
+    {
+        GameObject go = Obj("Scenario", stage);
+        ScenarioObjective reach = Objective(go, "Reach the beacon", ScenarioObjective.ObjectiveTypeEnum.Triggered, 1, true);
+        ScenarioObjective deliver = Objective(go, "Deliver 500 gold", ScenarioObjective.ObjectiveTypeEnum.Deliver, 500, false, reach);
+        Add<Scenario>(go, s => { s.m_ScenarioName = stage.name; s.m_Objectives = new[] { deliver, reach }; });
+        for (int team = 0; team < 2; team++)
+        {
+            GameObject beacon = Obj("Beacon" + team, stage);
+            beacon.transform.position = new Vector3(team == 0 ? 300f : -300f, 0f, 0f);
+            ContentTrigger reached = Trigger(beacon, ContentTrigger.TriggerType.Collision, ContentTrigger.TriggerActionType.ObjectiveIncrement, reach.gameObject);
+            reached.m_ValidTeam = team;
+            GameObject volume = Obj("Volume", beacon);
+            Add<SphereCollider>(volume, c => { c.isTrigger = true; c.radius = 40f; });
+            Add<ContentTriggerCollider>(volume, c => c.m_myContentTrigger = reached);
+        }
+        ContentTrigger open = Trigger(Obj("OpenChest", stage), ContentTrigger.TriggerType.ObjectiveComplete, ContentTrigger.TriggerActionType.Activate, chest);
+        open.m_AnyObjective = false;
+        open.m_TriggerObjectiveName = reach.m_ObjectiveName;
+    }
+
+    static ScenarioObjective Objective(GameObject scenario, string name, ScenarioObjective.ObjectiveTypeEnum type, int required, bool locked, params ScenarioObjective[] unlocks) =>
+        Add<ScenarioObjective>(Obj(name, scenario), o => { o.m_ObjectiveName = o.m_Description = name; o.m_Type = type; o.m_RequiredCount = required; o.m_Locked = locked; o.m_UnlockedObjectives = unlocks; });
+
+    static ContentTrigger Trigger(GameObject go, ContentTrigger.TriggerType type, ContentTrigger.TriggerActionType action, GameObject target) => Add<ContentTrigger>(go, t =>
+    {
+        t.m_Type = type;
+        t.m_TriggerActions = new System.Collections.Generic.List<ContentTrigger.TriggerAction>
+        {
+            new ContentTrigger.TriggerAction { m_TriggerType = action, m_TargetGameObjects = new System.Collections.Generic.List<GameObject> { target }, m_ObjectiveIncrementAmount = 1 },
+        };
+    });
 
     /// <summary>The start program's ear on a match: prints the kill feed's lines and the bounties paid.</summary>
     public static void Listen()
