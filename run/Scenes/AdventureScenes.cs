@@ -102,8 +102,9 @@ public static class AdventureScenes
     // A stage's own part of the map: its chest, opened (its boosts rewarded) when the stage's scenario shows it on completion.
     static void SubMap()
     {
-        GameObject chest = Obj("StageChest", Obj("Stage"));
+        GameObject stage = Obj("Stage"), chest = Obj("StageChest", stage);
         Add<BoostCollectable>(chest);
         chest.SetActive(false);
+        ObjectiveScenes.Scenario(stage, chest);
     }
 }

@@ -132,13 +132,12 @@ public static class ObjectiveScenes
         Add<Scenario>(go, s => { s.m_ScenarioName = stage.name; s.m_Objectives = new[] { deliver, reach }; });
         for (int team = 0; team < 2; team++)
         {
-            GameObject beacon = Obj("Beacon" + team, stage);
-            beacon.transform.position = new Vector3(team == 0 ? 300f : -300f, 0f, 0f);
+            GameObject beacon = Obj("Beacon" + team, stage), volume = Obj("Volume", beacon);
             ContentTrigger reached = Trigger(beacon, ContentTrigger.TriggerType.Collision, ContentTrigger.TriggerActionType.ObjectiveIncrement, reach.gameObject);
             reached.m_ValidTeam = team;
-            GameObject volume = Obj("Volume", beacon);
             Add<SphereCollider>(volume, c => { c.isTrigger = true; c.radius = 40f; });
             Add<ContentTriggerCollider>(volume, c => c.m_myContentTrigger = reached);
+            beacon.transform.position = new Vector3(team == 0 ? 300f : -300f, 0f, 0f);
         }
         ContentTrigger open = Trigger(Obj("OpenChest", stage), ContentTrigger.TriggerType.ObjectiveComplete, ContentTrigger.TriggerActionType.Activate, chest);
         open.m_AnyObjective = false;

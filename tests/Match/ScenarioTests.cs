@@ -48,30 +48,40 @@ public class MatchScenarioTests
         return v;
     }
 
+    // The run/ adventure stage (Act1-BG with its sub-map Act1-1): gold delivered home unlocks the beacon; the local ship flying into the
+    // beacon by the enemy's base completes the scenario, which shows the stage's chest and ends the match.
     [Fact]
-    public void Scenario_ShipEntersVolume_CompletesObjective_OpensDoor_AndEndsMatch()
+    public void Stage_GoldDelivered_ThenTheShipReachesTheBeacon_ChestShown_AndMatchEnds()
     {
-        MatchScene.Reset();
-        ScenarioObjective gate = Objective("Reach the gate", 1);
-        NewScenario(true, gate);
-        GameObject door = MatchScene.Inactive("door");
-        ContentTrigger opener = Trigger("opener", ContentTrigger.TriggerType.ObjectiveComplete, Act(ContentTrigger.TriggerActionType.Activate, door));
-        opener.m_AnyObjective = false; opener.m_TriggerObjectiveName = "Reach the gate";
-        SphereCollider volume = Volume(Trigger("gateTrigger", ContentTrigger.TriggerType.Collision, Act(ContentTrigger.TriggerActionType.ObjectiveIncrement, gate.gameObject)));
-        var complete = MatchScene.Record<int>("ScenarioComplete");
-        var endMatch = MatchScene.Count("RequestEndMatch");
-        Collider ship = Ship(0);
-        MatchScene.Run(1f);
+        GlobalSettings.sAdventureMapName = "Act1-BG";
+        GlobalSettings.sSubMapName = "Act1-1";
+        try
+        {
+            ZoneMatch.Load(GlobalSettings.sAdventureMapName, () =>
+            {
+                AdventureScenes.Register();
+                TutorialManager.SetTutorialActive(true, TutorialManager.Type.ADVENTURE);   // as the lobby client's offline start loads it
+            });
+            GameObject ship = ZoneMatch.Ship(ZoneMatch.Me), chest = GameObject.Find("Stage").transform.Find("StageChest").gameObject;
+            var complete = MatchScene.Record<int>("ScenarioComplete");
+            MatchScene.Run(1f);
+            int bounty = 500;
+            Messenger<int>.Broadcast(ship, MsgKeys.AlterDepositedScrap, ref bounty);   // as a kill's bounty pays it
+            MatchScene.Run(0.5f);
+            Assert.Empty(complete);
 
-        volume.SendMessage("OnTriggerEnter", ship);
-        MatchScene.Run(0.1f);
-
-        Assert.Equal(1, gate.m_CurrentCount);
-        Assert.Equal(new[] { 77 }, complete);
-        Assert.Single(endMatch);
-        Assert.True(door.activeSelf);
-        Assert.False(volume.transform.parent.gameObject.activeSelf);   // a one-shot trigger switches itself off
-        Assert.Empty(MatchScene.Errors);
+            ship.transform.position = GameObject.Find("Beacon" + ZoneMatch.Me.Metrics.Team).transform.position;
+            MatchScene.Run(0.5f);
+            Assert.Single(complete);
+            Assert.True(chest.activeSelf);
+            Assert.True(Object.FindObjectOfType<GameMode>().m_GameOver);
+            Assert.Empty(MatchScene.Errors);
+        }
+        finally
+        {
+            GlobalSettings.sAdventureMapName = GlobalSettings.sSubMapName = string.Empty;
+            TutorialManager.SetTutorialActive(false, TutorialManager.Type.NOT_SET);
+        }
     }
 
     [Fact]

@@ -6,7 +6,7 @@ static class ZoneMatch
 {
     public static PlayerNode Me;
 
-    public static void Load()
+    public static void Load(string zone = "Zone-MOBA", System.Action before = null)
     {
         MatchScene.Reset();
         Object.DontDestroyOnLoad(MatchScene.Ears);
@@ -14,7 +14,8 @@ static class ZoneMatch
         ZoneScenes.Register();
         ZoneScenes.Ships();
         MatchScene.Answer("EndAPI:IsUserLoaded", true);   // the signed-in user the boot has loaded
-        Application.LoadLevel("Zone-MOBA");
+        before?.Invoke();
+        Application.LoadLevel(zone);
         PlayerLoop.RunUntil(() => (Me = Players().Find(p => p.m_IsMe)) != null && Ship(Me) != null, 600);
     }
 
