@@ -168,7 +168,11 @@ public static class HudScenes
     public static UIPanel Panel(string name, GameObject parent) => Add<UIPanel>(Obj(name, parent), p =>
     {
         s_InView[name] = false;
-        p.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => { s_InView[name] = true; Console.WriteLine("[panel] " + name); });
+        p.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t =>
+        {
+            s_InView[name] = true;
+            Console.WriteLine("[panel] " + name + string.Concat(Array.ConvertAll(p.GetComponentsInChildren<SpriteText>(), l => l.Text == "" || l.transform.parent != p.transform ? "" : " " + l.name + " " + l.Text)));
+        });
         p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_InView[name] = false);
     });
 

@@ -296,6 +296,7 @@ namespace Backend
                     reply["XP"] = xp;
                     if (Store.Options.ContainsKey(r.I("mark"))) Grant(a, r.I("mark"), 0, 1, reply);
                     a.Matches[^1]["Igc"] = (int)(a.Igc - igcBefore);
+                    Console.WriteLine("match " + matchId + " saved for account " + a.Id + ": " + (r.B("won") ? "won" : "lost") + ", " + length + " s, " + xp + " XP, " + a.Matches[^1]["Igc"] + " crystals");
                     break;
                 case 2:
                     // One achievement, or a batch {optionID: times}; a non-repeatable one pays once.
