@@ -606,6 +606,7 @@ public class ShipThumbnailContainer : MonoBehaviour
 			if( null == value.thumb )
 			{
 				value.thumb = (PanelShipThumbnail)Instantiate( m_ThumbnailPrefab );
+				value.thumb.name = value.name;
 			}
 			value.thumb.gameObject.SetActive( true );
 			value.thumb.ChangeShipType( value.index );

@@ -35,7 +35,8 @@ public static class DragonPanels
             });
         });
         // Evolve: a row per tier with its copies, evolve buttons for tiers 1 and 2 (asked through a box), sell-back per row.
-        Panel(mm, ui, Menu.CombinePanel, false, p => Add<PanelCombineDragons>(p, c =>
+        GameObject evolve = null;
+        Panel(mm, ui, Menu.CombinePanel, false, p => Add<PanelCombineDragons>(evolve = p, c =>
         {
             c.m_Tier2Option = Tier2; c.m_Tier3Option = Tier3;
             c.m_PanelTitleText = Label("Title", p); c.m_Tier2UpgradeText = Label("Tier2Upgrade", p); c.m_Tier3UpgradeText = Label("Tier3Upgrade", p);
@@ -44,6 +45,7 @@ public static class DragonPanels
             c.m_CombineButton2 = Add<UIButton>(Obj("EvolveTier2", p), b => { b.scriptWithMethodToInvoke = c; b.methodToInvoke = "CombineTier2"; });
             c.m_CombineTier1 = Row("Tier1", c.m_DragonsCombinePanel); c.m_CombineTier2 = Row("Tier2", c.m_DragonsCombinePanel); c.m_CombineTier3 = Row("Tier3", c.m_DragonsCombinePanel);
         }));
+        evolve.SetActive(true);   // in the scene from the start: a thumbnail's evolve button sends to it before it is brought in
         // The sell-back box shows the item sold and its crystals (the box the menu makes from its MessageBoxSellItem entry).
         foreach (MainMenuManager.PanelEntry e in mm.m_UIPanels)
             if (e != null && e.label == "MessageBoxSellItem")

@@ -1,0 +1,55 @@
+// Job 11: with three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list, then sells a copy of the other dragon back.
+using System.Linq;
+using System.Net.Http;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MenuDragonTests : MenuTest
+{
+    // The open box's accept button, as the player presses it.
+    static void Accept() => MetaScene.Tap(Object.FindObjectsOfType<PanelMessageBox>().Single(b => b.gameObject.activeInHierarchy).m_AcceptButton);
+
+    [Fact]
+    public void ThreeCopiesEvolveToTierTwo_AndACopySellsBackForItsCrystals()
+    {
+        MenuBoot.SignIn();
+        // Two offline wins with a 250-crystal reward mark (as the match end sends them) and the daily reward pay for the packs.
+        string api = QuavaVoAPI.m_Url, id = "ID=" + MenuBoot.User.EndAccountID;
+        using (var http = new HttpClient())
+            for (int i = 0; i < 2; i++)
+            {
+                string token = System.Text.Json.JsonDocument.Parse(http.GetStringAsync(api + "account/offlineaction?oAction=0&" + id).Result).RootElement.GetProperty("MatchToken").GetString();
+                http.GetStringAsync(api + "account/offlineaction?oAction=1&won=true&mark=5&token=" + token + "&" + id).Wait();
+            }
+        MenuBoot.Press("ButtonDaily.OnPress");
+        MenuBoot.Press("PanelDaily.OnClaim");   // its answer brings the account's balance: 500 + 100
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == 600));
+        MenuBoot.Press("MainMenu.OpenShopMenu");
+        for (int i = 1; i <= 3; i++)
+        {
+            MenuBoot.Press("Dragon egg pack.OnBuyIgc");
+            MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
+            Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(StorePanels.DragonPack) == 1));
+            MenuBoot.Press("PanelPackReveal.OnOpenDragonPack");
+            Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1102) == i));
+        }
+
+        MenuBoot.Press("ButtonDragons.OnPress");
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<PanelShipThumbnail>("Ember dragon") != null));
+        MenuBoot.Press("Ember dragon.OnCombineDragon");
+        PanelCombineDragons combine = MenuBoot.Find<PanelCombineDragons>("PanelCombinePanel");
+        Assert.Equal("3", combine.m_CombineTier1.m_TierCountText.Text);
+        MenuBoot.Press("PanelCombinePanel.CombineTier1");
+        Accept();
+        Assert.True(MenuBoot.RunUntil(() => combine.m_CombineTier2.m_TierCountText.Text == "1"));
+        Assert.Equal("0", combine.m_CombineTier1.m_TierCountText.Text);
+
+        double before = MenuBoot.User.IgcBalance;
+        MenuBoot.Press("Frost dragon.OnCombineDragon");
+        MenuBoot.Press("Tier1.SellBackSingleItem");
+        Accept();
+        Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1103) == 2));
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 200));
+    }
+}
