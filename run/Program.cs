@@ -96,9 +96,9 @@ public static class Program
 
     static bool InView(string target)
     {
-        if (target.StartsWith("key:")) return true;
+        if (target.StartsWith("key:") || target.StartsWith("pad:")) return true;
         string name = target.Substring(0, target.LastIndexOf('.'));
-        return GameObject.Find(name) != null && HudScenes.InView(name);
+        return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name);
     }
 
     static void Press(string target)

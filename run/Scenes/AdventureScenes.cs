@@ -99,6 +99,9 @@ public static class AdventureScenes
     public static bool PanelUp() => System.Array.Exists(Object.FindObjectsOfType<HeartKeeper>(),
         h => h.m_DiedPanel.gameObject.activeInHierarchy || h.m_OutOfLivesPanel.gameObject.activeInHierarchy || h.m_TimeFailedPanel.gameObject.activeInHierarchy);
 
+    /// <summary>Whether the player could press on an object: the stage's lives (AdventureUI) only while one of its panels is up.</summary>
+    public static bool InView(string name) => name != "AdventureUI" || PanelUp();
+
     // A stage's own part of the map: its chest, opened (its boosts rewarded) when the stage's scenario shows it on completion.
     static void SubMap()
     {
