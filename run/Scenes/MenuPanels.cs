@@ -103,6 +103,7 @@ public static class MenuPanels
         SocialScenes.Gamepad(ui);   // after every menu bar button is made
         LoadingScenes.Battle(mm);
         BoxScenes.Menu(mm, ui);
+        DragonPanels.Build(mm, ui);
     }
 
     public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
