@@ -964,7 +964,7 @@ public class EnergyPool : MonoBehaviour
 					if(!IsAProjectile())
 					{
 						// Add Damage to DamageDealt totals
-						ProjectileRef.GetOriginatingPlayerNode().Metrics.Totals.AddDamageDealt(EnergyDelta);
+						ProjectileRef.GetOriginatingPlayerNode().Metrics.Totals.AddDamageDealt(-EnergyDelta);
 						
 						// Report hit
 						// Double-check that this damage is real and not accidental/player-added/healing

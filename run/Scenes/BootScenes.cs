@@ -26,6 +26,7 @@ public static class BootScenes
         Add<LocalizationManager>("LocalizationManager");
         Add<AudioAssetManager>("AudioAssetManager");
         Add<JavaScriptCommunicator>("JavaScriptCommunicator");
+        Add<cInputInitializer>("cInputInitializer");   // the default key bindings (kept across scenes), which the match's input reads
         Api(o, api =>
         {
             // The account is made by the sign-in after preload, so the start-up user is the pending one.

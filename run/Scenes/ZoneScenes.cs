@@ -1,4 +1,4 @@
-// Start program: the zones a match is played in (game mode, match drivers, the two bases with their spawn grids, player and bot spawners), the in-match HUD scene, and the ship registry with its placeholder prefabs.
+// Start program: the zones a match is played in (game mode with its visibility trigger, match drivers, the local ship's input, the two bases with their spawn grids, bot spawners and creep lanes, the player's spawner), the in-match HUD scene, and the ship registry (its prefabs in ShipPrefabs.cs).
 using UnityEngine;
 using static SceneKit;
 
@@ -25,53 +25,28 @@ public static class ZoneScenes
     /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3 ships; 2 weapon).</summary>
     public static PlayerShipList Ships() => Add<PlayerShipList>("PlayerShipList", l =>
     {
-        l.m_ShipPrefabs = ShipPrefabs;
-        l.m_WeaponPrefabs = new[] { Prefab("Weapon2", 2) };
+        l.m_ShipPrefabs = ShipPrefabList;
+        l.m_WeaponPrefabs = WeaponPrefabs;
         l.m_AvatarPrefabs = new GameObject[0];
     });
 
-    static GameObject[] s_Ships;
-    static GameObject[] ShipPrefabs => s_Ships != null && s_Ships[0] != null ? s_Ships : s_Ships = new[] { Ship("Dragon1", 1), Ship("Dragon3", 3) };   // made again after a world reset
-
-    // A prefab also registered under Resources by its name (uLink instantiates a server's spawns by prefab name).
-    static GameObject Prefab(string name, int optionId, System.Action<GameObject> build = null)
-    {
-        GameObject prefab = PlayerLoop.MakePrefab(name, go =>
-        {
-            Add<SkinList>(go, s => s.m_ShipOptionID = optionId);
-            build?.Invoke(go);
-        });
-        Resources.Add(name, prefab);
-        return prefab;
-    }
-
-    // A ship: body and collider, flight, health, the spawn/stats parts the spawners call, the local player's control, and its replication (the login data it is instantiated with).
-    static GameObject Ship(string name, int optionId) => Prefab(name, optionId, go =>
-    {
-        Add<Rigidbody>(go, r => r.drag = 2f);
-        Add<SphereCollider>(go, c => c.radius = 10f);
-        Add<Ship>(go, s => s.botsCanSelect = true);
-        Add<Spawnable>(go);
-        Add<Stats>(go);
-        Add<EnergyPool>(go);
-        Add<Thruster>(go, t => t.m_MaxNormalSpeed = 80f);
-        Add<Player>(go);
-        Add<uLink.NetworkView>(go);
-        Add<NetworkHints>(go, h => { h.useInitialPlayerData = true; h.useInitialSpawnableData = false; });
-    });
+    static GameObject[] s_Ships, s_Weapons;
+    static GameObject[] WeaponPrefabs => s_Weapons != null && s_Weapons[0] != null ? s_Weapons : s_Weapons = new[] { ShipPrefabs.Weapon("Weapon2", 2) };   // made again after a world reset
+    static GameObject[] ShipPrefabList => s_Ships != null && s_Ships[0] != null ? s_Ships : s_Ships = new[] { ShipPrefabs.Ship("Dragon1", 1, WeaponPrefabs[0]), ShipPrefabs.Ship("Dragon3", 3, WeaponPrefabs[0]) };
 
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
     static void Match<T>(bool tutorial) where T : GameMode
     {
-        var mode = Add<T>("GameMode");
+        var mode = Add<T>("GameMode", m => m.m_VisibilityTrigger = ShipPrefabs.VisibilityTrigger());
         var net = Obj("NetworkObject");
         Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
-        Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabs; });
+        Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabList; });
         Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); });
         Add<POIManager>("POIManager");
         Add<AchievementList>("AchievementList");
         Add<PerformanceManager>("PerformanceManager");
+        Add<InputHandlerManager>("InputHandlerManager", m => m.m_InputHandlerPrefabToAttach = InputHandler());
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
         if (tutorial) Add<TutorialManager>("TutorialManager");
         var bases = new[] { Obj("Base0"), Obj("Base1") };
@@ -88,15 +63,40 @@ public static class ZoneScenes
                 s.m_SpawnTimeInterval = 1f;
                 s.m_PlayerDefinitionsPrefab = Bots(bases[t]);
                 s.m_Targets = new[] { bases[1 - t].transform };
+                s.m_SafetyZones = new[] { bases[t].transform };
             });
+            if (!tutorial) Creeps(bases[t], t, bases[1 - t].transform);
         }
         // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
         var listener = Obj("OfflineListener");
         var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
         Add<OfflineNetworkObject>(offline[0]);
-        Add<LivesSpawner>(offline[1], s => s.m_MaxNumberAlive = 1);
+        Add<LivesSpawner>(offline[1], s => { s.m_MaxNumberAlive = 1; s.m_PreRandomPosition = true; });
         foreach (GameObject go in offline) go.SetActive(false);
         Add<OfflineListener>(listener, l => l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }));
+    }
+
+    // The local ship's input handler: the four fire keys of the bindings fire the four hardpoint slots.
+    static InputHandler InputHandler() => PlayerLoop.MakePrefab("InputHandler", go => Add<InputHandler>(go, h => h.m_FireLoadoutAxisNames = h.m_FireLoadoutMouseModeAxisNames = new[]
+    {
+        Constants.KeyBindID.KeyFireDragonPrimary, Constants.KeyBindID.KeyFireDragonSecondary, Constants.KeyBindID.KeyFireWeaponPrimary, Constants.KeyBindID.KeyFireWeaponSecondary,
+    })).GetComponent<InputHandler>();
+
+    // A base's creep lane: waves of two creeps every 30 s from a spawn area in front of the base, sent at the other base.
+    static void Creeps(GameObject home, int team, Transform target)
+    {
+        var lane = Obj("Creeps", home);
+        lane.transform.position = home.transform.position * 0.8f;
+        Add<BoxCollider>(lane, c => { c.isTrigger = true; c.size = new Vector3(40f, 40f, 10f); });
+        Add<BatchSpawner>(lane, b =>
+        {
+            b.m_Team = team;
+            b.m_SpawnablePrefabs = new[] { ShipPrefabs.Creep() };
+            b.m_NumBatchesToSpawn = -1; b.m_BatchSize = 2; b.m_MaxNumberAlive = 6;
+            b.m_InitialDelay = 5f; b.m_SpawnTimeInterval = 30f;
+            b.m_SpawnsAI = true;
+            b.m_Targets = new[] { target };
+        });
     }
 
     static void Forge()

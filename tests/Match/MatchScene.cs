@@ -61,3 +61,28 @@ static class MatchScene
         UnityEngine.PlayerLoop.RunFrames(frames);
     }
 }
+
+// The run/ zone an offline match is played in, loaded as the start loads it after the menu: offline, with what the boot scene keeps
+// across scenes (the default key bindings, the ship registry) and the user loaded.
+static class MatchZone
+{
+    static void Static(Type t, string field, object value)
+        => t.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
+
+    public static void Load(string zone = "Zone-MOBA")
+    {
+        MatchScene.Reset();
+        foreach (string map in new[] { "sm_KeyCTMBindIDs", "sm_KeyLegacyBindIDs", "sm_KeyJoystickBindIDs" })
+            Static(typeof(InputAdapter), map, new Dictionary<Constants.KeyBindID, string>());   // the bindings are registered once per run
+        Static(typeof(cInputInitializer), "sm_This", null);
+        MatchScene.Add<cInputInitializer>("cInputInitializer");
+        ZoneScenes.Ships();
+        NetworkLobby_Client.sm_OfflinePlayerList = null;
+        OfflineManager.SetOfflineMode(true);
+        UnityEngine.Object.DontDestroyOnLoad(MatchScene.Ears);
+        MatchScene.Answer("EndAPI:IsUserLoaded", true);
+        ZoneScenes.Register();
+        Application.LoadLevel(zone);
+        MatchScene.Run(0.5f);
+    }
+}

@@ -1,0 +1,123 @@
+// Start program: the placeholder prefabs a match is played with — the ships (body, flight, health and mana, hardpoints with
+// their loadouts, upgrade package, kill tag, aggro list, visibility), the weapons with their loadouts, the launchers and the
+// projectiles they fire, the visibility trigger the game mode hands out, and the lane creeps with their drops.
+using UnityEngine;
+using static SceneKit;
+
+public static class ShipPrefabs
+{
+    // A prefab also registered under Resources by its name (uLink instantiates a server's spawns by prefab name).
+    public static GameObject Prefab(string name, int optionId, System.Action<GameObject> build = null)
+    {
+        GameObject prefab = PlayerLoop.MakePrefab(name, go =>
+        {
+            Add<SkinList>(go, s => s.m_ShipOptionID = optionId);
+            build?.Invoke(go);
+        });
+        Resources.Add(name, prefab);
+        return prefab;
+    }
+
+    // A ship: body and collider, flight, health and mana, the dragon's two loadouts and the weapon's two (the weapon the player
+    // picks replaces the last two), its upgrade package, the spawn/stats parts the spawners call, kill tag and aggro list for
+    // kill credit, the visibility trigger bots see by, the local player's control, and its replication (the login data it is instantiated with).
+    public static GameObject Ship(string name, int optionId, GameObject weapon) => Prefab(name, optionId, go =>
+    {
+        Add<Rigidbody>(go, r => r.drag = 2f);
+        Add<SphereCollider>(go, c => c.radius = 10f);
+        Add<Ship>(go, s => s.botsCanSelect = true);
+        Add<Spawnable>(go, s => { s.m_CanBePlayer = true; s.m_UsesVisibility = true; });
+        Add<KillTag>(go, k => k.m_KillTagType = KillTag.KillTagType.Player);
+        Add<AggroList>(go);
+        Add<Stats>(go);
+        Pools(go, 1000f, 200f);
+        Add<Thruster>(go, t => t.m_MaxNormalSpeed = 80f);
+        Loadout[] weaponLoadouts = weapon.GetComponent<Weapon>().m_Loadouts;
+        Add<Hardpoints>(go, h =>
+        {
+            h.m_LoadoutPrefabs = new[] { Launcher(name + "Breath", 120f, 25f, 0.8f), Launcher(name + "Blast", 250f, 60f, 4f), weaponLoadouts[0], weaponLoadouts[1] };
+            h.m_ShipUpgradePackagePrefab = Package(name + "Package", 1);
+        });
+        Add<Player>(go);
+        Add<uLink.NetworkView>(go);
+        Add<NetworkHints>(go, h => { h.useInitialPlayerData = true; h.useInitialSpawnableData = false; });
+    });
+
+    /// <summary>A weapon of the registry: its two loadouts, which go into the ship's last two hardpoint slots.</summary>
+    public static GameObject Weapon(string name, int optionId) => Prefab(name, optionId, go => Add<Weapon>(go, w =>
+    {
+        w.m_WeaponName = name;
+        w.botsCanSelect = true;
+        w.m_Loadouts = new[] { Launcher(name + "Shot", 80f, 15f, 0.5f), Launcher(name + "Burst", 200f, 50f, 3f) };
+    }));
+
+    // The ship's health and mana pools (a package level holds the values the ship takes on).
+    static void Pools(GameObject go, float health, float mana)
+    {
+        Add<EnergyPool>(go, p => p.m_Current = p.m_Max = health);
+        EnergyPool m = go.AddComponent<EnergyPool>();
+        m.m_EnergyType = EnergyPool.Type.MANA;
+        m.m_Current = m.m_Max = mana;
+        m.m_RegenerationAmount = 10f;
+    }
+
+    // The upgrade package of a level and the levels after it (up to 3): flight and pools a little stronger each level.
+    static ShipUpgradePackage Package(string name, int level) => PlayerLoop.MakePrefab(name + level, go =>
+    {
+        Add<Rigidbody>(go, r => r.drag = 2f);
+        Add<Thruster>(go, t => t.m_MaxNormalSpeed = 75f + 5f * level);
+        Pools(go, 800f + 200f * level, 150f + 50f * level);
+        Add<ShipUpgradePackage>(go, p => { p.m_UpgradeLevel = level; p.m_NextUpgradePackagePrefab = level < 3 ? Package(name, level + 1) : null; });
+    }).GetComponent<ShipUpgradePackage>();
+
+    // A loadout that fires a projectile for mana, with its upgrade levels (up to 3, each hitting harder).
+    static Loadout Launcher(string name, float damage, float mana, float cooldown, int level = 1) => PlayerLoop.MakePrefab(name + level, go =>
+        Add<LoadoutLauncher>(go, l =>
+        {
+            l.m_DisplayName = name;
+            l.m_UpgradeLevel = level;
+            l.m_MinUpgradeLevel = 2 * (level - 1);
+            l.m_NextLevelLoadoutPrefab = level < 3 ? Launcher(name, damage * 1.25f, mana, cooldown, level + 1) : null;
+            l.m_EnergyCostType = EnergyPool.Type.MANA;
+            l.m_EnergyCostPerShot = mana;
+            l.m_Cooldown = cooldown;
+            l.m_ProjectilePrefab = Shot(name + "Projectile" + level, damage);
+        })).GetComponent<Loadout>();
+
+    // A projectile: a body flying the launcher's way, a trigger collider that hits what it enters, and its prefab pointer.
+    static Projectile Shot(string name, float damage) => PlayerLoop.MakePrefab(name, go =>
+    {
+        Add<Rigidbody>(go);
+        Add<SphereCollider>(go, c => { c.isTrigger = true; c.radius = 2f; });
+        Add<PrefabPointer>(go);
+        Add<Projectile>(go, p => { p.m_EnergyDamage = damage; p.m_IsTrigger = true; p.m_Speed = 150f; p.m_Lifetime = 0.8f; });
+    }).GetComponent<Projectile>();
+
+    /// <summary>The trigger sphere the game mode hands to spawnables that use visibility: enemies inside it are the ones their bots see.</summary>
+    public static GameObject VisibilityTrigger() => PlayerLoop.MakePrefab("VisibilityTrigger", go =>
+    {
+        Add<SphereCollider>(go, c => { c.isTrigger = true; c.radius = 250f; });
+        Add<TestTeamVisibility>(go);
+    });
+
+    /// <summary>A lane creep: a small AI ship with one launcher (no mana cost) that drops gold when it dies.</summary>
+    public static Spawnable Creep() => PlayerLoop.MakePrefab("Creep", go =>
+    {
+        Add<Rigidbody>(go, r => r.drag = 2f);
+        Add<SphereCollider>(go, c => c.radius = 5f);
+        Add<Spawnable>(go, s => s.m_UsesVisibility = true);
+        Add<KillTag>(go, k => k.m_KillTagType = KillTag.KillTagType.DotaCreep);
+        Add<AggroList>(go);
+        Add<EnergyPool>(go, p => p.m_Current = p.m_Max = 300f);
+        Add<Thruster>(go, t => t.m_MaxNormalSpeed = 40f);
+        Loadout bite = Launcher("CreepBite", 30f, 0f, 1.5f, 3);
+        Add<Hardpoints>(go, h => h.m_LoadoutPrefabs = new[] { bite });
+        Add<AIControl>(go);
+        Add<DropOnDeath>(go, d => { d.m_MaxDropCount = 1; d.m_DropPrefab = PlayerLoop.MakePrefab("Gold", g =>
+        {
+            Add<SphereCollider>(g, c => { c.isTrigger = true; c.radius = 3f; });
+            Add<Spawnable>(g);
+            Add<ScrapCollectable>(g, s => s.m_Worth = 25);
+        }).GetComponent<Spawnable>(); });
+    }).GetComponent<Spawnable>();
+}
