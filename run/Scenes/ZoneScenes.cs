@@ -9,6 +9,7 @@ public static class ZoneScenes
     public static void Register()
     {
         Scene("Zone-MOBA", () => Match<GameModeDOTA>(false));
+        Scene("Zone-MOBA-3v3", () => Match<GameModeDOTA>(false));
         Scene("Zone-Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-MOBA-3v3_Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-Forge", Forge);
@@ -22,17 +23,20 @@ public static class ZoneScenes
         new AIPlayerDefinitions.Def { ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { ShipType = 1, WeaponType = 0 },
     });
 
-    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3 ships; 2 weapon).</summary>
+    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303 ships;
+    /// 2, 1310-1313 weapons; 1300 avatar).</summary>
     public static PlayerShipList Ships() => Add<PlayerShipList>("PlayerShipList", l =>
     {
         l.m_ShipPrefabs = ShipPrefabList;
         l.m_WeaponPrefabs = WeaponPrefabs;
-        l.m_AvatarPrefabs = new GameObject[0];
+        l.m_AvatarPrefabs = new[] { ShipPrefabs.Prefab("Avatar1300", 1300) };
     });
 
-    static GameObject[] s_Ships, s_Weapons;
-    static GameObject[] WeaponPrefabs => s_Weapons != null && s_Weapons[0] != null ? s_Weapons : s_Weapons = new[] { ShipPrefabs.Weapon("Weapon2", 2) };   // made again after a world reset
-    static GameObject[] ShipPrefabList => s_Ships != null && s_Ships[0] != null ? s_Ships : s_Ships = new[] { ShipPrefabs.Ship("Dragon1", 1, WeaponPrefabs[0]), ShipPrefabs.Ship("Dragon3", 3, WeaponPrefabs[0]) };
+    static GameObject[] s_Ships, s_Weapons;   // made again after a world reset
+    static GameObject[] WeaponPrefabs => s_Weapons != null && s_Weapons[0] != null ? s_Weapons
+        : s_Weapons = System.Array.ConvertAll(new[] { 2, 1310, 1311, 1312, 1313 }, id => ShipPrefabs.Weapon("Weapon" + id, id));
+    static GameObject[] ShipPrefabList => s_Ships != null && s_Ships[0] != null ? s_Ships
+        : s_Ships = System.Array.ConvertAll(new[] { 1, 3, 1301, 1302, 1303 }, id => ShipPrefabs.Ship("Dragon" + id, id, WeaponPrefabs[0]));
 
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
