@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -13,6 +13,7 @@ public static class Program
         var boot = new BootScenes.Options();
         ulong steamUser = 0;
         var presses = new System.Collections.Generic.Queue<string>();
+        var held = new System.Collections.Generic.List<KeyCode>();
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
@@ -22,6 +23,7 @@ public static class Program
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
+            else if (a == "--hold" && next != null) { held.Add((KeyCode)Enum.Parse(typeof(KeyCode), next)); i++; }
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
             else if (a.StartsWith("-") && !a.StartsWith("--")) { if (next != null && !next.StartsWith("-")) i++; }   // the game's own arguments
             else { Console.Error.WriteLine(Usage); return 2; }
@@ -40,6 +42,10 @@ public static class Program
             PlayerLoop.RunFrames(1);
             // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
             if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The keys the player holds down while in a match (the zone's game mode is up), the mouse on the nearest enemy.
+            bool inMatch = held.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
+            foreach (KeyCode key in held) Input.SetKey(key, inMatch);
+            if (inMatch) Aim();
             if (n % 300 == 299) Watch();
         }
         PlayerLoop.Quit();
@@ -52,7 +58,8 @@ public static class Program
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
     }
 
-    // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
+    // What the editor's scene view would show in a match: the clock, each player of the game's list with team, ship position and
+    // health, damage dealt, kills and deaths, and the creeps alive.
     static void Watch()
     {
         var mode = UnityEngine.Object.FindObjectOfType<GameMode>();
@@ -63,9 +70,31 @@ public static class Program
         foreach (PlayerNode p in players ?? new System.Collections.ArrayList())
         {
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
-            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")"));
+            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ") hp" + Health(ship.gameObject))
+                + " dmg" + p.Metrics.Totals.DamageDealt + " k" + p.Metrics.Totals.TotalKills + "/d" + p.Metrics.Totals.TotalDeaths);
         }
+        line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length);
         Console.WriteLine(line);
+    }
+
+    static void Aim()
+    {
+        InputHandler hand = UnityEngine.Object.FindObjectOfType<InputHandler>();
+        if (hand == null || Camera.main == null) return;
+        Spawnable me = hand.m_GameObjectToControl.GetComponent<Spawnable>(), target = null;
+        foreach (Spawnable s in UnityEngine.Object.FindObjectsOfType<Spawnable>())
+            if (s.m_Team != me.m_Team && s.m_Team >= 0 && s.GetComponent<EnergyPool>() != null
+                && (target == null || (s.transform.position - me.transform.position).sqrMagnitude < (target.transform.position - me.transform.position).sqrMagnitude))
+                target = s;
+        if (target != null) Input.SetMousePosition(Camera.main.WorldToScreenPoint(target.transform.position));
+    }
+
+    static float Health(GameObject ship)
+    {
+        EnergyPool.Type type = EnergyPool.Type.HEALTH;
+        float health = 0f;
+        Messenger<EnergyPool.Type, float>.Broadcast(ship, "GetCurrentEnergy", ref type, ref health, true);
+        return Mathf.Round(health);
     }
 
     static void Press(string target)

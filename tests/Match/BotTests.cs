@@ -1,42 +1,38 @@
-// Job 28: bots and AI navigation (a lane spawner sends a creep whose AI pilot flies it at its target).
+// Job 28: bots and AI navigation (in the run/ zone a bot sees an enemy through its visibility trigger, fires at it, and flees home when hurt).
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
 public class MatchBotTests
 {
-    [Fact]
-    public void Bot_SpawnedCreepPathsTowardItsLaneTarget()
+    static Transform LiveTarget(AIControl bot)
     {
-        MatchScene.Reset();
-        GameObject tower = MatchCombatTests.Unit("tower", 0, 1000f);
-        tower.transform.position = new Vector3(80f, 30f, 0f);
-        Spawnable creep = PlayerLoop.MakePrefab("creep", go =>
-        {
-            go.AddComponent<Rigidbody>().drag = 2f;
-            go.AddComponent<SphereCollider>().radius = 1f;
-            go.AddComponent<Spawnable>();
-            go.AddComponent<EnergyPool>();
-            go.AddComponent<Thruster>().m_MaxNormalSpeed = 20f;
-            go.AddComponent<AIControl>();
-        }).GetComponent<Spawnable>();
-        BatchSpawner lane = MatchScene.Inactive("lane").AddComponent<BatchSpawner>();
-        lane.m_SpawnablePrefabs = new[] { creep };
-        lane.m_Team = 1; lane.m_MaxNumberAlive = 1; lane.m_SpawnTimeInterval = 1f;
-        lane.m_Targets = new[] { tower.transform };
-        lane.gameObject.SetActive(true);
-        MatchScene.Run(0.1f);
-        AIControl pilot = Object.FindObjectOfType<AIControl>();
-        float start = Vector3.Distance(pilot.transform.position, tower.transform.position);
+        Transform target = null;
+        Messenger<Transform>.Broadcast(bot.gameObject, "GetLiveTarget", ref target);
+        return target;
+    }
 
-        MatchScene.Run(4f);
-        float now = Vector3.Distance(pilot.transform.position, tower.transform.position);
-        Assert.True(now < start - 40f, start + " -> " + now);
+    [Fact]
+    public void Bots_InTheZone_TargetAnEnemyInSight_FireAtIt_AndFleeHomeWhenHurt()
+    {
+        using var zone = MatchZone.Load();
+        AIControl bot = null;
+        Assert.True(PlayerLoop.RunUntil(() => (bot = MatchZone.Bots(0).Find(b => LiveTarget(b) != null)) != null, 60 * 60), "no bot took a target");
+        Assert.NotEqual(0, LiveTarget(bot).GetComponent<Spawnable>().m_Team);
+        var fired = new List<int>();
+        Messenger<int, bool, bool>.AddListener(bot.gameObject, "FireLoadoutTrigger", (ref int slot, ref bool on, ref bool ignore) => { if (on) fired.Add(slot); });
+        MatchScene.Run(2f);
+        Assert.NotEmpty(fired);
 
-        bool pause = true;   // as the game mode does at game over
-        Messenger<bool>.BroadcastToAllListeners("PauseAI", ref pause);
-        MatchScene.Run(3f);
-        Assert.True(pilot.GetComponent<Rigidbody>().velocity.magnitude < 1f);
+        Transform home = GameObject.Find("Base0").transform;
+        MatchScene.Hit(bot.gameObject, 200f - MatchZone.Energy(bot.gameObject, EnergyPool.Type.HEALTH));   // down to a fifth of its health
+        EnergyPool.Type health = EnergyPool.Type.HEALTH;
+        bool shielded = true;   // and kept there while it goes
+        Messenger<EnergyPool.Type, bool>.Broadcast(bot.gameObject, MsgKeys.SetInvulnerable, ref health, ref shielded);
+        float before = Vector3.Distance(bot.transform.position, home.position);
+        MatchScene.Run(2f);
+        Assert.True(Vector3.Distance(bot.transform.position, home.position) < before - 50f, "not fleeing home");
         Assert.Empty(MatchScene.Errors);
     }
 }

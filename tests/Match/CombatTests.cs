@@ -1,6 +1,7 @@
-// Jobs 27 (combat: loadouts, projectiles, health and mana) and 32 (kills, assists, bounties): a ship fires its
-// launcher through Hardpoints, the projectile hits an enemy unit, and the kill pays the bounty.
+// Jobs 27 (combat: loadouts, projectiles, health and mana) and 32 (kills, assists, bounties): in the run/ zone the ships shoot
+// each other down with their hardpoints' launchers; a ship fires its launcher, the projectile hits an enemy unit, and the kill pays the bounty.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -63,26 +64,21 @@ public class MatchCombatTests
     }
 
     [Fact]
-    public void Combat_ShipFiresLauncher_ProjectileHitsEnemy_ManaPaidAndHealthLost()
+    public void Combat_InTheZone_ShipsCarryFourLoadouts_ShootEachOtherDown_AndDamageDealtIsCounted()
     {
-        MatchScene.Reset();
-        GameObject ship = Ship(Fireball(300f));
-        GameObject enemy = Unit("enemy", 1, 1000f);
-        enemy.transform.position = new Vector3(5f, 0f, 0f);   // ahead of the ship, in the shot's path
-        var altered = MatchScene.Record<EnergyPool.Type, float, float>("EnergyAltered", enemy);
-        MatchScene.Run(0.1f);
+        using var zone = MatchZone.Load();
+        Hardpoints hardpoints = MatchZone.Me().GetComponent<Hardpoints>();
+        Assert.All(new[] { 0, 1, 2, 3 }, slot => Assert.IsType<LoadoutLauncher>(hardpoints.GetLoadout(slot)));
+        var kills = new List<(GameObject dead, GameObject killer)>();
+        Messenger<GameObject, GameObject, PlayerNode, GameObject>.AddListener(MatchScene.Ears, MsgKeys.EnergyPoolDepleted,
+            (ref GameObject dead, ref GameObject killer, ref PlayerNode node, ref GameObject bullet) => kills.Add((dead, killer)));
 
-        Projectile shot = Fire(ship);
-        Assert.NotNull(shot);
-        Assert.Equal(150f, Energy(ship, EnergyPool.Type.MANA));
-        MatchScene.Run(0.1f);
-        Assert.True(shot.transform.position.x > 1f);   // launched along the ship's facing
-
-        MatchScene.Run(0.2f);   // the fixed step finds the contact: one hit
-        Assert.Equal(700f, Energy(enemy, EnergyPool.Type.HEALTH));
-        Assert.Contains((EnergyPool.Type.HEALTH, 700f, 1000f), altered);
-        MatchScene.Run(0.1f);
-        Assert.False(shot.gameObject.activeInHierarchy);   // blown up on the hit
+        bool shotDown(GameObject go) => go != null && go.GetComponent<Spawnable>().m_CanBePlayer;
+        Assert.True(PlayerLoop.RunUntil(() => kills.Exists(k => shotDown(k.dead) && shotDown(k.killer)), 60 * 60), "no ship shot down another");
+        System.Collections.ArrayList players = null;
+        Messenger<System.Collections.ArrayList>.BroadcastToAllListeners("GetPlayerList", ref players);
+        Assert.Contains(players.Cast<PlayerNode>(), p => p.Metrics.Totals.DamageDealt > 0);
+        Assert.All(players.Cast<PlayerNode>(), p => Assert.Equal(0, p.Metrics.Totals.DamageHealed));   // hits are damage dealt, not negative healing
         Assert.Empty(MatchScene.Errors);
     }
 

@@ -1,27 +1,10 @@
-// Job 26: ship flight and input (the local ship's input handler steers toward the mouse and thrusts on the key).
-using System.Collections.Generic;
-using System.Reflection;
+// Job 26: ship flight and input (in the run/ zone the local ship's input handler turns it to the mouse, thrusts on the key, fires on the fire key, follows the stick).
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
 public class MatchFlightTests
 {
-    static void Static(System.Type t, string field, object value)
-        => t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
-
-    // The default key bindings, registered once per world as the start scene does.
-    static void Bindings()
-    {
-        foreach (string map in new[] { "sm_KeyCTMBindIDs", "sm_KeyLegacyBindIDs", "sm_KeyJoystickBindIDs" })
-            Static(typeof(InputAdapter), map, new Dictionary<Constants.KeyBindID, string>());
-        Static(typeof(InputAdapter), "sm_This", null);
-        Static(typeof(cInputInitializer), "sm_This", null);
-        MatchScene.Add<InputAdapter>("input");
-        MatchScene.Add<cInputInitializer>("bindings");
-        InputAdapter.SetCurrentInputMode(InputAdapter.InputType.Input_CTM);
-    }
-
     internal static Thruster Ship()
     {
         GameObject ship = MatchScene.Inactive("ship");
@@ -33,32 +16,30 @@ public class MatchFlightTests
     }
 
     [Fact]
-    public void Flight_LocalShipTurnsTowardTheMouse_ThrustsToTopSpeed_AndStopsWhenLocked()
+    public void Flight_TheZonesLocalShip_TurnsToTheMouse_ThrustsOnTheKey_FiresOnTheFireKey_AndFollowsTheStick()
     {
-        MatchScene.Reset();
-        Bindings();
-        Camera cam = MatchScene.Add<Camera>("Main Camera");
-        cam.tag = "MainCamera"; cam.transform.position = new Vector3(0f, 0f, -50f);
-        GameObject handler = PlayerLoop.MakePrefab("handler", go => go.AddComponent<InputHandler>());
-        MatchScene.Add<InputHandlerManager>("inputManager").m_InputHandlerPrefabToAttach = handler.GetComponent<InputHandler>();
-        Thruster ship = Ship();
+        using var zone = MatchZone.Load();
+        GameObject me = MatchZone.Me();
+        Rigidbody body = me.GetComponent<Rigidbody>();
+        float mana = MatchZone.Energy(me, EnergyPool.Type.MANA);
+        Input.SetKey(KeyCode.Q, true);   // the dragon's primary fire key
         MatchScene.Run(0.1f);
-        GameObject shipGo = ship.gameObject;
-        Messenger<GameObject>.BroadcastToAllListeners("LocalPlayerLoaded", ref shipGo);
+        Input.SetKey(KeyCode.Q, false);
+        Assert.True(MatchZone.Energy(me, EnergyPool.Type.MANA) < mana);
+        Assert.Contains(Object.FindObjectsOfType<Projectile>(), p => Vector3.Distance(p.transform.position, me.transform.position) < 40f);
 
-        Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height - 10f, 0f));   // straight above the ship
-        Input.SetKey(KeyCode.UpArrow, true);
-        MatchScene.Run(3f);
-        Rigidbody body = ship.GetComponent<Rigidbody>();
-        Assert.Equal(90f, ship.transform.eulerAngles.z, 0);
-        Assert.InRange(body.velocity.y, 75f, 81f);
-        Assert.InRange(Mathf.Abs(body.velocity.x), 0f, 2f);
-
-        bool locked = true;
-        Messenger<bool>.BroadcastToAllListeners("SetPlayerControlsLocked", ref locked);
-        MatchScene.Run(3f);
-        Assert.True(body.velocity.magnitude < 5f);
+        Input.SetMousePosition(Camera.main.WorldToScreenPoint(me.transform.position + new Vector3(0f, 100f, 0f)));   // straight above the ship
+        Input.SetKey(KeyCode.UpArrow, true);   // the thrust key (the arrow keys also drive the stick axes)
+        MatchScene.Run(2f);
         Input.SetKey(KeyCode.UpArrow, false);
+        Assert.Equal(90f, me.transform.eulerAngles.z, 0);
+        Assert.InRange(body.velocity.y, 60f, 81f);
+
+        Input.SetAxis("Horizontal", -1f);   // the stick pushed left
+        MatchScene.Run(2f);
+        Input.SetAxis("Horizontal", 0f);
+        Assert.Equal(180f, me.transform.eulerAngles.z, 0);
+        Assert.True(body.velocity.x < -40f, body.velocity.ToString());
         Assert.Empty(MatchScene.Errors);
     }
 

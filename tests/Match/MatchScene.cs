@@ -63,15 +63,18 @@ static class MatchScene
 }
 
 // The run/ zone an offline match is played in, loaded as the start loads it after the menu: offline, with what the boot scene keeps
-// across scenes (the default key bindings, the ship registry) and the user loaded.
-static class MatchZone
+// across scenes (the desktop platform, the default key bindings, the ship registry) and the user loaded. Disposing puts the platform back.
+sealed class MatchZone : IDisposable
 {
+    public void Dispose() => Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.AUTO);
+
     static void Static(Type t, string field, object value)
         => t.GetField(field, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, value);
 
-    public static void Load(string zone = "Zone-MOBA")
+    public static MatchZone Load(string zone = "Zone-MOBA")
     {
         MatchScene.Reset();
+        PlatformExtraInfo.SetPlatformOverride(PlatformExtraInfo.Platform.STEAM);
         foreach (string map in new[] { "sm_KeyCTMBindIDs", "sm_KeyLegacyBindIDs", "sm_KeyJoystickBindIDs" })
             Static(typeof(InputAdapter), map, new Dictionary<Constants.KeyBindID, string>());   // the bindings are registered once per run
         Static(typeof(cInputInitializer), "sm_This", null);
@@ -84,5 +87,22 @@ static class MatchZone
         ZoneScenes.Register();
         Application.LoadLevel(zone);
         MatchScene.Run(0.5f);
+        return new MatchZone();
     }
+
+    public static PlayerNode MyNode()
+    {
+        PlayerNode node = null;
+        Messenger<PlayerNode>.BroadcastToAllListeners("GetOfflinePlayerNode", ref node);
+        return node;
+    }
+
+    /// <summary>The local player's ship, null while it is dead.</summary>
+    public static GameObject Me() => MyNode().m_SpawnedObject?.m_ShipInstance?.gameObject;
+
+    /// <summary>The bots of a team (their ships: the spawned players that an AI pilots).</summary>
+    public static List<AIControl> Bots(int team) => new List<AIControl>(Array.FindAll(UnityEngine.Object.FindObjectsOfType<AIControl>(),
+        ai => ai.GetComponent<Player>() == null && ai.GetComponent<Spawnable>().m_CanBePlayer && ai.GetComponent<Spawnable>().m_Team == team));
+
+    public static float Energy(GameObject go, EnergyPool.Type type) => MatchCombatTests.Energy(go, type);
 }

@@ -1,5 +1,7 @@
-// Job 29: waves, spawns, drops, lives (a spawner sends creep waves; dead creeps drop gold; a cleared wave is announced).
+// Job 29: waves, spawns, drops, lives (in the run/ zone each base sends creeps, a dead creep drops gold, the player respawns in its base;
+// a spawner's batches grow with the level; lives run out).
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -25,38 +27,29 @@ public class MatchWaveTests
         go.AddComponent<ScrapCollectable>().m_Worth = 50;
     }).GetComponent<Spawnable>();
 
-    static List<Spawnable> Creeps() => new List<Spawnable>(System.Array.FindAll(Object.FindObjectsOfType<Spawnable>(), s => s.name.StartsWith("creep")));
+    static List<Spawnable> Creeps() => new List<Spawnable>(System.Array.FindAll(Object.FindObjectsOfType<Spawnable>(), s => s.name.StartsWith("creep") || s.name.StartsWith("Creep")));
 
     [Fact]
-    public void Waves_SpawnInBatches_DeadCreepsDropGold_AndAClearedWaveIsAnnounced()
+    public void Waves_InTheZone_EachBaseSendsCreeps_ADeadCreepDropsGold_AndThePlayerRespawnsInItsBase()
     {
-        MatchScene.Reset();
-        BatchSpawner spawner = MatchScene.Inactive("lane").AddComponent<BatchSpawner>();
-        spawner.m_SpawnablePrefabs = new[] { Creep(100f, GoldDrop()) };
-        spawner.m_Team = 1; spawner.m_BatchSize = 2; spawner.m_NumBatchesToSpawn = 2; spawner.m_MaxNumberAlive = 4;
-        spawner.m_SpawnTimeInterval = 1f; spawner.m_InitialDelay = 0.5f;
-        spawner.m_MessageSentWhenSpawnerEmpty = "WaveCleared";
-        spawner.gameObject.SetActive(true);
-        var cleared = MatchScene.Count("WaveCleared");
-
-        MatchScene.Run(0.6f);
-        Assert.Equal(2, Creeps().Count);
-        MatchScene.Run(1f);
-        List<Spawnable> wave = Creeps();
-        Assert.Equal(4, wave.Count);
-        Assert.All(wave, c => Assert.Equal(1, c.m_Team));
-
-        wave[0].transform.position = new Vector3(7f, 3f, 0f);
-        MatchScene.Hit(wave[0].gameObject, -5000f);
+        using var zone = MatchZone.Load();
+        MatchScene.Run(5f);
+        List<Spawnable> creeps = Creeps();
+        Assert.Equal(new[] { 0, 0, 1, 1 }, creeps.ConvertAll(c => c.m_Team).OrderBy(t => t));
+        creeps[0].transform.position = new Vector3(7f, 3f, 0f);
+        MatchScene.Hit(creeps[0].gameObject, -5000f);
         MatchScene.Run(0.1f);
-        ScrapCollectable[] gold = Object.FindObjectsOfType<ScrapCollectable>();
-        Assert.Equal(2, gold.Length);
-        Assert.All(gold, g => Assert.Equal(new Vector2(7f, 3f), (Vector2)g.transform.position));
+        ScrapCollectable gold = Assert.Single(Object.FindObjectsOfType<ScrapCollectable>());
+        Assert.Equal(new Vector2(7f, 3f), (Vector2)gold.transform.position);
 
-        foreach (Spawnable c in wave.GetRange(1, 3)) MatchScene.Hit(c.gameObject, -5000f);
-        MatchScene.Run(1.5f);
-        Assert.Empty(Creeps());   // two batches only
-        Assert.Single(cleared);
+        int team = MatchZone.MyNode().Metrics.Team;
+        MatchScene.Hit(MatchZone.Me(), -5000f);
+        MatchScene.Run(0.5f);
+        Assert.Null(MatchZone.Me());
+        MatchScene.Run(1f);
+        Bounds home = GameObject.Find("Base" + team).collider.bounds;
+        Vector3 at = MatchZone.Me().transform.position;
+        Assert.True(home.Contains(new Vector3(at.x, at.y, home.center.z)), "respawned at " + at);
         Assert.Empty(MatchScene.Errors);
     }
 
