@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -12,15 +12,18 @@ public static class Program
         int frames = 0;
         var boot = new BootScenes.Options();
         ulong steamUser = 0;
+        string steamName = null;
         var presses = new System.Collections.Generic.Queue<string>();
         var held = new System.Collections.Generic.List<KeyCode>();
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
-            if (a == "client" || a == "lobby" || a == "server") role = a;
+            if (a == "client" || a == "lobby" || a == "server" || a == "parts") role = a;
             else if (a == "--api" && next != null) { boot.ApiUrl = next.EndsWith("/") ? next : next + "/"; i++; }
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
+            else if (a == "--steam-name" && next != null) { steamName = next; i++; }
+            else if (a == "--steam-friend" && next != null) { SocialScenes.SteamFriend(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--hold" && next != null) { held.Add((KeyCode)Enum.Parse(typeof(KeyCode), next)); i++; }
@@ -31,22 +34,26 @@ public static class Program
 
         // The Steam sign-in stand-in gives no account by itself: only the one who starts the client names a user.
         ManagedSteam.SteamUser.LoggedOnUser = steamUser;
+        if (steamName != null) ManagedSteam.SteamFriends.PersonaNames[steamUser] = steamName;
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        ObjectiveScenes.Listen();
+        PartsScenes.Register();
 
         PlayerLoop.Paced = true;
-        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
+        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : role == "parts" ? PartsScenes.Parts : ServerScenes.Server);
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, or the tutorial's welcome) is up, one a second, each the method a menu button invokes on its script's object.
+            if (presses.Count > 0 && (MenuUp() || BoxUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             // The keys the player holds down while in a match (the zone's game mode is up), the mouse on the nearest enemy.
             bool inMatch = held.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
             foreach (KeyCode key in held) Input.SetKey(key, inMatch);
             if (inMatch) Aim();
             if (n % 300 == 299) Watch();
+            if (role == "parts") PartsScenes.Frame(n);
         }
         PlayerLoop.Quit();
         return 0;
@@ -58,8 +65,11 @@ public static class Program
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
     }
 
+    // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).
+    static bool BoxUp() => System.Array.Exists(UnityEngine.Object.FindObjectsOfType<PanelUtility>(), p => (p is PanelMessageBox || p is PanelTutorialWelcome) && p.gameObject.activeInHierarchy);
+
     // What the editor's scene view would show in a match: the clock, each player of the game's list with team, ship position and
-    // health, damage dealt, kills and deaths, and the creeps alive.
+    // health, damage dealt and the objectives' status, and the creeps alive.
     static void Watch()
     {
         var mode = UnityEngine.Object.FindObjectOfType<GameMode>();
@@ -71,7 +81,7 @@ public static class Program
         {
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
             line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ") hp" + Health(ship.gameObject))
-                + " dmg" + p.Metrics.Totals.DamageDealt + " k" + p.Metrics.Totals.TotalKills + "/d" + p.Metrics.Totals.TotalDeaths);
+                + " dmg" + p.Metrics.Totals.DamageDealt + ObjectiveScenes.Status(p, ship));
         }
         line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length);
         Console.WriteLine(line);

@@ -41,6 +41,7 @@ public static class ShipPrefabs
         Add<Player>(go);
         Add<uLink.NetworkView>(go);
         Add<NetworkHints>(go, h => { h.useInitialPlayerData = true; h.useInitialSpawnableData = false; });
+        ObjectiveScenes.Ship(go);
     });
 
     /// <summary>A weapon of the registry: its two loadouts, which go into the ship's last two hardpoint slots.</summary>
@@ -113,11 +114,6 @@ public static class ShipPrefabs
         Loadout bite = Launcher("CreepBite", 30f, 0f, 1.5f, 3);
         Add<Hardpoints>(go, h => h.m_LoadoutPrefabs = new[] { bite });
         Add<AIControl>(go);
-        Add<DropOnDeath>(go, d => { d.m_MaxDropCount = 1; d.m_DropPrefab = PlayerLoop.MakePrefab("Gold", g =>
-        {
-            Add<SphereCollider>(g, c => { c.isTrigger = true; c.radius = 3f; });
-            Add<Spawnable>(g);
-            Add<ScrapCollectable>(g, s => s.m_Worth = 25);
-        }).GetComponent<Spawnable>(); });
+        Add<DropOnDeath>(go, d => { d.m_MaxDropCount = 1; d.m_DropPrefab = ObjectiveScenes.Gold(25).GetComponent<Spawnable>(); });
     }).GetComponent<Spawnable>();
 }

@@ -14,7 +14,7 @@ public static class ZoneScenes
         Scene("Zone-MOBA-3v3_Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-Forge", Forge);
         Scene("Zone-Forge - Mobile", Forge);
-        Scene(Hud, () => Add<UIInGame>("UIInGame"));
+        Scene(Hud, () => ObjectiveScenes.Hud(Add<UIInGame>("UIInGame").gameObject));
     }
 
     /// <summary>The bot presets (ship and weapon indices of the ship registry), for the lobby's bot fill and the zone's bot spawners.</summary>
@@ -42,6 +42,8 @@ public static class ZoneScenes
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
     static void Match<T>(bool tutorial) where T : GameMode
     {
+        // Woken first: it sets a tutorial's offline mode (the start loads a tutorial straight, with no lobby) before the match driver reads it.
+        var listener = Obj("OfflineListener");
         var mode = Add<T>("GameMode", m => m.m_VisibilityTrigger = ShipPrefabs.VisibilityTrigger());
         var net = Obj("NetworkObject");
         Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
@@ -53,6 +55,8 @@ public static class ZoneScenes
         Add<InputHandlerManager>("InputHandlerManager", m => m.m_InputHandlerPrefabToAttach = InputHandler());
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
         if (tutorial) Add<TutorialManager>("TutorialManager");
+        if (tutorial) BoxScenes.Tutorial();
+        ObjectiveScenes.Zone(mode);
         var bases = new[] { Obj("Base0"), Obj("Base1") };
         for (int team = 0; team < 2; team++)
         {
@@ -70,14 +74,14 @@ public static class ZoneScenes
                 s.m_SafetyZones = new[] { bases[t].transform };
             });
             if (!tutorial) Creeps(bases[t], t, bases[1 - t].transform);
+            ObjectiveScenes.Base(bases[t], t);
         }
         // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
-        var listener = Obj("OfflineListener");
         var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
         Add<OfflineNetworkObject>(offline[0]);
         Add<LivesSpawner>(offline[1], s => { s.m_MaxNumberAlive = 1; s.m_PreRandomPosition = true; });
         foreach (GameObject go in offline) go.SetActive(false);
-        Add<OfflineListener>(listener, l => l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }));
+        Add<OfflineListener>(listener, l => { l.m_ForceOfflineMode = tutorial; l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }); });
     }
 
     // The local ship's input handler: the four fire keys of the bindings fire the four hardpoint slots.

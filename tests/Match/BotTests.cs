@@ -16,9 +16,9 @@ public class MatchBotTests
     [Fact]
     public void Bots_InTheZone_TargetAnEnemyInSight_FireAtIt_AndFleeHomeWhenHurt()
     {
-        using var zone = MatchZone.Load();
+        using var zone = ZoneMatch.Load();
         AIControl bot = null;
-        Assert.True(PlayerLoop.RunUntil(() => (bot = MatchZone.Bots(0).Find(b => LiveTarget(b) != null)) != null, 60 * 60), "no bot took a target");
+        Assert.True(PlayerLoop.RunUntil(() => (bot = ZoneMatch.Bots(0).Find(b => LiveTarget(b) != null)) != null, 60 * 60), "no bot took a target");
         Assert.NotEqual(0, LiveTarget(bot).GetComponent<Spawnable>().m_Team);
         var fired = new List<int>();
         Messenger<int, bool, bool>.AddListener(bot.gameObject, "FireLoadoutTrigger", (ref int slot, ref bool on, ref bool ignore) => { if (on) fired.Add(slot); });
@@ -26,7 +26,7 @@ public class MatchBotTests
         Assert.NotEmpty(fired);
 
         Transform home = GameObject.Find("Base0").transform;
-        MatchScene.Hit(bot.gameObject, 200f - MatchZone.Energy(bot.gameObject, EnergyPool.Type.HEALTH));   // down to a fifth of its health
+        MatchScene.Hit(bot.gameObject, 200f - MatchCombatTests.Energy(bot.gameObject, EnergyPool.Type.HEALTH));   // down to a fifth of its health
         EnergyPool.Type health = EnergyPool.Type.HEALTH;
         bool shielded = true;   // and kept there while it goes
         Messenger<EnergyPool.Type, bool>.Broadcast(bot.gameObject, MsgKeys.SetInvulnerable, ref health, ref shielded);

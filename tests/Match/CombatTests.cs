@@ -66,8 +66,8 @@ public class MatchCombatTests
     [Fact]
     public void Combat_InTheZone_ShipsCarryFourLoadouts_ShootEachOtherDown_AndDamageDealtIsCounted()
     {
-        using var zone = MatchZone.Load();
-        Hardpoints hardpoints = MatchZone.Me().GetComponent<Hardpoints>();
+        using var zone = ZoneMatch.Load();
+        Hardpoints hardpoints = ZoneMatch.Ship(ZoneMatch.Me).GetComponent<Hardpoints>();
         Assert.All(new[] { 0, 1, 2, 3 }, slot => Assert.IsType<LoadoutLauncher>(hardpoints.GetLoadout(slot)));
         var kills = new List<(GameObject dead, GameObject killer)>();
         Messenger<GameObject, GameObject, PlayerNode, GameObject>.AddListener(MatchScene.Ears, MsgKeys.EnergyPoolDepleted,

@@ -18,14 +18,16 @@ public class MatchFlightTests
     [Fact]
     public void Flight_TheZonesLocalShip_TurnsToTheMouse_ThrustsOnTheKey_FiresOnTheFireKey_AndFollowsTheStick()
     {
-        using var zone = MatchZone.Load();
-        GameObject me = MatchZone.Me();
+        using var zone = ZoneMatch.Load();
+        GameObject me = ZoneMatch.Ship(ZoneMatch.Me);
         Rigidbody body = me.GetComponent<Rigidbody>();
-        float mana = MatchZone.Energy(me, EnergyPool.Type.MANA);
+        me.transform.position = new Vector3(me.transform.position.x / 2f, 0f, 0f);   // out of its base's depot, where loadouts are locked
+        MatchScene.Run(0.5f);   // (and the input handler comes once the ship has started)
+        float mana = MatchCombatTests.Energy(me, EnergyPool.Type.MANA);
         Input.SetKey(KeyCode.Q, true);   // the dragon's primary fire key
         MatchScene.Run(0.1f);
         Input.SetKey(KeyCode.Q, false);
-        Assert.True(MatchZone.Energy(me, EnergyPool.Type.MANA) < mana);
+        Assert.True(MatchCombatTests.Energy(me, EnergyPool.Type.MANA) < mana);
         Assert.Contains(Object.FindObjectsOfType<Projectile>(), p => Vector3.Distance(p.transform.position, me.transform.position) < 40f);
 
         Input.SetMousePosition(Camera.main.WorldToScreenPoint(me.transform.position + new Vector3(0f, 100f, 0f)));   // straight above the ship

@@ -32,23 +32,22 @@ public class MatchWaveTests
     [Fact]
     public void Waves_InTheZone_EachBaseSendsCreeps_ADeadCreepDropsGold_AndThePlayerRespawnsInItsBase()
     {
-        using var zone = MatchZone.Load();
+        using var zone = ZoneMatch.Load();
         MatchScene.Run(5f);
         List<Spawnable> creeps = Creeps();
         Assert.Equal(new[] { 0, 0, 1, 1 }, creeps.ConvertAll(c => c.m_Team).OrderBy(t => t));
         creeps[0].transform.position = new Vector3(7f, 3f, 0f);
         MatchScene.Hit(creeps[0].gameObject, -5000f);
         MatchScene.Run(0.1f);
-        ScrapCollectable gold = Assert.Single(Object.FindObjectsOfType<ScrapCollectable>());
-        Assert.Equal(new Vector2(7f, 3f), (Vector2)gold.transform.position);
+        Assert.Contains(Object.FindObjectsOfType<ScrapCollectable>(), g => (Vector2)g.transform.position == new Vector2(7f, 3f));
 
-        int team = MatchZone.MyNode().Metrics.Team;
-        MatchScene.Hit(MatchZone.Me(), -5000f);
+        int team = ZoneMatch.Me.Metrics.Team;
+        MatchScene.Hit(ZoneMatch.Ship(ZoneMatch.Me), -5000f);
         MatchScene.Run(0.5f);
-        Assert.Null(MatchZone.Me());
+        Assert.Null(ZoneMatch.Ship(ZoneMatch.Me));
         MatchScene.Run(1f);
         Bounds home = GameObject.Find("Base" + team).collider.bounds;
-        Vector3 at = MatchZone.Me().transform.position;
+        Vector3 at = ZoneMatch.Ship(ZoneMatch.Me).transform.position;
         Assert.True(home.Contains(new Vector3(at.x, at.y, home.center.z)), "respawned at " + at);
         Assert.Empty(MatchScene.Errors);
     }
