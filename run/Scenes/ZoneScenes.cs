@@ -50,7 +50,7 @@ public static class ZoneScenes
         Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabList; });
         Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); });
         Add<POIManager>("POIManager");
-        Add<AchievementList>("AchievementList");
+        SocialScenes.Achievements();
         Add<PerformanceManager>("PerformanceManager");
         Add<InputHandlerManager>("InputHandlerManager", m => m.m_InputHandlerPrefabToAttach = InputHandler());
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
@@ -109,7 +109,7 @@ public static class ZoneScenes
 
     static void Forge()
     {
-        Add<ForgeManager>("ForgeManager");
+        Add<ForgeManager>("ForgeManager", f => f.m_ForgeDefinition = ForgeScenes.Definition(f.gameObject));
         BootScenes.LobbyPeer<NetworkLobby_Client>(l => { l.m_currentState = NetworkLobbyBase.PlayerState.InForge; l.m_AutoConnect = true; });
     }
 }
