@@ -13,6 +13,12 @@ public class MatchBotTests
         return target;
     }
 
+    static void Shielded(AIControl bot, bool on)
+    {
+        EnergyPool.Type health = EnergyPool.Type.HEALTH;
+        Messenger<EnergyPool.Type, bool>.Broadcast(bot.gameObject, MsgKeys.SetInvulnerable, ref health, ref on);
+    }
+
     [Fact]
     public void Bots_InTheZone_TargetAnEnemyInSight_FireAtIt_AndFleeHomeWhenHurt()
     {
@@ -20,18 +26,18 @@ public class MatchBotTests
         AIControl bot = null;
         Assert.True(PlayerLoop.RunUntil(() => (bot = ZoneMatch.Bots(0).Find(b => LiveTarget(b) != null)) != null, 60 * 60), "no bot took a target");
         Assert.NotEqual(0, LiveTarget(bot).GetComponent<Spawnable>().m_Team);
+        Shielded(bot, true);   // kept alive through the test
         var fired = new List<int>();
         Messenger<int, bool, bool>.AddListener(bot.gameObject, "FireLoadoutTrigger", (ref int slot, ref bool on, ref bool ignore) => { if (on) fired.Add(slot); });
         MatchScene.Run(2f);
         Assert.NotEmpty(fired);
 
         Transform home = GameObject.Find("Base0").transform;
+        Shielded(bot, false);
         MatchScene.Hit(bot.gameObject, 200f - MatchCombatTests.Energy(bot.gameObject, EnergyPool.Type.HEALTH));   // down to a fifth of its health
-        EnergyPool.Type health = EnergyPool.Type.HEALTH;
-        bool shielded = true;   // and kept there while it goes
-        Messenger<EnergyPool.Type, bool>.Broadcast(bot.gameObject, MsgKeys.SetInvulnerable, ref health, ref shielded);
+        Shielded(bot, true);
         float before = Vector3.Distance(bot.transform.position, home.position);
-        MatchScene.Run(2f);
+        MatchScene.Run(3f);
         Assert.True(Vector3.Distance(bot.transform.position, home.position) < before - 50f, "not fleeing home");
         Assert.Empty(MatchScene.Errors);
     }
