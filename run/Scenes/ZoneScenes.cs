@@ -50,7 +50,7 @@ public static class ZoneScenes
         Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabList; });
         Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); });
         Add<POIManager>("POIManager");
-        SocialScenes.Achievements();
+        SocialScenes.Zone();
         Add<PerformanceManager>("PerformanceManager");
         Add<InputHandlerManager>("InputHandlerManager", m => m.m_InputHandlerPrefabToAttach = InputHandler());
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
