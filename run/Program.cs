@@ -47,8 +47,8 @@ public static class Program
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel) is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
+            if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
             // The keys the player holds down while in a match (the zone's game mode is up), the mouse on the nearest enemy.
             bool inMatch = held.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
             foreach (KeyCode key in held) Input.SetKey(key, inMatch);
@@ -57,6 +57,7 @@ public static class Program
             Loading();
             if (role == "parts") PartsScenes.Frame(n);
         }
+        foreach (string p in presses) Console.WriteLine("[press] " + p + " (no such object)");
         PlayerLoop.Quit();
         return 0;
     }
@@ -98,7 +99,14 @@ public static class Program
                 + " dmg" + p.Metrics.Totals.DamageDealt + ObjectiveScenes.Status(p, ship));
         }
         line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length);
-        Console.WriteLine(line);
+        Console.WriteLine(line.Append(HudScenes.Watch()));
+    }
+
+    static bool InView(string target)
+    {
+        if (target.StartsWith("key:")) return true;
+        string name = target.Substring(0, target.LastIndexOf('.'));
+        return GameObject.Find(name) != null && HudScenes.InView(name);
     }
 
     static void Aim()

@@ -26,7 +26,7 @@ public static class BootScenes
         Add<LocalizationManager>("LocalizationManager");
         Add<AudioAssetManager>("AudioAssetManager");
         Add<JavaScriptCommunicator>("JavaScriptCommunicator");
-        Add<cInputInitializer>("cInputInitializer");   // the default key bindings (kept across scenes), which the match's input reads
+        HudScenes.Boot();
         Api(o, api =>
         {
             // The account is made by the sign-in after preload, so the start-up user is the pending one.
@@ -75,6 +75,7 @@ public static class BootScenes
         var menu = Add<MainMenuManager>(ui);
         menu.m_PlayerNameField = Add<SpriteText>(Obj("PlayerName", ui));
         MenuPanels.Build(menu, ui);
+        HudScenes.Fanfare(ui);
         Add<GameModeMainMenu>("GameMode");
         LobbyPeer<NetworkLobby_Client>(l => { l.m_AutoConnect = true; l.m_AIDefinitions = ZoneScenes.Bots(l.gameObject); });
     }

@@ -39,6 +39,7 @@ public static class ShipPrefabs
             h.m_ShipUpgradePackagePrefab = Package(name + "Package", 1);
         });
         Add<Player>(go);
+        HudScenes.Ship(go);
         Add<uLink.NetworkView>(go);
         Add<NetworkHints>(go, h => { h.useInitialPlayerData = true; h.useInitialSpawnableData = false; });
         ObjectiveScenes.Ship(go);

@@ -21,7 +21,8 @@ sealed class ZoneMatch : IDisposable
         foreach (string map in new[] { "sm_KeyCTMBindIDs", "sm_KeyLegacyBindIDs", "sm_KeyJoystickBindIDs" })
             Static(typeof(InputAdapter), map, new Dictionary<Constants.KeyBindID, string>());   // the bindings are registered once per run
         Static(typeof(cInputInitializer), "sm_This", null);
-        MatchScene.Add<cInputInitializer>("cInputInitializer");
+        Static(typeof(InputAdapter), "sm_This", null);
+        ControlScenes.Bindings();
         UnityEngine.Object.DontDestroyOnLoad(MatchScene.Ears);
         NetworkLobby_Client.sm_OfflinePlayerList = null;
         OfflineManager.SetOfflineMode(true);
