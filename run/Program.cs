@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -54,6 +54,7 @@ public static class Program
             foreach (KeyCode key in held) Input.SetKey(key, inMatch);
             if (inMatch) Aim();
             if (n % 300 == 299) Watch();
+            SocialScenes.Focus();
             Loading();
             if (role == "parts") PartsScenes.Frame(n);
         }
@@ -141,6 +142,8 @@ public static class Program
             Input.SetKey(key, false);
             return;
         }
+        // "pad:AXIS=VALUE" flicks a gamepad stick, "pad:BUTTON" presses a gamepad button.
+        if (target.StartsWith("pad:")) { Console.WriteLine("[press] " + target); SocialScenes.Pad(target.Substring(4)); return; }
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));
