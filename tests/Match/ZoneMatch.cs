@@ -14,7 +14,7 @@ sealed class ZoneMatch : IDisposable
 
     public void Dispose() => Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.AUTO);
 
-    public static ZoneMatch Load()
+    public static ZoneMatch Load(string zone = "Zone-MOBA", Action before = null)
     {
         MatchScene.Reset();
         PlatformExtraInfo.SetPlatformOverride(PlatformExtraInfo.Platform.STEAM);
@@ -29,7 +29,8 @@ sealed class ZoneMatch : IDisposable
         ZoneScenes.Register();
         ZoneScenes.Ships();
         MatchScene.Answer("EndAPI:IsUserLoaded", true);   // the signed-in user the boot has loaded
-        Application.LoadLevel("Zone-MOBA");
+        before?.Invoke();
+        Application.LoadLevel(zone);
         PlayerLoop.RunUntil(() => (Me = Players().Find(p => p.m_IsMe)) != null && Ship(Me) != null, 600);
         return new ZoneMatch();
     }
