@@ -23,7 +23,7 @@ public static class ZoneScenes
         new AIPlayerDefinitions.Def { ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { ShipType = 1, WeaponType = 0 },
     });
 
-    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303 ships;
+    /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303, 1102-1103 ships;
     /// 2, 1310-1313 weapons; 1300 avatar).</summary>
     public static PlayerShipList Ships() => Add<PlayerShipList>("PlayerShipList", l =>
     {
@@ -36,7 +36,7 @@ public static class ZoneScenes
     static GameObject[] WeaponPrefabs => s_Weapons != null && s_Weapons[0] != null ? s_Weapons
         : s_Weapons = System.Array.ConvertAll(new[] { 2, 1310, 1311, 1312, 1313 }, id => ShipPrefabs.Weapon("Weapon" + id, id));
     static GameObject[] ShipPrefabList => s_Ships != null && s_Ships[0] != null ? s_Ships
-        : s_Ships = System.Array.ConvertAll(new[] { 1, 3, 1301, 1302, 1303 }, id => ShipPrefabs.Ship("Dragon" + id, id, WeaponPrefabs[0]));
+        : s_Ships = System.Array.ConvertAll(new[] { 1, 3, 1301, 1302, 1303, 1102, 1103 }, id => ShipPrefabs.Ship("Dragon" + id, id, WeaponPrefabs[0]));
 
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
