@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|pad:AXIS=VALUE|pad:BUTTON ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -14,6 +14,7 @@ public static class Program
         ulong steamUser = 0;
         string steamName = null;
         var presses = new System.Collections.Generic.Queue<string>();
+        var held = new System.Collections.Generic.List<KeyCode>();
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
@@ -25,6 +26,7 @@ public static class Program
             else if (a == "--steam-friend" && next != null) { SocialScenes.SteamFriend(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
+            else if (a == "--hold" && next != null) { held.Add((KeyCode)Enum.Parse(typeof(KeyCode), next)); i++; }
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
             else if (a.StartsWith("-") && !a.StartsWith("--")) { if (next != null && !next.StartsWith("-")) i++; }   // the game's own arguments
             else { Console.Error.WriteLine(Usage); return 2; }
@@ -47,6 +49,10 @@ public static class Program
             PlayerLoop.RunFrames(1);
             // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
             if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
+            // The keys the player holds down while in a match (the zone's game mode is up), the mouse on the nearest enemy.
+            bool inMatch = held.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
+            foreach (KeyCode key in held) Input.SetKey(key, inMatch);
+            if (inMatch) Aim();
             if (n % 300 == 299) Watch();
             SocialScenes.Focus();
             Loading();
@@ -78,7 +84,8 @@ public static class Program
         s_Loading = line;
     }
 
-    // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
+    // What the editor's scene view would show in a match: the clock, each player of the game's list with team, ship position and
+    // health, damage dealt and the objectives' status, and the creeps alive.
     static void Watch()
     {
         var mode = UnityEngine.Object.FindObjectOfType<GameMode>();
@@ -89,8 +96,10 @@ public static class Program
         foreach (PlayerNode p in players ?? new System.Collections.ArrayList())
         {
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
-            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")") + ObjectiveScenes.Status(p, ship));
+            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ") hp" + Health(ship.gameObject))
+                + " dmg" + p.Metrics.Totals.DamageDealt + ObjectiveScenes.Status(p, ship));
         }
+        line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length);
         Console.WriteLine(line.Append(HudScenes.Watch()));
     }
 
@@ -99,6 +108,26 @@ public static class Program
         if (target.StartsWith("key:") || target.StartsWith("pad:")) return true;
         string name = target.Substring(0, target.LastIndexOf('.'));
         return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name);
+    }
+
+    static void Aim()
+    {
+        InputHandler hand = UnityEngine.Object.FindObjectOfType<InputHandler>();
+        if (hand == null || Camera.main == null) return;
+        Spawnable me = hand.m_GameObjectToControl.GetComponent<Spawnable>(), target = null;
+        foreach (Spawnable s in UnityEngine.Object.FindObjectsOfType<Spawnable>())
+            if (s.m_Team != me.m_Team && s.m_Team >= 0 && s.GetComponent<EnergyPool>() != null
+                && (target == null || (s.transform.position - me.transform.position).sqrMagnitude < (target.transform.position - me.transform.position).sqrMagnitude))
+                target = s;
+        if (target != null) Input.SetMousePosition(Camera.main.WorldToScreenPoint(target.transform.position));
+    }
+
+    static float Health(GameObject ship)
+    {
+        EnergyPool.Type type = EnergyPool.Type.HEALTH;
+        float health = 0f;
+        Messenger<EnergyPool.Type, float>.Broadcast(ship, "GetCurrentEnergy", ref type, ref health, true);
+        return Mathf.Round(health);
     }
 
     static void Press(string target)

@@ -17,7 +17,7 @@ public class MatchEffectTests
     [Fact]
     public void Zone_ShipDeathPlaysItsEffect_MatchEndFanfarePlaysInTheMenu()
     {
-        ZoneMatch.Load();
+        using var zone = ZoneMatch.Load();
         GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);   // in the camera's view (effects far from it are culled)
         MatchScene.Run(0.5f);
         Vector3 at = ship.transform.position;

@@ -41,7 +41,7 @@ public class MatchGoldTests
     [Fact]
     public void Zone_GoldPickedUpCarriedHomeAndDeposited_LevelsTheShipUp()
     {
-        ZoneMatch.Load();
+        using var zone = ZoneMatch.Load();
         GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
         var levels = MatchScene.Record<int>(MsgKeys.PlayerLevelUp);
         int carried = 0, capacity = 0;

@@ -13,7 +13,7 @@ public class MatchEndTests
     [Fact]
     public void Zone_CoreFalls_VictoryThenRewardsThenScoreboard_ResultSentWithTheMark()
     {
-        ZoneMatch.Load();
+        using var zone = ZoneMatch.Load();
         MatchScene.Answer("EndAPI:GetUserInfo", new UserRecord { EndAccountID = ZoneMatch.Me.Metrics.EndAccountID });
         MatchScene.Answer("EndAPI:GetLocalAccountID", ZoneMatch.Me.Metrics.EndAccountID);
         var sent = new System.Collections.Generic.List<(bool won, int mark)>();
