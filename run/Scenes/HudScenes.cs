@@ -51,7 +51,7 @@ public static class HudScenes
         ObjectiveScenes.Hud(ui);
     }
 
-    // The end of a match: the victory and defeat panels (one shows, by the local team), the reward choice, the scoreboard; Continue leads back to the start zone.
+    // The end of a match: a surrender vote, the victory and defeat panels (one shows, by the local team), the reward choice, the scoreboard; Continue leads back to the start zone.
     static void MatchEnd(GameObject ui)
     {
         foreach (bool victory in new[] { true, false })
@@ -65,6 +65,14 @@ public static class HudScenes
                 p.m_ContinueButton = Button("Continue", panel.gameObject, p, "OnDisplayMatchEndScoreboard").gameObject;
             });
         }
+        // A surrender vote: who started it, the votes, and the player's own vote.
+        UIPanel concede = Panel("PanelConcede", ui);
+        Add<PanelConcede>(concede.gameObject, c =>
+        {
+            GameObject go = concede.gameObject;
+            c._Details = Label("Details", go); c._VotesFor = Label("For", go); c._VotesAgainst = Label("Against", go); c._VotesUndecided = Label("Undecided", go);
+            c._ObjectsVisibleWhenVoting = new[] { Button("Accept", go, c, "OnVoteAccept").gameObject, Button("Deny", go, c, "OnVoteDeny").gameObject };
+        });
         UIPanel rewards = Panel("PanelRewardSelect", ui);
         Add<PanelRewardSelect>(rewards.gameObject, r =>
         {
