@@ -17,7 +17,7 @@ public class MatchObjectiveTests
     [Fact]
     public void Zone_BatteriesFall_CoreShieldsGoDown_ThenTheCoreDies_AndTeam0Wins()
     {
-        ZoneMatch.Load();
+        using var zone = ZoneMatch.Load();
         GameObject core = GameObject.Find("Core1");
         var down = MatchScene.Record<int>(MsgKeys.CapitalShieldsDown);
         var winners = MatchScene.Record<int>("NotifyWinningTeam");

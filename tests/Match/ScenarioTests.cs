@@ -57,7 +57,7 @@ public class MatchScenarioTests
         GlobalSettings.sSubMapName = "Act1-1";
         try
         {
-            ZoneMatch.Load(GlobalSettings.sAdventureMapName, () =>
+            using var zone = ZoneMatch.Load(GlobalSettings.sAdventureMapName, () =>
             {
                 AdventureScenes.Register();
                 TutorialManager.SetTutorialActive(true, TutorialManager.Type.ADVENTURE);   // as the lobby client's offline start loads it
