@@ -45,8 +45,19 @@ public static class HudScenes
             c.transform.position = new Vector3(0f, 0f, -100f);
         }).gameObject);
         Add<PingDisplay>(Add<UIInteractivePanel>(Obj("Minimap", ui)).gameObject, p => { p._PingFX = Effect("PingFX", 1f); p.transform.localScale = new Vector3(20f, 20f, 1f); });
-        // The ability panel (its tooltip mode).
-        Add<PanelHUDLoadouts>(Obj("PanelHUDLoadouts", ui));
+        // The ability buttons (a button per hardpoint: the ship's two, the weapon's two), each with its loadout's tooltip on hover.
+        GameObject loadouts = Obj("PanelHUDLoadouts", ui);
+        Add<PanelHUDLoadouts>(loadouts);
+        for (int i = 0; i < 4; i++)
+        {
+            int index = i;
+            Add<UIButtonLoadout>(Obj("Ability" + i, loadouts), b =>
+            {
+                b.m_HardpointIndex = index;
+                b.m_GaugeCooldown = Add<UIGaugeTime>(Label("Cooldown", b.gameObject).gameObject);
+                b.m_GaugeUpgradeLevel = Gauge("Upgrade", b.gameObject);
+            });
+        }
         MatchEnd(ui);
         ObjectiveScenes.Hud(ui);
     }
@@ -145,6 +156,14 @@ public static class HudScenes
         Add<AudioEmitter>(go);
         if (lightning) Add<Lightning>(Obj("Lightning", go), l => Add<LineRenderer>(l.gameObject));
     }).GetComponent<BasicEffect>();
+
+    /// <summary>A launcher loadout's HUD and effect parts: its icon, its tooltip, and the effect its firing plays (a bolt to the target when it has one).</summary>
+    public static void Loadout(Loadout l)
+    {
+        l.m_Icon = Prefab(l.name + "Icon", go => Add<PackedSprite>(go));
+        l.m_TooltipPrefab = Tooltip<UITooltip_Loadout_FireBall>(l.name + "Tooltip");
+        l.m_FireEffect = Effect(l.name + "FX", 0.5f, lightning: true);
+    }
 
     /// <summary>A loadout's tooltip prefab: its tooltip script over the text fields the tooltips fill.</summary>
     public static T Tooltip<T>(string name) where T : UITooltip => Prefab(name, go =>

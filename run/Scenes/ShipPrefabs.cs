@@ -84,6 +84,7 @@ public static class ShipPrefabs
             l.m_EnergyCostPerShot = mana;
             l.m_Cooldown = cooldown;
             l.m_ProjectilePrefab = Shot(name + "Projectile" + level, damage);
+            HudScenes.Loadout(l);
         })).GetComponent<Loadout>();
 
     // A projectile: a body flying the launcher's way, a trigger collider that hits what it enters, and its prefab pointer.

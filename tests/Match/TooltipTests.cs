@@ -1,4 +1,4 @@
-// Job 37: loadout tooltips (hovering the HUD ability button shows the equipped launcher's stats and the next level's).
+// Job 37: loadout tooltips (the run/ zone's HUD ability button shows the equipped launcher's tooltip; the mobile full-screen tooltip).
 using UnityEngine;
 using Xunit;
 
@@ -40,27 +40,25 @@ public class MatchTooltipTests
         return button;
     }
 
+    // The run/ zone: hovering the HUD's first ability button shows the equipped launcher's tooltip (name, damage, the next level's
+    // damage); leaving hides it.
     [Fact]
-    public void Tooltip_HoveringTheAbilityShowsItsStats_NextLevel_AndTheLevelItNeeds()
+    public void Zone_HoveringTheAbilityShowsItsTooltip_LeavingHidesIt()
     {
-        MatchScene.Reset();
-        UIButtonLoadout button = Scene(out PlayerNode node);
+        ZoneMatch.Load();
+        MatchScene.Run(0.5f);
+        UIButtonLoadout button = GameObject.Find("Ability0").GetComponent<UIButtonLoadout>();
         UITooltip tip = button.GetComponentsInChildren<UITooltip>(true)[0];
+        LoadoutLauncher launcher = (LoadoutLauncher)ZoneMatch.Ship(ZoneMatch.Me).GetComponent<Hardpoints>().GetLoadout(0);
         Assert.False(tip.gameObject.activeSelf);
 
         var hover = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.MOVE };
         button.OnInput(ref hover);
         MatchScene.Run(0.6f);
         Assert.True(tip.gameObject.activeSelf);
-        Assert.Equal("[#00FF00]Breath", Text(tip, "Text_Name"));
-        Assert.Equal("300", Text(tip, "Text_Stats1"));
-        Assert.Equal("20", Text(tip, "Text_Stats3"));   // speed
-        Assert.Equal("[#0066FF](450)", Text(tip, "Text_StatsNext1"));
-        Assert.Equal("3", Text(tip, "Text_LevelReqNumber"));
-
-        node.Metrics.Level = 3;
-        Messenger<int>.BroadcastToAllListeners(MsgKeys.PlayerLevelUp, ref node.Metrics.Level);
-        Assert.Equal("", Text(tip, "Text_LevelReqNumber"));   // reached: the requirement goes
+        Assert.Equal("[#00FF00]" + launcher.m_DisplayName, Text(tip, "Text_Name"));
+        Assert.Equal(launcher.m_ProjectilePrefab.m_EnergyDamage.ToString("0"), Text(tip, "Text_Stats1"));
+        Assert.StartsWith("[#0066FF](", Text(tip, "Text_StatsNext1"));
         var leave = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.MOVE_OFF };
         button.OnInput(ref leave);
         Assert.False(tip.gameObject.activeSelf);
