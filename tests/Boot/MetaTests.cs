@@ -1,4 +1,4 @@
-// Job 8: after sign-in: the news carousel, the daily dice game, and missions completed from the menus.
+// Job 8: after sign-in: the daily dice game, and missions completed from the menus (the news: tests/Menu/HomeTests.cs).
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -6,37 +6,6 @@ using Xunit;
 [Collection("Engine")]
 public class BootMetaTests : BootTest
 {
-    [Fact]
-    public void News_CarouselLoadsTheFeaturedNewsFromTheApi_AndTheNextButtonCycles()
-    {
-        BootScene.Reset();
-        using var server = BootScene.SignIn("", (path, q, b) => path == "news" ? "{\"success\":true,\"NewsItems\":[{\"NewsID\":1,\"Subject\":\"Sale\"},{\"NewsID\":2,\"Subject\":\"Patch\"}]}" : null);
-        var pageGo = new GameObject("page");
-        pageGo.AddComponent<UIPanel>();
-        var page = pageGo.AddComponent<PanelNewsPage>();
-        page.m_NewsTitle = BootScene.Label(null, pageGo.transform);
-        var newsGo = new GameObject("news");
-        newsGo.AddComponent<UIPanel>();
-        var news = newsGo.AddComponent<PanelNews>();
-        news.m_Pages = new PanelNewsPage[0];
-        news.m_PageTemplate = page;
-        news.m_PageNumber = BootScene.Label(null, newsGo.transform);
-        var next = new GameObject("next").AddComponent<UIButton>();
-        next.scriptWithMethodToInvoke = news;
-        next.methodToInvoke = "Next";
-        var heard = BootScene.Hear("NewsPanelLoaded");
-
-        Assert.True(BootScene.RunUntil(() => heard.Count == 1));
-        Assert.Contains("Category=unity_featured", server.Requests.Find(r => r.StartsWith("news?")));
-        Assert.Equal("Sale", page.m_NewsTitle.Text);
-        Assert.Equal("1/2", news.m_PageNumber.Text);
-        BootScene.Tap(next);
-        Assert.Equal("Patch", page.m_NewsTitle.Text);
-        Assert.Equal("2/2", news.m_PageNumber.Text);
-        BootScene.Tap(next);
-        Assert.Equal("1/2", news.m_PageNumber.Text);
-    }
-
     static PanelDaily Daily()
     {
         var go = new GameObject("daily");
