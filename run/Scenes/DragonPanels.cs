@@ -53,8 +53,18 @@ public static class DragonPanels
                 GameObject item = Obj("MessageBoxSellItem", e.prefabPanel.gameObject);
                 Add<PanelSellItem>(item, s => s.m_SellReward = Label("Reward", item));
             }
-        // Avatars: the chosen avatar's name and description.
-        Panel(mm, ui, Menu.AvatarsMobile, false, p => Add<PanelAvatars>(p, a => { a.m_SelectedAvatarName = Label("Name", p); a.m_SelectedAvatarDescription = Label("Description", p); }));
+        // Avatars: the avatars of the registry, and the chosen one's name and description.
+        PanelShipThumbnail avatar = Prefab<PanelShipThumbnail>("AvatarThumbnail", t =>
+        {
+            Add<UIListItemContainer>(t.gameObject);
+            t.m_Type = PanelShipThumbnail.Type.AVATAR; t.hasRolloverPopup = false; t.textShipName = Label("Name", t.gameObject); t.buttonShip = Add<UIButton>(Obj("Avatar", t.gameObject));
+        });
+        Panel(mm, ui, Menu.AvatarsMobile, false, p =>
+        {
+            Add<PanelAvatars>(p, a => { a.m_SelectedAvatarName = Label("Name", p); a.m_SelectedAvatarDescription = Label("Description", p); });
+            GameObject list = Obj("AvatarList", p);
+            Add<ShipThumbnailContainer>(list, c => { c.m_Type = ShipThumbnailContainer.Type.AVATARS; c.m_ThumbnailPrefab = avatar; c.m_ScrollList = Add<UIScrollList>(list); c.m_ShipsPerRow = 1; });
+        });
     }
 
     // A skin button of a thumbnail (its lock image shows until the skin is owned).
