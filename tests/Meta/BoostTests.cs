@@ -36,9 +36,10 @@ public class MetaBoostTests
 
     static PanelBoostThumbnail[] Thumbs(BoostThumbnailContainer grid) => grid.GetComponentsInChildren<PanelBoostThumbnail>();
 
-    // The start program's menu: the boost picker lists the catalogue's boosts (owned first), buys one with premium currency, picks an owned one in the pre-room.
+    // The start program's menu and zone: the boost picker lists the catalogue's boosts (owned first), buys one with premium currency, picks an
+    // owned one in the pre-room; in the match the picked boost is equipped in the ship's first boost slot.
     [Fact]
-    public void BoostPicker_ListsOwnedFirst_BuysWithPremiumCurrency_PicksOwnedInThePreRoom()
+    public void BoostPicker_BuysAndPicks_ThePickedBoostIsEquippedInTheMatch()
     {
         RunMenu.Load();
         MetaScene.Opt(1220, "boost", pc: 10);
@@ -51,12 +52,28 @@ public class MetaBoostTests
         RunMenu.Press("ButtonBoostSelect.OnPress");
         PanelBoostThumbnail[] thumbs = GameObject.Find("PanelBoostSelect").GetComponentsInChildren<PanelBoostThumbnail>();
         Assert.Equal(new[] { (1, "x1"), (0, "x0") }, System.Array.ConvertAll(thumbs, t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
-
         MetaScene.Tap(thumbs[1].buttonMain);   // not owned: no pick
         thumbs[1].SendMessage("OnBuyButtonPressed");
         MetaScene.Tap(thumbs[0].buttonMain);
         Assert.Equal(new[] { (1220, PurchaseDialogListener.Currency.PC) }, buys);
         Assert.Equal(new[] { (1, 0) }, picks);
+
+        var me = new PlayerNode();
+        me.m_Boosts[0].Index = picks[0].Item1;   // as the lobby client's offline start hands on the pick
+        Messenger<PlayerNode>.AddListener(MetaScene.Api, "GetOfflinePlayerNode", (ref PlayerNode n) => n = me);
+        OfflineManager.SetOfflineMode(true);
+        GlobalSettings.sAdventureMapName = string.Empty;
+        try
+        {
+            ZoneScenes.Register();
+            Object.DontDestroyOnLoad(ZoneScenes.Ships().gameObject);   // the ship registry, which the start scene holds
+            Application.LoadLevel("Zone-MOBA");
+            UnityEngine.PlayerLoop.RunFrames(120);
+        }
+        finally { OfflineManager.SetOfflineMode(false); }
+        Hardpoints ship = me.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>();
+        Assert.IsType<LoadoutCooldown>(ship.GetLoadout((int)Hardpoints.BoostSlot.First));
+        Assert.Null(ship.GetLoadout((int)Hardpoints.BoostSlot.Second));
     }
 
     [Fact]
