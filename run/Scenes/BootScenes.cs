@@ -71,8 +71,8 @@ public static class BootScenes
     static void Menu()
     {
         var ui = Obj("MainMenu");
-        Add<UIPanelManager>(ui);
-        var menu = Add<MainMenuManager>(ui);
+        var panels = Add<UIPanelManager>(ui);
+        var menu = Add<MainMenuManager>(ui, m => m.m_PanelManagerMainMenu = panels);
         menu.m_PlayerNameField = Add<SpriteText>(Obj("PlayerName", ui));
         MenuPanels.Build(menu, ui);
         HudScenes.Fanfare(ui);

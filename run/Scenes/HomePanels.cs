@@ -23,8 +23,7 @@ public static class HomePanels
             Add<UIButton>(Obj("Next", p), b => { b.scriptWithMethodToInvoke = n; b.methodToInvoke = "Next"; });
         }));
         // Daily rewards: a day panel per reward of the daily option (the menu's m_DailyRewardOptionID); the claim button shows while a claim is open.
-        GameObject daily = null;
-        Panel(mm, ui, Menu.Daily, true, p => Add<PanelDailyCalendar>(daily = p, c =>
+        Panel(mm, ui, Menu.Daily, true, p => Add<PanelDailyCalendar>(p, c =>
         {
             c.m_RewardsOptionID = mm.m_DailyRewardOptionID;
             c.m_DayPanels = new PanelDailyCalendarDay[7];
@@ -43,7 +42,6 @@ public static class HomePanels
             c.m_ShowForClaim = new[] { claim };
             c.m_HideForClaim = new[] { c.m_TimerText.gameObject };
         }));
-        daily.SetActive(true);   // in the scene from the start (its days are set up once the menu loads, before it is brought in)
         // Missions: the icon (shown while there is a mission) opens the dialog; claim and skip buttons.
         GameObject icon = Obj("ButtonMission", ui);
         Add<UIButton>(icon);

@@ -24,7 +24,7 @@ public static class ZoneScenes
     });
 
     /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303, 1102-1103 ships;
-    /// 2, 1310-1313 weapons; 1300 avatar).</summary>
+    /// 6, 1310-1313 weapons; 1300 avatar).</summary>
     public static PlayerShipList Ships() => Add<PlayerShipList>("PlayerShipList", l =>
     {
         l.m_ShipPrefabs = ShipPrefabList;
@@ -34,7 +34,7 @@ public static class ZoneScenes
 
     static GameObject[] s_Ships, s_Weapons;   // made again after a world reset
     static GameObject[] WeaponPrefabs => s_Weapons != null && s_Weapons[0] != null ? s_Weapons
-        : s_Weapons = System.Array.ConvertAll(new[] { 2, 1310, 1311, 1312, 1313 }, id => ShipPrefabs.Weapon("Weapon" + id, id));
+        : s_Weapons = System.Array.ConvertAll(new[] { 6, 1310, 1311, 1312, 1313 }, id => ShipPrefabs.Weapon("Weapon" + id, id));
     static GameObject[] ShipPrefabList => s_Ships != null && s_Ships[0] != null ? s_Ships
         : s_Ships = System.Array.ConvertAll(new[] { 1, 3, 1301, 1302, 1303, 1102, 1103 }, id => ShipPrefabs.Ship("Dragon" + id, id, WeaponPrefabs[0]));
 

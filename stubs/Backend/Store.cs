@@ -81,7 +81,7 @@ namespace Backend
             {
                 ["Options"] = new JsonArray(
                     Opt(1, "ship", "Starter dragon", igc: 0, autoSet: true),
-                    Opt(2, "weapon", "Starter weapon", igc: 0, autoSet: true),
+                    Opt(6, "weapon", "Starter weapon", igc: 0, autoSet: true),   // the forge's default weapon (ForgeManager.m_DefaultWeaponID)
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true, extras: new JsonObject { ["All"] = "" }),
@@ -137,7 +137,7 @@ namespace Backend
                 Options[(int)o["OptionID"]] = o.AsObject();
             // objectives (1500-1599): the name parts of the built-in ships and weapons (the shop details' NamePart), a bot's name being its ship's then its weapon's.
             if (data == null)
-                foreach (var (id, part) in new[] { (1, "Ash"), (3, "Gold"), (1301, "Wing"), (1302, "Storm"), (1303, "Sky"), (2, "fang"), (1310, "claw"), (1311, "bolt"), (1312, "flare"), (1313, "shard") })
+                foreach (var (id, part) in new[] { (1, "Ash"), (3, "Gold"), (1301, "Wing"), (1302, "Storm"), (1303, "Sky"), (6, "fang"), (1310, "claw"), (1311, "bolt"), (1312, "flare"), (1313, "shard") })
                     Options[id]["LongName"] = part;
             foreach (JsonNode n in d["News"]?.AsArray() ?? new JsonArray())
                 News.Add(n.AsObject());

@@ -1,4 +1,5 @@
-// Stand-in for EZ GUI panels (EZTransition, UIPanelBase, UIPanel, UIInteractivePanel, UIPanelManager): BringIn/Dismiss show and hide at once and run the transition delegates.
+// Stand-in for EZ GUI panels (EZTransition, UIPanelBase, UIPanel, UIInteractivePanel, UIPanelManager): BringIn shows the panel and ends its transition the next frame (after the panel's Start), Dismiss hides at once; both run the transition delegates.
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -43,13 +44,12 @@ public class EZTransition
         return m_running;
     }
 
-    // Nothing is animated, so a transition ends as soon as it starts.
+    // Nothing is animated; the panel ends the transition (End).
     public void Start()
     {
         m_running = true;
         if (onStart != null)
             onStart(this);
-        End();
     }
 
     public void End()
@@ -156,7 +156,8 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
         tempTransCompleteDel += del;
     }
 
-    // Shows the panel for a bring-in, runs the transition (start and end delegates), then hides it after a dismissal.
+    // Shows the panel for a bring-in and starts the transition; a bring-in ends a frame later, as the kit's animations
+    // end after the panel's Start; a dismissal ends at once and then hides the panel.
     public virtual void StartTransition(UIPanelManager.SHOW_MODE mode)
     {
         bool bringIn = mode == UIPanelManager.SHOW_MODE.BringInForward || mode == UIPanelManager.SHOW_MODE.BringInBack;
@@ -164,10 +165,24 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
             gameObject.SetActive(true);
         EZTransition t = GetTransition(mode);
         t.Start();
-        if (!bringIn && deactivateAllOnDismiss)
-            gameObject.SetActive(false);
         TransitionCompleteDelegate del = tempTransCompleteDel;
         tempTransCompleteDel = null;
+        if (bringIn)
+        {
+            StartCoroutine(EndTransition(t, del));
+            return;
+        }
+        t.End();
+        if (deactivateAllOnDismiss)
+            gameObject.SetActive(false);
+        if (del != null)
+            del(this, t);
+    }
+
+    IEnumerator EndTransition(EZTransition t, TransitionCompleteDelegate del)
+    {
+        yield return null;
+        t.End();
         if (del != null)
             del(this, t);
     }

@@ -51,5 +51,8 @@ public class MenuDragonTests : MenuTest
         Accept();
         Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1103) == 2));
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 200));
+
+        MenuBoot.Press("ButtonAvatarsMobile.OnPress");   // the avatars page opens (through the menu's panel manager)
+        Assert.NotNull(MenuBoot.Find<PanelAvatars>("PanelAvatarsMobile"));
     }
 }
