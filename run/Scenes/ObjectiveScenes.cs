@@ -92,10 +92,13 @@ public static class ObjectiveScenes
         return go;
     }
 
-    // The HUD's part: the alerts panel and its manager with an alert per kind the zone raises, the team kill counts, and the kill feed
-    // (the chat manager that turns kills into lines, and the notification list showing them).
+    // The HUD's part: the ability buttons' upgrade buttons (shown while the player has a point to spend on the slot, which its upgrade hotkey
+    // then spends), the alerts panel and its manager with an alert per kind the zone raises, the team kill counts, and the kill feed (the
+    // chat manager that turns kills into lines, and the notification list showing them).
     public static void Hud(GameObject ui)
     {
+        foreach (UIButtonLoadout ability in ui.transform.Find("PanelHUDLoadouts").GetComponentsInChildren<UIButtonLoadout>(true))
+            ability.m_ButtonUpgradeAvailable = Add<UIButton>(Obj("Upgrade", ability.gameObject));
         GameObject panel = Obj("PanelAlerts", ui);
         Add<UIPanel>(panel);
         PanelAlerts alerts = Add<PanelAlerts>(panel, p => p.displayText = new[] { Add<SpriteText>(Obj("Text", panel)) });

@@ -1,4 +1,4 @@
-// Job 30: gold, deposit, levels, upgrades (pick up gold, carry it home, deposit it to level up).
+// Job 30: gold, deposit, levels, upgrades (pick up gold, carry it home, deposit it to level up and spend the point).
 using UnityEngine;
 using Xunit;
 
@@ -37,9 +37,10 @@ public class MatchGoldTests
         return depot;
     }
 
-    // The run/ zone: the local ship picks up the gold source's gold, carries it into its base's depot and levels up on the deposit.
+    // The run/ zone: the local ship picks up the gold source's gold, carries it into its base's depot, levels up on the deposit and spends
+    // the upgrade point with the first slot's upgrade key.
     [Fact]
-    public void Zone_GoldPickedUpCarriedHomeAndDeposited_LevelsTheShipUp()
+    public void Zone_GoldCarriedHomeAndDeposited_LevelsTheShipUp_TheUpgradeKeySpendsThePoint()
     {
         using var zone = ZoneMatch.Load();
         GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
@@ -60,6 +61,12 @@ public class MatchGoldTests
         Assert.Equal(0, carried);
         Assert.Equal(new[] { 2 }, levels);
         Assert.Equal(1, ZoneMatch.Me.Metrics.UpgradePoints);
+
+        int slot = 0;
+        Messenger<int>.BroadcastToAllListeners("LoadoutButtonHotkeyed", ref slot);   // the upgrade key of the first slot, as the HUD's ability button hears it
+        MatchScene.Run(0.1f);
+        Assert.Equal(0, ZoneMatch.Me.Metrics.UpgradePoints);
+        Assert.Equal(2, ship.GetComponent<Hardpoints>().GetLoadout(0).GetUpgradeLevel());
         Assert.Empty(MatchScene.Errors);
     }
 

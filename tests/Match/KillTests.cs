@@ -1,5 +1,5 @@
-// Job 32 (kills, bounties, kill feed): in the run/ zone the local ship kills an enemy bot; the kill is credited, the bot's bounty goes to
-// the killer's deposit, and the HUD's kill feed shows it.
+// Job 32 (kills, bounties, kill feed): in the run/ zone the local ship's shot kills an enemy bot; the player kill is credited (its streak
+// counted), the bot's bounty goes to the killer's deposit, and the HUD's kill feed names the killer.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -8,7 +8,7 @@ using Xunit;
 public class MatchKillTests
 {
     [Fact]
-    public void Zone_LocalShipKillsABot_BountyDeposited_FeedShowsIt()
+    public void Zone_LocalShipKillsABot_KillCredited_BountyDeposited_FeedNamesTheKiller()
     {
         using var zone = ZoneMatch.Load();
         PlayerNode me = ZoneMatch.Me, bot = null;
@@ -17,16 +17,22 @@ public class MatchKillTests
         Messenger<ChatEntry>.AddListener(MatchScene.Ears, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => feed.Add(e.Text));
         var bounties = MatchScene.Record<BountyOnDeath.BountyParams>(MsgKeys.RewardTeamBounty);
         GameObject ship = ZoneMatch.Ship(me);
+        ship.transform.position = Vector3.zero;   // out of its depot, which locks the loadouts
+        MatchScene.Run(0.1f);
 
-        var hit = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = -100000f, Instigator = ship, Team = me.Metrics.Team, DamageDisplay = "" };
+        MatchCombatTests.Fire(ship);   // the ship's first loadout fires; its projectile lands a lethal hit
+        Projectile shot = System.Array.Find(Object.FindObjectsOfType<Projectile>(), p => p.GetOriginatingGameObject() == ship);
+        var hit = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = -100000f, Instigator = ship, ProjectileRef = shot, Team = me.Metrics.Team, DamageDisplay = "" };
         Messenger<EnergyPool.AlterEnergyParams>.Broadcast(ZoneMatch.Ship(bot), "AlterEnergy", ref hit, true);
         MatchScene.Run(0.1f);
 
+        Assert.Equal(1, me.Metrics.Totals.GetKills(Stats.OpponentType.Player));
+        Assert.Equal(1, me.Metrics.Totals.CurrentKillStreak);
         Assert.Equal(300, Assert.Single(bounties).BountyAmount);
         int deposited = 0, needed = 0;
         Messenger<int, int>.Broadcast(ship, "GetDepositedScrap", ref deposited, ref needed);
         Assert.Equal(300, deposited);
-        Assert.Contains("<destroyed>", Assert.Single(feed));
+        Assert.StartsWith(me.Metrics.Handle + " <destroyed>", System.Text.RegularExpressions.Regex.Replace(Assert.Single(feed), @"\[#\w+#\]", ""));   // less its colours
         Assert.Empty(MatchScene.Errors);
     }
 }
