@@ -54,7 +54,7 @@ public static class Program
             foreach (KeyCode key in held) Input.SetKey(key, inMatch);
             if (inMatch) Aim();
             if (n % 300 == 299) Watch();
-            SocialScenes.Focus();
+            SocialScenes.Show();
             Loading();
             if (role == "parts") PartsScenes.Frame(n);
         }

@@ -162,14 +162,15 @@ public static class SocialScenes
         else Input.SetButton(press, false);
     }
 
-    static string s_Hovered;
+    static string s_Hovered, s_Banner;
 
-    /// <summary>What the menu bar shows under the gamepad's focus (the button in its hover state), printed when it moves.</summary>
-    public static void Focus()
+    /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner.</summary>
+    public static void Show()
     {
         UIGamepadCompass over = System.Array.Find(Object.FindObjectsOfType<UIGamepadCompass>(), c => c.GetComponent<UIButton>()?.controlState == UIButton.CONTROL_STATE.OVER);
-        if (over == null || over.name == s_Hovered) return;
-        s_Hovered = over.name;
-        System.Console.WriteLine("[gamepad] focus " + s_Hovered);
+        if (over != null && over.name != s_Hovered) System.Console.WriteLine("[gamepad] focus " + (s_Hovered = over.name));
+        AchievementManager banner = Object.FindObjectOfType<AchievementManager>();
+        string shown = banner != null && banner.m_MasterPanel.gameObject.activeInHierarchy ? banner.m_TextHeader.Text + " +" + banner.m_TextBangAmount.Text : null;
+        if (shown != s_Banner && (s_Banner = shown) != null) System.Console.WriteLine("[achievement] " + shown);
     }
 }
