@@ -17,10 +17,10 @@ public static class TutorialScenes
         Add<UIButton>(Obj("Play", go), b => { b.scriptWithMethodToInvoke = go.GetComponent<TutorialListener>(); b.methodToInvoke = "onStayWindowed"; });
         Add<UIButton>(Obj("Skip", go), b => { b.scriptWithMethodToInvoke = go.GetComponent<PanelTutorialWelcome>(); b.methodToInvoke = "Skip"; });
         BoxScenes.SceneBox("MessageBox_TutorialSkip");
-        // 2. Fly through the gate ahead of the home base (shown only during this step); the step closes itself after a minute.
+        // 2. Fly through the gate at the middle of the map (shown only during this step); the step closes itself after a minute.
         Popup("PanelTutorialFly", "fly", "done", "TutorialGateReached", 60f);
         GameObject gate = Obj("TutorialGate");
-        gate.transform.position = new Vector3(-250f, 0f, 0f);
+        gate.transform.position = Vector3.zero;
         Add<BoxCollider>(gate, c => { c.isTrigger = true; c.size = new Vector3(40f, 200f, 20f); });
         Add<MeshRenderer>(gate);
         Add<TutorialListener>(gate, l => { l.m_SequenceID = "fly"; l.m_Visible = TutorialListener.Visibility.ONLY_DURING_SEQUENCE; l.m_TriggerEnterBroadcastMessage = "TutorialGateReached"; });
