@@ -163,6 +163,7 @@ namespace Backend
             ["OptionID"] = id, ["ParentOptionID"] = parent, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = pc, ["Extra"] = extra,
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
             ["IsActive"] = true, ["UserSettable"] = userSettable, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
+            ["AchievementAmount"] = type == "missions" ? 1 : 0,   // a mission's saved progress (0) stays below it until the claim (-1)
         };
 
         static JsonObject Text(JsonObject o, string longName, string description) { o["LongName"] = longName; o["Description"] = description; return o; }
