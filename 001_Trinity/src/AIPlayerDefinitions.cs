@@ -464,7 +464,7 @@ public class AIPlayerSpawner : Spawner {
     if (mobileControls == false )  { 
       if( uLink.Network.isServerOrCellServer == false ) { // Kill off client components
         MonoBehaviour pc = prefabInfo.obj.GetComponent( "Player" )   as MonoBehaviour;
-        Destroy( pc ); 
+        DestroyImmediate( pc ); 
       }
       MonoBehaviour achievement = prefabInfo.obj.GetComponent( "AchievementLoader" ) as MonoBehaviour;
       Destroy( achievement );

@@ -1,4 +1,4 @@
-// Job 36 (HUD, radar, pings, cameras): in the run/ zone the HUD follows the match — the clock counts down, the local ship's health drops
+// Job 36 (HUD, radar, pings, cameras): in the run/ zone the HUD follows the match — the clock counts down, the local ship's health (not a bot's) shows and drops
 // when it is hit, a ping lands on the minimap — and the main camera follows the local ship.
 using UnityEngine;
 using Xunit;
@@ -13,9 +13,10 @@ public class MatchHudTests
     {
         using var zone = ZoneMatch.Load();
         GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
-        MatchScene.Run(2f);
+        MatchScene.Run(6f);   // (the bots' ships spawn meanwhile: the HUD keeps to the local ship)
         Assert.StartsWith("09:5", Text("Clock"));
         string health = Text("Health/Value");
+        Assert.Equal(MatchCombatTests.Energy(ship, EnergyPool.Type.HEALTH), float.Parse(health), 0);
         MatchScene.Hit(ship, -100f);
         MatchScene.Run(0.1f);
         Assert.Equal(float.Parse(health) - 100f, float.Parse(Text("Health/Value")), 0);
