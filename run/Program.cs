@@ -13,6 +13,7 @@ public static class Program
         var boot = new BootScenes.Options();
         ulong steamUser = 0;
         var presses = new System.Collections.Generic.Queue<string>();
+        bool instance = false;
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
@@ -21,6 +22,7 @@ public static class Program
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
+            else if (a == "--instance") instance = true;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
             else if (a.StartsWith("-") && !a.StartsWith("--")) { if (next != null && !next.StartsWith("-")) i++; }   // the game's own arguments
@@ -43,7 +45,19 @@ public static class Program
             if (n % 300 == 299) Watch();
         }
         PlayerLoop.Quit();
+        // A game server quits after its match; the machine's instance service starts a fresh one, which logs in to the lobby for the next match.
+        if (role == "server" && frames == 0 && PlayerLoop.QuitRequested && !instance) Relaunch(args);
         return 0;
+    }
+
+    static void Relaunch(string[] args)
+    {
+        var psi = new System.Diagnostics.ProcessStartInfo(Environment.ProcessPath);
+        psi.ArgumentList.Add(typeof(Program).Assembly.Location);
+        foreach (string a in args) psi.ArgumentList.Add(a);
+        psi.ArgumentList.Add("--instance");
+        for (int exit = 0; exit == 0; )
+            using (var server = System.Diagnostics.Process.Start(psi)) { server.WaitForExit(); exit = server.ExitCode; }
     }
 
     static bool MenuUp()
@@ -73,6 +87,9 @@ public static class Program
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));
-        if (go != null) go.SendMessage(target.Substring(dot + 1));
+        // "Tap" is the finger on an EZ GUI control (a toggle row has no method of its own to call).
+        if (go != null && target.EndsWith(".Tap") && go.GetComponent<AutoSpriteControlBase>() is AutoSpriteControlBase control)
+            control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+        else if (go != null) go.SendMessage(target.Substring(dot + 1));
     }
 }

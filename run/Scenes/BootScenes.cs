@@ -71,6 +71,7 @@ public static class BootScenes
         var menu = Add<MainMenuManager>(ui);
         menu.m_PlayerNameField = Add<SpriteText>(Obj("PlayerName", ui));
         MenuPanels.Build(menu, ui);
+        LobbyScenes.Menus(menu, ui);
         Add<GameModeMainMenu>("GameMode");
         LobbyPeer<NetworkLobby_Client>(l => { l.m_AutoConnect = true; l.m_AIDefinitions = ZoneScenes.Bots(l.gameObject); });
     }

@@ -1,6 +1,9 @@
-// Start program: the matchmaking parts of the scenes — the lobby server's ship registry and bot presets, and the servers' metrics (the match saves).
+// Start program: the matchmaking parts of the scenes — the lobby server's ship registry and bot presets, the servers' metrics (the match saves),
+// and the menu's character select and map vote panels.
 using UnityEngine;
 using static SceneKit;
+using static MenuPanels;
+using Menu = MainMenuManager.Menu;
 
 public static class LobbyScenes
 {
@@ -19,4 +22,56 @@ public static class LobbyScenes
 
     /// <summary>Every server's metrics: the game server's match start and save go through it to the web API.</summary>
     public static void Server() => Add<MetricsAPI>("MetricsAPI");
+
+    /// <summary>The menu's character select — a thumbnail per ship and weapon of the registry, named by its option (a press: Ship1301.OnShipSelected) —
+    /// and the map vote: a toggle row per zone option (MapRow), with the OK button that sends the confirmed queue message.</summary>
+    public static void Menus(MainMenuManager mm, GameObject ui)
+    {
+        PlayerShipList ships = Object.FindObjectOfType<PlayerShipList>();
+        Panel(mm, ui, Menu.CharacterSelect, true, p =>
+        {
+            Add<PanelShips>(p);
+            if (ships == null) return;
+            Thumbnails(p, PanelShipThumbnail.Type.SHIP, "Ship", ships.m_ShipPrefabs);
+            Thumbnails(p, PanelShipThumbnail.Type.WEAPON, "Weapon", ships.m_WeaponPrefabs);
+        });
+        // The map vote panel stays awake while out of view: it listens for the queue's request to show it.
+        Panel(mm, ui, Menu.MapVote, false, p =>
+        {
+            p.SetActive(true);
+            p.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+            MapVotePanel vote = Add<MapVotePanel>(p, v => v.m_InstructionsLabel = Label("Instructions", p));
+            vote.m_OKButton = Add<UIBtnChangePanel>(Obj("OK", p), b => { b.scriptWithMethodToInvoke = vote; b.methodToInvoke = "OnOKButtonPressed"; });
+            GameObject maps = Obj("Maps", p);
+            Add<MapVoteScrollList>(maps, l =>
+            {
+                l.m_MapVoteScrollList = Add<UIScrollList>(maps);
+                l.m_MapVoteContainerPrefab = Prefab<MapVoteItemContainer>("MapRow", r =>
+                {
+                    Add<UIStateToggleBtn>(r.gameObject);
+                    r.m_DropDownEntry = Add<PanelZoneDropdownEntry>(r.gameObject);
+                    r.m_MapImage = Add<WebUIImage>(r.gameObject);
+                    r.m_MapTitle = Label("Title", r.gameObject);
+                    r.m_MapDescription = Label("Description", r.gameObject);
+                });
+            });
+        });
+    }
+
+    // One thumbnail per registry entry (its index the lobby pick), its button selecting it.
+    static void Thumbnails(GameObject panel, PanelShipThumbnail.Type type, string name, GameObject[] prefabs)
+    {
+        for (int i = 0; i < prefabs.Length; i++)
+        {
+            int index = i;
+            GameObject go = Obj(name + prefabs[i].GetComponent<SkinList>().m_ShipOptionID, panel);
+            Add<PanelShipThumbnail>(go, t =>
+            {
+                t.m_Type = type;
+                t.shipTypeIndex = index;
+                t.textShipName = Label("Name", go);
+                t.buttonShip = Add<UIButton>(Obj("Button", go), b => { b.scriptWithMethodToInvoke = t; b.methodToInvoke = "OnShipSelected"; });
+            });
+        }
+    }
 }

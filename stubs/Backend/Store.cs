@@ -105,7 +105,7 @@ namespace Backend
                     Opt(1301, "ship", "Wing dragon", autoSet: true), Opt(1302, "ship", "Storm dragon", igc: 800), Opt(1303, "ship", "Sky dragon", igc: 800),
                     Opt(1310, "weapon", "Wing weapon", autoSet: true), Opt(1311, "weapon", "Storm weapon", igc: 300),
                     Opt(1312, "weapon", "Ember weapon", igc: 300), Opt(1313, "weapon", "Frost weapon", igc: 300),
-                    Zone(1320, "Arena", "Zone-MOBA"), Zone(1321, "Arena 3v3", "Zone-MOBA-3v3")),
+                    Zone(1320, "Arena 3v3", "Zone-MOBA-3v3"), Zone(1321, "Arena", "Zone-MOBA")),
                 ["News"] = new JsonArray(new JsonObject
                 {
                     ["NewsID"] = 1100, ["Category"] = "unity_featured", ["Featured"] = true, ["Subject"] = "Dragon eggs are here",

@@ -1,0 +1,31 @@
+// Job 24 through the start's scenes: a client that leaves a running match rejoins it from the menu; the match ends (the team
+// concedes), the game server saves it to the backend and quits, and the fresh game server the host starts logs in to the lobby.
+using Xunit;
+
+[Collection("Engine")]
+public class MatchCycleTests
+{
+    [Fact]
+    public void ALeaverRejoins_TheEndedMatchIsSaved_AndARestartedGameServerLogsIn()
+    {
+        using (var host = new RunHost())
+        {
+            host.Start("lobby");
+            RunWorld server = host.Start("server");
+            RunWorld client = host.Start("client", 4242);
+            Assert.True(host.Press("MainMenu.ConfirmedTeamWithAICoop", client));
+            Assert.True(host.Press("MainMenu.OnReady", client));
+            Assert.True(host.Until(() => (long)client.Call("FlyMine", 0f) != 0));
+
+            client.Call("Say", "LeaveMatch");
+            Assert.True(host.UntilLogged("Leaving Match - Loading Main Menu"));
+            Assert.True(host.Until(() => host.Count("Match Has Started (IP") == 2 && (long)client.Call("FlyMine", 0f) != 0));
+
+            client.Call("Say", "InitiateConcede");
+            Assert.True(host.UntilLogged("/metrics/dragon/savematch -> ok"));
+            Assert.True(host.Until(() => (bool)server.Call("Quit"), 1200));
+            host.Start("server");
+            Assert.True(host.Until(() => host.Count("Received Server Verification Info") == 2));
+        }
+    }
+}

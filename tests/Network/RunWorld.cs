@@ -1,0 +1,196 @@
+// The start program's roles in one test: the backend stand-in as a child process, and each of the lobby, game server and
+// clients a copy of the game loaded beside the test's own (its own engine, network and messenger state) that loads the run/
+// scenes for its role as the start does; frames run in turn. What the roles log is what the test reads.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Loader;
+using UnityEngine;
+
+sealed class RunWorld : AssemblyLoadContext, IDisposable
+{
+    static readonly string s_Dir = Path.GetDirectoryName(typeof(RunWorld).Assembly.Location);
+    readonly Type m_Side;
+
+    public RunWorld(string role, string api, string dir, long steamUser) : base(role, true)
+    {
+        m_Side = LoadFromAssemblyPath(typeof(RunWorld).Assembly.Location).GetType(typeof(RunSide).FullName);
+        Call(nameof(RunSide.Start), role, api, dir, steamUser);
+    }
+
+    protected override Assembly Load(AssemblyName name)
+    {
+        string path = Path.Combine(s_Dir, name.Name + ".dll");
+        bool shared = name.Name.StartsWith("xunit") || name.Name.StartsWith("System.") || name.Name.StartsWith("Microsoft.");
+        return !shared && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+    }
+
+    public object Call(string method, params object[] args) => m_Side.GetMethod(method).Invoke(null, args);
+
+    public void Dispose()
+    {
+        Call(nameof(RunSide.End));
+        Unload();
+    }
+}
+
+/// <summary>The backend (its own port; it names the lobby at a free port), and the worlds started against them.</summary>
+sealed class RunHost : IDisposable
+{
+    static string Repo([CallerFilePath] string f = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(f), "..", ".."));
+
+    readonly Process m_Backend;
+    readonly TextWriter m_Out = Console.Out;
+    readonly StringWriter m_Log = new StringWriter();
+    readonly string m_Dir = Path.Combine(Path.GetTempPath(), "run-host-" + Guid.NewGuid().ToString("N"));
+    readonly List<RunWorld> m_Worlds = new List<RunWorld>();
+    public readonly string Api;
+    public readonly int LobbyPort = NetScene.FreePort();
+
+    public RunHost(params string[] backendArgs)
+    {
+        int port = NetScene.FreePort();
+        Api = "http://127.0.0.1:" + port + "/";
+        string args = $"run --project \"{Path.Combine(Repo(), "stubs", "Backend")}\" -- {port} --lobby 127.0.0.1:{LobbyPort} " + string.Join(" ", backendArgs);
+        m_Backend = Process.Start(new ProcessStartInfo("dotnet", args) { RedirectStandardOutput = true });
+        var listening = new System.Threading.ManualResetEventSlim();
+        m_Backend.OutputDataReceived += (s, e) => { lock (m_Log) m_Log.WriteLine(e.Data); if (e.Data?.Contains("listening") == true) listening.Set(); };
+        m_Backend.BeginOutputReadLine();
+        listening.Wait(120000);
+        Console.SetOut(TextWriter.Synchronized(m_Log));
+    }
+
+    /// <summary>A role (lobby, server or client; a client signs in as steamUser) with its own data folder holding the servers' config.</summary>
+    public RunWorld Start(string role, long steamUser = 0)
+    {
+        string dir = Path.Combine(m_Dir, role + m_Worlds.Count);
+        Directory.CreateDirectory(dir);
+        File.WriteAllLines(Path.Combine(dir, "lobbyconfig.txt"), new[] { "LobbyPort=" + LobbyPort, "ImminentLaunchDelay=1", "FullRoomStartDelay=1" });
+        File.WriteAllLines(Path.Combine(dir, "serverconfig.txt"), new[] { "Lobby=true", "LobbyIP=127.0.0.1", "LobbyPort=" + LobbyPort });
+        var world = new RunWorld(role, Api, dir, steamUser);
+        m_Worlds.Add(world);
+        return world;
+    }
+
+    public string Log { get { lock (m_Log) return m_Log.ToString(); } }
+
+    public int Count(string text) => Log.Split('\n').Count(l => l.Contains(text));
+
+    /// <summary>Runs a frame of every running world in turn until the condition holds (at most maxFrames, or 60 s).</summary>
+    public bool Until(Func<bool> cond, int maxFrames = 3600)
+    {
+        var clock = Stopwatch.StartNew();
+        for (int i = 0; i < maxFrames && clock.ElapsedMilliseconds < 60000; i++)
+        {
+            foreach (RunWorld w in m_Worlds.ToArray()) if (!(bool)w.Call(nameof(RunSide.Quit))) w.Call(nameof(RunSide.Frame));
+            if (cond()) return true;
+        }
+        return false;
+    }
+
+    public bool UntilLogged(string text, int maxFrames = 3600) => Until(() => Log.Contains(text), maxFrames);
+
+    /// <summary>The player's press, as the start program makes it: a second after the last one, once the menu is up.</summary>
+    public bool Press(string target, params RunWorld[] clients)
+    {
+        if (!Until(() => clients.All(c => (bool)c.Call(nameof(RunSide.MenuUp))))) return false;
+        Until(() => false, 60);
+        var pressed = new HashSet<RunWorld>();
+        return Until(() => clients.All(c => pressed.Contains(c) || (bool)c.Call(nameof(RunSide.Press), target) && pressed.Add(c)));
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(m_Out);
+        File.WriteAllText("/tmp/lobbyrun/testlog.txt", Log); // DEBUG
+        foreach (RunWorld w in m_Worlds) w.Dispose();
+        m_Backend.Kill(true);
+        m_Backend.Dispose();
+        try { Directory.Delete(m_Dir, true); } catch (IOException) { }
+    }
+}
+
+/// <summary>Runs inside a world: the start program's part for its role, and what a test reads or does there.</summary>
+public static class RunSide
+{
+    public static void Start(string role, string api, string dir, long steamUser)
+    {
+        PlayerLoop.Reset();
+        Application.dataPath = dir;
+        Application.persistentDataPath = Path.Combine(dir, "persistent");
+        ManagedSteam.SteamUser.LoggedOnUser = (ulong)steamUser;
+        var boot = new BootScenes.Options { ApiUrl = api };
+        BootScenes.Register(boot);
+        ServerScenes.Register(boot);
+        ZoneScenes.Register();
+        PlayerLoop.Paced = true;
+        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
+    }
+
+    public static void Frame() => PlayerLoop.RunFrames(1);
+
+    public static bool Quit() => PlayerLoop.QuitRequested;
+
+    public static string Debug()
+    {
+        var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+        return "mm=" + (UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null) + " st=" + (startup != null) + " lp=" + (startup?.m_loadingPanel?.gameObject.activeSelf) + " lvl=" + Application.loadedLevelName;
+    }
+
+    public static bool MenuUp()
+    {
+        var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+        return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
+    }
+
+    /// <summary>The player's hand, as the start program's --press: a menu button's method, or a tap on a control.</summary>
+    public static bool Press(string target)
+    {
+        int dot = target.LastIndexOf('.');
+        GameObject go = GameObject.Find(target.Substring(0, dot));
+        if (go == null) return false;
+        if (target.EndsWith(".Tap")) go.GetComponent<AutoSpriteControlBase>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+        else go.SendMessage(target.Substring(dot + 1));
+        return true;
+    }
+
+    public static void Say(string key) => Messenger.BroadcastToAllListeners(key);
+
+    public static void SayInt(string key, int value) => Messenger<int>.BroadcastToAllListeners(key, ref value);
+
+    static Spawnable Ship(long uid)
+    {
+        PlayerNode node = NetworkObject.sm_Self == null ? null : NetworkObject.sm_Self.GetPlayerNodeFromUserID(uid);
+        return node?.m_SpawnedObject?.m_ShipInstance;
+    }
+
+    /// <summary>The x of a player's ship in this world (NaN while it has none).</summary>
+    public static float ShipX(long uid) => Ship(uid) == null ? float.NaN : Ship(uid).transform.position.x;
+
+    /// <summary>Flies the local player's ship dx further along x (as its input would); its account id.</summary>
+    public static long FlyMine(float dx)
+    {
+        foreach (PlayerNode node in NetworkObject.sm_Self == null ? new System.Collections.ArrayList() : NetworkObject.sm_Self.m_PlayerList)
+            if (node.m_IsMe && node.m_SpawnedObject?.m_ShipInstance != null)
+            {
+                node.m_SpawnedObject.m_ShipInstance.transform.position += new Vector3(dx, 0f, 0f);
+                return node.Metrics.EndAccountID;
+            }
+        return 0;
+    }
+
+    public static int Players() => NetworkObject.sm_Self == null ? 0 : NetworkObject.sm_Self.m_PlayerList.Count;
+
+    public static void End()
+    {
+        foreach (UnityEngine.Object p in UnityEngine.Object.FindObjectsOfType(typeof(uLink.NetworkP2P))) UnityEngine.Object.Destroy(((Component)p).gameObject);
+        PlayerLoop.RunFrames(1);
+        uLink.Network.Disconnect();
+        PlayerLoop.Paced = false;
+        PlayerLoop.Reset();
+    }
+}
