@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server] [--api URL] [--frames N] [--steam-user ID] [--no-tutorial] [--press OBJECT.METHOD ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -12,15 +12,18 @@ public static class Program
         int frames = 0;
         var boot = new BootScenes.Options();
         ulong steamUser = 0;
+        string steamName = null;
         var presses = new System.Collections.Generic.Queue<string>();
         bool instance = false;
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
-            if (a == "client" || a == "lobby" || a == "server") role = a;
+            if (a == "client" || a == "lobby" || a == "server" || a == "parts") role = a;
             else if (a == "--api" && next != null) { boot.ApiUrl = next.EndsWith("/") ? next : next + "/"; i++; }
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
+            else if (a == "--steam-name" && next != null) { steamName = next; i++; }
+            else if (a == "--steam-friend" && next != null) { SocialScenes.SteamFriend(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
             else if (a == "--instance") instance = true;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
@@ -31,18 +34,23 @@ public static class Program
 
         // The Steam sign-in stand-in gives no account by itself: only the one who starts the client names a user.
         ManagedSteam.SteamUser.LoggedOnUser = steamUser;
+        if (steamName != null) ManagedSteam.SteamFriends.PersonaNames[steamUser] = steamName;
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        ObjectiveScenes.Listen();
+        PartsScenes.Register();
 
         PlayerLoop.Paced = true;
-        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
+        Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : role == "parts" ? PartsScenes.Parts : ServerScenes.Server);
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && MenuUp() && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, or the tutorial's welcome) is up, one a second, each the method a menu button invokes on its script's object.
+            if (presses.Count > 0 && (MenuUp() || BoxUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
+            Loading();
+            if (role == "parts") PartsScenes.Frame(n);
         }
         PlayerLoop.Quit();
         // A game server quits after its match; the machine's instance service starts a fresh one, which logs in to the lobby for the next match.
@@ -66,6 +74,21 @@ public static class Program
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
     }
 
+    // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).
+    static bool BoxUp() => System.Array.Exists(UnityEngine.Object.FindObjectsOfType<PanelUtility>(), p => (p is PanelMessageBox || p is PanelTutorialWelcome) && p.gameObject.activeInHierarchy);
+
+    // What the loading screens show: the start-up's percent, and the battle loading panel's players (friendly and enemy rows).
+    static string s_Loading;
+    static void Loading()
+    {
+        var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+        var battle = UnityEngine.Object.FindObjectOfType<PanelLoading>();
+        string line = (startup?.m_loadingPercent != null && startup.m_loadingPanel.gameObject.activeSelf ? " boot " + startup.m_loadingPercent.Text : "")
+            + (battle != null && battle._friendlies != null && battle._friendlies.Count + battle._enemies.Count > 0 ? " battle " + battle._friendlies.Count + " friendly, " + battle._enemies.Count + " enemy players" : "");
+        if (line != s_Loading && line.Length > 0) Console.WriteLine("[loading]" + line);
+        s_Loading = line;
+    }
+
     // What the editor's scene view would show in a match: the clock, and each player of the game's list with team and ship position.
     static void Watch()
     {
@@ -77,13 +100,23 @@ public static class Program
         foreach (PlayerNode p in players ?? new System.Collections.ArrayList())
         {
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
-            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")"));
+            line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")") + ObjectiveScenes.Status(p, ship));
         }
         Console.WriteLine(line);
     }
 
     static void Press(string target)
     {
+        // "key:NAME" is a key of the keyboard, pressed for one frame (e.g. the next key a rebinding waits for).
+        if (target.StartsWith("key:"))
+        {
+            var key = (KeyCode)Enum.Parse(typeof(KeyCode), target.Substring(4));
+            Console.WriteLine("[press] " + target);
+            Input.SetKey(key, true);
+            PlayerLoop.RunFrames(1);
+            Input.SetKey(key, false);
+            return;
+        }
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));

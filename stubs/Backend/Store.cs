@@ -84,8 +84,18 @@ namespace Backend
                     Opt(2, "weapon", "Starter weapon", igc: 0, autoSet: true),
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
                     Opt(4, "pack", "Gem pack", iap: 199),
-                    Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true),
+                    Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true, extras: new JsonObject { ["All"] = "" }),
                     Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
+                    // boot: the first-flight mission, current for a new player until played (the start offers the tutorial while it is)
+                    Opt(1000, "missions", "First flight", extras: new JsonObject { ["first"] = "1", ["mission"] = "play*all@1" }),
+                    Opt(172, "tutorial", "Basic tutorial complete", userSettable: true),   // the ID the code fixes (Constants.Achievements.BasicTutorialComplete)
+                    // social (issue 17): the friend invite and the inbox's ask-friends row (ids the game's code fixes)
+                    Text(Opt(175, "request", "Invite friends to play", extras: new JsonObject { ["type"] = "invite" }), "{handle} invites you to play", "Accept to become friends."),
+                    Text(Opt(189, "request", "Ask friends", extras: new JsonObject { ["type"] = "ask" }), "Ask your friends for help", "Invite friends to fill your inbox."),
+                    // achievements the zone's list defines (ids of the game's achievement list), for any ship and mode
+                    Opt(46, "achievement", "Fully operational", igcReward: 25, extras: new JsonObject { ["All"] = "" }),
+                    Opt(31, "achievement", "Clean finish", igcReward: 50, extras: new JsonObject { ["All"] = "" }),
+                    Opt(35, "achievement", "ATOM hound", igcReward: 75, extras: new JsonObject { ["All"] = "" }),
                     // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
                     Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
                     Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }),
@@ -114,6 +124,10 @@ namespace Backend
             };
             foreach (JsonNode o in d["Options"]?.AsArray() ?? new JsonArray())
                 Options[(int)o["OptionID"]] = o.AsObject();
+            // objectives (1500-1599): the name parts of the built-in ships and weapons (the shop details' NamePart), a bot's name being its ship's then its weapon's.
+            if (data == null)
+                foreach (var (id, part) in new[] { (1, "Ash"), (3, "Gold"), (1301, "Wing"), (1302, "Storm"), (1303, "Sky"), (2, "fang"), (1310, "claw"), (1311, "bolt"), (1312, "flare"), (1313, "shard") })
+                    Options[id]["LongName"] = part;
             foreach (JsonNode n in d["News"]?.AsArray() ?? new JsonArray())
                 News.Add(n.AsObject());
             foreach (JsonNode n in d["Levels"]?.AsArray() ?? new JsonArray())
@@ -133,12 +147,14 @@ namespace Backend
         }
 
         static JsonObject Opt(int id, string type, string name, int igc = 0, int iap = 0, int igcReward = 0, bool autoSet = false,
-            bool repeatable = false, JsonObject extras = null, int pc = 0, int parent = 0, string extra = null) => new JsonObject
+            bool repeatable = false, JsonObject extras = null, int pc = 0, int parent = 0, string extra = null, bool userSettable = false) => new JsonObject
         {
             ["OptionID"] = id, ["ParentOptionID"] = parent, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = pc, ["Extra"] = extra,
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
-            ["IsActive"] = true, ["UserSettable"] = false, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
+            ["IsActive"] = true, ["UserSettable"] = userSettable, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
         };
+
+        static JsonObject Text(JsonObject o, string longName, string description) { o["LongName"] = longName; o["Description"] = description; return o; }
 
         static JsonObject Zone(int id, string name, string scene)
         {
