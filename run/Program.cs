@@ -71,7 +71,7 @@ public static class Program
     static bool MenuUp()
     {
         var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
-        return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
+        return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && (startup == null || !startup.m_loadingPanel.gameObject.activeSelf);   // no start-up after a match
     }
 
     // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).

@@ -56,7 +56,7 @@ public static class ObjectiveScenes
         for (int i = 0; i < 2; i++)
         {
             GameObject battery = Structure("ShieldBattery" + team + i, team, at + new Vector3(team == 0 ? 80f : -80f, i == 0 ? 60f : -60f, 0f), 1500f, KillTag.KillTagType.DotaShield);
-            Add<ShieldBattery>(battery, b => { b.teamID = team; b.shieldsLostOnDestroy = -500f; b.batteryID = i; });
+            Add<ShieldBattery>(battery, b => { b.teamID = team; b.shieldsLostOnDestroy = -500f; });
             battery.GetComponent<EnergyPool>().alertOnDestroyType = Alert.AlertType.Destroyed_ShieldBattery;
             batteries[i] = battery.transform;
         }

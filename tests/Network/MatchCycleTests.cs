@@ -19,6 +19,9 @@ public class MatchCycleTests
 
             client.Call("Say", "LeaveMatch");
             Assert.True(host.UntilLogged("Leaving Match - Loading Main Menu"));
+            Assert.True(host.Press("MainMenu.ConfirmedTeamWithAICoop", client));
+            Assert.True(host.UntilLogged("Received 'Existing Match' From Lobby"));
+            Assert.True(host.Press("MessageBox_YesNo.OnAccept", client));   // the box's Rejoin
             Assert.True(host.Until(() => host.Count("Match Has Started (IP") == 2 && (long)client.Call("FlyMine", 0f) != 0));
 
             client.Call("Say", "InitiateConcede");

@@ -106,7 +106,6 @@ sealed class RunHost : IDisposable
     public void Dispose()
     {
         Console.SetOut(m_Out);
-        File.WriteAllText("/tmp/lobbyrun/testlog.txt", Log); // DEBUG
         foreach (RunWorld w in m_Worlds) w.Dispose();
         m_Backend.Kill(true);
         m_Backend.Dispose();
@@ -123,10 +122,11 @@ public static class RunSide
         Application.dataPath = dir;
         Application.persistentDataPath = Path.Combine(dir, "persistent");
         ManagedSteam.SteamUser.LoggedOnUser = (ulong)steamUser;
-        var boot = new BootScenes.Options { ApiUrl = api };
+        var boot = new BootScenes.Options { ApiUrl = api, CheckTutorial = false };   // as --no-tutorial: a user that goes to the menu
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        ObjectiveScenes.Listen();
         PlayerLoop.Paced = true;
         Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
     }
@@ -135,16 +135,10 @@ public static class RunSide
 
     public static bool Quit() => PlayerLoop.QuitRequested;
 
-    public static string Debug()
-    {
-        var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
-        return "mm=" + (UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null) + " st=" + (startup != null) + " lp=" + (startup?.m_loadingPanel?.gameObject.activeSelf) + " lvl=" + Application.loadedLevelName;
-    }
-
     public static bool MenuUp()
     {
         var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
-        return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
+        return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && (startup == null || !startup.m_loadingPanel.gameObject.activeSelf);   // no start-up after a match
     }
 
     /// <summary>The player's hand, as the start program's --press: a menu button's method, or a tap on a control.</summary>
