@@ -14,13 +14,14 @@ public static class MenuPanels
         GameObject managers = Obj("Managers", ui);
         Add<ChatManager>(managers);
         Add<FriendsManager>(managers);
-        Add<ForgeManager>(managers, f => f.m_ForgeDefinition = Add<ForgeDefinition>(managers));
+        Add<ForgeManager>(managers, f => f.m_ForgeDefinition = ForgeScenes.Definition(managers));
         // The store: a tab per shop page (opened by name), each page a thumbnail list of its option type; the crystal balance.
         Panel(mm, ui, Menu.Shop, true, p =>
         {
             Add<PanelStore>(p);
-            StoreItemThumbnail thumb = Prefab<StoreItemThumbnail>("StoreThumbnail", t => { t.textName = Label("Name", t.gameObject); t.buttonBuyIGC = Add<UIButton>(Obj("BuyIgc", t.gameObject)); });
-            foreach (var (tab, type) in new[] { ("Button - Dragons", "ship"), ("Button - Weapons", "weapon"), ("Button - Skins", "skin"), ("Button - Avatar", "avatar") })
+            StoreItemThumbnail thumb = Prefab<StoreItemThumbnail>("StoreThumbnail", t => { t.textName = Label("Name", t.gameObject); t.buttonBuyIGC = Add<UIButton>(Obj("BuyIgc", t.gameObject)); StorePanels.Thumbnail(t); });
+            foreach (var (tab, type) in new[] { ("Button - Dragons", "ship"), ("Button - Weapons", "weapon"), ("Button - Skins", "skin"), ("Button - Avatar", "avatar"),
+                ("Button - Packs", "pack"), ("Button - Runes", "tech"), ("Button - Forge", "forge") })
             {
                 GameObject page = Obj(tab, p);
                 Add<UIPanelTab>(page);
@@ -36,6 +37,7 @@ public static class MenuPanels
             d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go), x => x.deactivateAllOnDismiss = true); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go), x => x.deactivateAllOnDismiss = true);
             d._buttonBuyWithIgc = Add<UIButton>(Obj("BuyWithIgc", d._panelBuyWithIgc.gameObject)); d._buttonBuyWithPc = Add<UIButton>(Obj("BuyWithPc", d._panelBuyWithPc.gameObject));
             d._buttonCancel = Add<UIButton>(Obj("Cancel", go));
+            StorePanels.Purchase(d);
         }));
         mm.m_UIPanels[(int)Menu.Purchase] = new Entry { label = "Purchase", prefabPanel = purchase, parentInScene = ui.transform };
         // The commander (profile): name, rating, match stats and the achievements (the catalogue and the player's list).
@@ -55,21 +57,16 @@ public static class MenuPanels
                 t.m_PageNumberTextOnly = Label("Page", p); t.m_TechScrollList = Add<UIScrollList>(Obj("Runes", p));
                 t.m_PreCombineObjects = Obj("PreCombine", p); t.m_MidCombineObjects = Obj("MidCombine", p);
                 t.m_BtnStartCombine = Add<UIButton>(Obj("StartCombine", t.m_PreCombineObjects)); t.m_BtnFinishCombine = Add<UIButton>(Obj("FinishCombine", t.m_MidCombineObjects));
+                RunePanels.Tech(t, p);
             });
             Add<SurfaceRuneAutomator>(p);
         });
         Panel(mm, ui, Menu.OpSelect, false, p => Add<PanelOps>(p));
-        // The forge: the visit notice and an element with its locked/unlocked/forging/forged looks.
+        // The forge: the visit notice and the definition's elements with their locked/unlocked/forging/forged looks.
         Panel(mm, ui, Menu.Forge, true, p =>
         {
             Add<ForgeUpdateNotification>(p);
-            Add<ForgeElement>(Obj("Element", p), e =>
-            {
-                e.m_ElementName = "Element"; e.m_IsForgebale = true;
-                e.m_LockedState = Obj("Locked", e.gameObject); e.m_ForgedState = Obj("Forged", e.gameObject);
-                e.m_UnlockedState = Add<ForgeElementUI>(Obj("Unlocked", e.gameObject)).gameObject;
-                e.m_ForgeingState = Add<ForgeElementUI>(Obj("Forging", e.gameObject), u => u.m_ProgressText = Label("Progress", u.gameObject)).gameObject;
-            });
+            ForgeScenes.Elements(p, managers.GetComponent<ForgeDefinition>());
         });
         // Friends (the team page): the list of friend rows.
         Panel(mm, ui, Menu.Team, true, p =>
@@ -92,14 +89,8 @@ public static class MenuPanels
             l.m_ScrollList = Add<UIScrollList>(Obj("Leaders", p));
             l.m_ListEntryPrefab = Prefab<LeaderboardEntry>("Leader", e => { Add<UIListItemContainer>(e.gameObject); e.m_Rank = Label("Rank", e.gameObject); e.m_Handle = Label("Handle", e.gameObject); e.m_Rating = Label("Rating", e.gameObject); });
         }));
-        // Adventure: the mode page brings in its world map; an act's page shows its stages.
-        Panel(mm, ui, Menu.Adventure, true, p =>
-        {
-            GameObject map = Obj("WorldMap", p);
-            Add<PanelWorldMap>(map);
-            Add<PanelAdventureMode>(p, a => a.PanelsToActivate = new[] { Add<UIPanel>(map) });
-        });
-        Panel(mm, ui, Menu.Act, false, p => Add<PanelAct>(p, a => a.m_ActTitle = Label("Title", p)));
+        // Adventure: the world map's act buttons, an act's stages, a stage's challenges (run/Scenes/AdventureScenes.cs).
+        Panel(mm, ui, Menu.Adventure, true, p => AdventureScenes.Map(mm, p));
         Panel(mm, ui, Menu.Options, false, p => Add<PanelOptions>(p, o =>
         {
             o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
@@ -107,6 +98,7 @@ public static class MenuPanels
             ControlScenes.Rebind(mm, ui, o);
         }));
         HomePanels.Build(mm, ui);
+        StorePanels.Build(mm, ui);
         SocialScenes.Build(mm, ui);
         LoadingScenes.Battle(mm);
         BoxScenes.Menu(mm, ui);
