@@ -47,12 +47,13 @@ public static class Program
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel) is up, one a second, each the method a menu button invokes on its script's object.
-            if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp()) && ++idle >= 60) { idle = 0; Press(presses.Dequeue()); }
+            // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
+            if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
             if (n % 300 == 299) Watch();
             Loading();
             if (role == "parts") PartsScenes.Frame(n);
         }
+        foreach (string p in presses) Console.WriteLine("[press] " + p + " (no such object)");
         PlayerLoop.Quit();
         // A game server quits after its match; the machine's instance service starts a fresh one, which logs in to the lobby for the next match.
         if (role == "server" && frames == 0 && PlayerLoop.QuitRequested && !instance) Relaunch(args);
@@ -103,7 +104,14 @@ public static class Program
             Spawnable ship = p.m_SpawnedObject?.m_ShipInstance;
             line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ")") + ObjectiveScenes.Status(p, ship));
         }
-        Console.WriteLine(line);
+        Console.WriteLine(line.Append(HudScenes.Watch()));
+    }
+
+    static bool InView(string target)
+    {
+        if (target.StartsWith("key:")) return true;
+        string name = target.Substring(0, target.LastIndexOf('.'));
+        return GameObject.Find(name) != null && HudScenes.InView(name);
     }
 
     static void Press(string target)

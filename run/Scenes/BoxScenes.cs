@@ -38,15 +38,6 @@ public static class BoxScenes
         Box(Obj(id, boxes), s_Boxes[System.Array.FindIndex(s_Boxes, b => b.id == id)].text);
     }
 
-    /// <summary>The tutorial's welcome panel (its Skip asks through the tutorial-skip box) and that box: the tutorial zone has no menu to make it.</summary>
-    public static void Tutorial()
-    {
-        GameObject welcome = Obj("TutorialWelcome");
-        Add<UIPanel>(welcome, p => p.deactivateAllOnDismiss = true);
-        Add<PanelTutorialWelcome>(welcome);
-        SceneBox("MessageBox_TutorialSkip");
-    }
-
     // A box: its panel, text, and accept / cancel buttons (Yes / No unless the request labels them).
     static void Box(GameObject go, string text)
     {
