@@ -11,7 +11,7 @@ public class MatchHudTests
     [Fact]
     public void Zone_HudShowsClockHealthAndPings_CameraFollowsTheShip()
     {
-        ZoneMatch.Load();
+        using var zone = ZoneMatch.Load();
         GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
         MatchScene.Run(2f);
         Assert.StartsWith("09:5", Text("Clock"));

@@ -10,7 +10,7 @@ public class MatchKillTests
     [Fact]
     public void Zone_LocalShipKillsABot_BountyDeposited_FeedShowsIt()
     {
-        ZoneMatch.Load();
+        using var zone = ZoneMatch.Load();
         PlayerNode me = ZoneMatch.Me, bot = null;
         PlayerLoop.RunUntil(() => (bot = ZoneMatch.Players().Find(p => p.m_IsBot && p.Metrics.Team != me.Metrics.Team && ZoneMatch.Ship(p) != null)) != null, 1200);
         var feed = new List<string>();

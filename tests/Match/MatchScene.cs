@@ -61,3 +61,4 @@ static class MatchScene
         UnityEngine.PlayerLoop.RunFrames(frames);
     }
 }
+
