@@ -14,6 +14,7 @@ public static class Program
         ulong steamUser = 0;
         string steamName = null;
         var presses = new System.Collections.Generic.Queue<string>();
+        bool instance = false;
         var held = new System.Collections.Generic.List<KeyCode>();
         for (int i = 0; i < args.Length; i++)
         {
@@ -25,6 +26,7 @@ public static class Program
             else if (a == "--steam-name" && next != null) { steamName = next; i++; }
             else if (a == "--steam-friend" && next != null) { SocialScenes.SteamFriend(next); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
+            else if (a == "--instance") instance = true;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--hold" && next != null) { held.Add((KeyCode)Enum.Parse(typeof(KeyCode), next)); i++; }
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
@@ -60,13 +62,25 @@ public static class Program
         }
         foreach (string p in presses) Console.WriteLine("[press] " + p + " (no such object)");
         PlayerLoop.Quit();
+        // A game server quits after its match; the machine's instance service starts a fresh one, which logs in to the lobby for the next match.
+        if (role == "server" && frames == 0 && PlayerLoop.QuitRequested && !instance) Relaunch(args);
         return 0;
+    }
+
+    static void Relaunch(string[] args)
+    {
+        var psi = new System.Diagnostics.ProcessStartInfo(Environment.ProcessPath);
+        psi.ArgumentList.Add(typeof(Program).Assembly.Location);
+        foreach (string a in args) psi.ArgumentList.Add(a);
+        psi.ArgumentList.Add("--instance");
+        for (int exit = 0; exit == 0; )
+            using (var server = System.Diagnostics.Process.Start(psi)) { server.WaitForExit(); exit = server.ExitCode; }
     }
 
     static bool MenuUp()
     {
         var startup = UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
-        return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && startup != null && !startup.m_loadingPanel.gameObject.activeSelf;
+        return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && (startup == null || !startup.m_loadingPanel.gameObject.activeSelf);   // no start-up after a match
     }
 
     // A message box or the tutorial's welcome panel waiting for the player (no menu there: the sign-in's error box, the tutorial).
@@ -147,6 +161,9 @@ public static class Program
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));
-        if (go != null) go.SendMessage(target.Substring(dot + 1));
+        // "Tap" is the finger on an EZ GUI control (a toggle row has no method of its own to call).
+        if (go != null && target.EndsWith(".Tap") && go.GetComponent<AutoSpriteControlBase>() is AutoSpriteControlBase control)
+            control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+        else if (go != null) go.SendMessage(target.Substring(dot + 1));
     }
 }
