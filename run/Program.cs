@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -24,6 +24,7 @@ public static class Program
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
             else if (a == "--steam-name" && next != null) { steamName = next; i++; }
             else if (a == "--steam-friend" && next != null) { SocialScenes.SteamFriend(next); i++; }
+            else if (a == "--steam-friend-away" && next != null) { SocialScenes.SteamFriend(next, false); i++; }
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--hold" && next != null) { held.Add((KeyCode)Enum.Parse(typeof(KeyCode), next)); i++; }

@@ -9,12 +9,13 @@ using Entry = MainMenuManager.PanelEntry;
 
 public static class SocialScenes
 {
-    /// <summary>A Steam friend as the launch names it: "ID" or "ID:NAME" (--steam-friend).</summary>
-    public static void SteamFriend(string arg)
+    /// <summary>A Steam friend as the launch names it: "ID" or "ID:NAME", playing this game (--steam-friend) or not (--steam-friend-away).</summary>
+    public static void SteamFriend(string arg, bool inGame = true)
     {
         string[] parts = arg.Split(new[] { ':' }, 2);
         ulong id = ulong.Parse(parts[0]);
         ManagedSteam.SteamFriends.FriendIDs.Add(id);
+        if (inGame) ManagedSteam.SteamFriends.FriendGames[id] = new ManagedSteam.SteamTypes.AppID(ManagedSteam.SteamUtils.RunningAppID);
         if (parts.Length > 1) ManagedSteam.SteamFriends.PersonaNames[id] = parts[1];
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for ManagedSteam (C# binding of the Steam client API): no Steam user is logged on unless the host sets one, the overlay is off,
-// friends and persona names are those the host names (none by default), there are no avatars, and achievements and rich presence are only kept.
+// friends, persona names and the games friends play are those the host names (none by default), there are no avatars, and achievements and rich presence are only kept.
 using System.Collections.Generic;
 
 namespace ManagedSteam
@@ -7,6 +7,7 @@ namespace ManagedSteam
     using SteamID = SteamTypes.SteamID;
     using AppID = SteamTypes.AppID;
     using OverlayToStoreFlag = SteamTypes.OverlayToStoreFlag;
+    using FriendGameInfo = SteamTypes.FriendGameInfo;
 
     public static class SteamTypes
     {
@@ -25,6 +26,11 @@ namespace ManagedSteam
         }
 
         public enum OverlayToStoreFlag { None, AddToCart, AddToCartAndShow }
+
+        public struct FriendGameInfo
+        {
+            public AppID GameID;
+        }
     }
 
     public class Steam
@@ -51,12 +57,19 @@ namespace ManagedSteam
         /// <summary>The Steam user's friends and the persona names (the user's own too) as the Steam client has them; only a start program or test sets them.</summary>
         public static readonly List<ulong> FriendIDs = new List<ulong>();
         public static readonly Dictionary<ulong, string> PersonaNames = new Dictionary<ulong, string>();
+        /// <summary>The game each friend plays as the Steam client sees it (none: not in a game); only a start program or test sets it.</summary>
+        public static readonly Dictionary<ulong, AppID> FriendGames = new Dictionary<ulong, AppID>();
 
         readonly Dictionary<string, string> m_RichPresence = new Dictionary<string, string>();
 
         public int GetFriendCount() { return FriendIDs.Count; }
         public SteamID GetFriendByIndex(int index) { return new SteamID(index >= 0 && index < FriendIDs.Count ? FriendIDs[index] : 0); }
         public string GetFriendPersonaName(SteamID id) { string name; return PersonaNames.TryGetValue(id.Value, out name) ? name : string.Empty; }
+        public bool GetFriendGamePlayed(SteamID id, out FriendGameInfo info)
+        {
+            info = new FriendGameInfo();
+            return FriendGames.TryGetValue(id.Value, out info.GameID);
+        }
         public int GetSmallFriendAvatar(SteamID id) { return 0; }
         public int GetMediumFriendAvatar(SteamID id) { return 0; }
         public int GetLargeFriendAvatar(SteamID id) { return 0; }
@@ -66,6 +79,9 @@ namespace ManagedSteam
 
     public class SteamUtils
     {
+        /// <summary>The app ID the Steam client started the game under; only a start program or test sets it.</summary>
+        public static uint RunningAppID;
+        public AppID GetAppID() { return new AppID(RunningAppID); }
         public bool IsOverlayEnabled() { return false; }
 
         public bool GetImageSize(int image, out uint width, out uint height)

@@ -53,22 +53,30 @@ public class MetaSocialTests
         Assert.Equal(new[] { 9L }, invites);
     }
 
-    // The start program's menu: a friend invite goes to the web API, the other side's inbox shows it and accepts it there; a player is reported.
+    // The start program's menu: a Steam friend in the game is a friend row with a party invite, one not in it gets the game invite through the web API,
+    // the other side's inbox shows it and accepts it there; a player is reported.
     [Fact]
     public void FriendInvite_IsSentShownAndAccepted_ThroughTheWebApi_AndAPlayerIsReported()
     {
         object platform = MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.STEAM);
         try
         {
+            ManagedSteam.SteamUser.LoggedOnUser = 4242;
+            SocialScenes.SteamFriend("4343:Bob");   // as --steam-friend: Steam sees Bob in this game, so the friends page lists him
+            SocialScenes.SteamFriend("4444:Cy", false);   // not in the game: only the game invite lists him
             RunMenu.Load();
             MetaScene.Opt(175, "request").Extras["type"] = "invite";
             var sent = MetaScene.Record<JavaScriptCommunicator.SocialRequest, Dictionary<string, string>, QuavaVoAPI.SocialRequestSource>("EndAPI:LogSocialRequest");
-            var steamFriends = new[] { new FriendRecord { PlatformUserID = "4343", FirstName = "Bob" } };
-            Messenger<FriendRecord[]>.BroadcastToAllListeners("SetFriendList", ref steamFriends);
+            var invites = MetaScene.Record<long>("RequestInviteToParty");
+            RunMenu.Press("MainMenu.ShowTeamMenu");
+            long id = 1002; bool online = true; string pid = "4343", handle = "Bob";
+            Messenger<long, bool, bool, string, string>.BroadcastToAllListeners("LobbyPlayerStatus", ref id, ref online, ref online, ref pid, ref handle);
+            RunMenu.Press("FriendRow(Clone).OnBtnParty");
+            Assert.Equal(new[] { 1002L }, invites);
             RunMenu.Press("MainMenu.RequestFriend");
             RunMenu.Press("SendSource(Clone).OnListButton");
             RunMenu.Press("PanelSendRequest.OnSend");
-            Assert.Equal((175, "4343"), (sent[0].Item1.OptionID, Assert.Single(sent[0].Item2.Keys)));
+            Assert.Equal((175, "4444"), (sent[0].Item1.OptionID, Assert.Single(sent[0].Item2.Keys)));
 
             Messenger<string, ResponseDelegate>.AddListener(MetaScene.Api, "EndAPI:GetSocialRequests", (ref string b, ref ResponseDelegate cb) =>
                 cb(new GetSocialRequestsResponse { success = true, SocialRequests = new[] {
@@ -81,13 +89,19 @@ public class MetaSocialTests
             Assert.Null(GameObject.Find("InboxRow(Clone)"));
 
             var reports = MetaScene.Record<PlayerReportData>("EndAPI:PlayerReport");
-            string name = "Bob"; long account = 1002;
-            Messenger<string, long>.BroadcastToAllListeners("OpenPlayerReport", ref name, ref account);
+            Messenger<string, long>.BroadcastToAllListeners("OpenPlayerReport", ref handle, ref id);
             RunMenu.Press("PlayerReport.PlayerReport_Send");   // no reason yet: nothing sent
             RunMenu.Press("ReasonEntry(Clone).OnSelect");
             RunMenu.Press("PlayerReport.PlayerReport_Send");
             Assert.Equal((1002L, (byte)1, (short)0), (Assert.Single(reports).ReportedEndAccountID, reports[0].Type, reports[0].Subtype));
         }
-        finally { MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", platform); }
+        finally
+        {
+            MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", platform);
+            ManagedSteam.SteamUser.LoggedOnUser = 0;
+            ManagedSteam.SteamFriends.FriendIDs.Clear();
+            ManagedSteam.SteamFriends.PersonaNames.Clear();
+            ManagedSteam.SteamFriends.FriendGames.Clear();
+        }
     }
 }

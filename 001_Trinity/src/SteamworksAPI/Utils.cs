@@ -17,7 +17,8 @@ namespace SteamworksAPI
 		}
 
 		/// <summary>
-		/// Sends the Steam friends list to "SetFriendList"; avatars use the "steam:" image URL.
+		/// Sends the Steam friends list to "SetFriendList"; avatars use the "steam:" image URL, and a friend
+		/// Steam sees playing this game is an app user.
 		/// </summary>
 		public void GetFriendsForApi()
 		{
@@ -26,16 +27,19 @@ namespace SteamworksAPI
 				return;
 			}
 			SteamFriends friends = Steamworks.SteamInterface.Friends;
+			uint appID = Steamworks.SteamInterface.Utils.GetAppID().Value;
 			List<QuavaVoAPIModels.FriendRecord> records = new List<QuavaVoAPIModels.FriendRecord>();
 			for (int i = 0, count = friends.GetFriendCount(); i < count; ++i)
 			{
 				SteamTypes.SteamID id = friends.GetFriendByIndex(i);
+				SteamTypes.FriendGameInfo game;
 				records.Add(new QuavaVoAPIModels.FriendRecord
 				{
 					PlatformUserID = id.ToString(),
 					FirstName = friends.GetFriendPersonaName(id),
 					LastName = string.Empty,
 					ImageUrl = "steam:" + id.ToString(),
+					IsAppUser = friends.GetFriendGamePlayed(id, out game) && game.GameID.Value == appID,
 					IsFriend = true,
 				});
 			}
