@@ -251,6 +251,7 @@ static class NetScene
         foreach (Object p in Object.FindObjectsOfType(typeof(uLink.NetworkP2P))) Object.Destroy(((Component)p).gameObject);
         UnityEngine.PlayerLoop.RunFrames(1);
         uLink.Network.Disconnect();
+        UnityEngine.PlayerLoop.RunFrames(1);   // a client still connected has its disconnection notice queued: it reaches this test's objects, not the next test's
         uLink.Network.isMessageQueueRunning = true;
         OfflineListener.sm_IsServer = false;
         NetworkObject.SetServerIPandPort(string.Empty, 0);
