@@ -19,5 +19,20 @@ public class MenuHomeTests : MenuTest
         MenuBoot.Press("PanelDaily.OnClaim");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 100));
         Assert.False(PanelDailyCalendar.CanClaimDaily(4344));
+
+        // The first flight, played (as a match's end marks it), is claimed from the mission dialog; the next mission
+        // (visit the store) is done by the visit, and its claim pays the mission's crystals.
+        MissionManager.CompleteMission(1000);
+        UnityEngine.PlayerLoop.RunFrames(60);   // a second, as the start program paces presses (the progress is saved meanwhile)
+        MenuBoot.Press("MissionManager.OpenMissionDialog");   // the mission icon
+        MenuBoot.Press("PanelMissionDialog.OnClaimReward");
+        Assert.True(MenuBoot.RunUntil(() => MissionManager.GetCurrentMission()?.Option.OptionID == 1100));
+        MenuBoot.Press("MainMenu.OpenShopMenu");
+        UnityEngine.PlayerLoop.RunFrames(60);
+        before = MenuBoot.User.IgcBalance;
+        MenuBoot.Press("MainMenu.HideMenu");   // closing the store brings up the completed mission
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<MissionDialog>("PanelMissionDialog") != null));
+        MenuBoot.Press("PanelMissionDialog.OnClaimReward");
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 50));
     }
 }
