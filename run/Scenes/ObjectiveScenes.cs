@@ -55,12 +55,12 @@ public static class ObjectiveScenes
         var batteries = new Transform[2];
         for (int i = 0; i < 2; i++)
         {
-            GameObject battery = Structure("ShieldBattery" + team + i, team, at + new Vector3(team == 0 ? 80f : -80f, i == 0 ? 60f : -60f, 0f), 1500f, KillTag.KillTagType.DotaShield);
+            GameObject battery = Structure("ShieldBattery" + team + i, team, at + new Vector3(team == 0 ? 80f : -80f, i == 0 ? 60f : -60f, 0f), 500f, KillTag.KillTagType.DotaShield);
             Add<ShieldBattery>(battery, b => { b.teamID = team; b.shieldsLostOnDestroy = -500f; });
             battery.GetComponent<EnergyPool>().alertOnDestroyType = Alert.AlertType.Destroyed_ShieldBattery;
             batteries[i] = battery.transform;
         }
-        GameObject core = Structure("Core" + team, team, at, 5000f, KillTag.KillTagType.DotaBase);
+        GameObject core = Structure("Core" + team, team, at, 1200f, KillTag.KillTagType.DotaBase);
         core.GetComponent<EnergyPool>().alertOnDamageType = Alert.AlertType.UnderAttack_Base;
         Add<KillGameOver>(core, k => k.m_WinningTeam = 1 - team);
         GameObject shields = Obj("CapitalShields", core);

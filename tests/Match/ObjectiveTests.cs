@@ -22,7 +22,7 @@ public class MatchObjectiveTests
         var down = MatchScene.Record<int>(MsgKeys.CapitalShieldsDown);
         var winners = MatchScene.Record<int>("NotifyWinningTeam");
         MatchScene.Hit(core, -5000f);
-        Assert.Equal(5000f, MatchCombatTests.Energy(core, EnergyPool.Type.HEALTH));   // immune behind its shields
+        Assert.Equal(1200f, MatchCombatTests.Energy(core, EnergyPool.Type.HEALTH));   // immune behind its shields
         Assert.True(Shields(1) > 0f);
 
         MatchScene.Hit(GameObject.Find("ShieldBattery10"), -5000f);
