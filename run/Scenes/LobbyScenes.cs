@@ -58,8 +58,8 @@ public static class LobbyScenes
         });
     }
 
-    // One thumbnail per registry entry (its index the lobby pick), its button selecting it.
-    static void Thumbnails(GameObject panel, PanelShipThumbnail.Type type, string name, GameObject[] prefabs)
+    // One thumbnail per registry entry (its index the lobby pick), its button selecting it; a weapon's Forge button opens its forge.
+    public static void Thumbnails(GameObject panel, PanelShipThumbnail.Type type, string name, GameObject[] prefabs)
     {
         for (int i = 0; i < prefabs.Length; i++)
         {
@@ -71,6 +71,7 @@ public static class LobbyScenes
                 t.shipTypeIndex = index;
                 t.textShipName = Label("Name", go);
                 t.buttonShip = Add<UIButton>(Obj("Button", go), b => { b.scriptWithMethodToInvoke = t; b.methodToInvoke = "OnShipSelected"; });
+                if (type == PanelShipThumbnail.Type.WEAPON) t.buttonForgeGoto = Add<UIButton>(Obj("Forge", go));
             });
         }
     }

@@ -62,11 +62,13 @@ public static class MenuPanels
             Add<SurfaceRuneAutomator>(p);
         });
         Panel(mm, ui, Menu.OpSelect, false, p => Add<PanelOps>(p));
-        // The forge: the visit notice and the definition's elements with their locked/unlocked/forging/forged looks.
+        // The forge: the visit notice and the definition's elements with their locked/unlocked/forging/forged looks, and a weapon thumbnail per weapon whose Forge button opens its forge zone.
         Panel(mm, ui, Menu.Forge, true, p =>
         {
             Add<ForgeUpdateNotification>(p);
             ForgeScenes.Elements(p, managers.GetComponent<ForgeDefinition>());
+            PlayerShipList ships = UnityEngine.Object.FindObjectOfType<PlayerShipList>();
+            if (ships != null) LobbyScenes.Thumbnails(p, PanelShipThumbnail.Type.WEAPON, "Weapon", ships.m_WeaponPrefabs);
         });
         // Friends (the team page): the list of friend rows.
         Panel(mm, ui, Menu.Team, true, p =>

@@ -108,7 +108,8 @@ public static class ZoneScenes
 
     static void Forge()
     {
-        Add<ForgeManager>("ForgeManager", f => f.m_ForgeDefinition = ForgeScenes.Definition(f.gameObject));
+        ForgeManager forge = Add<ForgeManager>("ForgeManager", f => f.m_ForgeDefinition = ForgeScenes.Definition(f.gameObject));
+        ForgeScenes.Elements(Obj("Forge"), forge.m_ForgeDefinition);
         BootScenes.LobbyPeer<NetworkLobby_Client>(l => { l.m_currentState = NetworkLobbyBase.PlayerState.InForge; l.m_AutoConnect = true; });
     }
 }

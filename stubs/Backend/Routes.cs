@@ -157,6 +157,8 @@ namespace Backend
             {
                 a = new Account { Id = Store.NextId(), PlatformUserID = platformId, Igc = Store.StartIgc, Pc = Store.StartPc, Rating = 0 };
                 Store.Accounts[a.Id] = a;
+                // It owns the starter (AutoSet) weapons, which the forge upgrades.
+                foreach (JsonObject o in Store.Options.Values) if ((bool?)o["AutoSet"] == true && (string)o["Type"] == "weapon") a.Opt((int)o["OptionID"], create: true).Unlocked = true;
                 Console.WriteLine("account " + a.Id + " created for " + platformId);
             }
             a.PlatformUserID2 = r.S("PlatformUserID2") ?? a.PlatformUserID2;
