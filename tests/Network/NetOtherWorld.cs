@@ -6,14 +6,17 @@ using System.Reflection;
 using System.Runtime.Loader;
 using UnityEngine;
 
-sealed class NetOtherWorld : AssemblyLoadContext, IDisposable
+class NetOtherWorld : AssemblyLoadContext, IDisposable
 {
     static readonly string s_Dir = Path.GetDirectoryName(typeof(NetOtherWorld).Assembly.Location);
     readonly Type m_Side;
 
-    public NetOtherWorld() : base("other world", true)
+    public NetOtherWorld() : this("other world", typeof(NetServerSide)) { }
+
+    // A copy whose side (a static class with Start/End of its own) is the given type.
+    protected NetOtherWorld(string name, Type side) : base(name, true)
     {
-        m_Side = LoadFromAssemblyPath(typeof(NetOtherWorld).Assembly.Location).GetType(typeof(NetServerSide).FullName);
+        m_Side = LoadFromAssemblyPath(typeof(NetOtherWorld).Assembly.Location).GetType(side.FullName);
     }
 
     protected override Assembly Load(AssemblyName name)
@@ -27,7 +30,7 @@ sealed class NetOtherWorld : AssemblyLoadContext, IDisposable
 
     public void Dispose()
     {
-        Call(nameof(NetServerSide.End));
+        Call("End");
         Unload();
     }
 }

@@ -6,35 +6,14 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Runtime.Loader;
 using UnityEngine;
 
-sealed class RunWorld : AssemblyLoadContext, IDisposable
+sealed class RunWorld : NetOtherWorld
 {
-    static readonly string s_Dir = Path.GetDirectoryName(typeof(RunWorld).Assembly.Location);
-    readonly Type m_Side;
-
-    public RunWorld(string role, string api, string dir, long steamUser) : base(role, true)
+    public RunWorld(string role, string api, string dir, long steamUser) : base(role, typeof(RunSide))
     {
-        m_Side = LoadFromAssemblyPath(typeof(RunWorld).Assembly.Location).GetType(typeof(RunSide).FullName);
         Call(nameof(RunSide.Start), role, api, dir, steamUser);
-    }
-
-    protected override Assembly Load(AssemblyName name)
-    {
-        string path = Path.Combine(s_Dir, name.Name + ".dll");
-        bool shared = name.Name.StartsWith("xunit") || name.Name.StartsWith("System.") || name.Name.StartsWith("Microsoft.");
-        return !shared && File.Exists(path) ? LoadFromAssemblyPath(path) : null;
-    }
-
-    public object Call(string method, params object[] args) => m_Side.GetMethod(method).Invoke(null, args);
-
-    public void Dispose()
-    {
-        Call(nameof(RunSide.End));
-        Unload();
     }
 }
 
