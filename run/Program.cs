@@ -122,7 +122,7 @@ public static class Program
     {
         if (target.StartsWith("key:") || target.StartsWith("pad:")) return true;
         string name = target.Substring(0, target.LastIndexOf('.'));
-        return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name);
+        return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name);
     }
 
     static void Aim()

@@ -1429,7 +1429,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		string acceptFunc = "PartyRequest_Accept";
 		string cancelFunc = "PartyRequest_Cancel";
 		string messageBoxType = "MessageBox_YesNo";
-		string messageText = LocalizationManager.Translate("TeamingMatches_Playerhasinvitedyou",InviterName);
+		string messageText = LocalizationManager.Translate("TeamingMatches_Playerhasinvitedyou", null, InviterName);
 		string buttonNames = string.Format("{0}|{1}", LocalizationManager.Translate("UImainmenuassets_Yes"), LocalizationManager.Translate("UImainmenuassets_No"));
 		
 		Messenger<string, MonoBehaviour, string, string, string, string>.BroadcastToAllListeners(MsgKeys.MessageBoxCustom, ref messageBoxType, ref caller, ref acceptFunc, ref cancelFunc, ref messageText, ref buttonNames);

@@ -12,6 +12,7 @@ public static class BoxScenes
     {
         ("MessageBox_YesNo", ""), ("MessageBox_Controls", "Use the new controls?"), ("MessageBoxSellItem", ""),
         ("MessageBox_TutorialSkip", "Skip the tutorial?"), ("MessageBox_Login", ""), ("MessageBox_FullScreenPrompt", "Play in full screen?"),
+        ("Panel - In Party", "You joined the team: the leader picks the match."),   // a party member's wait (its cancel leaves the party)
         // the store's buy boxes
         ("MessageBox_ConfirmIapBuy", ""), ("MessageBox_ConfirmIgcBuy", ""), ("MessageBox_ConfirmPcBuy", ""), ("MessageBox_InsufficientIapFunds", ""),
         ("MessageBox_InsufficientIgcFunds", ""), ("MessageBox_InsufficientPcFunds", ""), ("MessageBox_IapBuyFailed", ""),

@@ -28,6 +28,9 @@ public static class SocialScenes
         f.m_BtnGift = Add<UIButton>(Obj("Gift", f.gameObject)); f.m_BtnRequest = Add<UIButton>(Obj("Request", f.gameObject));
     }
 
+    /// <summary>Whether the player could press on an object: a friend row once it shows its friend online and free to invite (the lobby's status, asked every 10 s).</summary>
+    public static bool InView(string name) => name != "FriendRow(Clone)" || GameObject.Find(name).GetComponent<FriendItem>() is FriendItem f && f.m_FriendName.Text.StartsWith(f.m_NamePrefixOnline);
+
     /// <summary>The inbox: its list with a row per request (title, message, accept and ignore) under a header per request type.</summary>
     public static void Inbox(GameObject p) => Add<PanelInbox>(p, i =>
     {

@@ -53,7 +53,7 @@ public class MetaSocialTests
         Assert.Equal(new[] { 9L }, invites);
     }
 
-    // The start program's menu: a Steam friend in the game is a friend row with a party invite, one not in it gets the game invite through the web API,
+    // The start program's menu: a Steam friend not in the game gets the game invite through the web API,
     // the other side's inbox shows it and accepts it there; a player is reported.
     [Fact]
     public void FriendInvite_IsSentShownAndAccepted_ThroughTheWebApi_AndAPlayerIsReported()
@@ -62,17 +62,10 @@ public class MetaSocialTests
         try
         {
             ManagedSteam.SteamUser.LoggedOnUser = 4242;
-            SocialScenes.SteamFriend("4343:Bob");   // as --steam-friend: Steam sees Bob in this game, so the friends page lists him
             SocialScenes.SteamFriend("4444:Cy", false);   // not in the game: only the game invite lists him
             RunMenu.Load();
             MetaScene.Opt(175, "request").Extras["type"] = "invite";
             var sent = MetaScene.Record<JavaScriptCommunicator.SocialRequest, Dictionary<string, string>, QuavaVoAPI.SocialRequestSource>("EndAPI:LogSocialRequest");
-            var invites = MetaScene.Record<long>("RequestInviteToParty");
-            RunMenu.Press("MainMenu.ShowTeamMenu");
-            long id = 1002; bool online = true; string pid = "4343", handle = "Bob";
-            Messenger<long, bool, bool, string, string>.BroadcastToAllListeners("LobbyPlayerStatus", ref id, ref online, ref online, ref pid, ref handle);
-            RunMenu.Press("FriendRow(Clone).OnBtnParty");
-            Assert.Equal(new[] { 1002L }, invites);
             RunMenu.Press("MainMenu.RequestFriend");
             RunMenu.Press("SendSource(Clone).OnListButton");
             RunMenu.Press("PanelSendRequest.OnSend");
@@ -89,6 +82,7 @@ public class MetaSocialTests
             Assert.Null(GameObject.Find("InboxRow(Clone)"));
 
             var reports = MetaScene.Record<PlayerReportData>("EndAPI:PlayerReport");
+            long id = 1002; string handle = "Bob";
             Messenger<string, long>.BroadcastToAllListeners("OpenPlayerReport", ref handle, ref id);
             RunMenu.Press("PlayerReport.PlayerReport_Send");   // no reason yet: nothing sent
             RunMenu.Press("ReasonEntry(Clone).OnSelect");

@@ -125,10 +125,17 @@ public static class RunSide
     {
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
-        if (go == null) return false;
+        if (go == null || !SocialScenes.InView(go.name)) return false;
         if (target.EndsWith(".Tap")) go.GetComponent<AutoSpriteControlBase>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
         else go.SendMessage(target.Substring(dot + 1));
         return true;
+    }
+
+    /// <summary>As --steam-name and --steam-friend: the signed-in user's persona name and a Steam friend in the game.</summary>
+    public static void Steam(string name, string friend)
+    {
+        ManagedSteam.SteamFriends.PersonaNames[ManagedSteam.SteamUser.LoggedOnUser] = name;
+        SocialScenes.SteamFriend(friend);
     }
 
     public static void Say(string key) => Messenger.BroadcastToAllListeners(key);
