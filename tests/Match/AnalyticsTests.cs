@@ -1,21 +1,21 @@
 // Job 39: anti-cheat and analytics — the run/ boot scene holds the analytics hub (metrics on) and the anti-cheat handler; both outlive
-// the load of a match zone, whose copies (the boot scene loaded again) go, and the analytics area follows the match entered.
-using System.Reflection;
+// the load of a match zone, whose copies (the boot scene loaded again) go, and the analytics area follows the match entered;
+// the server's match summary for the metrics store.
+using System.Collections;
+using System.Collections.Generic;
+using QuavaVoAPIModels;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
 public class MatchAnalyticsTests
 {
-    static void Static(System.Type t, string field, object value)
-        => t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
-
     [Fact]
     public void BootScene_HoldsAnalyticsAndAntiCheat_TheyOutliveSceneLoads_AndTheAreaFollowsTheMatch()
     {
         MatchScene.Reset();
-        Static(typeof(CheatDetectionHandler), "sm_This", null);
-        Static(typeof(MetricsAPI), "s_Init", false);
+        BootScene.Static(typeof(CheatDetectionHandler), "sm_This", null);
+        BootScene.Static(typeof(MetricsAPI), "s_Init", false);
         try
         {
             BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:9/" });
@@ -40,6 +40,42 @@ public class MatchAnalyticsTests
         {
             MetricsAPI.s_MetricsEnabled = false;
             OfflineManager.SetOfflineMode(false);
+        }
+    }
+
+    [Fact]
+    public void FinishMatch_OnTheServerOnly_SavesEachPlayerWithMinimumIgc_SpeedHackCount_AndClampedLatency()
+    {
+        MatchScene.Reset();
+        var saved = new List<SaveMatch>();
+        Messenger<SaveMatch, QuavaVoAPI.QueuedRequest>.AddListener(MatchScene.Ears, "EndAPI:MetricsSaveMatch", (ref SaveMatch m, ref QuavaVoAPI.QueuedRequest r) => saved.Add(m));
+        var cheat = MatchScene.Pilot(1, 0);
+        cheat.Metrics.IgcEarned = 10.7f; cheat.Metrics.SpeedHackTriggers = 3; cheat.Metrics.SpeedHackBans = 1; cheat.Metrics.AvgLatency = 40000;
+        var players = new ArrayList { cheat, MatchScene.Pilot(-2, 1, bot: true) };
+        MetricsAPI.s_MetricsEnabled = true;
+        MetricsAPI.SetMatchID(99);
+        try
+        {
+            MetricsAPI.FinishMatch(301f, 0, true, players, new QuavaVoAPI.QueuedRequest());
+            Assert.Empty(saved);   // not a server
+
+            var l = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            l.Start(); int port = ((System.Net.IPEndPoint)l.LocalEndpoint).Port; l.Stop();
+            Assert.Equal(uLink.NetworkConnectionError.NoError, uLink.Network.InitializeServer(4, port, port, false));
+            MetricsAPI.FinishMatch(301f, 0, true, players, new QuavaVoAPI.QueuedRequest());
+            SaveMatch match = Assert.Single(saved);
+            Assert.Equal((99L, 301, 0, true), (match.MatchID, match.Length, match.WinningTeam, match.Conceded));
+            SaveMatchPlayer p = match.Players[0];
+            Assert.Equal(10 + 5 * 4, p.Igc);                                   // earned, plus 4 per whole minute
+            Assert.Equal(3 + NetworkHints.m_AllowedTriggersBeforeBan, p.Speedhacks);   // a ban counts as a full set of triggers
+            Assert.Equal(short.MaxValue, p.AvgLatency);
+            Assert.True(match.Players[1].IsBot);
+        }
+        finally
+        {
+            MetricsAPI.s_MetricsEnabled = false;
+            uLink.Network.Disconnect();
+            MatchScene.Reset();
         }
     }
 }

@@ -1,4 +1,5 @@
-// Job 40: gamepad menu navigation (the stick moves the focus along the menu bar's linked buttons, A presses the focused one).
+// Job 40: gamepad menu navigation (the stick moves the focus along the menu bar's linked buttons, A presses the focused one, B shows
+// no menu, a mouse click leaves gamepad mode).
 using UnityEngine;
 using Xunit;
 
@@ -9,7 +10,7 @@ public class MatchGamepadTests
 
     // The start program's menu scene, with the gamepad as the start program's presses give it.
     [Fact]
-    public void Gamepad_StickMovesFocusAlongTheMenuBar_AndAOpensTheFocusedPanel()
+    public void Gamepad_StickMovesFocusAlongTheMenuBar_AOpensTheFocusedPanel_BClosesIt_AMouseClickLeavesGamepadMode()
     {
         RunMenu.Load();
         SocialScenes.Pad("Horizontal=1");   // right, from the bar's first button
@@ -22,5 +23,15 @@ public class MatchGamepadTests
         UnityEngine.PlayerLoop.RunFrames(30);
         Assert.NotNull(GameObject.Find("PanelShop"));
         Assert.Null(GameObject.Find("PanelLord"));
+        SocialScenes.Pad("Fire2");
+        UnityEngine.PlayerLoop.RunFrames(30);
+        Assert.Null(GameObject.Find("PanelShop"));
+
+        Input.SetMouseButton(0, true);
+        UnityEngine.PlayerLoop.RunFrames(1);
+        Input.SetMouseButton(0, false);
+        SocialScenes.Pad("Fire1");   // the mouse took over: A does nothing
+        UnityEngine.PlayerLoop.RunFrames(30);
+        Assert.Null(GameObject.Find("PanelShop"));
     }
 }

@@ -1,6 +1,8 @@
 // Job 35: match end — in the run/ zone the enemy core falls (its KillGameOver names the winner and ends the match); the winners'
 // panel offers Continue, the reward choice shows the XP and crystals and sends the offline result with the chosen mark, and the
-// scoreboard lists every player of the match.
+// scoreboard lists every player of the match; the reward choice's other ends, and the XP, rating and leaver rules.
+using System.Collections;
+using System.Collections.Generic;
 using QuavaVoAPIModels;
 using UnityEngine;
 using Xunit;
@@ -16,7 +18,7 @@ public class MatchEndTests
         using var zone = ZoneMatch.Load();
         MatchScene.Answer("EndAPI:GetUserInfo", new UserRecord { EndAccountID = ZoneMatch.Me.Metrics.EndAccountID });
         MatchScene.Answer("EndAPI:GetLocalAccountID", ZoneMatch.Me.Metrics.EndAccountID);
-        var sent = new System.Collections.Generic.List<(bool won, int mark)>();
+        var sent = new List<(bool won, int mark)>();
         Messenger<bool, int, int, float, int, int>.AddListener(MatchScene.Ears, "EndAPI:RequestOfflineMatchFinish",
             (ref bool won, ref int score, ref int mark, ref float time, ref int ship, ref int weapon) => sent.Add((won, mark)));
         int winner = ZoneMatch.Me.Metrics.Team, players = ZoneMatch.Players().Count;
@@ -57,7 +59,7 @@ public class MatchEndTests
         MatchScene.Reset();
         MatchScene.Answer("EndAPI:IsUserLoaded", true);
         MatchScene.Answer("EndAPI:GetUserInfo", new UserRecord { EndAccountID = 42 });
-        var friends = new FriendList { FriendInfo = new System.Collections.Generic.List<FriendRecord> { new FriendRecord { EndAccountID = 7, PlatformUserID = "p7", Handle = "Ann", IsAppUser = true, IsFriend = true } } };
+        var friends = new FriendList { FriendInfo = new List<FriendRecord> { new FriendRecord { EndAccountID = 7, PlatformUserID = "p7", Handle = "Ann", IsAppUser = true, IsFriend = true } } };
         MatchScene.Answer("EndAPI:GetFriends", friends);
         MatchScene.Add<FriendsManager>("friends");
         MatchScene.Run(0.1f);
@@ -71,5 +73,162 @@ public class MatchEndTests
         Assert.Equal("4", bob.transform.Find("cell1").GetComponent<SpriteText>().Text);
         Assert.False(ann.GetComponentInChildren<UIButton>().controlIsEnabled);   // already a friend
         Assert.True(bob.GetComponentInChildren<UIButton>().controlIsEnabled);
+    }
+
+    static T Panel<T>(string name, List<string> shown) where T : Component
+    {
+        var c = MatchScene.Off<T>(name);
+        var panel = c.gameObject.AddComponent<UIPanel>();
+        panel.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => shown.Add(name));
+        return c;
+    }
+
+    static UIButton Button(Component owner, string method)
+    {
+        var b = MatchScene.Add<UIButton>(method, owner.gameObject);
+        b.scriptWithMethodToInvoke = (MonoBehaviour)owner; b.methodToInvoke = method;
+        return b;
+    }
+
+    static PanelRewardSelect Rewards(List<string> shown)
+    {
+        var rewards = Panel<PanelRewardSelect>("rewards", shown);
+        rewards.m_XpReward = MatchScene.Add<SpriteText>("xp", rewards.gameObject);
+        rewards.m_IgcReward = MatchScene.Add<SpriteText>("igc", rewards.gameObject);
+        return MatchScene.Wake(rewards);
+    }
+
+    static void ShowRewards(int winner, float elapsed)
+    {
+        MatchScene.Answer(MsgKeys.GetWinningTeam, winner);
+        MatchScene.Answer(MsgKeys.GetLocalTeam, 0);
+        MatchScene.Answer("GetGameTimeElapsed", elapsed);
+        string stats = "", data = "";
+        Messenger<string, string>.BroadcastToAllListeners(MsgKeys.DisplayRewardSelectPanel, ref stats, ref data);
+    }
+
+    [Fact]
+    public void Rewards_NothingEarnedGoesStraightToScoreboard_AnUnregisteredOfflineMatchGoesToMenu_SkipKeepsPlainRewards()
+    {
+        MatchScene.Reset();
+        var shown = new List<string>();
+        Rewards(shown);
+        var boards = MatchScene.Record<string, string>(MsgKeys.DisplayMatchEndScoreboard);
+        ShowRewards(1, 59f);   // lost, under a minute: no XP, no IGC
+        Assert.Empty(shown);
+        Assert.Single(boards);
+
+        MatchScene.Reset();
+        bool menuLoaded = false;
+        PlayerLoop.RegisterScene("UI - Main Menu", () => menuLoaded = true);
+        OfflineManager.SetOfflineMode(true);
+        MatchScene.Add<OfflineNetworkObject>("OfflineNetworkObject").m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.NEVER;
+        Rewards(shown);
+        boards = MatchScene.Record<string, string>(MsgKeys.DisplayMatchEndScoreboard);
+        ShowRewards(0, 300f);
+        PlayerLoop.RunFrames(2);
+        Assert.True(menuLoaded);
+        Assert.Empty(shown);
+        Assert.Empty(boards);
+
+        MatchScene.Reset();
+        var skip = Button(Rewards(shown), "Skip");
+        boards = MatchScene.Record<string, string>(MsgKeys.DisplayMatchEndScoreboard);
+        var choices = MatchScene.Record<int, float>(MsgKeys.SendMatchRewardResponse);
+        PanelRewardSelect.RewardMultiplers = new RewardMultipliers { XP = 3f };
+        ShowRewards(0, 300f);
+        Assert.Equal(new[] { "rewards" }, shown);
+        MatchScene.Tap(skip, 2);
+        Assert.Equal(new[] { (0, 300f) }, choices);
+        Assert.Equal(1f, PanelRewardSelect.RewardMultiplers.XP);
+        Assert.Single(boards);
+        MatchScene.Reset();
+    }
+
+    [Fact]
+    public void MatchEndAchievements_LeaverCannotTakeGold_KillRatioEarnsItsAwards_FirstWinOnlyOncePerDay()
+    {
+        MatchScene.Reset();
+        MatchScene.Answer("GetLeaverTime", 300f);
+        UserOption lastWin = null;
+        Messenger<long, int, UserOption>.AddListener(MatchScene.Ears, "EndAPI:GetSpecificUserOption", (ref long id, ref int option, ref UserOption o) => o = lastWin);
+        var me = MatchScene.Pilot(7, 0);
+        me.Metrics.Score = 500;
+        me.Metrics.Totals.SetKills(Stats.OpponentType.Player, 3);
+        me.Metrics.Totals.AddDeath(Stats.OpponentType.Player);
+        var leaver = MatchScene.Pilot(8, 0);
+        leaver.Metrics.Score = 900; leaver.Metrics.DisconnectTime = 400f;
+        var players = new ArrayList { leaver, MatchScene.Pilot(9, 1), me };
+        var awards = new List<Constants.Achievements>();
+        var listener = new GameObject("achievements");
+        Messenger<Constants.Achievements>.AddListener(listener, "AchieveMatchEnd", (ref Constants.Achievements a) => awards.Add(a));
+        foreach (PlayerNode p in players) p.Achievements.Listener = listener;
+
+        me.Metrics.DoMatchEndAchievements(0, listener, players, true, true);
+        Assert.Contains(Constants.Achievements.GoldMedal, awards);
+        Assert.Contains(Constants.Achievements.SkillsToPayTheBills, awards);
+        Assert.Contains(Constants.Achievements.FirstWinOfTheDay, awards);
+        Assert.DoesNotContain(Constants.Achievements.StayinAlive, awards);
+
+        awards.Clear();
+        lastWin = new UserOption { DateObtained = System.DateTime.UtcNow.AddHours(-20) };
+        me.Metrics.DoMatchEndAchievements(0, listener, players, true, true);
+        Assert.Contains(Constants.Achievements.VictoryMedal, awards);
+        Assert.DoesNotContain(Constants.Achievements.FirstWinOfTheDay, awards);
+        MatchScene.Reset();
+    }
+
+    // A server's rated match: the players, their API records (rating 1200) and the result.
+    static List<UserRecord> Rated(int winner, float elapsed, params PlayerNode[] players)
+    {
+        MatchScene.Reset();
+        var records = new List<UserRecord>();
+        foreach (var p in players) records.Add(new UserRecord { EndAccountID = p.Metrics.EndAccountID, Rating = 1200 });
+        MatchScene.Answer("GetPlayerList", new ArrayList(players));
+        MatchScene.Answer(MsgKeys.GetWinningTeam, winner);
+        MatchScene.Answer("GetGameTimeElapsed", elapsed);
+        Messenger<long, UserRecord>.AddListener(MatchScene.Ears, "EndAPI:GetSpecificUserInfo", (ref long id, ref UserRecord u) => { long k = id; u = records.Find(r => r.EndAccountID == k); });
+        MetricsManager.CalculateAndApplyRatings();
+        return records;
+    }
+
+    [Fact]
+    public void Ratings_EvenTeamsTradeFive_ALeaverWeakensItsTeamAndTakesTheBiggerLoss_BotsCancelRating()
+    {
+        var ratings = Rated(0, 600f, MatchScene.Pilot(1, 0), MatchScene.Pilot(2, 0), MatchScene.Pilot(3, 1), MatchScene.Pilot(4, 1));
+        Assert.Equal(new short[] { 1205, 1205, 1195, 1195 }, ratings.ConvertAll(r => r.Rating));
+
+        // Player 4 left half way: team 1 averages (1200 + 900) / 2, so the win is worth 3 each and
+        // the loss of 6 is split 1:3 by connection (-1.5 and -4.5, rounded to even).
+        ratings = Rated(0, 600f, MatchScene.Pilot(1, 0), MatchScene.Pilot(2, 0), MatchScene.Pilot(3, 1), MatchScene.Pilot(4, 1, 300f));
+        Assert.Equal(new short[] { 1203, 1203, 1198, 1196 }, ratings.ConvertAll(r => r.Rating));
+
+        ratings = Rated(0, 600f, MatchScene.Pilot(1, 0), MatchScene.Pilot(2, 1), MatchScene.Pilot(-5, 1, bot: true));
+        Assert.All(ratings, r => Assert.Equal(1200, r.Rating));
+        MatchScene.Reset();
+    }
+
+    [Fact]
+    public void MatchXp_CapsAtTenMinutes_AndAnEarlyLeaverIsBannedByLeaverScore()
+    {
+        Assert.Equal(5 * 10 + 25, MetricsManager.CalcXpForMatch(1800f, false, true));
+        Assert.Equal(5 * 3 + 25, MetricsManager.CalcXpForMatch(239f, true, false));
+
+        MatchScene.Reset();
+        var bans = new List<(long, int)>();
+        Messenger<long, int, int, string, PlatformExtraInfo.Platform>.AddListener(MatchScene.Ears, "EndAPI:BanPlayer",
+            (ref long id, ref int minutes, ref int type, ref string text, ref PlatformExtraInfo.Platform p) => bans.Add((id, minutes)));
+        Messenger<long, ResponseDelegate>.AddListener(MatchScene.Ears, "EndAPI:LoadDragonPlayerStats", (ref long id, ref ResponseDelegate done) =>
+            done(new PlayerStatsResponse { Stats = new PlayerStats { EndAccountID = id, Leaves = id == 8 ? -12 : -6 } }));
+        foreach (long id in new long[] { 8, 9 })
+        {
+            var leaver = MatchScene.Pilot(id, 1);
+            leaver.Metrics.DisconnectTime = 400f;
+            leaver.Metrics.SaveScore(300f, 50, true, 600f, 0, true);
+            Assert.Equal(-5, leaver.Metrics.AfkVal);
+            Assert.Equal(5 * 10 + 25, leaver.Metrics.XpEarned);
+        }
+        Assert.Equal(new[] { (8L, 24 * 60), (9L, 30) }, bans);
+        MatchScene.Reset();
     }
 }

@@ -8,13 +8,20 @@ static class MatchScene
     public static GameObject Ears;
     public static List<string> Errors;
 
-    // A fresh world, offline (uLink not started); exceptions logged by the engine are kept in Errors.
+    // A fresh world, offline (uLink not started) with the match statics the tests touch back at their defaults; exceptions logged by the engine are kept in Errors.
     public static void Reset()
     {
         UnityEngine.PlayerLoop.Reset();
         Time.timeScale = 1f;
+        OfflineManager.SetOfflineMode(false);
         TutorialManager.SetTutorialActive(false);
+        TutorialManager.sm_TutorialManagers.Clear();
+        BasicEffect.m_BasicEffectVolumeScalar = 1f;
+        LoadLevelUtility.isLoadingLevel = false;
+        GameMode.GameOverCounter = 0;
+        GlobalSettings.sAdventureMapName = string.Empty;   // not an adventure map
         Ears = new GameObject("ears");
+        UnityEngine.Object.DontDestroyOnLoad(Ears);
         var errors = Errors = new List<string>();
         Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) errors.Add(text + "\n" + stack); });
     }
@@ -33,6 +40,11 @@ static class MatchScene
         go.SetActive(false);
         return go;
     }
+
+    // An object built inactive (fields set before Awake), woken by Wake.
+    public static T Off<T>(string name, GameObject parent = null) where T : Component => Inactive(name, parent).AddComponent<T>();
+
+    public static T Wake<T>(T c) where T : Component { c.gameObject.SetActive(true); return c; }
 
     public static void Run(float seconds) => UnityEngine.PlayerLoop.RunFrames(Mathf.CeilToInt(seconds / PlayerLoop.FrameTime));
 
@@ -60,5 +72,13 @@ static class MatchScene
         b.OnInput(ref p);
         UnityEngine.PlayerLoop.RunFrames(frames);
     }
-}
 
+    // A player of the match (its account and team), that may have left at a time, or a bot.
+    public static PlayerNode Pilot(long id, int team, float leftAt = 0f, bool bot = false)
+    {
+        var p = new PlayerNode { m_IsBot = bot };
+        p.Metrics.EndAccountID = id; p.Metrics.Team = team;
+        if (leftAt > 0f) { p.SetDisconnected(true); p.Metrics.DisconnectTime = leftAt; }
+        return p;
+    }
+}

@@ -1,6 +1,6 @@
 // Job 34: tutorial — the run/ tutorial zone, loaded as the lobby client loads it (tutorial on, no offline mode set): it plays offline,
 // the welcome's Play starts the flight step with its gate in view, flying through the gate moves on, and the last step ends the
-// match, which saves the tutorial as done (option 172).
+// match, which saves the tutorial as done (option 172); popup timing, skipped steps and late listeners.
 using UnityEngine;
 using Xunit;
 
@@ -11,8 +11,6 @@ public class MatchTutorialTests
     public void TutorialZone_PlaysOffline_StepsAdvanceOnPlayAndTheGate_EndSavesCompletion()
     {
         MatchScene.Reset();
-        Object.DontDestroyOnLoad(MatchScene.Ears);
-        OfflineManager.SetOfflineMode(false);
         TutorialManager.SetTutorialActive(true, TutorialManager.Type.BASIC);
         try
         {
@@ -41,5 +39,82 @@ public class MatchTutorialTests
             Assert.Empty(MatchScene.Errors);
         }
         finally { TutorialManager.SetTutorialActive(false); }
+    }
+
+    static TutorialPopup Popup(string id, string next, float minTime, float maxTime = 0f)
+    {
+        var p = MatchScene.Off<TutorialPopup>("popup " + id);
+        p.gameObject.AddComponent<UIPanel>();
+        p.m_SequenceID = id; p.m_NextSequence = next; p.m_MinTimeBeforeDismiss = minTime; p.m_MaxTimeToDismiss = maxTime;
+        return p;
+    }
+
+    static TutorialManager Manager()
+    {
+        var ship = new GameObject("ship");
+        Messenger<GameObject>.AddListener(ship, "GetPlayerShip", (ref GameObject s) => s = ship);
+        return MatchScene.Add<TutorialManager>("TutorialManager");
+    }
+
+    [Fact]
+    public void Tutorial_EarlyDismissWaitsOutTheMinimum_LockedControlsComeBack_AndATimedStepCountsDown()
+    {
+        MatchScene.Reset();
+        TutorialManager.SetTutorialActive(true, TutorialManager.Type.BASIC);
+        var shown = MatchScene.Record<string>("TutorialSequenceActivated");
+        var closed = MatchScene.Record<string>("TutorialSequenceDeactivated");
+        var locks = MatchScene.Record<bool>("SetPlayerControlsLocked");
+        var timers = MatchScene.Record<string, float>(MsgKeys.MissionTimerUpdate);
+        Manager();
+        var move = Popup("move", "shoot", 1f);
+        move.m_IsFirstSequence = true; move.m_GenericDismissEvent = "PlayerMoved"; move.m_LockControls = true;
+        MatchScene.Wake(move);
+        MatchScene.Wake(Popup("shoot", "", 0f, 2f));
+        PlayerLoop.RunFrames(2);
+        Assert.Equal(0.25f, BasicEffect.m_BasicEffectVolumeScalar);
+        Assert.Equal(new[] { true }, locks);
+
+        Messenger.BroadcastToAllListeners("PlayerMoved");   // too early: kept until the popup has shown 1 s
+        PlayerLoop.RunFrames(2);
+        Assert.Empty(closed);
+        MatchScene.Run(1f);
+        Assert.Equal(new[] { "move" }, closed);
+        Assert.Equal(new[] { true, false }, locks);
+        Assert.Equal(new[] { "move", "shoot" }, shown);
+        Assert.Contains(timers, t => t.Item1 == "shoot" && t.Item2 > 1f && t.Item2 < 2f);
+        MatchScene.Run(2f);                                  // the timed step closes itself
+        Assert.Equal(new[] { "move", "shoot" }, closed);
+        Assert.Equal(("shoot", 0f), timers[timers.Count - 1]);
+        MatchScene.Reset();
+    }
+
+    [Fact]
+    public void Tutorial_PopupWithFailedConditionsPassesOn_LateListenersCatchUp_AndNoTutorialRemovesThem()
+    {
+        MatchScene.Reset();
+        TutorialManager.SetTutorialActive(true, TutorialManager.Type.ADVANCED);
+        var shown = MatchScene.Record<string>("TutorialSequenceActivated");
+        Manager();
+        var gone = new GameObject("gone");
+        gone.SetActive(false);
+        var guard = Popup("guard", "fight", 0f);
+        guard.m_IsFirstSequence = true; guard.m_Conditions.AllOfTheseObjectsMustBeAlive = new[] { gone };
+        MatchScene.Wake(guard);
+        MatchScene.Wake(Popup("fight", "", 0f));
+        PlayerLoop.RunFrames(2);
+        Assert.Equal(new[] { "fight" }, shown);
+
+        var late = MatchScene.Off<TutorialListener>("late");
+        late.m_SequenceID = "fight"; late.m_Visible = TutorialListener.Visibility.NOT_DURING_SEQUENCE;
+        var look = late.gameObject.AddComponent<MeshRenderer>();
+        MatchScene.Wake(late);
+        PlayerLoop.RunFrames(1);
+        Assert.False(look.enabled);
+
+        TutorialManager.SetTutorialActive(false);
+        var outside = MatchScene.Wake(MatchScene.Off<TutorialListener>("outside"));
+        PlayerLoop.RunFrames(1);
+        Assert.False(outside.gameObject.activeSelf);
+        MatchScene.Reset();
     }
 }

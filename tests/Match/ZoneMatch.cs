@@ -23,7 +23,6 @@ sealed class ZoneMatch : IDisposable
         Static(typeof(cInputInitializer), "sm_This", null);
         Static(typeof(InputAdapter), "sm_This", null);
         ControlScenes.Bindings();
-        UnityEngine.Object.DontDestroyOnLoad(MatchScene.Ears);
         NetworkLobby_Client.sm_OfflinePlayerList = null;
         OfflineManager.SetOfflineMode(true);
         ZoneScenes.Register();
