@@ -369,15 +369,15 @@ public partial class MetricsManager
 	/// </summary>
 	public int GetLoadoutLevel(int loadout)
 	{
-		switch (loadout)
+		return loadout switch
 		{
-			case 0: return Loadout0;
-			case 1: return Loadout1;
-			case 2: return Loadout2;
-			case 3: return Loadout3;
-			case 10: return ShipLevel;
-			default: return 0;
-		}
+			0 => Loadout0, 
+			1 => Loadout1, 
+			2 => Loadout2, 
+			3 => Loadout3, 
+			10 => ShipLevel, 
+			_ => 0, 
+		};
 	}
 
 	public void LeftMatch(GameMode.GameModeEnum gameMode)
