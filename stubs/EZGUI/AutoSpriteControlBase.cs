@@ -10,7 +10,6 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
     protected bool m_started;
     protected IUIContainer container;
     protected EZInputDelegate inputDelegate;
-    protected EZValueChangedDelegate changeDelegate;
     // Background sprite of the control (the sprite on the same object), used for its screen area.
     protected SpriteRoot mySprite;
 
@@ -41,7 +40,7 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
         get { return transform; }
     }
 
-    public GameObject DropTarget { get; set; }
+    public GameObject DropTarget { get; }
 
     public void CancelDrag() { }
 
@@ -56,12 +55,6 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
         }
     }
 
-    public virtual bool controlIsEnabled
-    {
-        get { return m_controlIsEnabled; }
-        set { m_controlIsEnabled = value; }
-    }
-
     public virtual IUIContainer Container
     {
         get { return container; }
@@ -74,19 +67,6 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
     protected void AddHitboxesForScreenRect(Rect screenRect, float depth)
     {
         m_hitRect = screenRect;
-    }
-
-    public virtual void Hide(bool tf)
-    {
-        if (mySprite != null)
-            mySprite.Hide(tf);
-        if (spriteText != null)
-            spriteText.Hide(tf);
-    }
-
-    public bool IsHidden()
-    {
-        return mySprite != null && mySprite.IsHidden();
     }
 
     public virtual void OnInput(ref POINTER_INFO ptr)
@@ -108,11 +88,6 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
     {
         OnInput(ref ptr);
     }
-
-    public void AddInputDelegate(EZInputDelegate del) { inputDelegate += del; }
-    public void RemoveInputDelegate(EZInputDelegate del) { inputDelegate -= del; }
-    public void AddValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate += del; }
-    public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate -= del; }
 }
 
 public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
@@ -274,7 +249,6 @@ public abstract class AutoSpriteControlBase : AutoSpriteBase, IUIObject
     public void AddInputDelegate(EZInputDelegate del) { inputDelegate += del; }
     public void RemoveInputDelegate(EZInputDelegate del) { inputDelegate -= del; }
     public void AddValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate += del; }
-    public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate -= del; }
     public void AddDragDropDelegate(EZDragDropDelegate del) { dragDropDelegate += del; }
     public void RemoveDragDropDelegate(EZDragDropDelegate del) { dragDropDelegate -= del; }
 

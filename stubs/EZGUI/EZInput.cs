@@ -7,19 +7,14 @@ public struct POINTER_INFO
     public enum POINTER_TYPE { MOUSE = 1, TOUCHPAD = 2, MOUSE_TOUCHPAD = 3, RAY = 4, MOUSE_RAY = 5, TOUCHPAD_RAY = 6, ALL = 7 }
 
     public POINTER_TYPE type;
-    public Camera camera;
-    public int id;
     public int actualID;
     public INPUT_EVENT evt;
     public Vector3 devicePos;
     public Vector3 origPos;
     public Vector3 inputDelta;
     public bool isTap;
-    public float rayDepth;
     public IUIObject targetObj;
-    public int layerMask;
     public bool callerIsControl;
-    public float activeTime;
 
     public void Reset(int actID)
     {
@@ -57,25 +52,18 @@ public struct EZDragDropParams
 
 public interface IUIObject
 {
-    bool controlIsEnabled { get; set; }
     IUIContainer Container { get; set; }
-    GameObject DropTarget { get; set; }
+    GameObject DropTarget { get; }
     void CancelDrag();
     GameObject gameObject { get; }
     Transform transform { get; }
     void OnInput(POINTER_INFO ptr);
-    void AddInputDelegate(EZInputDelegate del);
-    void RemoveInputDelegate(EZInputDelegate del);
-    void AddValueChangedDelegate(EZValueChangedDelegate del);
-    void RemoveValueChangedDelegate(EZValueChangedDelegate del);
 }
 
 public interface IUIContainer
 {
     GameObject gameObject { get; }
     Transform transform { get; }
-    void AddChild(GameObject go);
-    void RemoveChild(GameObject go);
     void OnInput(POINTER_INFO ptr);
 }
 
@@ -84,8 +72,6 @@ public interface IUIListObject : IUIObject
     int Index { get; set; }
     UIScrollList ParentList { get; set; }
     string Text { get; set; }
-    bool IsContainer();
-    void Hide(bool tf);
 }
 
 public interface IKeyFocusable

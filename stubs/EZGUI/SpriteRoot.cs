@@ -84,12 +84,6 @@ public abstract class SpriteRoot : MonoBehaviour
     public Camera RenderCamera
     {
         get { return renderCamera; }
-        set { SetCamera(value); }
-    }
-
-    public virtual void SetCamera(Camera c)
-    {
-        renderCamera = c;
     }
 
     public void SetTexture(Texture tex)
@@ -97,19 +91,9 @@ public abstract class SpriteRoot : MonoBehaviour
         m_texture = tex;
     }
 
-    public void SetLowerLeftPixel(Vector2 lowerLeft)
-    {
-        m_lowerLeftPixel = lowerLeft;
-    }
-
     public void SetLowerLeftPixel(int x, int y)
     {
         m_lowerLeftPixel = new Vector2(x, y);
-    }
-
-    public void SetPixelDimensions(Vector2 size)
-    {
-        m_pixelDimensions = size;
     }
 
     public void SetPixelDimensions(int x, int y)
@@ -150,13 +134,6 @@ public abstract class SpriteBase : SpriteRoot
     protected string m_curAnimName;
     protected int m_curAnimIndex = -1;
     protected bool m_animating;
-
-    public virtual void PlayAnim(int index)
-    {
-        m_curAnimIndex = index;
-        m_curAnimName = null;
-        m_animating = true;
-    }
 
     public virtual void PlayAnim(string name)
     {

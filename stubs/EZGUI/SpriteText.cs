@@ -63,18 +63,6 @@ public class SpriteText : MonoBehaviour
         color = c;
     }
 
-    public Color TransitionColor
-    {
-        get { return transitionColor; }
-        set { transitionColor = value; }
-    }
-
-    public Anchor_Pos Anchor
-    {
-        get { return anchor; }
-        set { anchor = value; }
-    }
-
     public bool Persistent
     {
         get { return persistent; }
@@ -84,7 +72,6 @@ public class SpriteText : MonoBehaviour
     public Camera RenderCamera
     {
         get { return renderCamera; }
-        set { renderCamera = value; }
     }
 
     public float CharacterSpacing

@@ -197,21 +197,6 @@ public class UIStateToggleBtn : AutoSpriteControlBase
         SetToggleState(s, true);
     }
 
-    public void SetToggleState(string stateName, bool suppressCallback)
-    {
-        for (int i = 0; i < states.Length; ++i)
-            if (states[i].name == stateName)
-            {
-                SetToggleState(i, suppressCallback);
-                return;
-            }
-    }
-
-    public void SetToggleState(string stateName)
-    {
-        SetToggleState(stateName, false);
-    }
-
     public int ToggleState()
     {
         SetToggleState((StateNum + 1) % ToggleCount, true);

@@ -55,7 +55,6 @@ public class UITextField : AutoSpriteControlBase, IKeyFocusable
     public delegate void FocusDelegate(UITextField field);
 
     public int maxLength;
-    public bool multiline;
     public MonoBehaviour scriptWithMethodToInvoke;
     public string methodToInvoke = "";
     protected ValidationDelegate validationDelegate;
@@ -139,11 +138,6 @@ public class UIListButton : UIButton, IUIListObject
         set { list = value; }
     }
 
-    public bool IsContainer()
-    {
-        return false;
-    }
-
     public override void OnInput(ref POINTER_INFO ptr)
     {
         if (!deleted && m_controlIsEnabled && !IsHidden() && list != null && !(container is IUIListObject) && ptr.evt == POINTER_INFO.INPUT_EVENT.TAP)
@@ -179,11 +173,6 @@ public class UIListItemContainer : ControlBase, IUIListObject, IUIContainer
     public UIScrollList GetScrollList()
     {
         return list;
-    }
-
-    public bool IsContainer()
-    {
-        return true;
     }
 
     // The transform holding the row's contents.
@@ -244,16 +233,6 @@ public class UIListItemContainer : ControlBase, IUIListObject, IUIContainer
                 AddUIObject((IUIObject)c);
     }
 
-    public void RemoveChild(GameObject go)
-    {
-        foreach (Component c in go.GetComponents(typeof(Component)))
-        {
-            IUIObject obj = c as IUIObject;
-            if (obj != null && uiObjs.Remove(obj) && obj.Container == (IUIContainer)this)
-                obj.Container = null;
-        }
-    }
-
     // Edges from the sprites beneath the container, relative to its position.
     public void FindOuterEdges()
     {
@@ -276,18 +255,6 @@ public class UIListItemContainer : ControlBase, IUIListObject, IUIContainer
                 topLeftEdge = new Vector2(Mathf.Min(topLeftEdge.x, l), Mathf.Max(topLeftEdge.y, t));
                 bottomRightEdge = new Vector2(Mathf.Max(bottomRightEdge.x, rr), Mathf.Min(bottomRightEdge.y, b));
             }
-        }
-    }
-
-    public override void Hide(bool tf)
-    {
-        base.Hide(tf);
-        foreach (IUIObject obj in uiObjs)
-        {
-            if (obj is SpriteRoot)
-                ((SpriteRoot)obj).Hide(tf);
-            else if (obj is ControlBase)
-                ((ControlBase)obj).Hide(tf);
         }
     }
 

@@ -109,7 +109,6 @@ public class EZScreenPlacement : MonoBehaviour
 {
     public Camera renderCamera;
     public Transform relativeObject;
-    public Vector3 screenPos;
 
     public void SetCamera()
     {

@@ -11,9 +11,6 @@ public class AnimParams
     public Color color2 = Color.white;
     public Vector3 vec;
     public Vector3 vec2;
-    public float duration;
-    public float delay;
-    public EZAnimation.EASING_TYPE easing;
 }
 
 [System.Serializable]
@@ -35,14 +32,7 @@ public class EZTransition
     }
 
     public void AddTransitionStartDelegate(OnTransitionStartDelegate del) { onStart += del; }
-    public void RemoveTransitionStartDelegate(OnTransitionStartDelegate del) { onStart -= del; }
     public void AddTransitionEndDelegate(OnTransitionEndDelegate del) { onEnd += del; }
-    public void RemoveTransitionEndDelegate(OnTransitionEndDelegate del) { onEnd -= del; }
-
-    public bool IsRunning()
-    {
-        return m_running;
-    }
 
     // Nothing is animated; the panel ends the transition (End).
     public void Start()
@@ -98,7 +88,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
     protected bool m_controlIsEnabled = true;
     protected IUIContainer container;
     protected EZInputDelegate inputDelegate;
-    protected EZValueChangedDelegate changeDelegate;
     protected TransitionCompleteDelegate tempTransCompleteDel;
     protected List<IUIObject> uiObjs = new List<IUIObject>();
     // BringInForward, BringInBack, DismissForward, DismissBack.
@@ -112,20 +101,9 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
         ScanChildren();
     }
 
-    public Transform cachedTransform
-    {
-        get { return transform; }
-    }
-
-    public GameObject DropTarget { get; set; }
+    public GameObject DropTarget { get; }
 
     public void CancelDrag() { }
-
-    public bool controlIsEnabled
-    {
-        get { return m_controlIsEnabled; }
-        set { m_controlIsEnabled = value; }
-    }
 
     public IUIContainer Container
     {
@@ -141,14 +119,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
     public EZTransition GetTransition(int i)
     {
         return i >= 0 && i < transitions.Length ? transitions[i] : null;
-    }
-
-    public EZTransition GetTransition(string transName)
-    {
-        foreach (EZTransition t in transitions)
-            if (t.name == transName)
-                return t;
-        return null;
     }
 
     public void AddTempTransitionDelegate(TransitionCompleteDelegate del)
@@ -187,34 +157,14 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
             del(this, t);
     }
 
-    public void StartTransition(string transName)
-    {
-        for (int i = 0; i < transitions.Length; ++i)
-            if (transitions[i].name == transName)
-            {
-                StartTransition((UIPanelManager.SHOW_MODE)i);
-                return;
-            }
-    }
-
     public virtual void BringIn()
     {
         StartTransition(UIPanelManager.SHOW_MODE.BringInForward);
     }
 
-    public virtual void BringInImmediate()
-    {
-        BringIn();
-    }
-
     public virtual void Dismiss()
     {
         StartTransition(UIPanelManager.SHOW_MODE.DismissForward);
-    }
-
-    public virtual void DismissImmediate()
-    {
-        Dismiss();
     }
 
     // Makes the panel the container of the controls beneath it (up to the next panel).
@@ -234,29 +184,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
         }
     }
 
-    public void AddChild(GameObject go)
-    {
-        foreach (Component c in go.GetComponents(typeof(Component)))
-        {
-            IUIObject obj = c as IUIObject;
-            if (obj != null && !uiObjs.Contains(obj))
-            {
-                obj.Container = this;
-                uiObjs.Add(obj);
-            }
-        }
-    }
-
-    public void RemoveChild(GameObject go)
-    {
-        foreach (Component c in go.GetComponents(typeof(Component)))
-        {
-            IUIObject obj = c as IUIObject;
-            if (obj != null && uiObjs.Remove(obj) && obj.Container == (IUIContainer)this)
-                obj.Container = null;
-        }
-    }
-
     public virtual void OnInput(POINTER_INFO ptr)
     {
         if (!m_controlIsEnabled)
@@ -266,9 +193,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
     }
 
     public void AddInputDelegate(EZInputDelegate del) { inputDelegate += del; }
-    public void RemoveInputDelegate(EZInputDelegate del) { inputDelegate -= del; }
-    public void AddValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate += del; }
-    public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate -= del; }
 }
 
 public class UIPanel : UIPanelBase

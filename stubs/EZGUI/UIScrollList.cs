@@ -45,7 +45,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
     public ScrollAxis scrollAxis
     {
         get { return orientation == ORIENTATION.HORIZONTAL ? ScrollAxis.Horizontal : ScrollAxis.Vertical; }
-        set { orientation = value == ScrollAxis.Horizontal ? ORIENTATION.HORIZONTAL : ORIENTATION.VERTICAL; }
     }
 
     protected virtual void Start()
@@ -85,7 +84,7 @@ public class UIScrollList : MonoBehaviour, IUIObject
         get { return transform; }
     }
 
-    public GameObject DropTarget { get; set; }
+    public GameObject DropTarget { get; }
 
     public void CancelDrag() { }
 
@@ -356,10 +355,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
     }
 
     public void AddFinishedAutoscrollingDelegate(FinishedAutoscrollingDelegate del) { autoscrollDelegate += del; }
-    public void AddInputDelegate(EZInputDelegate del) { inputDelegate += del; }
-    public void RemoveInputDelegate(EZInputDelegate del) { inputDelegate -= del; }
-    public void AddValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate += del; }
-    public void RemoveValueChangedDelegate(EZValueChangedDelegate del) { changeDelegate -= del; }
 
     // A control of the list (an item, or a control inside an item) was clicked: it becomes the selection.
     public void DidClick(IUIObject control)
