@@ -21,8 +21,6 @@ public class GooglePurchase
 
 public class GoogleSkuInfo
 {
-    public string productId;
-    public string price;
 }
 
 public static class GoogleIABManager

@@ -93,11 +93,5 @@ namespace HTTP
         public readonly Dictionary<string, string> headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public string Text { get { return Encoding.UTF8.GetString(bytes); } }
-
-        public string GetHeader(string name)
-        {
-            string v;
-            return headers.TryGetValue(name, out v) ? v : string.Empty;
-        }
     }
 }

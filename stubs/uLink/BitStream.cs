@@ -30,7 +30,6 @@ namespace uLink
 
         public bool isReading { get { return !isWriting; } }
         public bool isEOF { get { return isWriting || _pos >= _end; } }
-        internal bool isTypeSafe { get { return _typeSafe; } }
         internal void Rewind() { if (!isWriting) _pos = 0; }
 
         /// <summary>The bytes written (null while empty), or the bytes a reading stream was made over.</summary>

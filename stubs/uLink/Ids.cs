@@ -10,7 +10,6 @@ namespace uLink
         public static readonly NetworkPlayer unassigned = new NetworkPlayer(0);
         public static readonly NetworkPlayer server = new NetworkPlayer(1);
         public int id { get { return _id; } }
-        public bool isServer { get { return _id == server._id; } }
         public bool isConnected { get { return Network.IsConnectedPlayer(this); } }
         public string ipAddress { get { IPEndPoint ep = Network.EndpointOf(this); return ep != null ? ep.Address.ToString() : ""; } }
         public int port { get { IPEndPoint ep = Network.EndpointOf(this); return ep != null ? ep.Port : 0; } }

@@ -17,9 +17,7 @@ namespace uLink
         }
 
         /// <summary>The view this one is a child of; null for a view of its own.</summary>
-        public NetworkView parent { get; set; }
-
-        public NetworkPlayer owner { get { return _viewID.owner; } }
+        public NetworkView parent { get; }
         public bool isMine { get { return _viewID.isMine; } }
 
         /// <summary>The arguments given to Network.Instantiate, read back in order (null for a scene view).</summary>
