@@ -6,9 +6,8 @@ namespace UnityEngine
 {
     public class AnimationClip : Object
     {
-        public float length { get; set; } = 1f;
-        public float frameRate { get; set; } = 30f;
-        public WrapMode wrapMode { get; set; }
+        public float length { get; } = 1f;
+        public WrapMode wrapMode { get; }
     }
 
 
@@ -54,9 +53,9 @@ namespace UnityEngine
     public class Animation : Behaviour, IEnumerable
     {
         readonly List<AnimationState> m_States = new List<AnimationState>();
-        public AnimationClip clip { get; set; }
+        public AnimationClip clip { get; }
         public bool playAutomatically { get; set; } = true;
-        public WrapMode wrapMode { get; set; }
+        public WrapMode wrapMode { get; }
 
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
         public bool isPlaying => m_States.Exists(s => s.enabled);
@@ -67,8 +66,6 @@ namespace UnityEngine
             RemoveClip(newName);
             m_States.Add(new AnimationState(newName, clip, this));
         }
-        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) => AddClip(clip, newName);
-        public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame, bool addLoopFrame) => AddClip(clip, newName);
         public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
         public void RemoveClip(AnimationClip clip) => m_States.RemoveAll(s => s.clip == clip);
         public AnimationClip GetClip(string name) => this[name]?.clip;
@@ -94,9 +91,6 @@ namespace UnityEngine
         }
         public void CrossFade(string animation) => Play(animation);
         public void CrossFade(string animation, float fadeLength) => Play(animation);
-        public void CrossFade(string animation, float fadeLength, PlayMode mode) => Play(animation, mode);
-        public void Blend(string animation) => Blend(animation, 1f, 0.3f);
-        public void Blend(string animation, float targetWeight) => Blend(animation, targetWeight, 0.3f);
         public void Blend(string animation, float targetWeight, float fadeLength)
         {
             AnimationState s = this[animation];
@@ -105,21 +99,8 @@ namespace UnityEngine
         public void Stop() { foreach (AnimationState s in m_States) { s.enabled = false; s.time = 0f; } }
         public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
         public void Rewind() { foreach (AnimationState s in m_States) s.time = 0f; }
-        public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
         public void Sample() { }
 
         public IEnumerator GetEnumerator() => m_States.ToArray().GetEnumerator();
-    }
-
-    public class Animator : Behaviour
-    {
-        readonly Dictionary<string, object> m_Params = new Dictionary<string, object>();
-        public float speed { get; set; } = 1f;
-        public void SetFloat(string name, float value) => m_Params[name] = value;
-        public float GetFloat(string name) => m_Params.TryGetValue(name, out object v) && v is float f ? f : 0f;
-        public void Play(string stateName) => m_Params["@state"] = stateName;
-        public void Play(string stateName, int layer) => Play(stateName);
-        public void Play(string stateName, int layer, float normalizedTime) => Play(stateName);
-        public void CrossFade(string stateName, float transitionDuration) => Play(stateName);
     }
 }

@@ -21,26 +21,17 @@ namespace UnityEngine
             try { cb(condition, stackTrace, type); } finally { if (s_LogCallback == null) s_LogCallback = cb; }
         }
 
-        /// <summary>Registers a scene by name (same as PlayerLoop.RegisterScene).</summary>
-        public static void RegisterScene(string name, Action build) => PlayerLoop.RegisterScene(name, build);
-
         public static int loadedLevel => s_LoadedLevel;
         public static string loadedLevelName => s_LoadedLevelName;
-        public static bool isLoadingLevel => PlayerLoop.LoadsPending;
 
         static string NameOf(int index) => index >= 0 && index < PlayerLoop.s_Scenes.Count ? PlayerLoop.s_Scenes[index].Key : "#" + index;
         public static void LoadLevel(string name) => PlayerLoop.QueueLoad(name, false);
         public static void LoadLevel(int index) => PlayerLoop.QueueLoad(NameOf(index), false);
         public static void LoadLevelAdditive(string name) => PlayerLoop.QueueLoad(name, true);
-        public static void LoadLevelAdditive(int index) => PlayerLoop.QueueLoad(NameOf(index), true);
         public static AsyncOperation LoadLevelAsync(string name) => PlayerLoop.QueueLoad(name, false);
-        public static AsyncOperation LoadLevelAsync(int index) => PlayerLoop.QueueLoad(NameOf(index), false);
         public static AsyncOperation LoadLevelAdditiveAsync(string name) => PlayerLoop.QueueLoad(name, true);
-        public static AsyncOperation LoadLevelAdditiveAsync(int index) => PlayerLoop.QueueLoad(NameOf(index), true);
         public static bool CanStreamedLevelBeLoaded(string levelName) => PlayerLoop.s_Scenes.Exists(s => s.Key == levelName);
-        public static bool CanStreamedLevelBeLoaded(int levelIndex) => levelIndex >= 0 && levelIndex < PlayerLoop.s_Scenes.Count;
         public static float GetStreamProgressForLevel(string levelName) => CanStreamedLevelBeLoaded(levelName) ? 1f : 0f;
-        public static float GetStreamProgressForLevel(int levelIndex) => CanStreamedLevelBeLoaded(levelIndex) ? 1f : 0f;
 
         public static void Quit() { PlayerLoop.QuitRequested = true; }
 
@@ -48,15 +39,14 @@ namespace UnityEngine
         public static string dataPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Data");
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-persistent");
 
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static bool isEditor { get; set; }
-        public static bool isWebPlayer { get; set; }
+        public static RuntimePlatform platform { get; } = RuntimePlatform.LinuxPlayer;
+        public static bool isEditor { get; }
+        public static bool isWebPlayer { get; }
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
         public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.Normal;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+        public static NetworkReachability internetReachability { get; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static bool webSecurityEnabled => false;
-        public static string version { get; set; } = "1.0";
 
         public static void ExternalCall(string functionName, params object[] args)
             => Console.WriteLine("ExternalCall " + functionName + "(" + string.Join(", ", Array.ConvertAll(args ?? new object[0], a => a == null ? "null" : a.ToString())) + ")");

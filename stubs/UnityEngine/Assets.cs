@@ -8,11 +8,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, Shader> s_Found = new Dictionary<string, Shader>();
-        public static Shader Find(string name)
-        {
-            if (!s_Found.TryGetValue(name, out Shader s)) s_Found[name] = s = new Shader { name = name };
-            return s;
-        }
     }
 
     public class Material : Object
@@ -25,27 +20,21 @@ namespace UnityEngine
             foreach (var kv in source.m_Values) m_Values[kv.Key] = kv.Value;
             name = source.name;
         }
-        public Material(string contents) { shader = Shader.Find(contents); }
         public Shader shader { get; set; }
 
         T Get<T>(string n, T def) => m_Values.TryGetValue(n, out object v) && v is T t ? t : def;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
+        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); }
+        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); }
         public void SetColor(string propertyName, Color color) => m_Values[propertyName] = color;
         public Color GetColor(string propertyName) => Get(propertyName, Color.white);
         public void SetFloat(string propertyName, float value) => m_Values[propertyName] = value;
         public float GetFloat(string propertyName) => Get(propertyName, 0f);
-        public void SetInt(string propertyName, int value) => m_Values[propertyName] = (float)value;
-        public int GetInt(string propertyName) => (int)Get(propertyName, 0f);
         public void SetTexture(string propertyName, Texture texture) => m_Values[propertyName] = texture;
         public Texture GetTexture(string propertyName) => Get<Texture>(propertyName, null);
-        public void SetTextureOffset(string propertyName, Vector2 offset) => m_Values[propertyName + "_ST_offset"] = offset;
         public Vector2 GetTextureOffset(string propertyName) => Get(propertyName + "_ST_offset", Vector2.zero);
-        public void SetTextureScale(string propertyName, Vector2 scale) => m_Values[propertyName + "_ST_scale"] = scale;
         public Vector2 GetTextureScale(string propertyName) => Get(propertyName + "_ST_scale", Vector2.one);
-        public void Lerp(Material start, Material end, float t) => color = Color.Lerp(start.color, end.color, t);
     }
 
     public class Texture : Object
@@ -67,12 +56,7 @@ namespace UnityEngine
 
         public void SetPixels32(Color32[] colors) { if (colors != null && colors.Length == m_Pixels.Length) m_Pixels = Array.ConvertAll(colors, c => (Color)c); }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Resize(int width, int height) { this.width = width; this.height = height; m_Pixels = new Color[width * height]; return true; }
         public void ReadPixels(Rect source, int destX, int destY) { }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
-        public void Compress(bool highQuality) { }
         /// <summary>No image coding in the stand-in: keeps the bytes and reports success.</summary>
         public bool LoadImage(byte[] data) { m_Data = data; return data != null; }
         byte[] m_Data;
@@ -84,26 +68,11 @@ namespace UnityEngine
         public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
         public int depth { get; set; }
         public static RenderTexture active { get; set; }
-        public bool Create() => true;
-        public void Release() { }
     }
 
     public class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
-        public Color[] colors { get; set; } = new Color[0];
-        public Bounds bounds
-        {
-            get
-            {
-                if (vertices.Length == 0) return new Bounds();
-                var b = new Bounds(vertices[0], Vector3.zero);
-                foreach (Vector3 v in vertices) b.Encapsulate(v);
-                return b;
-            }
-            set { }
-        }
-        public void Clear() { vertices = new Vector3[0]; colors = new Color[0]; }
         public void RecalculateNormals() { }
     }
 
@@ -113,35 +82,16 @@ namespace UnityEngine
         public TextAsset() { }
         internal TextAsset(string name, byte[] bytes) { this.name = name; m_Bytes = bytes; }
         public string text => Encoding.UTF8.GetString(m_Bytes);
-        public byte[] bytes => m_Bytes;
         public override string ToString() => text;
     }
 
     public class AudioClip : Object
     {
         public float length { get; set; }
-        public int samples { get; set; }
-        public int channels { get; set; } = 1;
-        public int frequency { get; set; } = 44100;
     }
 
     public class ScriptableObject : Object
     {
-        public static ScriptableObject CreateInstance(string className)
-        {
-            foreach (var a in AppDomain.CurrentDomain.GetAssemblies())
-                foreach (Type t in a.GetTypes())
-                    if (t.Name == className && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-            return null;
-        }
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type, true);
-            Messages.CallOn(so, "Awake");
-            Messages.CallOn(so, "OnEnable");
-            return so;
-        }
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
     }
 
     public enum TextureFormat

@@ -5,13 +5,9 @@ namespace UnityEngine
     {
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
-        public float pitch { get; set; } = 1f;
+        public float pitch { get; } = 1f;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public float time { get; set; }
-        public float maxDistance { get; set; } = 500f;
-        public float pan { get; set; }
-        public int priority { get; set; } = 128;
         bool m_Playing;
         float m_Since;
         public bool isPlaying => m_Playing && (loop || clip == null || pitch <= 0f || Time.time - m_Since < clip.length / pitch);
@@ -22,13 +18,11 @@ namespace UnityEngine
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() { m_Playing = false; }
-        public void Pause() { m_Playing = false; }
     }
 
     public class AudioListener : Behaviour
     {
         public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 
 }

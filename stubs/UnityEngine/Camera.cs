@@ -9,11 +9,10 @@ namespace UnityEngine
         public Camera() { s_All.Add(this); }
 
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
+        public float nearClipPlane { get; } = 0.3f;
+        public float farClipPlane { get; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
         public int cullingMask { get; set; } = -1;
         public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
         public RenderTexture targetTexture { get; set; }
@@ -48,7 +47,6 @@ namespace UnityEngine
                 float h = orthographicSize, w = h * aspect;
                 return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);
             }
-            set => m_Projection = value;
         }
 
         public static Camera main
@@ -59,7 +57,6 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera current => null;
         public static Camera[] allCameras
         {
             get

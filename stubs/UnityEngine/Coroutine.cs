@@ -35,7 +35,6 @@ namespace UnityEngine
         internal float m_Progress;
         public bool isDone => m_Done;
         public float progress => m_Done ? 1f : m_Progress;
-        public int priority { get; set; }
-        public bool allowSceneActivation { get; set; } = true;
+        public bool allowSceneActivation { get; } = true;
     }
 }

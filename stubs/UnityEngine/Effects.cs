@@ -3,15 +3,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class Light : Behaviour
-    {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
-        public float range { get; set; } = 10f;
-        public int cullingMask { get; set; } = -1;
-    }
-    public enum LightType { Spot = 0, Directional = 1, Point = 2, Area = 3 }
 
     public struct Particle
     {
@@ -20,7 +11,6 @@ namespace UnityEngine
         public float energy { get; set; }
         public float startEnergy { get; set; }
         public float size { get; set; }
-        public float rotation { get; set; }
         public Color color { get; set; }
     }
 
@@ -32,11 +22,10 @@ namespace UnityEngine
         public float maxSize { get; set; } = 0.1f;
         public float minEnergy { get; set; } = 3f;
         public float maxEnergy { get; set; } = 3f;
-        public float minEmission { get; set; } = 50f;
-        public float maxEmission { get; set; } = 50f;
+        public float minEmission { get; } = 50f;
+        public float maxEmission { get; } = 50f;
         public Vector3 rndVelocity { get; set; }
         public int particleCount => m_Particles.Count;
-        public Particle[] particles { get => m_Particles.ToArray(); set { m_Particles.Clear(); if (value != null) m_Particles.AddRange(value); } }
         public void Emit() => Emit((int)Mathf.Max(1f, (minEmission + maxEmission) * 0.5f));
         public void Emit(int count)
         {
@@ -51,8 +40,6 @@ namespace UnityEngine
     public class ParticleAnimator : Component
     {
         public bool autodestruct { get; set; }
-        public Vector3 force { get; set; }
-        public float damping { get; set; } = 1f;
     }
 
     public class ParticleRenderer : Renderer
@@ -63,20 +50,12 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public bool loop { get; set; } = true;
-        public float duration { get; set; } = 5f;
-        public Color startColor { get; set; } = Color.white;
-        public float time { get; set; }
         public int particleCount { get; private set; }
-        public int maxParticles { get; set; } = 1000;
+        public int maxParticles { get; } = 1000;
         public void Play() => Play(true);
         public void Play(bool withChildren) { isPlaying = true; ForChildren(withChildren, p => p.Play(false)); }
         public void Stop() => Stop(true);
         public void Stop(bool withChildren) { isPlaying = false; ForChildren(withChildren, p => p.Stop(false)); }
-        public void Pause() => Pause(true);
-        public void Pause(bool withChildren) { isPlaying = false; ForChildren(withChildren, p => p.Pause(false)); }
-        public void Clear() => Clear(true);
-        public void Clear(bool withChildren) { particleCount = 0; ForChildren(withChildren, p => p.Clear(false)); }
         public void Emit(int count) => particleCount = Mathf.Min(maxParticles, particleCount + count);
         void ForChildren(bool withChildren, System.Action<ParticleSystem> a)
         {
@@ -90,15 +69,12 @@ namespace UnityEngine
         readonly List<Vector3> m_Positions = new List<Vector3>();
         public Color startColor { get; private set; } = Color.white;
         public Color endColor { get; private set; } = Color.white;
-        public float startWidth { get; private set; } = 1f;
-        public float endWidth { get; private set; } = 1f;
         public void SetVertexCount(int count)
         {
             while (m_Positions.Count < count) m_Positions.Add(Vector3.zero);
             if (m_Positions.Count > count) m_Positions.RemoveRange(count, m_Positions.Count - count);
         }
         public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
-        public Vector3 GetPosition(int index) => m_Positions[index];
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }
 
@@ -115,37 +91,4 @@ namespace UnityEngine
         public Mesh sharedMesh { get; set; }
         public Mesh mesh { get => sharedMesh ?? (sharedMesh = new Mesh()); set => sharedMesh = value; }
     }
-
-    public class GUIElement : Behaviour
-    {
-    }
-
-    public class GUIText : GUIElement
-    {
-        public string text { get; set; } = "";
-        public Material material { get; set; }
-        public Color color { get; set; } = Color.white;
-        public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
-        public Font font { get; set; }
-        public TextAnchor anchor { get; set; }
-        public TextAlignment alignment { get; set; }
-        public float lineSpacing { get; set; } = 1f;
-        public bool richText { get; set; } = true;
-    }
-
-    public class GUITexture : GUIElement
-    {
-        public Texture texture { get; set; }
-        public Color color { get; set; } = Color.gray;
-    }
-
-    public class Font : Object
-    {
-        public Material material { get; set; }
-    }
-
-    public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
 }

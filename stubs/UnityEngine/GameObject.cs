@@ -17,10 +17,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, PlayerLoop.s_MakingAsset) { }
-        public GameObject(string name, params Type[] components) : this(name, PlayerLoop.s_MakingAsset)
-        {
-            foreach (Type t in components) AddComponent(t);
-        }
         internal GameObject(string name, bool asset)
         {
             this.name = name;
@@ -45,7 +41,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public bool active { get => activeInHierarchy; set => SetActive(value); }
         public void SetActive(bool value)
         {
             if (m_ActiveSelf == value) return;
@@ -87,7 +82,6 @@ namespace UnityEngine
             return null;
         }
         public T GetComponentInChildren<T>() => (T)(object)GetComponentInChildren(typeof(T));
-        public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             var list = new List<Component>();
@@ -117,29 +111,13 @@ namespace UnityEngine
             return null;
         }
         public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T));
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-        {
-            var list = new List<Component>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                if (includeInactive || t.m_GameObject.activeInHierarchy) list.AddRange(t.m_GameObject.GetComponents(type));
-            return PlayerLoop.Typed<Component>(list, type);
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-            => Array.ConvertAll(GetComponentsInParent(typeof(T), includeInactive), c => (T)(object)c);
 
         public Component AddComponent(Type componentType) => PlayerLoop.AddComponent(this, componentType);
         public T AddComponent<T>() where T : Component => (T)PlayerLoop.AddComponent(this, typeof(T));
-        public Component AddComponent(string className)
-        {
-            Type t = PlayerLoop.FindType(className);
-            if (t == null) { Debug.LogError("AddComponent asking for invalid class name '" + className + "'"); return null; }
-            return AddComponent(t);
-        }
 
         // messages
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool got = Messages.SendTo(this, methodName, value);
@@ -156,27 +134,13 @@ namespace UnityEngine
             if (!got && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
         }
-        public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-        public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
-        {
-            bool got = false;
-            for (Transform t = m_Transform; t != null; t = t.m_Parent) got |= Messages.SendTo(t.gameObject, methodName, value);
-            if (!got && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessageUpwards " + methodName + " has no receiver!");
-        }
 
         // shortcut properties
         public Renderer renderer => GetComponent<Renderer>();
         public Collider collider => GetComponent<Collider>();
         public Rigidbody rigidbody => GetComponent<Rigidbody>();
         public Camera camera => GetComponent<Camera>();
-        public Light light => GetComponent<Light>();
         public Animation animation => GetComponent<Animation>();
-        public AudioSource audio => GetComponent<AudioSource>();
-        public ParticleEmitter particleEmitter => GetComponent<ParticleEmitter>();
-        public ParticleSystem particleSystem => GetComponent<ParticleSystem>();
 
         // finding
         public static GameObject Find(string name)
@@ -201,7 +165,6 @@ namespace UnityEngine
                 if (go.name == name && go.activeInHierarchy) return go;
             return null;
         }
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag)
         {
             foreach (GameObject go in PlayerLoop.AllObjects())

@@ -3,7 +3,6 @@ using UnityEngine;
 
 public class ImageEffectBase : MonoBehaviour
 {
-    public Shader shader;
 }
 
 public class GlowEffect : MonoBehaviour

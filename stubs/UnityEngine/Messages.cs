@@ -54,20 +54,6 @@ namespace UnityEngine
             if (m != null) Invoke(mb, m, null);
         }
 
-        // A message on a non-component object (ScriptableObject): any visibility, no argument.
-        internal static void CallOn(object target, string name)
-        {
-            for (Type t = target.GetType(); t != null && t != typeof(Object); t = t.BaseType)
-            {
-                MethodInfo m = t.GetMethod(name, Flags, null, Type.EmptyTypes, null);
-                if (m == null) continue;
-                try { m.Invoke(target, null); } catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
-                return;
-            }
-        }
-
-        internal static bool Has(Type type, string name) => All(type, name).Length > 0;
-
         // Calls the message on one script; a returned IEnumerator is started as a coroutine.
         internal static bool Call(MonoBehaviour mb, string name, object arg)
         {

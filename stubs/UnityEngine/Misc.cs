@@ -6,7 +6,6 @@ namespace UnityEngine
     public sealed class Gizmos
     {
         public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         /// <summary>The lines drawn since the host last cleared them: what the editor's scene view shows of OnDrawGizmos.</summary>
         public static readonly System.Collections.Generic.List<(Vector3 from, Vector3 to)> Lines = new System.Collections.Generic.List<(Vector3, Vector3)>();
         public static void DrawLine(Vector3 from, Vector3 to) => Lines.Add((from, to));
@@ -17,8 +16,6 @@ namespace UnityEngine
     public sealed class Graphics
     {
         public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Material mat) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder) { }
     }
 
     public sealed class RenderSettings
@@ -66,25 +63,19 @@ namespace UnityEngine
     public sealed class Security
     {
         public static bool PrefetchSocketPolicy(string ip, int atPort) => true;
-        public static bool PrefetchSocketPolicy(string ip, int atPort, int timeout) => true;
     }
 
     public sealed class Caching
     {
         public static long maximumAvailableDiskSpace { get; set; } = long.MaxValue;
-        public static bool enabled { get; set; } = true;
-        public static bool ready => true;
         public static bool MarkAsUsed(string url, int version) => false;
     }
 
     /// <summary>Android's Java bridge: there is no Java VM here, so every call fails as it does off Android.</summary>
     public class AndroidJavaObject : IDisposable
     {
-        public AndroidJavaObject(string className, params object[] args) => throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
         internal AndroidJavaObject() { }
         public T Call<T>(string methodName, params object[] args) => throw new AndroidJavaException("No Java VM");
-        public void Call(string methodName, params object[] args) => throw new AndroidJavaException("No Java VM");
-        public T Get<T>(string fieldName) => throw new AndroidJavaException("No Java VM");
         public T GetStatic<T>(string fieldName) => throw new AndroidJavaException("No Java VM");
         public void Dispose() { }
     }
@@ -100,7 +91,5 @@ namespace UnityEngine
     public class UnityException : SystemException
     {
         public UnityException() : base("A Unity Runtime error occurred!") { }
-        public UnityException(string message) : base(message) { }
-        public UnityException(string message, Exception innerException) : base(message, innerException) { }
     }
 }

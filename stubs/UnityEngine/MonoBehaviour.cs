@@ -9,15 +9,11 @@ namespace UnityEngine
     {
         internal bool m_Awoken, m_Live, m_Started, m_StartQueued;
 
-
-        public static void print(object message) => Debug.Log(message);
-
         // Invoke timers
         public void Invoke(string methodName, float time) => PlayerLoop.AddInvoke(this, methodName, time, -1f);
         public void InvokeRepeating(string methodName, float time, float repeatRate) => PlayerLoop.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => PlayerLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => PlayerLoop.CancelInvoke(this, methodName);
-        public bool IsInvoking() => PlayerLoop.IsInvoking(this, null);
         public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
 
         // coroutines
@@ -35,8 +31,5 @@ namespace UnityEngine
             return PlayerLoop.StartCoroutine(this, routine, methodName);
         }
         public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
-        public void StopCoroutine(IEnumerator routine) => PlayerLoop.StopCoroutines(this, c => c.m_Routine == routine);
-        public void StopCoroutine(Coroutine routine) => PlayerLoop.StopCoroutines(this, c => c == routine);
-        public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, c => true);
     }
 }

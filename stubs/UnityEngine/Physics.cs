@@ -11,19 +11,12 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         const float Inf = float.PositiveInfinity;
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float distance = Inf, int layerMask = DefaultRaycastLayers)
-            => Raycast(origin, direction, out _, distance, layerMask);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = Inf, int layerMask = DefaultRaycastLayers)
             => Nearest(origin, 0f, direction, distance, layerMask, out hitInfo);
-        public static bool Raycast(Ray ray, float distance = Inf, int layerMask = DefaultRaycastLayers)
-            => Raycast(ray.origin, ray.direction, out _, distance, layerMask);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance = Inf, int layerMask = DefaultRaycastLayers)
             => Raycast(ray.origin, ray.direction, out hitInfo, distance, layerMask);
         public static RaycastHit[] RaycastAll(Ray ray, float distance = Inf, int layerMask = DefaultRaycastLayers)
             => All(ray.origin, 0f, ray.direction, distance, layerMask);
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float distance = Inf, int layerMask = DefaultRaycastLayers)
-            => All(origin, 0f, direction, distance, layerMask);
 
         public static bool Linecast(Vector3 start, Vector3 end, int layerMask = DefaultRaycastLayers)
             => Linecast(start, end, out _, layerMask);
@@ -34,8 +27,6 @@ namespace UnityEngine
             => Nearest(origin, radius, direction, distance, layerMask, out hitInfo);
         public static bool SphereCast(Ray ray, float radius, float distance = Inf, int layerMask = DefaultRaycastLayers)
             => Nearest(ray.origin, radius, ray.direction, distance, layerMask, out _);
-        public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float distance = Inf, int layerMask = DefaultRaycastLayers)
-            => Nearest(ray.origin, radius, ray.direction, distance, layerMask, out hitInfo);
         public static RaycastHit[] SphereCastAll(Ray ray, float radius, float distance = Inf, int layerMask = DefaultRaycastLayers)
             => All(ray.origin, radius, ray.direction, distance, layerMask);
 
@@ -196,7 +187,5 @@ namespace UnityEngine
             s_Names.Add(layerName);
             return s_Names.Count - 1;
         }
-
-        public static string LayerToName(int layer) => layer >= 0 && layer < s_Names.Count ? s_Names[layer] : "";
     }
 }

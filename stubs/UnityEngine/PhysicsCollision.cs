@@ -7,7 +7,6 @@ namespace UnityEngine
         public ContactPoint[] contacts = new ContactPoint[0];
         public Vector3 relativeVelocity;
         public GameObject gameObject => collider != null ? collider.gameObject : null;
-        public Transform transform => collider != null ? collider.transform : null;
     }
 
     public struct ContactPoint

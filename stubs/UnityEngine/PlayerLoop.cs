@@ -199,19 +199,6 @@ namespace UnityEngine
         }
 
         static readonly Dictionary<string, Type> s_TypeCache = new Dictionary<string, Type>();
-        internal static Type FindType(string name)
-        {
-            if (s_TypeCache.TryGetValue(name, out Type t)) return t;
-            foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-            {
-                Type[] types;
-                try { types = a.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; }
-                foreach (Type x in types)
-                    if (x != null && (x.Name == name || x.FullName == name) && typeof(Component).IsAssignableFrom(x)) { t = x; break; }
-                if (t != null) break;
-            }
-            return s_TypeCache[name] = t;
-        }
 
         internal static Component AddComponent(GameObject go, Type type)
         {
@@ -358,8 +345,6 @@ namespace UnityEngine
         }
 
         // ---- scenes ----
-        internal static bool LoadsPending => s_Loads.Count > 0;
-
         internal static AsyncOperation QueueLoad(string name, bool additive)
         {
             var op = new AsyncOperation();

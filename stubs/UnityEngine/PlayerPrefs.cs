@@ -15,7 +15,6 @@ namespace UnityEngine
         public static string FilePath
         {
             get => s_Path ?? Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
-            set { s_Path = value; s_Values = null; }
         }
 
         static Dictionary<string, JsonElement> Values
@@ -65,10 +64,5 @@ namespace UnityEngine
             }
             catch (Exception e) { Debug.LogWarning("PlayerPrefs: could not write " + FilePath + ": " + e.Message); }
         }
-    }
-
-    public sealed class PlayerPrefsException : Exception
-    {
-        public PlayerPrefsException(string error) : base(error) { }
     }
 }

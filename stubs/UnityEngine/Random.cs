@@ -4,9 +4,6 @@ namespace UnityEngine
     public sealed class Random
     {
         static System.Random s_Rng = new System.Random();
-        static int s_Seed;
-
-        public static int seed { get => s_Seed; set { s_Seed = value; s_Rng = new System.Random(value); } }
         public static float value => (float)s_Rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * (float)s_Rng.NextDouble();
         public static int Range(int min, int max) => max <= min ? min : s_Rng.Next(min, max);
@@ -14,6 +11,5 @@ namespace UnityEngine
         {
             get { Vector3 v; do v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); while (v.sqrMagnitude > 1f); return v; }
         }
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }

@@ -12,15 +12,15 @@ namespace UnityEngine
 
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
+        public float mass { get; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
+        public float angularDrag { get; } = 0.05f;
         public bool isKinematic { get; set; }
-        public bool freezeRotation { get; set; }
+        public bool freezeRotation { get; }
         public RigidbodyConstraints constraints { get; set; }
-        public float maxAngularVelocity { get; set; } = 7f;
+        public float maxAngularVelocity { get; } = 7f;
         public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Quaternion rotation { get => transform.rotation; }
 
         public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
         public void AddForce(Vector3 force, ForceMode mode)
@@ -33,15 +33,9 @@ namespace UnityEngine
                 default: m_Kick += force; break;
             }
         }
-        public void AddForce(float x, float y, float z) => AddForce(new Vector3(x, y, z));
-        public void AddForce(float x, float y, float z, ForceMode mode) => AddForce(new Vector3(x, y, z), mode);
-        public void AddRelativeForce(Vector3 force) => AddForce(transform.TransformDirection(force));
         public void AddRelativeForce(Vector3 force, ForceMode mode) => AddForce(transform.TransformDirection(force), mode);
-        public void AddRelativeForce(float x, float y, float z) => AddRelativeForce(new Vector3(x, y, z));
         public void AddRelativeForce(float x, float y, float z, ForceMode mode) => AddRelativeForce(new Vector3(x, y, z), mode);
-        public void AddTorque(float x, float y, float z) => AddTorque(new Vector3(x, y, z));
         public void AddTorque(float x, float y, float z, ForceMode mode) => AddTorque(new Vector3(x, y, z), mode);
-        public void AddRelativeTorque(float x, float y, float z) => AddRelativeTorque(new Vector3(x, y, z));
         public void AddRelativeTorque(float x, float y, float z, ForceMode mode) => AddRelativeTorque(new Vector3(x, y, z), mode);
         public void AddTorque(Vector3 torque) => AddTorque(torque, ForceMode.Force);
         public void AddTorque(Vector3 torque, ForceMode mode)
@@ -54,12 +48,9 @@ namespace UnityEngine
                 default: m_Spin += torque; break;
             }
         }
-        public void AddRelativeTorque(Vector3 torque) => AddTorque(transform.TransformDirection(torque));
         public void AddRelativeTorque(Vector3 torque, ForceMode mode) => AddTorque(transform.TransformDirection(torque));
         public void MovePosition(Vector3 position) => transform.position = position;
         public void MoveRotation(Quaternion rot) => transform.rotation = rot;
-        public void Sleep() { velocity = Vector3.zero; angularVelocity = Vector3.zero; }
-        public void WakeUp() { }
 
         // One fixed step for every body on an active object: forces to velocities, drag, constraints, then the move.
         internal static void StepAll(float dt)

@@ -9,12 +9,10 @@ namespace UnityEngine
 
         public static float time => s_InFixed ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixed ? fixedDeltaTime : s_DeltaTime;
-        public static float unscaledDeltaTime => s_UnscaledDelta;
         public static float fixedTime => s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
+        public static float maximumDeltaTime { get; } = 0.3333333f;
         public static float realtimeSinceStartup => s_Realtime;
-        public static float timeSinceLevelLoad => s_Time - s_TimeSinceLevelLoad;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount => s_FrameCount;
         public static int renderedFrameCount => s_FrameCount;

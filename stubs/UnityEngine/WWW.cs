@@ -20,8 +20,6 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, (byte[])null, (Dictionary<string, string>)null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, ToDict(form.headers)) { }
-        public WWW(string url, byte[] postData) : this(url, postData, (Dictionary<string, string>)null) { }
-        public WWW(string url, byte[] postData, Hashtable headers) : this(url, postData, ToDict(headers)) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
@@ -77,24 +75,14 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => m_Done;
         public float progress => m_Done ? 1f : 0f;
-        public int size => m_Done ? m_Bytes.Length : 0;
         public string error => m_Done ? m_Error : null;
         public byte[] bytes => m_Done ? m_Bytes : new byte[0];
-        public string text => m_Done ? Encoding.UTF8.GetString(m_Bytes) : "";
-        public Dictionary<string, string> responseHeaders => m_Done ? m_Headers : new Dictionary<string, string>();
         public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
-        public Texture2D texture { get { var t = new Texture2D(2, 2); t.LoadImage(bytes); return t; } }
-        public void LoadImageIntoTexture(Texture2D tex) => tex.LoadImage(bytes);
-        public AudioClip audioClip => new AudioClip();
         AssetBundle m_Bundle;
         public AssetBundle assetBundle => m_Done ? m_Bundle ?? (m_Bundle = new AssetBundle(url)) : null;
-
-        /// <summary>Blocks until the request ends (for programs and tests).</summary>
-        public void Wait() => m_Task.Wait();
         public void Dispose() { }
 
         public static WWW LoadFromCacheOrDownload(string url, int version) => new WWW(url);
-        public static WWW LoadFromCacheOrDownload(string url, int version, uint crc) => new WWW(url);
         public static string EscapeURL(string s) => EscapeURL(s, Encoding.UTF8);
         public static string EscapeURL(string s, Encoding e) => s == null ? null : Uri.EscapeDataString(s).Replace("%20", "+");
     }
@@ -107,7 +95,6 @@ namespace UnityEngine
 
         public void AddField(string fieldName, string value) => AddField(fieldName, value, Encoding.UTF8);
         public void AddField(string fieldName, string value, Encoding e) => m_Fields.Add((fieldName, e.GetBytes(value ?? ""), null, null));
-        public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
 
         public Hashtable headers
         {
@@ -157,9 +144,7 @@ namespace UnityEngine
             Debug.LogWarning("AssetBundle stand-in: '" + source + "' holds no assets; nothing is loaded from it.");
         }
         public Object mainAsset => null;
-        public Object Load(string name) => null;
         public Object Load(string name, Type type) => null;
-        public bool Contains(string name) => false;
         public void Unload(bool unloadAllLoadedObjects) { m_Destroyed = true; }
     }
 
