@@ -1,4 +1,4 @@
-// Job 11: dragons: evolve (combine copies into a higher tier), sell-back and skins.
+// Job 11 (its job test is tests/Menu/DragonTests.cs): evolving needs three copies, the last dragon is not sold, skins.
 using System.Collections.Generic;
 using QuavaVoAPIModels;
 using UnityEngine;
@@ -31,30 +31,6 @@ public class MetaDragonTests
         // The store thumbnail's Evolve button opens the panel this way.
         panel.gameObject.BroadcastMessage("OpenCombineDragonsPanel", new PanelShipThumbnail.CombiningData { ShipID = 20, ShipType = PanelShipThumbnail.Type.SHIP });
         return panel;
-    }
-
-    [Fact]
-    public void Dragons_EvolveThreeCopies_AndSellOneBack()
-    {
-        MetaScene.Reset();
-        var combines = MetaScene.Record<long, int, int>("EndAPI:RequestTierCombineOption");
-        var sells = MetaScene.Record<int, int>("EndAPI:SellbackOption");
-        var boxes = MetaScene.Boxes();
-        var sellBox = MetaScene.Add<PanelSellItem>("MessageBoxSellItem");
-        sellBox.m_SellReward = MetaScene.Add<SpriteText>("reward", sellBox.gameObject);
-        PanelCombineDragons panel = Evolve(3, 1);
-        Assert.Equal("3", panel.m_CombineTier1.m_TierCountText.Text);
-        Assert.Equal("1", panel.m_CombineTier2.m_TierCountText.Text);
-
-        MetaScene.Tap(panel.m_CombineTier1.m_CombineButton);
-        Assert.Equal("ConfirmedCombineTier1", boxes[0].accept);
-        MetaScene.Accept(boxes[0]);
-        Assert.Equal(new[] { (5L, 20, 0) }, combines);
-
-        MetaScene.Tap(panel.m_CombineTier2.m_SellButton);
-        Assert.Equal("+90", sellBox.m_SellReward.Text);
-        MetaScene.Accept(boxes[1]);
-        Assert.Equal(new[] { (21, 20) }, sells);
     }
 
     [Fact]

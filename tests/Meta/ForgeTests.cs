@@ -1,4 +1,4 @@
-// Job 13: forge: the forge scene shows a weapon's elements from the lobby's loadout, starts forging one, and shows it forging and forged.
+// Job 13: forge: a bought ore is forged in a weapon's forge through the lobby; the definition's rules; the forge page's buttons.
 using System;
 using System.Collections.Generic;
 using QuavaVoAPIModels;
@@ -8,66 +8,19 @@ using Xunit;
 [Collection("Engine")]
 public class MetaForgeTests
 {
-    static ForgeElement Element(string name, params GameObject[] requires)
-    {
-        ForgeElement e = MetaScene.Add<ForgeElement>(name);
-        e.m_ElementName = name;
-        e.m_IsForgebale = true;
-        e.m_RequiredElements = requires;
-        e.m_RequireAllElements = true;
-        e.m_LockedState = new GameObject("locked"); e.m_LockedState.transform.parent = e.transform;
-        var unlocked = MetaScene.Add<ForgeElementUI>("unlocked", e.gameObject);
-        unlocked.m_OptionID = 401;
-        MetaScene.Button(unlocked, "Forge", unlocked.gameObject);
-        e.m_UnlockedState = unlocked.gameObject;
-        var forging = MetaScene.Add<ForgeElementUI>("forging", e.gameObject);
-        forging.m_ProgressText = MetaScene.Add<SpriteText>("time", forging.gameObject);
-        e.m_ForgeingState = forging.gameObject;
-        e.m_ForgedState = new GameObject("forged"); e.m_ForgedState.transform.parent = e.transform;
-        return e;
-    }
-
-    static void Delta(string change) => Messenger<string>.BroadcastToAllListeners("QueueForgeElementChange", ref change);
-
+    // The start's roles: the player buys an ore, opens a weapon's forge (the forge zone, whose loadout the lobby sends) and forges the
+    // ore there; the lobby, holding the same definition, spends it through the backend.
     [Fact]
-    public void Forge_TheLobbyHoldsTheDefinition_TheMenuPageShowsItsElements_StartsOne_ShowsItForgingThenUnlocksTheNext()
+    public void Forge_ABoughtOreIsForgedInTheWeaponsForge_TheLobbySpendsIt()
     {
-        // The lobby server's scene holds the forge definition; its elements spend catalogue options.
-        UnityEngine.PlayerLoop.Reset();
-        ServerScenes.Register(new BootScenes.Options());
-        Application.LoadLevel(ServerScenes.Lobby);
-        UnityEngine.PlayerLoop.RunFrames(1);
-        ForgeDefinition lobbyForge = UnityEngine.Object.FindObjectOfType<NetworkLobby_Lobby>().m_ForgeDefinition;
-        var catalogue = new Backend.Store(null, "127.0.0.1").Options;
-        Assert.All(lobbyForge.m_Elements, e => Assert.True(catalogue.ContainsKey(e.OptionID)));
-
-        RunMenu.Load();
-        MetaScene.Opt(1120, "forge", count: 1);
-        Messenger<bool>.AddListener(MetaScene.Api, MsgKeys.IsConnectedToLobby, (ref bool c) => c = true);
-        var upgrades = MetaScene.Record<int, string>("RequestUpgradeForgeElement");
-        ForgeManager.ActiveWeaponID = 12;
-        RunMenu.Press("ButtonForge.OnPress");
-        ForgeElement ember = GameObject.Find("Ember").GetComponent<ForgeElement>(), frost = GameObject.Find("Frost").GetComponent<ForgeElement>();
-
-        var loadout = new ForgeLoadout("");   // the lobby's answer: nothing forged yet
-        Messenger<ForgeLoadout>.BroadcastToAllListeners("SetCurrentForgeLoadout", ref loadout);
-        Assert.True(ember.m_UnlockedState.activeSelf);
-        Assert.True(frost.m_LockedState.activeSelf);
-
-        RunMenu.Press("EmberUnlocked.Forge");
-        Assert.Equal(new[] { (12, "Ember") }, upgrades);
-
-        Delta("Ember:1/" + (DateTime.UtcNow + TimeSpan.FromHours(1)).Ticks);
-        UnityEngine.PlayerLoop.RunFrames(30);
-        Assert.Equal(ForgeElement.State.FORGING, ember.ElementState);
-        Assert.StartsWith("00:59:", ember.m_ForgeingState.GetComponent<ForgeElementUI>().m_ProgressText.Text);
-        Assert.True(frost.m_LockedState.activeSelf);
-
-        Delta("Ember:");
-        UnityEngine.PlayerLoop.RunFrames(30);
-        Assert.True(ember.m_ForgedState.activeSelf);
-        Assert.Equal(ForgeElement.State.UNLOCKED, frost.ElementState);
-        ForgeManager.ActiveWeaponID = -1;
+        using var host = new RunHost();
+        host.Start("lobby");
+        RunWorld client = host.Start("client", 4343);
+        foreach (string press in new[] { "ButtonDaily.OnPress", "PanelDaily.OnClaim", "MainMenu.OpenShopMenu", "Ember ore.OnBuyIgc", "PurchaseDialog(Clone).OnBuyWithIgc", "ButtonForge.OnPress", "Weapon6.OnForgeGoto" })
+            Assert.True(host.Press(press, client), press);
+        Assert.True(host.UntilLogged("Received Forge Loadout (6)"), host.Log);
+        Assert.True(host.Until(() => (bool)client.Call(nameof(RunSide.Press), "EmberUnlocked.Forge")));
+        Assert.True(host.UntilLogged("/forge/forgeoption -> ok"), host.Log);
     }
 
     [Fact]
@@ -103,39 +56,38 @@ public class MetaForgeTests
         Assert.True(def.IsCompletelyForged(stored[12].Loadout));
     }
 
+    // The run/ menu's forge page.
     [Fact]
     public void ForgeButtons_OtherWeaponForgingBlocksStart_FinishNowNeedsAToken()
     {
-        MetaScene.Reset();
-        MetaScene.Opt(401, "forgeelement", count: 1);
+        RunMenu.Load();
+        MetaScene.Opt(1120, "forge", count: 1);
         MetaScene.Opt(4342, "forgetoken");
         Messenger<bool>.AddListener(MetaScene.Api, MsgKeys.IsConnectedToLobby, (ref bool c) => c = true);
         var upgrades = MetaScene.Record<int, string>("RequestUpgradeForgeElement");
         var finishes = MetaScene.Record<int, string>("RequestFinishForgeElement");
         var boxes = MetaScene.Boxes();
         ForgeManager.ActiveWeaponID = 12;
-        MetaScene.Add<ForgeManager>("forge").m_LoadDefaultLoadout = false;
-        ForgeElement a = Element("a");
-        UnityEngine.PlayerLoop.RunFrames(1);
+        RunMenu.Press("ButtonForge.OnPress");
         var loadout = new ForgeLoadout("");
         Messenger<ForgeLoadout>.BroadcastToAllListeners("SetCurrentForgeLoadout", ref loadout);
         // The lobby's loadout of another weapon has an element still forging.
-        long acc = -1; int other = 13; string forging = "b:1/" + (DateTime.UtcNow + TimeSpan.FromHours(1)).Ticks;
+        long acc = -1; int other = 13; string forging = "Frost:1/" + (DateTime.UtcNow + TimeSpan.FromHours(1)).Ticks;
         Messenger<long, int, string>.BroadcastToAllListeners("EndAPI:UpdateForgeLoadoutLocal", ref acc, ref other, ref forging);
 
-        MetaScene.Tap(a.m_UnlockedState.GetComponentInChildren<UIButton>());
+        RunMenu.Press("EmberUnlocked.Forge");
         Assert.Empty(upgrades);
         Assert.Single(boxes);
 
-        var ui = a.m_ForgeingState.GetComponent<ForgeElementUI>();
-        ui.m_ElementName = "a";
-        UIButton finish = MetaScene.Button(ui, "FinishNow", ui.gameObject);
-        MetaScene.Tap(finish);
+        string change = "Ember:1/" + (DateTime.UtcNow + TimeSpan.FromHours(1)).Ticks;   // the lobby's change: forging
+        Messenger<string>.BroadcastToAllListeners("QueueForgeElementChange", ref change);
+        UnityEngine.PlayerLoop.RunFrames(30);
+        RunMenu.Press("EmberForging.FinishNow");
         Assert.Empty(finishes);
         Assert.Equal(2, boxes.Count);
         MetaScene.Options[4342].UserValues.Count = 1;
-        MetaScene.Tap(finish);
-        Assert.Equal(new[] { (12, "a") }, finishes);
+        RunMenu.Press("EmberForging.FinishNow");
+        Assert.Equal(new[] { (12, "Ember") }, finishes);
         ForgeManager.ActiveWeaponID = -1;
     }
 }

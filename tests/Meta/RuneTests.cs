@@ -1,4 +1,4 @@
-// Job 12: runes (tech): socket runes into slots on pages, send the loadout to the lobby, combine three runes, buy pages.
+// Job 12 (its job test is tests/Menu/RuneTests.cs): the rune combiner, and buying pages.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -30,26 +30,16 @@ public class MetaRuneTests
     static void Send(string key, int a, int b) => Messenger<int, int>.BroadcastToAllListeners(key, ref a, ref b);
 
     [Fact]
-    public void Runes_SocketIntoSlot_GoesToLobbyAndPage_AndThreeCombine()
+    public void Runes_ThreeCombineOnlyFromFreeCopies_AndTheCombinerIsNotSentToTheLobby()
     {
         MetaScene.Reset();
-        var sockets = MetaScene.Record<int, int>("SocketTechSuccessful");
         var lobby = MetaScene.Record<string>(MsgKeys.SetUserTech);
         var combines = MetaScene.Record<int[]>("EndAPI:RequestCombineTech");
         PanelTech panel = Panel();
-        var slot = MetaScene.Add<PanelTechSlot>("slot4", panel.gameObject);
-        slot.m_SlotIndex = 4;
-        UIButton slotButton = MetaScene.Button(slot, "OnTapTechSlot", slot.gameObject);
         bool entered = true;
         Messenger<bool>.BroadcastToAllListeners(MsgKeys.JoinedLobbyRoom, ref entered);
-        sockets.Clear(); lobby.Clear();
-
-        MetaScene.Tap(slotButton);
-        int rune = 300;   // what the rune's store item sends when picked
-        Messenger<int>.BroadcastToAllListeners("SelectedTechForEquip", ref rune);
-        Assert.Equal(new[] { (300, 4) }, sockets);
-        Assert.Equal("0/0/0/0/300/" + string.Join("/", new string('0', 25).ToCharArray()), lobby[0]);
-        Assert.Equal(lobby[0], GlobalSettings.GetTechPage(0));
+        Send("AttemptToSocketTech", 300, 4);   // a copy of 300 in slot 4
+        lobby.Clear();
 
         Send("AttemptToSocketTech", 300, -1);
         Send("AttemptToSocketTech", 301, -2);
@@ -60,7 +50,7 @@ public class MetaRuneTests
         Send("AttemptToSocketTech", 300, -3);
         MetaScene.Tap(panel.m_BtnStartCombine);
         Assert.Equal(new[] { 300, 301, 300 }, combines[0]);
-        Assert.Equal(1, lobby.Count - 1);        // the combiner is not sent to the lobby
+        Assert.Single(lobby);                  // the slot's change; the combiner is not sent to the lobby
     }
 
     [Fact]

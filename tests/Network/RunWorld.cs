@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 
 sealed class RunWorld : NetOtherWorld
@@ -20,8 +19,6 @@ sealed class RunWorld : NetOtherWorld
 /// <summary>The backend (its own port; it names the lobby at a free port), and the worlds started against them.</summary>
 sealed class RunHost : IDisposable
 {
-    static string Repo([CallerFilePath] string f = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(f), "..", ".."));
-
     readonly Process m_Backend;
     readonly TextWriter m_Out = Console.Out;
     readonly StringWriter m_Log = new StringWriter();
@@ -34,7 +31,7 @@ sealed class RunHost : IDisposable
     {
         int port = NetScene.FreePort();
         Api = "http://127.0.0.1:" + port + "/";
-        string args = $"run --project \"{Path.Combine(Repo(), "stubs", "Backend")}\" -- {port} --lobby 127.0.0.1:{LobbyPort} " + string.Join(" ", backendArgs);
+        string args = $"\"{typeof(Backend.Program).Assembly.Location}\" {port} --lobby 127.0.0.1:{LobbyPort} " + string.Join(" ", backendArgs);   // as built beside the tests
         m_Backend = Process.Start(new ProcessStartInfo("dotnet", args) { RedirectStandardOutput = true });
         var listening = new System.Threading.ManualResetEventSlim();
         m_Backend.OutputDataReceived += (s, e) => { lock (m_Log) m_Log.WriteLine(e.Data); if (e.Data?.Contains("listening") == true) listening.Set(); };
