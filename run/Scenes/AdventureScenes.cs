@@ -77,11 +77,12 @@ public static class AdventureScenes
         });
     }
 
-    // An act's zone: a match without bot spawners, whose tutorial manager starts the chosen challenge; the hearts with the died, out-of-lives and
-    // time-failed panels (each with resume/continue/exit), and the loader of the stage's sub-map.
+    // An act's zone: a match without bot spawners, whose tutorial manager (no basic tutorial's steps) starts the chosen challenge; the hearts with the
+    // died, out-of-lives and time-failed panels (each with resume/continue/exit), the purchase box a continue short of premium currency opens, and the
+    // loader of the stage's sub-map.
     static void Stage(int act)
     {
-        ZoneScenes.Match<GameModeDOTA>(true);
+        ZoneScenes.Match<GameModeDOTA>(true, () => Add<TutorialManager>("TutorialManager"));
         Challenges(null);
         Add<LoadSubMap>("LoadSubMap");
         GameObject ui = Obj("AdventureUI");
@@ -93,6 +94,7 @@ public static class AdventureScenes
             h.m_DiedPanel = Box("Died"); h.m_OutOfLivesPanel = Box("OutOfLives"); h.m_TimeFailedPanel = Box("TimeFailed");
             h.m_DefeatMessage = Label("Defeat", ui); h.m_ReviveMessage = Label("Revive", ui);
         });
+        PurchaseDialog(HudScenes.Panel("PurchaseDialog", ui));
     }
 
     /// <summary>Whether a stage's died, out-of-lives or time-failed panel waits for the player (the start program's presses then go on).</summary>

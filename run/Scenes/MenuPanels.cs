@@ -30,15 +30,7 @@ public static class MenuPanels
             Add<CurrencyListener>(Label("Crystals", p).gameObject, c => c.m_Type = CurrencyListener.Type.IGC);
         });
         // The purchase box, a prefab the menu makes on the first buy: price texts, a part per currency, its buttons.
-        UIPanel purchase = Prefab<UIPanel>("PurchaseDialog", p => Add<PurchaseDialogListener>(p.gameObject, d =>
-        {
-            GameObject go = p.gameObject;
-            d._itemNameText = Label("Name", go); d._igcAmountText = Label("Igc", go); d._pcAmountText = Label("Pc", go);
-            d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go), x => x.deactivateAllOnDismiss = true); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go), x => x.deactivateAllOnDismiss = true);
-            d._buttonBuyWithIgc = Add<UIButton>(Obj("BuyWithIgc", d._panelBuyWithIgc.gameObject)); d._buttonBuyWithPc = Add<UIButton>(Obj("BuyWithPc", d._panelBuyWithPc.gameObject));
-            d._buttonCancel = Add<UIButton>(Obj("Cancel", go));
-            StorePanels.Purchase(d);
-        }));
+        UIPanel purchase = Prefab<UIPanel>("PurchaseDialog", PurchaseDialog);
         mm.m_UIPanels[(int)Menu.Purchase] = new Entry { label = "Purchase", prefabPanel = purchase, parentInScene = ui.transform };
         // The commander (profile): name, rating, match stats and the achievements (the catalogue and the player's list).
         Panel(mm, ui, Menu.Lord, true, p => Add<PanelLord>(Add<AchievementList>(p).gameObject, l =>
@@ -109,6 +101,17 @@ public static class MenuPanels
     }
 
     public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
+
+    /// <summary>The purchase box on its panel: price texts, a part per currency, its buttons.</summary>
+    public static void PurchaseDialog(UIPanel p) => Add<PurchaseDialogListener>(p.gameObject, d =>
+    {
+        GameObject go = p.gameObject;
+        d._itemNameText = Label("Name", go); d._igcAmountText = Label("Igc", go); d._pcAmountText = Label("Pc", go);
+        d._panelBuyWithIgc = Add<UIPanel>(Obj("WithIgc", go), x => x.deactivateAllOnDismiss = true); d._panelBuyWithPc = Add<UIPanel>(Obj("WithPc", go), x => x.deactivateAllOnDismiss = true);
+        d._buttonBuyWithIgc = Add<UIButton>(Obj("BuyWithIgc", d._panelBuyWithIgc.gameObject)); d._buttonBuyWithPc = Add<UIButton>(Obj("BuyWithPc", d._panelBuyWithPc.gameObject));
+        d._buttonCancel = Add<UIButton>(Obj("Cancel", go));
+        StorePanels.Purchase(d);
+    });
 
     public static T Prefab<T>(string name, Action<T> build) where T : Component
     {

@@ -126,7 +126,11 @@ public static class SocialScenes
             t.m_BuyButton = Add<UIButton>(Obj("Buy", t.gameObject), b => { b.scriptWithMethodToInvoke = t; b.methodToInvoke = "OnBuyButtonPressed"; }).gameObject;
         });
         foreach (Menu menu in new[] { Menu.BoostSelector, Menu.BoostSelect })
-            Panel(mm, ui, menu, false, p => Add<BoostThumbnailContainer>(p, c => { c.m_ScrollList = Add<UIScrollList>(Obj("List", p)); c.m_ThumbnailsPerRow = 4; c.m_ThumbnailPrefab = thumb; }));
+            Panel(mm, ui, menu, false, p =>
+            {
+                UIScrollList list = Add<UIScrollList>(Obj("List", p));   // the grid is the list's item: its thumbnails lie under the list, which a rebuild clears
+                Add<BoostThumbnailContainer>(Obj("Grid", list.gameObject), c => { c.m_ScrollList = list; c.m_ThumbnailsPerRow = 4; c.m_ThumbnailPrefab = thumb; });
+            });
     }
 
     /// <summary>The zone's boost loadouts, by the menu's boost index: a healing draught and a cooldown charm.</summary>

@@ -40,7 +40,8 @@ public static class ZoneScenes
 
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
-    public static void Match<T>(bool tutorial) where T : GameMode
+    // A tutorial zone holds its steps (the basic tutorial's unless others are given).
+    public static void Match<T>(bool tutorial, System.Action steps = null) where T : GameMode
     {
         // Woken first: it sets a tutorial's offline mode (the start loads a tutorial straight, with no lobby) before the match driver reads it.
         var listener = Obj("OfflineListener");
@@ -54,7 +55,7 @@ public static class ZoneScenes
         Add<PerformanceManager>("PerformanceManager");
         Add<InputHandlerManager>("InputHandlerManager", m => m.m_InputHandlerPrefabToAttach = InputHandler());
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
-        if (tutorial) TutorialScenes.Steps();
+        if (tutorial) (steps ?? TutorialScenes.Steps)();
         ObjectiveScenes.Zone(mode);
         var bases = new[] { Obj("Base0"), Obj("Base1") };
         for (int team = 0; team < 2; team++)

@@ -83,7 +83,7 @@ namespace Backend
                     Opt(1, "ship", "Starter dragon", igc: 0, autoSet: true),
                     Opt(6, "weapon", "Starter weapon", igc: 0, autoSet: true),   // the forge's default weapon (ForgeManager.m_DefaultWeaponID)
                     Opt(3, "ship", "Store dragon", igc: 500, extras: new JsonObject { ["sellback"] = "250" }),
-                    Opt(4, "pack", "Gem pack", iap: 199),
+                    Opt(4, "pack", "Gem pack", iap: 199, pcReward: 50, repeatable: true),   // premium currency, for real money only (the pack a shortfall of it offers)
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true, extras: new JsonObject { ["All"] = "" }),
                     Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
                     // boot: the first-flight mission, current for a new player until played (the start offers the tutorial while it is)
@@ -158,9 +158,9 @@ namespace Backend
         }
 
         static JsonObject Opt(int id, string type, string name, int igc = 0, int iap = 0, int igcReward = 0, bool autoSet = false,
-            bool repeatable = false, JsonObject extras = null, int pc = 0, int parent = 0, string extra = null, bool userSettable = false) => new JsonObject
+            bool repeatable = false, JsonObject extras = null, int pc = 0, int parent = 0, string extra = null, bool userSettable = false, double pcReward = 0) => new JsonObject
         {
-            ["OptionID"] = id, ["ParentOptionID"] = parent, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = pc, ["Extra"] = extra,
+            ["OptionID"] = id, ["ParentOptionID"] = parent, ["Type"] = type, ["Name"] = name, ["IgcCost"] = igc, ["PcCost"] = pc, ["Extra"] = extra, ["PcReward"] = pcReward,
             ["IapCost"] = iap, ["IgcReward"] = igcReward, ["AutoSet"] = autoSet, ["IsRepeatable"] = repeatable, ["Visible"] = true,
             ["IsActive"] = true, ["UserSettable"] = userSettable, ["MaxCount"] = repeatable ? 0 : 1, ["Extras"] = extras ?? new JsonObject(),
             ["AchievementAmount"] = type == "missions" ? 1 : 0,   // a mission's saved progress (0) stays below it until the claim (-1)

@@ -1,4 +1,4 @@
-// Job 17: adventure: pick a stage's challenge, its time challenge fails the run, hearts and the paid continue, the stage chest.
+// Job 17: adventure: pick a stage's challenge, its time challenge fails the run, the paid continue (or the premium currency pack a shortfall offers), hearts, the stage chest.
 using System.Collections.Generic;
 using QuavaVoAPIModels;
 using UnityEngine;
@@ -7,7 +7,7 @@ using Xunit;
 [Collection("Engine")]
 public class MetaAdventureTests
 {
-    static HeartKeeper Stage(out UIButton resume, out UIButton restart)
+    static HeartKeeper Stage(out UIButton resume)
     {
         GameObject go = MetaScene.Asleep("hearts");
         var hearts = go.AddComponent<HeartKeeper>();
@@ -18,10 +18,8 @@ public class MetaAdventureTests
         hearts.m_TimeFailedPanel = MetaScene.Add<UIPanel>("timeFailed", go);
         hearts.m_TimeFailedPanel.deactivateAllOnDismiss = true;
         resume = MetaScene.Button(hearts, "ResumePlay", go);
-        restart = MetaScene.Button(hearts, "PlayerRestart", go);
         MetaScene.Wake(go);
         hearts.m_DiedPanel.Dismiss(); hearts.m_OutOfLivesPanel.Dismiss(); hearts.m_TimeFailedPanel.Dismiss();
-        MetaScene.Opt(4513, "continue", pc: 20);
         return hearts;
     }
 
@@ -60,6 +58,21 @@ public class MetaAdventureTests
             Assert.True(hearts.m_TimeFailedPanel.gameObject.activeSelf);
             Assert.Equal(0f, Time.timeScale);
 
+            // Short of premium currency: the stage's purchase box offers the backend catalogue's real-money pack of it (the purchase stays unpaid).
+            foreach (var o in new Backend.Store(null, "127.0.0.1").Options.Values)
+            {
+                Option option = Newtonsoft.Json.JsonConvert.DeserializeObject<Option>(o.ToJsonString());
+                option.UserValues = new UserOption(option.OptionID);
+                MetaScene.Options.TryAdd(option.OptionID, option);
+            }
+            Messenger<Dictionary<int, Option>>.AddListener(MetaScene.Api, "EndAPI:GetAllOptions", (ref Dictionary<int, Option> d) => d = MetaScene.Options);
+            RunMenu.Press("AdventureUI.PlayerRestart");
+            Assert.Empty(continues);
+            var box = GameObject.Find("PurchaseDialog").GetComponent<PurchaseDialogListener>();
+            Option pack = Assert.Single(MetaScene.Options.Values, o => o.Name == box._itemNameText.Text);
+            Assert.True(pack.IapCost > 0 && pack.PcReward >= 20 && box._panelBuyWithIap.gameObject.activeSelf);
+            RunMenu.Press("PurchaseDialog.OnCancel");
+
             MetaScene.User.PcBalance = 25;
             RunMenu.Press("AdventureUI.PlayerRestart");
             Assert.Equal(new[] { (1, 1, 0, 0) }, continues);
@@ -84,17 +97,12 @@ public class MetaAdventureTests
     }
 
     [Fact]
-    public void Hearts_EachDeathTakesOne_ContinueWithoutFundsOffersBucks_ChestRewardsOnce()
+    public void Hearts_EachDeathTakesOne_ChestRewardsOnce()
     {
         MetaScene.Reset();
-        var buys = MetaScene.Record<int, PurchaseDialogListener.Currency>("PurchaseDialog");
-        var continues = MetaScene.Record<int, int, int, int>("EndAPI:RequestStageContinue");
         var boosts = MetaScene.Record<int[]>("GotBoostsFromChest");
         var chests = MetaScene.Record<int, int, int, int>("EndAPI:RequestStageChest");
-        Option bucks = MetaScene.Opt(900, "dragonbucks");
-        bucks.IapCost = 199; bucks.PcReward = 50; bucks.Visible = true;
-        Messenger<Dictionary<int, Option>>.AddListener(MetaScene.Api, "EndAPI:GetAllOptions", (ref Dictionary<int, Option> d) => d = MetaScene.Options);
-        HeartKeeper hearts = Stage(out UIButton resume, out UIButton restart);
+        HeartKeeper hearts = Stage(out UIButton resume);
         for (int death = 1; death <= 3; death++)
         {
             Messenger.BroadcastToAllListeners("LocalPlayerDied");
@@ -105,10 +113,6 @@ public class MetaAdventureTests
         }
         Messenger.BroadcastToAllListeners("LocalPlayerDied");
         Assert.True(hearts.m_OutOfLivesPanel.gameObject.activeSelf);
-        MetaScene.User.PcBalance = 5;
-        MetaScene.Tap(restart);
-        Assert.Empty(continues);
-        Assert.Equal(new[] { (900, PurchaseDialogListener.Currency.AUTO) }, buys);
         Time.timeScale = 1f;
 
         GlobalSettings.sAdventureAct = 1; GlobalSettings.sAdventureStage = 3;
