@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -120,7 +120,7 @@ public static class Program
 
     static bool InView(string target)
     {
-        if (target.StartsWith("key:") || target.StartsWith("pad:")) return true;
+        if (target.StartsWith("key:") || target.StartsWith("type:") || target.StartsWith("pad:")) return true;
         string name = target.Substring(0, target.LastIndexOf('.'));
         return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name);
     }
@@ -157,6 +157,8 @@ public static class Program
             Input.SetKey(key, false);
             return;
         }
+        // "type:TEXT" types TEXT on the keyboard and then Enter: the focused text field (EZ GUI's focus) takes it and commits it.
+        if (target.StartsWith("type:")) { Console.WriteLine("[press] " + target); Input.TypeText(target.Substring(5) + "\n"); PlayerLoop.RunFrames(1); return; }
         // "pad:AXIS=VALUE" flicks a gamepad stick, "pad:BUTTON" presses a gamepad button.
         if (target.StartsWith("pad:")) { Console.WriteLine("[press] " + target); SocialScenes.Pad(target.Substring(4)); return; }
         int dot = target.LastIndexOf('.');

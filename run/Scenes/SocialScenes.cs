@@ -164,10 +164,20 @@ public static class SocialScenes
     }
 
     static string s_Hovered, s_Banner;
+    static readonly System.Collections.Generic.HashSet<TeamInviteMessageBox> s_ChatOptions = new System.Collections.Generic.HashSet<TeamInviteMessageBox>();
 
-    /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner.</summary>
+    /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner,
+    /// a chat name's options box as it comes in.</summary>
     public static void Show()
     {
+        // The first click on a name makes the box and brings it in; each later click brings it in again.
+        foreach (TeamInviteMessageBox box in Object.FindObjectsOfType<TeamInviteMessageBox>())
+            if (s_ChatOptions.Add(box))
+            {
+                System.Action options = () => System.Console.WriteLine("[panel] " + box.name + " Player " + box.m_PlayerToInvite.Text);
+                options();
+                box.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => options());
+            }
         UIGamepadCompass over = System.Array.Find(Object.FindObjectsOfType<UIGamepadCompass>(), c => c.GetComponent<UIButton>()?.controlState == UIButton.CONTROL_STATE.OVER);
         if (over != null && over.name != s_Hovered) System.Console.WriteLine("[gamepad] focus " + (s_Hovered = over.name));
         AchievementManager banner = Object.FindObjectOfType<AchievementManager>();

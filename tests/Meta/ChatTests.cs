@@ -83,6 +83,22 @@ public class MetaChatTests : System.IDisposable
         GlobalSettings.SetProfanityFilterEnabled(true);
     }
 
+    // The job from the start's commands: two clients against its lobby; one types a line in the menu's chat, the other sees it and clicks the name.
+    [Fact]
+    public void TypedChatLine_ReachesTheOtherClient_WhoseNameClickOpensItsOptions()
+    {
+        using (var host = new RunHost())
+        {
+            host.Start("lobby");
+            RunWorld a = host.Start("client", 4242), b = host.Start("client", 4343);
+            Assert.True(host.Press("ButtonChat.OnPress", a, b));
+            Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
+            Assert.True(host.Press("type:hello there", b));
+            Assert.True(host.Press("ChatLine(Clone).OnNameClick", a));
+            Assert.True(host.UntilLogged("[panel] PanelChatOptions(Clone) Player "));
+        }
+    }
+
     // The start program's menu: a name in the chat opens its options box, for a player (party invite) or an admin (mute, then kick).
     [Fact]
     public void ChatNameClick_PlayerInvitesToParty_AdminMutesThenKicks()

@@ -110,7 +110,7 @@ public static class RunSide
         Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);
     }
 
-    public static void Frame() => PlayerLoop.RunFrames(1);
+    public static void Frame() { PlayerLoop.RunFrames(1); SocialScenes.Show(); }
 
     public static bool Quit() => PlayerLoop.QuitRequested;
 
@@ -120,9 +120,10 @@ public static class RunSide
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && (startup == null || !startup.m_loadingPanel.gameObject.activeSelf);   // no start-up after a match
     }
 
-    /// <summary>The player's hand, as the start program's --press: a menu button's method, or a tap on a control.</summary>
+    /// <summary>The player's hand, as the start program's --press: a menu button's method, a tap on a control, or a typed line.</summary>
     public static bool Press(string target)
     {
+        if (target.StartsWith("type:")) { Input.TypeText(target.Substring(5) + "\n"); return true; }
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         if (go == null) return false;
