@@ -19,6 +19,7 @@ namespace UnityEngine
         public static void SetAxis(string axisName, float value) => s_Axes[axisName] = value;
         public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
         public static void SetMousePosition(Vector3 position) => s_MousePosition = position;
+        public static void TypeText(string text) => s_NextInputString += text;
 
         internal static void BeginFrame() { s_InputString = s_NextInputString; s_NextInputString = ""; }
         internal static void EndFrame()
