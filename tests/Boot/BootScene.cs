@@ -128,6 +128,15 @@ static class BootScene
         return heard;
     }
 
+    // The message boxes asked for (MessageBoxCustom): the box's ID, who its accept calls back and the method.
+    public static List<(string id, MonoBehaviour who, string yes)> Boxes()
+    {
+        var boxes = new List<(string, MonoBehaviour, string)>();
+        Messenger<string, MonoBehaviour, string, string, string, string>.AddListener(new GameObject("boxes"), "MessageBoxCustom",
+            (ref string id, ref MonoBehaviour who, ref string yes, ref string no, ref string text, ref string buttons) => boxes.Add((id, who, yes)));
+        return boxes;
+    }
+
     public static void Tap(AutoSpriteControlBase b)
     {
         var p = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP };

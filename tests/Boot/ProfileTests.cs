@@ -14,8 +14,7 @@ public class BootProfileTests : BootTest
             path == "iap/purchase" ? "{\"success\":true,\"UserOptions\":[{\"OptionID\":4426,\"Count\":1,\"Unlocked\":true}]}" :
             path == "account/modify" ? "{\"success\":true,\"UserInfo\":{\"EndAccountID\":42,\"Handle\":\"" + (BootScene.Handle = System.Uri.UnescapeDataString(body.Substring(body.IndexOf("Handle=") + 7).Split('&')[0])) + "\"}}" : null,
             "\"PcBalance\":100");
-        var prefab = PlayerLoop.MakePrefab("MessageBox_YesNo", go => { go.AddComponent<UIPanel>(); go.AddComponent<BootBoxRecorder>(); });
-        BootMenuTests.MainMenu((MainMenuManager.Menu.MessageBoxYesNo, new MainMenuManager.PanelEntry { prefabPanel = prefab.GetComponent<UIPanel>() }));
+        var boxes = BootScene.Boxes();
         var pilot = BootScene.Label(null);
         pilot.gameObject.AddComponent<SetPilotName>();
         var panel = new GameObject("LordEdit");
@@ -30,21 +29,16 @@ public class BootProfileTests : BootTest
 
         edit.BringIn();
         Assert.Equal("Bob", edit.m_EditName.Text);
-        BootBoxRecorder box = null;
         BootScene.WithBadWords("{\"Words\":{\"darn\":\"****\"},\"Phrases\":{}}", () =>
         {
             edit.m_EditName.Text = "Darn";
             BootScene.Tap(cont);
-            box = Object.FindObjectOfType<BootBoxRecorder>();
-            Assert.Equal("", box.Yes);
-            Object.Destroy(box.gameObject);
-            PlayerLoop.RunFrames(1);
+            Assert.Equal("", Assert.Single(boxes).yes);
             edit.m_EditName.Text = "Zed";
             BootScene.Tap(cont);
         });
-        box = Object.FindObjectOfType<BootBoxRecorder>();
-        Assert.Equal("OnConfirmNameChange", box.Yes);
-        box.Who.SendMessage(box.Yes);
+        Assert.Equal(("MessageBox_YesNo", "OnConfirmNameChange"), (boxes[1].id, boxes[1].yes));
+        boxes[1].who.SendMessage(boxes[1].yes);
 
         Assert.True(BootScene.RunUntil(() => server.Count("account/modify") == 1 && QuavaVoAPIUtilities.GetCurrentUser().Handle == "Zed"));
         Assert.Equal("Zed", BootScene.Handle);
