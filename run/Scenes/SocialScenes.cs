@@ -167,11 +167,17 @@ public static class SocialScenes
         else Input.SetButton(press, false);
     }
 
-    static string s_Hovered, s_Banner;
+    static string s_Hovered, s_Banner, s_Boosts;
 
-    /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner.</summary>
+    /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner,
+    /// the boosts in the local ship's boost slots.</summary>
     public static void Show()
     {
+        InputHandler hand = Object.FindObjectOfType<InputHandler>();
+        Hardpoints ship = hand != null && hand.m_GameObjectToControl != null ? hand.m_GameObjectToControl.GetComponent<Hardpoints>() : null;
+        string boosts = ship == null ? null : string.Join(", ", System.Array.ConvertAll(new[] { Hardpoints.BoostSlot.First, Hardpoints.BoostSlot.Second },
+            slot => ship.GetLoadout((int)slot) is Loadout l && l != null ? l.m_DisplayName : "-"));
+        if (boosts != s_Boosts && (s_Boosts = boosts) != null) System.Console.WriteLine("[boost] slots " + boosts);
         UIGamepadCompass over = System.Array.Find(Object.FindObjectsOfType<UIGamepadCompass>(), c => c.GetComponent<UIButton>()?.controlState == UIButton.CONTROL_STATE.OVER);
         if (over != null && over.name != s_Hovered) System.Console.WriteLine("[gamepad] focus " + (s_Hovered = over.name));
         AchievementManager banner = Object.FindObjectOfType<AchievementManager>();

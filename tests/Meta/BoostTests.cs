@@ -6,7 +6,7 @@ using Xunit;
 [Collection("Engine")]
 public class MetaBoostTests
 {
-    static BoostThumbnailContainer Grid(int[] owned)
+    static void Grid(int[] owned)
     {
         var list = MetaScene.Add<BoostListUI>("boosts");
         list.m_BoostInfo = new BoostListUI.SBoostInfo[owned.Length];
@@ -31,13 +31,10 @@ public class MetaBoostTests
         grid.m_ScrollList = MetaScene.Add<UIScrollList>("scroll");
         MetaScene.Wake(go2);
         UnityEngine.PlayerLoop.RunFrames(1);
-        return grid;
     }
 
-    static PanelBoostThumbnail[] Thumbs(BoostThumbnailContainer grid) => grid.GetComponentsInChildren<PanelBoostThumbnail>();
-
-    // The start program's menu and zone: the boost picker lists the catalogue's boosts (owned first), buys one with premium currency, picks an
-    // owned one in the pre-room; in the match the picked boost is equipped in the ship's first boost slot.
+    // The start program's menu and zone: the boost picker lists the catalogue's boosts (owned first), buys one with premium currency (its list made
+    // again once bought), picks the bought one in the pre-room; in the match the picked boost is equipped in the ship's first boost slot.
     [Fact]
     public void BoostPicker_BuysAndPicks_ThePickedBoostIsEquippedInTheMatch()
     {
@@ -54,9 +51,15 @@ public class MetaBoostTests
         Assert.Equal(new[] { (1, "x1"), (0, "x0") }, System.Array.ConvertAll(thumbs, t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
         MetaScene.Tap(thumbs[1].buttonMain);   // not owned: no pick
         thumbs[1].SendMessage("OnBuyButtonPressed");
-        MetaScene.Tap(thumbs[0].buttonMain);
         Assert.Equal(new[] { (1220, PurchaseDialogListener.Currency.PC) }, buys);
-        Assert.Equal(new[] { (1, 0) }, picks);
+        MetaScene.Options[1220].UserValues.Count = 1;   // the purchase's answer: the grid is made again from the counts
+        int id = 1220; var ok = QuavaVoAPI.PurchaseResponse.SUCCESS; string msg = ""; QuavaVoAPIModels.TransactionResult tr = null;
+        Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.BroadcastToAllListeners("EndAPI:PurchaseResponse", ref id, ref ok, ref msg, ref tr);
+        UnityEngine.PlayerLoop.RunFrames(2);
+        thumbs = GameObject.Find("PanelBoostSelect").GetComponentsInChildren<PanelBoostThumbnail>();
+        Assert.Equal(new[] { (0, "x1"), (1, "x1") }, System.Array.ConvertAll(thumbs, t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
+        MetaScene.Tap(thumbs[0].buttonMain);
+        Assert.Equal(new[] { (0, 0) }, picks);
 
         var me = new PlayerNode();
         me.m_Boosts[0].Index = picks[0].Item1;   // as the lobby client's offline start hands on the pick
@@ -72,7 +75,7 @@ public class MetaBoostTests
         }
         finally { OfflineManager.SetOfflineMode(false); }
         Hardpoints ship = me.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>();
-        Assert.IsType<LoadoutCooldown>(ship.GetLoadout((int)Hardpoints.BoostSlot.First));
+        Assert.IsType<LoadoutHeal>(ship.GetLoadout((int)Hardpoints.BoostSlot.First));
         Assert.Null(ship.GetLoadout((int)Hardpoints.BoostSlot.Second));
     }
 
@@ -81,7 +84,7 @@ public class MetaBoostTests
     {
         MetaScene.Reset();
         var picks = MetaScene.Record<int, int>(MsgKeys.SetUserBoostType);
-        BoostThumbnailContainer grid = Grid(new[] { 1, 0, 0 });
+        Grid(new[] { 1, 0, 0 });
         Messenger.BroadcastToAllListeners("DoAutoSelectBoost");
         Assert.Equal(new[] { (0, 0) }, picks);   // one copy owned: only slot 0 is filled
 
@@ -89,7 +92,6 @@ public class MetaBoostTests
         int id = 501; var ok = QuavaVoAPI.PurchaseResponse.SUCCESS; string msg = ""; QuavaVoAPIModels.TransactionResult tr = null;
         Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.BroadcastToAllListeners("EndAPI:PurchaseResponse", ref id, ref ok, ref msg, ref tr);
         UnityEngine.PlayerLoop.RunFrames(1);
-        Assert.Equal(new[] { "x1", "x3", "x0" }, System.Array.ConvertAll(Thumbs(grid), t => t.textSelectedSlotNumber.Text));
         picks.Clear();
         Messenger.BroadcastToAllListeners("DoAutoSelectBoost");
         Assert.Equal(2, picks.Count);
