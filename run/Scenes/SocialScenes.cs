@@ -168,11 +168,20 @@ public static class SocialScenes
     }
 
     static string s_Hovered, s_Banner, s_Boosts;
+    static readonly System.Collections.Generic.HashSet<TeamInviteMessageBox> s_ChatOptions = new System.Collections.Generic.HashSet<TeamInviteMessageBox>();
 
     /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner,
-    /// the boosts in the local ship's boost slots.</summary>
+    /// a chat name's options box as it comes in, the boosts in the local ship's boost slots.</summary>
     public static void Show()
     {
+        // The first click on a name makes the box and brings it in; each later click brings it in again.
+        foreach (TeamInviteMessageBox box in Object.FindObjectsOfType<TeamInviteMessageBox>())
+            if (s_ChatOptions.Add(box))
+            {
+                System.Action options = () => System.Console.WriteLine("[panel] " + box.name + " Player " + box.m_PlayerToInvite.Text);
+                options();
+                box.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => options());
+            }
         InputHandler hand = Object.FindObjectOfType<InputHandler>();
         Hardpoints ship = hand != null && hand.m_GameObjectToControl != null ? hand.m_GameObjectToControl.GetComponent<Hardpoints>() : null;
         string boosts = ship == null ? null : string.Join(", ", System.Array.ConvertAll(new[] { Hardpoints.BoostSlot.First, Hardpoints.BoostSlot.Second },
