@@ -1,5 +1,5 @@
-// Jobs 19 and 20: the client and the lobby server over a loopback P2P link in one process: login, pre-room
-// character select, ready, queue, room.
+// Jobs 19 and 20 (their job tests go through the start's roles: CharacterSelectTests, OnlineSessionTests): the client and the
+// lobby server over a loopback P2P link in one process: a second login, refused and changed pre-room picks.
 using System.Collections;
 using System.Linq;
 using UnityEngine;
@@ -20,36 +20,6 @@ public class NetLobbyTests : System.IDisposable
     }
 
     static int Count(object lobby, string list) => NetScene.Field<IDictionary>(lobby, list).Count;
-
-    [Fact]
-    public void Client_LogsIn_PicksInPreRoom_Readies_QueuesAndEntersARoom()
-    {
-        NetScene.World();
-        int port = NetScene.FreePort();
-        var lobby = NetScene.Lobby(port, false);
-        NetScene.Client(port, true);
-        var menus = NetScene.Hear<MainMenuManager.Menu>("DisplayMenu");
-        var updates = NetScene.Hear<Info>("LobbyPlayerUpdated");
-        var maps = NetScene.Hear<int>("NextMapUpdated");
-        var rooms = NetScene.Hear<bool>("JoinedLobbyRoom");
-        var chat = NetScene.Hear<ChatEntry>("LogChatEntryLine");
-
-        Assert.True(NetScene.Until(() => Ask("IsConnectedToLobby") && Count(lobby, "m_IdleClientList") == 1));
-        NetScene.Say("RequestJoinPreRoom", MatchTypes.PVP);
-        Assert.True(NetScene.Until(() => menus.Contains(MainMenuManager.Menu.CharacterSelect)));
-        NetScene.Say("SetLobbyShipType", 2);
-        Assert.True(NetScene.Until(() => updates.Any(u => u.IsLocalPlayer && u.SelectedShip == 2)));
-        NetScene.Say("SetReadyForMatch", true);
-        Assert.True(NetScene.Until(() => updates.Any(u => u.Ready)));
-        Assert.True(NetScene.Until(() => Ask("GetIsInQueue")));
-        Assert.True(NetScene.Until(() => maps.Count > 0, 900));
-        Assert.Contains(maps[0], new[] { 900, 901 });
-        Assert.False(Ask("GetIsInQueue"));
-        Assert.Equal(1, Count(lobby, "m_ClientsInRooms"));
-        Assert.Equal(new[] { true }, rooms);
-        NetScene.Say("ChatInputEntered", "gl hf");
-        Assert.True(NetScene.Until(() => chat.Any(c => c.Text == "gl hf" && c.Type == ChatManager.MessageType.CHAT_TEAM)));
-    }
 
     static bool Connected(NetworkLobby_Client client)
     {

@@ -1,7 +1,6 @@
-// Job 24: the match lifecycle: the zone's game mode runs the clock, places players on teams and ends the match
-// (core destroyed, time over) with the result screen; the server's clock waits for players.
+// Job 24 (its job test: MatchCycleTests): the server's clock waits for players, places newcomers on teams and ends the match
+// on time; an offline exit leaves without asking.
 using System.Collections;
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -26,32 +25,6 @@ public class NetMatchLifecycleTests : System.IDisposable
         bool over = false;
         Messenger<bool>.BroadcastToAllListeners("IsGameOver", ref over);
         return over;
-    }
-
-    [Fact]
-    public void OfflineZone_CoreDestroyed_EndsTheMatch_AndShowsTheWinner()
-    {
-        NetScene.World();
-        OfflineManager.SetOfflineMode(true);
-        Mode<GameModeDOTA>(600f);
-        new GameObject("match").AddComponent<OfflineNetworkObject>();
-        var core = new GameObject("core");
-        core.AddComponent<EnergyPool>();
-        core.AddComponent<KillGameOver>().m_WinningTeam = 1;
-        var results = new List<int>();
-        var stats = new List<string>();
-        Messenger<int, string, string>.AddListener(NetScene.Keep("ear"), MsgKeys.DisplayVictoryOrDefeat, (ref int team, ref string s, ref string data) => { results.Add(team); stats.Add(s); });
-        NetScene.LocalNode().Metrics.Handle = "pilot7";
-        UnityEngine.PlayerLoop.RunFrames(2);
-        Assert.False(Over());
-
-        var hit = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = -5000f, Team = 0 };
-        Messenger<EnergyPool.AlterEnergyParams>.Broadcast(core, "AlterEnergy", ref hit);
-        UnityEngine.PlayerLoop.RunFrames(2);
-
-        Assert.True(Over());
-        Assert.Equal(new[] { 1 }, results);
-        Assert.Contains("pilot7", stats[0]);
     }
 
     static PlayerNode OnTeam(int team)

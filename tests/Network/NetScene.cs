@@ -176,14 +176,6 @@ static class NetScene
 
     public static void Tap(AutoSpriteControlBase control) => control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
 
-    public static List<string> HearSceneLoads()
-    {
-        var scenes = new List<string>();
-        Messenger<string, string[], float, SceneLoadHelper.LoadCallbackDelegate>.AddListener(Ear(), "LoadGameScene",
-            (ref string s, ref string[] a, ref float d, ref SceneLoadHelper.LoadCallbackDelegate cb) => scenes.Add(s));
-        return scenes;
-    }
-
     public static List<T> Hear<T>(string key)
     {
         var heard = new List<T>();
@@ -203,13 +195,6 @@ static class NetScene
     {
         if (s_Ear == null) { s_Ear = new GameObject("ear"); Object.DontDestroyOnLoad(s_Ear); }
         return s_Ear;
-    }
-
-    public static PlayerNode LocalNode()
-    {
-        PlayerNode node = null;
-        Messenger<PlayerNode>.BroadcastToAllListeners("GetOfflinePlayerNode", ref node);
-        return node;
     }
 
     public static void Say<T>(string key, T value) { Messenger<T>.BroadcastToAllListeners(key, ref value); }
