@@ -1,13 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Plays the AudioSource beside it each time this object is enabled (a sound tied to an object appearing).
+/// A sound tied to an object appearing; the server's memory fix (NetworkObject) destroys these with the other client-only parts.
 /// </summary>
-[RequireComponent(typeof(AudioSource))]
 public class AudioEvent : MonoBehaviour
 {
-	void OnEnable()
-	{
-		GetComponent<AudioSource>().Play();
-	}
 }
