@@ -5,11 +5,7 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
 {
     public string text = "";
     public SpriteText spriteText;
-    protected bool m_controlIsEnabled = true;
-    protected bool deleted;
-    protected bool m_started;
     protected IUIContainer container;
-    protected EZInputDelegate inputDelegate;
     // Background sprite of the control (the sprite on the same object), used for its screen area.
     protected SpriteRoot mySprite;
 
@@ -22,7 +18,6 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
 
     public virtual void Start()
     {
-        m_started = true;
         if (spriteText != null && !string.IsNullOrEmpty(text))
             spriteText.Text = text;
     }
@@ -61,20 +56,13 @@ public abstract class ControlBase : MonoBehaviour, IUIObject
         set { container = value; }
     }
 
-    // Hit areas are the colliders the UI camera's rays hit; the rectangle is kept so that the area can be read back.
-    protected Rect m_hitRect;
-
+    // Hit areas are the colliders the UI camera's rays hit.
     protected void AddHitboxesForScreenRect(Rect screenRect, float depth)
     {
-        m_hitRect = screenRect;
     }
 
     public virtual void OnInput(ref POINTER_INFO ptr)
     {
-        if (deleted)
-            return;
-        if (inputDelegate != null)
-            inputDelegate(ref ptr);
         if (container != null && !ptr.callerIsControl)
         {
             if (ptr.targetObj == null)

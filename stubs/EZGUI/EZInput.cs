@@ -7,22 +7,16 @@ public struct POINTER_INFO
     public enum POINTER_TYPE { MOUSE = 1, TOUCHPAD = 2, MOUSE_TOUCHPAD = 3, RAY = 4, MOUSE_RAY = 5, TOUCHPAD_RAY = 6, ALL = 7 }
 
     public POINTER_TYPE type;
-    public int actualID;
     public INPUT_EVENT evt;
     public Vector3 devicePos;
-    public Vector3 origPos;
-    public Vector3 inputDelta;
     public bool isTap;
     public IUIObject targetObj;
     public bool callerIsControl;
 
     public void Reset(int actID)
     {
-        actualID = actID;
         evt = INPUT_EVENT.NO_CHANGE;
         devicePos = Vector3.zero;
-        origPos = Vector3.zero;
-        inputDelta = Vector3.zero;
         isTap = true;
         targetObj = null;
         callerIsControl = false;

@@ -85,7 +85,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
     public int index;
     public bool deactivateAllOnDismiss;
     protected bool m_started;
-    protected bool m_controlIsEnabled = true;
     protected IUIContainer container;
     protected EZInputDelegate inputDelegate;
     protected TransitionCompleteDelegate tempTransCompleteDel;
@@ -186,8 +185,6 @@ public abstract class UIPanelBase : MonoBehaviour, IUIContainer, IUIObject
 
     public virtual void OnInput(POINTER_INFO ptr)
     {
-        if (!m_controlIsEnabled)
-            return;
         if (inputDelegate != null)
             inputDelegate(ref ptr);
     }

@@ -36,10 +36,7 @@ public class UIScrollList : MonoBehaviour, IUIObject
     protected bool m_controlIsEnabled = true;
     protected bool m_batching;
     protected bool m_started;
-    protected Rect m_clippingRect;
     protected IUIContainer container;
-    protected EZInputDelegate inputDelegate;
-    protected EZValueChangedDelegate changeDelegate;
     protected FinishedAutoscrollingDelegate autoscrollDelegate;
 
     public ScrollAxis scrollAxis
@@ -312,7 +309,6 @@ public class UIScrollList : MonoBehaviour, IUIObject
 
     public void CalcClippingRect()
     {
-        m_clippingRect = new Rect(transform.position.x - viewableArea.x * 0.5f, transform.position.y - viewableArea.y * 0.5f, viewableArea.x, viewableArea.y);
     }
 
     public void ScrollToItem(int index, float scrollTime, EZAnimation.EASING_TYPE easing)
@@ -369,15 +365,9 @@ public class UIScrollList : MonoBehaviour, IUIObject
             selectedItem = item;
         if (scriptWithMethodToInvoke != null && !string.IsNullOrEmpty(methodToInvoke))
             scriptWithMethodToInvoke.Invoke(methodToInvoke, 0f);
-        if (changeDelegate != null)
-            changeDelegate(this);
     }
 
     public void OnInput(POINTER_INFO ptr)
     {
-        if (!m_controlIsEnabled)
-            return;
-        if (inputDelegate != null)
-            inputDelegate(ref ptr);
     }
 }
