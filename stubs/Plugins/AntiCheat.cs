@@ -1,19 +1,15 @@
-// Stand-in for the CodeStage Anti-Cheat Toolkit detectors: they keep the callback and never detect anything by themselves.
+// Stand-in for the CodeStage Anti-Cheat Toolkit detectors: they never detect anything by themselves, so the callback is never called.
 using System;
 
 namespace CodeStage.AntiCheat.Detectors
 {
     public static class ObscuredCheatingDetector
     {
-        static Action s_OnDetected;
-
-        public static void StartDetection(Action callback) { s_OnDetected = callback; }
+        public static void StartDetection(Action callback) { }
     }
 
     public static class SpeedHackDetector
     {
-        static Action s_OnDetected;
-
-        public static void StartDetection(Action callback) { s_OnDetected = callback; }
+        public static void StartDetection(Action callback) { }
     }
 }

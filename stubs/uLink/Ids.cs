@@ -58,7 +58,6 @@ namespace uLink
     {
         private readonly int _id;
         public NetworkGroup(int id) { _id = id; }
-        public static readonly NetworkGroup unassigned = new NetworkGroup(0);
         public int id { get { return _id; } }
         public static implicit operator NetworkGroup(int id) { return new NetworkGroup(id); }
         public override string ToString() { return _id.ToString(); }
