@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's legacy animation (Unity 4 engine): Animation, AnimationState, AnimationClip, Animator keep clips and play state; clip time runs with Time.time (a non-looping clip ends after its length), nothing is posed.
+// Stand-in for UnityEngine's legacy animation (Unity 4 engine): Animation, AnimationState, AnimationClip keep clips and play state; clip time runs with Time.time (a non-looping clip ends after its length), nothing is posed.
 using System.Collections;
 using System.Collections.Generic;
 

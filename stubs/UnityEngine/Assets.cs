@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class Shader : Object
     {
-        static readonly Dictionary<string, Shader> s_Found = new Dictionary<string, Shader>();
     }
 
     public class Material : Object

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's attributes (Unity 4 engine): RPC, RequireComponent, HideInInspector, SerializeField and editor hints.
+// Stand-in for UnityEngine's attributes (Unity 4 engine): RPC, RequireComponent, HideInInspector, SerializeField.
 using System;
 
 namespace UnityEngine
@@ -9,8 +9,8 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        internal Type m_Type0, m_Type1, m_Type2;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        internal Type m_Type;
+        public RequireComponent(Type requiredComponent) { m_Type = requiredComponent; }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }

@@ -31,7 +31,7 @@ namespace UnityEngine
         public int pixelWidth => (int)pixelRect.width;
         public int pixelHeight => (int)pixelRect.height;
 
-        Matrix4x4? m_WorldToCamera, m_Projection;
+        Matrix4x4? m_WorldToCamera;
         public Matrix4x4 worldToCameraMatrix
         {
             get => m_WorldToCamera ?? Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * transform.worldToLocalMatrix;
@@ -42,7 +42,6 @@ namespace UnityEngine
         {
             get
             {
-                if (m_Projection.HasValue) return m_Projection.Value;
                 if (!orthographic) return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
                 float h = orthographicSize, w = h * aspect;
                 return Matrix4x4.Ortho(-w, w, -h, h, nearClipPlane, farClipPlane);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's coroutine types (Unity 4 engine): Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame, WaitForFixedUpdate, AsyncOperation.
+// Stand-in for UnityEngine's coroutine types (Unity 4 engine): Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame, AsyncOperation.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,12 +10,11 @@ namespace UnityEngine
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour m_Owner;
-        internal IEnumerator m_Routine;
         internal string m_MethodName;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal object m_Wait;
         internal float m_WaitUntil;
-        internal int m_YieldFrame, m_YieldPhase, m_YieldFixed;
+        internal int m_YieldFrame, m_YieldPhase;
         internal bool m_Done;
         internal Coroutine() { }
     }
@@ -27,7 +26,6 @@ namespace UnityEngine
     }
 
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public class AsyncOperation : YieldInstruction
     {

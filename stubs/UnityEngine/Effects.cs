@@ -1,9 +1,8 @@
-// Stand-in for UnityEngine's effect components (Unity 4 engine): Light, legacy particles, ParticleSystem, LineRenderer, TrailRenderer, GUIText, MeshFilter — values kept, nothing drawn.
+// Stand-in for UnityEngine's effect components (Unity 4 engine): legacy particles, ParticleSystem, LineRenderer, TrailRenderer, MeshFilter — values kept, nothing drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-
     public struct Particle
     {
         public Vector3 position { get; set; }

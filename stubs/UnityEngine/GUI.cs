@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's immediate-mode GUI (Unity 4 engine): GUI, GUILayout, GUIStyle, GUIContent, GUISkin, GUIUtility, Event — draws nothing; buttons are never pressed.
+// Stand-in for UnityEngine's immediate-mode GUI (Unity 4 engine): GUI, GUILayout, GUIStyle, GUIContent, GUIUtility, Event — draws nothing; buttons are never pressed.
 namespace UnityEngine
 {
     public class GUI
@@ -38,22 +38,9 @@ namespace UnityEngine
         public GUIContent() { }
     }
 
-    public class GUIStyleState
-    {
-    }
-
-    public sealed class RectOffset
-    {
-        public RectOffset() { }
-    }
-
     public class GUIStyle
     {
         public GUIStyle() { }
-    }
-
-    public sealed class GUISkin : ScriptableObject
-    {
     }
 
     public sealed class Event

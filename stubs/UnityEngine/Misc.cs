@@ -75,17 +75,13 @@ namespace UnityEngine
     public class AndroidJavaObject : IDisposable
     {
         internal AndroidJavaObject() { }
-        public T Call<T>(string methodName, params object[] args) => throw new AndroidJavaException("No Java VM");
-        public T GetStatic<T>(string fieldName) => throw new AndroidJavaException("No Java VM");
+        public T Call<T>(string methodName, params object[] args) => throw new Exception("No Java VM");
+        public T GetStatic<T>(string fieldName) => throw new Exception("No Java VM");
         public void Dispose() { }
     }
     public class AndroidJavaClass : AndroidJavaObject
     {
         public AndroidJavaClass(string className) { }
-    }
-    public sealed class AndroidJavaException : Exception
-    {
-        public AndroidJavaException(string message) : base(message) { }
     }
 
     public class UnityException : SystemException

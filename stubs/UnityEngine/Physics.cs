@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public static class Physics
     {
-        public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
         public const int AllLayers = -1;
         const float Inf = float.PositiveInfinity;
@@ -91,7 +90,7 @@ namespace UnityEngine
             {
                 collider = other,
                 relativeVelocity = (theirs != null ? theirs.velocity : Vector3.zero) - (mine != null ? mine.velocity : Vector3.zero),
-                contacts = new[] { new ContactPoint { point = point, normal = (point - other.ClosestPoint(point)).normalized, thisCollider = self, otherCollider = other } }
+                contacts = new[] { new ContactPoint { point = point } }
             };
             string message = (trigger ? "OnTrigger" : "OnCollision") + phase;
             Messages.SendTo(self.gameObject, message, arg);
@@ -151,7 +150,6 @@ namespace UnityEngine
             Vector3 centre = origin + d * t;
             Vector3 q = c.ClosestPoint(centre);
             hit.point = radius > 0f ? q : centre;
-            hit.normal = (centre - q).sqrMagnitude > 1e-12f ? (centre - q).normalized : -d;
             hit.distance = t;
             hit.collider = c;
             return true;
@@ -161,7 +159,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
-        public Vector3 normal;
         public float distance;
         public Collider collider;
         public Transform transform => collider != null ? collider.transform : null;

@@ -17,8 +17,8 @@ namespace UnityEngine
         static readonly List<(string name, bool additive, AsyncOperation op)> s_Loads = new List<(string, bool, AsyncOperation)>();
         internal static readonly List<KeyValuePair<string, Action>> s_Scenes = new List<KeyValuePair<string, Action>>();
         internal static bool s_MakingAsset;
-        static int s_Phase, s_FixedSteps;
-        const int PhaseUpdate = 1, PhaseFixed = 2, PhaseEnd = 3;
+        static int s_Phase;
+        const int PhaseUpdate = 1, PhaseEnd = 3;
 
         class InvokeEntry { public MonoBehaviour mb; public string name; public float at, repeat; public bool dead; }
 
@@ -116,11 +116,9 @@ namespace UnityEngine
             {
                 Time.s_FixedTime += Time.fixedDeltaTime;
                 Time.s_InFixed = true;
-                s_FixedSteps++;
                 CallAll("FixedUpdate");
                 Rigidbody.StepAll(Time.fixedDeltaTime);
                 Physics.Contacts();
-                RunCoroutines(PhaseFixed);
                 Time.s_InFixed = false;
             }
             RunStarts();
@@ -198,8 +196,6 @@ namespace UnityEngine
             return (T[])a;
         }
 
-        static readonly Dictionary<string, Type> s_TypeCache = new Dictionary<string, Type>();
-
         internal static Component AddComponent(GameObject go, Type type)
         {
             if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
@@ -209,8 +205,7 @@ namespace UnityEngine
             }
             if (type == typeof(Transform)) return go.transform;
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (Type req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && go.GetComponent(req) == null && !req.IsAbstract) AddComponent(go, req);
+                if (rc.m_Type != null && go.GetComponent(rc.m_Type) == null && !rc.m_Type.IsAbstract) AddComponent(go, rc.m_Type);
             var c = (Component)Activator.CreateInstance(type, true);
             if (c is MonoBehaviour) Cloner.FillDefaults(c);
             Attach(go, c);
@@ -378,7 +373,6 @@ namespace UnityEngine
                     if (!go.m_DontDestroy) DestroyNow(go);
                 Application.s_LoadedLevel = index;   // additive loads keep the level's name, as in Unity 4
                 Application.s_LoadedLevelName = name;
-                Time.LevelLoaded();
             }
             try { s_Scenes[index].Value(); }
             catch (Exception e) { Debug.LogException(e); }
@@ -428,7 +422,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var c = new Coroutine { m_Owner = mb, m_Routine = routine, m_MethodName = name };
+            var c = new Coroutine { m_Owner = mb, m_MethodName = name };
             c.m_Stack.Push(routine);
             s_Coroutines.Add(c);
             Step(c);
@@ -458,7 +452,6 @@ namespace UnityEngine
                 c.m_Wait = y;
                 c.m_YieldFrame = Time.frameCount;
                 c.m_YieldPhase = s_Phase;
-                c.m_YieldFixed = s_FixedSteps;
                 if (y is WaitForSeconds w) c.m_WaitUntil = Time.s_Time + w.m_Seconds;
                 return;
             }
@@ -467,11 +460,7 @@ namespace UnityEngine
         static bool Ready(Coroutine c, int phase)
         {
             object w = c.m_Wait;
-            switch (w)
-            {
-                case WaitForEndOfFrame _: return phase == PhaseEnd && c.m_YieldPhase != s_Phase;
-                case WaitForFixedUpdate _: return phase == PhaseFixed && c.m_YieldFixed < s_FixedSteps;
-            }
+            if (w is WaitForEndOfFrame) return phase == PhaseEnd && c.m_YieldPhase != s_Phase;
             if (phase != PhaseUpdate || c.m_YieldFrame >= Time.frameCount) return false;
             switch (w)
             {

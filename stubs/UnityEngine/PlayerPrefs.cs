@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.PlayerPrefs (Unity 4 engine): key/value preferences kept in a JSON file (path settable).
+// Stand-in for UnityEngine.PlayerPrefs (Unity 4 engine): key/value preferences kept in a JSON file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -9,13 +9,9 @@ namespace UnityEngine
     public sealed class PlayerPrefs
     {
         static Dictionary<string, JsonElement> s_Values;
-        static string s_Path;
 
-        /// <summary>The file the preferences are kept in (default: PlayerPrefs.json in Application.persistentDataPath); setting it reloads them from there.</summary>
-        public static string FilePath
-        {
-            get => s_Path ?? Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
-        }
+        /// <summary>The file the preferences are kept in: PlayerPrefs.json in Application.persistentDataPath.</summary>
+        public static string FilePath => Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
 
         static Dictionary<string, JsonElement> Values
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Random (Unity 4 engine): seeded pseudo-random numbers.
+// Stand-in for UnityEngine.Random (Unity 4 engine): pseudo-random numbers.
 namespace UnityEngine
 {
     public sealed class Random

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public sealed class Time
     {
-        internal static float s_Time, s_DeltaTime, s_UnscaledDelta, s_FixedTime, s_Realtime, s_TimeSinceLevelLoad;
+        internal static float s_Time, s_DeltaTime, s_FixedTime, s_Realtime;
         internal static int s_FrameCount;
         internal static bool s_InFixed;
 
@@ -21,17 +21,14 @@ namespace UnityEngine
         internal static void BeginFrame(float frameTime)
         {
             s_FrameCount++;
-            s_UnscaledDelta = frameTime;
             s_Realtime += frameTime;
             s_DeltaTime = Mathf.Min(frameTime, maximumDeltaTime) * timeScale;
             s_Time += s_DeltaTime;
         }
 
-        internal static void LevelLoaded() => s_TimeSinceLevelLoad = s_Time;
-
         internal static void ResetClock()
         {
-            s_Time = s_DeltaTime = s_UnscaledDelta = s_FixedTime = s_Realtime = s_TimeSinceLevelLoad = 0f;
+            s_Time = s_DeltaTime = s_FixedTime = s_Realtime = 0f;
             s_FrameCount = 0;
             s_InFixed = false;
             timeScale = 1f;

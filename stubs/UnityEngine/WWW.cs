@@ -12,7 +12,6 @@ namespace UnityEngine
     public class WWW : IDisposable
     {
         static readonly HttpClient s_Client = new HttpClient();
-        readonly Task m_Task;
         byte[] m_Bytes = new byte[0];
         string m_Error;
         readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
@@ -23,7 +22,7 @@ namespace UnityEngine
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             this.url = url;
-            m_Task = Task.Run(() => Fetch(url, postData, headers));
+            Task.Run(() => Fetch(url, postData, headers));
         }
 
         static Dictionary<string, string> ToDict(Hashtable h)
@@ -89,19 +88,17 @@ namespace UnityEngine
 
     public sealed class WWWForm
     {
-        readonly List<(string name, byte[] data, string file, string mime)> m_Fields = new List<(string, byte[], string, string)>();
-        bool m_Multipart;
-        readonly string m_Boundary = "----UnityBoundary" + Guid.NewGuid().ToString("N").Substring(0, 16);
+        readonly List<(string name, byte[] data)> m_Fields = new List<(string, byte[])>();
 
         public void AddField(string fieldName, string value) => AddField(fieldName, value, Encoding.UTF8);
-        public void AddField(string fieldName, string value, Encoding e) => m_Fields.Add((fieldName, e.GetBytes(value ?? ""), null, null));
+        public void AddField(string fieldName, string value, Encoding e) => m_Fields.Add((fieldName, e.GetBytes(value ?? "")));
 
         public Hashtable headers
         {
             get
             {
                 var h = new Hashtable();
-                h["Content-Type"] = m_Multipart ? "multipart/form-data; boundary=\"" + m_Boundary + "\"" : "application/x-www-form-urlencoded";
+                h["Content-Type"] = "application/x-www-form-urlencoded";
                 return h;
             }
         }
@@ -110,28 +107,13 @@ namespace UnityEngine
         {
             get
             {
-                var ms = new MemoryStream();
-                if (!m_Multipart)
-                {
-                    var sb = new StringBuilder();
-                    foreach (var f in m_Fields)
-                    {
-                        if (sb.Length > 0) sb.Append('&');
-                        sb.Append(WWW.EscapeURL(f.name)).Append('=').Append(WWW.EscapeURL(Encoding.UTF8.GetString(f.data)));
-                    }
-                    return Encoding.UTF8.GetBytes(sb.ToString());
-                }
-                void W(string s) { byte[] b = Encoding.UTF8.GetBytes(s); ms.Write(b, 0, b.Length); }
+                var sb = new StringBuilder();
                 foreach (var f in m_Fields)
                 {
-                    W("--" + m_Boundary + "\r\n");
-                    if (f.file == null) W("Content-Disposition: form-data; name=\"" + f.name + "\"\r\nContent-Type: text/plain; charset=\"utf-8\"\r\n\r\n");
-                    else W("Content-Disposition: form-data; name=\"" + f.name + "\"; filename=\"" + f.file + "\"\r\nContent-Type: " + f.mime + "\r\n\r\n");
-                    ms.Write(f.data, 0, f.data.Length);
-                    W("\r\n");
+                    if (sb.Length > 0) sb.Append('&');
+                    sb.Append(WWW.EscapeURL(f.name)).Append('=').Append(WWW.EscapeURL(Encoding.UTF8.GetString(f.data)));
                 }
-                W("--" + m_Boundary + "--\r\n");
-                return ms.ToArray();
+                return Encoding.UTF8.GetBytes(sb.ToString());
             }
         }
     }
