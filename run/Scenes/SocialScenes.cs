@@ -167,11 +167,11 @@ public static class SocialScenes
         else Input.SetButton(press, false);
     }
 
-    static string s_Hovered, s_Banner;
+    static string s_Hovered, s_Banner, s_Boosts;
     static readonly System.Collections.Generic.HashSet<TeamInviteMessageBox> s_ChatOptions = new System.Collections.Generic.HashSet<TeamInviteMessageBox>();
 
     /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner,
-    /// a chat name's options box as it comes in.</summary>
+    /// a chat name's options box as it comes in, the boosts in the local ship's boost slots.</summary>
     public static void Show()
     {
         // The first click on a name makes the box and brings it in; each later click brings it in again.
@@ -182,6 +182,11 @@ public static class SocialScenes
                 options();
                 box.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => options());
             }
+        InputHandler hand = Object.FindObjectOfType<InputHandler>();
+        Hardpoints ship = hand != null && hand.m_GameObjectToControl != null ? hand.m_GameObjectToControl.GetComponent<Hardpoints>() : null;
+        string boosts = ship == null ? null : string.Join(", ", System.Array.ConvertAll(new[] { Hardpoints.BoostSlot.First, Hardpoints.BoostSlot.Second },
+            slot => ship.GetLoadout((int)slot) is Loadout l && l != null ? l.m_DisplayName : "-"));
+        if (boosts != s_Boosts && (s_Boosts = boosts) != null) System.Console.WriteLine("[boost] slots " + boosts);
         UIGamepadCompass over = System.Array.Find(Object.FindObjectsOfType<UIGamepadCompass>(), c => c.GetComponent<UIButton>()?.controlState == UIButton.CONTROL_STATE.OVER);
         if (over != null && over.name != s_Hovered) System.Console.WriteLine("[gamepad] focus " + (s_Hovered = over.name));
         AchievementManager banner = Object.FindObjectOfType<AchievementManager>();
