@@ -1,4 +1,4 @@
-// Job 5: zone loading: the loading screen, "LoadGameScene" through SceneLoadHelper and SceneLoader, helper scenes that hold the load.
+// Job 5 (its job test is tests/Start/StartBootTests.cs): "LoadGameScene" through SceneLoadHelper waits for the zone's helper scenes.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -24,41 +24,6 @@ public class BootSceneTests : BootTest
         SceneLoadHelper.LoadCallbackDelegate cb = (p, done) => progress.Add((p, done));
         Messenger<string, string[], float, SceneLoadHelper.LoadCallbackDelegate>.BroadcastToAllListeners("LoadGameScene", ref zone, ref helpers, ref delay, ref cb);
         return progress;
-    }
-
-    [Fact]
-    public void Zone_LoadsBehindTheLoadingScreen_AndReplacesTheScene()
-    {
-        BootScene.Reset();
-        PlayerLoop.RegisterScene("Zone-MOBA", () => new GameObject("arena"));
-        Helper();
-        var panel = new GameObject("loading");
-        panel.AddComponent<UIPanel>();
-        var loading = panel.AddComponent<PanelLoading>();
-        loading._localPlayerName = BootScene.Label(null, panel.transform);
-        Messenger<long>.AddListener(panel, "EndAPI:GetLocalAccountID", (ref long id) => id = 42);
-        var menu = new GameObject("menu");
-        var heard = BootScene.Hear("NewSceneLoading");
-        PlayerLoop.RunFrames(1);
-
-        Messenger.BroadcastToAllListeners("ShowLoading");
-        var me = new PanelLoading.Parameters { name = "Bob", playerID = 42, curStatus = PanelLoading.LoadingStatus.LOADING };
-        Messenger<PanelLoading.Parameters>.BroadcastToAllListeners("UpdateLoadingShip", ref me);
-        Assert.Equal("Bob", loading._localPlayerName.Text);
-        var progress = Load("Zone-MOBA");
-        Assert.Equal(new[] { (1f, true) }, progress);
-        Assert.Equal(new[] { "NewSceneLoading" }, heard);
-        Assert.True(LoadLevelUtility.isLoadingLevel);
-        PlayerLoop.RunFrames(1);
-
-        Assert.Equal("Zone-MOBA", Application.loadedLevelName);
-        Assert.False(LoadLevelUtility.isLoadingLevel);
-        Assert.NotNull(GameObject.Find("arena"));
-        Assert.True(menu == null);
-        Assert.True(panel.activeSelf);
-        Messenger.BroadcastToAllListeners("HideLoading");
-        PlayerLoop.RunFrames(1);
-        Assert.True(panel == null);
     }
 
     [Fact]

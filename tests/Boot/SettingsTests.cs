@@ -18,24 +18,17 @@ public class BootSettingsTests : BootTest
     {
         BootScene.Reset();
         PlayerPrefs.SetInt("ProfanityFilter", 0);
+        RunMenu.Load();   // the run/ menu, whose options panel the player opens
         BootScene.Add<GlobalSettings>();
         Assert.False(GlobalSettings.GetProfanityFilterEnabled());
-        var panel = new GameObject("options");
-        panel.AddComponent<UIPanel>().deactivateAllOnDismiss = true;
-        var options = panel.AddComponent<PanelOptions>();
-        var mute = new GameObject("mute").AddComponent<UIStateToggleBtn>();
-        mute.transform.parent = panel.transform;
-        mute.scriptWithMethodToInvoke = options;
-        mute.methodToInvoke = "OnToggleAudioMute";
-        options.m_ButtonMuteAudio = mute;
         var muted = new List<bool>();
         Messenger<bool>.AddListener(new GameObject("audio"), MsgKeys.SetAudioMuted, (ref bool m) => muted.Add(m));
         var saved = HearBlob();
-        PlayerLoop.RunFrames(1);
+        RunMenu.Press("MainMenu.ShowOptionsMenu");
+        var mute = GameObject.Find("PanelOptions/MuteAudio").GetComponent<UIStateToggleBtn>();
         Assert.Equal(1, mute.StateNum);
 
-        Messenger.BroadcastToAllListeners(MsgKeys.ToggleOptions);
-        BootScene.Tap(mute);
+        RunMenu.Press("PanelOptions.OnToggleAudioMute");
         Assert.Equal(new[] { true }, muted);
         Assert.Equal(0.0001f, AudioListener.volume);
         Assert.Equal(1, PlayerPrefs.GetInt("IsAudioMuted"));
@@ -43,7 +36,8 @@ public class BootSettingsTests : BootTest
         Assert.Empty(saved);
 
         Messenger.BroadcastToAllListeners(MsgKeys.ToggleOptions);
-        Assert.False(panel.activeSelf);
+        PlayerLoop.RunFrames(2);
+        Assert.Null(GameObject.Find("PanelOptions"));
         Assert.NotEmpty(saved);
         Assert.Contains("\"sIsAudioMuted\":true", saved[^1]);
         Assert.Contains("\"sProfanityFilter\":false", saved[^1]);

@@ -1,4 +1,4 @@
-// Job 11 (its job test is tests/Menu/DragonTests.cs): evolving needs three copies, the last dragon is not sold, skins.
+// Job 11 (its job test is tests/Menu/DragonTests.cs): the last dragon is not sold; skins.
 using System.Collections.Generic;
 using QuavaVoAPIModels;
 using UnityEngine;
@@ -7,45 +7,20 @@ using Xunit;
 [Collection("Engine")]
 public class MetaDragonTests
 {
-    static PanelCombineDragonsItem Row(PanelCombineDragons panel, string name, string combineMethod)
-    {
-        var row = MetaScene.Add<PanelCombineDragonsItem>(name, panel.gameObject);
-        row.m_TierCountText = MetaScene.Add<SpriteText>("count", row.gameObject);
-        row.m_CombineButton = MetaScene.Button(panel, combineMethod, row.gameObject);
-        row.m_SellButton = MetaScene.Button(row, "SellBackSingleItem", row.gameObject);
-        return row;
-    }
-
-    static PanelCombineDragons Evolve(int copies, int tier2Copies)
-    {
-        MetaScene.Opt(20, "ship").Extras["sellback"] = "40";
-        MetaScene.Opt(21, "dragontier").Extras["sellback"] = "90";
-        var mine = new UserOption(20) { Count = copies, Children = new Dictionary<int, UserOption> { { 21, new UserOption(21) { Count = tier2Copies } } } };
-        MetaScene.Options[20].UserValues = mine;
-        Messenger<long>.AddListener(MetaScene.Api, "EndAPI:GetLocalAccountID", (ref long a) => a = 5);
-        var panel = MetaScene.Add<UIPanel>("combine").gameObject.AddComponent<PanelCombineDragons>();
-        panel.m_Tier2Option = 21;
-        panel.m_CombineTier1 = Row(panel, "tier1", "CombineTier1");
-        panel.m_CombineTier2 = Row(panel, "tier2", "CombineTier2");
-        UnityEngine.PlayerLoop.RunFrames(1);
-        // The store thumbnail's Evolve button opens the panel this way.
-        panel.gameObject.BroadcastMessage("OpenCombineDragonsPanel", new PanelShipThumbnail.CombiningData { ShipID = 20, ShipType = PanelShipThumbnail.Type.SHIP });
-        return panel;
-    }
-
+    // The run/ menu's evolve panel, opened for a dragon (option 1102) as its thumbnail's Evolve button opens it.
     [Fact]
-    public void Dragons_TooFewCopiesToCombine_AndLastDragonCannotBeSold()
+    public void Dragons_TheLastDragonCannotBeSold()
     {
-        MetaScene.Reset();
-        var combines = MetaScene.Record<long, int, int>("EndAPI:RequestTierCombineOption");
-        PanelCombineDragons panel = Evolve(2, 0);
-        Assert.False(panel.m_CombineTier1.m_CombineButton.controlIsEnabled);
-        MetaScene.Tap(panel.m_CombineTier1.m_CombineButton);
-        Assert.Empty(combines);
+        RunMenu.Load();
+        MetaScene.Opt(1102, "ship").Extras["sellback"] = "40";
+        MetaScene.Opt(DragonPanels.Tier2, "dragontier").Extras["sellback"] = "90";
+        MetaScene.Options[1102].UserValues = new UserOption(1102) { Count = 2, Children = new Dictionary<int, UserOption> { { DragonPanels.Tier2, new UserOption(DragonPanels.Tier2) } } };
+        var panel = GameObject.Find("PanelCombinePanel").GetComponent<PanelCombineDragons>();
+        panel.gameObject.BroadcastMessage("OpenCombineDragonsPanel", new PanelShipThumbnail.CombiningData { ShipID = 1102, ShipType = PanelShipThumbnail.Type.SHIP });
         Assert.False(panel.m_CombineTier1.m_SellButton.IsHidden());
         Assert.True(panel.m_CombineTier2.m_SellButton.IsHidden());   // no tier-2 copy
 
-        MetaScene.Options[20].UserValues.Count = 1;   // one dragon left in all tiers
+        MetaScene.Options[1102].UserValues.Count = 1;   // one dragon left in all tiers
         var updates = new UserOptionUpdateList();
         Messenger<UserOptionUpdateList>.BroadcastToAllListeners("EndAPI:UserOptionsUpdated", ref updates);
         Assert.Equal("1", panel.m_CombineTier1.m_TierCountText.Text);
