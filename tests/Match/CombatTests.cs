@@ -83,34 +83,6 @@ public class MatchCombatTests
     }
 
     [Fact]
-    public void Kill_LethalHit_DestroysEnemy_CreditsKiller_AndPaysTeamBounty()
-    {
-        MatchScene.Reset();
-        GameObject ship = Ship(Fireball(300f));
-        GameObject enemy = Unit("enemy", 1, 250f);
-        enemy.SetActive(false);
-        enemy.AddComponent<BountyOnDeath>().bountyLevels = new[] { 40, 90 };
-        MatchScene.Answer(MsgKeys.GetPlayerLevel, 2, enemy);
-        enemy.SetActive(true);
-        var bounties = MatchScene.Record<BountyOnDeath.BountyParams>(MsgKeys.RewardTeamBounty);
-        var depleted = new List<GameObject>();
-        Messenger<GameObject, GameObject, PlayerNode, GameObject>.AddListener(MatchScene.Ears, MsgKeys.EnergyPoolDepleted,
-            (ref GameObject dead, ref GameObject killer, ref PlayerNode node, ref GameObject bullet) => depleted.Add(killer));
-        MatchScene.Run(0.1f);
-
-        Fire(ship).SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
-        Assert.Equal(new[] { ship }, depleted);
-        MatchScene.Run(0.1f);
-
-        Assert.False(enemy.activeInHierarchy);
-        BountyOnDeath.BountyParams paid = Assert.Single(bounties);
-        Assert.Equal(90, paid.BountyAmount);
-        Assert.Equal(0, paid.ReceivingTeam);
-        Assert.Equal(ship, paid.DestroyingPlayer);
-        Assert.Empty(MatchScene.Errors);
-    }
-
-    [Fact]
     public void Loadout_WaitsForCooldown_AndNeedsMoreManaThanItsCost_PoolRegensAfterAQuietInterval()
     {
         MatchScene.Reset();

@@ -62,7 +62,7 @@ static class MatchScene
     // Damage (negative) or healing sent to a unit's health, as a hit from the instigator would.
     public static void Hit(GameObject target, float delta, GameObject by = null)
     {
-        var p = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = delta, Instigator = by, Team = 0 };
+        var p = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = delta, Instigator = by, Team = 0, DamageDisplay = "" };
         Messenger<EnergyPool.AlterEnergyParams>.Broadcast(target, "AlterEnergy", ref p, true);
     }
 
