@@ -75,28 +75,15 @@ public class MatchEndTests
         Assert.True(bob.GetComponentInChildren<UIButton>().controlIsEnabled);
     }
 
-    static T Panel<T>(string name, List<string> shown) where T : Component
+    // The run/ HUD scene, loaded beside the zone as the zone loads it: its reward choice.
+    static void Hud()
     {
-        var c = MatchScene.Off<T>(name);
-        var panel = c.gameObject.AddComponent<UIPanel>();
-        panel.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => shown.Add(name));
-        return c;
+        HudScenes.Register();
+        Application.LoadLevelAdditive(ZoneScenes.Hud);
+        PlayerLoop.RunFrames(1);
     }
 
-    static UIButton Button(Component owner, string method)
-    {
-        var b = MatchScene.Add<UIButton>(method, owner.gameObject);
-        b.scriptWithMethodToInvoke = (MonoBehaviour)owner; b.methodToInvoke = method;
-        return b;
-    }
-
-    static PanelRewardSelect Rewards(List<string> shown)
-    {
-        var rewards = Panel<PanelRewardSelect>("rewards", shown);
-        rewards.m_XpReward = MatchScene.Add<SpriteText>("xp", rewards.gameObject);
-        rewards.m_IgcReward = MatchScene.Add<SpriteText>("igc", rewards.gameObject);
-        return MatchScene.Wake(rewards);
-    }
+    static bool Choosing => HudScenes.InView("PanelRewardSelect");
 
     static void ShowRewards(int winner, float elapsed)
     {
@@ -111,11 +98,10 @@ public class MatchEndTests
     public void Rewards_NothingEarnedGoesStraightToScoreboard_AnUnregisteredOfflineMatchGoesToMenu_SkipKeepsPlainRewards()
     {
         MatchScene.Reset();
-        var shown = new List<string>();
-        Rewards(shown);
+        Hud();
         var boards = MatchScene.Record<string, string>(MsgKeys.DisplayMatchEndScoreboard);
         ShowRewards(1, 59f);   // lost, under a minute: no XP, no IGC
-        Assert.Empty(shown);
+        Assert.False(Choosing);
         Assert.Single(boards);
 
         MatchScene.Reset();
@@ -123,22 +109,22 @@ public class MatchEndTests
         PlayerLoop.RegisterScene("UI - Main Menu", () => menuLoaded = true);
         OfflineManager.SetOfflineMode(true);
         MatchScene.Add<OfflineNetworkObject>("OfflineNetworkObject").m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.NEVER;
-        Rewards(shown);
+        Hud();
         boards = MatchScene.Record<string, string>(MsgKeys.DisplayMatchEndScoreboard);
         ShowRewards(0, 300f);
         PlayerLoop.RunFrames(2);
         Assert.True(menuLoaded);
-        Assert.Empty(shown);
+        Assert.False(Choosing);
         Assert.Empty(boards);
 
         MatchScene.Reset();
-        var skip = Button(Rewards(shown), "Skip");
+        Hud();
         boards = MatchScene.Record<string, string>(MsgKeys.DisplayMatchEndScoreboard);
         var choices = MatchScene.Record<int, float>(MsgKeys.SendMatchRewardResponse);
         PanelRewardSelect.RewardMultiplers = new RewardMultipliers { XP = 3f };
         ShowRewards(0, 300f);
-        Assert.Equal(new[] { "rewards" }, shown);
-        MatchScene.Tap(skip, 2);
+        Assert.True(Choosing);
+        MatchScene.Tap(GameObject.Find("PanelRewardSelect/Skip").GetComponent<UIButton>(), 2);
         Assert.Equal(new[] { (0, 300f) }, choices);
         Assert.Equal(1f, PanelRewardSelect.RewardMultiplers.XP);
         Assert.Single(boards);
