@@ -1,4 +1,5 @@
-// Job 3: localization: the language file comes through the web API, labels translate, locale switches relabel and swap objects.
+// Job 3 (its job test is tests/Start/StartBootTests.cs: the language file the backend names labels the menu): locale switches swap
+// objects, translation rules, the chat's locale.
 using QuavaVo.Localization;
 using UnityEngine;
 using Xunit;
@@ -7,14 +8,10 @@ using Xunit;
 public class BootLocalizationTests : BootTest
 {
     [Fact]
-    public void Localization_LoadsTheLanguageFile_RelabelsTheUi_AndSwapsObjectsPerLocale()
+    public void Locale_ASwitchSwapsTheLocalizedObjects_AndTheChatFollows()
     {
         BootScene.Reset();
-        using var server = new BootWebServer((path, q, b) => (200, "{\"Play\":\"Играть\",\"Hi\":\"Привет, {0}\"}"));
         BootScene.Add<LocalizationManager>();
-        BootScene.Add<QuavaVoAPI>().m_WaitForExternalSettings = true;
-        SpriteText label = BootScene.Label("Play");
-        label.Text = "Play";
         var swap = BootScene.Add<LocalizedObject>();
         GameObject en = new GameObject("en"), ru = new GameObject("ru");
         en.AddComponent<MeshRenderer>(); ru.AddComponent<MeshRenderer>();
@@ -25,11 +22,6 @@ public class BootLocalizationTests : BootTest
         LocalizationManager.SetLocale("ru");
         Assert.True(ru.GetComponent<Renderer>().enabled);
         Assert.False(en.GetComponent<Renderer>().enabled);
-        LocalizationManager.LoadLanguageFile(server.Url + "lang/ru.json");
-        Assert.True(BootScene.RunUntil(() => LocalizationManager.IsReady));
-
-        Assert.Equal("Играть", label.Text);
-        Assert.Equal("Привет, Bob", LocalizationManager.Translate("Hi", null, "Bob"));
         Assert.Equal(Locale.ru, LocalizationManager.CurrentChatLocale);
     }
 

@@ -71,9 +71,6 @@ static class MetaScene
         return l;
     }
 
-    // The box's accept button: calls the accept method on the script, as the box's EZ GUI button does.
-    public static void Accept((MonoBehaviour script, string accept) box) => Tap(Button(box.script, box.accept));
-
     // A tap on a button, then a frame so that its method runs.
     public static void Tap(UIButton b)
     {
