@@ -6,7 +6,6 @@ namespace UnityEngine
     public struct Particle
     {
         public Vector3 position { get; set; }
-        public Vector3 velocity { get; set; }
         public float energy { get; set; }
         public float startEnergy { get; set; }
         public float size { get; set; }
@@ -31,8 +30,6 @@ namespace UnityEngine
             for (int i = 0; i < count; i++)
                 m_Particles.Add(new Particle { position = transform.position, energy = maxEnergy, startEnergy = maxEnergy, size = maxSize, color = Color.white });
         }
-        public void Emit(Vector3 pos, Vector3 velocity, float size, float energy, Color color)
-            => m_Particles.Add(new Particle { position = pos, velocity = velocity, size = size, energy = energy, startEnergy = energy, color = color });
         public void ClearParticles() => m_Particles.Clear();
     }
 
@@ -49,13 +46,10 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; }
-        public int particleCount { get; private set; }
-        public int maxParticles { get; } = 1000;
         public void Play() => Play(true);
         public void Play(bool withChildren) { isPlaying = true; ForChildren(withChildren, p => p.Play(false)); }
         public void Stop() => Stop(true);
         public void Stop(bool withChildren) { isPlaying = false; ForChildren(withChildren, p => p.Stop(false)); }
-        public void Emit(int count) => particleCount = Mathf.Min(maxParticles, particleCount + count);
         void ForChildren(bool withChildren, System.Action<ParticleSystem> a)
         {
             if (!withChildren) return;
@@ -65,15 +59,8 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        readonly List<Vector3> m_Positions = new List<Vector3>();
         public Color startColor { get; private set; } = Color.white;
         public Color endColor { get; private set; } = Color.white;
-        public void SetVertexCount(int count)
-        {
-            while (m_Positions.Count < count) m_Positions.Add(Vector3.zero);
-            if (m_Positions.Count > count) m_Positions.RemoveRange(count, m_Positions.Count - count);
-        }
-        public void SetPosition(int index, Vector3 position) => m_Positions[index] = position;
         public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
     }
 
