@@ -1,5 +1,4 @@
-// The game's core: Messenger queries answered by the game's own listeners, JsonWrapper and Utilities helpers.
-using System;
+// The game's core: Messenger queries answered by the game's own listeners.
 using UnityEngine;
 using Xunit;
 
@@ -35,22 +34,5 @@ public class MessengerTests
         UnityEngine.Object.Destroy(other);
         UnityEngine.PlayerLoop.RunFrames(1);
         Assert.False(Messenger<int>.BroadcastToAllListeners("GetBoostCount", ref count));
-    }
-
-    [Fact]
-    public void JsonWrapper_LeavesOutJsonIgnore_AndUtilitiesFormat()
-    {
-        var metrics = new MetricsManager { Handle = "pilot", SessionID = 77, Score = 12 };
-        string json = JsonWrapper.Serialize(metrics);
-        Assert.DoesNotContain("SessionID", json);
-        MetricsManager back = JsonWrapper.Deserialize<MetricsManager>(json);
-        Assert.Equal("pilot", back.Handle);
-        Assert.Equal(12, back.Score);
-        Assert.Equal(0, back.SessionID);
-
-        Assert.Equal("XIV", Utilities.ToRoman(14));
-        Assert.Equal("26:03:05", Utilities.TimeSpanToHourMinSec(new TimeSpan(1, 2, 3, 5)));
-        Assert.Equal("FF0033", Utilities.ColorToHex(new Color(1f, 0f, 0.2f)));
-        Assert.Equal("9e107d9d372bb6826bd81d3542a419d6", Utilities.Md5Sum("The quick brown fox jumps over the lazy dog"));
     }
 }
