@@ -78,7 +78,6 @@ namespace UnityEngine
         AnimationState AddDefault() { var s = new AnimationState(clip.name, clip, this); m_States.Add(s); return s; }
 
         public bool Play() => Play(null, PlayMode.StopSameLayer);
-        public bool Play(PlayMode mode) => Play(null, mode);
         public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
         public bool Play(string animation, PlayMode mode)
         {

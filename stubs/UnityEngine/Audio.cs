@@ -11,10 +11,7 @@ namespace UnityEngine
         bool m_Playing;
         float m_Since;
         public bool isPlaying => m_Playing && (loop || clip == null || pitch <= 0f || Time.time - m_Since < clip.length / pitch);
-        /// <summary>The last clip given to PlayOneShot (kept for programs and tests).</summary>
-
         public void Play() { m_Playing = clip != null; m_Since = Time.time; time = 0f; }
-        public void Play(ulong delay) => Play();
         public void PlayOneShot(AudioClip clip) { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void Stop() { m_Playing = false; }

@@ -5,10 +5,6 @@ namespace UnityEngine
     {
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
         public static bool Button(Rect position, string text) => false;
-        public static bool Button(Rect position, string text, GUIStyle style) => false;
-        public static bool Button(Rect position, Texture image) => false;
-        public static bool Button(Rect position, GUIContent content) => false;
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) => false;
         public static string TextField(Rect position, string text) => text;
         public static string TextArea(Rect position, string text) => text;
         public static void DrawTexture(Rect position, Texture image) { }
@@ -19,9 +15,6 @@ namespace UnityEngine
     public class GUILayout
     {
         public static void Label(string text, params GUILayoutOption[] options) { }
-        public static bool Button(string text, params GUILayoutOption[] options) => false;
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => false;
-        public static void Space(float pixels) { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
         public static GUILayoutOption Width(float width) => new GUILayoutOption();
@@ -31,16 +24,6 @@ namespace UnityEngine
     {
         public static void RotateAroundPivot(float angle, Vector2 pivotPoint)
             => GUI.matrix = Matrix4x4.TRS(pivotPoint, Quaternion.Euler(0f, 0f, angle), Vector3.one) * Matrix4x4.TRS(-pivotPoint, Quaternion.identity, Vector3.one) * GUI.matrix;
-    }
-
-    public class GUIContent
-    {
-        public GUIContent() { }
-    }
-
-    public class GUIStyle
-    {
-        public GUIStyle() { }
     }
 
     public sealed class Event
