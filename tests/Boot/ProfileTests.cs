@@ -1,4 +1,5 @@
-// Job 9: the player profile: paid rename through the edit panel and the API, match history, leaderboards.
+// Job 9 (its job test is tests/Menu/ProfileTests.cs): on the run/ menu over the signed-in API, the paid rename through the edit panel, the
+// leaderboard, and match details.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -6,6 +7,14 @@ using Xunit;
 [Collection("Engine")]
 public class BootProfileTests : BootTest
 {
+    // The run/ menu, over the signed-in API.
+    static void Menu()
+    {
+        BootScenes.Register(new BootScenes.Options());
+        Application.LoadLevel("UI - Main Menu");
+        PlayerLoop.RunFrames(2);
+    }
+
     [Fact]
     public void Rename_ThePaidNameChangeIsConfirmedBought_AndTheNewHandleSaved()
     {
@@ -14,31 +23,22 @@ public class BootProfileTests : BootTest
             path == "iap/purchase" ? "{\"success\":true,\"UserOptions\":[{\"OptionID\":4426,\"Count\":1,\"Unlocked\":true}]}" :
             path == "account/modify" ? "{\"success\":true,\"UserInfo\":{\"EndAccountID\":42,\"Handle\":\"" + (BootScene.Handle = System.Uri.UnescapeDataString(body.Substring(body.IndexOf("Handle=") + 7).Split('&')[0])) + "\"}}" : null,
             "\"PcBalance\":100");
+        Menu();   // the commander page's edit panel
         var boxes = BootScene.Boxes();
-        var pilot = BootScene.Label(null);
-        pilot.gameObject.AddComponent<SetPilotName>();
-        var panel = new GameObject("LordEdit");
-        panel.AddComponent<UIPanel>();
-        var edit = panel.AddComponent<PanelLordEdit>();
-        edit.m_EditName = new GameObject("name").AddComponent<UITextField>();
-        var cont = new GameObject("continue").AddComponent<UIButton>();
-        cont.scriptWithMethodToInvoke = edit;
-        cont.methodToInvoke = "OnContinue";
-        PlayerLoop.RunFrames(1);
-        Assert.Equal("Bob", pilot.Text);
-
-        edit.BringIn();
-        Assert.Equal("Bob", edit.m_EditName.Text);
+        RunMenu.Press("ButtonLord.OnPress");
+        RunMenu.Press("PanelLordEdit.BringIn");
+        UITextField name = GameObject.Find("PanelLordEdit/Name").GetComponent<UITextField>();
+        Assert.Equal("Bob", name.Text);
         BootScene.WithBadWords("{\"Words\":{\"darn\":\"****\"},\"Phrases\":{}}", () =>
         {
-            edit.m_EditName.Text = "Darn";
-            BootScene.Tap(cont);
+            name.Text = "Darn";
+            RunMenu.Press("PanelLordEdit.OnContinue");
             Assert.Equal("", Assert.Single(boxes).yes);
-            edit.m_EditName.Text = "Zed";
-            BootScene.Tap(cont);
+            name.Text = "Zed";
+            RunMenu.Press("PanelLordEdit.OnContinue");
         });
         Assert.Equal(("MessageBox_YesNo", "OnConfirmNameChange"), (boxes[1].id, boxes[1].yes));
-        boxes[1].who.SendMessage(boxes[1].yes);
+        RunMenu.Press("MessageBox_YesNo.OnAccept");   // the box's Yes
 
         Assert.True(BootScene.RunUntil(() => server.Count("account/modify") == 1 && QuavaVoAPIUtilities.GetCurrentUser().Handle == "Zed"));
         Assert.Equal("Zed", BootScene.Handle);
@@ -53,28 +53,20 @@ public class BootProfileTests : BootTest
         BootScene.Reset();
         using var server = BootScene.SignIn("", (path, q, b) => path == "games/dragon/leaderboard" ?
             "{\"success\":true,\"Leaders\":[{\"Rank\":2,\"Handle\":\"Amy\",\"Rating\":1500},{\"Rank\":1,\"Handle\":\"Zed\",\"Rating\":1700}]}" : null);
-        var row = PlayerLoop.MakePrefab("row", go =>
-        {
-            go.AddComponent<UIListItemContainer>();
-            go.AddComponent<LeaderboardEntry>().m_Handle = BootScene.Label(null, go.transform);
-        });
-        var go2 = new GameObject("leaderboard");
-        go2.AddComponent<UIPanel>();
-        var board = go2.AddComponent<PanelStatsLeaderboard>();
-        board.m_ListEntryPrefab = row.GetComponent<LeaderboardEntry>();
-        board.m_ScrollList = new GameObject("list").AddComponent<UIScrollList>();
-        PlayerLoop.RunFrames(1);
-
-        board.BringIn();
-        Assert.True(BootScene.RunUntil(() => board.m_ScrollList.Count == 2));
+        Menu();
+        RunMenu.Press("ButtonStats.OnPress");
+        UIScrollList list = GameObject.Find("PanelStats/Leaders").GetComponent<UIScrollList>();
+        Assert.True(BootScene.RunUntil(() => list.Count == 2));
         var names = new List<string>();
-        for (int i = 0; i < 2; i++) names.Add(board.m_ScrollList.GetItem(i).gameObject.GetComponent<LeaderboardEntry>().m_Handle.Text);
+        for (int i = 0; i < 2; i++) names.Add(list.GetItem(i).gameObject.GetComponent<LeaderboardEntry>().m_Handle.Text);
         Assert.Equal(new[] { "Zed", "Amy" }, names);
 
-        board.Dismiss();
+        RunMenu.Press("MainMenu.OpenShopMenu");
+        Assert.Null(GameObject.Find("PanelStats"));
         QuavaVoAPICache.FlushAll();
-        board.BringIn();
+        RunMenu.Press("ButtonStats.OnPress");
         PlayerLoop.RunFrames(30);
+        Assert.NotNull(GameObject.Find("PanelStats"));
         Assert.Equal(1, server.Count("games/dragon/leaderboard"));
     }
 
@@ -84,16 +76,9 @@ public class BootProfileTests : BootTest
         BootScene.Reset();
         using var server = BootScene.SignIn("", (path, q, b) => path != "games/dragon/match" ? null :
             "{\"success\":true,\"Match\":{\"MatchID\":" + q.Substring(q.IndexOf("matchID=") + 8).Split('&')[0] + ",\"WinningTeam\":1,\"MatchLength\":307}}");
-        var go = new GameObject("details");
-        var panel = go.AddComponent<UIPanel>();
-        panel.deactivateAllOnDismiss = false;
-        var details = go.AddComponent<PanelMatchDetails>();
-        details.m_Team0Players = details.m_Team1Players = new PlayerMatchDetailThumbnail[0];
-        details.m_Team1MatchWinnerText = "Red wins";
-        details.m_TextMatchID = BootScene.Label(null, go.transform);
-        details.m_TextMatchWinner = BootScene.Label(null, go.transform);
-        details.m_TextMatchDuration = BootScene.Label(null, go.transform);
-        PlayerLoop.RunFrames(1);
+        Menu();
+        RunMenu.Press("ButtonLord.OnPress");   // the commander page, whose details panel a match row's Details button fills
+        PanelMatchDetails details = Object.FindObjectOfType<PanelMatchDetails>();
         void Show(long id) => Messenger<long>.BroadcastToAllListeners("DisplayMatchDetails", ref id);
 
         Show(77);
@@ -104,7 +89,6 @@ public class BootProfileTests : BootTest
 
         Show(78);
         Assert.True(BootScene.RunUntil(() => details.m_TextMatchID.Text == "Match 78"));
-        Assert.Equal("Red wins", details.m_TextMatchWinner.Text);
         Assert.Equal("05:07", details.m_TextMatchDuration.Text);
     }
 }
