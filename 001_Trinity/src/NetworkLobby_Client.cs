@@ -1200,7 +1200,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		
 		if (!string.IsNullOrEmpty(message))
 		{
-			DialogOK(LocalizationManager.Translate("Error_Youraccountiscurrentlymutedbecause", message));
+			DialogOK(LocalizationManager.Translate("Error_Youraccountiscurrentlymutedbecause", null, message));
 		}
 		else
 		{
@@ -1341,24 +1341,24 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		case NetworkLobbyBase.PartyInviteErrors.INVITEE_NOT_ONLINE:
 		case NetworkLobbyBase.PartyInviteErrors.INVITER_NOT_ONLINE:
 			{
-				errorText = LocalizationManager.Translate("TeamingMatches_Playerisunavailabletojoin", playerName);
+				errorText = LocalizationManager.Translate("TeamingMatches_Playerisunavailabletojoin", null, playerName);
 				break;
 			}
 		case NetworkLobbyBase.PartyInviteErrors.INVITEE_IN_MATCH:
 		case NetworkLobbyBase.PartyInviteErrors.INVITER_IN_MATCH:
 			{
-				errorText = LocalizationManager.Translate("TeamingMatches_Playerstillhasamatchpending", playerName);
+				errorText = LocalizationManager.Translate("TeamingMatches_Playerstillhasamatchpending", null, playerName);
 				break;
 			}
 		case NetworkLobbyBase.PartyInviteErrors.INVITEE_TIMED_OUT_RESPONSE:
 		case NetworkLobbyBase.PartyInviteErrors.INVITEE_DECLINED:
 			{
-				errorText = LocalizationManager.Translate("TeamingMatches_Playerdeclinedyourinvitation", playerName);
+				errorText = LocalizationManager.Translate("TeamingMatches_Playerdeclinedyourinvitation", null, playerName);
 				break;
 			}
 		case NetworkLobbyBase.PartyInviteErrors.INVITEE_ALREADY_IN_TEAM:
 			{
-				errorText = LocalizationManager.Translate("TeamingMatches_Playerisalreadyinateam", playerName);
+				errorText = LocalizationManager.Translate("TeamingMatches_Playerisalreadyinateam", null, playerName);
 				break;
 			}
 		case NetworkLobbyBase.PartyInviteErrors.ALREADY_IN_TEAM:
@@ -1373,7 +1373,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 			}
 		case NetworkLobbyBase.PartyInviteErrors.INVITEE_INVALID_SESSION:
 			{
-				errorText = LocalizationManager.Translate("TeamingMatches_Therewasaprobleminviting", playerName);
+				errorText = LocalizationManager.Translate("TeamingMatches_Therewasaprobleminviting", null, playerName);
 				break;
 			}
 		}
