@@ -1,5 +1,4 @@
 // Stand-in for the lightweight XMLParser/XMLNode/XMLNodeList (Unify wiki style), built over System.Xml.
-using System;
 using System.Collections;
 using System.Xml;
 

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Application (Unity 4 engine): level loading of scenes the start program registers, paths, platform, quit, web-page calls as console lines.
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine's coroutine types (Unity 4 engine): Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame, AsyncOperation.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.MonoBehaviour (Unity 4 engine): script base with Invoke timers and coroutines.
-using System;
 using System.Collections;
 using System.Reflection;
 

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine.Object (Unity 4 engine): base of engine objects, destroyed-equals-null, Instantiate/Destroy/Find.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 
 namespace UnityEngine

@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Transform (Unity 4 engine): position/rotation/scale in a parent-child hierarchy.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
