@@ -99,17 +99,16 @@ public static class ObjectiveScenes
     {
         foreach (UIButtonLoadout ability in ui.transform.Find("PanelHUDLoadouts").GetComponentsInChildren<UIButtonLoadout>(true))
             ability.m_ButtonUpgradeAvailable = Add<UIButton>(Obj("Upgrade", ability.gameObject));
-        GameObject panel = Obj("PanelAlerts", ui);
-        Add<UIPanel>(panel);
+        GameObject panel = HudScenes.Panel("PanelAlerts", ui).gameObject;
         PanelAlerts alerts = Add<PanelAlerts>(panel, p => p.displayText = new[] { Add<SpriteText>(Obj("Text", panel)) });
         Add<AlertManager>(Obj("AlertManager", ui), m =>
         {
             m.masterPanel = alerts;
             m.alertPrefabs = new[]
             {
-                AlertPrefab(Alert.AlertType.UnderAttack_Base, "Our core is under attack!", "The enemy core is under attack!"),
-                AlertPrefab(Alert.AlertType.UnderAttack_CoreShieldsDown, "Our core's shields are down!", "The enemy core's shields are down!"),
-                AlertPrefab(Alert.AlertType.Destroyed_ShieldBattery, "We lost a shield battery!", "An enemy shield battery is destroyed!"),
+                AlertPrefab(Alert.AlertType.UnderAttack_Base),
+                AlertPrefab(Alert.AlertType.UnderAttack_CoreShieldsDown),
+                AlertPrefab(Alert.AlertType.Destroyed_ShieldBattery),
             };
         });
         GameObject kills = Obj("KillsKeeper", ui);
@@ -185,6 +184,7 @@ public static class ObjectiveScenes
             + (gold != null ? " $" + gold.GetCurrentScrapInCargo() + "+" + gold.GetDeposited() : "");
     }
 
-    static Alert AlertPrefab(Alert.AlertType type, string friendly, string enemy) => PlayerLoop.MakePrefab("Alert" + type, go =>
-        Add<Alert>(go, a => { a.typeOfAlert = type; a.displayTextFriendly = friendly; a.displayTextEnemy = enemy; a.displayTime = 4f; })).GetComponent<Alert>();
+    // An alert's text comes from the language file by its keys (Alert_<type>, Alert_<type>_Enemy).
+    static Alert AlertPrefab(Alert.AlertType type) => PlayerLoop.MakePrefab("Alert" + type, go =>
+        Add<Alert>(go, a => { a.typeOfAlert = type; a.localizationCodeFriendly = "Alert_" + type; a.localizationCodeEnemy = "Alert_" + type + "_Enemy"; a.displayTime = 4f; })).GetComponent<Alert>();
 }
