@@ -18,6 +18,8 @@ public class MatchObjectiveTests
     public void Zone_BatteriesFall_CoreShieldsGoDown_ThenTheCoreDies_AndTeam0Wins()
     {
         using var zone = ZoneMatch.Load();
+        BootScene.Static(typeof(LocalizationManager), "s_LocalizedStrings", Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(
+            System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "lang", "en.json"))));   // the backend's language file, as the boot loads it
         GameObject core = GameObject.Find("Core1");
         var down = MatchScene.Record<int>(MsgKeys.CapitalShieldsDown);
         var winners = MatchScene.Record<int>("NotifyWinningTeam");
@@ -30,11 +32,13 @@ public class MatchObjectiveTests
         MatchScene.Run(1.5f);
         Assert.Equal(new[] { 1 }, down);
         Assert.True(core.GetComponentInChildren<CapitalShieldsPool>() == null);   // gone with the last battery
+        Assert.Contains("shield battery", GameObject.Find("PanelAlerts/Text").GetComponent<SpriteText>().Text);   // the HUD's alert, in the language file's text
 
         MatchScene.Hit(core, -5000f);
         Assert.Equal(new[] { 0 }, winners);
         Assert.True(Object.FindObjectOfType<GameMode>().m_GameOver);
         Assert.Empty(MatchScene.Errors);
+        BootScene.Static(typeof(LocalizationManager), "s_LocalizedStrings", null);
     }
 
     static Collider Dragon(int team)
