@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [--graph Grid|AGrid|Line] [--click X,Z ...] [--auto-cam] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -30,6 +30,9 @@ public static class Program
             else if (a == "--instance") instance = true;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--hold" && next != null) { held.Add((KeyCode)Enum.Parse(typeof(KeyCode), next)); i++; }
+            else if (a == "--graph" && next != null) { PartsScenes.Graph = (_GraphType)Enum.Parse(typeof(_GraphType), next); i++; }
+            else if (a == "--click" && next != null) { PartsScenes.Click(next); i++; }
+            else if (a == "--auto-cam") PartsScenes.AutoCam = true;
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
             else if (a.StartsWith("-") && !a.StartsWith("--")) { if (next != null && !next.StartsWith("-")) i++; }   // the game's own arguments
             else { Console.Error.WriteLine(Usage); return 2; }
@@ -50,11 +53,11 @@ public static class Program
         for (int n = 0, idle = 0; (frames == 0 || n < frames) && !PlayerLoop.QuitRequested; n++)
         {
             PlayerLoop.RunFrames(1);
-            // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD, the forge zone) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
-            if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null || UnityEngine.Object.FindObjectOfType<ForgeManager>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
-            // The keys the player holds down while in a match (the zone's game mode is up), the mouse on the nearest enemy.
+            // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD, the forge zone, the parts scene) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
+            if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null || UnityEngine.Object.FindObjectOfType<ForgeManager>() != null || PartsScenes.Up()) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
+            // The keys the player holds down while in a match (the zone's game mode is up) or in the parts scene, in a match the mouse on the nearest enemy.
             bool inMatch = held.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
-            foreach (KeyCode key in held) Input.SetKey(key, inMatch);
+            foreach (KeyCode key in held) Input.SetKey(key, inMatch || PartsScenes.Up());
             if (inMatch) Aim();
             if (n % 300 == 299) Watch();
             SocialScenes.Show();

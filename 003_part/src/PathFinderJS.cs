@@ -663,6 +663,13 @@ public class PathFinderJS : MonoBehaviour
 		ANode currentANode = startANode;
 		for (;;)
 		{
+			// The goal is tested before a node is closed, so a goal in the start's own ANode (one moved
+			// there from another section) is found too.
+			if (RuntimeServices.EqualityOperator(currentANode, endANode))
+			{
+				break;
+			}
+
 			closeList.Add(currentANode);
 			currentANode.listState = _ListState.Close;
 			currentANode.ProcessNeighbour(endPos);
@@ -692,11 +699,6 @@ public class PathFinderJS : MonoBehaviour
 			openList = BinaryHeap.RemoveFromListA(openList, 0);
 			searchCounter++;
 			loopCounter++;
-			if (RuntimeServices.EqualityOperator(currentANode, endANode))
-			{
-				break;
-			}
-
 			if (loopCounter > searchLimitPerFrame)
 			{
 				timeUsed += Time.realtimeSinceStartup - timeStart;
@@ -712,7 +714,8 @@ public class PathFinderJS : MonoBehaviour
 			// The path is built from the goal back to the start and is inverted before the
 			// callback.
 			path.Add(endPos);
-			path.Add(GetNearestNodeFromNeighbourANode(endPos, currentANode, currentANode.parent).pos);
+			if (!RuntimeServices.EqualityOperator(currentANode.parent, null))
+				path.Add(GetNearestNodeFromNeighbourANode(endPos, currentANode, currentANode.parent).pos);
 			while (!RuntimeServices.EqualityOperator(currentANode.parent, null))
 			{
 				int previousID = currentANode.ID;

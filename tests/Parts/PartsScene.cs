@@ -8,10 +8,11 @@ public class EngineCollection { }
 
 static class PartsScene
 {
-    // The start program's "Parts" scene, loaded as `run parts` loads it.
-    public static void Load()
+    // The start program's "Parts" scene with the given generator, loaded as `run parts --graph NAME` loads it.
+    public static void Load(_GraphType graph = _GraphType.Grid)
     {
         PlayerLoop.Reset();
+        PartsScenes.Graph = graph;   // the start's --graph
         PartsScenes.Register();
         Application.LoadLevel(PartsScenes.Parts);
         PlayerLoop.RunFrames(1);

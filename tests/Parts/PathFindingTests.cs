@@ -1,4 +1,4 @@
-// Jobs 42-44 of 003_part: node graph, A* path query with smoothing, units on paths.
+// Jobs 42-44 of 003_part: the node graph of each generator, A* path query with smoothing, units on paths.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,17 +9,29 @@ public class PathFindingTests
     static readonly Vector3 A = new Vector3(4.5f, 1, 4.5f), B = new Vector3(15.5f, 1, 4.5f);
 
     [Fact]
-    public void Job42_GridOverFloorWithWall()
+    public void Job42_EachGeneratorBuildsItsGraphOverTheFloor()
     {
         PartsScene.Load();
         Node[] g = NodeGeneratorJS.GetNodeGraph();
         Assert.Equal(400, g.Length);
-        // the border ring, the wall's top and the cells beside it and beside the target are eroded
-        Assert.Equal(267, g.Count(n => n.walkable));
+        // the border ring, the wall's top, the plateau's rim and the cells beside them and beside the target are eroded
+        Assert.Equal(241, g.Count(n => n.walkable));
         Assert.False(g[9 * 20 + 5].walkable);
         Assert.Equal(4, g[2 * 20 + 15].neighbourNode.Length);
         Assert.Equal(3, g[7 * 20 + 5].neighbourNode.Length);
-        Assert.All(g.Where(n => n.walkable), n => Assert.Equal(1, n.section));
+        Assert.Equal(9, g.Count(n => n.walkable && n.section == 2));   // the plateau's top: no slope leads up to it
+
+        PartsScene.Load(_GraphType.AGrid);
+        Assert.Null(NodeGeneratorJS.GetNodeGraph());
+        ANode[] rects = NodeGeneratorJS.GetNodeGraphA();
+        Assert.Equal(241f, rects.Sum(r => r.width * r.length));
+        Assert.All(rects, r => Assert.Equal(r.sectionID == 2, r.neighboursList.Length == 0));
+
+        PartsScene.Load(_GraphType.Line);
+        Node[] w = NodeGeneratorJS.GetNodeGraph();
+        Assert.Equal(10, w.Length);
+        Assert.DoesNotContain(w[0].neighbourNode, n => n.pos.x > 11);   // the wall hides the far side
+        Assert.All(w, n => Assert.Equal(1, n.section));
     }
 
     [Fact]

@@ -57,6 +57,15 @@ public class PathRuleTests
     }
 
     [Fact]
+    public void RectangleGraph_UnreachableTargetNearerTheStartsOwnRectangleEndsAtIt()
+    {
+        PartsScene.Load(_GraphType.AGrid);
+        ANode start = PathFinderJS.GetNearestOccupiedANode(new Vector3(13, 1, 10));
+        Vector3[] p = PartsScene.Path(new Vector3(13, 1, 10), new Vector3(17.5f, 3, 11.5f));   // the plateau's top
+        Assert.Equal(start.pos, p[p.Length - 1]);
+    }
+
+    [Fact]
     public void TargetOnTheAreasFarEdgeIsReachedAroundTheWall()
     {
         PartsScene.Grid(14, _PathSmoothing.LOS);
