@@ -96,7 +96,7 @@ public static class PartsScenes
     public static void Frame(int n)
     {
         if (n == 1) GraphMade();
-        if (n == 1 || n % 60 == 0) Eyes();
+        if (n == 1 || n % 60 == 0) Views();
         int click = (n - 30) / 360;
         bool clicks = n >= 30 && (n - 30) % 360 == 0 && click < Math.Max(s_Clicks.Count, 1);
         if (clicks)
@@ -181,7 +181,7 @@ public static class PartsScenes
     }
 
     // The rig (where the fly put it, the auto camera's values) and each eye; the effects.
-    static void Eyes()
+    static void Views()
     {
         var rig = UnityEngine.Object.FindObjectOfType<VelsaZoStereoscopicCameras>();
         Show("rig", "[parts] Stereo Rig at " + rig.transform.position + ", turned " + rig.transform.localEulerAngles + (rig.m_UseAutoCam ? ", auto camera: min separation " + rig.m_AutoCamMinSeparation.ToString("0.000")
