@@ -1,4 +1,4 @@
-// Job 41 of 002_part: the stereo rig's eyes (projection, half-screen viewport), its tuning keys, the auto camera and un-splitting.
+// Job 41 of 002_part: the stereo rig's eyes (projection, half-screen viewport), its tuning keys, its fly, the auto camera and un-splitting.
 using UnityEngine;
 using Xunit;
 
@@ -6,7 +6,7 @@ using Xunit;
 public class StereoRigTests
 {
     [Fact]
-    public void Job41_EyesGetHalfScreenAndOffsetView_TuningKeysMoveThem_UnsplitGivesTheWholeScreen()
+    public void Job41_EyesGetHalfScreenAndOffsetView_TuningKeysMoveThem_TheFlyMovesTheRig_UnsplitGivesTheWholeScreen()
     {
         Screen.SetResolution(800, 600, false);
         PartsScene.Load();
@@ -24,6 +24,9 @@ public class StereoRigTests
         Hold(KeyCode.O, 10);
         Assert.Equal(0.04f, rig.m_RightCamera.transform.localPosition.x, 4);
         Assert.Equal(-0.04f, rig.m_LeftCamera.transform.localPosition.x, 4);
+        Vector3 at = rig.transform.position;
+        Hold(KeyCode.W, 30);       // the scene's fly moves the rig ahead
+        Assert.True(rig.transform.position.z > at.z + 0.4f);
 
         rig.m_UseAutoCam = true;   // eyes 1/30 of the screen's distance apart, within the min and max separation
         PlayerLoop.RunFrames(1);
