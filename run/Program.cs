@@ -52,10 +52,11 @@ public static class Program
             PlayerLoop.RunFrames(1);
             // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD, the forge zone) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
             if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null || UnityEngine.Object.FindObjectOfType<ForgeManager>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
-            // The keys the player holds down while in a match (the zone's game mode is up), the mouse on the nearest enemy.
+            // The keys the player holds down while in a match (the zone's game mode is up); the hand moves the mouse onto the nearest enemy once a second,
+            // not each frame, as a player re-aims (the game takes each move of the mouse as the player's switch to mouse control).
             bool inMatch = held.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
             foreach (KeyCode key in held) Input.SetKey(key, inMatch);
-            if (inMatch) Aim();
+            if (inMatch && n % 60 == 0) Aim();
             if (n % 300 == 299) Watch();
             SocialScenes.Show();
             Loading();

@@ -39,20 +39,11 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => !s_Held.Contains(key) && s_Prev.Contains(key);
         public static string inputString => s_InputString;
 
-        // ---- axes and virtual buttons (Unity's default input settings) ----
-        public static float GetAxis(string axisName)
-        {
-            if (s_Axes.TryGetValue(axisName, out float v)) return v;
-            switch (axisName)
-            {
-                case "Horizontal": return KeyAxis(KeyCode.LeftArrow, KeyCode.A, KeyCode.RightArrow, KeyCode.D);
-                case "Vertical": return KeyAxis(KeyCode.DownArrow, KeyCode.S, KeyCode.UpArrow, KeyCode.W);
-            }
-            return 0f;
-        }
+        // ---- axes and virtual buttons (the game's input settings) ----
+        // "Horizontal" and "Vertical" are the gamepad's left stick only, as the game's input settings had them: its code tells the stick
+        // from the keyboard by them, and reads the keyboard through cInput's bindings. A stick's axes are what a program or test sets.
+        public static float GetAxis(string axisName) => s_Axes.TryGetValue(axisName, out float v) ? v : 0f;
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        static float KeyAxis(KeyCode neg, KeyCode neg2, KeyCode pos, KeyCode pos2)
-            => (GetKey(pos) || GetKey(pos2) ? 1f : 0f) - (GetKey(neg) || GetKey(neg2) ? 1f : 0f);
 
         static bool ButtonKeys(string name, Func<KeyCode, bool> test)
         {

@@ -1,4 +1,4 @@
-// Job 26: ship flight and input (in the run/ zone the local ship's input handler turns it to the mouse, thrusts on the key, fires on the fire key, follows the stick).
+// Job 26: ship flight and input (in the run/ zone the local ship's input handler turns it to the mouse, thrusts on the key, flies by the arrow keys while the fire key fires, follows the stick).
 using UnityEngine;
 using Xunit;
 
@@ -16,7 +16,7 @@ public class MatchFlightTests
     }
 
     [Fact]
-    public void Flight_TheZonesLocalShip_TurnsToTheMouse_ThrustsOnTheKey_FiresOnTheFireKey_AndFollowsTheStick()
+    public void Flight_TheZonesLocalShip_TurnsToTheMouse_ThrustsOnTheKey_FiresWhileTheArrowsFlyIt_AndFollowsTheStick()
     {
         using var zone = ZoneMatch.Load();
         GameObject me = ZoneMatch.Ship(ZoneMatch.Me);
@@ -31,11 +31,20 @@ public class MatchFlightTests
         Assert.Contains(Object.FindObjectsOfType<Projectile>(), p => Vector3.Distance(p.transform.position, me.transform.position) < 40f);
 
         Input.SetMousePosition(Camera.main.WorldToScreenPoint(me.transform.position + new Vector3(0f, 100f, 0f)));   // straight above the ship
-        Input.SetKey(KeyCode.UpArrow, true);   // the thrust key (the arrow keys also drive the stick axes)
+        Input.SetKey(KeyCode.UpArrow, true);   // the thrust key
         MatchScene.Run(2f);
         Input.SetKey(KeyCode.UpArrow, false);
         Assert.Equal(90f, me.transform.eulerAngles.z, 0);
         Assert.InRange(body.velocity.y, 60f, 81f);
+
+        mana = MatchCombatTests.Energy(me, EnergyPool.Type.MANA);
+        Input.SetKey(KeyCode.RightArrow, true);   // an arrow key and the fire key at once: the keyboard, not the stick
+        Input.SetKey(KeyCode.Q, true);
+        MatchScene.Run(2f);
+        Input.SetKey(KeyCode.RightArrow, false);
+        Input.SetKey(KeyCode.Q, false);
+        Assert.True(body.velocity.x > 40f, body.velocity.ToString());
+        Assert.True(MatchCombatTests.Energy(me, EnergyPool.Type.MANA) < mana);
 
         Input.SetAxis("Horizontal", -1f);   // the stick pushed left
         MatchScene.Run(2f);

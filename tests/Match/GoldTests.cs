@@ -38,7 +38,7 @@ public class MatchGoldTests
     }
 
     // The run/ zone: the local ship picks up the gold source's gold, carries it into its base's depot, levels up on the deposit and spends
-    // the upgrade point with the first slot's upgrade key.
+    // the upgrade point with the first slot's upgrade key, pressed while flying.
     [Fact]
     public void Zone_GoldCarriedHomeAndDeposited_LevelsTheShipUp_TheUpgradeKeySpendsThePoint()
     {
@@ -62,9 +62,12 @@ public class MatchGoldTests
         Assert.Equal(new[] { 2 }, levels);
         Assert.Equal(1, ZoneMatch.Me.Metrics.UpgradePoints);
 
-        int slot = 0;
-        Messenger<int>.BroadcastToAllListeners("LoadoutButtonHotkeyed", ref slot);   // the upgrade key of the first slot, as the HUD's ability button hears it
+        Input.SetKey(KeyCode.UpArrow, true);   // flying out of the depot
+        MatchScene.Run(0.5f);
+        Input.SetKey(KeyCode.Alpha1, true);   // the first slot's upgrade key, while flying
         MatchScene.Run(0.1f);
+        Input.SetKey(KeyCode.Alpha1, false);
+        Input.SetKey(KeyCode.UpArrow, false);
         Assert.Equal(0, ZoneMatch.Me.Metrics.UpgradePoints);
         Assert.Equal(2, ship.GetComponent<Hardpoints>().GetLoadout(0).GetUpgradeLevel());
         Assert.Empty(MatchScene.Errors);
