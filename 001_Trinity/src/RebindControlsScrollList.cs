@@ -26,7 +26,7 @@ public class RebindControlsScrollList : MonoBehaviour
 	private void PopulateKeys()
 	{
 		bool bShowingClickToMove = GlobalSettings.GetClickToMove();
-		// One list item is instantiated for every cInput binding.
+		// One list item is instantiated for every cInput binding; the rows not listed are dropped.
 		for (int buttonIndex = 0; buttonIndex < cInput.length; buttonIndex++)		// cInput.length
 		{
 			RebindControlsItemContainer item = Instantiate(m_ItemPrefab) as RebindControlsItemContainer;
@@ -45,6 +45,11 @@ public class RebindControlsScrollList : MonoBehaviour
 				if (((m_KeysScrollList != null) && (bShowingClickToMove == item.clickToMove)) || (cInput.GetText(buttonIndex, 0).EndsWith("JOY")))
 				{
 					m_KeysScrollList.AddItem(item);
+				}
+				else
+				{
+					// A row of the other scheme is not listed, so it is not kept either.
+					Destroy(item.gameObject);
 				}
 			}
 		}

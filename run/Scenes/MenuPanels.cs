@@ -85,11 +85,20 @@ public static class MenuPanels
         }));
         // Adventure: the world map's act buttons, an act's stages, a stage's challenges (run/Scenes/AdventureScenes.cs).
         Panel(mm, ui, Menu.Adventure, true, p => AdventureScenes.Map(mm, p));
+        // Options: the mute, music and VSync toggles and the close button call the panel's methods, the quality slider sets the render quality;
+        // the start program prints the controls once the panel is in (on, off and the quality level).
         Panel(mm, ui, Menu.Options, false, p => Add<PanelOptions>(p, o =>
         {
-            o.m_ButtonMuteAudio = Add<UIStateToggleBtn>(Obj("MuteAudio", p)); o.m_ButtonMuteMusic = Add<UIStateToggleBtn>(Obj("MuteMusic", p));
+            o.m_ButtonMuteAudio = Toggle(p, "MuteAudio", o, "OnToggleAudioMute"); o.m_ButtonMuteMusic = Toggle(p, "MuteMusic", o, "OnToggleMusicMute");
+            o.m_ButtonVSync = Toggle(p, "VSync", o, "OnToggleVSync");
             o.m_TextUID = Label("UID", p);
+            Add<UIButton>(Obj("Close", p), b => { b.scriptWithMethodToInvoke = o; b.methodToInvoke = "OnToggleOptionsPanel"; });
+            GameObject quality = Obj("Quality", p);
+            Add<UISlider>(quality);
+            Add<RenderQualitySlider>(quality);
             ControlScenes.Rebind(mm, ui, o);
+            p.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionEndDelegate(t => Console.WriteLine("[panel] PanelOptions audio "
+                + On(o.m_ButtonMuteAudio) + " music " + On(o.m_ButtonMuteMusic) + " vsync " + On(o.m_ButtonVSync) + " quality " + QualitySettings.GetQualityLevel()));
         }));
         HomePanels.Build(mm, ui);
         StorePanels.Build(mm, ui);
@@ -101,6 +110,11 @@ public static class MenuPanels
     }
 
     public static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
+
+    static UIStateToggleBtn Toggle(GameObject parent, string name, MonoBehaviour script, string method) =>
+        Add<UIStateToggleBtn>(Obj(name, parent), b => { b.scriptWithMethodToInvoke = script; b.methodToInvoke = method; });
+
+    static string On(UIStateToggleBtn toggle) => toggle.StateNum == 1 ? "on" : "off";
 
     /// <summary>The purchase box on its panel: price texts, a part per currency, its buttons.</summary>
     public static void PurchaseDialog(UIPanel p) => Add<PurchaseDialogListener>(p.gameObject, d =>

@@ -14,7 +14,7 @@ public class BootSettingsTests : BootTest
     }
 
     [Fact]
-    public void Options_MuteToggleAppliesAndStoresTheSetting_AndClosingThePanelSavesTheBlob()
+    public void Options_TheMuteVSyncAndQualityControlsApplyAndStoreTheSettings_AndTheCloseButtonSavesTheBlob()
     {
         BootScene.Reset();
         PlayerPrefs.SetInt("ProfanityFilter", 0);
@@ -24,22 +24,32 @@ public class BootSettingsTests : BootTest
         var muted = new List<bool>();
         Messenger<bool>.AddListener(new GameObject("audio"), MsgKeys.SetAudioMuted, (ref bool m) => muted.Add(m));
         var saved = HearBlob();
-        RunMenu.Press("MainMenu.ShowOptionsMenu");
-        var mute = GameObject.Find("PanelOptions/MuteAudio").GetComponent<UIStateToggleBtn>();
-        Assert.Equal(1, mute.StateNum);
+        RunMenu.Press("ButtonOptions.OnPress");   // the menu bar's button
+        UIStateToggleBtn Toggle(string name) => GameObject.Find("PanelOptions/" + name).GetComponent<UIStateToggleBtn>();
+        Assert.Equal(1, Toggle("MuteAudio").StateNum);
+        bool vsync = GlobalSettings.GetVSyncEnabled();
 
-        RunMenu.Press("PanelOptions.OnToggleAudioMute");
+        BootScene.Tap(Toggle("MuteMusic"));
+        BootScene.Tap(Toggle("MuteAudio"));
+        BootScene.Tap(Toggle("VSync"));
+        GameObject.Find("PanelOptions/Quality").GetComponent<UISlider>().Value = 1f;   // the quality slider pulled to its end
+        Assert.Equal(5, QualitySettings.GetQualityLevel());
         Assert.Equal(new[] { true }, muted);
         Assert.Equal(0.0001f, AudioListener.volume);
         Assert.Equal(1, PlayerPrefs.GetInt("IsAudioMuted"));
-        Assert.Equal(0, mute.StateNum);
+        Assert.Equal(0, Toggle("MuteAudio").StateNum);
+        Assert.True(GlobalSettings.GetIsMusicMuted());
+        Assert.Equal(!vsync, GlobalSettings.GetVSyncEnabled());
         Assert.Empty(saved);
 
-        Messenger.BroadcastToAllListeners(MsgKeys.ToggleOptions);
+        BootScene.Tap(GameObject.Find("PanelOptions/Close").GetComponent<UIButton>());
         PlayerLoop.RunFrames(2);
         Assert.Null(GameObject.Find("PanelOptions"));
         Assert.NotEmpty(saved);
         Assert.Contains("\"sIsAudioMuted\":true", saved[^1]);
+        Assert.Contains("\"sIsMusicMuted\":true", saved[^1]);
+        Assert.Contains("\"sVSyncEnabled\":" + (!vsync).ToString().ToLower(), saved[^1]);
+        Assert.Contains("\"sRenderQualityLevel\":5", saved[^1]);
         Assert.Contains("\"sProfanityFilter\":false", saved[^1]);
     }
 

@@ -130,12 +130,13 @@ public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
         PlayerLoop.RunFrames(1);
         BootScene.Tap(UnityEngine.Object.FindObjectOfType<PanelOptions>().m_KeyBindButton);
         PlayerLoop.RunFrames(2);
-        var row = (RebindControlsItemContainer)GameObject.Find("Keys").GetComponent<UIScrollList>().GetItem(0);
+        var row = GameObject.Find("RebindRow(Clone)").GetComponent<RebindControlsItemContainer>();   // the first row, as the player's press finds it
         Assert.False(string.IsNullOrEmpty(row.m_KeyNameText.Text));
         BootScene.Tap(row.m_PrimaryButton);
         PlayerLoop.RunFrames(1);
         Input.SetKey(KeyCode.F, true);
         PlayerLoop.RunFrames(2);
+        Assert.True(InputAdapter.GetKey(Constants.KeyBindID.KeyFireDragonPrimary));   // the key the match's scheme (click-to-move on desktop) fires with
         Input.SetKey(KeyCode.F, false);
         Assert.Equal("F", row.m_PrimaryKeyNameText.Text);
         string binding = cInput.GetText(Enumerable.Range(0, cInput.length).First(i => cInput.GetText(i, 1) == "F"), 0);
