@@ -30,6 +30,9 @@ public static class PartsScenes
 
     public static void Register() => Scene(Parts, () =>
     {
+        // The rig's project has Unity's default input settings: its fly reads "Horizontal" and "Vertical" from the arrows and WASD.
+        Input.SetKeyAxis("Horizontal", KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.A, KeyCode.D);
+        Input.SetKeyAxis("Vertical", KeyCode.DownArrow, KeyCode.UpArrow, KeyCode.S, KeyCode.W);
         // The floor (20x20, its top at y=0) and a wall 3 high over x 9..11 from z=0 to z=14, both on the walkable layer.
         Add<BoxCollider>(Obj("Floor"), b => { b.transform.position = new Vector3(10, -0.5f, 10); b.size = new Vector3(20, 1, 20); });
         Add<BoxCollider>(Obj("Wall"), b => { b.transform.position = new Vector3(10, 1.5f, 7); b.size = new Vector3(2, 3, 14); });

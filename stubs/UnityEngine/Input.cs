@@ -9,6 +9,7 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>(), s_Prev = new HashSet<KeyCode>();
         static readonly HashSet<string> s_ButtonsHeld = new HashSet<string>(), s_ButtonsPrev = new HashSet<string>();
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
+        static readonly Dictionary<string, KeyCode[]> s_KeyAxes = new Dictionary<string, KeyCode[]>();
         static readonly List<Touch> s_Touches = new List<Touch>();
         static Vector3 s_MousePosition;
         static string s_InputString = "", s_NextInputString = "";
@@ -17,6 +18,9 @@ namespace UnityEngine
         public static void SetKey(KeyCode key, bool down) { if (down) s_Held.Add(key); else s_Held.Remove(key); }
         public static void SetButton(string buttonName, bool down) { if (down) s_ButtonsHeld.Add(buttonName); else s_ButtonsHeld.Remove(buttonName); }
         public static void SetAxis(string axisName, float value) => s_Axes[axisName] = value;
+        /// <summary>A project's input settings: an axis the keys move (negative, positive, alt negative, alt positive), as a scene's project has it.</summary>
+        public static void SetKeyAxis(string axisName, KeyCode negative, KeyCode positive, KeyCode altNegative, KeyCode altPositive)
+            => s_KeyAxes[axisName] = new[] { negative, positive, altNegative, altPositive };
         public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
         public static void SetMousePosition(Vector3 position) => s_MousePosition = position;
         public static void TypeText(string text) => s_NextInputString += text;
@@ -29,7 +33,7 @@ namespace UnityEngine
         }
         internal static void ResetState()
         {
-            s_Held.Clear(); s_Prev.Clear(); s_ButtonsHeld.Clear(); s_ButtonsPrev.Clear(); s_Axes.Clear(); s_Touches.Clear();
+            s_Held.Clear(); s_Prev.Clear(); s_ButtonsHeld.Clear(); s_ButtonsPrev.Clear(); s_Axes.Clear(); s_KeyAxes.Clear(); s_Touches.Clear();
             s_MousePosition = Vector3.zero; s_InputString = s_NextInputString = "";
         }
 
@@ -39,20 +43,17 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) => !s_Held.Contains(key) && s_Prev.Contains(key);
         public static string inputString => s_InputString;
 
-        // ---- axes and virtual buttons (Unity's default input settings) ----
+        // ---- axes and virtual buttons (the game's input settings) ----
+        // "Horizontal" and "Vertical" are the gamepad's left stick only, as the game's input settings had them: its code tells the stick
+        // from the keyboard by them, and reads the keyboard through cInput's bindings. A stick's axes are what a program or test sets;
+        // a key axis is what another project's settings give (SetKeyAxis).
         public static float GetAxis(string axisName)
         {
             if (s_Axes.TryGetValue(axisName, out float v)) return v;
-            switch (axisName)
-            {
-                case "Horizontal": return KeyAxis(KeyCode.LeftArrow, KeyCode.A, KeyCode.RightArrow, KeyCode.D);
-                case "Vertical": return KeyAxis(KeyCode.DownArrow, KeyCode.S, KeyCode.UpArrow, KeyCode.W);
-            }
-            return 0f;
+            if (!s_KeyAxes.TryGetValue(axisName, out KeyCode[] k)) return 0f;
+            return (GetKey(k[1]) || GetKey(k[3]) ? 1f : 0f) - (GetKey(k[0]) || GetKey(k[2]) ? 1f : 0f);
         }
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);
-        static float KeyAxis(KeyCode neg, KeyCode neg2, KeyCode pos, KeyCode pos2)
-            => (GetKey(pos) || GetKey(pos2) ? 1f : 0f) - (GetKey(neg) || GetKey(neg2) ? 1f : 0f);
 
         static bool ButtonKeys(string name, Func<KeyCode, bool> test)
         {
