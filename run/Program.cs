@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--secret KEY] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -21,6 +21,7 @@ public static class Program
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
             if (a == "client" || a == "lobby" || a == "server" || a == "parts") role = a;
             else if (a == "--api" && next != null) { boot.ApiUrl = next.EndsWith("/") ? next : next + "/"; i++; }
+            else if (a == "--secret" && next != null) { boot.Secret = next; i++; }
             else if (a == "--frames" && next != null) { frames = int.Parse(next); i++; }
             else if (a == "--steam-user" && next != null) { steamUser = ulong.Parse(next); i++; }
             else if (a == "--steam-name" && next != null) { steamName = next; i++; }

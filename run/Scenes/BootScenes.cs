@@ -8,6 +8,7 @@ public static class BootScenes
     public class Options
     {
         public string ApiUrl;              // null: the SYLELIX_LOCAL environment's address
+        public string Secret;              // the backend's --secret: requests are signed with it and the sensitive ones encrypted
         public bool CheckTutorial = true;
     }
 
@@ -54,6 +55,7 @@ public static class BootScenes
     {
         api.m_Environment = QuavaVoAPI.Environment.SYLELIX_LOCAL;
         if (o.ApiUrl != null) api.m_ApiUrls[QuavaVoAPI.Environment.SYLELIX_LOCAL] = o.ApiUrl;
+        if (o.Secret != null) { api.m_SecretKey = o.Secret; api.m_RequestEncryption = QuavaVoAPI.RequestEncryption.SENSITIVE_REQUESTS; }
         api.m_GameInfoLoading = api.m_OptionsLoading = QuavaVoAPI.LoadStyle.PRELOAD;
         api.m_SaveUserOptionsRemotely = true;
         set(api);
