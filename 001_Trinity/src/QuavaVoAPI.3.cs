@@ -515,6 +515,9 @@ public partial class QuavaVoAPI : MonoBehaviour
 				}
 				else
 				{
+					// Settings changed and not yet saved (the user is dirty) outlive the refresh: the next save sends them.
+					if (info.IsDirty)
+						response.UserInfo.AppSettings = info.m_UserInfo.AppSettings;
 					info.m_UserInfo = response.UserInfo;
 					info.m_UserInfo.Platform = info.m_Platform;
 					// The account counts as loaded from here on. An exception further down still
