@@ -51,6 +51,9 @@ public static class HomePanels
             d.m_HeaderText = Label("Header", p); d.m_MissionText = Label("Mission", p); d.m_RewardText = Label("Reward", p);
             d.m_ClaimButton = Add<UIButton>(Obj("Claim", p)); d.m_SkipButton = Add<UIButton>(Obj("Skip", p)); d.m_SkipCostText = Label("SkipCost", p);
             d.m_ProgressHeaderText = Label("ProgressHeader", p); d.m_ProgressText = Label("Progress", p);
+            // Once in, it prints what it shows: the mission's title and text, its progress (a mission of several steps) and whether its reward is claimable.
+            p.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionEndDelegate(t => System.Console.WriteLine("[panel] PanelMissionDialog "
+                + d.m_HeaderText.Text + ": " + d.m_MissionText.Text + (d.m_ProgressText.gameObject.activeSelf ? " " + d.m_ProgressText.Text : "") + (d.m_ClaimButton.gameObject.activeSelf ? " [Claim]" : "")));
         }));
         // Post-login popups: the director picks at most one on each return to the menu; the panels it opens.
         Add<PopupDirector>(Obj("PopupDirector", ui));

@@ -109,6 +109,10 @@ public static class HudScenes
             });
             Button("Continue", board.gameObject, s, "Continue");
         });
+        // The match's summary (XP, crystals, masteries), which hands the match to the current mission: a panel of its own panel manager.
+        GameObject summary = Obj("Summary", ui);
+        Add<UIPanelManager>(summary);
+        Add<PanelSummary>(Panel("PanelSummary", summary).gameObject, p => p._IgcValueText = Label("Crystals", p.gameObject));
     }
 
     /// <summary>A ship's parts for the HUD: its point of interest (the camera follows the local one), its minimap contact, its death effect.</summary>

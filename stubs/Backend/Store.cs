@@ -87,7 +87,7 @@ namespace Backend
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true, extras: new JsonObject { ["All"] = "" }),
                     Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
                     // boot: the first-flight mission, current for a new player until played (the start offers the tutorial while it is)
-                    Opt(1000, "missions", "First flight", extras: new JsonObject { ["first"] = "1", ["mission"] = "play*all@1" }),
+                    Text(Opt(1000, "missions", "First flight", extras: new JsonObject { ["first"] = "1", ["mission"] = "play*all@1" }), "First flight", "Play a match, online or against bots."),
                     Opt(172, "tutorial", "Basic tutorial complete", userSettable: true),   // the ID the code fixes (Constants.Achievements.BasicTutorialComplete)
                     // social (issue 17): the friend invite and the inbox's ask-friends row (ids the game's code fixes)
                     Text(Opt(175, "request", "Invite friends to play", extras: new JsonObject { ["type"] = "invite" }), "{handle} invites you to play", "Accept to become friends."),
@@ -115,8 +115,11 @@ namespace Backend
                     Opt(1105, "dragontier", "Tier III", extras: new JsonObject { ["tier"] = "3" }),
                     Opt(1106, "skin", "Ember skin", igc: 150, parent: 1102),
                     Opt(1107, "avatar", "Knight", igc: 100),
-                    Opt(1110, "tech", "Rune of vigor", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxHealth|val@25|icon@vigor"),
-                    Opt(1111, "tech", "Rune of haste", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxSpeed|val@5|icon@haste"),
+                    // runes: three of a tier-1 rune combine into its "next@" rune (the extras' keys the combiner reads)
+                    Opt(1110, "tech", "Rune of vigor", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxHealth|val@25|icon@vigor", extras: new JsonObject { ["tier@1"] = "", ["next@1112"] = "" }),
+                    Opt(1111, "tech", "Rune of haste", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxSpeed|val@5|icon@haste", extras: new JsonObject { ["tier@1"] = "", ["next@1113"] = "" }),
+                    Opt(1112, "tech", "Greater rune of vigor", repeatable: true, extra: "tier@2|msg@AddMaxHealth|val@60|icon@vigor", extras: new JsonObject { ["tier@2"] = "" }),
+                    Opt(1113, "tech", "Greater rune of haste", repeatable: true, extra: "tier@2|msg@AddMaxSpeed|val@12|icon@haste", extras: new JsonObject { ["tier@2"] = "" }),
                     Opt(1120, "forge", "Ember ore", igc: 50, repeatable: true),
                     Opt(1121, "forge", "Frost ore", igc: 50, repeatable: true),
                     // lobby: the avatar, a second free ship and weapon, the ships and weapons bots fill rooms with, and the zones (MetricKey: the zone's scene).
