@@ -46,12 +46,12 @@ public static class DragonPanels
             c.m_CombineTier1 = Row("Tier1", c.m_DragonsCombinePanel); c.m_CombineTier2 = Row("Tier2", c.m_DragonsCombinePanel); c.m_CombineTier3 = Row("Tier3", c.m_DragonsCombinePanel);
         }));
         evolve.SetActive(true);   // in the scene from the start: a thumbnail's evolve button sends to it before it is brought in
-        // The sell-back box shows the item sold and its crystals (the box the menu makes from its MessageBoxSellItem entry).
+        // The sell-back box shows the item sold and its crystals (the box the menu makes from its MessageBoxSellItem entry, which the item's name must match).
         foreach (MainMenuManager.PanelEntry e in mm.m_UIPanels)
             if (e != null && e.label == "MessageBoxSellItem")
             {
-                GameObject item = Obj("MessageBoxSellItem", e.prefabPanel.gameObject);
-                Add<PanelSellItem>(item, s => s.m_SellReward = Label("Reward", item));
+                GameObject box = e.prefabPanel.gameObject;
+                Add<PanelSellItem>(box, s => s.m_SellReward = Label("Reward", box));
             }
         // Avatars: the avatars of the registry, and the chosen one's name and description.
         PanelShipThumbnail avatar = Prefab<PanelShipThumbnail>("AvatarThumbnail", t =>
