@@ -141,7 +141,8 @@ public class UISkinSelect : MonoBehaviour
                 }
 
                 // update and display
-                m_IsOwned = (null == optionInfo || optionInfo.AutoSet || QuavaVoAPIUtilities.HasAnyTier(optionInfo.UserValues));
+                // A skin is its ship's child option: the user's values of it are kept under the ship's.
+                m_IsOwned = (null == optionInfo || optionInfo.AutoSet || QuavaVoAPIUtilities.HasAnyTier(optionInfo.GetSiblingValues(optionInfo.OptionID)));
 
                 EnableSkin(true);
                 m_ButtonComponent.Color = shipInfo.skinInfo[m_SkinIndex].buttonColor;

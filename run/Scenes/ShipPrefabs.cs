@@ -11,7 +11,8 @@ public static class ShipPrefabs
     {
         GameObject prefab = PlayerLoop.MakePrefab(name, go =>
         {
-            Add<SkinList>(go, s => s.m_ShipOptionID = optionId);
+            // Its skins: its own (the default), then the catalogue's skins of it (the Ember dragon's, option 1106), as the skin buttons index them.
+            Add<SkinList>(go, s => { s.m_ShipOptionID = optionId; s.m_Skins = System.Array.ConvertAll(optionId == 1102 ? new[] { optionId, 1106 } : new[] { optionId }, id => new SkinList.Skin { m_OptionID = id }); });
             build?.Invoke(go);
         });
         Resources.Add(name, prefab);
