@@ -51,7 +51,6 @@ public static class MenuPanels
                 t.m_BtnStartCombine = Add<UIButton>(Obj("StartCombine", t.m_PreCombineObjects)); t.m_BtnFinishCombine = Add<UIButton>(Obj("FinishCombine", t.m_MidCombineObjects));
                 RunePanels.Tech(t, p);
             });
-            Add<SurfaceRuneAutomator>(p);
         });
         Panel(mm, ui, Menu.OpSelect, false, p => Add<PanelOps>(p));
         // The forge: the visit notice and the definition's elements with their locked/unlocked/forging/forged looks, and a weapon thumbnail per weapon whose Forge button opens its forge zone.

@@ -1,4 +1,5 @@
-// Start program: the rune (tech) page's parts — the rune catalogue of the options (TechManager), the owned-rune list with its items, and the level-gated slots.
+// Start program: the rune (tech) page's parts — the rune catalogue of the options (TechManager), the owned-rune list with its items, the level-gated slots,
+// the combiner's slots and its combine offer.
 using UnityEngine;
 using static SceneKit;
 using static MenuPanels;
@@ -18,6 +19,24 @@ public static class RunePanels
             Add<PanelTechSlot>(slot, s => { s.m_SlotIndex = i; s.m_TechPanel = t; });
             Add<UIButton>(slot, b => { b.scriptWithMethodToInvoke = slot.GetComponent<PanelTechSlot>(); b.methodToInvoke = "OnTapTechSlot"; });
         }
+        // The combiner: three slots (the loadout's combiner indices -1 to -3) that take runes as the slots above do.
+        t.m_CombinerSlots = new UIButton[3];
+        for (int i = 0; i < t.m_CombinerSlots.Length; i++)
+        {
+            GameObject slot = Obj("CombinerSlot" + i, t.m_PreCombineObjects);
+            Add<PanelTechSlot>(slot, s => { s.m_SlotIndex = -1 - i; s.m_TechPanel = t; });
+            t.m_CombinerSlots[i] = Add<UIButton>(slot, b => { b.scriptWithMethodToInvoke = slot.GetComponent<PanelTechSlot>(); b.methodToInvoke = "OnTapTechSlot"; });
+        }
+        // The combine offer (three unused copies of a rune with a "next@" result): the rune's and the result's descriptions, its three copies and the result (its own slot indices).
+        // A panel of its own beside the page, awake while out of view (it hears the page's opening); its confirm fills the combiner and starts it.
+        GameObject offer = Obj("PanelRuneCombine", p.transform.parent.gameObject);
+        Add<UIPanel>(offer);
+        Add<SurfaceRuneAutomator>(offer, a =>
+        {
+            a.m_descriptionBefore = Label("RuneBefore", offer); a.m_descriptionAfter = Label("RuneAfter", offer);
+            PanelTechSlot Shown(string name, int index) => Add<PanelTechSlot>(Obj(name, offer), s => s.m_SlotIndex = index);
+            a.m_slot1 = Shown("OfferSlot1", -100); a.m_slot2 = Shown("OfferSlot2", -101); a.m_slot3 = Shown("OfferSlot3", -102); a.m_result = Shown("OfferResult", -103);
+        });
         GameObject item = PlayerLoop.MakePrefab("RuneItem", go =>
         {
             Add<UIListItemContainer>(go);

@@ -326,12 +326,12 @@ namespace Backend
                     Daily(a, r.I("optionID", -1), reply);
                     break;
                 case 6:
-                    // Three techs of one kind go in; one random option of that type comes out when the appointment is finished.
+                    // Three techs of one kind go in; the first's "next@ID" option (else a random option of that type) comes out when the appointment is finished.
                     int[] techs = { r.I("TechID0"), r.I("TechID1"), r.I("TechID2") };
                     foreach (var g in techs.GroupBy(t => t)) Owned(a, g.Key, 0, g.Count());
                     foreach (int t in techs) Take(a.Opt(t), 1);
-                    string type = (string)Store.Option(techs[0])["Type"];
-                    int[] pool = Store.Options.Values.Where(o => (string)o["Type"] == type).Select(o => Store.Num(o, "OptionID")).ToArray();
+                    string type = (string)Store.Option(techs[0])["Type"], next = Store.Option(techs[0])["Extras"]?.AsObject().Select(e => e.Key).FirstOrDefault(k => k.StartsWith("next@"));
+                    int[] pool = next != null ? new[] { int.Parse(next.Substring(5)) } : Store.Options.Values.Where(o => (string)o["Type"] == type).Select(o => Store.Num(o, "OptionID")).ToArray();
                     a.Appointments.Add(new Appointment { UserAppointmentID = Store.NextId(), AppointmentID = 5, ExtraOptionID = pool[Random.Shared.Next(pool.Length)], Finish = DateTime.UtcNow });
                     break;
                 case 7:
@@ -339,6 +339,7 @@ namespace Backend
                     Require(p.Finish <= DateTime.UtcNow, 10, "Appointment not finished");
                     a.Appointments.Remove(p);
                     Grant(a, p.ExtraOptionID, 0, 1, reply);
+                    Console.WriteLine("combine finished for account " + a.Id + ": " + Store.Option(p.ExtraOptionID)["Name"]);
                     break;
                 case 8:
                     Require(a.MatchToken != null && r.S("token") == a.MatchToken, 4, "No match started with this token");
