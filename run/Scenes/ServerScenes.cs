@@ -28,7 +28,8 @@ public static class ServerScenes
     // What every server holds: platform info, localization and the web API client as the server agent (its host comes from the server's config).
     static QuavaVoAPI Common(BootScenes.Options o)
     {
-        Add<PlatformExtraInfo>("PlatformExtraInfo");
+        // A desktop server build (not a phone's: its forge timers are the desktop ones).
+        Add<PlatformExtraInfo>("PlatformExtraInfo", p => p.m_PlatformOverride = PlatformExtraInfo.Platform.STANDALONE_WIN);
         Add<LocalizationManager>("LocalizationManager");
         LobbyScenes.Server();
         return BootScenes.Api(o, a => { a.m_Agent = QuavaVoAPI.Agent.Server; a.m_WaitForExternalSettings = true; });

@@ -24,12 +24,12 @@ public static class ZoneScenes
     });
 
     /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303, 1102-1103 ships;
-    /// 6, 1310-1313 weapons; 1300 avatar).</summary>
+    /// 6, 1310-1313 weapons; 1300 and 1107 avatars).</summary>
     public static PlayerShipList Ships() => Add<PlayerShipList>("PlayerShipList", l =>
     {
         l.m_ShipPrefabs = ShipPrefabList;
         l.m_WeaponPrefabs = WeaponPrefabs;
-        l.m_AvatarPrefabs = new[] { ShipPrefabs.Prefab("Avatar1300", 1300) };
+        l.m_AvatarPrefabs = System.Array.ConvertAll(new[] { 1300, 1107 }, id => ShipPrefabs.Prefab("Avatar" + id, id));
     });
 
     static GameObject[] s_Ships, s_Weapons;   // made again after a world reset
@@ -111,6 +111,7 @@ public static class ZoneScenes
     {
         ForgeManager forge = Add<ForgeManager>("ForgeManager", f => f.m_ForgeDefinition = ForgeScenes.Definition(f.gameObject));
         ForgeScenes.Elements(Obj("Forge"), forge.m_ForgeDefinition);
+        BoxScenes.SceneBox("MessageBox_YesNo");   // the forge's refusals (no ore, another weapon forging, not connected)
         BootScenes.LobbyPeer<NetworkLobby_Client>(l => { l.m_currentState = NetworkLobbyBase.PlayerState.InForge; l.m_AutoConnect = true; });
     }
 }
