@@ -12,12 +12,16 @@ public class MatchEndTests
 {
     static void Tap(string path) => MatchScene.Tap(GameObject.Find(path).GetComponent<UIButton>(), 3);
 
+    // The catalogue's options as the boot's web API holds them (the match summary names the player's dragon and weapon by theirs).
+    static void Catalogue() => Messenger<int, Option>.AddListener(MatchScene.Ears, "EndAPI:GetOption", (ref int id, ref Option o) => o ??= new Option { OptionID = id, Name = "Option " + id });
+
     [Fact]
     public void Zone_CoreFalls_VictoryThenRewardsThenScoreboard_ResultSentWithTheMark()
     {
         using var zone = ZoneMatch.Load();
         MatchScene.Answer("EndAPI:GetUserInfo", new UserRecord { EndAccountID = ZoneMatch.Me.Metrics.EndAccountID });
         MatchScene.Answer("EndAPI:GetLocalAccountID", ZoneMatch.Me.Metrics.EndAccountID);
+        Catalogue();
         var sent = new List<(bool won, int mark)>();
         Messenger<bool, int, int, float, int, int>.AddListener(MatchScene.Ears, "EndAPI:RequestOfflineMatchFinish",
             (ref bool won, ref int score, ref int mark, ref float time, ref int ship, ref int weapon) => sent.Add((won, mark)));
@@ -35,6 +39,30 @@ public class MatchEndTests
         MatchScene.Run(2.5f);   // the scoreboard comes in after its delay
         Assert.Equal(players, GameObject.Find("PanelScoreboard/Table/Rows").GetComponent<UIScrollList>().Count);
         Assert.Empty(MatchScene.Errors);
+    }
+
+    // Job 8: the match's end reaches the current mission (through the HUD's match summary): a played match counts one play.
+    [Fact]
+    public void Zone_MatchEnd_CountsAPlayForTheCurrentMission()
+    {
+        using var zone = ZoneMatch.Load();
+        MatchScene.Answer("EndAPI:GetUserInfo", new UserRecord { EndAccountID = ZoneMatch.Me.Metrics.EndAccountID, Lvl = 1 });
+        var mission = new Option { OptionID = 1000, Type = "missions", Name = "First flight", Extras = new Dictionary<string, string> { { "mission", "play*all@2" } }, UserValues = new UserOption(1000) };
+        Messenger<string, Dictionary<int, Option>>.AddListener(MatchScene.Ears, "EndAPI:GetOptionsByType", (ref string type, ref Dictionary<int, Option> d) => { if (type == "missions") d = new Dictionary<int, Option> { { 1000, mission } }; });
+        Catalogue();
+        BootScene.Static(typeof(MissionManager), "m_Init", false);
+        MissionManager.Init();
+        try
+        {
+            Assert.Equal(0, MissionManager.GetCurrentMission().Data.Progress);
+            int winner = ZoneMatch.Me.Metrics.Team;
+            Messenger<int>.BroadcastToAllListeners("NotifyWinningTeam", ref winner);
+            Messenger.BroadcastToAllListeners("RequestEndMatch");
+            MatchScene.Run(0.5f);
+            Assert.Equal(1, MissionManager.GetCurrentMission().Data.Progress);
+            Assert.Empty(MatchScene.Errors);
+        }
+        finally { BootScene.Static(typeof(MissionManager), "m_Init", false); BootScene.Static(typeof(MissionManager), "m_CurrentMission", null); }
     }
 
     static UITableRow Row(PlayerNode player)

@@ -1,4 +1,5 @@
-// Job 11: with three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list, then sells a copy of the other dragon back.
+// Job 11: with three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list, then sells a copy of the other dragon back;
+// a bought skin is selected on its dragon and a bought avatar is listed.
 using System.Linq;
 using System.Net.Http;
 using UnityEngine;
@@ -48,11 +49,24 @@ public class MenuDragonTests : MenuTest
         double before = MenuBoot.User.IgcBalance;
         MenuBoot.Press("Frost dragon.OnCombineDragon");
         MenuBoot.Press("Tier1.SellBackSingleItem");
-        Accept();
+        MenuBoot.Press("MessageBoxSellItem.OnAccept");   // the box's accept, as the README presses it
         Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1103) == 2));
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 200));
 
+        // The Ember dragon's skin and an avatar, bought in the store: the dragon's skin button selects the skin, the avatars page lists the avatar.
+        MenuBoot.Press("MainMenu.OpenShopMenu");
+        foreach (string bought in new[] { "Ember skin", "Knight" })
+        {
+            MenuBoot.Press(bought + ".OnBuyIgc");
+            MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
+        }
+        Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1107) == 1));
+        var skins = new System.Collections.Generic.List<int>();
+        Messenger<int, int>.AddListener(GameObject.Find("MainMenu"), "SelectShipSkinByIndex", (ref int skin, ref int ship) => skins.Add(skin));
+        MenuBoot.Press("ButtonDragons.OnPress");
+        MenuBoot.Press("Ember dragon/Skin1.SelectSkin");
+        Assert.Equal(new[] { 1 }, skins);
         MenuBoot.Press("ButtonAvatarsMobile.OnPress");   // the avatars page opens (through the menu's panel manager)
-        Assert.NotNull(MenuBoot.Find<PanelAvatars>("PanelAvatarsMobile"));
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<PanelShipThumbnail>("Knight") != null));
     }
 }

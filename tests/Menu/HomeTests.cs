@@ -1,4 +1,4 @@
-// Job 8: from the main menu the player reads the featured news, claims the daily calendar's reward, and claims a completed mission.
+// Job 8: from the main menu the player reads the featured news (its id saved with the account), claims the daily calendar's reward, and claims a completed mission; job 4: a signed session.
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +19,9 @@ public class MenuHomeTests : MenuTest
         MenuBoot.Press("PanelDaily.OnClaim");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 100));
         Assert.False(PanelDailyCalendar.CanClaimDaily(4344));
+        // The news seen is saved with the account's settings (the claim's account refresh keeps them), so the next start does not show it again.
+        using (var http = new System.Net.Http.HttpClient())
+            Assert.True(MenuBoot.RunUntil(() => http.GetStringAsync(QuavaVoAPI.m_Url + "account?ID=" + MenuBoot.User.EndAccountID).Result.Contains("sLastNews\\\":1100")));
 
         // The first flight, played (as a match's end marks it), is claimed from the mission dialog; the next mission
         // (visit the store) is done by the visit, and its claim pays the mission's crystals.
@@ -34,5 +37,15 @@ public class MenuHomeTests : MenuTest
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<MissionDialog>("PanelMissionDialog") != null));
         MenuBoot.Press("PanelMissionDialog.OnClaimReward");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 50));
+    }
+
+    // Job 4: against a backend started with --secret, the start given the same secret signs its requests and encrypts the sensitive ones: all are accepted.
+    [Fact]
+    public void AgainstASecretBackend_SignedAndEncryptedRequestsAreAccepted()
+    {
+        MenuBoot.SignIn("0123456789abcdef");
+        MenuBoot.Press("ButtonDaily.OnPress");
+        MenuBoot.Press("PanelDaily.OnClaim");
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == 100));
     }
 }

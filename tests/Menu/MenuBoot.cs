@@ -13,13 +13,13 @@ static class MenuBoot
     static string s_DataPath;
 
     // The backend stand-in as its own program (built beside the tests), on a free port; up once it says it listens.
-    static void StartBackend()
+    static void StartBackend(string secret)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         s_Port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        var psi = new ProcessStartInfo("dotnet", "\"" + typeof(Backend.Program).Assembly.Location + "\" " + s_Port) { RedirectStandardOutput = true };
+        var psi = new ProcessStartInfo("dotnet", "\"" + typeof(Backend.Program).Assembly.Location + "\" " + s_Port + (secret != null ? " --secret " + secret : "")) { RedirectStandardOutput = true };
         s_Backend = Process.Start(psi);
         string line;
         while ((line = s_Backend.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
@@ -27,10 +27,10 @@ static class MenuBoot
         System.Threading.Tasks.Task.Run(() => backend.StandardOutput.ReadToEnd());   // its request lines, read so that it never blocks
     }
 
-    /// <summary>A new player (a new backend account) signs in and reaches the main menu, as the start program's client does.</summary>
-    public static void SignIn()
+    /// <summary>A new player (a new backend account) signs in and reaches the main menu, as the start program's client does (both given the secret: as --secret).</summary>
+    public static void SignIn(string secret = null)
     {
-        StartBackend();
+        StartBackend(secret);
         BootScene.Cleanup();   // a new program on a new machine: the game's once-per-process statics cleared, no saved prefs or web cache
         s_DataPath = Application.persistentDataPath;
         Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-test-" + Environment.ProcessId + "-" + s_User);
@@ -42,7 +42,7 @@ static class MenuBoot
             BootScene.Static(type, field, value);
         MakeSingleton._LoadedSingletons.Clear();
         ManagedSteam.SteamUser.LoggedOnUser = ++s_User;
-        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/", CheckTutorial = false });   // as --no-tutorial
+        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/", CheckTutorial = false, Secret = secret });   // as --no-tutorial
         ZoneScenes.Register();
         Application.LoadLevel("Zone-Startup");
         PlayerLoop.Paced = true;   // web requests take wall-clock time

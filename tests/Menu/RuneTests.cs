@@ -1,4 +1,5 @@
-// Job 12: the player buys a rune in the store with the daily crystals, finds it in the rune list and sockets it into an open slot; the page is saved with the account.
+// Job 12: the player buys a rune in the store with the daily crystals, finds it in the rune list and sockets it into an open slot; the page is saved with the account;
+// three runes combine into one.
 using System.Net.Http;
 using Xunit;
 
@@ -25,5 +26,36 @@ public class MenuRuneTests : MenuTest
         Assert.Equal("0", MenuBoot.Find<TechStoreItem>("Rune of vigor").m_UnusedCount.Text);
         using var http = new HttpClient();
         Assert.True(MenuBoot.RunUntil(() => http.GetStringAsync(QuavaVoAPI.m_Url + "account?ID=" + MenuBoot.User.EndAccountID).Result.Contains("1110/0/0")));
+    }
+
+    // Three unused copies of a rune: opening the rune page offers to combine them into its next@ rune; the offer's confirm fills the
+    // combiner and starts it, its finish gives the tier-2 rune.
+    [Fact]
+    public void ThreeRunesCombineIntoTheirNextRune()
+    {
+        MenuBoot.SignIn();
+        string api = QuavaVoAPI.m_Url, id = "ID=" + MenuBoot.User.EndAccountID;   // two offline wins' crystals (as a match end sends them)
+        using (var http = new HttpClient())
+            for (int i = 0; i < 2; i++)
+            {
+                string token = System.Text.Json.JsonDocument.Parse(http.GetStringAsync(api + "account/offlineaction?oAction=0&" + id).Result).RootElement.GetProperty("MatchToken").GetString();
+                http.GetStringAsync(api + "account/offlineaction?oAction=1&won=true&mark=5&token=" + token + "&" + id).Wait();
+            }
+        MenuBoot.Press("ButtonDaily.OnPress");
+        MenuBoot.Press("PanelDaily.OnClaim");
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == 600));
+        MenuBoot.Press("MainMenu.OpenShopMenu");
+        for (int i = 1; i <= 3; i++)
+        {
+            MenuBoot.Press("Rune of vigor.OnBuyIgc");
+            MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
+            Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1110) == i));
+        }
+        MenuBoot.Press("MainMenu.OnTechMenu");
+        MenuBoot.Press("PanelRuneCombine.ConfirmCombineBtnPressed");
+        Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1110) == 0));
+        MenuBoot.RunUntil(() => false, 60);   // the appointment the combine made is read with the account
+        MenuBoot.Press("PanelTech.OnBtnFinishCombine");
+        Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1112) == 1));
     }
 }

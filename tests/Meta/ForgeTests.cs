@@ -21,6 +21,12 @@ public class MetaForgeTests
         Assert.True(host.UntilLogged("Received Forge Loadout (6)"), host.Log);
         Assert.True(host.Until(() => (bool)client.Call(nameof(RunSide.Press), "EmberUnlocked.Forge")));
         Assert.True(host.UntilLogged("/forge/forgeoption -> ok"), host.Log);
+        // A desktop lobby forges at once (no phone timer): the loadout it saves holds Ember done, and Frost, its ore not bought, is refused in a box.
+        Assert.True(host.UntilLogged("/forge/updateforgeloadout -> ok"), host.Log);
+        using (var http = new System.Net.Http.HttpClient())
+            Assert.Contains("\"Loadout\":\"Ember\"", http.GetStringAsync(host.Api + "forge/getforgeloadout?ID=1001&optionID=6").Result);
+        Assert.True(host.Until(() => (bool)client.Call(nameof(RunSide.Press), "FrostUnlocked.Forge")));
+        Assert.True(host.UntilLogged("Message box MessageBox_YesNo: You need to have at least 1 Frost ore to forge."), host.Log);
     }
 
     [Fact]
