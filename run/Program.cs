@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY[:SECONDS] ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -16,6 +16,8 @@ public static class Program
         var presses = new System.Collections.Generic.Queue<string>();
         bool instance = false;
         var held = new System.Collections.Generic.List<KeyCode>();
+        var turns = new System.Collections.Generic.Queue<(KeyCode key, float seconds)>();
+        float turn = 0f;
         for (int i = 0; i < args.Length; i++)
         {
             string a = args[i], next = i + 1 < args.Length ? args[i + 1] : null;
@@ -29,6 +31,7 @@ public static class Program
             else if (a == "--no-tutorial") boot.CheckTutorial = false;
             else if (a == "--instance") instance = true;
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
+            else if (a == "--hold" && next != null && next.Contains(':')) { turns.Enqueue(((KeyCode)Enum.Parse(typeof(KeyCode), next.Split(':')[0]), float.Parse(next.Split(':')[1], System.Globalization.CultureInfo.InvariantCulture))); i++; }
             else if (a == "--hold" && next != null) { held.Add((KeyCode)Enum.Parse(typeof(KeyCode), next)); i++; }
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }
             else if (a.StartsWith("-") && !a.StartsWith("--")) { if (next != null && !next.StartsWith("-")) i++; }   // the game's own arguments
@@ -53,8 +56,11 @@ public static class Program
             // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD, the forge zone) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
             if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null || UnityEngine.Object.FindObjectOfType<ForgeManager>() != null) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
             // The keys the player holds down while in a match (the zone's game mode is up), the mouse on the nearest enemy.
-            bool inMatch = held.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
+            bool inMatch = held.Count + turns.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
             foreach (KeyCode key in held) Input.SetKey(key, inMatch);
+            // A timed hold (KEY:SECONDS) is held for its seconds of match time, then the next timed hold in turn.
+            if (turns.Count > 0 && inMatch && (turn += Time.deltaTime) >= turns.Peek().seconds) { Input.SetKey(turns.Dequeue().key, false); turn = 0f; }
+            if (turns.Count > 0) Input.SetKey(turns.Peek().key, inMatch);
             if (inMatch) Aim();
             if (n % 300 == 299) Watch();
             SocialScenes.Show();

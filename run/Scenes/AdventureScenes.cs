@@ -90,11 +90,30 @@ public static class AdventureScenes
         {
             h.m_Hearts = new GameObject[h.m_NumberOfLives];
             for (int i = 0; i < h.m_Hearts.Length; i++) Add<MeshRenderer>(h.m_Hearts[i] = Obj("Heart" + (i + 1), ui));
-            UIPanel Box(string name) => Add<UIPanel>(Obj(name, ui), box => { box.deactivateAllOnDismiss = true; box.gameObject.SetActive(false); });
+            UIPanel Box(string name) { UIPanel box = HudScenes.Panel(name, ui); box.deactivateAllOnDismiss = true; box.gameObject.SetActive(false); return box; }
             h.m_DiedPanel = Box("Died"); h.m_OutOfLivesPanel = Box("OutOfLives"); h.m_TimeFailedPanel = Box("TimeFailed");
             h.m_DefeatMessage = Label("Defeat", ui); h.m_ReviveMessage = Label("Revive", ui);
         });
         PurchaseDialog(HudScenes.Panel("PurchaseDialog", ui));
+    }
+
+    static readonly System.Collections.Generic.Dictionary<string, string> s_Lists = new System.Collections.Generic.Dictionary<string, string>();
+
+    /// <summary>What the act's page and the stage's challenge panel list, printed when it changes: each stage's title and state
+    /// (play, unlock for its cost, locked) and each challenge's title and state (play, buy now, locked); and a stage's lives left.</summary>
+    public static void Show()
+    {
+        string Shown(GameObject[] objects, string what) => System.Array.Exists(objects, o => o.activeSelf) ? what : null;
+        void List<T>(string panel, System.Converter<T, string> row) where T : Component
+        {
+            GameObject p = GameObject.Find(panel);
+            T[] items = p == null || !p.activeInHierarchy ? new T[0] : p.GetComponentsInChildren<T>();
+            string line = items.Length == 0 ? null : string.Join(", ", System.Array.ConvertAll(items, row));
+            if (line != (s_Lists.TryGetValue(panel, out string was) ? was : null) && (s_Lists[panel] = line) != null) System.Console.WriteLine("[panel] " + panel + " " + line);
+        }
+        List<HeartKeeper>("AdventureUI", h => "lives " + System.Array.FindAll(h.m_Hearts, heart => heart.GetComponent<Renderer>().enabled).Length + " of " + h.m_Hearts.Length);
+        List<ActStageItem>("PanelAct", s => s.m_StageTitle.Text + " (" + (Shown(s.m_PlayMode, "play") ?? Shown(s.m_UnlockMode, "unlock " + s.m_UnlockPcCost.Text) ?? "locked") + ")");
+        List<PanelActChallengeButton>("PanelActChallenge", b => b.m_TitleText.Text + " (" + (Shown(b.m_ShowUnlocked, "play") ?? Shown(b.m_ShowDontOwn, "buy now") ?? "locked") + ")");
     }
 
     /// <summary>Whether a stage's died, out-of-lives or time-failed panel waits for the player (the start program's presses then go on).</summary>

@@ -125,25 +125,51 @@ public static class ObjectiveScenes
     }
 
     /// <summary>An adventure stage's scenario: deliver gold home, then reach the beacon by the enemy's base (a trigger volume per team, each
-    /// counting its team's ship); completing it ends the match, and the last objective's completion shows the stage's chest.</summary>
+    /// counting its team's ship), guarded by enemy creeps that spawn by it once the player's ship crosses the middle of the map. Its completion
+    /// shows the stage's popup, which reports the stage won (the player's team the winner, the match's end, the stage's completion to the web
+    /// API); the chest opens a moment later, once the completion is in.</summary>
     public static void Scenario(GameObject stage, GameObject chest)
     {
         GameObject go = Obj("Scenario", stage);
         ScenarioObjective reach = Objective(go, "Reach the beacon", ScenarioObjective.ObjectiveTypeEnum.Triggered, 1, true);
         ScenarioObjective deliver = Objective(go, "Deliver 500 gold", ScenarioObjective.ObjectiveTypeEnum.Deliver, 500, false, reach);
-        Add<Scenario>(go, s => { s.m_ScenarioName = stage.name; s.m_Objectives = new[] { deliver, reach }; });
+        Add<Scenario>(go, s => { s.m_ScenarioName = stage.name; s.m_Objectives = new[] { deliver, reach }; s.m_EndsMatch = false; });
         for (int team = 0; team < 2; team++)
         {
             GameObject beacon = Obj("Beacon" + team, stage), volume = Obj("Volume", beacon);
             ContentTrigger reached = Trigger(beacon, ContentTrigger.TriggerType.Collision, ContentTrigger.TriggerActionType.ObjectiveIncrement, reach.gameObject);
             reached.m_ValidTeam = team;
-            Add<SphereCollider>(volume, c => { c.isTrigger = true; c.radius = 40f; });
+            reached.m_OneShotTrigger = false;   // a beacon reached before the gold is delivered counts again later
+            Add<SphereCollider>(volume, c => { c.isTrigger = true; c.radius = 100f; });
             Add<ContentTriggerCollider>(volume, c => c.m_myContentTrigger = reached);
             beacon.transform.position = new Vector3(team == 0 ? 300f : -300f, 0f, 0f);
         }
-        ContentTrigger open = Trigger(Obj("OpenChest", stage), ContentTrigger.TriggerType.ObjectiveComplete, ContentTrigger.TriggerActionType.Activate, chest);
-        open.m_AnyObjective = false;
-        open.m_TriggerObjectiveName = reach.m_ObjectiveName;
+        GameObject guards = Obj("Guards", stage), middle = Obj("Middle", stage);
+        guards.transform.position = stage.transform.Find("Beacon0").position;
+        Add<BoxCollider>(guards, c => { c.isTrigger = true; c.size = new Vector3(40f, 40f, 10f); });
+        Add<BatchSpawner>(guards, b =>
+        {
+            b.m_Team = 1;
+            b.m_SpawnerTag = stage.name;
+            b.m_ActiveAtStart = false;
+            b.m_SpawnablePrefabs = new[] { ShipPrefabs.Creep() };
+            b.m_NumBatchesToSpawn = -1; b.m_BatchSize = 3; b.m_MaxNumberAlive = 6;
+            b.m_SpawnTimeInterval = 10f;
+            b.m_SpawnsAI = true;
+            b.m_Targets = new[] { guards.transform };
+        });
+        Add<BoxCollider>(middle, c => { c.isTrigger = true; c.size = new Vector3(20f, 400f, 10f); });
+        Add<AITriggerSpawnByTag>(middle, t => t.m_AISpawnTag = stage.name);
+        GameObject won = Obj("StageWon", stage);
+        Add<TutorialPopup>(won, p => { p.m_SequenceID = won.name; p.m_IsFirstSequence = true; p.m_SendAdventureComplete = true; });
+        won.SetActive(false);
+        foreach (GameObject shown in new[] { won, chest })
+        {
+            ContentTrigger open = Trigger(Obj("Show" + shown.name, stage), ContentTrigger.TriggerType.ObjectiveComplete, ContentTrigger.TriggerActionType.Activate, shown);
+            open.m_AnyObjective = false;
+            open.m_TriggerObjectiveName = reach.m_ObjectiveName;
+            open.m_TriggerDelay = shown == chest ? 2f : 0f;
+        }
     }
 
     static ScenarioObjective Objective(GameObject scenario, string name, ScenarioObjective.ObjectiveTypeEnum type, int required, bool locked, params ScenarioObjective[] unlocks) =>

@@ -79,7 +79,7 @@ public static class ZoneScenes
         // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
         var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
         Add<OfflineNetworkObject>(offline[0], n => { if (tutorial) n.m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.ONLY_TUTORIAL_FIRST_TIME; });   // a first tutorial is a match with rewards
-        Add<LivesSpawner>(offline[1], s => { s.m_MaxNumberAlive = 1; s.m_PreRandomPosition = true; });
+        Add<LivesSpawner>(offline[1], s => { s.m_MaxNumberAlive = 1; s.m_PreRandomPosition = true; if (tutorial) s.m_TutorialTeam = 0; });   // a tutorial's or stage's player is team 0
         foreach (GameObject go in offline) go.SetActive(false);
         Add<OfflineListener>(listener, l => { l.m_ForceOfflineMode = tutorial; l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }); });
     }

@@ -49,9 +49,9 @@ public class MatchScenarioTests
     }
 
     // The run/ adventure stage (Act1-BG with its sub-map Act1-1): gold delivered home unlocks the beacon; the local ship flying into the
-    // beacon by the enemy's base completes the scenario, which shows the stage's chest and ends the match.
+    // beacon by the enemy's base completes the scenario, whose popup ends the match won and reports the stage; then the chest shows.
     [Fact]
-    public void Stage_GoldDelivered_ThenTheShipReachesTheBeacon_ChestShown_AndMatchEnds()
+    public void Stage_GoldDelivered_ThenTheShipReachesTheBeacon_StageWon_ChestShown()
     {
         GlobalSettings.sAdventureMapName = "Act1-BG";
         GlobalSettings.sSubMapName = "Act1-1";
@@ -64,6 +64,9 @@ public class MatchScenarioTests
             });
             GameObject ship = ZoneMatch.Ship(ZoneMatch.Me), chest = GameObject.Find("Stage").transform.Find("StageChest").gameObject;
             var complete = MatchScene.Record<int>("ScenarioComplete");
+            var winners = MatchScene.Record<int>("NotifyWinningTeam");
+            int reported = 0;
+            Messenger<int, int, int, int, int, int>.AddListener(MatchScene.Ears, "EndAPI:RequestStageComplete", (ref int a, ref int b, ref int c, ref int d, ref int e, ref int f) => reported++);
             MatchScene.Run(1f);
             int bounty = 500;
             Messenger<int>.Broadcast(ship, MsgKeys.AlterDepositedScrap, ref bounty);   // as a kill's bounty pays it
@@ -73,8 +76,10 @@ public class MatchScenarioTests
             ship.transform.position = GameObject.Find("Beacon" + ZoneMatch.Me.Metrics.Team).transform.position;
             MatchScene.Run(0.5f);
             Assert.Single(complete);
-            Assert.True(chest.activeSelf);
+            Assert.Equal((ZoneMatch.Me.Metrics.Team, 1), (Assert.Single(winners), reported));
             Assert.True(Object.FindObjectOfType<GameMode>().m_GameOver);
+            MatchScene.Run(2.5f);
+            Assert.True(chest.activeSelf);
             Assert.Empty(MatchScene.Errors);
         }
         finally
