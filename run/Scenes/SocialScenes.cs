@@ -172,11 +172,18 @@ public static class SocialScenes
 
     static string s_Hovered, s_Banner, s_Boosts;
     static readonly System.Collections.Generic.HashSet<TeamInviteMessageBox> s_ChatOptions = new System.Collections.Generic.HashSet<TeamInviteMessageBox>();
+    static readonly System.Collections.Generic.HashSet<ChatLineContainer> s_ChatLines = new System.Collections.Generic.HashSet<ChatLineContainer>();
 
     /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner,
-    /// a chat name's options box as it comes in, the boosts in the local ship's boost slots.</summary>
+    /// a chat name's options box as it comes in, a chat panel's line as it comes in (as the line shows it, masked by the profanity filter),
+    /// the act map's lists, the boosts in the local ship's boost slots.</summary>
     public static void Show()
     {
+        AdventureScenes.Show();
+        foreach (ChatLog log in Object.FindObjectsOfType<ChatLog>())
+            for (int i = log.m_ChatScrollList.Count - 1; i >= 0; i--)
+                if (log.m_ChatScrollList.GetItem(i) is ChatLineContainer line && s_ChatLines.Add(line))
+                    System.Console.WriteLine("[panel] " + log.name + " Line " + System.Text.RegularExpressions.Regex.Replace(line.myText.Text, @"\[#\w+#\]", ""));
         // The first click on a name makes the box and brings it in; each later click brings it in again.
         foreach (TeamInviteMessageBox box in Object.FindObjectsOfType<TeamInviteMessageBox>())
             if (s_ChatOptions.Add(box))

@@ -239,9 +239,10 @@ namespace Backend
             return new JsonObject { ["UserOptions"] = Store.List(a.Options.Values) };
         }
 
+        // A ban or mute on the account "id": the lobby sends it (server agent) for a room leaver, the client (user agent) from an
+        // admin's chat box and for its own leaving; the lobby reads it at the account's next login.
         JsonObject Discipline(Req r)
         {
-            ServerOnly(r);
             Acc(r).Disciplines.Add(new JsonObject
             {
                 ["DisciplineAction"] = r.I("DisciplineAction"), ["DisciplineEndDate"] = DateTime.UtcNow.AddMinutes(r.I("BanTimeMinutes")),

@@ -18,7 +18,8 @@ namespace SteamworksAPI
 
 		/// <summary>
 		/// Sends the Steam friends list to "SetFriendList"; avatars use the "steam:" image URL, and a friend
-		/// Steam sees playing this game is an app user.
+		/// Steam sees playing this game is an app user. Steam knows no game account: EndAccountID is -1 (none)
+		/// until the lobby's status names it.
 		/// </summary>
 		public void GetFriendsForApi()
 		{
@@ -35,6 +36,7 @@ namespace SteamworksAPI
 				SteamTypes.FriendGameInfo game;
 				records.Add(new QuavaVoAPIModels.FriendRecord
 				{
+					EndAccountID = -1,
 					PlatformUserID = id.ToString(),
 					FirstName = friends.GetFriendPersonaName(id),
 					LastName = string.Empty,
