@@ -48,8 +48,9 @@ public class MatchScenarioTests
         return v;
     }
 
-    // The run/ adventure stage (Act1-BG with its sub-map Act1-1): gold delivered home unlocks the beacon; the local ship flying into the
-    // beacon by the enemy's base completes the scenario, whose popup ends the match won and reports the stage; then the chest shows.
+    // The run/ adventure stage (Act1-BG with its sub-map Act1-1): the ship crossing the middle wakes the beacon's guards; gold delivered home
+    // unlocks the beacon; the local ship flying into the beacon by the enemy's base completes the scenario, whose popup ends the match won
+    // and reports the stage; then the chest shows.
     [Fact]
     public void Stage_GoldDelivered_ThenTheShipReachesTheBeacon_StageWon_ChestShown()
     {
@@ -68,6 +69,10 @@ public class MatchScenarioTests
             int reported = 0;
             Messenger<int, int, int, int, int, int>.AddListener(MatchScene.Ears, "EndAPI:RequestStageComplete", (ref int a, ref int b, ref int c, ref int d, ref int e, ref int f) => reported++);
             MatchScene.Run(1f);
+            Assert.DoesNotContain(Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep);
+            ship.transform.position = GameObject.Find("Middle").transform.position;   // crossing the middle wakes the beacon's guards
+            MatchScene.Run(1f);
+            Assert.Contains(Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep && k.GetComponent<Spawnable>().m_Team == 1);
             int bounty = 500;
             Messenger<int>.Broadcast(ship, MsgKeys.AlterDepositedScrap, ref bounty);   // as a kill's bounty pays it
             MatchScene.Run(0.5f);

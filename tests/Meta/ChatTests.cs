@@ -99,6 +99,30 @@ public class MetaChatTests : System.IDisposable
         }
     }
 
+    // Moderation from the start's commands: a developer's chat box mutes a player (the backend takes it from the client); the kick logs the
+    // player in again, the lobby reads the mute, and the player's next line goes to no one.
+    [Fact]
+    public void AdminMute_FromTheChatBox_StopsTheMutedPlayersNextLine()
+    {
+        using (var host = new RunHost("--developer", "4242"))
+        {
+            host.Start("lobby");
+            RunWorld admin = host.Start("client", 4242), b = host.Start("client", 4343);
+            Assert.True(host.Press("ButtonChat.OnPress", admin, b));
+            Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
+            Assert.True(host.Press("type:hello there", b));
+            Assert.True(host.Press("ChatLine(Clone).OnNameClick", admin));
+            Assert.True(host.Press("PanelChatOptionsAdmin(Clone).MuteButtonPressed", admin));
+            Assert.True(host.Until(() => host.Count("Received 'Muted' From Lobby") == 2));   // logged in again after each of the box's two kicks
+            Assert.True(host.Press("MessageBox_YesNo.OnAccept", b));
+            Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
+            Assert.True(host.Press("type:still here", b));
+            Assert.True(host.Until(() => host.Count("Received 'Muted' From Lobby") == 3));
+            host.Until(() => false, 120);
+            Assert.Equal(0, host.Count("): still here"));
+        }
+    }
+
     // The start program's menu: a name in the chat opens its options box, for a player (party invite) or an admin (mute, then kick).
     [Fact]
     public void ChatNameClick_PlayerInvitesToParty_AdminMutesThenKicks()

@@ -1,5 +1,6 @@
 // Job 14: friends (list with lobby status), party invite, social requests and inbox, player report.
 using System.Collections.Generic;
+using System.Linq;
 using QuavaVoAPIModels;
 using UnityEngine;
 using Xunit;
@@ -53,7 +54,7 @@ public class MetaSocialTests
         Assert.Equal(new[] { 9L }, invites);
     }
 
-    // The start program's menu: a Steam friend not in the game gets the game invite through the web API,
+    // The start program's menu: two Steam friends not in the game get the game invite through the web API,
     // the other side's inbox shows it and accepts it there; a player is reported.
     [Fact]
     public void FriendInvite_IsSentShownAndAccepted_ThroughTheWebApi_AndAPlayerIsReported()
@@ -62,14 +63,17 @@ public class MetaSocialTests
         try
         {
             ManagedSteam.SteamUser.LoggedOnUser = 4242;
-            SocialScenes.SteamFriend("4444:Cy", false);   // not in the game: only the game invite lists him
+            SocialScenes.SteamFriend("4444:Cy", false);   // not in the game: only the game invite lists them
+            SocialScenes.SteamFriend("4445:Di", false);
             RunMenu.Load();
             MetaScene.Opt(175, "request").Extras["type"] = "invite";
             var sent = MetaScene.Record<JavaScriptCommunicator.SocialRequest, Dictionary<string, string>, QuavaVoAPI.SocialRequestSource>("EndAPI:LogSocialRequest");
             RunMenu.Press("MainMenu.RequestFriend");
             RunMenu.Press("SendSource(Clone).OnListButton");
+            RunMenu.Press("SendSource(Clone).OnListButton");
             RunMenu.Press("PanelSendRequest.OnSend");
-            Assert.Equal((175, "4444"), (sent[0].Item1.OptionID, Assert.Single(sent[0].Item2.Keys)));
+            Assert.Equal(175, Assert.Single(sent).Item1.OptionID);
+            Assert.Equal(new[] { "4444", "4445" }, sent[0].Item2.Keys.OrderBy(k => k));
 
             Messenger<string, ResponseDelegate>.AddListener(MetaScene.Api, "EndAPI:GetSocialRequests", (ref string b, ref ResponseDelegate cb) =>
                 cb(new GetSocialRequestsResponse { success = true, SocialRequests = new[] {
