@@ -170,16 +170,20 @@ public static class SocialScenes
         else Input.SetButton(press, false);
     }
 
-    static string s_Hovered, s_Banner, s_Boosts;
+    static string s_Hovered, s_Banner, s_Boosts, s_SendRows;
     static readonly System.Collections.Generic.HashSet<TeamInviteMessageBox> s_ChatOptions = new System.Collections.Generic.HashSet<TeamInviteMessageBox>();
     static readonly System.Collections.Generic.HashSet<ChatLineContainer> s_ChatLines = new System.Collections.Generic.HashSet<ChatLineContainer>();
 
     /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner,
-    /// a chat name's options box as it comes in, a chat panel's line as it comes in (as the line shows it, masked by the profanity filter),
+    /// a chat name's options box as it comes in, the send-request panel's friends and those picked, a chat panel's line as it comes in (as the line shows it, masked by the profanity filter),
     /// the act map's lists, the boosts in the local ship's boost slots.</summary>
     public static void Show()
     {
         AdventureScenes.Show();
+        PanelSendRequest send = Object.FindObjectOfType<PanelSendRequest>();
+        string Rows(UIScrollList list) => string.Join(", ", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, list.Count), i => list.GetItem(i).gameObject.GetComponent<SendRequestItem>().m_TargetName.Text.Trim()));
+        string rows = send != null && send.gameObject.activeInHierarchy ? Rows(send.m_SourceList) + "; send to " + Rows(send.m_SendList) : null;
+        if (rows != s_SendRows && (s_SendRows = rows) != null) System.Console.WriteLine("[panel] PanelSendRequest Friends " + rows);
         foreach (ChatLog log in Object.FindObjectsOfType<ChatLog>())
             for (int i = log.m_ChatScrollList.Count - 1; i >= 0; i--)
                 if (log.m_ChatScrollList.GetItem(i) is ChatLineContainer line && s_ChatLines.Add(line))
