@@ -1869,6 +1869,11 @@ public partial class NetworkObject : uLink.MonoBehaviour
 				hints.SetIsLocalClient(true);
 			}
 		}
+		else if(uLink.Network.isClient)
+		{
+			// Only the local ship keeps its Player (which speaks for the local player) on a client, as bots' ships offline.
+			DestroyImmediate(spawnedObject.m_ShipInstance.GetComponent<Player>());
+		}
 
 		node.m_SpawnedObject = spawnedObject;
 		viewID = (null != spawnedObject.m_NView) ? spawnedObject.m_NView.viewID : uLink.NetworkViewID.unassigned;
@@ -1881,6 +1886,11 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		foreach(EnergyPool pool in shipObject.GetComponentsInChildren<EnergyPool>(true))
 		{
 			pool.SetPlayerNode(node);
+			pool.SetDoNetworkUpdates();
+		}
+		foreach(ScrapPool pool in shipObject.GetComponentsInChildren<ScrapPool>(true))
+		{
+			pool.SetDoNetworkUpdates();
 		}
 		Messenger<PlayerNode>.Broadcast(shipObject, "SetPlayerNode", ref node, true);
 		Messenger<PlayerNode>.Broadcast(shipObject, "RestoreStats", ref node, true);
@@ -1891,6 +1901,10 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		Messenger<int>.Broadcast(shipObject, "SetUserWeaponSkinType", ref node.Metrics.WeaponSkinType);
 		shipObject.BroadcastMessage("SetUserShipTier", node.Metrics.ShipTier, SendMessageOptions.DontRequireReceiver);
 		Messenger<PlayerNode>.BroadcastToAllListeners("PlayerSpawned", ref node);
+		if(node.m_IsMe)
+		{
+			Messenger<int>.BroadcastToAllListeners("SetLocalTeam", ref node.Metrics.Team);
+		}
 	}
 
 	private void FinishPlayerToServer(PendingPlayerContainer Container, uLink.NetworkViewID viewID)

@@ -6,13 +6,18 @@ using static SceneKit;
 public static class ObjectiveScenes
 {
     // A ship's gold: its cargo (deposited at its team's depot toward the next level), its pickup reach, the bounty its killers' team gets
-    // by its level, and its cargo dropped where it dies.
+    // by its level, and its cargo dropped where it dies; its kill taunt and killing spree effects (a server starts them through the ship's view).
     public static void Ship(GameObject ship)
     {
         Add<ScrapPool>(ship);
         Add<Collector>(ship, c => c.m_Radius = 20f);
         Add<BountyOnDeath>(ship, b => b.bountyLevels = new[] { 300, 350, 400, 450, 500, 550, 600, 650, 700, 750, 800, 850, 900, 950, 1000 });
         Add<DropScrapPoolOnDeath>(ship, d => d.m_ScrapCollectablePrefabs = new[] { Gold(100) });
+        Add<Taunter>(ship, t => t.m_KillTauntEffect = HudScenes.Effect("KillTauntFX", 1f));
+        Add<KillingSpreeHandler>(ship, k =>
+        {
+            k.m_KillingSpreeStartEffect = HudScenes.Effect("SpreeStartFX", 1f); k.m_KillingSpreeEffect = HudScenes.Effect("SpreeFX", 5f); k.m_KillingSpreeStopEffect = HudScenes.Effect("SpreeStopFX", 1f);
+        });
     }
 
     /// <summary>A gold pickup of the given worth (the gold source's, and what ships and creeps drop).</summary>
@@ -55,15 +60,16 @@ public static class ObjectiveScenes
         var batteries = new Transform[2];
         for (int i = 0; i < 2; i++)
         {
-            GameObject battery = Structure("ShieldBattery" + team + i, team, at + new Vector3(team == 0 ? 80f : -80f, i == 0 ? 60f : -60f, 0f), 500f, KillTag.KillTagType.DotaShield);
+            GameObject battery = Structure("ShieldBattery" + team + i, team, at + new Vector3(team == 0 ? 80f : -80f, i == 0 ? 60f : -60f, 0f), 500f, KillTag.KillTagType.DotaShield, 210 + 10 * team + i);
             Add<ShieldBattery>(battery, b => { b.teamID = team; b.shieldsLostOnDestroy = -500f; });
             battery.GetComponent<EnergyPool>().alertOnDestroyType = Alert.AlertType.Destroyed_ShieldBattery;
             batteries[i] = battery.transform;
         }
-        GameObject core = Structure("Core" + team, team, at, 1200f, KillTag.KillTagType.DotaBase);
+        GameObject core = Structure("Core" + team, team, at, 1200f, KillTag.KillTagType.DotaBase, 212 + 10 * team);
         core.GetComponent<EnergyPool>().alertOnDamageType = Alert.AlertType.UnderAttack_Base;
         Add<KillGameOver>(core, k => k.m_WinningTeam = 1 - team);
         GameObject shields = Obj("CapitalShields", core);
+        View(shields, 213 + 10 * team);
         Add<Spawnable>(shields, s => { s.m_Team = team; s.m_ImmunityObjects = batteries; });
         Add<CapitalShieldsPool>(shields, p => { p.m_TeamID = team; p.alertOnDestroyType = Alert.AlertType.UnderAttack_CoreShieldsDown; });
         core.GetComponent<Spawnable>().m_ImmunityObjects = new[] { shields.transform };
@@ -79,10 +85,11 @@ public static class ObjectiveScenes
         }
     }
 
-    // A structure: body, team, health that does not regenerate, its kill tag and the aggro list that names its killer.
-    static GameObject Structure(string name, int team, Vector3 at, float health, KillTag.KillTagType tag)
+    // A structure: body, team, health that does not regenerate, its kill tag, the aggro list that names its killer, and its network view.
+    static GameObject Structure(string name, int team, Vector3 at, float health, KillTag.KillTagType tag, int view)
     {
         GameObject go = Obj(name);
+        View(go, view);
         go.transform.position = at;
         Add<SphereCollider>(go, c => c.radius = 15f);
         Add<Spawnable>(go, s => { s.m_Team = team; s.m_DiscriptorText = name; });
@@ -92,9 +99,12 @@ public static class ObjectiveScenes
         return go;
     }
 
+    // A scene object's network view, its fixed id the same in the server and the clients (the server sends its immunity, death and announcements through it).
+    static void View(GameObject go, int id) => Add<uLink.NetworkView>(go, v => v.viewID = new uLink.NetworkViewID(id));
+
     // The HUD's part: the ability buttons' upgrade buttons (shown while the player has a point to spend on the slot, which its upgrade hotkey
-    // then spends), the alerts panel and its manager with an alert per kind the zone raises, the team kill counts, and the kill feed (the
-    // chat manager that turns kills into lines, and the notification list showing them).
+    // then spends), the alerts panel and its manager with an alert per kind the zone raises, the team kill counts, the kill feed (the
+    // chat and notification lists showing the zone's chat manager's lines) and the killing spree announcer (the server relays a spree to it).
     public static void Hud(GameObject ui)
     {
         foreach (UIButtonLoadout ability in ui.transform.Find("PanelHUDLoadouts").GetComponentsInChildren<UIButtonLoadout>(true))
@@ -113,8 +123,10 @@ public static class ObjectiveScenes
         });
         GameObject kills = Obj("KillsKeeper", ui);
         Add<KillsKeeper>(kills, k => k.m_GaugesByTeam = new[] { Add<UIGaugeNumber>(Obj("Team0", kills)), Add<UIGaugeNumber>(Obj("Team1", kills)) });
+        GameObject spree = Obj("KillingSpreeAnnouncer", ui);
+        View(spree, 200);
+        Add<KillingSpreeAnnouncer>(spree, a => { a.m_AnnouncePanel = HudScenes.Panel("PanelKillingSpree", spree); a.m_AnnounceEffect = HudScenes.Effect("SpreeAnnounceFX", 2f); });
         GameObject feed = Obj("KillFeed", ui);
-        Add<ChatManager>(feed);
         ChatLineContainer line = PlayerLoop.MakePrefab("FeedLine", go => Add<ChatLineContainer>(go, c => c.myText = Add<SpriteText>(go))).GetComponent<ChatLineContainer>();
         Add<ChatLog>(feed, l =>
         {
@@ -158,14 +170,15 @@ public static class ObjectiveScenes
         };
     });
 
-    /// <summary>The start program's ear on a match: prints the kill feed's lines and the bounties paid.</summary>
+    /// <summary>The start program's ear on a match: prints the kill feed's lines, the other chat and notification lines, and the bounties paid.</summary>
     public static void Listen()
     {
         var ear = new GameObject("ObjectiveEar");
         Object.DontDestroyOnLoad(ear);
         Messenger<ChatEntry>.AddListener(ear, MsgKeys.LogChatEntryLine, (ref ChatEntry e) =>
         {
-            if (e.Type == ChatManager.MessageType.NOTIFICATION_PLAYER_DEATH) System.Console.WriteLine("[feed] " + System.Text.RegularExpressions.Regex.Replace(e.Text, @"\[#\w+#\]", ""));
+            string text = System.Text.RegularExpressions.Regex.Replace(e.Text, @"\[#\w+#\]", "");
+            System.Console.WriteLine(e.Type == ChatManager.MessageType.NOTIFICATION_PLAYER_DEATH ? "[feed] " + text : "[chat] " + (string.IsNullOrEmpty(e.Name) ? "" : e.Name + ": ") + text);
         });
         Messenger<BountyOnDeath.BountyParams>.AddListener(ear, MsgKeys.RewardTeamBounty, (ref BountyOnDeath.BountyParams b) =>
         {

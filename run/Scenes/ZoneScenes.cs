@@ -49,6 +49,7 @@ public static class ZoneScenes
         var net = Obj("NetworkObject");
         Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
         Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabList; });
+        Add<ChatManager>(net);   // the match's chat and kill feed, relayed by the server through the NetworkObject's view
         HudScenes.Camera(Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); }));
         Add<POIManager>("POIManager");
         SocialScenes.Zone();
@@ -79,6 +80,7 @@ public static class ZoneScenes
         // The offline match driver and the local player's spawner play only offline (online the match server spawns every ship): the offline listener turns them on.
         var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
         Add<OfflineNetworkObject>(offline[0], n => { if (tutorial) n.m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.ONLY_TUTORIAL_FIRST_TIME; });   // a first tutorial is a match with rewards
+        Add<ChatManager>(offline[0]);   // offline, the kill feed's lines stay local
         Add<LivesSpawner>(offline[1], s => { s.m_MaxNumberAlive = 1; s.m_PreRandomPosition = true; });
         foreach (GameObject go in offline) go.SetActive(false);
         Add<OfflineListener>(listener, l => { l.m_ForceOfflineMode = tutorial; l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }); });
