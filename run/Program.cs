@@ -122,7 +122,14 @@ public static class Program
     {
         if (target.StartsWith("key:") || target.StartsWith("type:") || target.StartsWith("pad:")) return true;
         string name = target.Substring(0, target.LastIndexOf('.'));
-        return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name);
+        return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name) && Shown(GameObject.Find(name), target.Substring(name.Length + 1));
+    }
+
+    // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match).
+    static bool Shown(GameObject go, string method)
+    {
+        UIButton[] buttons = Array.FindAll(go.GetComponentsInChildren<UIButton>(true), b => b.methodToInvoke == method);
+        return buttons.Length == 0 || Array.Exists(buttons, b => !b.IsHidden());
     }
 
     static void Aim()

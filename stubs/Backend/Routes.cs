@@ -366,6 +366,7 @@ namespace Backend
             if (mark > 0 && Store.Options.ContainsKey(mark)) Grant(a, mark, 0, 1, reply);
             reply["Igc"] = igc;
             reply["XP"] = xp;
+            Console.WriteLine("match " + matchId + " reward claimed by account " + a.Id + ": " + xp + " XP, " + igc + " crystals");
             return reply;
         }
 

@@ -1,5 +1,5 @@
 // Job 24 through the start's scenes: a client that leaves a running match rejoins it from the menu; the match ends (the team
-// concedes), the game server saves it to the backend and quits, and the fresh game server the host starts logs in to the lobby.
+// concedes: the client shows its defeat), the game server saves it to the backend and quits, and the fresh game server the host starts logs in to the lobby.
 using Xunit;
 
 [Collection("Engine")]
@@ -25,6 +25,7 @@ public class MatchCycleTests
             Assert.True(host.Until(() => host.Count("Match Has Started (IP") == 2 && (long)client.Call("FlyMine", 0f) != 0));
 
             client.Call("Say", "InitiateConcede");
+            Assert.True(host.UntilLogged("[panel] PanelDefeat"));   // the client's end panel, by its team
             Assert.True(host.UntilLogged("/metrics/dragon/savematch -> ok"));
             Assert.True(host.Until(() => (bool)server.Call("Quit"), 1200));
             host.Start("server");

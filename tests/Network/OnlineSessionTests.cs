@@ -1,5 +1,5 @@
 // Job 25 through the start's scenes: two clients queue for a co-op match against bots; the lobby fills the room with bots,
-// the game server hosts all ten, and the ship one client flies moves on the other client's screen.
+// the game server hosts all ten, the ship one client flies moves on the other client's screen, and both see the match end.
 using Xunit;
 
 [Collection("Engine")]
@@ -20,6 +20,11 @@ public class OnlineSessionTests
             long mine = (long)a.Call("FlyMine", 0f);
             float start = (float)b.Call("ShipX", mine);
             Assert.True(host.Until(() => { a.Call("FlyMine", 0.5f); return (float)b.Call("ShipX", mine) > start + 10f; }, 600));
+
+            a.Call("Say", "InitiateConcede");
+            Assert.True(host.Until(() => host.Count("[panel] PanelConcede") == 2));
+            Assert.True((bool)b.Call("Press", "PanelConcede.OnVoteAccept"));   // the team's majority surrenders: each client shows its defeat
+            Assert.True(host.Until(() => host.Count("[panel] PanelDefeat") == 2));
         }
     }
 }
