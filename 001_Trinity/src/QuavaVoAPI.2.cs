@@ -337,7 +337,7 @@ public partial class QuavaVoAPI : MonoBehaviour
         }
 
         // Options are reloaded only if an earlier options load has finished, and never under
-        // NEVERLOAD.
+        // NONE.
         if (m_OptionsLoading != LoadStyle.NONE)
         {
             if (HasLoaded(LoadType.OPTIONS))

@@ -118,10 +118,10 @@ public class QuavaVoStartup : MonoBehaviour
 		Messenger<bool>.BroadcastToAllListeners("EndAPI:IsUserLoaded", 
 		                                        ref m_UserLoaded);
 		
-		// If the user is already loaded, the completion event may already have fired, so the
-		// handler is called directly. The listener is added first because the handler removes it.
-		// The options are requested once the local account arrives, so their completion is when
-		// both the user and the missions the tutorial decision reads are there.
+		// The handler waits for the options: they are requested once the local account arrives, so
+		// their completion is when both the user and the missions the tutorial decision reads are there.
+		// If the user is already loaded, the handler is called directly. The listener is added first
+		// because the handler removes it.
 		if (!m_UserLoaded || (m_UserLoaded && m_LoadGlobalSettingsRemotely))
 		{
 			Messenger.AddListener(gameObject, "EndAPI:LoadOptionsComplete", OnUserInfoLoaded);

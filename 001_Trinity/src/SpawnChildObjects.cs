@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Creates child objects under this object when it starts; preview copies (PanelPlayerPreview) remove it.
+/// The type PanelPlayerPreview removes from its preview copies; nothing in the files gives it a body.
 /// </summary>
 public class SpawnChildObjects : MonoBehaviour
 {
