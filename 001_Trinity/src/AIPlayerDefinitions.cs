@@ -464,6 +464,7 @@ public class AIPlayerSpawner : Spawner {
     if (mobileControls == false )  { 
       if( uLink.Network.isServerOrCellServer == false ) { // Kill off client components
         MonoBehaviour pc = prefabInfo.obj.GetComponent( "Player" )   as MonoBehaviour;
+        // At once: the spawn below alters the ship's energy this frame, which a Player passes on as the local player's.
         DestroyImmediate( pc ); 
       }
       MonoBehaviour achievement = prefabInfo.obj.GetComponent( "AchievementLoader" ) as MonoBehaviour;
