@@ -35,11 +35,16 @@ public static class LobbyScenes
             Thumbnails(p, PanelShipThumbnail.Type.SHIP, "Ship", ships.m_ShipPrefabs);
             Thumbnails(p, PanelShipThumbnail.Type.WEAPON, "Weapon", ships.m_WeaponPrefabs);
         });
-        // The map vote panel stays awake while out of view: it listens for the queue's request to show it.
+        // The map vote panel stays awake while out of view: it listens for the queue's request to show it. What it holds (the rows,
+        // OK) is in view only while the panel is brought in, so no one whose queue did not show it presses a row.
         Panel(mm, ui, Menu.MapVote, false, p =>
         {
             p.SetActive(true);
-            p.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+            UIPanel panel = p.GetComponent<UIPanel>();
+            panel.deactivateAllOnDismiss = false;
+            foreach (var (mode, shown) in new[] { (UIPanelManager.SHOW_MODE.BringInForward, true), (UIPanelManager.SHOW_MODE.BringInBack, true),
+                (UIPanelManager.SHOW_MODE.DismissForward, false), (UIPanelManager.SHOW_MODE.DismissBack, false) })
+                panel.GetTransition(mode).AddTransitionStartDelegate(t => { foreach (Transform c in p.transform) c.gameObject.SetActive(shown); });
             MapVotePanel vote = Add<MapVotePanel>(p, v => v.m_InstructionsLabel = Label("Instructions", p));
             vote.m_OKButton = Add<UIBtnChangePanel>(Obj("OK", p), b => { b.scriptWithMethodToInvoke = vote; b.methodToInvoke = "OnOKButtonPressed"; });
             GameObject maps = Obj("Maps", p);
@@ -55,6 +60,7 @@ public static class LobbyScenes
                     r.m_MapDescription = Label("Description", r.gameObject);
                 });
             });
+            foreach (Transform c in p.transform) c.gameObject.SetActive(false);
         });
     }
 
