@@ -1,5 +1,4 @@
-// Job 9 (its job test is tests/Menu/ProfileTests.cs): on the run/ menu over the signed-in API, the paid rename through the edit panel, the
-// leaderboard, and match details.
+// Job 9 (its job test is tests/Menu/ProfileTests.cs): on the run/ menu over the signed-in API, the leaderboard and match details.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -13,38 +12,6 @@ public class BootProfileTests : BootTest
         BootScenes.Register(new BootScenes.Options());
         Application.LoadLevel("UI - Main Menu");
         PlayerLoop.RunFrames(2);
-    }
-
-    [Fact]
-    public void Rename_ThePaidNameChangeIsConfirmedBought_AndTheNewHandleSaved()
-    {
-        BootScene.Reset();
-        using var server = BootScene.SignIn("{\"OptionID\":4426,\"Type\":\"misc\",\"Name\":\"Rename\",\"PcCost\":50}", (path, q, body) =>
-            path == "iap/purchase" ? "{\"success\":true,\"UserOptions\":[{\"OptionID\":4426,\"Count\":1,\"Unlocked\":true}]}" :
-            path == "account/modify" ? "{\"success\":true,\"UserInfo\":{\"EndAccountID\":42,\"Handle\":\"" + (BootScene.Handle = System.Uri.UnescapeDataString(body.Substring(body.IndexOf("Handle=") + 7).Split('&')[0])) + "\"}}" : null,
-            "\"PcBalance\":100");
-        Menu();   // the commander page's edit panel
-        var boxes = BootScene.Boxes();
-        RunMenu.Press("ButtonLord.OnPress");
-        RunMenu.Press("PanelLordEdit.BringIn");
-        UITextField name = GameObject.Find("PanelLordEdit/Name").GetComponent<UITextField>();
-        Assert.Equal("Bob", name.Text);
-        BootScene.WithBadWords("{\"Words\":{\"darn\":\"****\"},\"Phrases\":{}}", () =>
-        {
-            name.Text = "Darn";
-            RunMenu.Press("PanelLordEdit.OnContinue");
-            Assert.Equal("", Assert.Single(boxes).yes);
-            name.Text = "Zed";
-            RunMenu.Press("PanelLordEdit.OnContinue");
-        });
-        Assert.Equal(("MessageBox_YesNo", "OnConfirmNameChange"), (boxes[1].id, boxes[1].yes));
-        RunMenu.Press("MessageBox_YesNo.OnAccept");   // the box's Yes
-
-        Assert.True(BootScene.RunUntil(() => server.Count("account/modify") == 1 && QuavaVoAPIUtilities.GetCurrentUser().Handle == "Zed"));
-        Assert.Equal("Zed", BootScene.Handle);
-        string bought = server.Requests.Find(r => r.StartsWith("iap/purchase?"));
-        Assert.Contains("OptionID=4426", bought);
-        Assert.Contains("pAgent=PcStore", bought);
     }
 
     [Fact]

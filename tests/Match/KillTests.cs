@@ -14,7 +14,7 @@ public class MatchKillTests
         PlayerNode me = ZoneMatch.Me, bot = null;
         PlayerLoop.RunUntil(() => (bot = ZoneMatch.Players().Find(p => p.m_IsBot && p.Metrics.Team != me.Metrics.Team && ZoneMatch.Ship(p) != null)) != null, 1200);
         var feed = new List<string>();
-        Messenger<ChatEntry>.AddListener(MatchScene.Ears, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => feed.Add(e.Text));
+        Messenger<ChatEntry>.AddListener(MatchScene.Ears, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => feed.Add(System.Text.RegularExpressions.Regex.Replace(e.Text, @"\[#\w+#\]", "")));   // less its colours
         var bounties = MatchScene.Record<BountyOnDeath.BountyParams>(MsgKeys.RewardTeamBounty);
         GameObject ship = ZoneMatch.Ship(me);
         ship.transform.position = Vector3.zero;   // out of its depot, which locks the loadouts
@@ -23,16 +23,17 @@ public class MatchKillTests
         MatchCombatTests.Fire(ship);   // the ship's first loadout fires; its projectile lands a lethal hit
         Projectile shot = System.Array.Find(Object.FindObjectsOfType<Projectile>(), p => p.GetOriginatingGameObject() == ship);
         var hit = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = -100000f, Instigator = ship, ProjectileRef = shot, Team = me.Metrics.Team, DamageDisplay = "" };
-        Messenger<EnergyPool.AlterEnergyParams>.Broadcast(ZoneMatch.Ship(bot), "AlterEnergy", ref hit, true);
+        GameObject victim = ZoneMatch.Ship(bot);
+        Messenger<EnergyPool.AlterEnergyParams>.Broadcast(victim, "AlterEnergy", ref hit, true);
         MatchScene.Run(0.1f);
 
         Assert.Equal(1, me.Metrics.Totals.GetKills(Stats.OpponentType.Player));
         Assert.Equal(1, me.Metrics.Totals.CurrentKillStreak);
-        Assert.Equal(300, Assert.Single(bounties).BountyAmount);
+        Assert.Equal(300, Assert.Single(bounties, b => b.DestroyedObject == victim).BountyAmount);   // (the bots fight on meanwhile)
         int deposited = 0, needed = 0;
         Messenger<int, int>.Broadcast(ship, "GetDepositedScrap", ref deposited, ref needed);
         Assert.Equal(300, deposited);
-        Assert.StartsWith(me.Metrics.Handle + " <destroyed>", System.Text.RegularExpressions.Regex.Replace(Assert.Single(feed), @"\[#\w+#\]", ""));   // less its colours
+        Assert.Single(feed, f => f.StartsWith(me.Metrics.Handle + " <destroyed>"));
         Assert.Empty(MatchScene.Errors);
     }
 }

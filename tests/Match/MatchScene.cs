@@ -20,6 +20,12 @@ static class MatchScene
         LoadLevelUtility.isLoadingLevel = false;
         GameMode.GameOverCounter = 0;
         GlobalSettings.sAdventureMapName = string.Empty;   // not an adventure map
+        Listen();
+    }
+
+    // The ears and the exceptions' record, in the world as it is (Reset clears it first).
+    public static void Listen()
+    {
         Ears = new GameObject("ears");
         UnityEngine.Object.DontDestroyOnLoad(Ears);
         var errors = Errors = new List<string>();

@@ -48,20 +48,14 @@ public class MatchScenarioTests
         return v;
     }
 
-    // The run/ adventure stage (Act1-BG with its sub-map Act1-1): gold delivered home unlocks the beacon; the local ship flying into the
-    // beacon by the enemy's base completes the scenario, which shows the stage's chest and ends the match.
+    // The run/ adventure stage (Act1-BG with its sub-map Act1-1), from the menu's act map: gold delivered home unlocks the beacon; the local
+    // ship flying into the beacon by the enemy's base completes the scenario, which shows the stage's chest and ends the match.
     [Fact]
     public void Stage_GoldDelivered_ThenTheShipReachesTheBeacon_ChestShown_AndMatchEnds()
     {
-        GlobalSettings.sAdventureMapName = "Act1-BG";
-        GlobalSettings.sSubMapName = "Act1-1";
         try
         {
-            using var zone = ZoneMatch.Load(GlobalSettings.sAdventureMapName, () =>
-            {
-                AdventureScenes.Register();
-                TutorialManager.SetTutorialActive(true, TutorialManager.Type.ADVENTURE);   // as the lobby client's offline start loads it
-            });
+            using var zone = ZoneMatch.Load("ButtonAdventure.OnPress", "Act1.BringInActStages", "ActStage(Clone).LoadStage", "ChallengeButton(Clone).LoadStage", "MainMenu.OnReady");
             GameObject ship = ZoneMatch.Ship(ZoneMatch.Me), chest = GameObject.Find("Stage").transform.Find("StageChest").gameObject;
             var complete = MatchScene.Record<int>("ScenarioComplete");
             MatchScene.Run(1f);

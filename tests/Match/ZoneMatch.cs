@@ -1,5 +1,6 @@
-// The run/ zone loaded as the start does for an offline match (what the boot scene holds across scenes: the desktop platform, the default
-// key bindings, the ship registry; offline mode, "Zone-MOBA"), played until the local ship is up. Disposing puts the platform back.
+// An offline match as the start program's client joins it: a new player signs in against the backend stand-in (MenuBoot), and the
+// menu's presses start it (by default the single-player game with bots: JoinGameBox_SinglePlayer, OnReady); played until the local
+// ship is up. Disposing shuts the backend and puts the platform back.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,27 +11,24 @@ sealed class ZoneMatch : IDisposable
 {
     public static PlayerNode Me;
 
-    static void Static(Type t, string field, object value) => t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
+    static void Static(Type t, string field, object value) => t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).SetValue(null, value);
 
-    public void Dispose() => Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.AUTO);
+    public void Dispose()
+    {
+        MenuBoot.Cleanup();
+        Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.AUTO);
+    }
 
-    public static ZoneMatch Load(string zone = "Zone-MOBA", Action before = null)
+    public static ZoneMatch Load(params string[] join)
     {
         MatchScene.Reset();
-        PlatformExtraInfo.SetPlatformOverride(PlatformExtraInfo.Platform.STEAM);
-        foreach (string map in new[] { "sm_KeyCTMBindIDs", "sm_KeyLegacyBindIDs", "sm_KeyJoystickBindIDs" })
-            Static(typeof(InputAdapter), map, new Dictionary<Constants.KeyBindID, string>());   // the bindings are registered once per run
-        Static(typeof(cInputInitializer), "sm_This", null);
-        Static(typeof(InputAdapter), "sm_This", null);
-        ControlScenes.Bindings();
         NetworkLobby_Client.sm_OfflinePlayerList = null;
-        OfflineManager.SetOfflineMode(true);
-        ZoneScenes.Register();
-        ZoneScenes.Ships();
-        MatchScene.Answer("EndAPI:IsUserLoaded", true);   // the signed-in user the boot has loaded
-        before?.Invoke();
-        Application.LoadLevel(zone);
-        PlayerLoop.RunUntil(() => (Me = Players().Find(p => p.m_IsMe)) != null && Ship(Me) != null, 600);
+        AdventureScenes.Register();
+        MenuBoot.SignIn();
+        MatchScene.Listen();
+        foreach (string press in join.Length > 0 ? join : new[] { "MainMenu.JoinGameBox_SinglePlayer", "MainMenu.OnReady" }) { MenuBoot.Press(press); PlayerLoop.RunFrames(57); }
+        PlayerLoop.RunUntil(() => (Me = Players().Find(p => p.m_IsMe)) != null && Ship(Me) != null, 900);
+        PlayerLoop.Paced = false;   // the match itself runs as fast as the frames go
         return new ZoneMatch();
     }
 
@@ -43,7 +41,7 @@ sealed class ZoneMatch : IDisposable
         return list;
     }
 
-    public static GameObject Ship(PlayerNode p) => p?.m_SpawnedObject?.m_ShipInstance?.gameObject;
+    public static GameObject Ship(PlayerNode p) { Spawnable s = p?.m_SpawnedObject?.m_ShipInstance; return s != null ? s.gameObject : null; }   // (a destroyed ship is null)
 
     /// <summary>The bots of a team (the spawned players an AI pilots).</summary>
     public static List<AIControl> Bots(int team) => Players().FindAll(p => p.m_IsBot && p.Metrics.Team == team && Ship(p) != null)

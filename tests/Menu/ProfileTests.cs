@@ -25,7 +25,10 @@ public class MenuProfileTests : MenuTest
         Assert.True(MenuBoot.RunUntil(() => list.Count == 1));
         Assert.Equal("270", list.GetItem(0).gameObject.GetComponent<PlayerMatchThumbnail>().textIGC.Text);
 
-        MenuBoot.Find<UITextField>("PanelLordEdit/Name").Text = "Renamed";
+        MenuBoot.Find<UIButton>("ButtonEditProfile").OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });   // the player's hand, as --press ...Tap
+        MenuBoot.Press("PanelLordEdit.OnEdit");
+        Input.TypeText("Renamed\n");
+        PlayerLoop.RunFrames(3);
         MenuBoot.Press("PanelLordEdit.OnContinue");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.Handle == "Renamed"));
     }
