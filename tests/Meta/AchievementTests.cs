@@ -25,40 +25,15 @@ public class MetaAchievementTests
 
     static void Deposit(PlayerNode node, int amount) => Messenger<int>.Broadcast(node.Achievements.GetListener(null), "AchieveDepositATOM", ref amount, true);
 
-    // The start program's zone: its list defines the catalogue's achievements; an offline match's end counts one, the API's answer shows the banner.
+    // The start's offline match (ZoneMatch): the zone's list defines the backend catalogue's achievements; the match's end counts one, the
+    // web API client takes the award (batched for the match's finish request) and shows the banner.
     [Fact]
-    public void Zone_MatchEndCountsAnAchievement_AwardGoesToApi_AndBannerShows()
+    public void Zone_MatchEndCountsAnAchievement_TheApiTakesItAndShowsTheBanner()
     {
-        MetaScene.Reset();
-        Object.DontDestroyOnLoad(MetaScene.Api);
-        Option option = MetaScene.Opt((int)Constants.Achievements.CleanFinish, "achievement");
-        option.Name = "Clean finish";
-        option.IgcReward = 50;
-        option.Extras["All"] = "";
-        var mine = new Dictionary<int, UserOption>();
-        Messenger<Dictionary<int, UserOption>>.AddListener(MetaScene.Api, "EndAPI:GetUserOptions", (ref Dictionary<int, UserOption> d) => d = mine);
-        // The API's answer to an offline achievement: the client banner.
-        var requests = new List<(int, int, bool)>();
-        Messenger<int, int, bool>.AddListener(MetaScene.Api, "EndAPI:RequestOfflineAchievement", (ref int id, ref int index, ref bool first) =>
-        {
-            requests.Add((id, index, first));
-            Messenger<int, bool>.BroadcastToAllListeners("DoClientUIAchievement", ref index, ref first);
-        });
-        OfflineManager.SetOfflineMode(true);
-        GlobalSettings.sAdventureMapName = string.Empty;   // a match, not an adventure stage
-        try
-        {
-            ZoneScenes.Register();
-            Object.DontDestroyOnLoad(ZoneScenes.Ships().gameObject);   // the ship registry, which the start scene holds
-            Application.LoadLevel("Zone-MOBA");
-            UnityEngine.PlayerLoop.RunFrames(120);
-            Messenger.BroadcastToAllListeners("MatchOver");
-        }
-        finally { OfflineManager.SetOfflineMode(false); }
-
-        Assert.Contains(((int)Constants.Achievements.CleanFinish, 2, true), requests);
+        using var zone = ZoneMatch.Load();
+        Messenger.BroadcastToAllListeners("MatchOver");
         var banner = Object.FindObjectOfType<AchievementManager>();
-        Assert.True(banner.m_MasterPanel.gameObject.activeSelf);
+        Assert.True(PlayerLoop.RunUntil(() => banner.m_MasterPanel.gameObject.activeSelf, 300));
         Assert.Equal("Clean finish", banner.m_TextHeader.Text);
         Assert.Equal("50", banner.m_TextBangAmount.Text);
     }
