@@ -1,6 +1,6 @@
 // An offline match as the start program's client joins it: a new player signs in against the backend stand-in (MenuBoot), and the
 // menu's presses start it (by default the single-player game with bots: JoinGameBox_SinglePlayer, OnReady); played until the local
-// ship is up. Disposing shuts the backend and puts the platform back.
+// ship is up. Disposing shuts the backend, forgets the room and puts the platform back.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ sealed class ZoneMatch : IDisposable
     public void Dispose()
     {
         MenuBoot.Cleanup();
+        NetworkLobby_Client.sm_OfflinePlayerList = null;   // the room's players, which the lobby client keeps across scenes
         Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.AUTO);
     }
 
