@@ -27,13 +27,15 @@ static class MenuBoot
         System.Threading.Tasks.Task.Run(() => backend.StandardOutput.ReadToEnd());   // its request lines, read so that it never blocks
     }
 
-    /// <summary>A new player (a new backend account) signs in and reaches the main menu, as the start program's client does.</summary>
-    public static void SignIn()
+    /// <summary>A new player (a new backend account; or the given Steam user, on the backend already running) signs in and reaches the main
+    /// menu, as the start program's client does.</summary>
+    public static void SignIn(ulong user = 0, bool sameBackend = false)
     {
-        StartBackend();
+        if (!sameBackend) StartBackend();
         BootScene.Cleanup();   // a new program on a new machine: the game's once-per-process statics cleared, no saved prefs or web cache
-        s_DataPath = Application.persistentDataPath;
-        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-test-" + Environment.ProcessId + "-" + s_User);
+        s_DataPath ??= Application.persistentDataPath;
+        ulong steamUser = user != 0 ? user : ++s_User;
+        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-test-" + Environment.ProcessId + "-" + steamUser);
         PlayerPrefs.DeleteAll();
         QuavaVoAPICache.Reset();
         foreach (var (type, field, value) in new (Type, string, object)[] { (typeof(MissionManager), "m_Init", false), (typeof(MissionManager), "m_CurrentMission", null),
@@ -41,7 +43,7 @@ static class MenuBoot
             (typeof(cInputInitializer), "sm_This", null), (typeof(InputAdapter), "sm_This", null) })
             BootScene.Static(type, field, value);
         MakeSingleton._LoadedSingletons.Clear();
-        ManagedSteam.SteamUser.LoggedOnUser = ++s_User;
+        ManagedSteam.SteamUser.LoggedOnUser = steamUser;
         BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/", CheckTutorial = false });   // as --no-tutorial
         ZoneScenes.Register();
         Application.LoadLevel("Zone-Startup");

@@ -53,46 +53,40 @@ public class MetaSocialTests
         Assert.Equal(new[] { 9L }, invites);
     }
 
-    // The start program's menu: a Steam friend not in the game gets the game invite through the web API,
-    // the other side's inbox shows it and accepts it there; a player is reported.
+    // The start program's menu over the backend stand-in: a Steam friend not in the game gets the game invite through the web API; on his
+    // next start his inbox shows it and he accepts it there; a player is reported.
     [Fact]
     public void FriendInvite_IsSentShownAndAccepted_ThroughTheWebApi_AndAPlayerIsReported()
     {
-        object platform = MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.STEAM);
         try
         {
-            ManagedSteam.SteamUser.LoggedOnUser = 4242;
-            SocialScenes.SteamFriend("4444:Cy", false);   // not in the game: only the game invite lists him
-            RunMenu.Load();
-            MetaScene.Opt(175, "request").Extras["type"] = "invite";
-            var sent = MetaScene.Record<JavaScriptCommunicator.SocialRequest, Dictionary<string, string>, QuavaVoAPI.SocialRequestSource>("EndAPI:LogSocialRequest");
-            RunMenu.Press("MainMenu.RequestFriend");
-            RunMenu.Press("SendSource(Clone).OnListButton");
-            RunMenu.Press("PanelSendRequest.OnSend");
-            Assert.Equal((175, "4444"), (sent[0].Item1.OptionID, Assert.Single(sent[0].Item2.Keys)));
+            MenuBoot.SignIn(4444);   // Cy has an account
+            SocialScenes.SteamFriend("4444:Cy", false);   // not in the game now: only the game invite lists him
+            MenuBoot.SignIn(4242, sameBackend: true);
+            MenuBoot.Press("MainMenu.RequestFriend");
+            MenuBoot.Press("SendSource(Clone).OnListButton");
+            MenuBoot.Press("PanelSendRequest.OnSend");
+            MenuBoot.RunUntil(() => false, 60);   // the request on its way
 
-            Messenger<string, ResponseDelegate>.AddListener(MetaScene.Api, "EndAPI:GetSocialRequests", (ref string b, ref ResponseDelegate cb) =>
-                cb(new GetSocialRequestsResponse { success = true, SocialRequests = new[] {
-                    new SocialRequest { requestID = "r1", from = "4242", title = "Ann invites you", type = Constants.SocialRequestType.invite, data = "{}" } } }));
-            var answers = MetaScene.Record<string, QuavaVoAPI.SocialRequestAction, ResponseDelegate>("EndAPI:AcceptSocialRequest");
-            RunMenu.Press("MainMenu.ShowInboxMenu");
-            Assert.Equal("Ann invites you", GameObject.Find("InboxRow(Clone)").GetComponent<InboxItemThumbnail>().m_Title.Text);
-            RunMenu.Press("InboxRow(Clone).OnAcceptButton");
-            Assert.Equal(("r1", QuavaVoAPI.SocialRequestAction.Accept), (answers[0].Item1, answers[0].Item2));
-            Assert.Null(GameObject.Find("InboxRow(Clone)"));
+            ManagedSteam.SteamFriends.FriendIDs.Clear();
+            MenuBoot.SignIn(4444, sameBackend: true);
+            MenuBoot.Press("MainMenu.ShowInboxMenu");
+            Assert.True(MenuBoot.RunUntil(() => GameObject.Find("InboxRow(Clone)") != null));
+            MenuBoot.Press("InboxRow(Clone).OnAcceptButton");
+            Assert.True(MenuBoot.RunUntil(() => GameObject.Find("InboxRow(Clone)") == null));
 
-            var reports = MetaScene.Record<PlayerReportData>("EndAPI:PlayerReport");
+            var reports = new List<PlayerReportData>();
+            Messenger<PlayerReportData>.AddListener(new GameObject("ears"), "EndAPI:PlayerReport", (ref PlayerReportData r) => reports.Add(r));
             long id = 1002; string handle = "Bob";
             Messenger<string, long>.BroadcastToAllListeners("OpenPlayerReport", ref handle, ref id);
-            RunMenu.Press("PlayerReport.PlayerReport_Send");   // no reason yet: nothing sent
-            RunMenu.Press("ReasonEntry(Clone).OnSelect");
-            RunMenu.Press("PlayerReport.PlayerReport_Send");
+            MenuBoot.Press("PlayerReport.PlayerReport_Send");   // no reason yet: nothing sent
+            MenuBoot.Press("ReasonEntry(Clone).OnSelect");
+            MenuBoot.Press("PlayerReport.PlayerReport_Send");
             Assert.Equal((1002L, (byte)1, (short)0), (Assert.Single(reports).ReportedEndAccountID, reports[0].Type, reports[0].Subtype));
         }
         finally
         {
-            MetaScene.Static(typeof(PlatformExtraInfo), "s_PlatformOverride", platform);
-            ManagedSteam.SteamUser.LoggedOnUser = 0;
+            MenuBoot.Cleanup();
             ManagedSteam.SteamFriends.FriendIDs.Clear();
             ManagedSteam.SteamFriends.PersonaNames.Clear();
             ManagedSteam.SteamFriends.FriendGames.Clear();
