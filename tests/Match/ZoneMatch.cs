@@ -27,9 +27,14 @@ sealed class ZoneMatch : IDisposable
         AdventureScenes.Register();
         MenuBoot.SignIn();
         MatchScene.Listen();
-        foreach (string press in join.Length > 0 ? join : new[] { "MainMenu.JoinGameBox_SinglePlayer", "MainMenu.OnReady" }) { MenuBoot.Press(press); PlayerLoop.RunFrames(57); }
-        PlayerLoop.RunUntil(() => (Me = Players().Find(p => p.m_IsMe)) != null && Ship(Me) != null, 900);
+        string[] presses = join.Length > 0 ? join : new[] { "MainMenu.JoinGameBox_SinglePlayer", "MainMenu.OnReady" };
+        for (int i = 0; i < presses.Length; i++)
+        {
+            if (i > 0) PlayerLoop.RunFrames(57);   // one press a second, as the start program makes them
+            MenuBoot.Press(presses[i]);
+        }
         PlayerLoop.Paced = false;   // the match itself runs as fast as the frames go
+        PlayerLoop.RunUntil(() => (Me = Players().Find(p => p.m_IsMe)) != null && Ship(Me) != null, 900);
         return new ZoneMatch();
     }
 
