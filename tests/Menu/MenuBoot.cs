@@ -28,8 +28,8 @@ static class MenuBoot
     }
 
     /// <summary>A new player (a new backend account; or the given Steam user, on the backend already running) signs in and reaches the main
-    /// menu, as the start program's client does.</summary>
-    public static void SignIn(ulong user = 0, bool sameBackend = false)
+    /// menu (or, with tutorial, a new player's tutorial), as the start program's client does.</summary>
+    public static void SignIn(ulong user = 0, bool sameBackend = false, bool tutorial = false)
     {
         if (!sameBackend) StartBackend();
         BootScene.Cleanup();   // a new program on a new machine: the game's once-per-process statics cleared, no saved prefs or web cache
@@ -44,7 +44,7 @@ static class MenuBoot
             BootScene.Static(type, field, value);
         MakeSingleton._LoadedSingletons.Clear();
         ManagedSteam.SteamUser.LoggedOnUser = steamUser;
-        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/", CheckTutorial = false });   // as --no-tutorial
+        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/", CheckTutorial = tutorial });   // else as --no-tutorial
         ZoneScenes.Register();
         Application.LoadLevel("Zone-Startup");
         PlayerLoop.Paced = true;   // web requests take wall-clock time
@@ -52,6 +52,7 @@ static class MenuBoot
         bool up = RunUntil(() =>
         {
             startup = startup ?? UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+            if (tutorial) return Application.loadedLevelName == "Zone-Tutorial";
             return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && !startup.m_loadingPanel.gameObject.activeSelf && QuavaVoAPIUtilities.GetOption(4344, out _);
         });
         if (!up) throw new Exception("main menu not reached: " + (UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null) + " " + (startup != null && !startup.m_loadingPanel.gameObject.activeSelf) + " " + QuavaVoAPIUtilities.GetOption(4344, out _));
