@@ -48,21 +48,15 @@ public class MatchScenarioTests
         return v;
     }
 
-    // The run/ adventure stage (Act1-BG with its sub-map Act1-1): the ship crossing the middle wakes the beacon's guards; gold delivered home
-    // unlocks the beacon; the local ship flying into the beacon by the enemy's base completes the scenario, whose popup ends the match won
-    // and reports the stage; then the chest shows.
+    // The run/ adventure stage (Act1-BG with its sub-map Act1-1), from the menu's act map: the ship crossing the middle wakes the beacon's
+    // guards; gold delivered home unlocks the beacon; the local ship flying into the beacon by the enemy's base completes the scenario, whose
+    // popup ends the match won and reports the stage; then the chest shows.
     [Fact]
     public void Stage_GoldDelivered_ThenTheShipReachesTheBeacon_StageWon_ChestShown()
     {
-        GlobalSettings.sAdventureMapName = "Act1-BG";
-        GlobalSettings.sSubMapName = "Act1-1";
         try
         {
-            using var zone = ZoneMatch.Load(GlobalSettings.sAdventureMapName, () =>
-            {
-                AdventureScenes.Register();
-                TutorialManager.SetTutorialActive(true, TutorialManager.Type.ADVENTURE);   // as the lobby client's offline start loads it
-            });
+            using var zone = ZoneMatch.Load("ButtonAdventure.OnPress", "Act1.BringInActStages", "ActStage(Clone).LoadStage", "ChallengeButton(Clone).LoadStage", "MainMenu.OnReady");
             GameObject ship = ZoneMatch.Ship(ZoneMatch.Me), chest = GameObject.Find("Stage").transform.Find("StageChest").gameObject;
             var complete = MatchScene.Record<int>("ScenarioComplete");
             var winners = MatchScene.Record<int>("NotifyWinningTeam");

@@ -43,7 +43,7 @@ public class MenuHomeTests : MenuTest
     [Fact]
     public void AgainstASecretBackend_SignedAndEncryptedRequestsAreAccepted()
     {
-        MenuBoot.SignIn("0123456789abcdef");
+        MenuBoot.SignIn(secret: "0123456789abcdef");
         MenuBoot.Press("ButtonDaily.OnPress");
         MenuBoot.Press("PanelDaily.OnClaim");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == 100));

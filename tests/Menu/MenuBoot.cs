@@ -27,13 +27,15 @@ static class MenuBoot
         System.Threading.Tasks.Task.Run(() => backend.StandardOutput.ReadToEnd());   // its request lines, read so that it never blocks
     }
 
-    /// <summary>A new player (a new backend account) signs in and reaches the main menu, as the start program's client does (both given the secret: as --secret).</summary>
-    public static void SignIn(string secret = null)
+    /// <summary>A new player (a new backend account; or the given Steam user, on the backend already running) signs in and reaches the main
+    /// menu (or, with tutorial, a new player's tutorial), as the start program's client does (both given the secret: as --secret).</summary>
+    public static void SignIn(ulong user = 0, bool sameBackend = false, bool tutorial = false, string secret = null)
     {
-        StartBackend(secret);
+        if (!sameBackend) StartBackend(secret);
         BootScene.Cleanup();   // a new program on a new machine: the game's once-per-process statics cleared, no saved prefs or web cache
-        s_DataPath = Application.persistentDataPath;
-        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-test-" + Environment.ProcessId + "-" + s_User);
+        s_DataPath ??= Application.persistentDataPath;
+        ulong steamUser = user != 0 ? user : ++s_User;
+        Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-test-" + Environment.ProcessId + "-" + steamUser);
         PlayerPrefs.DeleteAll();
         QuavaVoAPICache.Reset();
         foreach (var (type, field, value) in new (Type, string, object)[] { (typeof(MissionManager), "m_Init", false), (typeof(MissionManager), "m_CurrentMission", null),
@@ -41,8 +43,8 @@ static class MenuBoot
             (typeof(cInputInitializer), "sm_This", null), (typeof(InputAdapter), "sm_This", null) })
             BootScene.Static(type, field, value);
         MakeSingleton._LoadedSingletons.Clear();
-        ManagedSteam.SteamUser.LoggedOnUser = ++s_User;
-        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/", CheckTutorial = false, Secret = secret });   // as --no-tutorial
+        ManagedSteam.SteamUser.LoggedOnUser = steamUser;
+        BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:" + s_Port + "/", CheckTutorial = tutorial, Secret = secret });   // else as --no-tutorial
         ZoneScenes.Register();
         Application.LoadLevel("Zone-Startup");
         PlayerLoop.Paced = true;   // web requests take wall-clock time
@@ -50,6 +52,7 @@ static class MenuBoot
         bool up = RunUntil(() =>
         {
             startup = startup ?? UnityEngine.Object.FindObjectOfType<QuavaVoStartup>();
+            if (tutorial) return Application.loadedLevelName == "Zone-Tutorial";
             return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && !startup.m_loadingPanel.gameObject.activeSelf && QuavaVoAPIUtilities.GetOption(4344, out _);
         });
         if (!up) throw new Exception("main menu not reached: " + (UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null) + " " + (startup != null && !startup.m_loadingPanel.gameObject.activeSelf) + " " + QuavaVoAPIUtilities.GetOption(4344, out _));
