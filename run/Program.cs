@@ -42,6 +42,7 @@ public static class Program
         ServerScenes.Register(boot);
         ZoneScenes.Register();
         AdventureScenes.Register();
+        ModeScenes.Register();
         ObjectiveScenes.Listen();
         PartsScenes.Register();
 
@@ -114,7 +115,7 @@ public static class Program
             line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ") hp" + Health(ship.gameObject))
                 + " dmg" + p.Metrics.Totals.DamageDealt + ObjectiveScenes.Status(p, ship));
         }
-        line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length);
+        line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length + ModeScenes.Watch());
         Console.WriteLine(line.Append(HudScenes.Watch()));
     }
 

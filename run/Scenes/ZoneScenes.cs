@@ -41,7 +41,7 @@ public static class ZoneScenes
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
     // A tutorial zone holds its steps (the basic tutorial's unless others are given).
-    public static void Match<T>(bool tutorial, System.Action steps = null) where T : GameMode
+    public static GameObject[] Match<T>(bool tutorial, System.Action steps = null) where T : GameMode
     {
         // Woken first: it sets a tutorial's offline mode (the start loads a tutorial straight, with no lobby) before the match driver reads it.
         var listener = Obj("OfflineListener");
@@ -82,6 +82,7 @@ public static class ZoneScenes
         Add<LivesSpawner>(offline[1], s => { s.m_MaxNumberAlive = 1; s.m_PreRandomPosition = true; });
         foreach (GameObject go in offline) go.SetActive(false);
         Add<OfflineListener>(listener, l => { l.m_ForceOfflineMode = tutorial; l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }); });
+        return bases;
     }
 
     // The local ship's input handler: the four fire keys of the bindings fire the four hardpoint slots.

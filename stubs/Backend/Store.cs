@@ -125,6 +125,8 @@ namespace Backend
                     Opt(1310, "weapon", "Wing weapon", autoSet: true), Opt(1311, "weapon", "Storm weapon", igc: 300),
                     Opt(1312, "weapon", "Ember weapon", igc: 300), Opt(1313, "weapon", "Frost weapon", igc: 300),
                     Zone(1320, "Arena 3v3", "Zone-MOBA-3v3"), Zone(1321, "Arena", "Zone-MOBA"),
+                    // modes: the capture zone, and the ARAM zone (all random: its "rndship" draws each player's ship)
+                    Zone(1330, "Capture", "Zone-Capture"), Zone(1331, "All random", "Zone-ARAM", new JsonObject { ["rndship"] = "" }),
                     // hud: the basic tutorial's completion mark, which the client sets itself when the tutorial ends
                     Settable(Opt(172, "achievement", "Basic tutorial complete"))),
                 ["News"] = new JsonArray(new JsonObject
@@ -168,9 +170,9 @@ namespace Backend
 
         static JsonObject Text(JsonObject o, string longName, string description) { o["LongName"] = longName; o["Description"] = description; return o; }
 
-        static JsonObject Zone(int id, string name, string scene)
+        static JsonObject Zone(int id, string name, string scene, JsonObject extras = null)
         {
-            JsonObject o = Opt(id, "zone", name);
+            JsonObject o = Opt(id, "zone", name, extras: extras);
             o["MetricKey"] = scene;
             return o;
         }

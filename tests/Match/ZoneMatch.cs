@@ -26,6 +26,7 @@ sealed class ZoneMatch : IDisposable
         NetworkLobby_Client.sm_OfflinePlayerList = null;
         OfflineManager.SetOfflineMode(true);
         ZoneScenes.Register();
+        ModeScenes.Register();
         ZoneScenes.Ships();
         MatchScene.Answer("EndAPI:IsUserLoaded", true);   // the signed-in user the boot has loaded
         before?.Invoke();

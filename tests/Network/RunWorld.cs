@@ -102,6 +102,7 @@ public static class RunSide
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();
+        ModeScenes.Register();
         ObjectiveScenes.Listen();
         PlayerLoop.Paced = true;
         Application.LoadLevel(role == "client" ? "Zone-Startup" : role == "lobby" ? ServerScenes.Lobby : ServerScenes.Server);

@@ -1,0 +1,47 @@
+// Job 31 in the capture mode through the run/ zone: bots take a point (its spawner gives it to the team, with its turret and shield, and the
+// HUD shows the team's disc), the points held drain the other team's capital shields, whose fall breaks its base's section and leaves its gate
+// open: the gate's death ends the match for the team holding more.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MatchCaptureTests
+{
+    static float Shields(int team)
+    {
+        float current = 0f, max = 0f;
+        Messenger<int, float, float>.BroadcastToAllListeners(MsgKeys.GetCapitalShields, ref team, ref current, ref max);
+        return current;
+    }
+
+    [Fact]
+    public void CaptureZone_BotsTakeAPoint_ItsHoldersDrainTheOtherShields_AndTheOpenGateFalls()
+    {
+        using var zone = ZoneMatch.Load("Zone-Capture");
+        var captured = new List<(int team, int point)>();
+        Messenger<int, int, Transform>.AddListener(MatchScene.Ears, MsgKeys.CapturePointCaptured, (ref int team, ref int point, ref Transform exit) => { if (team >= 0) captured.Add((team, point)); });
+        var winners = MatchScene.Record<int>("NotifyWinningTeam");
+        Assert.True(PlayerLoop.RunUntil(() => captured.Count > 0, 120 * 60), "no point taken");
+        (int team, int point) = captured[0];
+        CapturePointSpawner spawner = System.Array.Find(Object.FindObjectsOfType<CapturePointSpawner>(), s => s.m_SpawnerID == point);
+        Assert.Equal(team, spawner.GetSpawnedCapturePoint().m_OwningTeam);
+        Assert.Single(spawner.GetSpawnedTurrets());
+        Assert.NotNull(GameObject.Find("CaptureHUD/Point" + point + (team == 0 ? "/BluDisc" : "/RedDisc")));
+
+        int other = 1 - team;
+        float held = Shields(team), drained = Shields(other);
+        MatchScene.Run(4f);
+        Assert.True(drained - Shields(other) > held - Shields(team) + 5f, "the shields of the team holding fewer do not drain faster");
+
+        GameObject gate = GameObject.Find("Core" + other);
+        System.Array.Find(Object.FindObjectsOfType<CapitalShieldsPool>(), p => p.m_TeamID == other).m_Current = 1f;
+        MatchScene.Run(2.5f);
+        Assert.Equal(0f, Shields(other));
+        Assert.NotNull(GameObject.Find("Sections/Section" + other).GetComponent<Animation>()["Break"]);   // its section broke away
+        MatchScene.Hit(gate, -5000f);
+        Assert.Equal(new[] { team }, winners);
+        Assert.True(Object.FindObjectOfType<GameMode>().m_GameOver);
+        Assert.Empty(MatchScene.Errors);
+    }
+}
