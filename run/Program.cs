@@ -123,7 +123,16 @@ public static class Program
     {
         if (target.StartsWith("key:") || target.StartsWith("type:") || target.StartsWith("pad:")) return true;
         string name = target.Substring(0, target.LastIndexOf('.'));
-        return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name);
+        return Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name);
+    }
+
+    // "NAME#N" is the Nth object of that name (a list's rows are clones of one prefab: the map vote's third row is "MapRow(Clone)#3").
+    static GameObject Find(string name)
+    {
+        int hash = name.LastIndexOf('#');
+        if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int n)) return GameObject.Find(name);
+        Transform[] all = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == name.Substring(0, hash));
+        return n >= 1 && n <= all.Length ? all[n - 1].gameObject : null;
     }
 
     static void Aim()
@@ -163,7 +172,7 @@ public static class Program
         // "pad:AXIS=VALUE" flicks a gamepad stick, "pad:BUTTON" presses a gamepad button.
         if (target.StartsWith("pad:")) { Console.WriteLine("[press] " + target); SocialScenes.Pad(target.Substring(4)); return; }
         int dot = target.LastIndexOf('.');
-        GameObject go = GameObject.Find(target.Substring(0, dot));
+        GameObject go = Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));
         // "Tap" is the finger on an EZ GUI control (a toggle row has no method of its own to call).
         if (go != null && target.EndsWith(".Tap") && go.GetComponent<AutoSpriteControlBase>() is AutoSpriteControlBase control)

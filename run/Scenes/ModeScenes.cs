@@ -28,11 +28,14 @@ public static class ModeScenes
             Transform[] objectives = bases[1 - t].GetComponent<AIPlayerSpawner>().m_Targets;   // the other base's bots aim at this base's batteries, then its core
             objectives[0].parent = objectives[1].parent = unused.transform;   // no batteries here: the points drain the shields
             GameObject core = objectives[2].gameObject;
+            View(core, 900 + t);
             Add<NetherGate>(core, g => g.m_TeamID = t);
             shields[t] = core.transform.Find("CapitalShields");
+            View(shields[t].gameObject, 902 + t);
             Add<CapitalShieldsPool>(shields[t].gameObject, p => { p.m_Max = 600f; p.m_CapturePointDecayPerDifference = new[] { -1, -5, -10, -20, -20 }; });
             Add<NetherGateHealthBar>(Obj("GateBar" + t), b => { b.m_TeamID = t; b.m_UIProgressBar = Add<UIProgressBar>(b.gameObject); });
         }
+        GameObject neutral = Point(-1), light = Point(TeamManager.LightTeamID), dark = Point(TeamManager.DarkTeamID), turret = Turret(), shield = Shield();
         GameObject hud = Obj("CaptureHUD");
         for (int id = 1; id <= 3; id++)
         {
@@ -45,11 +48,11 @@ public static class ModeScenes
             {
                 s.m_SpawnerID = i;
                 s.m_PreRandomPosition = true;   // the point at the spawner, the turret at its spot
-                s.m_NeutralCapturePoint = Point(-1);
-                s.m_LightCapturePoint = Point(TeamManager.LightTeamID);
-                s.m_DarkCapturePoint = Point(TeamManager.DarkTeamID);
-                s.m_LightTurret = s.m_DarkTurret = Turret();
-                s.m_LightShield = s.m_DarkShield = Shield();
+                s.m_NeutralCapturePoint = neutral;
+                s.m_LightCapturePoint = light;
+                s.m_DarkCapturePoint = dark;
+                s.m_LightTurret = s.m_DarkTurret = turret;
+                s.m_LightShield = s.m_DarkShield = shield;
                 s.m_TurretTransforms = new[] { turretAt.transform };
             });
             Add<CapturePointAISpawner>(spawner);
@@ -57,24 +60,38 @@ public static class ModeScenes
             Add<CapturePointHUDListener>(listener, l => { l.m_SpawnerID = i; l.m_RedDisc = Obj("RedDisc", listener); l.m_BluDisc = Obj("BluDisc", listener); });
             for (int team = 0; team < 2; team++) Teleporter(bases[team], team, i);
         }
-        // The level's placeholders: each base's section, enabled offline and on the server (a client is told of the break); its monitor breaks
-        // it once the gate's shields are gone.
+        // The level's placeholders: each base's section, shown offline and on clients (the server keeps none); its monitor breaks it once the
+        // gate's shields are gone (on a client when the server says so).
         GameObject sections = Obj("Sections");
         for (int team = 0; team < 2; team++)
         {
-            GameObject section = Obj("Section" + team, sections), whole = Obj("Whole", section), broken = Obj("Broken", section);
-            section.transform.position = bases[team].transform.position;
+            int t = team;
+            GameObject section = Obj("Section" + t, sections), whole = Obj("Whole", section), broken = Obj("Broken", section);
+            section.transform.position = bases[t].transform.position;
             Add<MeshRenderer>(whole); Add<MeshRenderer>(broken);
             Add<MeshSwapper>(section, m => { m.m_ObjectStart = whole; m.m_ObjectEnd = broken; });
             Add<Animation>(section, a => { a.clip = new AnimationClip { name = "Break" }; a.playAutomatically = false; });   // its curve swaps the meshes (the stand-in poses nothing)
-            Add<BreakawaySectionMonitor>(section, m => { m.m_BreakawaySection = section; m.m_MonitorObjects = new[] { shields[team] }; });
             section.SetActive(false);
+            GameObject monitor = Obj("SectionMonitor" + t);
+            View(monitor, 904 + t);
+            Add<BreakawaySectionMonitor>(monitor, m => { m.m_BreakawaySection = section; m.m_MonitorObjects = new[] { shields[t] }; });
         }
-        Add<DestroyChildrenNetworked>(sections, d => d.m_KillCondition = DestroyChildrenNetworked.KillObjects.Destroy_On_Client);
+        Add<DestroyChildrenNetworked>(sections, d => d.m_KillCondition = DestroyChildrenNetworked.KillObjects.Destroy_On_Server);
+    }
+
+    // A scene object's network view: a fixed id, the same in server and client.
+    static void View(GameObject go, int id) => Add<uLink.NetworkView>(go, v => v.viewID = new uLink.NetworkViewID(id));
+
+    // A prefab the server instantiates on every client (by its name, under Resources).
+    static GameObject Networked(string name, System.Action<GameObject> build)
+    {
+        GameObject prefab = PlayerLoop.MakePrefab(name, go => { build(go); Add<uLink.NetworkView>(go); });
+        Resources.Add(name, prefab);
+        return prefab;
     }
 
     // A capture point of an owner (-1 neutral): its trigger area, the point and its progress ring.
-    static GameObject Point(int owner) => PlayerLoop.MakePrefab("CapturePoint" + (owner < 0 ? "Neutral" : owner == 0 ? "Light" : "Dark"), go =>
+    static GameObject Point(int owner) => Networked("CapturePoint" + (owner < 0 ? "Neutral" : owner == 0 ? "Light" : "Dark"), go =>
     {
         Add<SphereCollider>(go, c => { c.isTrigger = true; c.radius = 40f; });
         Add<Spawnable>(go, s => { s.m_Team = owner; s.m_DiscriptorText = "CapturePoint"; });
@@ -84,7 +101,7 @@ public static class ModeScenes
     });
 
     // A held point's turret, and its shield, standing while the turret does.
-    static GameObject Turret() => PlayerLoop.MakePrefab("CapturePointTurret", go =>
+    static GameObject Turret() => Networked("CapturePointTurret", go =>
     {
         Add<SphereCollider>(go, c => c.radius = 10f);
         Add<Spawnable>(go, s => s.m_DiscriptorText = "Turret");
@@ -93,7 +110,7 @@ public static class ModeScenes
         Add<AggroList>(go);
     });
 
-    static GameObject Shield() => PlayerLoop.MakePrefab("CapturePointShield", go =>
+    static GameObject Shield() => Networked("CapturePointShield", go =>
     {
         Add<Spawnable>(go, s => { s.m_DiscriptorText = "Shield"; s.DestroySelfWhenImmunityGone = true; });
         Add<CapturePointShield>(go);
@@ -104,6 +121,7 @@ public static class ModeScenes
     {
         GameObject pad = Obj("Teleporter" + spawnerId, home);
         pad.transform.position = home.transform.position + new Vector3(0f, (spawnerId - 2) * 30f, 0f);
+        View(pad, 910 + 10 * team + spawnerId);
         Add<BoxCollider>(pad, c => { c.isTrigger = true; c.size = new Vector3(20f, 20f, 10f); c.enabled = false; });
         Add<Spawnable>(pad, s => s.m_Team = team);
         Add<CapturePointTeleporter>(pad, p => { p.m_SpawnerID = spawnerId; p.m_BlueTeamVisuals = Obj("Blue", pad); p.m_RedTeamVisuals = Obj("Red", pad); });
@@ -116,10 +134,11 @@ public static class ModeScenes
         var spawners = Object.FindObjectsOfType<CapturePointSpawner>();
         if (spawners.Length == 0) return "";
         System.Array.Sort(spawners, (a, b) => a.m_SpawnerID.CompareTo(b.m_SpawnerID));
+        CapturePoint[] points = Object.FindObjectsOfType<CapturePoint>();
         var line = new System.Text.StringBuilder(" points");
         foreach (CapturePointSpawner s in spawners)
         {
-            CapturePoint p = s.GetSpawnedCapturePoint();
+            CapturePoint p = System.Array.Find(points, c => (c.transform.position - s.transform.position).sqrMagnitude < 1f);   // a client's copy has no spawner
             line.Append(" " + s.m_SpawnerID + ":" + (p == null ? "?" : p.m_OwningTeam < 0 ? "-" + (p.GetPercentCaptured() > 0f ? "(" + (p.GetPercentCaptured() * 100f).ToString("0") + "%)" : "") : "t" + p.m_OwningTeam));
         }
         for (int team = 0; team < 2; team++)
