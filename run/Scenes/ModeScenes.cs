@@ -13,9 +13,10 @@ public static class ModeScenes
         Scene("Zone-ARAM", () => ZoneScenes.Match<GameModeARAM>(false));
     }
 
-    // The DOTA zone's bases (without their shield batteries) under the capture mode, three points between them (their spawners give the point of its owner, with a shield and a
-    // turret for a held one), per base a teleporter to each point it holds, the HUD's disc pair per point, each core a gate behind capital
-    // shields that drain while the other team holds more points, and per base a section that breaks away once those shields are down.
+    // The DOTA zone's bases (without their shield batteries) under the capture mode, three points between them (their spawners give the point
+    // of its owner, with a shield and a turret for a held one), per base a teleporter to each point it holds, the HUD's disc pair per point,
+    // each core a gate behind capital shields that drain while the other team holds more points, and per base a section that breaks away
+    // once those shields are down.
     static void Capture()
     {
         GameObject[] bases = ZoneScenes.Match<GameModeCapture>(false);
@@ -41,7 +42,7 @@ public static class ModeScenes
         {
             int i = id;
             GameObject spawner = Obj("CapturePointSpawner" + i);
-            spawner.transform.position = new Vector3((i - 2) * 150f, i == 2 ? -100f : 100f, 0f);   // one by each base, one between them off the centre
+            spawner.transform.position = new Vector3((i - 2) * 250f, i == 2 ? -150f : 150f, 0f);   // one by each base, one between them off the centre
             GameObject turretAt = Obj("TurretSpot", spawner);
             turretAt.transform.position = spawner.transform.position + new Vector3(0f, 40f, 0f);
             Add<CapturePointSpawner>(spawner, s =>
