@@ -49,6 +49,7 @@ public static class Program
         ServerScenes.Register(boot);
         ZoneScenes.Register();
         AdventureScenes.Register();
+        ModeScenes.Register();
         ObjectiveScenes.Listen();
         PartsScenes.Register();
 
@@ -125,7 +126,7 @@ public static class Program
             line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ") hp" + Health(ship.gameObject))
                 + " dmg" + p.Metrics.Totals.DamageDealt + ObjectiveScenes.Status(p, ship));
         }
-        line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length);
+        line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length + ModeScenes.Watch());
         Console.WriteLine(line.Append(HudScenes.Watch()));
     }
 
@@ -133,7 +134,7 @@ public static class Program
     {
         if (target.StartsWith("key:") || target.StartsWith("type:") || target.StartsWith("pad:")) return true;
         string name = target.Substring(0, target.LastIndexOf('.'));
-        return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name) && Shown(GameObject.Find(name), target.Substring(name.Length + 1));
+        return Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name) && Shown(Find(name), target.Substring(name.Length + 1));
     }
 
     // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match).
@@ -141,6 +142,15 @@ public static class Program
     {
         UIButton[] buttons = Array.FindAll(go.GetComponentsInChildren<UIButton>(true), b => b.methodToInvoke == method);
         return buttons.Length == 0 || Array.Exists(buttons, b => !b.IsHidden());
+    }
+
+    // "NAME#N" is the Nth object of that name (a list's rows are clones of one prefab: the map vote's third row is "MapRow(Clone)#3").
+    static GameObject Find(string name)
+    {
+        int hash = name.LastIndexOf('#');
+        if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int n)) return GameObject.Find(name);
+        Transform[] all = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == name.Substring(0, hash));
+        return n >= 1 && n <= all.Length ? all[n - 1].gameObject : null;
     }
 
     static void Aim()
@@ -180,7 +190,7 @@ public static class Program
         // "pad:AXIS=VALUE" flicks a gamepad stick, "pad:BUTTON" presses a gamepad button.
         if (target.StartsWith("pad:")) { Console.WriteLine("[press] " + target); SocialScenes.Pad(target.Substring(4)); return; }
         int dot = target.LastIndexOf('.');
-        GameObject go = GameObject.Find(target.Substring(0, dot));
+        GameObject go = Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));
         // "Tap" is the finger on an EZ GUI control (a toggle row has no method of its own to call).
         if (go != null && target.EndsWith(".Tap") && go.GetComponent<AutoSpriteControlBase>() is AutoSpriteControlBase control)

@@ -20,12 +20,16 @@ sealed class ZoneMatch : IDisposable
         Static(typeof(PlatformExtraInfo), "s_PlatformOverride", PlatformExtraInfo.Platform.AUTO);
     }
 
-    public static ZoneMatch Load(params string[] join)
+    public static ZoneMatch Load(params string[] join) => Load(false, join);
+
+    /// <summary>As Load, a developer (the backend's --developer) joining: offline the map vote opens for him.</summary>
+    public static ZoneMatch Load(bool developer, params string[] join)
     {
         MatchScene.Reset();
         NetworkLobby_Client.sm_OfflinePlayerList = null;
         AdventureScenes.Register();
-        MenuBoot.SignIn();
+        MenuBoot.SignIn(developer: developer);
+        ModeScenes.Register();
         MatchScene.Listen();
         string[] presses = join.Length > 0 ? join : new[] { "MainMenu.JoinGameBox_SinglePlayer", "MainMenu.OnReady" };
         for (int i = 0; i < presses.Length; i++)

@@ -13,13 +13,13 @@ static class MenuBoot
     static string s_DataPath;
 
     // The backend stand-in as its own program (built beside the tests), on a free port; up once it says it listens.
-    static void StartBackend(string secret)
+    static void StartBackend(string secret, ulong developer)
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
         s_Port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        var psi = new ProcessStartInfo("dotnet", "\"" + typeof(Backend.Program).Assembly.Location + "\" " + s_Port + (secret != null ? " --secret " + secret : "")) { RedirectStandardOutput = true };
+        var psi = new ProcessStartInfo("dotnet", "\"" + typeof(Backend.Program).Assembly.Location + "\" " + s_Port + (secret != null ? " --secret " + secret : "") + (developer != 0 ? " --developer " + developer : "")) { RedirectStandardOutput = true };
         s_Backend = Process.Start(psi);
         string line;
         while ((line = s_Backend.StandardOutput.ReadLine()) != null && !line.Contains("listening")) { }
@@ -28,13 +28,14 @@ static class MenuBoot
     }
 
     /// <summary>A new player (a new backend account; or the given Steam user, on the backend already running) signs in and reaches the main
-    /// menu (or, with tutorial, a new player's tutorial), as the start program's client does (both given the secret: as --secret).</summary>
-    public static void SignIn(ulong user = 0, bool sameBackend = false, bool tutorial = false, string secret = null)
+    /// menu (or, with tutorial, a new player's tutorial), as the start program's client does (both given the secret: as --secret; a developer
+    /// as the backend's --developer).</summary>
+    public static void SignIn(ulong user = 0, bool sameBackend = false, bool tutorial = false, string secret = null, bool developer = false)
     {
-        if (!sameBackend) StartBackend(secret);
+        ulong steamUser = user != 0 ? user : ++s_User;
+        if (!sameBackend) StartBackend(secret, developer ? steamUser : 0);
         BootScene.Cleanup();   // a new program on a new machine: the game's once-per-process statics cleared, no saved prefs or web cache
         s_DataPath ??= Application.persistentDataPath;
-        ulong steamUser = user != 0 ? user : ++s_User;
         Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "menu-test-" + Environment.ProcessId + "-" + steamUser);
         PlayerPrefs.DeleteAll();
         QuavaVoAPICache.Reset();
@@ -59,10 +60,15 @@ static class MenuBoot
     }
 
     /// <summary>The press the start program's --press makes (the method a menu button invokes on its object), then a few frames.</summary>
+    /// <summary>A press as the start program's: OBJECT.METHOD, OBJECT.Tap (the finger on a control), OBJECT#N for the Nth of that name.</summary>
     public static void Press(string target)
     {
-        int dot = target.LastIndexOf('.');
-        GameObject.Find(target.Substring(0, dot)).SendMessage(target.Substring(dot + 1));
+        int dot = target.LastIndexOf('.'), hash = target.LastIndexOf('#', dot);
+        string name = target.Substring(0, hash < 0 ? dot : hash);
+        GameObject go = hash < 0 ? GameObject.Find(name)
+            : Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == name)[int.Parse(target.Substring(hash + 1, dot - hash - 1)) - 1].gameObject;
+        if (target.EndsWith(".Tap")) go.GetComponent<AutoSpriteControlBase>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+        else go.SendMessage(target.Substring(dot + 1));
         PlayerLoop.RunFrames(3);
     }
 
