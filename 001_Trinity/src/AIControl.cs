@@ -2134,9 +2134,9 @@ public class AIControl : uLink.MonoBehaviour
 						{
 		            		Messenger<Vector2>.Broadcast(gameObject, "SetThrustDirection", ref thrustDir, true);
 							
-							// Thrust only toward a clicked position; with a target object set the
-							// ship turns but doesn't thrust.
-							float thrust = (m_DragonLordTarget == m_MoveToData.Target) ? 1.0f : 0.0f;
+							// Thrust only toward a clicked position; with a target object set, or no
+							// destination yet (a live target before any click), the ship turns but doesn't thrust.
+							float thrust = (Vector3.zero != dest && m_DragonLordTarget == m_MoveToData.Target) ? 1.0f : 0.0f;
 							bool thrustAfterburner = false;
 	                        Messenger<float, bool>.Broadcast(gameObject, "SetThrust", ref thrust, ref thrustAfterburner, true);
 						}

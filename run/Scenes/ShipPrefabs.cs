@@ -31,6 +31,7 @@ public static class ShipPrefabs
         Add<KillTag>(go, k => k.m_KillTagType = KillTag.KillTagType.Player);
         Add<AggroList>(go);
         Add<Stats>(go);
+        Add<Respawn>(go);   // its death hands the respawn time on (none of its own: the level's extra), which the game server waits out
         Pools(go, 1000f, 200f);
         Add<Thruster>(go, t => t.m_MaxNormalSpeed = 80f);
         Loadout[] weaponLoadouts = weapon.GetComponent<Weapon>().m_Loadouts;

@@ -347,9 +347,10 @@ namespace UnityEngine
             return op;
         }
 
+        // A load asked for while a scene loads (an Awake's) waits for the next frame, as Unity's does.
         static void ProcessLoads()
         {
-            while (s_Loads.Count > 0)
+            for (int n = s_Loads.Count; n > 0 && s_Loads.Count > 0; n--)
             {
                 var l = s_Loads[0];
                 if (!l.op.allowSceneActivation) { l.op.m_Progress = 0.9f; return; }
