@@ -1,5 +1,6 @@
 // Job 25 through the start's scenes: two clients queue for a co-op match against bots; the lobby fills the room with bots,
-// the game server hosts all ten, the ship one client flies moves on the other client's screen, and both see the match end.
+// the game server hosts all ten, the ship one client flies moves on the other client's screen, the other's idle ship stays in its base,
+// dies and comes back, both see the match end, and no role logs an exception.
 using Xunit;
 
 [Collection("Engine")]
@@ -21,10 +22,19 @@ public class OnlineSessionTests
             float start = (float)b.Call("ShipX", mine);
             Assert.True(host.Until(() => { a.Call("FlyMine", 0.5f); return (float)b.Call("ShipX", mine) > start + 10f; }, 600));
 
+            long idle = (long)b.Call("FlyMine", 0f);   // the other client's player stays idle: its ship stays in its base, even with enemies near
+            float home = (float)b.Call("ShipX", idle);
+            host.Until(() => false, 600);
+            Assert.InRange((float)b.Call("ShipX", idle), home - 50f, home + 50f);
+            server.Call("Hit", idle);   // its death, then its ship back after the respawn time
+            Assert.True(host.Until(() => float.IsNaN((float)b.Call("ShipX", idle))));
+            Assert.True(host.Until(() => !float.IsNaN((float)b.Call("ShipX", idle)), 900));
+
             a.Call("Say", "InitiateConcede");
             Assert.True(host.Until(() => host.Count("[panel] PanelConcede") == 2));
             Assert.True((bool)b.Call("Press", "PanelConcede.OnVoteAccept"));   // the team's majority surrenders: each client shows its defeat
             Assert.True(host.Until(() => host.Count("[panel] PanelDefeat") == 2));
+            Assert.DoesNotContain("Exception", host.Log);   // none on the game server (the HUD it loads too) or the clients through the match
         }
     }
 }

@@ -161,6 +161,13 @@ public static class RunSide
         return 0;
     }
 
+    /// <summary>A lethal hit on a player's ship in this world (on the game server, which decides deaths).</summary>
+    public static void Hit(long uid)
+    {
+        var hit = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = -100000f, Instigator = Ship(uid).gameObject, Team = -1, DamageDisplay = "" };
+        Messenger<EnergyPool.AlterEnergyParams>.Broadcast(Ship(uid).gameObject, "AlterEnergy", ref hit, true);
+    }
+
     public static int Players() => NetworkObject.sm_Self == null ? 0 : NetworkObject.sm_Self.m_PlayerList.Count;
 
     public static void End()
