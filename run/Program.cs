@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON|press:OBJECT ...] [--hold KEY ...] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -121,7 +121,7 @@ public static class Program
     static bool InView(string target)
     {
         if (target.StartsWith("key:") || target.StartsWith("type:") || target.StartsWith("pad:")) return true;
-        string name = target.Substring(0, target.LastIndexOf('.'));
+        string name = target.StartsWith("press:") ? target.Substring(6) : target.Substring(0, target.LastIndexOf('.'));
         return GameObject.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name);
     }
 
@@ -161,6 +161,13 @@ public static class Program
         if (target.StartsWith("type:")) { Console.WriteLine("[press] " + target); Input.TypeText(target.Substring(5) + "\n"); PlayerLoop.RunFrames(1); return; }
         // "pad:AXIS=VALUE" flicks a gamepad stick, "pad:BUTTON" presses a gamepad button.
         if (target.StartsWith("pad:")) { Console.WriteLine("[press] " + target); SocialScenes.Pad(target.Substring(4)); return; }
+        // "press:OBJECT" is the player's pointer pressed down on an EZ GUI control or panel where the mouse is (the minimap pings so while the ping key is held).
+        if (target.StartsWith("press:"))
+        {
+            Console.WriteLine("[press] " + target);
+            GameObject.Find(target.Substring(6)).GetComponent<IUIObject>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, devicePos = Input.mousePosition });
+            return;
+        }
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));

@@ -10,6 +10,7 @@ public static class HudScenes
 
     static void InGame()
     {
+        Add<UIManager>("UIManager");   // EZ GUI's input focus (the chat field's)
         GameObject ui = Obj("UIInGame");
         Add<UIInGame>(ui);
         // Score, kills, deaths, level, upgrade points and the respawn countdown: the StatsKeeper the game mode looks up by tag.
@@ -44,22 +45,50 @@ public static class HudScenes
             c.orthographic = true; c.orthographicSize = 500f; c.targetTexture = new RenderTexture(256, 256, 0);
             c.transform.position = new Vector3(0f, 0f, -100f);
         }).gameObject);
-        Add<PingDisplay>(Add<UIInteractivePanel>(Obj("Minimap", ui)).gameObject, p => { p._PingFX = Effect("PingFX", 1f); p.transform.localScale = new Vector3(20f, 20f, 1f); });
+        Add<PingDisplay>(Add<UIInteractivePanel>(Obj("Minimap", ui)).gameObject, p => { p._PingFX = Effect("PingFX", 5f); p.transform.localScale = new Vector3(20f, 20f, 1f); });
         // The ability buttons (a button per hardpoint: the ship's two, the weapon's two), each with its loadout's tooltip on hover.
         GameObject loadouts = Obj("PanelHUDLoadouts", ui);
         Add<PanelHUDLoadouts>(loadouts);
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < 9; i++)
         {
             int index = i;
             Add<UIButtonLoadout>(Obj("Ability" + i, loadouts), b =>
             {
                 b.m_HardpointIndex = index;
+                b.m_TapToFire = index >= 4;   // the spells, home and potions fire on a tap (D, F, the home key, G, H); the first four upgrade
                 b.m_GaugeCooldown = Add<UIGaugeTime>(Label("Cooldown", b.gameObject).gameObject);
                 b.m_GaugeUpgradeLevel = Gauge("Upgrade", b.gameObject);
             });
         }
+        // The hull's upgrade button: a tap spends an upgrade point on the ship's next upgrade package.
+        Add<UIButtonShipUpgrade>(Obj("ShipUpgrade", loadouts), b => b.m_GaugeUpgradeLevel = Gauge("Level", b.gameObject));
+        Options(ui);
+        // Chat in a match: the log of lines and the input field (Enter or the chat button opens it; slash commands go to the chat manager).
+        GameObject chat = Obj("Chat", ui);
+        ChatLineContainer line = Prefab("HudChatLine", go => Add<ChatLineContainer>(go, c => c.myText = Label("Text", go))).GetComponent<ChatLineContainer>();
+        Add<ChatLog>(chat, l => { l.m_ChatScrollList = Add<UIScrollList>(Obj("Lines", chat)); l.chatLineContainerPrefab = line; });
+        Add<ChatInputField>(Obj("ChatInput", chat), c => { c.myTextFieldChatInput = Add<UITextField>(Obj("Input", c.gameObject)); c.myPanel = Add<UIPanel>(c.gameObject); });
         MatchEnd(ui);
         ObjectiveScenes.Hud(ui);
+    }
+
+    // The options panel the Options button toggles: concede (online), and leave the match (offline at once; online after the leaver box's answer).
+    static void Options(GameObject ui)
+    {
+        Add<PrefabLoaderButton>(Obj("ButtonOptions", ui), b => { b.m_SendDisplayMenu = false; b.m_MessageToSendOnPress = MsgKeys.ToggleOptions; });
+        UIPanel options = Panel("PanelOptions", ui);
+        UIPanel leaver = Panel("PanelLeaver", ui);
+        Add<PanelOptions>(options.gameObject, o =>
+        {
+            o.m_QuitPanel = Add<UIPanel>(Obj("QuitPanel", options.gameObject));
+            o.m_ButtonConcede = Button("Concede", o.m_QuitPanel.gameObject, o, "OnConcede");
+            GameObject quit = Obj("Quit", o.m_QuitPanel.gameObject);
+            o.m_ButtonQuit = Add<UIButton>(quit, b => { b.scriptWithMethodToInvoke = Add<UserPressedExit>(quit, e => { e.m_LeaverMenu = leaver; e.m_Delay = 0.5f; }); b.methodToInvoke = "UserClickedExit"; });
+        });
+        Label("Message", leaver.gameObject).Text = "Leaving a match in progress counts as a loss. Leave?";
+        GameObject leave = Obj("Leave", leaver.gameObject), stay = Obj("Stay", leaver.gameObject);
+        Add<UIButton>(leave, b => { b.scriptWithMethodToInvoke = Add<UserPressedBanMe>(leave); b.methodToInvoke = "OnPress"; });
+        Add<UIButton>(stay, b => { b.scriptWithMethodToInvoke = Add<UserPressedDontBanMe>(stay); b.methodToInvoke = "OnPress"; });
     }
 
     // The end of a match: a surrender vote, the victory and defeat panels (one shows, by the local team), the reward choice, the scoreboard; Continue leads back to the start zone.
@@ -105,9 +134,26 @@ public static class HudScenes
                     Add<UITableRow>(go);
                     foreach (UITableRow.DataColumns c in Enum.GetValues(typeof(UITableRow.DataColumns)))
                         Add<UITableCell>(Label(c.ToString(), go).gameObject, cell => cell.m_ColumnIndex = (int)c);
+                    GameObject report = go.transform.Find(UITableRow.DataColumns.ReportButton.ToString()).gameObject;   // a report button on another player's row
+                    Add<UIButton>(report, b => { b.scriptWithMethodToInvoke = Add<ButtonReportPlayer>(report); b.methodToInvoke = "OnPressed"; });
                 });
             });
             Button("Continue", board.gameObject, s, "Continue");
+        });
+        // The player report box a scoreboard row's report button opens: the player, the reason to pick, a message; its send goes to the web API.
+        GameObject box = Obj("PlayerReport", ui);
+        Add<UIPanel>(box);
+        Add<PanelPlayerReport>(box, r =>
+        {
+            r.m_ReportType = PanelPlayerReport.ReportType.REPORT_PLAYER;
+            r.m_SubtypeValues = new[] { "Cheating", "Abuse", "Leaving" };
+            r.m_EditBox = Add<UITextField>(Obj("Message", box)); r.m_ReportedPlayerName = Label("Player", box); r.m_SubtypeLabel = Label("Reason", box);
+            GameObject reasons = Obj("Reasons", box);
+            r.m_SubtypeDropdownValues = new PanelPlayerReport.DropdownValues
+            {
+                m_DropdownSelectionText = Label("Selected", box), m_DropdownParent = reasons, m_DropdownPanelManager = Add<UIPanelManager>(reasons),
+                m_DropdownEntryPrefab = Prefab("HudReasonEntry", e => { Add<UIComboBoxEntry>(e, x => x.m_SelectMessage = "PlayerReportSubtypeEntrySelected"); Label("Text", e); }).GetComponent<UIComboBoxEntry>(),
+            };
         });
     }
 
@@ -126,8 +172,16 @@ public static class HudScenes
         {
             new POIFollower.CameraWaypoint { Position = new Vector3(0f, 0f, -30f) }, new POIFollower.CameraWaypoint { Position = new Vector3(0f, 0f, -90f) },
         });
-        Add<RadarArrows>(cam.gameObject);
+        // An arrow at the screen's edge toward each ship out of view (the ships' tag), the enemy's arrow for the other team's.
+        Add<RadarArrows>(cam.gameObject, r =>
+        {
+            r.hoverOnScreen = false;
+            r.ArrowList = new[] { Value<RadarArrows.ArrowDiscriptor>(a => { a.tagToFind = "Player"; a.friendlyArrow = new Texture2D(2, 2) { name = "FriendlyArrow" }; a.enemyArrow = new Texture2D(2, 2) { name = "EnemyArrow" }; }) };
+        });
     }
+
+    /// <summary>The zone's chat manager (server and client alike, a scene view of a fixed id): the match's chat lines and the typed slash commands.</summary>
+    public static void Zone() => Add<ChatManager>("ChatManager", c => Add<uLink.NetworkView>(c.gameObject, v => v.viewID = new uLink.NetworkViewID(2)));
 
     /// <summary>The boot scene's lasting pieces: the analytics hub (match metrics, events) and the anti-cheat handler.</summary>
     public static void Boot()
@@ -179,8 +233,22 @@ public static class HudScenes
         string Text(string path) => GameObject.Find(path)?.GetComponent<SpriteText>()?.Text ?? "-";
         return " hud: health " + Text("Health/Value") + " mana " + Text("Mana/Value") + " clock " + Text("Clock") + " gold " + Text("Gold/Deposited")
             + " score " + Text("StatsKeeper/Score") + " level " + Text("StatsKeeper/Level") + " kills " + Text("StatsKeeper/Kills")
+            + " hull " + Text("PanelHUDLoadouts/ShipUpgrade/Level") + Status() + "; arrows " + Graphics.Drawn.FindAll(d => d.texture.name == "EnemyArrow").Count + " enemy"
+            + "; effects " + Effects("HitFX") + " hit, " + Effects("PingFX") + " ping"
             + (UnityEngine.Camera.main == null ? "" : "; camera (" + UnityEngine.Camera.main.transform.position.x.ToString("0") + "," + UnityEngine.Camera.main.transform.position.y.ToString("0") + ")");
     }
+
+    // The status effects on the local ship, by name.
+    static string Status()
+    {
+        InputHandler hand = UnityEngine.Object.FindObjectOfType<InputHandler>();
+        var effects = new System.Collections.Generic.List<StatusEffect>();
+        if (hand != null && hand.m_GameObjectToControl != null) Messenger<System.Collections.Generic.List<StatusEffect>>.Broadcast(hand.m_GameObjectToControl, "GetStatusEffectList", ref effects, true);
+        return " status " + (effects.Count == 0 ? "-" : string.Join(",", effects.ConvertAll(e => e.m_StatusName)));
+    }
+
+    // How many effects whose name ends so are playing.
+    static int Effects(string kind) => Array.FindAll(UnityEngine.Object.FindObjectsOfType<BasicEffect>(), e => e.name.EndsWith(kind + "(Clone)")).Length;
 
     static SpriteText Label(string name, GameObject parent) => Add<SpriteText>(Obj(name, parent));
 

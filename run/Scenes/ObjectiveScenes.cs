@@ -114,7 +114,6 @@ public static class ObjectiveScenes
         GameObject kills = Obj("KillsKeeper", ui);
         Add<KillsKeeper>(kills, k => k.m_GaugesByTeam = new[] { Add<UIGaugeNumber>(Obj("Team0", kills)), Add<UIGaugeNumber>(Obj("Team1", kills)) });
         GameObject feed = Obj("KillFeed", ui);
-        Add<ChatManager>(feed);
         ChatLineContainer line = PlayerLoop.MakePrefab("FeedLine", go => Add<ChatLineContainer>(go, c => c.myText = Add<SpriteText>(go))).GetComponent<ChatLineContainer>();
         Add<ChatLog>(feed, l =>
         {

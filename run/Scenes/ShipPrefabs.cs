@@ -25,6 +25,7 @@ public static class ShipPrefabs
     {
         Add<Rigidbody>(go, r => r.drag = 2f);
         Add<SphereCollider>(go, c => c.radius = 10f);
+        go.tag = "Player";   // the tag the camera's radar arrows look for
         Add<Ship>(go, s => s.botsCanSelect = true);
         Add<Spawnable>(go, s => { s.m_CanBePlayer = true; s.m_UsesVisibility = true; });
         Add<KillTag>(go, k => k.m_KillTagType = KillTag.KillTagType.Player);
@@ -93,8 +94,31 @@ public static class ShipPrefabs
         Add<Rigidbody>(go);
         Add<SphereCollider>(go, c => { c.isTrigger = true; c.radius = 2f; });
         Add<PrefabPointer>(go);
-        Add<Projectile>(go, p => { p.m_EnergyDamage = damage; p.m_IsTrigger = true; p.m_Speed = 150f; p.m_Lifetime = 0.8f; });
+        Add<Projectile>(go, p => { p.m_EnergyDamage = damage; p.m_IsTrigger = true; p.m_Speed = 150f; p.m_Lifetime = 0.8f; p.m_HitEffect = HudScenes.Effect(name + "HitFX", 0.5f); });
     }).GetComponent<Projectile>();
+
+    /// <summary>The zone's perks (the spells of the pre-room's two picks, slots 4 and 5 on D and F; picks 0 and 1 unless the player changed them), each a status effect
+    /// on its own ship named by its catalogue option (type "perk"): haste, and a shield that makes the ship invulnerable for a while.</summary>
+    public static void Perks() => Add<PerkList>("PerkList", l => l.m_Perks = new[]
+    {
+        Perk("Haste", 1330, 12f, Effect<StatusEffectMovementAdjust>("HasteEffect", e => { e.m_StatusName = "Haste"; e.m_Type = StatusEffect.Type.POSITIVE; e.m_Duration = 6f; e.m_TopSpeedAdjust = 40f; e.m_Effect = HudScenes.Effect("HasteFX", 1f); })),
+        Perk("Shield", 1331, 20f, Effect<StatusEffect>("ShieldEffect", e => { e.m_StatusName = "Shield"; e.m_Type = StatusEffect.Type.POSITIVE; e.m_Duration = 4f; e.m_Invulnerable = true; e.m_Effect = HudScenes.Effect("ShieldFX", 1f); })),
+    });
+
+    static StatusEffect Effect<T>(string name, System.Action<T> set) where T : StatusEffect => PlayerLoop.MakePrefab(name, go => Add(go, set)).GetComponent<StatusEffect>();
+
+    static Loadout Perk(string name, int optionId, float cooldown, StatusEffect effect) => PlayerLoop.MakePrefab(name + "Perk", go =>
+    {
+        Add<Perk>(go, p => p.m_OptionID = optionId);
+        Add<LoadoutStatusEffect>(go, l =>
+        {
+            l.m_DisplayName = name;
+            l.m_Cooldown = cooldown;
+            l.m_StatusEffectsOriginator = new[] { effect };
+            HudScenes.Loadout(l);
+            l.m_TooltipPrefab = HudScenes.Tooltip<UITooltip_Perk>(name + "PerkTooltip");
+        });
+    }).GetComponent<Loadout>();
 
     /// <summary>The trigger sphere the game mode hands to spawnables that use visibility: enemies inside it are the ones their bots see.</summary>
     public static GameObject VisibilityTrigger() => PlayerLoop.MakePrefab("VisibilityTrigger", go =>

@@ -52,6 +52,8 @@ public static class ZoneScenes
         HudScenes.Camera(Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); }));
         Add<POIManager>("POIManager");
         SocialScenes.Zone();
+        ShipPrefabs.Perks();
+        HudScenes.Zone();
         Add<PerformanceManager>("PerformanceManager");
         Add<InputHandlerManager>("InputHandlerManager", m => m.m_InputHandlerPrefabToAttach = InputHandler());
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);

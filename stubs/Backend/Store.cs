@@ -125,6 +125,8 @@ namespace Backend
                     Opt(1310, "weapon", "Wing weapon", autoSet: true), Opt(1311, "weapon", "Storm weapon", igc: 300),
                     Opt(1312, "weapon", "Ember weapon", igc: 300), Opt(1313, "weapon", "Frost weapon", igc: 300),
                     Zone(1320, "Arena 3v3", "Zone-MOBA-3v3"), Zone(1321, "Arena", "Zone-MOBA"),
+                    // match spells: the zone's perks (the pre-room's picks 0 and 1, on D and F), and the mark that unlocks their keys (InputHandler's 4569), every player's
+                    Opt(1330, "perk", "Haste", autoSet: true), Opt(1331, "perk", "Shield", autoSet: true), Opt(4569, "unlock", "Spells unlocked", autoSet: true),
                     // hud: the basic tutorial's completion mark, which the client sets itself when the tutorial ends
                     Settable(Opt(172, "achievement", "Basic tutorial complete"))),
                 ["News"] = new JsonArray(new JsonObject

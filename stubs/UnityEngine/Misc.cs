@@ -15,7 +15,9 @@ namespace UnityEngine
 
     public sealed class Graphics
     {
-        public static void DrawTexture(Rect screenRect, Texture texture) { }
+        /// <summary>The textures drawn this frame (cleared as the frame's OnGUI begins): what the screen shows of them.</summary>
+        public static readonly System.Collections.Generic.List<(Rect rect, Texture texture)> Drawn = new System.Collections.Generic.List<(Rect, Texture)>();
+        public static void DrawTexture(Rect screenRect, Texture texture) => Drawn.Add((screenRect, texture));
     }
 
     public sealed class RenderSettings

@@ -126,6 +126,7 @@ namespace UnityEngine
             RunInvokes();
             RunCoroutines(PhaseUpdate);
             CallAll("LateUpdate");
+            Graphics.Drawn.Clear();
             CallAll("OnGUI");
             RunCoroutines(PhaseEnd);
             ProcessDestroys();
