@@ -49,17 +49,7 @@ public static class HudScenes
         // The ability buttons (a button per hardpoint: the ship's two, the weapon's two), each with its loadout's tooltip on hover.
         GameObject loadouts = Obj("PanelHUDLoadouts", ui);
         Add<PanelHUDLoadouts>(loadouts);
-        for (int i = 0; i < 9; i++)
-        {
-            int index = i;
-            Add<UIButtonLoadout>(Obj("Ability" + i, loadouts), b =>
-            {
-                b.m_HardpointIndex = index;
-                b.m_TapToFire = index >= 4;   // the spells, home and potions fire on a tap (D, F, the home key, G, H); the first four upgrade
-                b.m_GaugeCooldown = Add<UIGaugeTime>(Label("Cooldown", b.gameObject).gameObject);
-                b.m_GaugeUpgradeLevel = Gauge("Upgrade", b.gameObject);
-            });
-        }
+        for (int i = 0; i < 4; i++) Ability(loadouts, i);
         // The hull's upgrade button: a tap spends an upgrade point on the ship's next upgrade package.
         Add<UIButtonShipUpgrade>(Obj("ShipUpgrade", loadouts), b => b.m_GaugeUpgradeLevel = Gauge("Level", b.gameObject));
         Options(ui);
@@ -70,7 +60,16 @@ public static class HudScenes
         Add<ChatInputField>(Obj("ChatInput", chat), c => { c.myTextFieldChatInput = Add<UITextField>(Obj("Input", c.gameObject)); c.myPanel = Add<UIPanel>(c.gameObject); });
         MatchEnd(ui);
         ObjectiveScenes.Hud(ui);
+        for (int i = 4; i < 9; i++) Ability(loadouts, i);   // the spells, home and potions (D, F, the home key, G, H): no upgrades, a tap fires them
     }
+
+    static void Ability(GameObject loadouts, int index) => Add<UIButtonLoadout>(Obj("Ability" + index, loadouts), b =>
+    {
+        b.m_HardpointIndex = index;
+        b.m_TapToFire = index >= 4;
+        b.m_GaugeCooldown = Add<UIGaugeTime>(Label("Cooldown", b.gameObject).gameObject);
+        b.m_GaugeUpgradeLevel = Gauge("Upgrade", b.gameObject);
+    });
 
     // The options panel the Options button toggles: concede (online), and leave the match (offline at once; online after the leaver box's answer).
     static void Options(GameObject ui)

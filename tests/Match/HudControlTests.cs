@@ -1,5 +1,5 @@
 // Issue 27: the in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health,
-// a spell slot's perk puts its status effect on the ship, a hit plays the projectile's hit effect, an off-screen enemy gets a radar arrow.
+// a spell key's HUD button fires its perk, whose status effect goes on the ship, a hit plays the projectile's hit effect, an off-screen enemy gets a radar arrow.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -10,7 +10,9 @@ public class MatchHudControlTests
     [Fact]
     public void Zone_HullUpgradeRaisesMaxHealth_SpellAppliesItsStatus_HitsPlayEffects_OffscreenEnemiesGetArrows()
     {
-        using var zone = ZoneMatch.Load();
+        var pilot = new PlayerNode();
+        for (int i = 0; i < 2; i++) pilot.m_Perks[i] = new PlayerNode.PerkData { Index = i };   // the pre-room's two spell picks
+        using var zone = ZoneMatch.Load(before: () => MatchScene.Answer("GetOfflinePlayerNode", pilot));
         GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
         MatchScene.Run(0.5f);
         EnergyPool health = ship.GetComponent<EnergyPool>();
@@ -20,18 +22,17 @@ public class MatchHudControlTests
         MatchScene.Run(0.2f);
         Assert.True(health.m_Max > max);
 
-        PlayerNode me = ZoneMatch.Me;
-        for (int i = 0; i < 2; i++) me.m_Perks[i] = new PlayerNode.PerkData { Index = i };   // the pre-room's picks
-        Messenger<PlayerNode>.Broadcast(ship, "RestoreStats", ref me, true);   // as the spawner restores a spawned ship
-        MatchCombatTests.Fire(ship, 5);   // F's slot: the shield
+        ship.transform.position = new Vector3(-400f, 200f, 0f);   // out of the base, whose depot locks the loadouts
+        MatchScene.Run(0.2f);
+        int slot = 5;   // F, as the input handler sends it: the HUD's spell button fires the shield
+        Messenger<int>.BroadcastToAllListeners("LoadoutButtonHotkeyed", ref slot);
         var effects = new List<StatusEffect>();
         Messenger<List<StatusEffect>>.Broadcast(ship, "GetStatusEffectList", ref effects, true);
         Assert.Equal("Shield", Assert.Single(effects).m_StatusName);
 
-        MatchScene.Run(20f);   // the bots meet in the middle, out of the local ship's view, and shoot
-        Assert.Contains(Graphics.Drawn, d => d.texture.name == "EnemyArrow");
-        MatchScene.Run(10f);
-        Assert.Contains(Object.FindObjectsOfType<BasicEffect>(), e => e.name.EndsWith("HitFX(Clone)"));
+        // the bots fly out to meet, out of the local ship's view, and shoot each other
+        Assert.True(PlayerLoop.RunUntil(() => Graphics.Drawn.Exists(d => d.texture.name == "EnemyArrow"), 1800));
+        Assert.True(PlayerLoop.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<BasicEffect>(), e => e.name.EndsWith("HitFX(Clone)")), 3600));
         Assert.Empty(MatchScene.Errors);
     }
 }
