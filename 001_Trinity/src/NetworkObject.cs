@@ -1868,6 +1868,8 @@ public partial class NetworkObject : uLink.MonoBehaviour
 			{
 				hints.SetIsLocalClient(true);
 			}
+			// The local team, as the offline spawner tells it (the match end's panels ask it).
+			Messenger<int>.BroadcastToAllListeners("SetLocalTeam", ref node.Metrics.Team);
 		}
 
 		node.m_SpawnedObject = spawnedObject;
