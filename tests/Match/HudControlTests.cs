@@ -1,5 +1,6 @@
 // Issue 27: the in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health,
-// a spell key's HUD button fires its perk, whose status effect goes on the ship, a hit plays the projectile's hit effect, an off-screen enemy gets a radar arrow.
+// a spell key's HUD button fires its perk, whose status effect goes on the ship, a hit plays the projectile's hit effect, an off-screen enemy gets a radar arrow;
+// the options panel's exit leaves an offline match.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -8,7 +9,7 @@ using Xunit;
 public class MatchHudControlTests
 {
     [Fact]
-    public void Zone_HullUpgradeRaisesMaxHealth_SpellAppliesItsStatus_HitsPlayEffects_OffscreenEnemiesGetArrows()
+    public void Zone_HullUpgradeRaisesMaxHealth_SpellAppliesItsStatus_HitsPlayEffects_OffscreenEnemiesGetArrows_OptionsLeaveTheMatch()
     {
         var pilot = new PlayerNode();
         for (int i = 0; i < 2; i++) pilot.m_Perks[i] = new PlayerNode.PerkData { Index = i };   // the pre-room's two spell picks
@@ -34,5 +35,13 @@ public class MatchHudControlTests
         Assert.True(PlayerLoop.RunUntil(() => Graphics.Drawn.Exists(d => d.texture.name == "EnemyArrow"), 1800));
         Assert.True(PlayerLoop.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<BasicEffect>(), e => e.name.EndsWith("HitFX(Clone)")), 3600));
         Assert.Empty(MatchScene.Errors);
+
+        var loads = MatchScene.Count(QuavaVoAPI.NewSceneLoading);
+        GameObject.Find("ButtonOptions").SendMessage("OnPress");   // the options panel, then its exit: offline the match is left at once
+        MatchScene.Run(0.1f);
+        Assert.True(HudScenes.InView("PanelOptions"));
+        MatchScene.Tap(GameObject.Find("Quit").GetComponent<UIButton>());
+        MatchScene.Run(0.6f);
+        Assert.NotEmpty(loads);
     }
 }
