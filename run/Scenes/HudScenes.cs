@@ -57,6 +57,7 @@ public static class HudScenes
         GameObject chat = Obj("Chat", ui);
         ChatLineContainer line = Prefab("HudChatLine", go => Add<ChatLineContainer>(go, c => c.myText = Label("Text", go))).GetComponent<ChatLineContainer>();
         Add<ChatLog>(chat, l => { l.m_ChatScrollList = Add<UIScrollList>(Obj("Lines", chat)); l.chatLineContainerPrefab = line; });
+        Messenger<ChatEntry>.AddListener(chat, MsgKeys.LogChatEntryLine, (ref ChatEntry e) => { if (e.Type <= ChatManager.MessageType.CHAT_WHISPER) Console.WriteLine("[chat] " + e.Name + ": " + e.Text); });   // (the start program prints the chat lines shown)
         Add<ChatInputField>(Obj("ChatInput", chat), c => { c.myTextFieldChatInput = Add<UITextField>(Obj("Input", c.gameObject)); c.myPanel = Add<UIPanel>(c.gameObject); });
         MatchEnd(ui);
         ObjectiveScenes.Hud(ui);
@@ -179,8 +180,8 @@ public static class HudScenes
         });
     }
 
-    /// <summary>The zone's chat manager (server and client alike, a scene view of a fixed id): the match's chat lines and the typed slash commands.</summary>
-    public static void Zone() => Add<ChatManager>("ChatManager", c => Add<uLink.NetworkView>(c.gameObject, v => v.viewID = new uLink.NetworkViewID(2)));
+    /// <summary>The zone's chat manager, on a match driver's object (online the NetworkObject's, which it asks for a line's sender; offline the offline driver's): the match's chat lines, the kill feed and the typed slash commands.</summary>
+    public static void Zone(GameObject net) => Add<ChatManager>(net);
 
     /// <summary>The boot scene's lasting pieces: the analytics hub (match metrics, events) and the anti-cheat handler.</summary>
     public static void Boot()

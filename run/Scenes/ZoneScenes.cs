@@ -53,7 +53,7 @@ public static class ZoneScenes
         Add<POIManager>("POIManager");
         SocialScenes.Zone();
         ShipPrefabs.Perks();
-        HudScenes.Zone();
+        HudScenes.Zone(net);
         Add<PerformanceManager>("PerformanceManager");
         Add<InputHandlerManager>("InputHandlerManager", m => m.m_InputHandlerPrefabToAttach = InputHandler());
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
@@ -82,6 +82,7 @@ public static class ZoneScenes
         var offline = new[] { Obj("OfflineNetworkObject", listener), Obj("PlayerSpawner", listener) };
         Add<OfflineNetworkObject>(offline[0], n => { if (tutorial) n.m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.ONLY_TUTORIAL_FIRST_TIME; });   // a first tutorial is a match with rewards
         Add<LivesSpawner>(offline[1], s => { s.m_MaxNumberAlive = 1; s.m_PreRandomPosition = true; });
+        HudScenes.Zone(offline[0]);   // offline the match driver's object goes (it destroys itself), so the offline one holds the chat manager
         foreach (GameObject go in offline) go.SetActive(false);
         Add<OfflineListener>(listener, l => { l.m_ForceOfflineMode = tutorial; l.m_EnableIfOffline = System.Array.ConvertAll(offline, go => new OfflineListener.ToggleObject { Obj = go }); });
     }
