@@ -94,7 +94,7 @@ public static class ObjectiveScenes
 
     // The HUD's part: the ability buttons' upgrade buttons (shown while the player has a point to spend on the slot, which its upgrade hotkey
     // then spends), the alerts panel and its manager with an alert per kind the zone raises, the team kill counts, and the kill feed (the
-    // chat manager that turns kills into lines, and the notification list showing them).
+    // notification list showing the lines the zone's chat manager makes of kills).
     public static void Hud(GameObject ui)
     {
         foreach (UIButtonLoadout ability in ui.transform.Find("PanelHUDLoadouts").GetComponentsInChildren<UIButtonLoadout>(true))
