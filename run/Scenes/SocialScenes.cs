@@ -44,6 +44,26 @@ public static class SocialScenes
         });
     });
 
+    /// <summary>The player report box (the menu's, and the match HUD's for its scoreboard): it stays awake to hear "OpenPlayerReport" (from a
+    /// report button), and sends the report with its reason.</summary>
+    public static void Report(GameObject ui, string reasonEntry)
+    {
+        GameObject report = Obj("PlayerReport", ui);
+        Add<UIPanel>(report);
+        Add<PanelPlayerReport>(report, r =>
+        {
+            r.m_ReportType = PanelPlayerReport.ReportType.REPORT_PLAYER;
+            r.m_SubtypeValues = new[] { "Cheating", "Abuse", "Leaving" };
+            r.m_EditBox = Add<UITextField>(Obj("Message", report)); r.m_ReportedPlayerName = Label("Player", report); r.m_SubtypeLabel = Label("Reason", report);
+            GameObject reasons = Obj("Reasons", report);
+            r.m_SubtypeDropdownValues = new PanelPlayerReport.DropdownValues
+            {
+                m_DropdownSelectionText = Label("Selected", report), m_DropdownParent = reasons, m_DropdownPanelManager = Add<UIPanelManager>(reasons),
+                m_DropdownEntryPrefab = Prefab<UIComboBoxEntry>(reasonEntry, e => { e.m_SelectMessage = "PlayerReportSubtypeEntrySelected"; Label("Text", e.gameObject); }),
+            };
+        });
+    }
+
     public static void Build(MainMenuManager mm, GameObject ui)
     {
         Boosts(mm, ui);
@@ -62,21 +82,7 @@ public static class SocialScenes
             s.m_FilterTextField = Add<UITextField>(Obj("Filter", p)); s.m_FilterAll = Add<UIRadioBtn>(Obj("FilterAll", p));
             s.m_FilterGameFriends = Add<UIRadioBtn>(Obj("FilterGameFriends", p));
         }));
-        // The player report box stays awake to hear "OpenPlayerReport" (from a report button), and sends the report with its reason.
-        GameObject report = Obj("PlayerReport", ui);
-        Add<UIPanel>(report);
-        Add<PanelPlayerReport>(report, r =>
-        {
-            r.m_ReportType = PanelPlayerReport.ReportType.REPORT_PLAYER;
-            r.m_SubtypeValues = new[] { "Cheating", "Abuse", "Leaving" };
-            r.m_EditBox = Add<UITextField>(Obj("Message", report)); r.m_ReportedPlayerName = Label("Player", report); r.m_SubtypeLabel = Label("Reason", report);
-            GameObject reasons = Obj("Reasons", report);
-            r.m_SubtypeDropdownValues = new PanelPlayerReport.DropdownValues
-            {
-                m_DropdownSelectionText = Label("Selected", report), m_DropdownParent = reasons, m_DropdownPanelManager = Add<UIPanelManager>(reasons),
-                m_DropdownEntryPrefab = Prefab<UIComboBoxEntry>("ReasonEntry", e => { e.m_SelectMessage = "PlayerReportSubtypeEntrySelected"; Label("Text", e.gameObject); }),
-            };
-        });
+        Report(ui, "ReasonEntry");
         // A chat name's options (invite to party, friend, ignore; the admin's mute, kick and ban): a box the menu makes on the first click.
         foreach (bool admin in new[] { false, true })
         {

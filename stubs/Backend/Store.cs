@@ -130,6 +130,8 @@ namespace Backend
                     Zone(1320, "Arena 3v3", "Zone-MOBA-3v3"), Zone(1321, "Arena", "Zone-MOBA"),
                     // modes: the capture zone, and the ARAM zone (all random: its "rndship" draws each player's ship)
                     Zone(1330, "Capture", "Zone-Capture"), Zone(1331, "All random", "Zone-ARAM", new JsonObject { ["rndship"] = "" }),
+                    // match spells: the zone's perks (the pre-room's picks 0 and 1, on D and F), and the mark that unlocks their keys (InputHandler's 4569), every player's
+                    Opt(1340, "perk", "Haste", autoSet: true), Opt(1341, "perk", "Shield", autoSet: true), Opt(4569, "unlock", "Spells unlocked", autoSet: true),
                     // hud: the basic tutorial's completion mark, which the client sets itself when the tutorial ends
                     Settable(Opt(172, "achievement", "Basic tutorial complete"))),
                 ["News"] = new JsonArray(new JsonObject

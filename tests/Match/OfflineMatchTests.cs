@@ -1,5 +1,5 @@
 // Job 22 (offline match with bots): from the menu (single player, then ready) the lobby client fills the room with nine bots, the battle
-// zone loads, and each bot's ship spawns and flies.
+// zone loads, and the bots' ships spawn and fly.
 using UnityEngine;
 using Xunit;
 
@@ -13,10 +13,11 @@ public class MatchOfflineTests
         Assert.Equal("Zone-MOBA", Application.loadedLevelName);
         Assert.True(PlayerLoop.RunUntil(() => ZoneMatch.Bots(0).Count == 4 + ZoneMatch.Me.Metrics.Team && ZoneMatch.Bots(1).Count == 5 - ZoneMatch.Me.Metrics.Team, 1200));
         Assert.Equal(10, ZoneMatch.Players().Count);
-        AIControl bot = ZoneMatch.Bots(0)[0];
-        Vector3 home = bot.transform.position;
+        var bots = ZoneMatch.Bots(0);
+        bots.AddRange(ZoneMatch.Bots(1));
+        Vector3[] home = bots.ConvertAll(b => b.transform.position).ToArray();
         MatchScene.Run(3f);
-        Assert.True((bot.transform.position - home).magnitude > 10f);
+        Assert.True(bots.FindAll(b => (b.transform.position - home[bots.IndexOf(b)]).magnitude > 10f).Count >= bots.Count / 2, "the bots did not fly");
         Assert.Empty(MatchScene.Errors);
     }
 }

@@ -1,0 +1,45 @@
+// Issue 27: the in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health,
+// a spell key's HUD button fires its perk, whose status effect goes on the ship, a hit plays the projectile's hit effect, an off-screen enemy gets a radar arrow;
+// the options panel's exit leaves an offline match.
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class MatchHudControlTests
+{
+    [Fact]
+    public void Zone_HullUpgradeRaisesMaxHealth_SpellAppliesItsStatus_HitsPlayEffects_OffscreenEnemiesGetArrows_OptionsLeaveTheMatch()
+    {
+        using var zone = ZoneMatch.Load();
+        GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
+        MatchScene.Run(0.5f);
+        EnergyPool health = ship.GetComponent<EnergyPool>();
+        float max = health.m_Max;
+        ZoneMatch.Me.Metrics.UpgradePoints = 1;
+        GameObject.Find("ShipUpgrade").SendMessage("OnTAP");
+        MatchScene.Run(0.2f);
+        Assert.True(health.m_Max > max);
+
+        ship.transform.position = new Vector3(-400f, 200f, 0f);   // out of the base, whose depot locks the loadouts
+        MatchScene.Run(0.2f);
+        int slot = 5;   // F, as the input handler sends it: the HUD's spell button fires the shield
+        Messenger<int>.BroadcastToAllListeners("LoadoutButtonHotkeyed", ref slot);
+        var effects = new List<StatusEffect>();
+        Messenger<List<StatusEffect>>.Broadcast(ship, "GetStatusEffectList", ref effects, true);
+        Assert.Equal("Shield", Assert.Single(effects).m_StatusName);
+
+        // the bots fly out to meet, out of the local ship's view, and shoot each other
+        Assert.True(PlayerLoop.RunUntil(() => Graphics.Drawn.Exists(d => d.texture.name == "EnemyArrow"), 1800));
+        Assert.True(PlayerLoop.RunUntil(() => System.Array.Exists(Object.FindObjectsOfType<BasicEffect>(), e => e.name.EndsWith("HitFX(Clone)")), 3600));
+        Assert.Empty(MatchScene.Errors);
+
+        var loads = MatchScene.Count(QuavaVoAPI.NewSceneLoading);
+        GameObject.Find("ButtonOptions").SendMessage("OnPress");   // the options panel, then its exit: offline the match is left at once
+        MatchScene.Run(0.1f);
+        Assert.True(HudScenes.InView("PanelOptions"));
+        MatchScene.Tap(GameObject.Find("Quit").GetComponent<UIButton>());
+        MatchScene.Run(0.6f);
+        Assert.NotEmpty(loads);
+    }
+}
