@@ -83,26 +83,11 @@ public class MetaChatTests : System.IDisposable
         GlobalSettings.SetProfanityFilterEnabled(true);
     }
 
-    // The job from the start's commands: two clients against its lobby; one types a line in the menu's chat, the other sees it and clicks the name.
+    // The job from the start's commands: two clients against its lobby; one types a line in the menu's chat, the other (a developer) sees it and
+    // clicks the name, whose box mutes the player (the backend takes it from the client); the kick logs the player in again, the lobby reads
+    // the mute, and the player's next line goes to no one.
     [Fact]
-    public void TypedChatLine_ReachesTheOtherClient_WhoseNameClickOpensItsOptions()
-    {
-        using (var host = new RunHost())
-        {
-            host.Start("lobby");
-            RunWorld a = host.Start("client", 4242), b = host.Start("client", 4343);
-            Assert.True(host.Press("ButtonChat.OnPress", a, b));
-            Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
-            Assert.True(host.Press("type:hello there", b));
-            Assert.True(host.Press("ChatLine(Clone).OnNameClick", a));
-            Assert.True(host.UntilLogged("[panel] PanelChatOptions(Clone) Player "));
-        }
-    }
-
-    // Moderation from the start's commands: a developer's chat box mutes a player (the backend takes it from the client); the kick logs the
-    // player in again, the lobby reads the mute, and the player's next line goes to no one.
-    [Fact]
-    public void AdminMute_FromTheChatBox_StopsTheMutedPlayersNextLine()
+    public void TypedChatLine_ReachesTheAdmin_WhoseNameClickMutesThePlayersNextLine()
     {
         using (var host = new RunHost("--developer", "4242"))
         {
@@ -112,6 +97,7 @@ public class MetaChatTests : System.IDisposable
             Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
             Assert.True(host.Press("type:hello there", b));
             Assert.True(host.Press("ChatLine(Clone).OnNameClick", admin));
+            Assert.True(host.UntilLogged("[panel] PanelChatOptionsAdmin(Clone) Player "));
             Assert.True(host.Press("PanelChatOptionsAdmin(Clone).MuteButtonPressed", admin));
             Assert.True(host.Until(() => host.Count("Received 'Muted' From Lobby") == 2));   // logged in again after each of the box's two kicks
             Assert.True(host.Press("MessageBox_YesNo.OnAccept", b));
