@@ -4,7 +4,7 @@ using UnityEngine;
 
 public static class Program
 {
-    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--secret KEY] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON|press:OBJECT ...] [--hold KEY[:SECONDS] ...] [--graph Grid|AGrid|Line] [--click X,Z ...] [--auto-cam] [game args: -configPath DIR -configName FILE ...]";
+    const string Usage = "usage: run [client|lobby|server|parts] [--api URL] [--secret KEY] [--frames N] [--steam-user ID] [--steam-name NAME] [--steam-friend ID[:NAME] ...] [--steam-friend-away ID[:NAME] ...] [--no-tutorial] [--press OBJECT.METHOD|key:NAME|type:TEXT|pad:AXIS=VALUE|pad:BUTTON|press:OBJECT|slide:OBJECT=VALUE ...] [--hold KEY[:SECONDS] ...] [--graph Grid|AGrid|Line] [--click X,Z ...] [--auto-cam] [game args: -configPath DIR -configName FILE ...]";
 
     public static int Main(string[] args)
     {
@@ -133,8 +133,9 @@ public static class Program
     static bool InView(string target)
     {
         if (target.StartsWith("key:") || target.StartsWith("type:") || target.StartsWith("pad:")) return true;
-        string name = target.StartsWith("press:") ? target.Substring(6) : target.Substring(0, target.LastIndexOf('.'));
-        return Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name) && (target.StartsWith("press:") || Shown(Find(name), target.Substring(name.Length + 1)));
+        bool drag = target.StartsWith("press:") || target.StartsWith("slide:");
+        string name = target.StartsWith("press:") ? target.Substring(6) : target.StartsWith("slide:") ? target.Substring(6, target.IndexOf('=') - 6) : target.Substring(0, target.LastIndexOf('.'));
+        return Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name) && (drag || Shown(Find(name), target.Substring(name.Length + 1)));
     }
 
     // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match).
@@ -194,6 +195,13 @@ public static class Program
         {
             Console.WriteLine("[press] " + target);
             GameObject.Find(target.Substring(6)).GetComponent<IUIObject>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, devicePos = Input.mousePosition });
+            return;
+        }
+        // "slide:OBJECT=VALUE" is an EZ GUI slider dragged to VALUE (0 to 1): its value-changed delegate and method run as on a drag.
+        if (target.StartsWith("slide:"))
+        {
+            Console.WriteLine("[press] " + target);
+            Find(target.Substring(6, target.IndexOf('=') - 6)).GetComponent<UISlider>().Value = float.Parse(target.Substring(target.IndexOf('=') + 1), System.Globalization.CultureInfo.InvariantCulture);
             return;
         }
         int dot = target.LastIndexOf('.');
