@@ -135,7 +135,7 @@ public static class Program
         if (target.StartsWith("key:") || target.StartsWith("type:") || target.StartsWith("pad:")) return true;
         bool drag = target.StartsWith("press:") || target.StartsWith("slide:");
         string name = target.StartsWith("press:") ? target.Substring(6) : target.StartsWith("slide:") ? target.Substring(6, target.IndexOf('=') - 6) : target.Substring(0, target.LastIndexOf('.'));
-        return Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name) && (drag || Shown(Find(name), target.Substring(name.Length + 1)));
+        return SceneKit.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name) && (drag || Shown(SceneKit.Find(name), target.Substring(name.Length + 1)));
     }
 
     // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match).
@@ -143,15 +143,6 @@ public static class Program
     {
         UIButton[] buttons = Array.FindAll(go.GetComponentsInChildren<UIButton>(true), b => b.methodToInvoke == method);
         return buttons.Length == 0 || Array.Exists(buttons, b => !b.IsHidden());
-    }
-
-    // "NAME#N" is the Nth object of that name (a list's rows are clones of one prefab: the map vote's third row is "MapRow(Clone)#3").
-    static GameObject Find(string name)
-    {
-        int hash = name.LastIndexOf('#');
-        if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int n)) return GameObject.Find(name);
-        Transform[] all = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == name.Substring(0, hash));
-        return n >= 1 && n <= all.Length ? all[n - 1].gameObject : null;
     }
 
     static void Aim()
@@ -194,18 +185,18 @@ public static class Program
         if (target.StartsWith("press:"))
         {
             Console.WriteLine("[press] " + target);
-            GameObject.Find(target.Substring(6)).GetComponent<IUIObject>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, devicePos = Input.mousePosition });
+            SceneKit.Find(target.Substring(6)).GetComponent<IUIObject>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.PRESS, devicePos = Input.mousePosition });
             return;
         }
         // "slide:OBJECT=VALUE" is an EZ GUI slider dragged to VALUE (0 to 1): its value-changed delegate and method run as on a drag.
         if (target.StartsWith("slide:"))
         {
             Console.WriteLine("[press] " + target);
-            Find(target.Substring(6, target.IndexOf('=') - 6)).GetComponent<UISlider>().Value = float.Parse(target.Substring(target.IndexOf('=') + 1), System.Globalization.CultureInfo.InvariantCulture);
+            SceneKit.Find(target.Substring(6, target.IndexOf('=') - 6)).GetComponent<UISlider>().Value = float.Parse(target.Substring(target.IndexOf('=') + 1), System.Globalization.CultureInfo.InvariantCulture);
             return;
         }
         int dot = target.LastIndexOf('.');
-        GameObject go = Find(target.Substring(0, dot));
+        GameObject go = SceneKit.Find(target.Substring(0, dot));
         Console.WriteLine("[press] " + target + (go == null ? " (no such object)" : ""));
         // "Tap" is the finger on an EZ GUI control (a toggle row has no method of its own to call).
         if (go != null && target.EndsWith(".Tap") && go.GetComponent<AutoSpriteControlBase>() is AutoSpriteControlBase control)

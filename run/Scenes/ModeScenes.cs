@@ -4,6 +4,7 @@
 // ships drawn at random); and what the start's watch shows of them.
 using UnityEngine;
 using static SceneKit;
+using static ObjectiveScenes;
 
 public static class ModeScenes
 {
@@ -79,9 +80,6 @@ public static class ModeScenes
         }
         Add<DestroyChildrenNetworked>(sections, d => d.m_KillCondition = DestroyChildrenNetworked.KillObjects.Destroy_On_Server);
     }
-
-    // A scene object's network view: a fixed id, the same in server and client.
-    static void View(GameObject go, int id) => Add<uLink.NetworkView>(go, v => v.viewID = new uLink.NetworkViewID(id));
 
     // A prefab the server instantiates on every client (by its name, under Resources).
     static GameObject Networked(string name, System.Action<GameObject> build)

@@ -100,7 +100,7 @@ public static class ObjectiveScenes
     }
 
     // A scene object's network view, its fixed id the same in the server and the clients (the server sends its immunity, death and announcements through it).
-    static void View(GameObject go, int id) => Add<uLink.NetworkView>(go, v => v.viewID = new uLink.NetworkViewID(id));
+    public static void View(GameObject go, int id) => Add<uLink.NetworkView>(go, v => v.viewID = new uLink.NetworkViewID(id));
 
     // The HUD's part: the ability buttons' upgrade buttons (shown while the player has a point to spend on the slot, which its upgrade hotkey
     // then spends), the alerts panel and its manager with an alert per kind the zone raises, the team kill counts, the kill feed (the

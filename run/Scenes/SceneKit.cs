@@ -20,6 +20,16 @@ public static class SceneKit
         foreach (GameObject go in roots) go.SetActive(true);
     });
 
+    /// <summary>A scene object by name, as a press names it: "NAME#N" is the Nth object of that name (a list's rows are clones of one
+    /// prefab: the map vote's third row is "MapRow(Clone)#3").</summary>
+    public static GameObject Find(string name)
+    {
+        int hash = name.LastIndexOf('#');
+        if (hash < 0 || !int.TryParse(name.Substring(hash + 1), out int n)) return GameObject.Find(name);
+        Transform[] all = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == name.Substring(0, hash));
+        return n >= 1 && n <= all.Length ? all[n - 1].gameObject : null;
+    }
+
     /// <summary>A scene object (a root unless a parent is given).</summary>
     public static GameObject Obj(string name, GameObject parent = null)
     {

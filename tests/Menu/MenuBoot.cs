@@ -63,10 +63,8 @@ static class MenuBoot
     /// <summary>A press as the start program's: OBJECT.METHOD, OBJECT.Tap (the finger on a control), OBJECT#N for the Nth of that name.</summary>
     public static void Press(string target)
     {
-        int dot = target.LastIndexOf('.'), hash = target.LastIndexOf('#', dot);
-        string name = target.Substring(0, hash < 0 ? dot : hash);
-        GameObject go = hash < 0 ? GameObject.Find(name)
-            : Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == name)[int.Parse(target.Substring(hash + 1, dot - hash - 1)) - 1].gameObject;
+        int dot = target.LastIndexOf('.');
+        GameObject go = SceneKit.Find(target.Substring(0, dot));
         if (target.EndsWith(".Tap")) go.GetComponent<AutoSpriteControlBase>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
         else go.SendMessage(target.Substring(dot + 1));
         PlayerLoop.RunFrames(3);
