@@ -34,7 +34,7 @@ public static class Program
             else if (a == "--press" && next != null) { presses.Enqueue(next); i++; }
             else if (a == "--hold" && next != null && next.Contains(':')) { turns.Enqueue(((KeyCode)Enum.Parse(typeof(KeyCode), next.Split(':')[0]), float.Parse(next.Split(':')[1], System.Globalization.CultureInfo.InvariantCulture))); i++; }
             else if (a == "--hold" && next != null) { held.Add((KeyCode)Enum.Parse(typeof(KeyCode), next)); i++; }
-            else if (a == "--graph" && next != null) { PartsScenes.Graph = (_GraphType)Enum.Parse(typeof(_GraphType), next); i++; }
+            else if (a == "--graph" && next != null && Enum.IsDefined(typeof(_GraphType), next)) { PartsScenes.Graph = (_GraphType)Enum.Parse(typeof(_GraphType), next); i++; }
             else if (a == "--click" && next != null) { PartsScenes.Click(next); i++; }
             else if (a == "--auto-cam") PartsScenes.AutoCam = true;
             else if (a == "--help") { Console.WriteLine(Usage); return 0; }

@@ -334,6 +334,21 @@ public class LivesSpawner : Spawner
         return ( LivesAreInfinite() || m_NumLivesRemaining > 0 );
     }
 
+    // A spawned ship takes its player node, its stats, and the user's skins, avatar, weapon and tier
+    public static void SetShipUser( GameObject Spawnable, PlayerNode node )
+    {
+        Messenger<PlayerNode>.Broadcast( Spawnable, "SetPlayerNode", ref node, true );
+        Messenger<PlayerNode>.Broadcast( Spawnable, "RestoreStats", ref node, true );
+
+        Messenger<int>.Broadcast(Spawnable, "SetUserShipSkinType", ref node.Metrics.SkinType, true);
+        Messenger<int>.Broadcast(Spawnable, "SetUserAvatarType", ref node.Metrics.AvatarType);
+        Messenger<int>.Broadcast(Spawnable, "SetUserAvatarSkinType", ref node.Metrics.AvatarSkinType);
+        Messenger<int>.Broadcast(Spawnable, "SetUserWeaponType", ref node.Metrics.WeaponType);
+        Messenger<int>.Broadcast(Spawnable, "SetUserWeaponSkinType", ref node.Metrics.WeaponSkinType);
+        // DontRequireReceiver keeps Unity from logging an error when no component handles this.
+        Spawnable.BroadcastMessage("SetUserShipTier", node.Metrics.ShipTier,SendMessageOptions.DontRequireReceiver );
+    }
+
     // Called when user specified spawned object is spawned
     protected override void OnSpawnableSpawned( GameObject Spawnable )
     {
@@ -415,16 +430,7 @@ public class LivesSpawner : Spawner
         Messenger<Dictionary<int,QuavaVoAPIModels.UserOption>>.BroadcastToAllListeners("EndAPI:GetUserOptions", ref node.m_PlayerOptions);
 
         Messenger<PlayerNode>.BroadcastToAllListeners( "PlayerSpawned", ref node );
-        Messenger<PlayerNode>.Broadcast( Spawnable, "SetPlayerNode", ref node, true );
-        Messenger<PlayerNode>.Broadcast( Spawnable, "RestoreStats", ref node, true );
-
-        Messenger<int>.Broadcast(Spawnable, "SetUserShipSkinType", ref node.Metrics.SkinType, true);
-        Messenger<int>.Broadcast(Spawnable, "SetUserAvatarType", ref node.Metrics.AvatarType);
-        Messenger<int>.Broadcast(Spawnable, "SetUserAvatarSkinType", ref node.Metrics.AvatarSkinType);
-        Messenger<int>.Broadcast(Spawnable, "SetUserWeaponType", ref node.Metrics.WeaponType);
-        Messenger<int>.Broadcast(Spawnable, "SetUserWeaponSkinType", ref node.Metrics.WeaponSkinType);
-        // DontRequireReceiver keeps Unity from logging an error when no component handles this.
-        Spawnable.BroadcastMessage("SetUserShipTier", node.Metrics.ShipTier,SendMessageOptions.DontRequireReceiver );
+        SetShipUser( Spawnable, node );
         
         // Update Techs
         node.ApplyAllTech();

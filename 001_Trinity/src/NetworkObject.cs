@@ -894,19 +894,7 @@ public partial class NetworkObject : uLink.MonoBehaviour
 				node.SetDisconnected(info.IsBot ? false : true);
 				node.m_SpawnedObject = null;
 				node.Metrics.EndAccountID = info.Uid;
-				node.Metrics.Handle = info.Username;
-				node.Metrics.SessionID = info.SessionID;
-
-				Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetShipIDFromIndex, ref info.SelectedShip, ref node.Metrics.ShipOptionID);
-				node.Metrics.ShipType = info.SelectedShip;
-				node.Metrics.SkinType = info.SelectedShipSkin;
-
-				Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetWeaponIDFromIndex, ref info.SelectedWeapon, ref node.Metrics.WeaponOptionID);
-				node.Metrics.WeaponType = info.SelectedWeapon;
-				node.Metrics.WeaponSkinType = info.SelectedWeaponSkin;
-
-				node.Metrics.AvatarType = info.SelectedAvatar;
-				node.Metrics.AvatarSkinType = info.SelectedAvatarSkin;
+				SetPlayerNodeInfo(node, info.Username, info.SessionID, info.SelectedShip, info.SelectedShipSkin, info.SelectedWeapon, info.SelectedWeaponSkin, info.SelectedAvatar, info.SelectedAvatarSkin);
 
 				node.m_Perks[0].Index = (0 < info.SelectedOps.Length) ? info.SelectedOps[0] : -1;
 				node.m_Perks[1].Index = (1 < info.SelectedOps.Length) ? info.SelectedOps[1] : -1;
@@ -929,6 +917,24 @@ public partial class NetworkObject : uLink.MonoBehaviour
 				m_PlayerList.Add(node);
 			}
 		}
+	}
+
+	//A player's name, session, and the ship, weapon and avatar (with their skins) the player picked.
+	private static void SetPlayerNodeInfo(PlayerNode node, string Username, long SessionID, int SelectedShip, int SelectedShipSkin, int SelectedWeapon, int SelectedWeaponSkin, int SelectedAvatar, int SelectedAvatarSkin)
+	{
+		node.Metrics.Handle = Username;
+		node.Metrics.SessionID = SessionID;
+
+		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetShipIDFromIndex, ref SelectedShip, ref node.Metrics.ShipOptionID);
+		node.Metrics.ShipType = SelectedShip;
+		node.Metrics.SkinType = SelectedShipSkin;
+
+		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetWeaponIDFromIndex, ref SelectedWeapon, ref node.Metrics.WeaponOptionID);
+		node.Metrics.WeaponType = SelectedWeapon;
+		node.Metrics.WeaponSkinType = SelectedWeaponSkin;
+
+		node.Metrics.AvatarType = SelectedAvatar;
+		node.Metrics.AvatarSkinType = SelectedAvatarSkin;
 	}
 
 	//Network setup.
@@ -1836,17 +1842,8 @@ public partial class NetworkObject : uLink.MonoBehaviour
 			m_PlayerList.Add(node);
 		}
 
-		node.Metrics.Handle = Params.UserHandle;
-		node.Metrics.SessionID = Params.sessionID;
+		SetPlayerNodeInfo(node, Params.UserHandle, Params.sessionID, Params.ShipType, Params.ShipSkinType, Params.WeaponType, Params.WeaponSkinType, Params.AvatarType, Params.AvatarSkinType);
 		node.Metrics.Team = Params.Team;
-		node.Metrics.ShipType = Params.ShipType;
-		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetShipIDFromIndex, ref Params.ShipType, ref node.Metrics.ShipOptionID);
-		node.Metrics.SkinType = Params.ShipSkinType;
-		node.Metrics.WeaponType = Params.WeaponType;
-		Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetWeaponIDFromIndex, ref Params.WeaponType, ref node.Metrics.WeaponOptionID);
-		node.Metrics.WeaponSkinType = Params.WeaponSkinType;
-		node.Metrics.AvatarType = Params.AvatarType;
-		node.Metrics.AvatarSkinType = Params.AvatarSkinType;
 		node.Metrics.ShipMasteryLevel = Params.ShipMasteryLevel;
 		node.Metrics.WeaponMasteryLevel = Params.WeaponMasteryLevel;
 		node.Metrics.ShipTier = Params.ShipTier;
@@ -1892,14 +1889,7 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		{
 			pool.SetDoNetworkUpdates();
 		}
-		Messenger<PlayerNode>.Broadcast(shipObject, "SetPlayerNode", ref node, true);
-		Messenger<PlayerNode>.Broadcast(shipObject, "RestoreStats", ref node, true);
-		Messenger<int>.Broadcast(shipObject, "SetUserShipSkinType", ref node.Metrics.SkinType, true);
-		Messenger<int>.Broadcast(shipObject, "SetUserAvatarType", ref node.Metrics.AvatarType);
-		Messenger<int>.Broadcast(shipObject, "SetUserAvatarSkinType", ref node.Metrics.AvatarSkinType);
-		Messenger<int>.Broadcast(shipObject, "SetUserWeaponType", ref node.Metrics.WeaponType);
-		Messenger<int>.Broadcast(shipObject, "SetUserWeaponSkinType", ref node.Metrics.WeaponSkinType);
-		shipObject.BroadcastMessage("SetUserShipTier", node.Metrics.ShipTier, SendMessageOptions.DontRequireReceiver);
+		LivesSpawner.SetShipUser(shipObject, node);
 		Messenger<PlayerNode>.BroadcastToAllListeners("PlayerSpawned", ref node);
 		if(node.m_IsMe)
 		{

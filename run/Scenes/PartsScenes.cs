@@ -3,6 +3,7 @@
 // points, else across the wall), a patrol and a patrol-chase guard, 003's small effects, and the stereo rig with its two eyes.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using static SceneKit;
 
@@ -13,7 +14,7 @@ public static class PartsScenes
     public static _GraphType Graph = _GraphType.Grid;
     public static bool AutoCam;
     static readonly List<Vector3> s_Clicks = new List<Vector3>();
-    static Vector3[] s_Route = new Vector3[0];
+    static Vector3[] s_Route = new Vector3[0], s_Old = new Vector3[0];
     static bool s_Arrived;
     static int s_AtWaypoint;
     static readonly Dictionary<string, string> s_Shown = new Dictionary<string, string>();
@@ -107,6 +108,7 @@ public static class PartsScenes
             Vector3 at = s_Clicks.Count > 0 ? s_Clicks[click] : ClickedFloor;
             Input.SetMousePosition(Camera.main.WorldToScreenPoint(at));
             Console.WriteLine("[parts] right-click at " + Input.mousePosition + " (the floor at " + at + ")");
+            s_Old = s_Arrived ? new Vector3[0] : s_Route;   // the route the unit walks until it takes the click
             s_Route = new Vector3[0];
             s_Arrived = false;
         }
@@ -116,9 +118,10 @@ public static class PartsScenes
         var unit = UnityEngine.Object.FindObjectOfType<RTSUnit>();
         Gizmos.Lines.Clear();
         unit.OnDrawGizmos();   // the unit's route, as the scene view draws it
-        if (s_Route.Length == 0 && Gizmos.Lines.Count > 0 && !s_Arrived)
+        Vector3[] drawn = Gizmos.Lines.ConvertAll(l => l.to).ToArray();
+        if (s_Route.Length == 0 && drawn.Length > 0 && !s_Arrived && !s_Old.Skip(s_Old.Length - drawn.Length).SequenceEqual(drawn))
         {
-            s_Route = Gizmos.Lines.ConvertAll(l => l.to).ToArray();
+            s_Route = drawn;
             Console.WriteLine("[parts] route from " + Gizmos.Lines[0].from + ": " + string.Join(" -> ", Array.ConvertAll(s_Route, p => "(" + p.x.ToString("0.#") + "," + p.z.ToString("0.#") + ")")));
         }
         if (s_Route.Length > 0 && Gizmos.Lines.Count == 0 && !s_Arrived)
@@ -156,7 +159,7 @@ public static class PartsScenes
             return;
         }
         int links = 0, walkable = 0;
-        foreach (Node node in nodes) { links += node.neighbourNode.Length; if (node.walkable) walkable++; }
+        foreach (Node node in nodes) if (node.walkable) { links += Array.FindAll(node.neighbourNode, l => l.walkable).Length; walkable++; }   // an eroded node keeps its links
         Console.WriteLine("[parts] " + Graph + " graph: " + nodes.Length + " nodes, " + walkable + " walkable, " + links / 2 + " links");
         if (Graph == _GraphType.Line)
             foreach (Node node in nodes)

@@ -11,7 +11,7 @@ namespace UnityEngine
         static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
         static readonly Dictionary<string, KeyCode[]> s_KeyAxes = new Dictionary<string, KeyCode[]>();
         static readonly List<Touch> s_Touches = new List<Touch>();
-        static Vector3 s_MousePosition;
+        static Vector3 s_MousePosition, s_MouseLast, s_MouseDelta;
         static string s_InputString = "", s_NextInputString = "";
 
         // ---- what a program or test sets ----
@@ -25,7 +25,7 @@ namespace UnityEngine
         public static void SetMousePosition(Vector3 position) => s_MousePosition = position;
         public static void TypeText(string text) => s_NextInputString += text;
 
-        internal static void BeginFrame() { s_InputString = s_NextInputString; s_NextInputString = ""; }
+        internal static void BeginFrame() { s_InputString = s_NextInputString; s_NextInputString = ""; s_MouseDelta = s_MousePosition - s_MouseLast; s_MouseLast = s_MousePosition; }
         internal static void EndFrame()
         {
             s_Prev.Clear(); s_Prev.UnionWith(s_Held);
@@ -34,7 +34,7 @@ namespace UnityEngine
         internal static void ResetState()
         {
             s_Held.Clear(); s_Prev.Clear(); s_ButtonsHeld.Clear(); s_ButtonsPrev.Clear(); s_Axes.Clear(); s_KeyAxes.Clear(); s_Touches.Clear();
-            s_MousePosition = Vector3.zero; s_InputString = s_NextInputString = "";
+            s_MousePosition = s_MouseLast = s_MouseDelta = Vector3.zero; s_InputString = s_NextInputString = "";
         }
 
         // ---- keys ----
@@ -46,10 +46,12 @@ namespace UnityEngine
         // ---- axes and virtual buttons (the game's input settings) ----
         // "Horizontal" and "Vertical" are the gamepad's left stick only, as the game's input settings had them: its code tells the stick
         // from the keyboard by them, and reads the keyboard through cInput's bindings. A stick's axes are what a program or test sets;
-        // a key axis is what another project's settings give (SetKeyAxis).
+        // a key axis is what another project's settings give (SetKeyAxis). "Mouse X"/"Mouse Y" are the pointer's move since the last frame
+        // times Unity's default sensitivity, 0.1.
         public static float GetAxis(string axisName)
         {
             if (s_Axes.TryGetValue(axisName, out float v)) return v;
+            if (axisName == "Mouse X" || axisName == "Mouse Y") return (axisName == "Mouse X" ? s_MouseDelta.x : s_MouseDelta.y) * 0.1f;
             if (!s_KeyAxes.TryGetValue(axisName, out KeyCode[] k)) return 0f;
             return (GetKey(k[1]) || GetKey(k[3]) ? 1f : 0f) - (GetKey(k[0]) || GetKey(k[2]) ? 1f : 0f);
         }

@@ -20,6 +20,7 @@ public class PathFindingTests
         Assert.Equal(4, g[2 * 20 + 15].neighbourNode.Length);
         Assert.Equal(3, g[7 * 20 + 5].neighbourNode.Length);
         Assert.Equal(9, g.Count(n => n.walkable && n.section == 2));   // the plateau's top: no slope leads up to it
+        Assert.Contains("Grid graph: 400 nodes, 241 walkable, 420 links", Printed(() => PartsScenes.Frame(1)));   // the links between walkable nodes
 
         PartsScene.Load(_GraphType.AGrid);
         Assert.Null(NodeGeneratorJS.GetNodeGraph());
@@ -50,24 +51,39 @@ public class PathFindingTests
         Assert.Equal(new[] { end }, PartsScene.Path(new Vector3(2.5f, 1, 2.5f), end));
     }
 
+    // What the start program prints while the action runs.
+    static string Printed(System.Action action)
+    {
+        System.IO.TextWriter was = System.Console.Out;
+        var log = new System.IO.StringWriter();
+        System.Console.SetOut(log);
+        try { action(); } finally { System.Console.SetOut(was); }
+        return log.ToString();
+    }
+
     [Fact]
-    public void Job44_UnitsWalkAroundTheWall_TheChaserCatchesItsTarget_AClickOnNothingKeepsTheRoute()
+    public void Job44_UnitsWalkAroundTheWall_TheChaserCatchesItsTarget_AClickOnNothingKeepsTheRoute_AClickOnTheWayPrintsItsRoute()
     {
         PartsScene.Load();
+        foreach (string at in new[] { "18.5,1.5", "2.5,1.5", "2.5,17" }) PartsScenes.Click(at);   // the start's --click: the third comes while the unit is on its way
         var errors = new System.Collections.Generic.List<string>();
         Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) errors.Add(text); });
         Transform unit = Object.FindObjectOfType<RTSUnit>().transform, guard = Object.FindObjectOfType<Patrol>().transform;
         PatrolChase chaser = Object.FindObjectOfType<PatrolChase>();
         bool hitWall = false, guardAtB = false;
-        for (int n = 1; n < 420; n++)
+        string log = Printed(() =>
         {
-            PlayerLoop.RunFrames(1);
-            PartsScenes.Frame(n);   // the host's right-click on the floor beyond the wall (frame 30)
-            if (n == 60) { Input.SetMousePosition(Vector3.zero); Input.SetMouseButton(1, true); }   // the screen's corner looks past the floor
-            hitWall |= PartsScene.InWall(unit.position, 14) || PartsScene.InWall(guard.position, 14);
-            guardAtB |= Vector3.Distance(guard.position, new Vector3(15.5f, 1, 8)) < 0.02f;
-        }
-        Assert.True(Vector3.Distance(unit.position, new Vector3(15.5f, 1, 4.5f)) < 0.1f);
+            for (int n = 1; n < 920; n++)
+            {
+                PlayerLoop.RunFrames(1);
+                PartsScenes.Frame(n);   // the host's right-clicks on the floor (frames 30, 390 and 750)
+                if (n == 60) { Input.SetMousePosition(Vector3.zero); Input.SetMouseButton(1, true); }   // the screen's corner looks past the floor
+                hitWall |= PartsScene.InWall(unit.position, 14) || PartsScene.InWall(guard.position, 14);
+                guardAtB |= Vector3.Distance(guard.position, new Vector3(15.5f, 1, 8)) < 0.02f;
+            }
+        });
+        Assert.True(Vector3.Distance(unit.position, new Vector3(2.5f, 1, 17)) < 0.1f);
+        Assert.EndsWith(": (2.5,17)", log.Split('\n').Last(l => l.Contains("route from")).TrimEnd());
         Assert.True(guardAtB);
         Assert.False(hitWall);
         Assert.True(Vector3.Distance(chaser.transform.position, chaser.target.position) < 0.1f);

@@ -27,6 +27,9 @@ public class StereoRigTests
         Vector3 at = rig.transform.position;
         Hold(KeyCode.W, 30);       // the scene's fly moves the rig ahead
         Assert.True(rig.transform.position.z > at.z + 0.4f);
+        Input.SetMousePosition(new Vector3(600, 0, 0));   // the mouse moved right: the fly's mouse look turns the rig
+        PlayerLoop.RunFrames(1);
+        Assert.Equal(60f * Time.deltaTime, rig.transform.localEulerAngles.y, 3);
 
         rig.m_UseAutoCam = true;   // eyes 1/30 of the screen's distance apart, within the min and max separation
         PlayerLoop.RunFrames(1);
