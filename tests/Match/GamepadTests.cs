@@ -4,15 +4,15 @@ using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
-public class MatchGamepadTests
+public class MatchGamepadTests : MenuTest
 {
     static UIButton.CONTROL_STATE State(string button) => GameObject.Find(button).GetComponent<UIButton>().controlState;
 
-    // The start program's menu scene, with the gamepad as the start program's presses give it.
+    // The start program's menu, signed in against the backend stand-in, with the gamepad as the start program's presses give it.
     [Fact]
     public void Gamepad_StickMovesFocusAlongTheMenuBar_AOpensTheFocusedPanel_BClosesIt_AMouseClickLeavesGamepadMode()
     {
-        RunMenu.Load();
+        MenuBoot.SignIn();
         SocialScenes.Pad("Horizontal=1");   // right, from the bar's first button
         Assert.Equal(UIButton.CONTROL_STATE.OVER, State("ButtonLord"));
         Assert.Equal(UIButton.CONTROL_STATE.NORMAL, State("ButtonShop"));

@@ -133,15 +133,14 @@ public class MatchEndTests
         Assert.Single(boards);
 
         MatchScene.Reset();
-        bool menuLoaded = false;
-        PlayerLoop.RegisterScene("UI - Main Menu", () => menuLoaded = true);
+        BootScenes.Register(new BootScenes.Options());   // the run/ menu scene the match leaves for
         OfflineManager.SetOfflineMode(true);
         MatchScene.Add<OfflineNetworkObject>("OfflineNetworkObject").m_RegisterOfflineMatch = OfflineNetworkObject.RegisterOffline.NEVER;
         Hud();
         boards = MatchScene.Record<string, string>(MsgKeys.DisplayMatchEndScoreboard);
         ShowRewards(0, 300f);
         PlayerLoop.RunFrames(2);
-        Assert.True(menuLoaded);
+        Assert.Equal("UI - Main Menu", Application.loadedLevelName);
         Assert.False(Choosing);
         Assert.Empty(boards);
 

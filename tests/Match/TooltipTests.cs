@@ -46,7 +46,7 @@ public class MatchTooltipTests
     [Fact]
     public void Zone_HoveringTheAbilityShowsItsTooltip_LeavingHidesIt()
     {
-        ZoneMatch.Load();
+        using var zone = ZoneMatch.Load();
         MatchScene.Run(0.5f);
         UIButtonLoadout button = GameObject.Find("Ability0").GetComponent<UIButtonLoadout>();
         UITooltip tip = button.GetComponentsInChildren<UITooltip>(true)[0];

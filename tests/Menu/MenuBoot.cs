@@ -19,6 +19,7 @@ static class MenuBoot
         probe.Start();
         s_Port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
+        s_Backend?.Kill(true);   // the one a test before started and left
         var psi = new ProcessStartInfo("dotnet", "\"" + typeof(Backend.Program).Assembly.Location + "\" " + s_Port + (secret != null ? " --secret " + secret : "") + (developer != 0 ? " --developer " + developer : "")) { RedirectStandardOutput = true };
         s_Backend = Process.Start(psi);
         string line;

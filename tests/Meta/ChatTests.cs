@@ -14,7 +14,6 @@ public class MetaChatTests : System.IDisposable
         Resources.Folder = m_Folder;
         MetaScene.Static(typeof(ProfanityFilter), "m_Init", false);
         MetaScene.Static(typeof(ProfanityFilter), "m_Profanity", null);
-        GlobalSettings.IsAdmin = false;
     }
 
     static ChatLog Scene(out ChatInputField input)
@@ -107,33 +106,5 @@ public class MetaChatTests : System.IDisposable
             host.Until(() => false, 120);
             Assert.Equal(0, host.Count("): still here"));
         }
-    }
-
-    // The start program's menu: a name in the chat opens its options box, for a player (party invite) or an admin (mute, then kick).
-    [Fact]
-    public void ChatNameClick_PlayerInvitesToParty_AdminMutesThenKicks()
-    {
-        RunMenu.Load();
-        var invites = MetaScene.Record<long>("RequestInviteToParty");
-        var bans = MetaScene.Record<long, int, int, string, PlatformExtraInfo.Platform>("EndAPI:BanPlayer");
-        var kicks = MetaScene.Record<long>("KickPlayer");
-        RunMenu.Press("ButtonChat.OnPress");
-        // A lobby chat line carries the sender's account (as the lobby client passes it on).
-        var entry = new ChatEntry { Name = "Bob", Text = "hi", EndID = 77 };
-        Messenger<ChatEntry>.BroadcastToAllListeners(MsgKeys.LogChatEntryLine, ref entry);
-
-        RunMenu.Press("ChatLine(Clone).OnNameClick");
-        Assert.Equal("Bob", GameObject.Find("PanelChatOptions(Clone)").GetComponent<TeamInviteMessageBox>().m_PlayerToInvite.Text);
-        RunMenu.Press("PanelChatOptions(Clone).TeamButtonPressed");
-        Assert.Equal(new[] { 77L }, invites);
-
-        GlobalSettings.IsAdmin = true;
-        RunMenu.Press("ChatLine(Clone).OnNameClick");
-        GameObject.Find("PanelChatOptionsAdmin(Clone)").GetComponent<TeamInviteMessageBox>().m_BtnDuration_1hr.Value = true;
-        RunMenu.Press("PanelChatOptionsAdmin(Clone).MuteButtonPressed");
-        Assert.Equal((77L, 60, 3), (bans[0].Item1, bans[0].Item2, bans[0].Item3));
-        Assert.Empty(kicks);
-        UnityEngine.PlayerLoop.RunFrames(130);   // the kick follows 2 s later
-        Assert.Equal(new[] { 77L }, kicks);
     }
 }

@@ -10,10 +10,7 @@ public class CharacterSelectTests
     {
         using (var host = new RunHost())
         {
-            host.Start("lobby");
-            host.Start("server");
-            RunWorld client = host.Start("client", 4242);
-            Assert.True(host.Press("MainMenu.ConfirmedTeamWithAICoop", client));
+            RunWorld client = host.Coop(out _);
             Assert.True(host.Press("Ship1301.OnShipSelected", client));   // a free ship: registry index 2
             Assert.True(host.UntilLogged(") Selected Ship 2"));
             client.Call("SayInt", "SetLobbyShipType", 3);      // the store's ship 1302, not owned

@@ -1,23 +1,22 @@
-// Job 24 through the start's scenes: a client that leaves a running match rejoins it from the menu; the match ends (the team
-// concedes: the client shows its defeat), the game server saves it to the backend and quits, and the fresh game server the host starts logs in to the lobby.
+// Jobs 24 and 35 through the start's scenes: a client that leaves a running match (the options' exit, the leaver menu) rejoins it from the menu; the match ends (the team
+// concedes: the client shows its defeat panel, whose Continue, once the game server has saved the match, leads straight to the scoreboard),
+// the game server saves it to the backend and quits, and the fresh game server the host starts logs in to the lobby.
 using Xunit;
 
 [Collection("Engine")]
 public class MatchCycleTests
 {
     [Fact]
-    public void ALeaverRejoins_TheEndedMatchIsSaved_AndARestartedGameServerLogsIn()
+    public void ALeaverRejoins_TheEndedMatchIsSaved_ItsDefeatLeadsToTheScoreboard_AndARestartedGameServerLogsIn()
     {
         using (var host = new RunHost())
         {
-            host.Start("lobby");
-            RunWorld server = host.Start("server");
-            RunWorld client = host.Start("client", 4242);
-            Assert.True(host.Press("MainMenu.ConfirmedTeamWithAICoop", client));
+            RunWorld client = host.Coop(out RunWorld server);
             Assert.True(host.Press("MainMenu.OnReady", client));
             Assert.True(host.Until(() => (long)client.Call("FlyMine", 0f) != 0));
 
-            client.Call("Say", "LeaveMatch");
+            foreach (string press in new[] { "ButtonOptions.OnPress", "Quit.Tap", "Leave.Tap" })   // online the options' exit asks: the leaver menu's Leave
+                Assert.True(host.Until(() => (bool)client.Call("Press", press)), press);
             Assert.True(host.UntilLogged("Leaving Match - Loading Main Menu"));
             Assert.True(host.Press("MainMenu.ConfirmedTeamWithAICoop", client));
             Assert.True(host.UntilLogged("Received 'Existing Match' From Lobby"));
@@ -26,6 +25,10 @@ public class MatchCycleTests
 
             client.Call("Say", "InitiateConcede");
             Assert.True(host.UntilLogged("[panel] PanelDefeat"));   // the client's end panel, by its team
+            Assert.True(host.UntilLogged("Received Save To Save"));   // the panel's Continue shows
+            Assert.True((bool)client.Call("Press", "PanelDefeat.OnDisplayMatchEndScoreboard"));
+            Assert.True(host.UntilLogged("[panel] PanelScoreboard"));   // a loss under a minute: no reward to choose
+            Assert.DoesNotContain("[panel] PanelRewardSelect", host.Log);
             Assert.True(host.UntilLogged("/metrics/dragon/savematch -> ok"));
             Assert.True(host.Until(() => (bool)server.Call("Quit"), 1200));
             host.Start("server");

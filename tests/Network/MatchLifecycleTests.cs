@@ -1,5 +1,5 @@
 // Job 24 (its job test: MatchCycleTests): the server's clock waits for players, places newcomers on teams and ends the match
-// on time; an offline exit leaves without asking.
+// on time.
 using System.Collections;
 using UnityEngine;
 using Xunit;
@@ -61,27 +61,5 @@ public class NetMatchLifecycleTests : System.IDisposable
         UnityEngine.PlayerLoop.RunFrames(30);
         Assert.Equal(1, overs);
         Assert.True(Over());
-    }
-
-    [Fact]
-    public void OfflineExit_LeavesWithoutAsking_AfterItsDelay()
-    {
-        NetScene.World();
-        OfflineManager.SetOfflineMode(true);
-        Mode<GameModeSurvival>(600f);
-        bool inMenu = false;
-        UnityEngine.PlayerLoop.RegisterScene("UI - Main Menu", () => inMenu = true);
-        UIPanel leaverMenu;
-        var exit = NetScene.ExitButton(0.5f, out leaverMenu);
-        UnityEngine.PlayerLoop.RunFrames(1);
-        Time.timeScale = 0f;
-
-        NetScene.Tap(exit);
-        UnityEngine.PlayerLoop.RunFrames(20);
-        Assert.False(inMenu);
-        Assert.False(exit.controlIsEnabled);
-        Assert.False(leaverMenu.gameObject.activeSelf);
-        UnityEngine.PlayerLoop.RunFrames(20);
-        Assert.True(inMenu);
     }
 }

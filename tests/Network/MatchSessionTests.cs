@@ -1,5 +1,4 @@
-// Job 25 (its job test: OnlineSessionTests): a login the lobby did not announce is refused; a leaving player confirms in the
-// leaver menu.
+// Job 25 (its job test: OnlineSessionTests): a login the lobby did not announce is refused.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -33,38 +32,11 @@ public class NetMatchSessionTests : System.IDisposable
             server.Call("Start", gamePort, 7L, "tok7", 1);
             Assert.True(Pump(server, () => (bool)server.Call("Paused")));
             var loading = Join(server, gamePort, "forged");
-            bool inMenu = false;
-            UnityEngine.PlayerLoop.RegisterScene("UI - Main Menu", () => inMenu = true);
+            BootScenes.Register(new BootScenes.Options());   // the run/ menu scene the client returns to
             Assert.True(Pump(server, () => uLink.Network.isClient));
-            Assert.True(Pump(server, () => inMenu));
+            Assert.True(Pump(server, () => Application.loadedLevelName == "UI - Main Menu"));
             Assert.Equal(uLink.NetworkPeerType.Disconnected, uLink.Network.peerType);
             Assert.Empty(loading);
-        }
-    }
-
-    [Fact]
-    public void ALeavingPlayer_ConfirmsInTheLeaverMenu_AndTheServerSeesItGo()
-    {
-        int gamePort = NetScene.FreePort();
-        using (var server = new NetOtherWorld())
-        {
-            server.Call("Start", gamePort, 7L, "tok7", 1);
-            Assert.True(Pump(server, () => (bool)server.Call("Paused")));
-            Join(server, gamePort, "tok7");
-            bool inMenu = false;
-            UnityEngine.PlayerLoop.RegisterScene("UI - Main Menu", () => inMenu = true);
-            Assert.True(Pump(server, () => (bool)server.Call("PlayerConnected", 7L)));
-
-            UIPanel leaverMenu;
-            var exit = NetScene.ExitButton(0f, out leaverMenu);
-            NetScene.Tap(exit);
-            UnityEngine.PlayerLoop.RunFrames(2);
-            Assert.True(leaverMenu.gameObject.activeSelf);
-            Assert.True(uLink.Network.isClient);
-            new GameObject("ban me").AddComponent<UserPressedBanMe>().OnPress();
-            Assert.True(Pump(server, () => inMenu && !(bool)server.Call("PlayerConnected", 7L)));
-            Assert.False(leaverMenu.gameObject.activeSelf);
-            Assert.Equal(uLink.NetworkPeerType.Disconnected, uLink.Network.peerType);
         }
     }
 }

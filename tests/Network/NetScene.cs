@@ -159,23 +159,6 @@ static class NetScene
         return net;
     }
 
-    // The in-match exit button and its leaver-confirmation panel.
-    public static UIButton ExitButton(float delay, out UIPanel leaverMenu)
-    {
-        var go = new GameObject("exit");
-        var button = go.AddComponent<UIButton>();
-        var exit = go.AddComponent<UserPressedExit>();
-        exit.m_Delay = delay;
-        exit.m_LeaverMenu = leaverMenu = new GameObject("leaver menu").AddComponent<UIPanel>();
-        leaverMenu.deactivateAllOnDismiss = true;
-        leaverMenu.gameObject.SetActive(false);
-        button.scriptWithMethodToInvoke = exit;
-        button.methodToInvoke = "UserClickedExit";
-        return button;
-    }
-
-    public static void Tap(AutoSpriteControlBase control) => control.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
-
     public static List<T> Hear<T>(string key)
     {
         var heard = new List<T>();

@@ -52,6 +52,16 @@ sealed class RunHost : IDisposable
         return world;
     }
 
+    /// <summary>The online jobs' opening: the lobby, a game server and a client (Steam user 4242) that joins a co-op room.</summary>
+    public RunWorld Coop(out RunWorld server)
+    {
+        Start("lobby");
+        server = Start("server");
+        RunWorld client = Start("client", 4242);
+        Xunit.Assert.True(Press("MainMenu.ConfirmedTeamWithAICoop", client));
+        return client;
+    }
+
     public string Log { get { lock (m_Log) return m_Log.ToString(); } }
 
     public int Count(string text) => Log.Split('\n').Count(l => l.Contains(text));
