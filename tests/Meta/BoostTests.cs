@@ -33,48 +33,40 @@ public class MetaBoostTests
         UnityEngine.PlayerLoop.RunFrames(1);
     }
 
-    // The start program's menu and zone: the boost picker lists the catalogue's boosts (owned first), buys one with premium currency (its list made
-    // again once bought), picks the bought one in the pre-room; in the match the picked boost is equipped in the ship's first boost slot.
+    // The start program's menu and zone against the backend stand-in: a player whose first adventure stage's chest held a healing draught
+    // (premium currency, the store's way to a boost, comes for real money only) sees the catalogue's boosts, the owned one first, picks it
+    // in the pre-room, and in the match it is equipped in the ship's first boost slot.
     [Fact]
-    public void BoostPicker_BuysAndPicks_ThePickedBoostIsEquippedInTheMatch()
+    public void BoostPicker_ListsTheOwnedBoostFirst_ThePickedBoostIsEquippedInTheMatch()
     {
-        RunMenu.Load();
-        MetaScene.Opt(1220, "boost", pc: 10);
-        MetaScene.Opt(1221, "boost", pc: 10, count: 1);
-        MetaScene.User.PcBalance = 25;
-        Messenger<bool>.AddListener(MetaScene.Api, "GetIsInPreRoom", (ref bool b) => b = true);   // the lobby client in its pre-room
-        var buys = MetaScene.Record<int, PurchaseDialogListener.Currency>("PurchaseDialog");
-        var picks = MetaScene.Record<int, int>(MsgKeys.SetUserBoostType);
-        PanelBoostThumbnail.SetCurrentSlot(0);
-        RunMenu.Press("ButtonBoostSelect.OnPress");
-        PanelBoostThumbnail[] thumbs = GameObject.Find("PanelBoostSelect").GetComponentsInChildren<PanelBoostThumbnail>();
-        Assert.Equal(new[] { (1, "x1"), (0, "x0") }, System.Array.ConvertAll(thumbs, t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
-        MetaScene.Tap(thumbs[1].buttonMain);   // not owned: no pick
-        thumbs[1].SendMessage("OnBuyButtonPressed");
-        Assert.Equal(new[] { (1220, PurchaseDialogListener.Currency.PC) }, buys);
-        MetaScene.Options[1220].UserValues.Count = 1;   // the purchase's answer: the grid is made again from the counts
-        int id = 1220; var ok = QuavaVoAPI.PurchaseResponse.SUCCESS; string msg = ""; QuavaVoAPIModels.TransactionResult tr = null;
-        Messenger<int, QuavaVoAPI.PurchaseResponse, string, QuavaVoAPIModels.TransactionResult>.BroadcastToAllListeners("EndAPI:PurchaseResponse", ref id, ref ok, ref msg, ref tr);
-        UnityEngine.PlayerLoop.RunFrames(2);
-        thumbs = GameObject.Find("PanelBoostSelect").GetComponentsInChildren<PanelBoostThumbnail>();
-        Assert.Equal(new[] { (0, "x1"), (1, "x1") }, System.Array.ConvertAll(thumbs, t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
-        MetaScene.Tap(thumbs[0].buttonMain);
-        Assert.Equal(new[] { (0, 0) }, picks);
-
-        var me = new PlayerNode();
-        me.m_Boosts[0].Index = picks[0].Item1;   // as the lobby client's offline start hands on the pick
-        Messenger<PlayerNode>.AddListener(MetaScene.Api, "GetOfflinePlayerNode", (ref PlayerNode n) => n = me);
-        OfflineManager.SetOfflineMode(true);
-        GlobalSettings.sAdventureMapName = string.Empty;
-        try
+        using var zone = new ZoneMatch();   // its cleanup: the backend shut, the room forgotten
+        MatchScene.Reset();
+        MenuBoot.SignIn();
+        string stage = QuavaVoAPI.m_Url + "{0}?ID=" + MenuBoot.User.EndAccountID + "&act=1&stage=1&difficulty=0&challenge=0&token=";
+        using (var http = new System.Net.Http.HttpClient())
         {
-            ZoneScenes.Register();
-            Object.DontDestroyOnLoad(ZoneScenes.Ships().gameObject);   // the ship registry, which the start scene holds
-            Application.LoadLevel("Zone-MOBA");
-            UnityEngine.PlayerLoop.RunFrames(120);
+            string token = (string)System.Text.Json.Nodes.JsonNode.Parse(http.GetStringAsync(string.Format(stage, "account/offlineaction") + "&oAction=0").Result)["MatchToken"];
+            foreach (string route in new[] { "adventure/stagecomplete", "adventure/stagechest" })
+                Assert.Contains("\"success\":true", http.GetStringAsync(string.Format(stage, route) + token).Result);
         }
-        finally { OfflineManager.SetOfflineMode(false); }
-        Hardpoints ship = me.m_SpawnedObject.m_ShipInstance.GetComponent<Hardpoints>();
+        MenuBoot.SignIn(ManagedSteam.SteamUser.LoggedOnUser, sameBackend: true);   // the player's next start
+        ModeScenes.Register();
+        MatchScene.Listen();
+        MenuBoot.Press("ButtonBoostSelector.OnPress");
+        PanelBoostThumbnail[] thumbs = Object.FindObjectsOfType<PanelBoostThumbnail>();
+        Assert.Equal(new[] { (0, "x1"), (1, "x0") }, System.Array.ConvertAll(thumbs, t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
+        MenuBoot.Press("MainMenu.HideMenu");
+
+        var picks = MatchScene.Record<int, int>(MsgKeys.SetUserBoostType);
+        foreach (string press in new[] { "MainMenu.JoinGameBox_SinglePlayer", "ButtonBoostSelect.OnPress", "BoostThumb(Clone).OnBoostClicked", "MainMenu.OnReady" })
+        {
+            PlayerLoop.RunFrames(57);   // one press a second, as the start program makes them
+            MenuBoot.Press(press);
+        }
+        Assert.Contains((0, 0), picks);
+        PlayerLoop.Paced = false;
+        Assert.True(PlayerLoop.RunUntil(() => (ZoneMatch.Me = ZoneMatch.Players().Find(p => p.m_IsMe)) != null && ZoneMatch.Ship(ZoneMatch.Me) != null, 900));
+        Hardpoints ship = ZoneMatch.Ship(ZoneMatch.Me).GetComponent<Hardpoints>();
         Assert.IsType<LoadoutHeal>(ship.GetLoadout((int)Hardpoints.BoostSlot.First));
         Assert.Null(ship.GetLoadout((int)Hardpoints.BoostSlot.Second));
     }
