@@ -169,10 +169,16 @@ public static class HudScenes
         });
     }
 
-    /// <summary>The boot scene's lasting pieces: the analytics hub (match metrics, events) and the anti-cheat handler.</summary>
+    /// <summary>The boot scene's lasting pieces: the analytics hub (match metrics, events) and the anti-cheat handler. Its tracker on the desktop
+    /// platforms is GameAnalytics (its tracker prefab made at the sign-in); Flurry and Localytics are Android plugins here, so they stay off.</summary>
     public static void Boot()
     {
-        Add<MetricsAPI>("MetricsAPI");
+        Add<MetricsAPI>("MetricsAPI", m =>
+        {
+            m.m_GameAnalyticsEnabled = true;
+            m.m_GameAnalyticsPlatforms = new[] { PlatformExtraInfo.Platform.STEAM, PlatformExtraInfo.Platform.STANDALONE_WIN, PlatformExtraInfo.Platform.STANDALONE_OSX };
+            m.m_GameAnalyticsTracker = Prefab("GA_SystemTracker", go => { });
+        });
         Add<CheatDetectionHandler>("CheatDetectionHandler");
     }
 

@@ -100,22 +100,24 @@ public static class ShipPrefabs
     }).GetComponent<Projectile>();
 
     /// <summary>The zone's perks (the spells of the pre-room's two picks, slots 4 and 5 on D and F; picks 0 and 1 unless the player changed them), each a status effect
-    /// on its own ship named by its catalogue option (type "perk"): haste, and a shield that makes the ship invulnerable for a while.</summary>
+    /// on its own ship named by its catalogue option (type "perk"), cast for mana: haste (+40% top speed), and a shield that makes the ship invulnerable for a while.</summary>
     public static void Perks() => Add<PerkList>("PerkList", l => l.m_Perks = new[]
     {
-        Perk("Haste", 1340, 12f, Effect<StatusEffectMovementAdjust>("HasteEffect", e => { e.m_StatusName = "Haste"; e.m_Type = StatusEffect.Type.POSITIVE; e.m_Duration = 6f; e.m_TopSpeedAdjust = 40f; e.m_Effect = HudScenes.Effect("HasteFX", 1f); })),
-        Perk("Shield", 1341, 20f, Effect<StatusEffect>("ShieldEffect", e => { e.m_StatusName = "Shield"; e.m_Type = StatusEffect.Type.POSITIVE; e.m_Duration = 4f; e.m_Invulnerable = true; e.m_Effect = HudScenes.Effect("ShieldFX", 1f); })),
+        Perk("Haste", 1340, 12f, 40f, Effect<StatusEffectMovementAdjust>("HasteEffect", e => { e.m_StatusName = "Haste"; e.m_Type = StatusEffect.Type.POSITIVE; e.m_Duration = 6f; e.m_TopSpeedAdjust = 0.4f; e.m_Effect = HudScenes.Effect("HasteFX", 1f); })),
+        Perk("Shield", 1341, 20f, 60f, Effect<StatusEffect>("ShieldEffect", e => { e.m_StatusName = "Shield"; e.m_Type = StatusEffect.Type.POSITIVE; e.m_Duration = 4f; e.m_Invulnerable = true; e.m_Effect = HudScenes.Effect("ShieldFX", 1f); })),
     });
 
     static StatusEffect Effect<T>(string name, System.Action<T> set) where T : StatusEffect => PlayerLoop.MakePrefab(name, go => Add(go, set)).GetComponent<StatusEffect>();
 
-    static Loadout Perk(string name, int optionId, float cooldown, StatusEffect effect) => PlayerLoop.MakePrefab(name + "Perk", go =>
+    static Loadout Perk(string name, int optionId, float cooldown, float mana, StatusEffect effect) => PlayerLoop.MakePrefab(name + "Perk", go =>
     {
         Add<Perk>(go, p => p.m_OptionID = optionId);
         Add<LoadoutStatusEffect>(go, l =>
         {
             l.m_DisplayName = name;
             l.m_Cooldown = cooldown;
+            l.m_EnergyCostType = EnergyPool.Type.MANA;
+            l.m_EnergyCostPerShot = mana;
             l.m_StatusEffectsOriginator = new[] { effect };
             HudScenes.Loadout(l);
             l.m_TooltipPrefab = HudScenes.Tooltip<UITooltip_Perk>(name + "PerkTooltip");

@@ -1,5 +1,6 @@
 // Job 39: anti-cheat and analytics — the run/ boot scene holds the analytics hub (metrics on) and the anti-cheat handler; both outlive
-// the load of a match zone, whose copies (the boot scene loaded again) go, and the analytics area follows the match entered;
+// the load of a match zone, whose copies (the boot scene loaded again) go, and the analytics area follows the match entered, its held
+// client event reaching the SDK (GameAnalytics, on for the desktop platforms) once the sign-in has started the trackers;
 // the server's match summary for the metrics store.
 using System.Collections;
 using System.Collections.Generic;
@@ -16,6 +17,8 @@ public class MatchAnalyticsTests
         MatchScene.Reset();
         BootScene.Static(typeof(CheatDetectionHandler), "sm_This", null);
         BootScene.Static(typeof(MetricsAPI), "s_Init", false);
+        BootScene.Static(typeof(MetricsAPI), "s_GameAnalyticsTracking", false);
+        BootScene.Static(typeof(PlatformExtraInfo), "s_Init", false);   // the boot scene's platform (Steam) taken again
         try
         {
             BootScenes.Register(new BootScenes.Options { ApiUrl = "http://127.0.0.1:9/" });
@@ -25,12 +28,15 @@ public class MatchAnalyticsTests
             CheatDetectionHandler guard = Object.FindObjectOfType<CheatDetectionHandler>();
             MetricsAPI metrics = Object.FindObjectOfType<MetricsAPI>();
             Assert.True(MetricsAPI.s_MetricsEnabled);   // analytics calls no longer return early
+            string host = "", token = "", lang = "en"; long id = 1001;
+            Messenger<string, long, string, string>.BroadcastToAllListeners("EndAPI:SetExternalInfo", ref host, ref id, ref token, ref lang);   // the sign-in's: trackers start
 
             OfflineManager.SetOfflineMode(true);
             MetricsAPI.SetPendingGameStart("Zone-MOBA", NetworkLobbyBase.GameType.BATTLE, "DOTA", new NetworkLobby_Client.PlayerInfo());
             Application.LoadLevel("Zone-MOBA");
             MatchScene.Run(0.2f);
-            Assert.Null(MetricsAPI.s_PendingArea);   // taken as the area on the zone's load
+            Assert.Null(MetricsAPI.s_PendingArea);   // taken as the area on the zone's load, the held client event sent to the desktop's SDK
+            Assert.Contains("Player:BATTLE:Zone-MOBA-DOTA", GA.Events);
             Application.LoadLevel("Zone-Startup");
             MatchScene.Run(0.2f);
             Assert.Same(guard, Assert.Single(Object.FindObjectsOfType<CheatDetectionHandler>()));

@@ -23,11 +23,21 @@ public class MatchHudControlTests
 
         ship.transform.position = new Vector3(-400f, 200f, 0f);   // out of the base, whose depot locks the loadouts
         MatchScene.Run(0.2f);
-        int slot = 5;   // F, as the input handler sends it: the HUD's spell button fires the shield
+        EnergyPool mana = ship.GetComponents<EnergyPool>()[1];
+        float left = mana.m_Current, top = ship.GetComponent<Thruster>().GetCurrentMaxSpeed();
+        int slot = 5;   // F, as the input handler sends it: the HUD's spell button fires the shield, for its mana
         Messenger<int>.BroadcastToAllListeners("LoadoutButtonHotkeyed", ref slot);
         var effects = new List<StatusEffect>();
         Messenger<List<StatusEffect>>.Broadcast(ship, "GetStatusEffectList", ref effects, true);
         Assert.Equal("Shield", Assert.Single(effects).m_StatusName);
+        Assert.Equal(left - 60f, mana.m_Current);
+        mana.m_Current = 0f; slot = 4;   // D: haste is refused without mana, then cast with it, a little faster
+        Messenger<int>.BroadcastToAllListeners("LoadoutButtonHotkeyed", ref slot);
+        Assert.Single(effects);   // the ship's live list: no haste
+        mana.m_Current = mana.m_Max;
+        Messenger<int>.BroadcastToAllListeners("LoadoutButtonHotkeyed", ref slot);
+        MatchScene.Run(0.2f);
+        Assert.InRange(ship.GetComponent<Thruster>().GetCurrentMaxSpeed(), top * 1.1f, top * 2f);
 
         // the bots fly out to meet, out of the local ship's view, and shoot each other
         Assert.True(PlayerLoop.RunUntil(() => Graphics.Drawn.Exists(d => d.texture.name == "EnemyArrow"), 1800));
