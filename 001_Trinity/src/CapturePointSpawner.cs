@@ -43,14 +43,13 @@ public class CapturePointSpawner : Spawner
 
     /// <summary>
     /// Spawns the capture point and that team's shield, turrets and conduits. This runs only on the
-    /// server or when not connected as a client, so connected clients spawn nothing here.
+    /// server or offline, so clients spawn nothing here: the server's points reach them.
     /// </summary>
     public void OnOwnershipChange(ref int newTeam)
     {
 		m_Team = newTeam;
 		
-        if ( Network.isServerOrCellServer ||
-			!Network.isClient || Network.status != uLink.NetworkStatus.Connected )
+        if ( Network.isServerOrCellServer || OfflineManager.IsOfflineMode() )
 		{
 			GameObject CapturePoint = null;
 			GameObject shield = null;

@@ -127,7 +127,7 @@ public static class ModeScenes
     }
 
     /// <summary>What the start's watch shows of a capture match: each point's owner (its progress while neutral), each team's capital shields and
-    /// gate (the HUD bar's share), and each base's section (broken once its break has played).</summary>
+    /// gate (the HUD bar's share), and each base's section (broken once its monitor has broken it).</summary>
     public static string Watch()
     {
         var spawners = Object.FindObjectsOfType<CapturePointSpawner>();
@@ -148,8 +148,12 @@ public static class ModeScenes
             NetherGateHealthBar bar = System.Array.Find(Object.FindObjectsOfType<NetherGateHealthBar>(), b => b.m_TeamID == t);
             GameObject section = GameObject.Find("Sections/Section" + t);
             line.Append("; t" + t + " shields " + current.ToString("0") + " gate " + (bar != null ? (bar.m_UIProgressBar.Value * 100f).ToString("0") + "%" : "-")
-                + " section " + (section == null ? "-" : section.GetComponent<Animation>()["Break"] != null ? "broken" : "whole"));
+                + " section " + (section == null ? "-" : Broken(t) ? "broken" : "whole"));
         }
         return line.ToString();
     }
+
+    /// <summary>Whether a base's section broke away: its monitor's requirement failed (on a client, as the server said).</summary>
+    public static bool Broken(int team) => !(bool)typeof(BreakawaySectionMonitor).GetField("m_MonitorOkay", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+        .GetValue(GameObject.Find("SectionMonitor" + team).GetComponent<BreakawaySectionMonitor>());
 }

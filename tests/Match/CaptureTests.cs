@@ -54,7 +54,7 @@ public class MatchCaptureTests
         System.Array.Find(Object.FindObjectsOfType<CapitalShieldsPool>(), p => p.m_TeamID == other).m_Current = 1f;
         MatchScene.Run(2.5f);
         Assert.Equal(0f, Shields(other));
-        Assert.NotNull(GameObject.Find("Sections/Section" + other).GetComponent<Animation>()["Break"]);   // its section broke away
+        Assert.True(ModeScenes.Broken(other));   // its section broke away
         MatchScene.Hit(gate, -5000f);
         Assert.Equal(new[] { team }, winners);
         Assert.True(Object.FindObjectOfType<GameMode>().m_GameOver);
