@@ -60,9 +60,9 @@ public static class Program
             PlayerLoop.RunFrames(1);
             // The player's presses: once the menu (or a box, the tutorial's welcome, an adventure stage's death panel, the match's HUD, the forge zone, the parts scene) is up, one a second, each the method a button invokes on its script's object (once that object is in view).
             if (presses.Count > 0 && (MenuUp() || BoxUp() || AdventureScenes.PanelUp() || UnityEngine.Object.FindObjectOfType<UIInGame>() != null || UnityEngine.Object.FindObjectOfType<ForgeManager>() != null || PartsScenes.Up()) && ++idle >= 60 && InView(presses.Peek())) { idle = 0; Press(presses.Dequeue()); }
-            // The keys the player holds down while in a match (the zone's game mode is up) or in the parts scene; in a match the hand moves the mouse onto the nearest
+            // The keys the player holds down while in a match (any mode's: the match HUD is up) or in the parts scene; in a match the hand moves the mouse onto the nearest
             // enemy once a second, not each frame, as a player re-aims (the game takes each move of the mouse as the player's switch to mouse control).
-            bool inMatch = held.Count + turns.Count > 0 && UnityEngine.Object.FindObjectOfType<GameMode>() is GameModeDOTA;
+            bool inMatch = held.Count + turns.Count > 0 && UnityEngine.Object.FindObjectOfType<UIInGame>() != null;
             foreach (KeyCode key in held) Input.SetKey(key, inMatch || PartsScenes.Up());
             // A timed hold (KEY:SECONDS) is held for its seconds of match time, then the next timed hold in turn.
             if (turns.Count > 0 && inMatch && (turn += Time.deltaTime) >= turns.Peek().seconds) { Input.SetKey(turns.Dequeue().key, false); turn = 0f; }

@@ -72,6 +72,7 @@ public static class BootScenes
 
     static void Menu()
     {
+        Add<OfflineManager>("OfflineManager");   // its Start puts the game back online (a tutorial or offline match left it offline)
         var ui = Obj("MainMenu");
         var panels = Add<UIPanelManager>(ui);
         var menu = Add<MainMenuManager>(ui, m => m.m_PanelManagerMainMenu = panels);

@@ -10,9 +10,9 @@ using UnityEngine;
 
 sealed class RunWorld : NetOtherWorld
 {
-    public RunWorld(string role, string api, string dir, long steamUser) : base(role, typeof(RunSide))
+    public RunWorld(string role, string api, string dir, long steamUser, bool tutorial) : base(role, typeof(RunSide))
     {
-        Call(nameof(RunSide.Start), role, api, dir, steamUser);
+        Call(nameof(RunSide.Start), role, api, dir, steamUser, tutorial);
     }
 }
 
@@ -40,14 +40,14 @@ sealed class RunHost : IDisposable
         Console.SetOut(TextWriter.Synchronized(m_Log));
     }
 
-    /// <summary>A role (lobby, server or client; a client signs in as steamUser) with its own data folder holding the servers' config.</summary>
-    public RunWorld Start(string role, long steamUser = 0)
+    /// <summary>A role (lobby, server or client; a client signs in as steamUser, a new user's first start with tutorial) with its own data folder holding the servers' config.</summary>
+    public RunWorld Start(string role, long steamUser = 0, bool tutorial = false)
     {
         string dir = Path.Combine(m_Dir, role + m_Worlds.Count);
         Directory.CreateDirectory(dir);
         File.WriteAllLines(Path.Combine(dir, "lobbyconfig.txt"), new[] { "LobbyPort=" + LobbyPort, "ImminentLaunchDelay=1", "FullRoomStartDelay=1" });
         File.WriteAllLines(Path.Combine(dir, "serverconfig.txt"), new[] { "Lobby=true", "LobbyIP=127.0.0.1", "LobbyPort=" + LobbyPort });
-        var world = new RunWorld(role, Api, dir, steamUser);
+        var world = new RunWorld(role, Api, dir, steamUser, tutorial);
         m_Worlds.Add(world);
         return world;
     }
@@ -92,13 +92,13 @@ sealed class RunHost : IDisposable
 /// <summary>Runs inside a world: the start program's part for its role, and what a test reads or does there.</summary>
 public static class RunSide
 {
-    public static void Start(string role, string api, string dir, long steamUser)
+    public static void Start(string role, string api, string dir, long steamUser, bool tutorial)
     {
         PlayerLoop.Reset();
         Application.dataPath = dir;
         Application.persistentDataPath = Path.Combine(dir, "persistent");
         ManagedSteam.SteamUser.LoggedOnUser = (ulong)steamUser;
-        var boot = new BootScenes.Options { ApiUrl = api, CheckTutorial = false };   // as --no-tutorial: a user that goes to the menu
+        var boot = new BootScenes.Options { ApiUrl = api, CheckTutorial = tutorial };   // else as --no-tutorial: a user that goes to the menu
         BootScenes.Register(boot);
         ServerScenes.Register(boot);
         ZoneScenes.Register();

@@ -84,17 +84,26 @@ public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
 
     static bool Shown(string id) => Box(id) != null && Box(id).gameObject.activeInHierarchy;
 
+    // The tutorial zone plays offline; the menu it leaves for is online again: the same session's co-op match is queued by the lobby and played on the game server.
     [Fact]
-    public void NewUserGetsTheTutorialOnceAndThenTheMenu()
+    public void NewUserGetsTheTutorialOnceAndThenTheMenu_AndAnOnlineMatchInTheSameSession()
     {
-        Assert.True(Start(77, () => Application.loadedLevelName == "Zone-Tutorial"), "a new user's first start did not reach the tutorial");
-        GameObject.Find("TutorialWelcome").SendMessage("Skip");
-        Assert.True(PlayerLoop.RunUntil(() => Shown("MessageBox_TutorialSkip"), 30));
-        BootScene.Tap(Box("MessageBox_TutorialSkip").m_AcceptButton);
-        Assert.True(PlayerLoop.RunUntil(MenuUp, 900), "skipping the tutorial did not reach the menu");
+        using (var host = new RunHost())
+        {
+            host.Start("lobby");
+            host.Start("server");
+            RunWorld client = host.Start("client", 77, tutorial: true);
+            Assert.True(host.Until(() => (bool)client.Call("Press", "TutorialWelcome.Skip")), "a new user's first start did not reach the tutorial");
+            Assert.True(host.Until(() => (bool)client.Call("Press", "MessageBox_TutorialSkip.OnAccept")));
+            Assert.True(host.Press("MainMenu.ConfirmedTeamWithAICoop", client), "skipping the tutorial did not reach the menu");
+            Assert.True(host.Press("MainMenu.OnReady", client));
+            Assert.True(host.Until(() => (long)client.Call("FlyMine", 0f) != 0), "no online match after the tutorial");
+            Assert.Contains("Received 'Add To Queue' From Lobby", host.Log);
 
-        Assert.True(Start(77, MenuUp), "the second start did not reach the menu");
-        Assert.Equal("Zone-Startup", Application.loadedLevelName);
+            RunWorld again = host.Start("client", 77, tutorial: true);
+            Assert.True(host.Until(() => (bool)again.Call("MenuUp")), "the second start did not reach the menu");
+            Assert.Equal(1, host.Count("[scene] Zone-Tutorial"));
+        }
     }
 
     [Fact]
