@@ -261,7 +261,7 @@ namespace Backend
             List<int> tiers = Store.Options.Values.Where(t => (string)t["Type"] == "dragontier").Select(t => Store.Num(t, "OptionID")).OrderBy(t => t).ToList();
             int index = parent > 0 ? tiers.IndexOf(id) + 1 : 0;
             Require(index < tiers.Count && (parent <= 0 || index > 0), 5, "No next tier for option " + id);
-            UserOpt u = Take(Owned(a, id, parent, need), need);
+            UserOpt u = Take(Owned(a, id, parent, need), parent > 0 ? need : need - 1);   // the evolved dragon keeps a copy of its base: it is picked with one
             JsonObject reply = Grant(a, tiers[index], parent > 0 ? parent : id, 1);
             reply["UserOptions"].AsArray().Add(u.ToJson());
             return reply;
@@ -714,8 +714,8 @@ namespace Backend
                 {
                     ["MatchID"] = id, ["TimeEnded"] = DateTime.UtcNow, ["MatchLength"] = Store.Num(started, "Length"), ["Team"] = Store.Num(p, "Team"),
                     ["WinningTeam"] = Store.Num(started, "WinningTeam"), ["Conceded"] = Store.Flag(started, "Conceded"), ["Score"] = Store.Num(p, "Score"), ["Igc"] = Store.Num(p, "Igc"),
-                    ["Team0Players"] = started["Players"].AsArray().Count(x => Store.Num(x.AsObject(), "Team") == 0),
-                    ["Team1Players"] = started["Players"].AsArray().Count(x => Store.Num(x.AsObject(), "Team") == 1),
+                    ["Team0Players"] = started["Players"].AsArray().Count(x => Store.Num(x.AsObject(), "Team") == 0 && !Store.Flag(x.AsObject(), "IsBot")),   // humans: both teams' make it PvP
+                    ["Team1Players"] = started["Players"].AsArray().Count(x => Store.Num(x.AsObject(), "Team") == 1 && !Store.Flag(x.AsObject(), "IsBot")),
                 });
             }
             return new JsonObject();
@@ -778,7 +778,7 @@ namespace Backend
         JsonObject Match(Req r)
         {
             long id = r.L("matchID");
-            JsonObject m = Store.Matches.TryGetValue(id, out var x) && x["Players"] != null ? x : throw new ApiError(10, "No saved match " + id);
+            JsonObject m = Store.Matches.TryGetValue(id, out var x) && x["Players"] != null ? x : Offline(id);
             JsonArray Team(int team) => new JsonArray(m["Players"].AsArray().Select(n => n.AsObject()).Where(p => Store.Num(p, "Team") == team).Select(p => (JsonNode)new JsonObject
             {
                 ["Handle"] = (string)p["Handle"], ["MatchRank"] = Store.Num(p, "Rank"), ["Lvl"] = Store.Num(p, "Lvl"), ["Score"] = Store.Num(p, "Score"),
@@ -792,6 +792,19 @@ namespace Backend
                 ["Match"] = new JsonObject { ["MatchID"] = id, ["MatchLength"] = Store.Num(m, "Length"), ["WinningTeam"] = Store.Num(m, "WinningTeam"), ["Conceded"] = Store.Flag(m, "Conceded") },
                 ["Team0"] = Team(0), ["Team1"] = Team(1),
             };
+        }
+
+        // An offline match is kept in its player's history only: its details are its row's, the player alone on team 0.
+        JsonObject Offline(long id)
+        {
+            foreach (Account a in Store.Accounts.Values)
+                if (a.Matches.FirstOrDefault(h => (long)h["MatchID"] == id) is JsonObject row)
+                    return new JsonObject
+                    {
+                        ["Length"] = Store.Num(row, "MatchLength"), ["WinningTeam"] = Store.Num(row, "WinningTeam"),
+                        ["Players"] = new JsonArray(new JsonObject { ["Handle"] = a.Handle, ["Team"] = 0, ["Score"] = Store.Num(row, "Score") }),
+                    };
+            throw new ApiError(10, "No saved match " + id);
         }
 
         JsonObject Leaderboard(Req r)

@@ -107,7 +107,7 @@ namespace Backend
                     Text(Opt(1221, "boost", "Cooldown charm", pc: 10, repeatable: true), "", "Resets your cooldowns."),
                     // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
                     Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
-                    Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }),
+                    Text(Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }), "Visit the store", "Open the store from the main menu."),
                     Opt(1101, "pack", "Dragon egg pack", igc: 100, pc: 30, iap: 299, repeatable: true, extras: new JsonObject { ["bundle"] = "2*1102,1103" }),
                     Opt(1102, "ship", "Ember dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
                     Opt(1103, "ship", "Frost dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
@@ -116,10 +116,10 @@ namespace Backend
                     Opt(1106, "skin", "Ember skin", igc: 150, parent: 1102),
                     Opt(1107, "avatar", "Knight", igc: 100),
                     // runes: three of a tier-1 rune combine into its "next@" rune (the extras' keys the combiner reads)
-                    Opt(1110, "tech", "Rune of vigor", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxHealth|val@25|icon@vigor", extras: new JsonObject { ["tier@1"] = "", ["next@1112"] = "" }),
-                    Opt(1111, "tech", "Rune of haste", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxSpeed|val@5|icon@haste", extras: new JsonObject { ["tier@1"] = "", ["next@1113"] = "" }),
-                    Opt(1112, "tech", "Greater rune of vigor", repeatable: true, extra: "tier@2|msg@AddMaxHealth|val@60|icon@vigor", extras: new JsonObject { ["tier@2"] = "" }),
-                    Opt(1113, "tech", "Greater rune of haste", repeatable: true, extra: "tier@2|msg@AddMaxSpeed|val@12|icon@haste", extras: new JsonObject { ["tier@2"] = "" }),
+                    Text(Opt(1110, "tech", "Rune of vigor", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxHealth|val@25|icon@vigor", extras: new JsonObject { ["tier@1"] = "", ["next@1112"] = "" }), "Rune of vigor", "+25 max health."),
+                    Text(Opt(1111, "tech", "Rune of haste", igc: 100, repeatable: true, extra: "tier@1|msg@AddMaxSpeed|val@5|icon@haste", extras: new JsonObject { ["tier@1"] = "", ["next@1113"] = "" }), "Rune of haste", "+5 max speed."),
+                    Text(Opt(1112, "tech", "Greater rune of vigor", repeatable: true, extra: "tier@2|msg@AddMaxHealth|val@60|icon@vigor", extras: new JsonObject { ["tier@2"] = "" }), "Greater rune of vigor", "+60 max health."),
+                    Text(Opt(1113, "tech", "Greater rune of haste", repeatable: true, extra: "tier@2|msg@AddMaxSpeed|val@12|icon@haste", extras: new JsonObject { ["tier@2"] = "" }), "Greater rune of haste", "+12 max speed."),
                     Opt(1120, "forge", "Ember ore", igc: 50, repeatable: true),
                     Opt(1121, "forge", "Frost ore", igc: 50, repeatable: true),
                     // lobby: the avatar, a second free ship and weapon, the ships and weapons bots fill rooms with, and the zones (MetricKey: the zone's scene).

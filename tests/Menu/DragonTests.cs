@@ -44,7 +44,9 @@ public class MenuDragonTests : MenuTest
         MenuBoot.Press("PanelCombinePanel.CombineTier1");
         Accept();
         Assert.True(MenuBoot.RunUntil(() => combine.m_CombineTier2.m_TierCountText.Text == "1"));
-        Assert.Equal("0", combine.m_CombineTier1.m_TierCountText.Text);
+        Assert.Equal("1", combine.m_CombineTier1.m_TierCountText.Text);   // the evolved dragon's copy: it stays owned, as the lobby's pick asks
+        QuavaVoAPIUtilities.GetOption(1102, out _, out bool owned);
+        Assert.True(owned);
 
         double before = MenuBoot.User.IgcBalance;
         MenuBoot.Press("Frost dragon.OnCombineDragon");

@@ -1,4 +1,6 @@
-// Job 9: on the commander page the player renames, and loads the match history with each match's crystals.
+// Job 9: on the commander page the player renames, and loads the match history with each match's crystals; a row's details open.
+// Job 35: an online co-op match (the player and bots against bots) is no player-versus-player match in its history row.
+using System.Linq;
 using System.Net.Http;
 using UnityEngine;
 using Xunit;
@@ -14,6 +16,10 @@ public class MenuProfileTests : MenuTest
         string api = QuavaVoAPI.m_Url, id = "ID=" + MenuBoot.User.EndAccountID;
         using (var http = new HttpClient())
         {
+            // The game server's save of a lost one-minute co-op match: 5 XP, no PvP bonus (its row counts the humans, 1v0).
+            string match = System.Text.Json.JsonDocument.Parse(http.GetStringAsync(api + "metrics/dragon/startmatch?agent=Server").Result).RootElement.GetProperty("MatchID").ToString();
+            string players = "{\"ID\":" + MenuBoot.User.EndAccountID + ",\"Team\":0}" + string.Concat(Enumerable.Range(1, 9).Select(i => ",{\"IsBot\":true,\"Team\":" + (i < 5 ? 0 : 1) + "}"));
+            http.GetStringAsync(api + "metrics/dragon/savematch?agent=Server&match=" + System.Uri.EscapeDataString("{\"MatchID\":" + match + ",\"Length\":60,\"WinningTeam\":1,\"Players\":[" + players + "]}")).Wait();
             string start = http.GetStringAsync(api + "account/offlineaction?oAction=0&" + id).Result;
             string token = System.Text.Json.JsonDocument.Parse(start).RootElement.GetProperty("MatchToken").GetString();
             http.GetStringAsync(api + "account/offlineaction?oAction=1&won=true&elapsed=300&score=40&mark=5&token=" + token + "&" + id).Wait();
@@ -22,8 +28,12 @@ public class MenuProfileTests : MenuTest
         MenuBoot.Press("ButtonLord.OnPress");
         MenuBoot.Press("PanelLord.LoadMatches");
         UIScrollList list = MenuBoot.Find<UIScrollList>("Matches");
-        Assert.True(MenuBoot.RunUntil(() => list.Count == 1));
-        Assert.Equal("270", list.GetItem(0).gameObject.GetComponent<PlayerMatchThumbnail>().textIGC.Text);
+        Assert.True(MenuBoot.RunUntil(() => list.Count == 2));
+        PlayerMatchThumbnail offline = list.GetItem(0).gameObject.GetComponent<PlayerMatchThumbnail>(), coop = list.GetItem(1).gameObject.GetComponent<PlayerMatchThumbnail>();
+        Assert.Equal("270", offline.textIGC.Text);
+        Assert.Equal(("1v0", "5"), (coop.textPlayers.Text, coop.textXP.Text));
+        offline.buttonDetails.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });   // the offline match's details, found though only its history holds it
+        Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<PanelMatchDetails>("PanelMatchDetails").m_TextMatchID.Text == "Match " + offline.matchID));
 
         MenuBoot.Find<UIButton>("ButtonEditProfile").OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });   // the player's hand, as --press ...Tap
         MenuBoot.Press("PanelLordEdit.OnEdit");
