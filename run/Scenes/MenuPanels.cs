@@ -69,11 +69,12 @@ public static class MenuPanels
             Add<FriendItemListGenerator>(Obj("Friends", p), l => { l._ScrollList = Add<UIScrollList>(Obj("List", l.gameObject)); l._FriendItemPrefab = row; });
         });
         Panel(mm, ui, Menu.Inbox, false, SocialScenes.Inbox);
-        // Chat: the log of lines and the input field.
+        // Chat: the log of lines and the input field. The log stays awake behind the panels with the managers (lines come in from login on,
+        // the lobby's replay of recent lines first) and fills the panel's list, shown when the panel is brought in; in a room it hides the language filter.
         Panel(mm, ui, Menu.Chat, true, p =>
         {
             ChatLineContainer line = Prefab<ChatLineContainer>("ChatLine", c => c.myText = Label("Text", c.gameObject));
-            Add<ChatLog>(p, l => { l.m_ChatScrollList = Add<UIScrollList>(Obj("Lines", p)); l.chatLineContainerPrefab = line; });
+            Add<ChatLog>(Obj("ChatLog", managers), l => { l.m_ChatScrollList = Add<UIScrollList>(Obj("Lines", p)); l.chatLineContainerPrefab = line; l.languageFilterButton = Obj("LanguageFilter", p); });
             GameObject input = Obj("InputPanel", p);
             Add<ChatInputField>(p, c => { c.myTextFieldChatInput = Add<UITextField>(Obj("Input", input)); c.myPanel = Add<UIPanel>(input); });
         });

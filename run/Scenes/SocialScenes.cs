@@ -181,7 +181,7 @@ public static class SocialScenes
     static readonly System.Collections.Generic.HashSet<ChatLineContainer> s_ChatLines = new System.Collections.Generic.HashSet<ChatLineContainer>();
 
     /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner,
-    /// a chat name's options box as it comes in, the send-request panel's friends and those picked, a chat panel's line as it comes in (as the line shows it, masked by the profanity filter),
+    /// a chat name's options box as it comes in, the send-request panel's friends and those picked, a chat panel's line as it comes in or, come while the panel was out, when it is brought in (as the line shows it, masked by the profanity filter),
     /// the act map's lists, the boosts in the local ship's boost slots.</summary>
     public static void Show()
     {
@@ -191,9 +191,9 @@ public static class SocialScenes
         string rows = send != null && send.gameObject.activeInHierarchy ? Rows(send.m_SourceList) + "; send to " + Rows(send.m_SendList) : null;
         if (rows != s_SendRows && (s_SendRows = rows) != null) System.Console.WriteLine("[panel] PanelSendRequest Friends " + rows);
         foreach (ChatLog log in Object.FindObjectsOfType<ChatLog>())
-            for (int i = log.m_ChatScrollList.Count - 1; i >= 0; i--)
+            for (int i = log.m_ChatScrollList.Count - 1; i >= 0 && log.m_ChatScrollList.gameObject.activeInHierarchy; i--)
                 if (log.m_ChatScrollList.GetItem(i) is ChatLineContainer line && s_ChatLines.Add(line))
-                    System.Console.WriteLine("[panel] " + log.name + " Line " + System.Text.RegularExpressions.Regex.Replace(line.myText.Text, @"\[#\w+#\]", ""));
+                    System.Console.WriteLine("[panel] " + log.m_ChatScrollList.transform.parent.name + " Line " + System.Text.RegularExpressions.Regex.Replace(line.myText.Text, @"\[#\w+#\]", ""));
         // The first click on a name makes the box and brings it in; each later click brings it in again.
         foreach (TeamInviteMessageBox box in Object.FindObjectsOfType<TeamInviteMessageBox>())
             if (s_ChatOptions.Add(box))

@@ -157,6 +157,7 @@ namespace Backend
             {
                 a = new Account { Id = Store.NextId(), PlatformUserID = platformId, Igc = Store.StartIgc, Pc = Store.StartPc, Rating = 0 };
                 Store.Accounts[a.Id] = a;
+                if (Store.Held.Remove(platformId, out List<JsonObject> held)) a.Inbox.AddRange(held);
                 // It owns the starter (AutoSet) weapons, which the forge upgrades.
                 foreach (JsonObject o in Store.Options.Values) if ((bool?)o["AutoSet"] == true && (string)o["Type"] == "weapon") a.Opt((int)o["OptionID"], create: true).Unlocked = true;
                 Console.WriteLine("account " + a.Id + " created for " + platformId);
@@ -239,10 +240,12 @@ namespace Backend
             return new JsonObject { ["UserOptions"] = Store.List(a.Options.Values) };
         }
 
-        // A ban or mute on the account "id": the lobby sends it (server agent) for a room leaver, the client (user agent) from an
-        // admin's chat box and for its own leaving; the lobby reads it at the account's next login.
+        // A ban or mute on the account "id": the lobby sends it (server agent) for a room leaver, a client (user agent) from an
+        // admin's chat box, taken only when its user token is a developer's or admin's; the lobby reads it at the account's next login.
         JsonObject Discipline(Req r)
         {
+            Account caller = Store.Accounts.Values.FirstOrDefault(a => !string.IsNullOrEmpty(a.Token) && a.Token == r.S("UserToken"));
+            Require(r.Agent == "Server" || caller != null && Store.Developers.Contains(caller.PlatformUserID), 9, "Only the server agent or an admin may do this");
             Acc(r).Disciplines.Add(new JsonObject
             {
                 ["DisciplineAction"] = r.I("DisciplineAction"), ["DisciplineEndDate"] = DateTime.UtcNow.AddMinutes(r.I("BanTimeMinutes")),
@@ -440,10 +443,11 @@ namespace Backend
         {
             Account from = Store.ByPlatformId(r.S("PlayerID")) ?? throw new ApiError(3, "No account for " + r.S("PlayerID"));
             JsonObject to = Parse(r.S("Requests"))?.AsObject() ?? throw new ApiError(2, "Missing Requests");
+            // A friend without an account gets it when the account is made (kept under the friend's platform id until then).
             foreach (var kv in to)
             {
-                Account target = Store.ByPlatformId(kv.Key) ?? throw new ApiError(3, "No account for " + kv.Key);
-                target.Inbox.Add(new JsonObject
+                List<JsonObject> inbox = Store.ByPlatformId(kv.Key)?.Inbox ?? (Store.Held.TryGetValue(kv.Key, out var held) ? held : Store.Held[kv.Key] = new List<JsonObject>());
+                inbox.Add(new JsonObject
                 {
                     ["requestID"] = Store.NextId().ToString(), ["from"] = from.PlatformUserID, ["fromID"] = from.Id, ["title"] = r.S("Title"),
                     ["message"] = r.S("Message"), ["type"] = r.S("Type"), ["data"] = r.S("Data"), ["OptionID"] = r.I("OptionID"),

@@ -197,6 +197,9 @@ namespace Backend
 
         public Account ByPlatformId(string platformId) => Accounts.Values.FirstOrDefault(a => a.PlatformUserID == platformId);
 
+        // Social requests to platform users with no account yet, handed to the account when it is made.
+        public readonly Dictionary<string, List<JsonObject>> Held = new Dictionary<string, List<JsonObject>>();
+
         // Level from XP with the level table (1 when there is none).
         public (short Lvl, int Cur, int Next) Level(int xp, List<(short Lvl, int XP)> table)
         {

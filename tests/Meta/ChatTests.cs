@@ -83,8 +83,9 @@ public class MetaChatTests : System.IDisposable
         GlobalSettings.SetProfanityFilterEnabled(true);
     }
 
-    // The job from the start's commands: two clients against its lobby; one types a line in the menu's chat, the other (a developer) sees it and
-    // clicks the name, whose box mutes the player (the backend takes it from the client); the kick logs the player in again, the lobby reads
+    // The job from the start's commands: two clients against its lobby; one types a line in the menu's chat (his own mute from its name's box,
+    // not a developer's, is refused by the backend), the other (a developer) opens the chat after the line came in, sees it and clicks the name,
+    // whose box mutes the player (the backend takes it from the developer's client); the kick logs the player in again, the lobby reads
     // the mute, and the player's next line goes to no one.
     [Fact]
     public void TypedChatLine_ReachesTheAdmin_WhoseNameClickMutesThePlayersNextLine()
@@ -93,9 +94,13 @@ public class MetaChatTests : System.IDisposable
         {
             host.Start("lobby");
             RunWorld admin = host.Start("client", 4242), b = host.Start("client", 4343);
-            Assert.True(host.Press("ButtonChat.OnPress", admin, b));
+            Assert.True(host.Press("ButtonChat.OnPress", b));
             Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
             Assert.True(host.Press("type:hello there", b));
+            Assert.True(host.Press("ChatLine(Clone).OnNameClick", b));
+            Assert.True(host.Press("PanelChatOptions(Clone).MuteButtonPressed", b));
+            Assert.True(host.UntilLogged("/account/AddDisciplineLog -> error 9"));
+            Assert.True(host.Press("ButtonChat.OnPress", admin));
             Assert.True(host.Press("ChatLine(Clone).OnNameClick", admin));
             Assert.True(host.UntilLogged("[panel] PanelChatOptionsAdmin(Clone) Player "));
             Assert.True(host.Press("PanelChatOptionsAdmin(Clone).MuteButtonPressed", admin));

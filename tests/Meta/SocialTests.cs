@@ -54,8 +54,9 @@ public class MetaSocialTests
         Assert.Equal(new[] { 9L }, invites);
     }
 
-    // The start program's menu over the backend stand-in: two Steam friends not in the game get the game invite through the web API; on
-    // his next start one's inbox shows it and he accepts it there; a player is reported.
+    // The start program's menu over the backend stand-in: three Steam friends not in the game get the game invite through the web API, the
+    // first one without an account yet; on his next start one's inbox shows it and he accepts it there, and the first one's first start shows
+    // it too; a player is reported.
     [Fact]
     public void FriendInvite_IsSentShownAndAccepted_ThroughTheWebApi_AndAPlayerIsReported()
     {
@@ -63,6 +64,7 @@ public class MetaSocialTests
         {
             MenuBoot.SignIn(4444);   // Cy and Di have accounts
             MenuBoot.SignIn(4445, sameBackend: true);
+            SocialScenes.SteamFriend("4443:Bo", false);   // has never started the game
             SocialScenes.SteamFriend("4444:Cy", false);   // not in the game now: only the game invite lists them
             SocialScenes.SteamFriend("4445:Di", false);
             MenuBoot.SignIn(4242, sameBackend: true);
@@ -72,8 +74,9 @@ public class MetaSocialTests
             MenuBoot.Press("MainMenu.RequestFriend");
             MenuBoot.Press("SendSource(Clone).OnListButton");
             MenuBoot.Press("SendSource(Clone).OnListButton");
+            MenuBoot.Press("SendSource(Clone).OnListButton");
             MenuBoot.Press("PanelSendRequest.OnSend");
-            Assert.Equal(new[] { "4444", "4445" }, Assert.Single(sent).Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "4443", "4444", "4445" }, Assert.Single(sent).Keys);
             MenuBoot.RunUntil(() => false, 60);   // the request on its way
 
             ManagedSteam.SteamFriends.FriendIDs.Clear();
@@ -82,6 +85,9 @@ public class MetaSocialTests
             Assert.True(MenuBoot.RunUntil(() => GameObject.Find("InboxRow(Clone)") != null));
             MenuBoot.Press("InboxRow(Clone).OnAcceptButton");
             Assert.True(MenuBoot.RunUntil(() => GameObject.Find("InboxRow(Clone)") == null));
+            MenuBoot.SignIn(4443, sameBackend: true);   // his first start: the invite kept for him is in his inbox
+            MenuBoot.Press("MainMenu.ShowInboxMenu");
+            Assert.True(MenuBoot.RunUntil(() => GameObject.Find("InboxRow(Clone)") != null));
 
             var reports = new List<PlayerReportData>();
             Messenger<PlayerReportData>.AddListener(new GameObject("ears"), "EndAPI:PlayerReport", (ref PlayerReportData r) => reports.Add(r));
