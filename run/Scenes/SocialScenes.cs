@@ -190,8 +190,8 @@ public static class SocialScenes
         string Rows(UIScrollList list) => string.Join(", ", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, list.Count), i => list.GetItem(i).gameObject.GetComponent<SendRequestItem>().m_TargetName.Text.Trim()));
         string rows = send != null && send.gameObject.activeInHierarchy ? Rows(send.m_SourceList) + "; send to " + Rows(send.m_SendList) : null;
         if (rows != s_SendRows && (s_SendRows = rows) != null) System.Console.WriteLine("[panel] PanelSendRequest Friends " + rows);
-        foreach (ChatLog log in Object.FindObjectsOfType<ChatLog>())
-            for (int i = log.m_ChatScrollList.Count - 1; i >= 0 && log.m_ChatScrollList.gameObject.activeInHierarchy; i--)
+        foreach (ChatLog log in System.Array.FindAll(Object.FindObjectsOfType<ChatLog>(), l => l.m_ChatScrollList.gameObject.activeInHierarchy))
+            for (int i = log.m_ChatScrollList.Count - 1; i >= 0; i--)
                 if (log.m_ChatScrollList.GetItem(i) is ChatLineContainer line && s_ChatLines.Add(line))
                     System.Console.WriteLine("[panel] " + log.m_ChatScrollList.transform.parent.name + " Line " + System.Text.RegularExpressions.Regex.Replace(line.myText.Text, @"\[#\w+#\]", ""));
         // The first click on a name makes the box and brings it in; each later click brings it in again.
