@@ -1,5 +1,7 @@
 // Job 22 (offline match with bots): from the menu (single player, then ready) the lobby client fills the room with nine bots, the battle
 // zone loads, and the bots' ships spawn and fly.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -11,7 +13,13 @@ public class MatchOfflineTests
     {
         using var zone = ZoneMatch.Load();
         Assert.Equal("Zone-MOBA", Application.loadedLevelName);
-        Assert.True(PlayerLoop.RunUntil(() => ZoneMatch.Bots(0).Count == 4 + ZoneMatch.Me.Metrics.Team && ZoneMatch.Bots(1).Count == 5 - ZoneMatch.Me.Metrics.Team, 1200));
+        // The bases' spawners bring their bots up one a second, and the first may fall in a fight before the last is up: count each bot once.
+        var spawned = new HashSet<PlayerNode>();
+        Assert.True(PlayerLoop.RunUntil(() =>
+        {
+            spawned.UnionWith(ZoneMatch.Players().FindAll(p => p.m_IsBot && ZoneMatch.Ship(p) != null));
+            return spawned.Count(p => p.Metrics.Team == 0) == 4 + ZoneMatch.Me.Metrics.Team && spawned.Count(p => p.Metrics.Team == 1) == 5 - ZoneMatch.Me.Metrics.Team;
+        }, 1200));
         Assert.Equal(10, ZoneMatch.Players().Count);
         var bots = ZoneMatch.Bots(0);
         bots.AddRange(ZoneMatch.Bots(1));
