@@ -1,5 +1,5 @@
 // Job 3 (its job test is tests/Start/StartBootTests.cs: the language file the backend names labels the menu): locale switches swap
-// objects, translation rules, the chat's locale.
+// objects, translation rules, the chat's locale, the language file's labels.
 using QuavaVo.Localization;
 using UnityEngine;
 using Xunit;
@@ -38,6 +38,20 @@ public class BootLocalizationTests : BootTest
         Assert.Equal("Nope", LocalizationManager.TryTranslate("Nope"));
         LocalizationManager.SetLocale(Locale.ru);
         Assert.Equal("Hi 1,5", LocalizationManager.Translate("Hi", null, 1.5));
+    }
+
+    // The backend's language file, as the boot loads it, holds the labels the code asks for by name (a status effect's text, as
+    // the tooltips and the evolve panel show it).
+    [Fact]
+    public void LanguageFile_LabelsAStatusEffectsText()
+    {
+        BootScene.Reset();
+        BootScene.Static(typeof(LocalizationManager), "s_LocalizedStrings", Newtonsoft.Json.JsonConvert.DeserializeObject<System.Collections.Generic.Dictionary<string, string>>(
+            System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "lang", "en.json"))));
+        var haste = new GameObject("haste").AddComponent<StatusEffectMovementAdjust>();
+        haste.m_TopSpeedAdjust = 0.25f;
+        Assert.Equal("+25% Speed", haste.GetDescriptor(", "));
+        BootScene.Static(typeof(LocalizationManager), "s_LocalizedStrings", null);
     }
 
     [Fact]
