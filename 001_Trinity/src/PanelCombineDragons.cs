@@ -122,7 +122,7 @@ public class PanelCombineDragons : PanelUtility {
         QuavaVoAPIModels.Option option2 = null;
         // The title changes only when the option resolves. Otherwise the previous title stays.
         if (QuavaVoAPIUtilities.GetOption(shipOptionID, out option2, QuavaVo.Localization.Locale.xx) && m_PanelTitleText != null) {
-            m_PanelTitleText.Text = LocalizationManager.Translate("UIMainMenuAssets_PanelCombineDragonTitle", option2.Name);
+            m_PanelTitleText.Text = LocalizationManager.Translate("UIMainMenuAssets_PanelCombineDragonTitle", null, option2.Name);
         }
     }
     /// <summary>
