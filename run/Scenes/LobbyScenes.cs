@@ -1,5 +1,5 @@
 // Start program: the matchmaking parts of the scenes — the lobby server's ship registry and bot presets, the servers' metrics (the match saves),
-// and the menu's character select and map vote panels.
+// and the menu's character select (with the room's leave and the leaver panel) and map vote panels.
 using UnityEngine;
 using static SceneKit;
 using static MenuPanels;
@@ -31,6 +31,9 @@ public static class LobbyScenes
         Panel(mm, ui, Menu.CharacterSelect, true, p =>
         {
             Add<PanelShips>(p);
+            // The room's leave button: its message goes through the in-lobby panel as the game's leave, which the leaver panel asks about.
+            GameObject leave = Obj("LeaveRoom", p);
+            Add<UIButton>(leave, b => { b.scriptWithMethodToInvoke = Add<PrefabLoaderButton>(leave, l => { l.m_SendDisplayMenu = false; l.m_MessageToSendOnPress = "LeaveCharacterSelect"; }); b.methodToInvoke = "OnPress"; });
             if (ships == null) return;
             Thumbnails(p, PanelShipThumbnail.Type.SHIP, "Ship", ships.m_ShipPrefabs);
             Thumbnails(p, PanelShipThumbnail.Type.WEAPON, "Weapon", ships.m_WeaponPrefabs);
@@ -61,6 +64,17 @@ public static class LobbyScenes
                 });
             });
             foreach (Transform c in p.transform) c.gameObject.SetActive(false);
+        });
+        // The in-lobby panel stays awake (it hears the room's leave); the leaver panel: leave (with the leaver's ban) or stay in the room.
+        Add<PanelInLobby>(Add<UIPanel>(Obj("PanelInLobby", ui)).gameObject);
+        Panel(mm, ui, Menu.Leaver, false, p =>
+        {
+            SpriteText message = Label("Message", p);
+            message.Text = "Leaving during team setup bans you from matches for 5 minutes. Leave?";
+            p.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionEndDelegate(t => System.Console.WriteLine("[panel] PanelLeaver " + message.Text));
+            GameObject leave = Obj("Leave", p), stay = Obj("Stay", p);
+            Add<UIButton>(leave, b => { b.scriptWithMethodToInvoke = Add<UserPressedBanMe>(leave); b.methodToInvoke = "OnPress"; });
+            Add<UIButton>(stay, b => { b.scriptWithMethodToInvoke = Add<UserPressedDontBanMe>(stay); b.methodToInvoke = "OnPress"; });
         });
     }
 

@@ -241,12 +241,13 @@ namespace Backend
         }
 
         // A ban or mute on the account "id": the lobby sends it (server agent) for a room leaver, a client (user agent) from an
-        // admin's chat box, taken only when its user token is a developer's or admin's; the lobby reads it at the account's next login.
+        // admin's chat box, taken only when its user token is a developer's or admin's, or the player's own (a leave during team
+        // setup); the lobby reads it at the account's next login.
         JsonObject Discipline(Req r)
         {
-            Account caller = Store.Accounts.Values.FirstOrDefault(a => !string.IsNullOrEmpty(a.Token) && a.Token == r.S("UserToken"));
-            Require(r.Agent == "Server" || caller != null && Store.Developers.Contains(caller.PlatformUserID), 9, "Only the server agent or an admin may do this");
-            Acc(r).Disciplines.Add(new JsonObject
+            Account caller = Store.Accounts.Values.FirstOrDefault(a => !string.IsNullOrEmpty(a.Token) && a.Token == r.S("UserToken")), target = Acc(r);
+            Require(r.Agent == "Server" || caller != null && (caller == target || Store.Developers.Contains(caller.PlatformUserID)), 9, "Only the server agent or an admin may do this");
+            target.Disciplines.Add(new JsonObject
             {
                 ["DisciplineAction"] = r.I("DisciplineAction"), ["DisciplineEndDate"] = DateTime.UtcNow.AddMinutes(r.I("BanTimeMinutes")),
                 ["DisciplineMessage"] = r.S("BanMessage"),

@@ -82,25 +82,28 @@ public class MetaChatTests : System.IDisposable
         GlobalSettings.SetProfanityFilterEnabled(true);
     }
 
-    // The job from the start's commands: two clients against its lobby; one types a line in the menu's chat (his own mute from its name's box,
-    // not a developer's, is refused by the backend), the other (a developer) opens the chat after the line came in, sees it and clicks the name,
-    // whose box mutes the player (the backend takes it from the developer's client); the kick logs the player in again, the lobby reads
-    // the mute, and the player's next line goes to no one.
+    // The job from the start's commands: two clients against its lobby; a developer types a line in the menu's chat, the other player, started
+    // after it, sees it (the lobby's replay) and clicks the name, whose box's mute of another player, not a developer's, is refused by the backend;
+    // he types a line, the developer clicks its name (his chat's second line), whose box mutes the player (the backend takes it from the
+    // developer's client); the kick logs the player in again, the lobby reads the mute, and the player's next line goes to no one.
     [Fact]
     public void TypedChatLine_ReachesTheAdmin_WhoseNameClickMutesThePlayersNextLine()
     {
         using (var host = new RunHost("--developer", "4242"))
         {
             host.Start("lobby");
-            RunWorld admin = host.Start("client", 4242), b = host.Start("client", 4343);
+            RunWorld admin = host.Start("client", 4242);
+            Assert.True(host.Press("ButtonChat.OnPress", admin));
+            Assert.True(host.Press("PanelChat.OnChatButtonClicked", admin));
+            Assert.True(host.Press("type:hi all", admin));
+            RunWorld b = host.Start("client", 4343);
             Assert.True(host.Press("ButtonChat.OnPress", b));
-            Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
-            Assert.True(host.Press("type:hello there", b));
             Assert.True(host.Press("ChatLine(Clone).OnNameClick", b));
             Assert.True(host.Press("PanelChatOptions(Clone).MuteButtonPressed", b));
             Assert.True(host.UntilLogged("/account/AddDisciplineLog -> error 9"));
-            Assert.True(host.Press("ButtonChat.OnPress", admin));
-            Assert.True(host.Press("ChatLine(Clone).OnNameClick", admin));
+            Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
+            Assert.True(host.Press("type:hello there", b));
+            Assert.True(host.Press("ChatLine(Clone)#2.OnNameClick", admin));
             Assert.True(host.UntilLogged("[panel] PanelChatOptionsAdmin(Clone) Player "));
             Assert.True(host.Press("PanelChatOptionsAdmin(Clone).MuteButtonPressed", admin));
             Assert.True(host.Until(() => host.Count("Received 'Muted' From Lobby") == 2));   // logged in again after each of the box's two kicks

@@ -1,5 +1,6 @@
 // Job 19 through the start's scenes: a client's character select sends its picks to the lobby server, which takes an owned
-// ship, refuses an unowned one once, and in the room settles the avatar with at most one refusal (no resend loop).
+// ship, refuses an unowned one once, and in the room settles the avatar with at most one refusal (no resend loop); with job 24's leaver panel,
+// its leave during team setup asks first: stay keeps the player in, leave bans the player's own account for the next login.
 using Xunit;
 
 [Collection("Engine")]
@@ -20,6 +21,28 @@ public class CharacterSelectTests
             host.Until(() => false, 120);
             Assert.Equal(1, host.Count("Unable To Select Ship"));
             Assert.True(host.Count("Unable To Select Avatar") <= 1);
+        }
+    }
+
+    [Fact]
+    public void LeavingTeamSetup_AsksFirst_StayKeepsThePlayerIn_LeaveBansTheNextLogin()
+    {
+        using (var host = new RunHost())
+        {
+            RunWorld client = host.Coop(out _);
+            Assert.True(host.Press("LeaveRoom.Tap", client));
+            Assert.True(host.UntilLogged("[panel] PanelLeaver"));
+            Assert.True(host.Press("Stay.Tap", client));
+            Assert.True(host.Press("LeaveRoom.Tap", client));
+            Assert.Equal(0, host.Count("Left Queue"));
+            Assert.True(host.Press("Leave.Tap", client));
+            Assert.True(host.UntilLogged(") Left Queue"));
+            Assert.True(host.UntilLogged("/account/AddDisciplineLog -> ok"));
+            RunWorld next = host.Start("client", 4242);
+            Assert.True(host.UntilLogged("Received 'Banned' From Lobby"));
+            Assert.True(host.UntilLogged("Message box MessageBox_YesNo: You have been banned for 5 minutes for leaving during team setup."));
+            Assert.True(host.Press("MainMenu.ConfirmedTeamWithAICoop", next));   // queueing is refused: the ban keeps the client off the lobby
+            Assert.True(host.UntilLogged("There is no connection with the server"));
         }
     }
 }

@@ -133,7 +133,7 @@ public static class RunSide
     {
         if (target.StartsWith("type:")) { Input.TypeText(target.Substring(5) + "\n"); return true; }
         int dot = target.LastIndexOf('.');
-        GameObject go = GameObject.Find(target.Substring(0, dot));
+        GameObject go = SceneKit.Find(target.Substring(0, dot));
         if (go == null || !SocialScenes.InView(go.name)) return false;
         if (target.EndsWith(".Tap")) go.GetComponent<AutoSpriteControlBase>().OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
         else go.SendMessage(target.Substring(dot + 1));
