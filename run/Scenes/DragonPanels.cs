@@ -44,6 +44,9 @@ public static class DragonPanels
             c.m_CombineButton1 = Add<UIButton>(Obj("EvolveTier1", p), b => { b.scriptWithMethodToInvoke = c; b.methodToInvoke = "CombineTier1"; });
             c.m_CombineButton2 = Add<UIButton>(Obj("EvolveTier2", p), b => { b.scriptWithMethodToInvoke = c; b.methodToInvoke = "CombineTier2"; });
             c.m_CombineTier1 = Row("Tier1", c.m_DragonsCombinePanel); c.m_CombineTier2 = Row("Tier2", c.m_DragonsCombinePanel); c.m_CombineTier3 = Row("Tier3", c.m_DragonsCombinePanel);
+            // Once in, it prints what it shows: its title and what each tier adds (Tier III's text holds Tier II's too).
+            p.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => System.Console.WriteLine("[panel] PanelCombinePanel "
+                + c.m_PanelTitleText.Text + "; Tier II: " + c.m_Tier2UpgradeText.Text.Replace("\n", ", ") + "; Tier III: " + c.m_Tier3UpgradeText.Text.Replace("\n", ", ")));
         }));
         evolve.SetActive(true);   // in the scene from the start: a thumbnail's evolve button sends to it before it is brought in
         // The sell-back box shows the item sold and its crystals (the box the menu makes from its MessageBoxSellItem entry, which the item's name must match).

@@ -35,10 +35,24 @@ public static class ProfilePanels
         {
             d.m_TextMatchID = Label("MatchID", details); d.m_TextMatchWinner = Label("Winner", details);
             d.m_TextMatchEndTime = Label("EndTime", details); d.m_TextMatchDuration = Label("Duration", details);
+            d.m_Team0MatchWinnerText = "Team 1 won"; d.m_Team1MatchWinnerText = "Team 2 won";   // the teams of the first and second player lists
             d.m_ButtonClose = Add<UIButton>(Obj("Close", details));
             d.m_Team0Players = Players("Team0", details, d.m_Team0Players.Length);
             d.m_Team1Players = Players("Team1", details, d.m_Team1Players.Length);
+            // Once in, it prints what it shows: the match, its winner, end time and length.
+            details.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => System.Console.WriteLine("[panel] PanelMatchDetails "
+                + d.m_TextMatchID.Text + ": " + d.m_TextMatchWinner.Text + ", ended " + d.m_TextMatchEndTime.Text + ", " + d.m_TextMatchDuration.Text));
         });
+    }
+
+    static readonly System.Collections.Generic.HashSet<PlayerMatchThumbnail> s_Rows = new System.Collections.Generic.HashSet<PlayerMatchThumbnail>();
+
+    /// <summary>The match history's rows, each printed once as it comes in: the match, its end, length, players (humans per team), outcome and score.</summary>
+    public static void Show()
+    {
+        foreach (PlayerMatchThumbnail t in Object.FindObjectsOfType<PlayerMatchThumbnail>())
+            if (t.matchID >= 0 && s_Rows.Add(t))
+                System.Console.WriteLine("[panel] PlayerMatchRow " + t.textName.Text + " " + t.textDate.Text + " " + t.textLength.Text + " " + t.textPlayers.Text + " " + t.textOutcome.Text + " " + t.textScore.Text);
     }
 
     static PlayerMatchDetailThumbnail[] Players(string team, GameObject parent, int n)

@@ -40,6 +40,7 @@ public static class ShipPrefabs
         {
             h.m_LoadoutPrefabs = new[] { Launcher(name + "Breath", 120f, 25f, 0.8f), Launcher(name + "Blast", 250f, 60f, 4f), weaponLoadouts[0], weaponLoadouts[1] };
             h.m_ShipUpgradePackagePrefab = Package(name + "Package", 1);
+            h.m_TierLoadouts = Tiers(name);
         });
         Add<Player>(go);
         HudScenes.Ship(go);
@@ -98,6 +99,18 @@ public static class ShipPrefabs
         Add<PrefabPointer>(go);
         Add<Projectile>(go, p => { p.m_EnergyDamage = damage; p.m_IsTrigger = true; p.m_Speed = 150f; p.m_Lifetime = 0.8f; p.m_HitEffect = HudScenes.Effect(name + "HitFX", 0.5f); });
     }).GetComponent<Projectile>();
+
+    // The dragon's evolved tiers (Tier II's, then Tier III's, which a Tier III dragon has besides Tier II's): each a loadout that fires once as it is
+    // equipped, putting its status effect on the ship for the match (no duration), and that the evolve panel describes: armor, then a lower mana cost.
+    static Loadout[] Tiers(string name) => System.Array.ConvertAll(new[] { ("Tier II", EnergyPool.Type.HEALTH), ("Tier III", EnergyPool.Type.MANA) }, t =>
+        PlayerLoop.MakePrefab(name + t.Item1.Replace(" ", ""), go => Add<LoadoutStatusEffect>(go, l =>
+        {
+            l.m_DisplayName = t.Item1;
+            l.m_AutoFireOnce = true;
+            l.m_EnergyCostPerShot = 0f;
+            l.m_StatusEffectsOriginator = new[] { Effect<StatusEffectEnergyDeltaAdjust>(go.name + "Effect", e =>
+                { e.m_StatusName = t.Item1; e.m_Type = StatusEffect.Type.POSITIVE; e.m_Duration = -1f; e.m_DamageEnergyType = t.Item2; e.m_DeltaAdjust = -0.1f; }) };
+        })).GetComponent<Loadout>());
 
     /// <summary>The zone's perks (the spells of the pre-room's two picks, slots 4 and 5 on D and F; picks 0 and 1 unless the player changed them), each a status effect
     /// on its own ship named by its catalogue option (type "perk"), cast for mana: haste (+40% top speed), and a shield that makes the ship invulnerable for a while.</summary>

@@ -182,10 +182,11 @@ public static class SocialScenes
 
     /// <summary>What the player sees of these parts, printed when it changes: the menu bar's button under the gamepad's focus, an achievement's banner,
     /// a chat name's options box as it comes in, the send-request panel's friends and those picked, a chat panel's line as it comes in or, come while the panel was out, when it is brought in (as the line shows it, masked by the profanity filter),
-    /// the act map's lists, the boosts in the local ship's boost slots.</summary>
+    /// the act map's lists, the match history's rows, the boosts in the local ship's boost slots.</summary>
     public static void Show()
     {
         AdventureScenes.Show();
+        ProfilePanels.Show();
         PanelSendRequest send = Object.FindObjectOfType<PanelSendRequest>();
         string Rows(UIScrollList list) => string.Join(", ", System.Linq.Enumerable.Select(System.Linq.Enumerable.Range(0, list.Count), i => list.GetItem(i).gameObject.GetComponent<SendRequestItem>().m_TargetName.Text.Trim()));
         string rows = send != null && send.gameObject.activeInHierarchy ? Rows(send.m_SourceList) + "; send to " + Rows(send.m_SendList) : null;

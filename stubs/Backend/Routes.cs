@@ -293,6 +293,7 @@ namespace Backend
                     {
                         ["MatchID"] = matchId, ["TimeEnded"] = DateTime.UtcNow, ["MatchLength"] = length,
                         ["Team"] = 0, ["WinningTeam"] = r.B("won") ? 0 : 1, ["Score"] = r.I("score"), ["RewardOptionID"] = r.I("mark"), ["Xp"] = xp,
+                        ["Team0Players"] = 1, ["Team1Players"] = 0,   // the player, the one human (the bots are not counted)
                     });
                     a.Stat("Matches", 1); a.Stat("Wins", r.B("won") ? 1 : 0); a.Stat("TotalScore", r.I("score"));
                     a.Igc += igc;
@@ -705,6 +706,7 @@ namespace Backend
             Require(Store.Matches.TryGetValue(id, out JsonObject started), 10, "Match " + id + " was not started");
             Require(started["Players"] == null, 10, "Match " + id + " already saved");
             foreach (var kv in match.ToList()) { match.Remove(kv.Key); started[kv.Key] = kv.Value; }
+            started["TimeEnded"] = DateTime.UtcNow;
             foreach (JsonObject p in started["Players"].AsArray().Select(n => n.AsObject()))
             {
                 if (Store.Flag(p, "IsBot") || !Store.Accounts.TryGetValue((long)p["ID"], out Account a)) continue;
@@ -716,7 +718,7 @@ namespace Backend
                     if (metrics != null) a.Stat(k, Store.Num(metrics, k));
                 a.Matches.Add(new JsonObject
                 {
-                    ["MatchID"] = id, ["TimeEnded"] = DateTime.UtcNow, ["MatchLength"] = Store.Num(started, "Length"), ["Team"] = Store.Num(p, "Team"),
+                    ["MatchID"] = id, ["TimeEnded"] = started["TimeEnded"].DeepClone(), ["MatchLength"] = Store.Num(started, "Length"), ["Team"] = Store.Num(p, "Team"),
                     ["WinningTeam"] = Store.Num(started, "WinningTeam"), ["Conceded"] = Store.Flag(started, "Conceded"), ["Score"] = Store.Num(p, "Score"), ["Igc"] = Store.Num(p, "Igc"),
                     ["Team0Players"] = started["Players"].AsArray().Count(x => Store.Num(x.AsObject(), "Team") == 0 && !Store.Flag(x.AsObject(), "IsBot")),   // humans: both teams' make it PvP
                     ["Team1Players"] = started["Players"].AsArray().Count(x => Store.Num(x.AsObject(), "Team") == 1 && !Store.Flag(x.AsObject(), "IsBot")),
@@ -793,7 +795,7 @@ namespace Backend
             }).ToArray());
             return new JsonObject
             {
-                ["Match"] = new JsonObject { ["MatchID"] = id, ["MatchLength"] = Store.Num(m, "Length"), ["WinningTeam"] = Store.Num(m, "WinningTeam"), ["Conceded"] = Store.Flag(m, "Conceded") },
+                ["Match"] = new JsonObject { ["MatchID"] = id, ["TimeEnded"] = m["TimeEnded"]?.DeepClone(), ["MatchLength"] = Store.Num(m, "Length"), ["WinningTeam"] = Store.Num(m, "WinningTeam"), ["Conceded"] = Store.Flag(m, "Conceded") },
                 ["Team0"] = Team(0), ["Team1"] = Team(1),
             };
         }
@@ -805,7 +807,7 @@ namespace Backend
                 if (a.Matches.FirstOrDefault(h => (long)h["MatchID"] == id) is JsonObject row)
                     return new JsonObject
                     {
-                        ["Length"] = Store.Num(row, "MatchLength"), ["WinningTeam"] = Store.Num(row, "WinningTeam"),
+                        ["Length"] = Store.Num(row, "MatchLength"), ["WinningTeam"] = Store.Num(row, "WinningTeam"), ["TimeEnded"] = row["TimeEnded"].DeepClone(),
                         ["Players"] = new JsonArray(new JsonObject { ["Handle"] = a.Handle, ["Team"] = 0, ["Score"] = Store.Num(row, "Score") }),
                     };
             throw new ApiError(10, "No saved match " + id);

@@ -1,5 +1,5 @@
-// Job 11: with three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list, then sells a copy of the other dragon back;
-// a bought skin is selected on its dragon and a bought avatar is listed.
+// Job 11: with three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list (the panel names what each tier adds),
+// then sells a copy of the other dragon back; a bought skin is selected on its dragon and a bought avatar is listed; the evolved dragon has its tier in a match.
 using System.Linq;
 using System.Net.Http;
 using UnityEngine;
@@ -41,6 +41,7 @@ public class MenuDragonTests : MenuTest
         MenuBoot.Press("Ember dragon.OnCombineDragon");
         PanelCombineDragons combine = MenuBoot.Find<PanelCombineDragons>("PanelCombinePanel");
         Assert.Equal("3", combine.m_CombineTier1.m_TierCountText.Text);
+        Assert.Equal(("+10% Armor", "+10% Armor\n-10% Mana Cost"), (combine.m_Tier2UpgradeText.Text, combine.m_Tier3UpgradeText.Text));   // what each tier adds
         MenuBoot.Press("PanelCombinePanel.CombineTier1");
         Accept();
         Assert.True(MenuBoot.RunUntil(() => combine.m_CombineTier2.m_TierCountText.Text == "1"));
@@ -70,5 +71,13 @@ public class MenuDragonTests : MenuTest
         Assert.Equal(new[] { 1 }, skins);
         MenuBoot.Press("ButtonAvatarsMobile.OnPress");   // the avatars page opens (through the menu's panel manager)
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<PanelShipThumbnail>("Knight") != null));
+
+        // The evolved dragon, picked in the offline pre-room, has its Tier II effect in the match.
+        foreach (string press in new[] { "MainMenu.JoinGameBox_SinglePlayer", "ButtonDragons.OnPress", "Ember dragon.OnShipSelected", "MainMenu.OnReady" }) MenuBoot.Press(press);
+        PlayerLoop.Paced = false;   // the match itself runs as fast as the frames go
+        var effects = new System.Collections.Generic.List<StatusEffect>();
+        Assert.True(MenuBoot.RunUntil(() => ZoneMatch.Ship(ZoneMatch.Players().Find(p => p.m_IsMe)) is GameObject ship
+            && Messenger<System.Collections.Generic.List<StatusEffect>>.Broadcast(ship, "GetStatusEffectList", ref effects, true) && effects.Exists(e => e.m_StatusName == "Tier II"), 1800));
+        NetworkLobby_Client.sm_OfflinePlayerList = null;   // the room's players, which the lobby client keeps across scenes
     }
 }

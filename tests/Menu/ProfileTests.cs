@@ -30,10 +30,12 @@ public class MenuProfileTests : MenuTest
         UIScrollList list = MenuBoot.Find<UIScrollList>("Matches");
         Assert.True(MenuBoot.RunUntil(() => list.Count == 2));
         PlayerMatchThumbnail offline = list.GetItem(0).gameObject.GetComponent<PlayerMatchThumbnail>(), coop = list.GetItem(1).gameObject.GetComponent<PlayerMatchThumbnail>();
-        Assert.Equal("270", offline.textIGC.Text);
+        Assert.Equal(("270", "1v0"), (offline.textIGC.Text, offline.textPlayers.Text));   // the player, the one human
         Assert.Equal(("1v0", "5"), (coop.textPlayers.Text, coop.textXP.Text));
         offline.buttonDetails.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });   // the offline match's details, found though only its history holds it
-        Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<PanelMatchDetails>("PanelMatchDetails").m_TextMatchID.Text == "Match " + offline.matchID));
+        PanelMatchDetails details = MenuBoot.Find<PanelMatchDetails>("PanelMatchDetails");
+        Assert.True(MenuBoot.RunUntil(() => details.m_TextMatchID.Text == "Match " + offline.matchID));
+        Assert.Equal(("Team 1 won", offline.textDate.Text), (details.m_TextMatchWinner.Text, details.m_TextMatchEndTime.Text));   // the saved match's end
 
         MenuBoot.Find<UIButton>("ButtonEditProfile").OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });   // the player's hand, as --press ...Tap
         MenuBoot.Press("PanelLordEdit.OnEdit");
