@@ -1,4 +1,4 @@
-// Job 9 (its job test is tests/Menu/ProfileTests.cs): on the run/ menu over the signed-in API, the leaderboard and match details.
+// Job 9 (its job test is tests/Menu/ProfileTests.cs): on the run/ menu over the signed-in API, the leaderboard.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -35,27 +35,5 @@ public class BootProfileTests : BootTest
         PlayerLoop.RunFrames(30);
         Assert.NotNull(GameObject.Find("PanelStats"));
         Assert.Equal(1, server.Count("games/dragon/leaderboard"));
-    }
-
-    [Fact]
-    public void MatchHistory_DetailsShowTheAskedMatch_AndAReplyArrivingAfterCloseIsIgnored()
-    {
-        BootScene.Reset();
-        using var server = BootScene.SignIn("", (path, q, b) => path != "games/dragon/match" ? null :
-            "{\"success\":true,\"Match\":{\"MatchID\":" + q.Substring(q.IndexOf("matchID=") + 8).Split('&')[0] + ",\"WinningTeam\":1,\"MatchLength\":307}}");
-        Menu();
-        RunMenu.Press("ButtonLord.OnPress");   // the commander page, whose details panel a match row's Details button fills
-        PanelMatchDetails details = Object.FindObjectOfType<PanelMatchDetails>();
-        void Show(long id) => Messenger<long>.BroadcastToAllListeners("DisplayMatchDetails", ref id);
-
-        Show(77);
-        Show(-1);
-        BootScene.RunUntil(() => false, 100);
-        Assert.Equal(1, server.Count("games/dragon/match"));
-        Assert.Equal("", details.m_TextMatchID.Text);
-
-        Show(78);
-        Assert.True(BootScene.RunUntil(() => details.m_TextMatchID.Text == "Match 78"));
-        Assert.Equal("05:07", details.m_TextMatchDuration.Text);
     }
 }

@@ -1,5 +1,5 @@
 // Job 11: with three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list (the panel names what each tier adds),
-// then sells a copy of the other dragon back; a bought skin is selected on its dragon and a bought avatar is listed; the evolved dragon has its tier in a match.
+// then sells a copy of the other dragon back; a skin not yet bought is offered for purchase, a bought one is selected on its dragon, and a bought avatar is listed; the evolved dragon has its tier in a match.
 using System.Linq;
 using System.Net.Http;
 using UnityEngine;
@@ -56,7 +56,11 @@ public class MenuDragonTests : MenuTest
         Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1103) == 2));
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 200));
 
-        // The Ember dragon's skin and an avatar, bought in the store: the dragon's skin button selects the skin, the avatars page lists the avatar.
+        // The Ember dragon's skin and an avatar, bought in the store: the dragon's skin button offers the skin for purchase, then selects it; the avatars page lists the avatar.
+        var offers = new System.Collections.Generic.List<int>();
+        Messenger<int>.AddListener(GameObject.Find("MainMenu"), "PurchaseSkinDialog", (ref int skin) => offers.Add(skin));
+        MenuBoot.Press("Ember dragon/Skin1.SelectSkin");
+        Assert.Equal(new[] { 1106 }, offers);
         MenuBoot.Press("MainMenu.OpenShopMenu");
         foreach (string bought in new[] { "Ember skin", "Knight" })
         {

@@ -35,7 +35,7 @@ public class MenuProfileTests : MenuTest
         offline.buttonDetails.OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });   // the offline match's details, found though only its history holds it
         PanelMatchDetails details = MenuBoot.Find<PanelMatchDetails>("PanelMatchDetails");
         Assert.True(MenuBoot.RunUntil(() => details.m_TextMatchID.Text == "Match " + offline.matchID));
-        Assert.Equal(("Team 1 won", offline.textDate.Text), (details.m_TextMatchWinner.Text, details.m_TextMatchEndTime.Text));   // the saved match's end
+        Assert.Equal(("Team 1 won", offline.textDate.Text, "05:00"), (details.m_TextMatchWinner.Text, details.m_TextMatchEndTime.Text, details.m_TextMatchDuration.Text));   // the saved match's end and length
 
         MenuBoot.Find<UIButton>("ButtonEditProfile").OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });   // the player's hand, as --press ...Tap
         MenuBoot.Press("PanelLordEdit.OnEdit");
