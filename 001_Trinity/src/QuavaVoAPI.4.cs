@@ -620,7 +620,7 @@ public partial class QuavaVoAPI : MonoBehaviour {
         parameters.Add("BanTimeMinutes", banMinutes);
         parameters.Add("DisciplineAction", disciplineAction);
         // A client's user token: the server takes a player's discipline from a client only when that account is an admin's or developer's.
-        if (!string.IsNullOrEmpty(m_LocalUserToken))
+        if(!string.IsNullOrEmpty(m_LocalUserToken))
             parameters.Add("UserToken", m_LocalUserToken);
         // The platform key is only sent for a known platform.
         if(platform != PlatformExtraInfo.Platform.UNKNOWN)

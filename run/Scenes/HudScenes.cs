@@ -249,22 +249,22 @@ public static class HudScenes
     static UIButton Button(string name, GameObject parent, MonoBehaviour script, string method) =>
         Add<UIButton>(Obj(name, parent), b => { b.scriptWithMethodToInvoke = script; b.methodToInvoke = method; });
 
-    static readonly System.Collections.Generic.Dictionary<string, bool> s_InView = new System.Collections.Generic.Dictionary<string, bool>();
+    static readonly System.Collections.Generic.HashSet<GameObject> s_OutOfView = new System.Collections.Generic.HashSet<GameObject>();
 
     /// <summary>A HUD panel; the start program prints when one comes in, and keeps whether it is in view.</summary>
     public static UIPanel Panel(string name, GameObject parent) => Add<UIPanel>(Obj(name, parent), p =>
     {
-        s_InView[name] = false;
+        s_OutOfView.Add(p.gameObject);
         p.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t =>
         {
-            s_InView[name] = true;
+            s_OutOfView.Remove(p.gameObject);
             Console.WriteLine("[panel] " + name + string.Concat(Array.ConvertAll(p.GetComponentsInChildren<SpriteText>(), l => l.Text == "" || l.transform.parent != p.transform ? "" : " " + l.name + " " + l.Text)));
         });
-        p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_InView[name] = false);
+        p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_OutOfView.Add(p.gameObject));
     });
 
-    /// <summary>Whether the player could press on an object: any object but a HUD panel out of view.</summary>
-    public static bool InView(string name) => !s_InView.TryGetValue(name, out bool shown) || shown;
+    /// <summary>Whether the player could press on an object: any object there but a HUD panel out of view.</summary>
+    public static bool InView(string name) => Find(name) is GameObject go && !s_OutOfView.Contains(go);
 
     static GameObject Prefab(string name, Action<GameObject> build) => PlayerLoop.MakePrefab(name, build);
 }

@@ -57,7 +57,7 @@ static class MatchScene
     // Records the broadcasts of a key (sent to all listeners, or to the given object).
     public static List<int> Count(string key) { var l = new List<int>(); Messenger.AddListener(Ears, key, () => l.Add(1)); return l; }
     public static List<T1> Record<T1>(string key) { var l = new List<T1>(); Messenger<T1>.AddListener(Ears, key, (ref T1 a) => l.Add(a)); return l; }
-    public static List<(T1, T2)> Record<T1, T2>(string key, GameObject on = null) { var l = new List<(T1, T2)>(); Messenger<T1, T2>.AddListener(on ?? Ears, key, (ref T1 a, ref T2 b) => l.Add((a, b))); return l; }
+    public static List<(T1, T2)> Record<T1, T2>(string key) { var l = new List<(T1, T2)>(); Messenger<T1, T2>.AddListener(Ears, key, (ref T1 a, ref T2 b) => l.Add((a, b))); return l; }
 
     public static List<(T1, T2, T3, T4)> Record<T1, T2, T3, T4>(string key) { var l = new List<(T1, T2, T3, T4)>(); Messenger<T1, T2, T3, T4>.AddListener(Ears, key, (ref T1 a, ref T2 b, ref T3 c, ref T4 d) => l.Add((a, b, c, d))); return l; }
 

@@ -1,4 +1,4 @@
-// Job 31: map objectives (shield batteries keep the core immune and its shields up until they fall; capture points).
+// Job 31: map objectives (shield batteries keep the core immune and its shields up until they fall; capture points: CaptureTests).
 using UnityEngine;
 using Xunit;
 
@@ -39,37 +39,5 @@ public class MatchObjectiveTests
         Assert.True(Object.FindObjectOfType<GameMode>().m_GameOver);
         Assert.Empty(MatchScene.Errors);
         BootScene.Static(typeof(LocalizationManager), "s_LocalizedStrings", null);
-    }
-
-    static Collider Dragon(int team)
-    {
-        Collider c = MatchScene.Add<SphereCollider>("dragon" + team);
-        c.gameObject.AddComponent<Spawnable>().m_Team = team;
-        c.gameObject.AddComponent<KillTag>().m_KillTagType = KillTag.KillTagType.Player;
-        return c;
-    }
-
-    [Fact]
-    public void CapturePoint_OutnumberingTeamGainsProgress_RivalsPushItBack_FullProgressTakesIt()
-    {
-        MatchScene.Reset();
-        CapturePoint point = MatchScene.Add<SphereCollider>("point").gameObject.AddComponent<CapturePoint>();
-        point.m_UnitsToCapture = 10;
-        var progress = MatchScene.Record<float, int>(MsgKeys.CaptureStatusUpdate, point.gameObject);
-        var gone = MatchScene.Record<CapturePoint>(MsgKeys.UnregisterCapturePoint);
-        Collider a = Dragon(0), b = Dragon(0), c = Dragon(1), d = Dragon(1), e = Dragon(1);
-        foreach (Collider x in new[] { a, b, c }) point.SendMessage("OnTriggerEnter", x);
-        MatchScene.Run(5f);   // 2 against 1: one unit a second
-        Assert.InRange(progress[progress.Count - 1].Item1, 0.48f, 0.52f);
-
-        point.SendMessage("OnTriggerEnter", d); point.SendMessage("OnTriggerEnter", e);
-        MatchScene.Run(2f);   // now 2 against 3: pushed back
-        Assert.InRange(progress[progress.Count - 1].Item1, 0.28f, 0.32f);
-
-        foreach (Collider x in new[] { c, d, e }) point.SendMessage("OnTriggerExit", x);
-        MatchScene.Run(6.5f);   // 2 alone: 1.2 a second
-        Assert.Same(point, Assert.Single(gone));
-        Assert.Equal(0, point.m_OwningTeam);
-        Assert.True(point == null);   // removed from the map
     }
 }

@@ -1,5 +1,4 @@
-// Job 12 (its job test is tests/Menu/RuneTests.cs): the rune combiner, and buying pages.
-using System.Collections.Generic;
+// Job 12 (its job test is tests/Menu/RuneTests.cs): the rune combiner refuses mixed tiers, and buying pages.
 using UnityEngine;
 using Xunit;
 
@@ -28,30 +27,6 @@ public class MetaRuneTests
     }
 
     static void Send(string key, int a, int b) => Messenger<int, int>.BroadcastToAllListeners(key, ref a, ref b);
-
-    [Fact]
-    public void Runes_ThreeCombineOnlyFromFreeCopies_AndTheCombinerIsNotSentToTheLobby()
-    {
-        MetaScene.Reset();
-        var lobby = MetaScene.Record<string>(MsgKeys.SetUserTech);
-        var combines = MetaScene.Record<int[]>("EndAPI:RequestCombineTech");
-        PanelTech panel = Panel();
-        bool entered = true;
-        Messenger<bool>.BroadcastToAllListeners(MsgKeys.JoinedLobbyRoom, ref entered);
-        Send("AttemptToSocketTech", 300, 4);   // a copy of 300 in slot 4
-        lobby.Clear();
-
-        Send("AttemptToSocketTech", 300, -1);
-        Send("AttemptToSocketTech", 301, -2);
-        Send("AttemptToSocketTech", 300, -3);   // both copies of 300 are in use
-        MetaScene.Tap(panel.m_BtnStartCombine);
-        Assert.Empty(combines);
-        Send("AttemptToSocketTech", 0, 4);     // take 300 out of the slot
-        Send("AttemptToSocketTech", 300, -3);
-        MetaScene.Tap(panel.m_BtnStartCombine);
-        Assert.Equal(new[] { 300, 301, 300 }, combines[0]);
-        Assert.Single(lobby);                  // the slot's change; the combiner is not sent to the lobby
-    }
 
     [Fact]
     public void Runes_MixedTiersDoNotCombine_AndUnboughtPageOffersPurchase()

@@ -1,5 +1,5 @@
 // Job 19 through the start's scenes: a client's character select sends its picks to the lobby server, which takes an owned
-// ship, refuses an unowned one once, and in the room settles the avatar with at most one refusal (no resend loop); with job 24's leaver panel,
+// ship, refuses an unowned one once, and in the room settles the avatar after one refusal (no resend loop); with job 24's leaver panel,
 // its leave during team setup asks first: stay keeps the player in, leave bans the player's own account for the next login.
 using Xunit;
 
@@ -20,7 +20,8 @@ public class CharacterSelectTests
             Assert.True(host.UntilLogged(") Selected Avatar 0"));
             host.Until(() => false, 120);
             Assert.Equal(1, host.Count("Unable To Select Ship"));
-            Assert.True(host.Count("Unable To Select Avatar") <= 1);
+            Assert.Equal(1, host.Count("Unable To Select Avatar"));   // a new player's room asks for no avatar (-1): refused once, it falls back to 0
+            Assert.Contains(") Selected Avatar 0", host.Log.Substring(host.Log.IndexOf("Unable To Select Avatar")));
         }
     }
 

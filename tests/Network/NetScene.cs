@@ -36,7 +36,7 @@ static class NetScene
 
     // A fresh world with the API stand-in (3 ships, 3 weapons, 1 avatar, zones 900 "Zone-MOBA" and 901 "Zone-Arena")
     // and the game's ship registry.
-    public static NetApi World(long me = 7, bool dev = false)
+    public static NetApi World(long me = 7)
     {
         uLink.Network.Disconnect();
         UnityEngine.PlayerLoop.Reset();
@@ -48,7 +48,7 @@ static class NetScene
         new GameObject("host page").AddComponent<JavaScriptCommunicator>();
         var api = new GameObject("api").AddComponent<NetApi>();
         Object.DontDestroyOnLoad(api.gameObject);
-        api.Me = new UserRecord { EndAccountID = me, Handle = "pilot" + me, Lvl = 5, IsDeveloper = dev, Locale = "en" };
+        api.Me = new UserRecord { EndAccountID = me, Handle = "pilot" + me, Lvl = 5, Locale = "en" };
         api.Users[me] = api.Me;
         var list = new GameObject("ships");
         var ships = list.AddComponent<PlayerShipList>();
