@@ -1889,12 +1889,14 @@ public partial class NetworkObject : uLink.MonoBehaviour
 		{
 			pool.SetDoNetworkUpdates();
 		}
-		LivesSpawner.SetShipUser(shipObject, node);
+		// As LivesSpawner: PlayerSpawned first (a bot's spawner gives its ship the AIControl), then the node to all of the ship's parts.
 		Messenger<PlayerNode>.BroadcastToAllListeners("PlayerSpawned", ref node);
+		LivesSpawner.SetShipUser(shipObject, node);
 		if(node.m_IsMe)
 		{
 			Messenger<int>.BroadcastToAllListeners("SetLocalTeam", ref node.Metrics.Team);
 		}
+		Messenger<PlayerNode>.BroadcastToAllListeners("AddedPlayer", ref node);   // the HUD's buttons learn the local player, as from the offline spawners
 	}
 
 	private void FinishPlayerToServer(PendingPlayerContainer Container, uLink.NetworkViewID viewID)

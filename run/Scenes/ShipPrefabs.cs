@@ -145,5 +145,8 @@ public static class ShipPrefabs
         Add<Hardpoints>(go, h => h.m_LoadoutPrefabs = new[] { bite });
         Add<AIControl>(go);
         Add<DropOnDeath>(go, d => { d.m_MaxDropCount = 1; d.m_DropPrefab = ObjectiveScenes.Gold(25).GetComponent<Spawnable>(); });
+        Add<uLink.NetworkView>(go);   // the game server's creeps on the clients (by the prefab's name), their team in the initial data
+        Add<NetworkHints>(go);
+        Resources.Add("Creep", go);
     }).GetComponent<Spawnable>();
 }

@@ -48,7 +48,7 @@ public static class ZoneScenes
         var mode = Add<T>("GameMode", m => m.m_VisibilityTrigger = ShipPrefabs.VisibilityTrigger());
         var net = Obj("NetworkObject");
         Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
-        Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = ShipPrefabList; });
+        Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(ShipPrefabList, ShipPrefabs.Creep().gameObject)); });   // the ships and the lanes' creeps the game server spawns
         Add<ChatManager>(net);   // the match's chat and kill feed, relayed by the server through the NetworkObject's view
         HudScenes.Camera(Add<Camera>("Main Camera", c => { c.tag = "MainCamera"; c.transform.position = new Vector3(0f, 0f, -50f); }));
         Add<POIManager>("POIManager");
@@ -98,6 +98,7 @@ public static class ZoneScenes
     static void Creeps(GameObject home, int team, Transform target)
     {
         var lane = Obj("Creeps", home);
+        lane.tag = "PlayerSpawner";   // the tag a spawner hears the connected players' count by (the game server's BatchSpawner waits for it)
         lane.transform.position = home.transform.position * 0.8f;
         Add<BoxCollider>(lane, c => { c.isTrigger = true; c.size = new Vector3(40f, 40f, 10f); });
         Add<BatchSpawner>(lane, b =>

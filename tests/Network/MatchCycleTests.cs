@@ -1,4 +1,5 @@
-// Jobs 24 and 35 through the start's scenes: a client that leaves a running match (the options' exit, the leaver menu) rejoins it from the menu; the match ends (the team
+// Jobs 24, 29, 30 and 35 through the start's scenes: the game server's creep lanes send their first wave; the client's HUD follows its own ship (the hull's
+// upgrade key spends a point); a client that leaves a running match (the options' exit, the leaver menu) rejoins it from the menu; the match ends (the team
 // concedes: the client shows its defeat panel, whose Continue, once the game server has saved the match, leads straight to the scoreboard),
 // the game server saves it to the backend and quits, and the fresh game server the host starts logs in to the lobby.
 using Xunit;
@@ -9,11 +10,20 @@ public class MatchCycleTests
     [Fact]
     public void ALeaverRejoins_TheEndedMatchIsSaved_ItsDefeatLeadsToTheScoreboard_AndARestartedGameServerLogsIn()
     {
-        using (var host = new RunHost())
+        using (var host = new RunHost("--developer", "4242"))
         {
             RunWorld client = host.Coop(out RunWorld server);
             Assert.True(host.Press("MainMenu.OnReady", client));
             Assert.True(host.Until(() => (long)client.Call("FlyMine", 0f) != 0));
+            Assert.True(host.Until(() => (int)server.Call("Creeps") > 0));   // the lanes' first wave, 5 s after the first player connected
+            foreach (string press in new[] { "ChatInput.OnChatButtonClicked", "type:/level" })   // a developer's level up at the game server: an upgrade point
+            {
+                Assert.True(host.Until(() => (bool)client.Call("Press", press)), press);
+                host.Until(() => false, 60);   // a press a second, as the start's
+            }
+            Assert.True(host.UntilLogged("GM Command (/level)"));
+            // the hull's upgrade key: the HUD knows its own player and spends the point once it has come
+            Assert.True(host.Until(() => (bool)client.Call("Press", "key:Alpha3") && ((string)client.Call("Hud")).Contains("hull 2")));
 
             foreach (string press in new[] { "ButtonOptions.OnPress", "Quit.Tap", "Leave.Tap" })   // online the options' exit asks: the leaver menu's Leave
                 Assert.True(host.Until(() => (bool)client.Call("Press", press)), press);

@@ -128,10 +128,11 @@ public static class RunSide
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && (startup == null || !startup.m_loadingPanel.gameObject.activeSelf);   // no start-up after a match
     }
 
-    /// <summary>The player's hand, as the start program's --press: a menu button's method, a tap on a control, or a typed line.</summary>
+    /// <summary>The player's hand, as the start program's --press: a menu button's method, a tap on a control, a typed line or a key.</summary>
     public static bool Press(string target)
     {
         if (target.StartsWith("type:")) { Input.TypeText(target.Substring(5) + "\n"); return true; }
+        if (target.StartsWith("key:")) { KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), target.Substring(4)); Input.SetKey(key, true); PlayerLoop.RunFrames(1); Input.SetKey(key, false); return true; }
         int dot = target.LastIndexOf('.');
         GameObject go = GameObject.Find(target.Substring(0, dot));
         if (go == null || !SocialScenes.InView(go.name)) return false;
@@ -178,6 +179,11 @@ public static class RunSide
         var hit = new EnergyPool.AlterEnergyParams { EnergyType = EnergyPool.Type.HEALTH, EnergyDelta = -100000f, Instigator = Ship(uid).gameObject, Team = -1, DamageDisplay = "" };
         Messenger<EnergyPool.AlterEnergyParams>.Broadcast(Ship(uid).gameObject, "AlterEnergy", ref hit, true);
     }
+
+    /// <summary>What the HUD shows (the start program's watch line's end) and the lanes' creeps alive in this world.</summary>
+    public static string Hud() => HudScenes.Watch();
+
+    public static int Creeps() => Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length;
 
     public static int Players() => NetworkObject.sm_Self == null ? 0 : NetworkObject.sm_Self.m_PlayerList.Count;
 
