@@ -39,7 +39,7 @@ public static class ShipPrefabs
         Add<Hardpoints>(go, h =>
         {
             h.m_LoadoutPrefabs = new[] { Launcher(name + "Breath", 120f, 25f, 0.8f), Launcher(name + "Blast", 250f, 60f, 4f), weaponLoadouts[0], weaponLoadouts[1] };
-            h.m_ShipUpgradePackagePrefab = Package(name + "Package", 1);
+            h.m_ShipUpgradePackagePrefab = Package(name + "Package", 0);
             h.m_TierLoadouts = Tiers(name);
         });
         Add<Player>(go);
@@ -67,12 +67,13 @@ public static class ShipPrefabs
         m.m_RegenerationAmount = 10f;
     }
 
-    // The upgrade package of a level and the levels after it (up to 3): flight and pools a little stronger each level.
+    // The upgrade package of a level and the levels after it (up to 3; the base package is level 0, as the ship level counts from 0):
+    // flight and pools a little stronger each level.
     static ShipUpgradePackage Package(string name, int level) => PlayerLoop.MakePrefab(name + level, go =>
     {
         Add<Rigidbody>(go, r => r.drag = 2f);
-        Add<Thruster>(go, t => t.m_MaxNormalSpeed = 75f + 5f * level);
-        Pools(go, 800f + 200f * level, 150f + 50f * level);
+        Add<Thruster>(go, t => t.m_MaxNormalSpeed = 80f + 5f * level);
+        Pools(go, 1000f + 200f * level, 200f + 50f * level);
         Add<ShipUpgradePackage>(go, p => { p.m_UpgradeLevel = level; p.m_NextUpgradePackagePrefab = level < 3 ? Package(name, level + 1) : null; });
     }).GetComponent<ShipUpgradePackage>();
 

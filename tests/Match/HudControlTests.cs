@@ -1,4 +1,4 @@
-// Issue 27: the in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health,
+// Issue 27: the in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health, kept after a respawn,
 // a spell key's HUD button fires its perk, whose status effect goes on the ship, a hit plays the projectile's hit effect, an off-screen enemy gets a radar arrow;
 // the options panel's exit leaves an offline match.
 using System.Collections.Generic;
@@ -9,7 +9,7 @@ using Xunit;
 public class MatchHudControlTests
 {
     [Fact]
-    public void Zone_HullUpgradeRaisesMaxHealth_SpellAppliesItsStatus_HitsPlayEffects_OffscreenEnemiesGetArrows_OptionsLeaveTheMatch()
+    public void Zone_HullUpgradeRaisesMaxHealth_KeptAfterARespawn_SpellAppliesItsStatus_HitsPlayEffects_OffscreenEnemiesGetArrows_OptionsLeaveTheMatch()
     {
         using var zone = ZoneMatch.Load();
         GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
@@ -20,6 +20,11 @@ public class MatchHudControlTests
         GameObject.Find("ShipUpgrade").SendMessage("OnTAP");
         MatchScene.Run(0.2f);
         Assert.True(health.m_Max > max);
+        max = health.m_Max;
+        MatchScene.Hit(ship, -100000f);
+        MatchScene.Run(1.5f);   // respawned in its base, the ship keeps the upgrade
+        ship = ZoneMatch.Ship(ZoneMatch.Me);
+        Assert.Equal(max, ship.GetComponent<EnergyPool>().m_Max);
 
         ship.transform.position = new Vector3(-400f, 200f, 0f);   // out of the base, whose depot locks the loadouts
         MatchScene.Run(0.2f);

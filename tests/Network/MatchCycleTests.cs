@@ -23,7 +23,7 @@ public class MatchCycleTests
             }
             Assert.True(host.UntilLogged("GM Command (/level)"));
             // the hull's upgrade key: the HUD knows its own player and spends the point once it has come
-            Assert.True(host.Until(() => (bool)client.Call("Press", "key:Alpha3") && ((string)client.Call("Hud")).Contains("hull 2")));
+            Assert.True(host.Until(() => (bool)client.Call("Press", "key:Alpha3") && ((string)client.Call("Hud")).Contains("hull 1")));
 
             foreach (string press in new[] { "ButtonOptions.OnPress", "Quit.Tap", "Leave.Tap" })   // online the options' exit asks: the leaver menu's Leave
                 Assert.True(host.Until(() => (bool)client.Call("Press", press)), press);
