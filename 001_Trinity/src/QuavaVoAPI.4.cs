@@ -619,7 +619,7 @@ public partial class QuavaVoAPI : MonoBehaviour {
         parameters.Add("id", endAccountID);
         parameters.Add("BanTimeMinutes", banMinutes);
         parameters.Add("DisciplineAction", disciplineAction);
-        // A client's user token: the server takes a player's discipline from a client only when that account is an admin's or developer's.
+        // A client's user token: the server takes a player's discipline from a client only when that account is an admin's or developer's, or the one disciplined.
         if(!string.IsNullOrEmpty(m_LocalUserToken))
             parameters.Add("UserToken", m_LocalUserToken);
         // The platform key is only sent for a known platform.
