@@ -211,12 +211,19 @@ public static class HudScenes
         l.m_FireEffect = Effect(l.name + "FX", 0.5f, lightning: true);
     }
 
-    /// <summary>A loadout's tooltip prefab: its tooltip script over the text fields the tooltips fill.</summary>
-    public static T Tooltip<T>(string name) where T : UITooltip => Prefab(name, go =>
+    /// <summary>A hull package's HUD parts: its icon and its tooltip (without the scrap fields: the package holds no scrap pool).</summary>
+    public static void Hull(ShipUpgradePackage p)
+    {
+        p.m_Icon = Prefab(p.name + "Icon", go => Add<PackedSprite>(go));
+        p.m_TooltipPrefab = Tooltip<UITooltip_Hull>(p.name + "Tooltip", "Text_Stats5", "Text_StatsNext5", "Text_StatsCargo", "Text_StatsCargoNext");
+    }
+
+    /// <summary>A loadout's tooltip prefab: its tooltip script over the text fields the tooltips fill (all but those left out).</summary>
+    public static T Tooltip<T>(string name, params string[] without) where T : UITooltip => Prefab(name, go =>
     {
         Add<T>(go);
-        foreach (string f in UITooltip.sStatFieldStrings) Label(f, go);
-        foreach (string f in UITooltip.sStatFieldNextStrings) if (go.transform.Find(f) == null) Label(f, go);
+        foreach (string f in UITooltip.sStatFieldStrings) if (Array.IndexOf(without, f) < 0) Label(f, go);
+        foreach (string f in UITooltip.sStatFieldNextStrings) if (Array.IndexOf(without, f) < 0 && go.transform.Find(f) == null) Label(f, go);
     }).GetComponent<T>();
 
     /// <summary>What the HUD shows now (for the start program's watch line).</summary>

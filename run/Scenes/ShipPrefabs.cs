@@ -74,7 +74,7 @@ public static class ShipPrefabs
         Add<Rigidbody>(go, r => r.drag = 2f);
         Add<Thruster>(go, t => t.m_MaxNormalSpeed = 80f + 5f * level);
         Pools(go, 1000f + 200f * level, 200f + 50f * level);
-        Add<ShipUpgradePackage>(go, p => { p.m_UpgradeLevel = level; p.m_NextUpgradePackagePrefab = level < 3 ? Package(name, level + 1) : null; });
+        Add<ShipUpgradePackage>(go, p => { p.m_UpgradeLevel = level; p.m_NextUpgradePackagePrefab = level < 3 ? Package(name, level + 1) : null; HudScenes.Hull(p); });
     }).GetComponent<ShipUpgradePackage>();
 
     // A loadout that fires a projectile for mana, with its upgrade levels (up to 3, each hitting harder).

@@ -1,4 +1,4 @@
-// Job 37: loadout tooltips (the run/ zone's HUD ability button shows the equipped launcher's tooltip; the mobile full-screen tooltip;
+// Job 37: loadout tooltips (the run/ zone's HUD ability button shows the equipped launcher's tooltip, its hull button the hull's; the mobile full-screen tooltip;
 // a heal's stats, next-level changes only where they differ, placeholders).
 using UnityEngine;
 using Xunit;
@@ -63,6 +63,15 @@ public class MatchTooltipTests
         var leave = new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.MOVE_OFF };
         button.OnInput(ref leave);
         Assert.False(tip.gameObject.activeSelf);
+
+        // The hull button's tooltip: the ship's hull and the next level's.
+        UIButtonShipUpgrade hull = GameObject.Find("ShipUpgrade").GetComponent<UIButtonShipUpgrade>();
+        hull.OnInput(ref hover);
+        MatchScene.Run(0.6f);
+        UITooltip hullTip = hull.GetComponentsInChildren<UITooltip>(true)[^1];
+        Assert.True(hullTip.gameObject.activeSelf);
+        Assert.Equal("1000", Text(hullTip, "Text_StatsEnergy"));
+        Assert.StartsWith("[#00FF00](", Text(hullTip, "Text_StatsEnergyNext"));
         Assert.Empty(MatchScene.Errors);
     }
 
