@@ -135,7 +135,8 @@ public static class Program
         if (target.StartsWith("key:") || target.StartsWith("type:") || target.StartsWith("pad:")) return true;
         bool drag = target.StartsWith("press:") || target.StartsWith("slide:");
         string name = target.StartsWith("press:") ? target.Substring(6) : target.StartsWith("slide:") ? target.Substring(6, target.IndexOf('=') - 6) : target.Substring(0, target.LastIndexOf('.'));
-        return SceneKit.Find(name) != null && HudScenes.InView(name) && AdventureScenes.InView(name) && SocialScenes.InView(name) && (drag || Shown(SceneKit.Find(name), target.Substring(name.Length + 1)));
+        GameObject go = SceneKit.Find(name);
+        return HudScenes.InView(go) && AdventureScenes.InView(name) && SocialScenes.InView(name) && (drag || Shown(go, target.Substring(name.Length + 1)));
     }
 
     // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match).

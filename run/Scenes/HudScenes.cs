@@ -84,10 +84,18 @@ public static class HudScenes
             GameObject quit = Obj("Quit", o.m_QuitPanel.gameObject);
             o.m_ButtonQuit = Add<UIButton>(quit, b => { b.scriptWithMethodToInvoke = Add<UserPressedExit>(quit, e => { e.m_LeaverMenu = leaver; e.m_Delay = 0.5f; }); b.methodToInvoke = "UserClickedExit"; });
         });
-        Label("Message", leaver.gameObject).Text = "Leaving a match in progress counts as a loss. Leave?";
-        GameObject leave = Obj("Leave", leaver.gameObject), stay = Obj("Stay", leaver.gameObject);
+        Leaver(leaver.gameObject, "Leaving a match in progress counts as a loss. Leave?");
+    }
+
+    /// <summary>A leaver panel's question and its two buttons: leave (with the leaver's penalty) or stay.</summary>
+    public static SpriteText Leaver(GameObject panel, string question)
+    {
+        SpriteText message = Label("Message", panel);
+        message.Text = question;
+        GameObject leave = Obj("Leave", panel), stay = Obj("Stay", panel);
         Add<UIButton>(leave, b => { b.scriptWithMethodToInvoke = Add<UserPressedBanMe>(leave); b.methodToInvoke = "OnPress"; });
         Add<UIButton>(stay, b => { b.scriptWithMethodToInvoke = Add<UserPressedDontBanMe>(stay); b.methodToInvoke = "OnPress"; });
+        return message;
     }
 
     // The end of a match: a surrender vote, the victory and defeat panels (one shows, by the local team), the reward choice, the scoreboard; Continue leads back to the start zone.
@@ -271,7 +279,7 @@ public static class HudScenes
     });
 
     /// <summary>Whether the player could press on an object: any object there but a HUD panel out of view.</summary>
-    public static bool InView(string name) => Find(name) is GameObject go && !s_OutOfView.Contains(go);
+    public static bool InView(GameObject go) => go != null && !s_OutOfView.Contains(go);
 
     static GameObject Prefab(string name, Action<GameObject> build) => PlayerLoop.MakePrefab(name, build);
 }

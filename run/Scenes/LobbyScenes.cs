@@ -69,12 +69,8 @@ public static class LobbyScenes
         Add<PanelInLobby>(Add<UIPanel>(Obj("PanelInLobby", ui)).gameObject);
         Panel(mm, ui, Menu.Leaver, false, p =>
         {
-            SpriteText message = Label("Message", p);
-            message.Text = "Leaving during team setup bans you from matches for 5 minutes. Leave?";
+            SpriteText message = HudScenes.Leaver(p, "Leaving during team setup bans you from matches for 5 minutes. Leave?");
             p.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionEndDelegate(t => System.Console.WriteLine("[panel] PanelLeaver " + message.Text));
-            GameObject leave = Obj("Leave", p), stay = Obj("Stay", p);
-            Add<UIButton>(leave, b => { b.scriptWithMethodToInvoke = Add<UserPressedBanMe>(leave); b.methodToInvoke = "OnPress"; });
-            Add<UIButton>(stay, b => { b.scriptWithMethodToInvoke = Add<UserPressedDontBanMe>(stay); b.methodToInvoke = "OnPress"; });
         });
     }
 

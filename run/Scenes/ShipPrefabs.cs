@@ -145,8 +145,10 @@ public static class ShipPrefabs
         Add<TestTeamVisibility>(go);
     });
 
+    static Spawnable s_Creep;   // made again after a world reset
+
     /// <summary>A lane creep: a small AI ship with one launcher (no mana cost) that drops gold when it dies.</summary>
-    public static Spawnable Creep() => PlayerLoop.MakePrefab("Creep", go =>
+    public static Spawnable Creep() => s_Creep != null ? s_Creep : s_Creep = PlayerLoop.MakePrefab("Creep", go =>
     {
         Add<Rigidbody>(go, r => r.drag = 2f);
         Add<SphereCollider>(go, c => c.radius = 5f);

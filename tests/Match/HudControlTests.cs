@@ -52,7 +52,7 @@ public class MatchHudControlTests
         var loads = MatchScene.Count(QuavaVoAPI.NewSceneLoading);
         GameObject.Find("ButtonOptions").SendMessage("OnPress");   // the options panel, then its exit: offline the match is left at once
         MatchScene.Run(0.1f);
-        Assert.True(HudScenes.InView("PanelOptions"));
+        Assert.True(HudScenes.InView(GameObject.Find("PanelOptions")));
         MatchScene.Tap(GameObject.Find("Quit").GetComponent<UIButton>());
         MatchScene.Run(0.6f);
         Assert.NotEmpty(loads);

@@ -111,7 +111,7 @@ public class MatchEndTests
         PlayerLoop.RunFrames(1);
     }
 
-    static bool Choosing => HudScenes.InView("PanelRewardSelect");
+    static bool Choosing => HudScenes.InView(GameObject.Find("PanelRewardSelect"));
 
     static void ShowRewards(int winner, float elapsed)
     {
