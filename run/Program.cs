@@ -126,7 +126,7 @@ public static class Program
             line.Append(" " + (p.m_IsMe ? "me" : p.m_IsBot ? "bot" : "player") + p.Metrics.EndAccountID + "/t" + p.Metrics.Team + (ship == null ? " -" : " (" + ship.transform.position.x.ToString("0") + "," + ship.transform.position.y.ToString("0") + ") hp" + Health(ship.gameObject))
                 + " dmg" + p.Metrics.Totals.DamageDealt + ObjectiveScenes.Status(p, ship));
         }
-        line.Append(" creeps " + Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length + ModeScenes.Watch());
+        line.Append(" creeps " + ShipPrefabs.CreepsAlive() + ModeScenes.Watch());
         Console.WriteLine(line.Append(HudScenes.Watch()));
     }
 
@@ -169,15 +169,7 @@ public static class Program
     static void Press(string target)
     {
         // "key:NAME" is a key of the keyboard, pressed for one frame (e.g. the next key a rebinding waits for).
-        if (target.StartsWith("key:"))
-        {
-            var key = (KeyCode)Enum.Parse(typeof(KeyCode), target.Substring(4));
-            Console.WriteLine("[press] " + target);
-            Input.SetKey(key, true);
-            PlayerLoop.RunFrames(1);
-            Input.SetKey(key, false);
-            return;
-        }
+        if (target.StartsWith("key:")) { Console.WriteLine("[press] " + target); SceneKit.Key(target.Substring(4)); return; }
         // "type:TEXT" types TEXT on the keyboard and then Enter: the focused text field (EZ GUI's focus) takes it and commits it.
         if (target.StartsWith("type:")) { Console.WriteLine("[press] " + target); Input.TypeText(target.Substring(5) + "\n"); PlayerLoop.RunFrames(1); return; }
         // "pad:AXIS=VALUE" flicks a gamepad stick, "pad:BUTTON" presses a gamepad button.

@@ -30,6 +30,15 @@ public static class SceneKit
         return n >= 1 && n <= all.Length ? all[n - 1].gameObject : null;
     }
 
+    /// <summary>A key of the keyboard pressed for one frame, as a press's "key:NAME" (e.g. the next key a rebinding waits for).</summary>
+    public static void Key(string name)
+    {
+        var key = (KeyCode)Enum.Parse(typeof(KeyCode), name);
+        Input.SetKey(key, true);
+        PlayerLoop.RunFrames(1);
+        Input.SetKey(key, false);
+    }
+
     /// <summary>A scene object (a root unless a parent is given).</summary>
     public static GameObject Obj(string name, GameObject parent = null)
     {

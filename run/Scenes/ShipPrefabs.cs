@@ -145,6 +145,9 @@ public static class ShipPrefabs
         Add<TestTeamVisibility>(go);
     });
 
+    /// <summary>The lanes' creeps alive (the watch line's count).</summary>
+    public static int CreepsAlive() => System.Array.FindAll(Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length;
+
     static Spawnable s_Creep;   // made again after a world reset
 
     /// <summary>A lane creep: a small AI ship with one launcher (no mana cost) that drops gold when it dies.</summary>

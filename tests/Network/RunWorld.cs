@@ -132,7 +132,7 @@ public static class RunSide
     public static bool Press(string target)
     {
         if (target.StartsWith("type:")) { Input.TypeText(target.Substring(5) + "\n"); return true; }
-        if (target.StartsWith("key:")) { KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), target.Substring(4)); Input.SetKey(key, true); PlayerLoop.RunFrames(1); Input.SetKey(key, false); return true; }
+        if (target.StartsWith("key:")) { SceneKit.Key(target.Substring(4)); return true; }
         int dot = target.LastIndexOf('.');
         GameObject go = SceneKit.Find(target.Substring(0, dot));
         if (go == null || !SocialScenes.InView(go.name)) return false;
@@ -183,7 +183,7 @@ public static class RunSide
     /// <summary>What the HUD shows (the start program's watch line's end) and the lanes' creeps alive in this world.</summary>
     public static string Hud() => HudScenes.Watch();
 
-    public static int Creeps() => Array.FindAll(UnityEngine.Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length;
+    public static int Creeps() => ShipPrefabs.CreepsAlive();
 
     public static int Players() => NetworkObject.sm_Self == null ? 0 : NetworkObject.sm_Self.m_PlayerList.Count;
 
