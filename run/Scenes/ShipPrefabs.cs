@@ -38,7 +38,7 @@ public static class ShipPrefabs
         Loadout[] weaponLoadouts = weapon.GetComponent<Weapon>().m_Loadouts;
         Add<Hardpoints>(go, h =>
         {
-            h.m_LoadoutPrefabs = new[] { Launcher(name + "Breath", 120f, 25f, 0.8f), Launcher(name + "Blast", 250f, 60f, 4f), weaponLoadouts[0], weaponLoadouts[1] };
+            h.m_LoadoutPrefabs = new[] { Launcher(name + "Breath", 120f, 25f, 0.8f), Launcher(name + "Blast", 250f, 60f, 4f, 0), weaponLoadouts[0], weaponLoadouts[1] };
             h.m_ShipUpgradePackagePrefab = Package(name + "Package", 0);
             h.m_TierLoadouts = Tiers(name);
         });
@@ -49,12 +49,12 @@ public static class ShipPrefabs
         ObjectiveScenes.Ship(go);
     });
 
-    /// <summary>A weapon of the registry: its two loadouts, which go into the ship's last two hardpoint slots.</summary>
+    /// <summary>A weapon of the registry: its two loadouts, which go into the ship's last two hardpoint slots (level 0, learned by an upgrade point).</summary>
     public static GameObject Weapon(string name, int optionId) => Prefab(name, optionId, go => Add<Weapon>(go, w =>
     {
         w.m_WeaponName = name;
         w.botsCanSelect = true;
-        w.m_Loadouts = new[] { Launcher(name + "Shot", 80f, 15f, 0.5f), Launcher(name + "Burst", 200f, 50f, 3f) };
+        w.m_Loadouts = new[] { Launcher(name + "Shot", 80f, 15f, 0.5f, 0), Launcher(name + "Burst", 200f, 50f, 3f, 0) };
     }));
 
     // The ship's health and mana pools (a package level holds the values the ship takes on).
@@ -77,7 +77,8 @@ public static class ShipPrefabs
         Add<ShipUpgradePackage>(go, p => { p.m_UpgradeLevel = level; p.m_NextUpgradePackagePrefab = level < 3 ? Package(name, level + 1) : null; HudScenes.Hull(p); });
     }).GetComponent<ShipUpgradePackage>();
 
-    // A loadout that fires a projectile for mana, with its upgrade levels (up to 3, each hitting harder).
+    // A loadout that fires a projectile for mana, with its upgrade levels (up to 3, each hitting harder). Slots 1-3 start at level 0,
+    // which fires nothing until an upgrade point learns it (the slots' levels count from 0; the first from 1).
     static Loadout Launcher(string name, float damage, float mana, float cooldown, int level = 1) => PlayerLoop.MakePrefab(name + level, go =>
         Add<LoadoutLauncher>(go, l =>
         {

@@ -73,6 +73,11 @@ public class MatchCombatTests
         Messenger<GameObject, GameObject, PlayerNode, GameObject>.AddListener(MatchScene.Ears, MsgKeys.EnergyPoolDepleted,
             (ref GameObject dead, ref GameObject killer, ref PlayerNode node, ref GameObject bullet) => kills.Add((dead, killer)));
 
+        // Slots 1-3 fire once an upgrade point has learned them: with all ships up, each gains three levels (as the debug menu's level-up of all
+        // players gives them), whose points the bots spend on their slots.
+        Assert.True(PlayerLoop.RunUntil(() => ZoneMatch.Players().TrueForAll(p => ZoneMatch.Ship(p) != null), 60 * 60), "not all ships up");
+        for (int i = 0; i < 3; i++) Messenger.BroadcastToAllListeners("GainLevel");
+
         bool shotDown(GameObject go) => go != null && go.GetComponent<Spawnable>().m_CanBePlayer;
         Assert.True(PlayerLoop.RunUntil(() => kills.Exists(k => shotDown(k.dead) && shotDown(k.killer)), 60 * 60), "no ship shot down another");
         System.Collections.ArrayList players = null;

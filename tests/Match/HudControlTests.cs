@@ -1,4 +1,5 @@
-// Issue 27: the in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health, kept after a respawn,
+// Issue 27: the in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health, kept after a respawn
+// (as a slot learned by a point: slots 1-3 start at level 0),
 // a spell key's HUD button fires its perk, whose status effect goes on the ship, a hit plays the projectile's hit effect, an off-screen enemy gets a radar arrow;
 // the options panel's exit leaves an offline match.
 using System.Collections.Generic;
@@ -9,22 +10,25 @@ using Xunit;
 public class MatchHudControlTests
 {
     [Fact]
-    public void Zone_HullUpgradeRaisesMaxHealth_KeptAfterARespawn_SpellAppliesItsStatus_HitsPlayEffects_OffscreenEnemiesGetArrows_OptionsLeaveTheMatch()
+    public void Zone_HullUpgradeRaisesMaxHealth_KeptAfterARespawn_AsALearnedSlot_SpellAppliesItsStatus_HitsPlayEffects_OffscreenEnemiesGetArrows_OptionsLeaveTheMatch()
     {
         using var zone = ZoneMatch.Load();
         GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
         MatchScene.Run(0.5f);
         EnergyPool health = ship.GetComponent<EnergyPool>();
         float max = health.m_Max;
-        ZoneMatch.Me.Metrics.UpgradePoints = 1;
+        Assert.Equal(0, ship.GetComponent<Hardpoints>().GetLoadout(1).GetUpgradeLevel());
+        ZoneMatch.Me.Metrics.UpgradePoints = 2;
         GameObject.Find("ShipUpgrade").SendMessage("OnTAP");
+        GameObject.Find("Ability1").SendMessage("OnTAP");   // the second slot's button learns it
         MatchScene.Run(0.2f);
         Assert.True(health.m_Max > max);
         max = health.m_Max;
         MatchScene.Hit(ship, -100000f);
-        MatchScene.Run(1.5f);   // respawned in its base, the ship keeps the upgrade
+        MatchScene.Run(1.5f);   // respawned in its base, the ship keeps the upgrades
         ship = ZoneMatch.Ship(ZoneMatch.Me);
         Assert.Equal(max, ship.GetComponent<EnergyPool>().m_Max);
+        Assert.Equal(1, ship.GetComponent<Hardpoints>().GetLoadout(1).GetUpgradeLevel());
 
         ship.transform.position = new Vector3(-400f, 200f, 0f);   // out of the base, whose depot locks the loadouts
         MatchScene.Run(0.2f);
