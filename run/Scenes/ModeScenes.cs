@@ -11,7 +11,7 @@ public static class ModeScenes
     public static void Register()
     {
         Scene("Zone-Capture", Capture);
-        Scene("Zone-ARAM", () => ZoneScenes.Match<GameModeARAM>(false));
+        Scene("Zone-ARAM", () => ZoneScenes.Match<GameModeARAM>(false, mapID: 1331, players: 10));
     }
 
     // The DOTA zone's bases (without their shield batteries) under the capture mode, three points between them (their spawners give the point
@@ -20,7 +20,7 @@ public static class ModeScenes
     // once those shields are down.
     static void Capture()
     {
-        GameObject[] bases = ZoneScenes.Match<GameModeCapture>(false);
+        GameObject[] bases = ZoneScenes.Match<GameModeCapture>(false, mapID: 1330, players: 10);
         var shields = new Transform[2];
         GameObject unused = Obj("Unused", Obj("DOTA"));
         unused.SetActive(false);

@@ -1,5 +1,5 @@
 // Start program: the basic tutorial's steps in the tutorial zones — the tutorial manager, the popups chained by sequence
-// (welcome, fly through the gate, well done), the gate that shows during its step and reports the ship flying in, and the end that closes the match.
+// (welcome, fly through the gate, well done), the gate that shows during its step and reports the ship flying in, and the end that names the player's team the winner and closes the match.
 using UnityEngine;
 using static SceneKit;
 
@@ -7,7 +7,7 @@ public static class TutorialScenes
 {
     public static void Steps()
     {
-        Add<TutorialManager>("TutorialManager", m => m.m_TutorialCompletionAchievement = Constants.Achievements.Proven);
+        TutorialManager manager = Add<TutorialManager>("TutorialManager", m => m.m_TutorialCompletionAchievement = Constants.Achievements.Proven);
         // 1. The welcome panel: Play (its listener's button) goes on, Skip asks first, then marks the tutorial done and leaves.
         TutorialPopup welcome = Popup("TutorialWelcome", "welcome", "fly", "WelcomePanelDismissed", 20f);
         welcome.m_IsFirstSequence = true;
@@ -24,9 +24,17 @@ public static class TutorialScenes
         Add<BoxCollider>(gate, c => { c.isTrigger = true; c.size = new Vector3(40f, 200f, 20f); });
         Add<MeshRenderer>(gate);
         Add<TutorialListener>(gate, l => { l.m_SequenceID = "fly"; l.m_Visible = TutorialListener.Visibility.ONLY_DURING_SEQUENCE; l.m_TriggerEnterBroadcastMessage = "TutorialGateReached"; });
-        // 3. Well done: the end's listener goes with its step and ends the match (the match end saves the tutorial as done).
+        // 3. Well done: the end's listener goes with its step; then, as a stage's end does, the player's team is named the winner and the match ends
+        // (its end panel the victory's; the match end saves the tutorial as done).
         Popup("PanelTutorialDone", "done", "", "", 0f);
-        Add<TutorialListener>("TutorialEnd", l => { l.m_SequenceID = "done"; l.m_DestroyAtSequence = true; l.m_MessageToBroadcastOnDeath = "RequestEndMatch"; });
+        Add<TutorialListener>("TutorialEnd", l => { l.m_SequenceID = "done"; l.m_DestroyAtSequence = true; l.m_MessageToBroadcastOnDeath = "TutorialEnd"; });
+        Messenger.AddListener(manager.gameObject, "TutorialEnd", () =>
+        {
+            int team = -1;
+            Messenger<int>.BroadcastToAllListeners(MsgKeys.GetLocalTeam, ref team);
+            Messenger<int>.BroadcastToAllListeners("NotifyWinningTeam", ref team);
+            Messenger.BroadcastToAllListeners("RequestEndMatch");
+        });
     }
 
     // A step: its panel, shown while the step runs; it closes on its dismiss event or after maxTime seconds (0: never), then starts the next.

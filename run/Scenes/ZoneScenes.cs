@@ -8,8 +8,8 @@ public static class ZoneScenes
 
     public static void Register()
     {
-        Scene("Zone-MOBA", () => Match<GameModeDOTA>(false));
-        Scene("Zone-MOBA-3v3", () => Match<GameModeDOTA>(false));
+        Scene("Zone-MOBA", () => Match<GameModeDOTA>(false, mapID: 1321, players: 10));
+        Scene("Zone-MOBA-3v3", () => Match<GameModeDOTA>(false, mapID: 1320, players: 6));
         Scene("Zone-Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-MOBA-3v3_Tutorial", () => Match<GameModeDOTA>(true));
         Scene("Zone-Forge", Forge);
@@ -40,12 +40,13 @@ public static class ZoneScenes
 
     // A zone: its game mode, the online match driver (NetworkObject, with the prefabs it spawns), the main camera, the POI manager, the HUD loader,
     // and per team a base (its area the spawn grid and, but in the basic tutorials, the bot spawner's) whose bots head for the other base; the local player's spawner.
-    // A tutorial zone holds its steps (the basic tutorial's unless others are given).
-    public static GameObject[] Match<T>(bool tutorial, System.Action steps = null) where T : GameMode
+    // A tutorial zone holds its steps (the basic tutorial's unless others are given). A catalogue zone's game mode has its zone's option id and the
+    // players its match holds (both teams; more than one makes an online client's match a multiplayer one); the tutorial's and the stages' zones, played offline, have neither.
+    public static GameObject[] Match<T>(bool tutorial, System.Action steps = null, int mapID = -1, int players = 1) where T : GameMode
     {
         // Woken first: it sets a tutorial's offline mode (the start loads a tutorial straight, with no lobby) before the match driver reads it.
         var listener = Obj("OfflineListener");
-        var mode = Add<T>("GameMode", m => m.m_VisibilityTrigger = ShipPrefabs.VisibilityTrigger());
+        var mode = Add<T>("GameMode", m => { m.m_VisibilityTrigger = ShipPrefabs.VisibilityTrigger(); m.m_MapID = mapID; m.m_MaximumPlayers = players; });
         var net = Obj("NetworkObject");
         Add<uLink.NetworkView>(net, v => v.viewID = new uLink.NetworkViewID(1));   // a scene view's fixed id, the same in server and client
         Add<NetworkObject>(net, n => { n.m_GameMode = mode; n.m_PrefabList = System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Append(ShipPrefabList, ShipPrefabs.Creep().gameObject)); });   // the ships and the lanes' creeps the game server spawns

@@ -1,6 +1,6 @@
 // Job 34: tutorial — a new player's first start against the backend stand-in opens the run/ tutorial zone: it plays offline,
-// the welcome's Play starts the flight step with its gate in view, flying through the gate moves on, and the last step ends the
-// match, which saves the tutorial as done (option 172); popup timing, skipped steps and late listeners.
+// the welcome's Play starts the flight step with its gate in view, flying through the gate moves on, and the last step names the
+// player's team the winner and ends the match (the victory panel), which saves the tutorial as done (option 172); popup timing, skipped steps and late listeners.
 using UnityEngine;
 using Xunit;
 
@@ -32,6 +32,8 @@ public class MatchTutorialTests
             MatchScene.Run(1.5f);
             Assert.Equal(new[] { "fly", "done" }, shown);
             Assert.True(Object.FindObjectOfType<GameMode>().m_GameOver);
+            Assert.True(HudScenes.InView(GameObject.Find("PanelVictory")));   // the player's team named the winner
+            Assert.False(HudScenes.InView(GameObject.Find("PanelDefeat")));
             Assert.Contains(saved, o => o.Item1 == 172);   // beside the mission's progress (1000) the match end counts
             Assert.Empty(MatchScene.Errors);
         }

@@ -1,5 +1,5 @@
 // Jobs 24, 29, 30 and 35 through the start's scenes: the game server's creep lanes send their first wave; the client's HUD follows its own ship (the hull's
-// upgrade key spends a point); a client that leaves a running match (the options' exit, the leaver menu) rejoins it from the menu; the match ends (the team
+// upgrade key spends a point; its score is the game server's); a client that leaves a running match (the options' exit, the leaver menu) rejoins it from the menu; the match ends (the team
 // concedes: the client shows its defeat panel, whose Continue, once the game server has saved the match, leads straight to the scoreboard),
 // the game server saves it to the backend and quits, and the fresh game server the host starts logs in to the lobby.
 using Xunit;
@@ -24,6 +24,12 @@ public class MatchCycleTests
             Assert.True(host.UntilLogged("GM Command (/level)"));
             // the hull's upgrade key: the HUD knows its own player and spends the point once it has come
             Assert.True(host.Until(() => (bool)client.Call("Press", "key:Alpha3") && ((string)client.Call("Hud")).Contains("hull 1")));
+            // the HUD's score is the one the game server's stats carry (a multiplayer match's): its player's death there costs score
+            long me = (long)client.Call("FlyMine", 0f);
+            server.Call("Hit", me);
+            int score = (int)server.Call("Score", me);
+            Assert.NotEqual(0, score);
+            Assert.True(host.Until(() => ((string)client.Call("Hud")).Contains(" score " + score + " ")));
 
             foreach (string press in new[] { "ButtonOptions.OnPress", "Quit.Tap", "Leave.Tap" })   // online the options' exit asks: the leaver menu's Leave
                 Assert.True(host.Until(() => (bool)client.Call("Press", press)), press);

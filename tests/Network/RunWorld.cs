@@ -185,6 +185,9 @@ public static class RunSide
 
     public static int Creeps() => ShipPrefabs.CreepsAlive();
 
+    /// <summary>A player's score in this world (the game server's, which its stats string sends the clients).</summary>
+    public static int Score(long uid) => NetworkObject.sm_Self?.GetPlayerNodeFromUserID(uid)?.Metrics.Score ?? 0;
+
     public static int Players() => NetworkObject.sm_Self == null ? 0 : NetworkObject.sm_Self.m_PlayerList.Count;
 
     public static void End()
