@@ -43,10 +43,12 @@ public static class DragonPanels
             c.m_DragonsCombinePanel = Obj("Dragons", p); c.m_WeaponsCombinePanel = Obj("Weapons", p);
             c.m_CombineButton1 = Add<UIButton>(Obj("EvolveTier1", p), b => { b.scriptWithMethodToInvoke = c; b.methodToInvoke = "CombineTier1"; });
             c.m_CombineButton2 = Add<UIButton>(Obj("EvolveTier2", p), b => { b.scriptWithMethodToInvoke = c; b.methodToInvoke = "CombineTier2"; });
-            c.m_CombineTier1 = Row("Tier1", c.m_DragonsCombinePanel); c.m_CombineTier2 = Row("Tier2", c.m_DragonsCombinePanel); c.m_CombineTier3 = Row("Tier3", c.m_DragonsCombinePanel);
-            // Once in, it prints what it shows: its title and what each tier adds (Tier III's text holds Tier II's too).
+            // The tier 1 and 2 rows hold their tier's evolve button (disabled under three copies, the row telling how many more are needed).
+            c.m_CombineTier1 = Row("Tier1", c.m_DragonsCombinePanel, c.m_CombineButton1); c.m_CombineTier2 = Row("Tier2", c.m_DragonsCombinePanel, c.m_CombineButton2); c.m_CombineTier3 = Row("Tier3", c.m_DragonsCombinePanel, null);
+            // Once in, it prints what it shows: its title, what each tier adds (Tier III's text holds Tier II's too) and each row's copies (with the count still needed to evolve).
             p.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => System.Console.WriteLine("[panel] PanelCombinePanel "
-                + c.m_PanelTitleText.Text + "; Tier II: " + c.m_Tier2UpgradeText.Text.Replace("\n", ", ") + "; Tier III: " + c.m_Tier3UpgradeText.Text.Replace("\n", ", ")));
+                + c.m_PanelTitleText.Text + "; Tier II: " + c.m_Tier2UpgradeText.Text.Replace("\n", ", ") + "; Tier III: " + c.m_Tier3UpgradeText.Text.Replace("\n", ", ") + "; copies "
+                + string.Join(", ", System.Array.ConvertAll(new[] { c.m_CombineTier1, c.m_CombineTier2, c.m_CombineTier3 }, r => r.m_TierCountText.Text + (string.IsNullOrEmpty(r.m_CombineText.Text) ? "" : " (" + r.m_CombineText.Text + ")")))));
         }));
         evolve.SetActive(true);   // in the scene from the start: a thumbnail's evolve button sends to it before it is brought in
         // The sell-back box shows the item sold and its crystals (the box the menu makes from its MessageBoxSellItem entry, which the item's name must match).
@@ -78,12 +80,12 @@ public static class DragonPanels
         return Add<UISkinSelect>(go, s => { s.m_SkinIndex = index; s.m_LockImage = Add<PackedSprite>(Obj("Lock", go)); });
     }
 
-    static PanelCombineDragonsItem Row(string name, GameObject parent)
+    static PanelCombineDragonsItem Row(string name, GameObject parent, UIButton evolve)
     {
         GameObject go = Obj(name, parent);
         return Add<PanelCombineDragonsItem>(go, r =>
         {
-            r.m_CombineText = Label("Evolve", go); r.m_TierCountText = Label("Count", go);
+            r.m_CombineButton = evolve; r.m_CombineText = Label("Evolve", go); r.m_TierCountText = Label("Count", go);
             r.m_SellButton = Add<UIButton>(Obj("Sell" + name, go), b => { b.scriptWithMethodToInvoke = r; b.methodToInvoke = "SellBackSingleItem"; });
             Label("Price", r.m_SellButton.gameObject);
         });

@@ -164,8 +164,8 @@ namespace Backend
             }
             a.PlatformUserID2 = r.S("PlatformUserID2") ?? a.PlatformUserID2;
             a.Token = r.S("UserToken") ?? a.Token;
-            string handle64 = r.S("Handle64");
-            if (handle64 != null) a.Handle = handle64.Length > 0 ? Encoding.UTF8.GetString(Convert.FromBase64String(handle64)) : a.Handle ?? "";
+            string handle64 = r.S("Handle64");   // the platform's persona name names a new account (or one with no name yet); a name the player chose stays
+            if (handle64 != null && string.IsNullOrEmpty(a.Handle)) a.Handle = handle64.Length > 0 ? Encoding.UTF8.GetString(Convert.FromBase64String(handle64)) : a.Handle ?? "";
             a.ImageUrl = r.S("ImageUrl") ?? a.ImageUrl;
             a.Locale = r.S("Locale") ?? a.Locale;
             a.Email = r.S("Email") ?? a.Email;
@@ -265,9 +265,9 @@ namespace Backend
             List<int> tiers = Store.Options.Values.Where(t => (string)t["Type"] == "dragontier").Select(t => Store.Num(t, "OptionID")).OrderBy(t => t).ToList();
             int index = parent > 0 ? tiers.IndexOf(id) + 1 : 0;
             Require(index < tiers.Count && (parent <= 0 || index > 0), 5, "No next tier for option " + id);
-            UserOpt u = Take(Owned(a, id, parent, need), parent > 0 ? need : need - 1);   // the evolved dragon keeps a copy of its base: it is picked with one
-            JsonObject reply = Grant(a, tiers[index], parent > 0 ? parent : id, 1);
-            reply["UserOptions"].AsArray().Add(u.ToJson());
+            UserOpt u = Owned(a, id, parent, need);
+            JsonObject reply = Grant(a, tiers[index], parent > 0 ? parent : id, 1);   // a refused grant takes no copies
+            reply["UserOptions"].AsArray().Add(Take(u, parent > 0 ? need : need - 1).ToJson());   // the evolved dragon keeps a copy of its base: it is picked with one
             return reply;
         }
 

@@ -111,7 +111,7 @@ namespace Backend
                     Opt(1101, "pack", "Dragon egg pack", igc: 100, pc: 30, iap: 299, repeatable: true, extras: new JsonObject { ["bundle"] = "2*1102,1103" }),
                     Opt(1102, "ship", "Ember dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
                     Opt(1103, "ship", "Frost dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
-                    Opt(1104, "dragontier", "Tier II", extras: new JsonObject { ["tier"] = "2" }),
+                    Opt(1104, "dragontier", "Tier II", repeatable: true, extras: new JsonObject { ["tier"] = "2" }),   // kept as the dragon's copies are: three evolve to Tier III
                     Opt(1105, "dragontier", "Tier III", extras: new JsonObject { ["tier"] = "3" }),
                     Opt(1106, "skin", "Ember skin", igc: 150, parent: 1102),
                     Opt(1107, "avatar", "Knight", igc: 100),

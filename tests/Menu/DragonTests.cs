@@ -1,5 +1,5 @@
 // Job 11: with three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list (the panel names what each tier adds),
-// then sells a copy of the other dragon back; a skin not yet bought is offered for purchase, a bought one is selected on its dragon, and a bought avatar is listed; the evolved dragon has its tier in a match.
+// then sells a copy of the other dragon back, and evolves three tier II copies to tier III; a skin not yet bought is offered for purchase, a bought one is selected on its dragon, and a bought avatar is listed; the evolved dragon has its tier in a match.
 using System.Linq;
 using System.Net.Http;
 using UnityEngine;
@@ -55,6 +55,35 @@ public class MenuDragonTests : MenuTest
         MenuBoot.Press("MessageBoxSellItem.OnAccept");   // the box's accept, as the README presses it
         Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1103) == 2));
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 200));
+
+        // Tier III: two more Tier II evolves (two more packs each, a third won match paying), the Tier II row's evolve disabled with a count needed until three copies, then their evolve.
+        using (var http = new HttpClient())
+        {
+            string token = System.Text.Json.JsonDocument.Parse(http.GetStringAsync(api + "account/offlineaction?oAction=0&" + id).Result).RootElement.GetProperty("MatchToken").GetString();
+            http.GetStringAsync(api + "account/offlineaction?oAction=1&won=true&mark=5&token=" + token + "&" + id).Wait();
+        }
+        for (int copies = 2; copies <= 3; copies++)
+        {
+            MenuBoot.Press("MainMenu.OpenShopMenu");
+            for (int i = 2; i <= 3; i++)
+            {
+                MenuBoot.Press("Dragon egg pack.OnBuyIgc");
+                MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
+                Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(StorePanels.DragonPack) == 1));
+                MenuBoot.Press("PanelPackReveal.OnOpenDragonPack");
+                Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1102) == i));
+            }
+            MenuBoot.Press("ButtonDragons.OnPress");
+            MenuBoot.Press("Ember dragon.OnCombineDragon");
+            MenuBoot.Press("PanelCombinePanel.CombineTier1");
+            Accept();
+            Assert.True(MenuBoot.RunUntil(() => combine.m_CombineTier2.m_TierCountText.Text == copies.ToString()));
+            Assert.Equal((copies == 3, copies == 3 ? "" : "1 more to evolve"), (combine.m_CombineButton2.controlIsEnabled, combine.m_CombineTier2.m_CombineText.Text));
+        }
+        MenuBoot.Press("PanelCombinePanel.CombineTier2");
+        Accept();
+        Assert.True(MenuBoot.RunUntil(() => combine.m_CombineTier3.m_TierCountText.Text == "1"));
+        Assert.Equal(("0", "1"), (combine.m_CombineTier2.m_TierCountText.Text, combine.m_CombineTier1.m_TierCountText.Text));
 
         // The Ember dragon's skin and an avatar, bought in the store: the dragon's skin button offers the skin for purchase, then selects it; the avatars page lists the avatar.
         var offers = new System.Collections.Generic.List<int>();

@@ -43,5 +43,10 @@ public class MenuProfileTests : MenuTest
         PlayerLoop.RunFrames(3);
         MenuBoot.Press("PanelLordEdit.OnContinue");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.Handle == "Renamed"));
+        ulong steamUser = ManagedSteam.SteamUser.LoggedOnUser;
+        ManagedSteam.SteamFriends.PersonaNames[steamUser] = "Persona";   // the platform's name, sent at every login
+        MenuBoot.SignIn(steamUser, sameBackend: true);   // the player's next start: the chosen name stays
+        ManagedSteam.SteamFriends.PersonaNames.Remove(steamUser);
+        Assert.Equal("Renamed", MenuBoot.User.Handle);
     }
 }
