@@ -57,7 +57,7 @@ public static class AdventureScenes
                 l.m_ItemPrefab = Prefab<ActStageItem>("ActStage", s =>
                 {
                     s.m_StageTitle = Label("Title", s.gameObject); s.m_StarProgress = Label("Stars", s.gameObject); s.m_UnlockPcCost = Label("Cost", s.gameObject);
-                    s.m_PlayMode = new[] { Obj("Play", s.gameObject) }; s.m_UnlockMode = new[] { Obj("Unlock", s.gameObject) }; s.m_LockStatus = new[] { Obj("Locked", s.gameObject) };
+                    s.m_PlayMode = new[] { Add<UIButton>(Obj("Play", s.gameObject), b => { b.scriptWithMethodToInvoke = s; b.methodToInvoke = "LoadStage"; }).gameObject }; s.m_UnlockMode = new[] { Obj("Unlock", s.gameObject) }; s.m_LockStatus = new[] { Obj("Locked", s.gameObject) };
                 });
             });
         });

@@ -278,8 +278,12 @@ public static class HudScenes
         p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_OutOfView.Add(p.gameObject));
     });
 
-    /// <summary>Whether the player could press on an object: any object there but a HUD panel out of view.</summary>
-    public static bool InView(GameObject go) => go != null && !s_OutOfView.Contains(go);
+    /// <summary>Whether the player could press on an object: any object there but a HUD panel out of view, or one beneath it (the options' Quit).</summary>
+    public static bool InView(GameObject go)
+    {
+        for (Transform t = go?.transform; t != null; t = t.parent) if (s_OutOfView.Contains(t.gameObject)) return false;
+        return go != null;
+    }
 
     static GameObject Prefab(string name, Action<GameObject> build) => PlayerLoop.MakePrefab(name, build);
 }

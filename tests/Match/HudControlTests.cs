@@ -54,6 +54,7 @@ public class MatchHudControlTests
         Assert.Empty(MatchScene.Errors);
 
         var loads = MatchScene.Count(QuavaVoAPI.NewSceneLoading);
+        Assert.False(HudScenes.InView(GameObject.Find("Quit")));   // its panel out of view: the start program's hand waits for it
         GameObject.Find("ButtonOptions").SendMessage("OnPress");   // the options panel, then its exit: offline the match is left at once
         MatchScene.Run(0.1f);
         Assert.True(HudScenes.InView(GameObject.Find("PanelOptions")));
