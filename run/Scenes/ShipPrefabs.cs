@@ -149,7 +149,7 @@ public static class ShipPrefabs
     /// <summary>The lanes' creeps alive (the watch line's count).</summary>
     public static int CreepsAlive() => System.Array.FindAll(Object.FindObjectsOfType<KillTag>(), k => k.m_KillTagType == KillTag.KillTagType.DotaCreep).Length;
 
-    static Spawnable s_Creep;   // made again after a world reset
+    static Spawnable s_Creep;   // made once: a prefab outlives a world reset (the reset forgets the scene's objects only)
 
     /// <summary>A lane creep: a small AI ship with one launcher (no mana cost) that drops gold when it dies.</summary>
     public static Spawnable Creep() => s_Creep != null ? s_Creep : s_Creep = PlayerLoop.MakePrefab("Creep", go =>

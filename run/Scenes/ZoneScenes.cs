@@ -32,7 +32,7 @@ public static class ZoneScenes
         l.m_AvatarPrefabs = System.Array.ConvertAll(new[] { 1300, 1107 }, id => ShipPrefabs.Prefab("Avatar" + id, id));
     });
 
-    static GameObject[] s_Ships, s_Weapons;   // made again after a world reset
+    static GameObject[] s_Ships, s_Weapons;   // made once: prefabs outlive a world reset (the reset forgets the scene's objects only)
     static GameObject[] WeaponPrefabs => s_Weapons != null && s_Weapons[0] != null ? s_Weapons
         : s_Weapons = System.Array.ConvertAll(new[] { 6, 1310, 1311, 1312, 1313 }, id => ShipPrefabs.Weapon("Weapon" + id, id));
     static GameObject[] ShipPrefabList => s_Ships != null && s_Ships[0] != null ? s_Ships

@@ -246,7 +246,7 @@ namespace Backend
         JsonObject Discipline(Req r)
         {
             Account caller = Store.Accounts.Values.FirstOrDefault(a => !string.IsNullOrEmpty(a.Token) && a.Token == r.S("UserToken")), target = Acc(r);
-            Require(r.Agent == "Server" || caller != null && (caller == target || Store.Developers.Contains(caller.PlatformUserID)), 9, "Only the server agent or an admin may do this");
+            Require(r.Agent == "Server" || caller != null && (caller == target || Store.Developers.Contains(caller.PlatformUserID)), 9, "Only the server agent, an admin or the account's own player may do this");
             target.Disciplines.Add(new JsonObject
             {
                 ["DisciplineAction"] = r.I("DisciplineAction"), ["DisciplineEndDate"] = DateTime.UtcNow.AddMinutes(r.I("BanTimeMinutes")),

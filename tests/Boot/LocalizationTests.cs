@@ -40,8 +40,8 @@ public class BootLocalizationTests : BootTest
         Assert.Equal("Hi 1,5", LocalizationManager.Translate("Hi", null, 1.5));
     }
 
-    // The backend's language file, as the boot loads it, holds the labels the code asks for by name (a status effect's text, as
-    // the tooltips and the evolve panel show it).
+    // The backend's language file (read here from the stand-in's lang/en.json beside the tests; the boot downloads it from the stand-in)
+    // holds the labels the code asks for by name (a status effect's text, as the tooltips and the evolve panel show it).
     [Fact]
     public void LanguageFile_LabelsAStatusEffectsText()
     {

@@ -128,7 +128,8 @@ public static class RunSide
         return UnityEngine.Object.FindObjectOfType<MainMenuManager>() != null && (startup == null || !startup.m_loadingPanel.gameObject.activeSelf);   // no start-up after a match
     }
 
-    /// <summary>The player's hand, as the start program's --press: a menu button's method, a tap on a control, a typed line or a key.</summary>
+    /// <summary>The player's hand, as the start program's --press: a menu button's method, a tap on a control, a typed line or a key; but of the start
+    /// program's in-view checks only the social panels' is made (not the HUD's, the adventure's, nor that a button of the method shows).</summary>
     public static bool Press(string target)
     {
         if (target.StartsWith("type:")) { Input.TypeText(target.Substring(5) + "\n"); return true; }
