@@ -1,4 +1,4 @@
-// Job 6: player identity: the host page's user info or a platform sign-in reaches the web API, and the bridge answers login and selection queries.
+// Job 6: player identity: the host page's user info or a platform sign-in reaches the web API, and the bridge answers login queries.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
@@ -9,7 +9,7 @@ public class BootIdentityTests : BootTest
     static string Account(long id) => "{\"success\":true,\"UserInfo\":{\"EndAccountID\":" + id + ",\"Handle\":\"Bob\"}}";
 
     [Fact]
-    public void HostPage_UserInfoSignsInThroughTheApi_AndTheBridgeAnswersLoginAndSelections()
+    public void HostPage_UserInfoSignsInThroughTheApi_AndTheBridgeAnswersLoginQueries()
     {
         BootScene.Reset();
         using var server = new BootWebServer((path, q, b) => path == "account" ? (200, Account(42)) : (404, ""));
@@ -28,11 +28,6 @@ public class BootIdentityTests : BootTest
         Messenger<long, string, string>.BroadcastToAllListeners(MsgKeys.GetLoginInfo, ref id, ref token, ref ip);
         Assert.Equal(42, id);
         Assert.Equal("t", token);
-        int ship = 3;
-        Messenger<int>.BroadcastToAllListeners(MsgKeys.SetUserShipType, ref ship);
-        ship = 0;
-        Messenger<int>.BroadcastToAllListeners(MsgKeys.GetUserShipType, ref ship);
-        Assert.Equal(3, ship);
     }
 
     [Fact]

@@ -32,8 +32,7 @@ public class BootSettingsTests : BootTest
         BootScene.Tap(Toggle("MuteMusic"));
         BootScene.Tap(Toggle("MuteAudio"));
         BootScene.Tap(Toggle("VSync"));
-        GameObject.Find("PanelOptions/Quality").GetComponent<UISlider>().Value = 1f;   // the quality slider pulled to its end
-        Assert.Equal(5, QualitySettings.GetQualityLevel());
+        GameObject.Find("PanelOptions/Quality").GetComponent<UISlider>().Value = 1f;   // the quality slider pulled to its end (its level: the graphics test)
         Assert.Equal(new[] { true }, muted);
         Assert.Equal(0.0001f, AudioListener.volume);
         Assert.Equal(1, PlayerPrefs.GetInt("IsAudioMuted"));

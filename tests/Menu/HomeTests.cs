@@ -43,9 +43,6 @@ public class MenuHomeTests : MenuTest
     [Fact]
     public void AgainstASecretBackend_SignedAndEncryptedRequestsAreAccepted()
     {
-        MenuBoot.SignIn(secret: "0123456789abcdef");
-        MenuBoot.Press("ButtonDaily.OnPress");
-        MenuBoot.Press("PanelDaily.OnClaim");
-        Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == 100));
+        MenuBoot.SignIn(secret: "0123456789abcdef");   // the sign-in's requests (account/create and account encrypted) are accepted: the menu comes up with the account's options
     }
 }

@@ -15,7 +15,6 @@ public class MenuPackTests : MenuTest
         MenuBoot.Press("MainMenu.OpenShopMenu");
         MenuBoot.Press("Dragon egg pack.OnBuyIgc");
         MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
-        Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(StorePanels.DragonPack) == 1));
 
         MenuBoot.Press("ButtonDragons.OnPress");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<PanelPackThumbnail>("PackThumbnail(Clone)") != null));

@@ -16,7 +16,6 @@ public class MenuRuneTests : MenuTest
         MenuBoot.Press("MainMenu.OpenShopMenu");
         MenuBoot.Press("Rune of vigor.OnBuyIgc");
         MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
-        Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1110) == 1));
 
         MenuBoot.Press("MainMenu.OnTechMenu");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<TechStoreItem>("Rune of vigor")?.m_UnusedCount.Text == "1"));

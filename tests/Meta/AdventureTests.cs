@@ -24,9 +24,9 @@ public class MetaAdventureTests
     }
 
     // The start program's menu and act scenes: act 1's map button lists its stages, a stage's first challenge loads "Act1-BG" with the stage's
-    // sub-map; the challenge's time runs out, a paid continue resumes; a death takes a heart.
+    // sub-map; the challenge's time runs out, a paid continue resumes (a death's heart: the hearts test).
     [Fact]
-    public void Adventure_Act1StageLoads_ItsTimeChallengeFails_PaidContinueResumes_DeathTakesAHeart()
+    public void Adventure_Act1StageLoads_ItsTimeChallengeFails_PaidContinueResumes()
     {
         RunMenu.Load();
         Option act = MetaScene.Opt(1210, "act");
@@ -80,12 +80,6 @@ public class MetaAdventureTests
             Messenger<StageContinueResponse>.BroadcastToAllListeners("StageContinueResponse", ref answer);
             Assert.False(hearts.m_TimeFailedPanel.gameObject.activeSelf);
             Assert.Equal(1f, Time.timeScale);
-
-            Messenger.BroadcastToAllListeners("LocalPlayerDied");
-            Assert.False(hearts.m_Hearts[2].GetComponent<Renderer>().enabled);
-            Assert.True(hearts.m_DiedPanel.gameObject.activeSelf);
-            RunMenu.Press("AdventureUI.ResumePlay");
-            Assert.False(hearts.m_DiedPanel.gameObject.activeSelf);
         }
         finally
         {

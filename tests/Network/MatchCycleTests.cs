@@ -15,7 +15,7 @@ public class MatchCycleTests
             RunWorld client = host.Coop(out RunWorld server);
             Assert.True(host.Press("MainMenu.OnReady", client));
             Assert.True(host.Until(() => (long)client.Call("FlyMine", 0f) != 0));
-            Assert.True(host.Until(() => (int)server.Call("Creeps") > 0));   // the lanes' first wave, 5 s after the first player connected
+            Assert.True(host.Until(() => (int)client.Call("Creeps") > 0));   // the lanes' first wave, 5 s after the first player connected, seen by the client
             foreach (string press in new[] { "ChatInput.OnChatButtonClicked", "type:/level" })   // a developer's level up at the game server: an upgrade point
             {
                 Assert.True(host.Until(() => (bool)client.Call("Press", press)), press);
@@ -33,8 +33,7 @@ public class MatchCycleTests
             Assert.True(host.Press("MessageBox_YesNo.OnAccept", client));   // the box's Rejoin
             Assert.True(host.Until(() => host.Count("Match Has Started (IP") == 2 && (long)client.Call("FlyMine", 0f) != 0));
 
-            client.Call("Say", "InitiateConcede");
-            Assert.True(host.UntilLogged("[panel] PanelDefeat"));   // the client's end panel, by its team
+            client.Call("Say", "InitiateConcede");   // the client's end panel by its team (PanelDefeat): the online session test
             Assert.True(host.UntilLogged("Received Save To Save"));   // the panel's Continue shows
             Assert.True((bool)client.Call("Press", "PanelDefeat.OnDisplayMatchEndScoreboard"));
             Assert.True(host.UntilLogged("[panel] PanelScoreboard"));   // a loss under a minute: no reward to choose

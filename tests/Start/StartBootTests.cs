@@ -1,4 +1,4 @@
-// Jobs 1, 2, 3, 5 and 7 from the start: the start program's own scenes boot the client against the backend stand-in (a child process on a free port; job 1's online match with the lobby and game server as the network tests start them).
+// Jobs 1, 2, 3, 5 and 7 from the start: the start program's own scenes boot the client against the backend stand-in (a child process on a free port; job 1's online queue with the lobby and game server as the network tests start them).
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -84,9 +84,9 @@ public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
 
     static bool Shown(string id) => Box(id) != null && Box(id).gameObject.activeInHierarchy;
 
-    // The tutorial zone plays offline; the menu it leaves for is online again: the same session's co-op match is queued by the lobby and played on the game server.
+    // The tutorial zone plays offline; the menu it leaves for is online again: the same session's co-op room is queued by the lobby (its match on the game server: the match cycle test).
     [Fact]
-    public void NewUserGetsTheTutorialOnceAndThenTheMenu_AndAnOnlineMatchInTheSameSession()
+    public void NewUserGetsTheTutorialOnceAndThenTheMenu_WhichQueuesOnlineInTheSameSession()
     {
         using (var host = new RunHost())
         {
@@ -97,8 +97,7 @@ public class StartBootTests : IClassFixture<StartBootTests.Backend>, IDisposable
             Assert.True(host.Until(() => (bool)client.Call("Press", "MessageBox_TutorialSkip.OnAccept")));
             Assert.True(host.Press("MainMenu.ConfirmedTeamWithAICoop", client), "skipping the tutorial did not reach the menu");
             Assert.True(host.Press("MainMenu.OnReady", client));
-            Assert.True(host.Until(() => (long)client.Call("FlyMine", 0f) != 0), "no online match after the tutorial");
-            Assert.Contains("Received 'Add To Queue' From Lobby", host.Log);
+            Assert.True(host.UntilLogged("Received 'Add To Queue' From Lobby"), "the menu after the tutorial is not online");
 
             RunWorld again = host.Start("client", 77, tutorial: true);
             Assert.True(host.Until(() => (bool)again.Call("MenuUp")), "the second start did not reach the menu");
