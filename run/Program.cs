@@ -139,11 +139,11 @@ public static class Program
         return HudScenes.InView(go) && AdventureScenes.InView(name) && SocialScenes.InView(name) && (drag || Shown(go, target.Substring(name.Length + 1)));
     }
 
-    // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match; an act stage's Play while it can be played).
+    // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match; an act stage's Play while it can be played; a disabled one, as the evolve under three copies, waits).
     static bool Shown(GameObject go, string method)
     {
         UIButton[] buttons = Array.FindAll(go.GetComponentsInChildren<UIButton>(true), b => b.methodToInvoke == method);
-        return buttons.Length == 0 || Array.Exists(buttons, b => b.gameObject.activeInHierarchy && !b.IsHidden());
+        return buttons.Length == 0 || Array.Exists(buttons, b => b.gameObject.activeInHierarchy && b.controlIsEnabled && !b.IsHidden());
     }
 
     static void Aim()
