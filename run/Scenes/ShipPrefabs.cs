@@ -38,7 +38,7 @@ public static class ShipPrefabs
         Loadout[] weaponLoadouts = weapon.GetComponent<Weapon>().m_Loadouts;
         Add<Hardpoints>(go, h =>
         {
-            h.m_LoadoutPrefabs = new[] { Launcher(name + "Breath", 120f, 25f, 0.8f), Launcher(name + "Blast", 250f, 60f, 4f, 0), weaponLoadouts[0], weaponLoadouts[1] };
+            h.m_LoadoutPrefabs = new[] { Launcher(name + "Breath", 120f, 25f, 0.8f, 1, Projectile.OriginatorType.SHIP), Launcher(name + "Blast", 250f, 60f, 4f, 0, Projectile.OriginatorType.SHIP), weaponLoadouts[0], weaponLoadouts[1] };
             h.m_ShipUpgradePackagePrefab = Package(name + "Package", 0);
             h.m_TierLoadouts = Tiers(name);
         });
@@ -54,7 +54,7 @@ public static class ShipPrefabs
     {
         w.m_WeaponName = name;
         w.botsCanSelect = true;
-        w.m_Loadouts = new[] { Launcher(name + "Shot", 80f, 15f, 0.5f, 0), Launcher(name + "Burst", 200f, 50f, 3f, 0) };
+        w.m_Loadouts = new[] { Launcher(name + "Shot", 80f, 15f, 0.5f, 0, Projectile.OriginatorType.WEAPON), Launcher(name + "Burst", 200f, 50f, 3f, 0, Projectile.OriginatorType.WEAPON) };
     }));
 
     // The ship's health and mana pools (a package level holds the values the ship takes on).
@@ -78,28 +78,29 @@ public static class ShipPrefabs
     }).GetComponent<ShipUpgradePackage>();
 
     // A loadout that fires a projectile for mana, with its upgrade levels (up to 3, each hitting harder). Slots 1-3 start at level 0,
-    // which fires nothing until an upgrade point learns it (the slots' levels count from 0; the first from 1).
-    static Loadout Launcher(string name, float damage, float mana, float cooldown, int level = 1) => PlayerLoop.MakePrefab(name + level, go =>
+    // which fires nothing until an upgrade point learns it (the slots' levels count from 0; the first from 1). Its shots count for the metrics
+    // with the originator (the ship's own loadouts' the ship, the weapon's the weapon), keyed by the loadout's name.
+    static Loadout Launcher(string name, float damage, float mana, float cooldown, int level = 1, Projectile.OriginatorType originator = Projectile.OriginatorType.NONE) => PlayerLoop.MakePrefab(name + level, go =>
         Add<LoadoutLauncher>(go, l =>
         {
             l.m_DisplayName = name;
             l.m_UpgradeLevel = level;
             l.m_MinUpgradeLevel = 2 * (level - 1);
-            l.m_NextLevelLoadoutPrefab = level < 3 ? Launcher(name, damage * 1.25f, mana, cooldown, level + 1) : null;
+            l.m_NextLevelLoadoutPrefab = level < 3 ? Launcher(name, damage * 1.25f, mana, cooldown, level + 1, originator) : null;
             l.m_EnergyCostType = EnergyPool.Type.MANA;
             l.m_EnergyCostPerShot = mana;
             l.m_Cooldown = cooldown;
-            l.m_ProjectilePrefab = Shot(name + "Projectile" + level, damage);
+            l.m_ProjectilePrefab = Shot(name + "Projectile" + level, damage, originator, name);
             HudScenes.Loadout(l);
         })).GetComponent<Loadout>();
 
-    // A projectile: a body flying the launcher's way, a trigger collider that hits what it enters, and its prefab pointer.
-    static Projectile Shot(string name, float damage) => PlayerLoop.MakePrefab(name, go =>
+    // A projectile: a body flying the launcher's way, a trigger collider that hits what it enters, and its prefab pointer; its metric originator and key.
+    static Projectile Shot(string name, float damage, Projectile.OriginatorType originator, string metricKey) => PlayerLoop.MakePrefab(name, go =>
     {
         Add<Rigidbody>(go);
         Add<SphereCollider>(go, c => { c.isTrigger = true; c.radius = 2f; });
         Add<PrefabPointer>(go);
-        Add<Projectile>(go, p => { p.m_EnergyDamage = damage; p.m_IsTrigger = true; p.m_Speed = 150f; p.m_Lifetime = 0.8f; p.m_HitEffect = HudScenes.Effect(name + "HitFX", 0.5f); });
+        Add<Projectile>(go, p => { p.m_EnergyDamage = damage; p.m_IsTrigger = true; p.m_Speed = 150f; p.m_Lifetime = 0.8f; p.m_HitEffect = HudScenes.Effect(name + "HitFX", 0.5f); p.m_MetricOriginator = originator; p.m_MetricKey = metricKey; });
     }).GetComponent<Projectile>();
 
     // The dragon's evolved tiers (Tier II's, then Tier III's, which a Tier III dragon has besides Tier II's): each a loadout that fires once as it is
@@ -156,7 +157,7 @@ public static class ShipPrefabs
     {
         Add<Rigidbody>(go, r => r.drag = 2f);
         Add<SphereCollider>(go, c => c.radius = 5f);
-        Add<Spawnable>(go, s => s.m_UsesVisibility = true);
+        Add<Spawnable>(go, s => { s.m_UsesVisibility = true; s.m_DiscriptorText = "Creep"; });   // its name in the kill feed
         Add<KillTag>(go, k => k.m_KillTagType = KillTag.KillTagType.DotaCreep);
         Add<AggroList>(go);
         Add<EnergyPool>(go, p => p.m_Current = p.m_Max = 300f);

@@ -87,7 +87,7 @@ namespace Backend
                     Opt(5, "achievement", "Repeatable feat", igcReward: 250, repeatable: true, extras: new JsonObject { ["All"] = "" }),
                     Opt(4344, "daily", "Daily rewards", extras: new JsonObject { ["daily"] = "{\"Rewards\":{\"1\":{\"Count\":100},\"2\":{\"Count\":200},\"3\":{\"Count\":300}}}" }),
                     // boot: the first-flight mission, current for a new player until played (the start offers the tutorial while it is)
-                    Text(Opt(1000, "missions", "First flight", extras: new JsonObject { ["first"] = "1", ["mission"] = "play*all@1" }), "First flight", "Play a match, online or against bots."),
+                    Key(Text(Opt(1000, "missions", "First flight", extras: new JsonObject { ["first"] = "1", ["mission"] = "play*all@1" }), "First flight", "Play a match, online or against bots."), "FirstFlight"),
                     Opt(172, "tutorial", "Basic tutorial complete", userSettable: true),   // the ID the code fixes (Constants.Achievements.BasicTutorialComplete)
                     // social (issue 17): the friend invite and the inbox's ask-friends row (ids the game's code fixes)
                     Text(Opt(175, "request", "Invite friends to play", extras: new JsonObject { ["type"] = "invite" }), "{handle} invites you to play", "Accept to become friends."),
@@ -107,7 +107,7 @@ namespace Backend
                     Text(Opt(1221, "boost", "Cooldown charm", pc: 10, repeatable: true), "", "Resets your cooldowns."),
                     // Menu (1100-1199): a menu mission, a dragon egg pack of two dragons, dragon tiers for evolving, a skin and an avatar, runes, forge ores.
                     Opt(4426, "namechange", "Name change", autoSet: true, repeatable: true),
-                    Text(Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }), "Visit the store", "Open the store from the main menu."),
+                    Key(Text(Opt(1100, "missions", "Visit the store", igcReward: 50, extras: new JsonObject { ["mission"] = "menu*shop" }), "Visit the store", "Open the store from the main menu."), "VisitStore"),
                     Opt(1101, "pack", "Dragon egg pack", igc: 100, pc: 30, iap: 299, repeatable: true, extras: new JsonObject { ["bundle"] = "2*1102,1103" }),
                     Opt(1102, "ship", "Ember dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
                     Opt(1103, "ship", "Frost dragon", igc: 400, pc: 40, repeatable: true, extras: new JsonObject { ["sellback"] = "200" }),
@@ -144,7 +144,7 @@ namespace Backend
                 Options[(int)o["OptionID"]] = o.AsObject();
             // objectives (1500-1599): the name parts of the built-in ships and weapons (the shop details' NamePart), a bot's name being its ship's then its weapon's.
             if (data == null)
-                foreach (var (id, part) in new[] { (1, "Ash"), (3, "Gold"), (1301, "Wing"), (1302, "Storm"), (1303, "Sky"), (6, "fang"), (1310, "claw"), (1311, "bolt"), (1312, "flare"), (1313, "shard") })
+                foreach (var (id, part) in new[] { (1, "Ash"), (3, "Gold"), (1301, "Wing"), (1302, "Storm"), (1303, "Sky"), (1102, "Ember"), (1103, "Frost"), (6, "fang"), (1310, "claw"), (1311, "bolt"), (1312, "flare"), (1313, "shard") })
                     Options[id]["LongName"] = part;
             foreach (JsonNode n in d["News"]?.AsArray() ?? new JsonArray())
                 News.Add(n.AsObject());
@@ -181,6 +181,9 @@ namespace Backend
             o["MetricKey"] = scene;
             return o;
         }
+
+        // A mission's metric key (its analytics events name it: Mission:Complete:<key>).
+        static JsonObject Key(JsonObject o, string key) { o["MetricKey"] = key; return o; }
 
         static JsonObject Settable(JsonObject o) { o["UserSettable"] = true; return o; }
 

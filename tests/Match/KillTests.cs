@@ -29,6 +29,7 @@ public class MatchKillTests
 
         Assert.Equal(1, me.Metrics.Totals.GetKills(Stats.OpponentType.Player));
         Assert.Equal(1, me.Metrics.Totals.CurrentKillStreak);
+        Assert.Equal(1, me.Metrics.Totals.KillsWithShip);   // the dragon's own loadout's shot: a kill with the ship
         Assert.Equal(300, Assert.Single(bounties, b => b.DestroyedObject == victim).BountyAmount);   // (the bots fight on meanwhile)
         int deposited = 0, needed = 0;
         Messenger<int, int>.Broadcast(ship, "GetDepositedScrap", ref deposited, ref needed);
