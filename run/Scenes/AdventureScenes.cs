@@ -43,7 +43,7 @@ public static class AdventureScenes
             Add<ActMapDisplay>(button, d => d.m_ActNumber = act);
         }
         Add<PanelAdventureMode>(p, a => a.PanelsToActivate = new[] { Add<UIPanel>(map) });
-        Challenges(p);
+        Challenges(null);   // a root of the scene: the manager keeps its object from scene to scene (DontDestroyOnLoad keeps the root, under the page the whole menu)
         // The act's page and the stage's challenge panel stay awake out of view: each hears the broadcast that brings it in.
         GameObject ui = p.transform.parent.gameObject;
         GameObject actPanel = Obj("PanelAct", ui);

@@ -57,8 +57,24 @@ public static class HomePanels
         }));
         // Post-login popups: the director picks at most one on each return to the menu; the panels it opens.
         Add<PopupDirector>(Obj("PopupDirector", ui));
-        foreach (Menu popup in new[] { Menu.AdvTutorialComplete, Menu.BasicTutorialComplete, Menu.LevelUp, Menu.NonPremiumSaleSplash })
+        foreach (Menu popup in new[] { Menu.AdvTutorialComplete, Menu.BasicTutorialComplete, Menu.NonPremiumSaleSplash })
             Panel(mm, ui, popup, false, p => Label("Text", p));
+        // The level-up popup stays awake out of view: its DisplayLevelPrefab hears the director's LevelUpdated (and the user info's refreshes) and, at a
+        // level above the one it last knew, shows that level's info (a label per level, 0-30) and brings the panel in; Close dismisses it.
+        Panel(mm, ui, Menu.LevelUp, false, p =>
+        {
+            p.SetActive(true);
+            p.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+            Add<DisplayLevelPrefab>(p, d =>
+            {
+                d.LevelInfoPrefabList = new GameObject[31];
+                for (int i = 0; i < d.LevelInfoPrefabList.Length; i++) { int level = i; d.LevelInfoPrefabList[i] = Add<SpriteText>(Obj("Level" + i, p), l => l.Text = "Level " + level).gameObject; }
+                Add<UIButton>(Obj("Close", p), b => { b.scriptWithMethodToInvoke = d; b.methodToInvoke = "ClosePanel"; });
+            });
+            // Once in, it prints the level it shows.
+            p.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionEndDelegate(t => System.Console.WriteLine("[panel] PanelLevelUp "
+                + string.Join(", ", System.Array.ConvertAll(System.Array.FindAll(p.GetComponentsInChildren<SpriteText>(), l => !l.IsHidden()), l => l.Text))));
+        });
         Panel(mm, ui, Menu.SurfaceNewRotation, false, p => Add<SurfaceNewRotation>(p));
     }
 

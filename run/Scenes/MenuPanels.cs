@@ -38,7 +38,13 @@ public static class MenuPanels
             l.m_UsernameSpriteText = Label("Name", p); l.m_Rating = Label("Rating", p);
             l.m_Wins = Label("Wins", p); l.m_KDR = Label("KDR", p); l.m_Score = Label("Score", p);
             l.m_AchievementScrollList = Add<UIScrollList>(Obj("Achievements", p));
-            l.m_AchievementThumbnailPrefab = Prefab<AchievementThumbnail>("AchievementThumbnail", t => { Add<UIListItemContainer>(t.gameObject); t.textTitle = Label("Title", t.gameObject); });
+            l.m_AchievementThumbnailPrefab = Prefab<AchievementThumbnail>("AchievementThumbnail", t =>
+            {
+                GameObject go = t.gameObject;
+                Add<UIListItemContainer>(go); t.textTitle = Label("Title", go);
+                // What shows one done: the date it was won, how often (a repeatable one), its progress toward the goal as text and bar.
+                t.textUnlockedOn = Label("UnlockedOn", go); t.textUnlockCount = Label("UnlockCount", go); t.textProgress = Label("Progress", go); t.pbProgress = Add<UIProgressBar>(Obj("ProgressBar", go));
+            });
             ProfilePanels.Lord(l, p);
         }));
         // Runes: the page name, the rune list and the combiner's before/during parts; ops (the lobby's spell pick) beside it.

@@ -47,12 +47,19 @@ public static class ProfilePanels
 
     static readonly System.Collections.Generic.HashSet<PlayerMatchThumbnail> s_Rows = new System.Collections.Generic.HashSet<PlayerMatchThumbnail>();
 
-    /// <summary>The match history's rows, each printed once as it comes in: the match, its end, length, players (humans per team), outcome and score.</summary>
+    static readonly System.Collections.Generic.HashSet<AchievementThumbnail> s_Achievements = new System.Collections.Generic.HashSet<AchievementThumbnail>();
+
+    /// <summary>The match history's rows, each printed once as it comes in: the match, its end, length, players (humans per team), outcome and score;
+    /// and the achievement rows: the title, a done one's date and count (a repeatable one), the progress text, and the bar's fill.</summary>
     public static void Show()
     {
         foreach (PlayerMatchThumbnail t in Object.FindObjectsOfType<PlayerMatchThumbnail>())
             if (t.matchID >= 0 && s_Rows.Add(t))
                 System.Console.WriteLine("[panel] PlayerMatchRow " + t.textName.Text + " " + t.textDate.Text + " " + t.textLength.Text + " " + t.textPlayers.Text + " " + t.textOutcome.Text + " " + t.textScore.Text);
+        foreach (AchievementThumbnail t in Object.FindObjectsOfType<AchievementThumbnail>())
+            if (t.textTitle.Text != "" && s_Achievements.Add(t))
+                System.Console.WriteLine("[panel] AchievementRow " + string.Join(", ", System.Array.FindAll(new[] { t.textTitle.Text, t.textUnlockedOn.Text, t.textUnlockCount.Text, t.textProgress.Text }, s => s != ""))
+                    + " (bar " + t.pbProgress.Value + ")");
     }
 
     static PlayerMatchDetailThumbnail[] Players(string team, GameObject parent, int n)

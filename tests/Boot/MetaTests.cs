@@ -68,5 +68,16 @@ public class BootMetaTests : BootTest
         PlayerLoop.RunFrames(2);
         Return(new PopupDirector.DirectorParameters { userRecord = user, hadPlayedBasicTutorial = true, hasPlayedBasicTutorial = true });
         Assert.Null(Popup("BasicTutorialComplete"));
+
+        // A level reached (2, the last known 1): the level-up popup shows level 2 and comes in.
+        var levelUp = Popup("LevelUp").GetComponent<DisplayLevelPrefab>();
+        bool came = false;
+        levelUp.GetComponent<UIPanel>().GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => came = true);
+        DisplayLevelPrefab.SetLastKnownPlayerLevel(1);
+        MetaScene.User.Lvl = 2; MetaScene.User.NextLvlXP = 100;
+        Return(new PopupDirector.DirectorParameters { userRecord = MetaScene.User, hadPlayedBasicTutorial = true, hasPlayedBasicTutorial = true, leveledUp = true });
+        Assert.True(PlayerLoop.RunUntil(() => came, 300));
+        Assert.False(levelUp.LevelInfoPrefabList[2].GetComponent<SpriteText>().IsHidden());
+        Assert.True(levelUp.LevelInfoPrefabList[1].GetComponent<SpriteText>().IsHidden());
     }
 }

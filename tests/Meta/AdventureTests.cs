@@ -86,6 +86,19 @@ public class MetaAdventureTests
             Assert.True(hearts.m_DiedPanel.gameObject.activeSelf);
             RunMenu.Press("AdventureUI.ResumePlay");
             Assert.False(hearts.m_DiedPanel.gameObject.activeSelf);
+
+            // The stage won (its star kept on the stage's user option, as the backend stores it): back in the menu, the act's page offers stage 1-2's unlock for its price.
+            Option next = MetaScene.Options[1212];
+            next.Parent = act; act.Children[1212] = next;
+            act.UserValues.Children = new Dictionary<int, UserOption> { { 1211, new UserOption(1211) { Data = "{\"Difficulty\":[{\"Stars\":[1,0,0,0,0]}]}" } } };
+            Application.LoadLevel("UI - Main Menu");
+            UnityEngine.PlayerLoop.RunFrames(5);
+            RunMenu.Press("ButtonAdventure.OnPress");
+            RunMenu.Press("Act1.BringInActStages");
+            UnityEngine.PlayerLoop.RunFrames(5);
+            ActStageItem second = System.Array.Find(GameObject.Find("PanelAct").GetComponentsInChildren<ActStageItem>(), s => s.m_StageTitle.Text.StartsWith("1-2"));
+            Assert.True(second.m_UnlockMode[0].activeSelf);
+            Assert.Equal("10", second.m_UnlockPcCost.Text);
         }
         finally
         {
