@@ -24,9 +24,9 @@ public class MetaAdventureTests
     }
 
     // The start program's menu and act scenes: act 1's map button lists its stages, a stage's first challenge loads "Act1-BG" with the stage's
-    // sub-map; the challenge's time runs out, a paid continue resumes (a death's heart: the hearts test).
+    // sub-map; the challenge's time runs out, a paid continue resumes; once won, the act's page offers the next stage (a death's heart: the hearts test).
     [Fact]
-    public void Adventure_Act1StageLoads_ItsTimeChallengeFails_PaidContinueResumes()
+    public void Adventure_Act1StageLoads_ItsTimeChallengeFails_PaidContinueResumes_AWinOffersTheNextStage()
     {
         RunMenu.Load();
         Option act = MetaScene.Opt(1210, "act");
@@ -80,6 +80,19 @@ public class MetaAdventureTests
             Messenger<StageContinueResponse>.BroadcastToAllListeners("StageContinueResponse", ref answer);
             Assert.False(hearts.m_TimeFailedPanel.gameObject.activeSelf);
             Assert.Equal(1f, Time.timeScale);
+
+            // The stage won (its star kept on the stage's user option, as the backend stores it): back in the menu, the act's page offers stage 1-2's unlock for its price.
+            Option next = MetaScene.Options[1212];
+            next.Parent = act; act.Children[1212] = next;
+            act.UserValues.Children = new Dictionary<int, UserOption> { { 1211, new UserOption(1211) { Data = "{\"Difficulty\":[{\"Stars\":[1,0,0,0,0]}]}" } } };
+            Application.LoadLevel("UI - Main Menu");
+            UnityEngine.PlayerLoop.RunFrames(5);
+            RunMenu.Press("ButtonAdventure.OnPress");
+            RunMenu.Press("Act1.BringInActStages");
+            UnityEngine.PlayerLoop.RunFrames(5);
+            ActStageItem second = System.Array.Find(GameObject.Find("PanelAct").GetComponentsInChildren<ActStageItem>(), s => s.m_StageTitle.Text.StartsWith("1-2"));
+            Assert.True(second.m_UnlockMode[0].activeSelf);
+            Assert.Equal("10", second.m_UnlockPcCost.Text);
         }
         finally
         {
