@@ -107,7 +107,7 @@ public class MetaChatTests : System.IDisposable
             Assert.True(host.UntilLogged("[panel] PanelChatOptionsAdmin(Clone) Player "));
             Assert.True(host.Press("PanelChatOptionsAdmin(Clone).MuteButtonPressed", admin));
             Assert.True(host.Until(() => host.Count("Received 'Muted' From Lobby") == 2));   // logged in again after each of the box's two kicks
-            Assert.True(host.Press("MessageBox_YesNo.OnAccept", b));
+            Assert.True(host.Press("MessageBox_YesNo.OnCancel", b));
             Assert.True(host.Press("PanelChat.OnChatButtonClicked", b));
             Assert.True(host.Press("type:still here", b));
             Assert.True(host.Until(() => host.Count("Received 'Muted' From Lobby") == 3));
