@@ -255,10 +255,12 @@ public class BoostThumbnailContainer : UIListItemContainer
 		PanelBoostThumbnail[] list = m_ScrollList.GetComponentsInChildren<PanelBoostThumbnail>(true);
 		foreach (PanelBoostThumbnail thumb in list) 
 		{
-			// Detached before Destroy because Destroy only takes effect at the end of the frame.
-			// Without this, a rebuild in the same frame would still find the old thumbnails under
-			// the list.
+			// Detached and put to sleep before Destroy because Destroy only takes effect at the end
+			// of the frame. Without this, a rebuild in the same frame would still find the old
+			// thumbnails under the list, and the message that asked for the rebuild would still
+			// reach them (one made by a rebuild earlier in the frame has not started: no boost).
 			thumb.transform.parent = null;
+			thumb.gameObject.SetActive(false);
 			Destroy(thumb.gameObject);
 		}
 		m_ScrollList.ClearList(false);

@@ -202,6 +202,8 @@ public class PlayerNode
         // shows on both.
         m_Perks = OtherNode.m_Perks;
         m_Boosts = OtherNode.m_Boosts;
+        // The rune loadout the offline match start gave the node, kept across the zone's load.
+        m_TechLoadout = OtherNode.m_TechLoadout;
     }
 
     public string SerializeStats()

@@ -46,7 +46,7 @@ public static class MenuPanels
         {
             Add<PanelTech>(p, t =>
             {
-                t.m_PageNumberTextOnly = Label("Page", p); t.m_TechScrollList = Add<UIScrollList>(Obj("Runes", p));
+                t.m_PageNumberTextOnly = Label("PageName", p); t.m_TechScrollList = Add<UIScrollList>(Obj("Runes", p));
                 t.m_PreCombineObjects = Obj("PreCombine", p); t.m_MidCombineObjects = Obj("MidCombine", p);
                 t.m_BtnStartCombine = Add<UIButton>(Obj("StartCombine", t.m_PreCombineObjects)); t.m_BtnFinishCombine = Add<UIButton>(Obj("FinishCombine", t.m_MidCombineObjects));
                 RunePanels.Tech(t, p);

@@ -9,7 +9,11 @@ public static class RunePanels
     /// <summary>Fills the rune page p (its PanelTech t): slot unlock levels, the slots, and the list of owned runes (a TechStoreItem each).</summary>
     public static void Tech(PanelTech t, GameObject p)
     {
-        Add<TechManager>(Obj("TechManager", p.transform.parent.gameObject));   // awake with the menu: runes are looked up by option from anywhere
+        // The page stays awake out of view: it hears the pre-room's join and hands the lobby the current page's runes (PanelTech.OnJoinedPreRoom), which the match
+        // applies to the ship.
+        p.SetActive(true);
+        p.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+        Add<TechManager>(Obj("TechManager", p.transform.parent.gameObject));   // awake with the menu: runes are looked up by option from anywhere in it (a zone holds its own)
         // The first two slots open at level 1, then one at level 5 and one at level 10.
         t.m_TechProgressionPrefab = Prefab<TechProgression>("TechProgression", g => g.m_LoadoutTechUnlockLevels = new[] { 1, 1, 5, 10 });
         t.m_LockedTechIcon = PlayerLoop.MakePrefab("LockedTechIcon", go => Add<PackedSprite>(go));

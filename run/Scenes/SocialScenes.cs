@@ -142,12 +142,14 @@ public static class SocialScenes
             });
     }
 
-    /// <summary>The zone's boost loadouts, by the menu's boost index: a healing draught and a cooldown charm.</summary>
+    /// <summary>The zone's boost loadouts, by the menu's boost index: a healing draught and a cooldown charm, each with its perk (its option, consumable:
+    /// a use spends one copy).</summary>
     public static void BoostList() => Add<BoostList>("BoostList", l => l.m_Boosts = new Loadout[]
     {
-        Prefab<LoadoutHeal>("BoostHeal", h => { h.m_DisplayName = "Healing draught"; h.m_EnergyHealType = EnergyPool.Type.HEALTH; h.m_PercentageHeal = 0.25f; }),
-        Prefab<LoadoutCooldown>("BoostCooldown", c => c.m_DisplayName = "Cooldown charm"),
+        Prefab<LoadoutHeal>("BoostHeal", h => { h.m_DisplayName = "Healing draught"; h.m_EnergyHealType = EnergyPool.Type.HEALTH; h.m_PercentageHeal = 0.25f; BoostPerk(h, 0); }),
+        Prefab<LoadoutCooldown>("BoostCooldown", c => { c.m_DisplayName = "Cooldown charm"; BoostPerk(c, 1); }),
     });
+    static void BoostPerk(Loadout l, int index) => Add<Perk>(l.gameObject, k => { k.m_OptionID = BoostOptions[index]; k.m_IsConsumable = true; });
 
     /// <summary>Gamepad navigation of the menu bar: the manager, and on each menu bar button its button (the press) and its compass, linked left to right.</summary>
     public static void Gamepad(GameObject ui)

@@ -55,6 +55,7 @@ public static class ZoneScenes
         SocialScenes.Zone();
         ShipPrefabs.Perks();
         Add<PerformanceManager>("PerformanceManager");
+        Add<TechManager>("TechManager");   // the rune catalogue: a spawned ship's socketed runes are looked up by option (TechLoadout.GetTech), on the game server too
         Add<InputHandlerManager>("InputHandlerManager", m => m.m_InputHandlerPrefabToAttach = InputHandler());
         Add<UIInGameLoader>("UIInGameLoader", l => l.m_UIInGameScene = l.m_UIInGameMobileScene = Hud);
         if (tutorial) (steps ?? TutorialScenes.Steps)();

@@ -215,7 +215,8 @@ namespace Backend
             return new JsonObject { ["UserInfo"] = Store.Record(a), ["DidLevelUp"] = Store.Level(a.XP, Store.Levels).Lvl > before };
         }
 
-        // Catalogue options that are not UserSettable keep count and unlock (purchase or reward only); progress and data are saved.
+        // Catalogue options that are not UserSettable keep count and unlock (purchase or reward only), but a boost may be saved with fewer copies (used);
+        // progress and data are saved.
         JsonObject SaveOptions(Req r)
         {
             Account a = Acc(r);
@@ -231,6 +232,7 @@ namespace Backend
                     u.Unlocked = sent.Unlocked;
                     u.DateObtained = sent.DateObtained;
                 }
+                else if ((string)o["Type"] == "boost" && sent.Count < u.Count) u.Count = sent.Count;   // copies used (fired in a match): the count goes down, never up
                 // A mission saved as claimed (progress -1) pays its reward once per claim.
                 if (o != null && (string)o["Type"] == "missions" && sent.Progress == -1f && u.Progress != -1f)
                     Grant(a, sent.OptionID, sent.ParentOptionID, 1);

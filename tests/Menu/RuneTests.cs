@@ -26,6 +26,24 @@ public class MenuRuneTests : MenuTest
         Assert.Equal("0", MenuBoot.Find<TechStoreItem>("Rune of vigor").m_UnusedCount.Text);
         using var http = new HttpClient();
         Assert.True(MenuBoot.RunUntil(() => http.GetStringAsync(QuavaVoAPI.m_Url + "account?ID=" + MenuBoot.User.EndAccountID).Result.Contains("1110/0/0")));
+
+        // In a match the socketed rune is on the player's ship: the Rune of vigor's +25 health (the watch line's hp1025).
+        using var zone = new ZoneMatch();   // its cleanup: the room forgotten
+        ModeScenes.Register();
+        MatchScene.Listen();
+        MenuBoot.Press("MainMenu.JoinGameBox_SinglePlayer");
+        UnityEngine.PlayerLoop.RunFrames(57);   // one press a second, as the start program makes them
+        MenuBoot.Press("MainMenu.OnReady");
+        UnityEngine.PlayerLoop.Paced = false;
+        Assert.True(MenuBoot.RunUntil(() => (ZoneMatch.Me = ZoneMatch.Players().Find(p => p.m_IsMe)) != null && ZoneMatch.Ship(ZoneMatch.Me) != null, 900));
+        float Health(string key)
+        {
+            var type = EnergyPool.Type.HEALTH; float value = 0f;
+            Messenger<EnergyPool.Type, float>.Broadcast(ZoneMatch.Ship(ZoneMatch.Me), key, ref type, ref value, true);
+            return value;
+        }
+        Assert.Equal(1025f, Health("GetMaxEnergy"));
+        Assert.True(MenuBoot.RunUntil(() => Health("GetCurrentEnergy") == 1025f, 300));
     }
 
     // Three unused copies of a rune: opening the rune page offers to combine them into its next@ rune; the offer's confirm fills the

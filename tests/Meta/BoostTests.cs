@@ -69,6 +69,20 @@ public class MetaBoostTests
         Hardpoints ship = ZoneMatch.Ship(ZoneMatch.Me).GetComponent<Hardpoints>();
         Assert.IsType<LoadoutHeal>(ship.GetLoadout((int)Hardpoints.BoostSlot.First));
         Assert.Null(ship.GetLoadout((int)Hardpoints.BoostSlot.Second));
+
+        // Out of the base (its depot locks loadouts) the boost key (G) uses it: the copy is spent and saved, and a second press does nothing.
+        var saves = MatchScene.Record<long>("EndAPI:SaveSpecificUserOptions");
+        Input.SetKey(KeyCode.UpArrow, true);
+        MatchScene.Run(3f);
+        Input.SetKey(KeyCode.UpArrow, false);
+        SceneKit.Key("G");
+        Assert.Equal(0, QuavaVoAPIUtilities.GetOptionCount(1220));
+        Assert.Single(saves);
+        MatchScene.Run(10f);
+        SceneKit.Key("G");
+        Assert.Single(saves);
+        using (var http = new System.Net.Http.HttpClient())
+            Assert.True(PlayerLoop.RunUntil(() => http.GetStringAsync(QuavaVoAPI.m_Url + "account?GetOptions=True&ID=" + MenuBoot.User.EndAccountID).Result.Contains("\"OptionID\":1220,\"ParentOptionID\":0,\"Count\":0"), 300));
     }
 
     [Fact]
