@@ -11,6 +11,26 @@ public class MenuDragonTests : MenuTest
     // The open box's accept button, as the player presses it.
     static void Accept() => MetaScene.Tap(Object.FindObjectsOfType<PanelMessageBox>().Single(b => b.gameObject.activeInHierarchy).m_AcceptButton);
 
+    // An offline match won with a 250-crystal reward mark, as the match end sends it.
+    static void WinWithAMark(HttpClient http, string api, string id)
+    {
+        string token = System.Text.Json.JsonDocument.Parse(http.GetStringAsync(api + "account/offlineaction?oAction=0&" + id).Result).RootElement.GetProperty("MatchToken").GetString();
+        http.GetStringAsync(api + "account/offlineaction?oAction=1&won=true&mark=5&token=" + token + "&" + id).Wait();
+    }
+
+    // Egg packs bought in the open store and opened, one at a time: each brings an Ember dragon, the account then owning copies first to last.
+    static void BuyAndOpenPacks(int first, int last)
+    {
+        for (int i = first; i <= last; i++)
+        {
+            MenuBoot.Press("Dragon egg pack.OnBuyIgc");
+            MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
+            Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(StorePanels.DragonPack) == 1));
+            MenuBoot.Press("PanelPackReveal.OnOpenDragonPack");
+            Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1102) == i));
+        }
+    }
+
     [Fact]
     public void ThreeCopiesEvolveToTierTwo_AndACopySellsBackForItsCrystals()
     {
@@ -19,22 +39,12 @@ public class MenuDragonTests : MenuTest
         string api = QuavaVoAPI.m_Url, id = "ID=" + MenuBoot.User.EndAccountID;
         using (var http = new HttpClient())
             for (int i = 0; i < 2; i++)
-            {
-                string token = System.Text.Json.JsonDocument.Parse(http.GetStringAsync(api + "account/offlineaction?oAction=0&" + id).Result).RootElement.GetProperty("MatchToken").GetString();
-                http.GetStringAsync(api + "account/offlineaction?oAction=1&won=true&mark=5&token=" + token + "&" + id).Wait();
-            }
+                WinWithAMark(http, api, id);
         MenuBoot.Press("ButtonDaily.OnPress");
         MenuBoot.Press("PanelDaily.OnClaim");   // its answer brings the account's balance: 500 + 100
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == 600));
         MenuBoot.Press("MainMenu.OpenShopMenu");
-        for (int i = 1; i <= 3; i++)
-        {
-            MenuBoot.Press("Dragon egg pack.OnBuyIgc");
-            MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
-            Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(StorePanels.DragonPack) == 1));
-            MenuBoot.Press("PanelPackReveal.OnOpenDragonPack");
-            Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1102) == i));
-        }
+        BuyAndOpenPacks(1, 3);
 
         MenuBoot.Press("ButtonDragons.OnPress");
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.Find<PanelShipThumbnail>("Ember dragon") != null));
@@ -58,21 +68,11 @@ public class MenuDragonTests : MenuTest
 
         // Tier III: two more Tier II evolves (two more packs each, a third won match paying), the Tier II row's evolve disabled with a count needed until three copies, then their evolve.
         using (var http = new HttpClient())
-        {
-            string token = System.Text.Json.JsonDocument.Parse(http.GetStringAsync(api + "account/offlineaction?oAction=0&" + id).Result).RootElement.GetProperty("MatchToken").GetString();
-            http.GetStringAsync(api + "account/offlineaction?oAction=1&won=true&mark=5&token=" + token + "&" + id).Wait();
-        }
+            WinWithAMark(http, api, id);
         for (int copies = 2; copies <= 3; copies++)
         {
             MenuBoot.Press("MainMenu.OpenShopMenu");
-            for (int i = 2; i <= 3; i++)
-            {
-                MenuBoot.Press("Dragon egg pack.OnBuyIgc");
-                MenuBoot.Press("PurchaseDialog(Clone).OnBuyWithIgc");
-                Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(StorePanels.DragonPack) == 1));
-                MenuBoot.Press("PanelPackReveal.OnOpenDragonPack");
-                Assert.True(MenuBoot.RunUntil(() => QuavaVoAPIUtilities.GetOptionCount(1102) == i));
-            }
+            BuyAndOpenPacks(2, 3);
             MenuBoot.Press("ButtonDragons.OnPress");
             MenuBoot.Press("Ember dragon.OnCombineDragon");
             MenuBoot.Press("PanelCombinePanel.CombineTier1");
