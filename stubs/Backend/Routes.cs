@@ -216,7 +216,7 @@ namespace Backend
         }
 
         // Catalogue options that are not UserSettable keep count and unlock (purchase or reward only), but a boost may be saved with fewer copies (used);
-        // progress and data are saved.
+        // the game server (server agent) saves its players' awards (achievements, their crystals already in the match's Igc); progress and data are saved.
         JsonObject SaveOptions(Req r)
         {
             Account a = Acc(r);
@@ -225,12 +225,12 @@ namespace Backend
             {
                 var sent = n.Deserialize<UserOpt>(new JsonSerializerOptions { IncludeFields = true });
                 UserOpt u = a.Opt(sent.OptionID, sent.ParentOptionID, true);
-                bool settable = !Store.Options.TryGetValue(sent.OptionID, out JsonObject o) || Store.Flag(o, "UserSettable");
+                bool settable = !Store.Options.TryGetValue(sent.OptionID, out JsonObject o) || Store.Flag(o, "UserSettable") || r.Agent == "Server";
                 if (settable)
                 {
+                    if (sent.Unlocked && !u.Unlocked) u.DateObtained = DateTime.UtcNow;   // dated by the save that unlocks it, as Grant dates
                     u.Count = sent.Count;
                     u.Unlocked = sent.Unlocked;
-                    u.DateObtained = sent.DateObtained;
                 }
                 else if ((string)o["Type"] == "boost" && sent.Count < u.Count) u.Count = sent.Count;   // copies used (fired in a match): the count goes down, never up
                 // A mission saved as claimed (progress -1) pays its reward once per claim.

@@ -1,7 +1,10 @@
 // Jobs 24, 29, 30 and 35 through the start's scenes: the game server's creep lanes send their first wave; the client's HUD follows its own ship (the hull's
 // upgrade key spends a point; its score is the game server's); a client that leaves a running match (the options' exit, the leaver menu) rejoins it from the menu; the match ends (the team
 // concedes: the client shows its defeat panel, whose Continue, once the game server has saved the match, leads straight to the scoreboard),
-// the game server saves it to the backend and quits, and the fresh game server the host starts logs in to the lobby.
+// the game server saves it to the backend (its player's award, Fully operational, unlocked on the account that day) and quits, and the fresh
+// game server the host starts logs in to the lobby.
+using System.Linq;
+using System.Text.Json;
 using Xunit;
 
 [Collection("Engine")]
@@ -46,6 +49,13 @@ public class MatchCycleTests
             Assert.DoesNotContain("[panel] PanelRewardSelect", host.Log);
             Assert.True(host.UntilLogged("/metrics/dragon/savematch -> ok"));
             Assert.True(host.Until(() => (bool)server.Call("Quit"), 1200));
+            using (var http = new System.Net.Http.HttpClient())   // the game server's save of its player's options keeps the award (Fully operational, option 46), dated by the save
+            {
+                JsonElement award = JsonDocument.Parse(http.GetStringAsync(host.Api + "games/dragon/playerachievements?ID=" + me).Result).RootElement
+                    .GetProperty("Achievements").EnumerateArray().First(a => a.GetProperty("OptionID").GetInt32() == 46);
+                Assert.True(award.GetProperty("IsUnlocked").GetBoolean());
+                Assert.Equal(System.DateTime.UtcNow.Date, award.GetProperty("DateObtained").GetDateTime().Date);
+            }
             host.Start("server");
             Assert.True(host.Until(() => host.Count("Received Server Verification Info") == 2));
         }
