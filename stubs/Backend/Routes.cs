@@ -165,7 +165,7 @@ namespace Backend
             a.PlatformUserID2 = r.S("PlatformUserID2") ?? a.PlatformUserID2;
             a.Token = r.S("UserToken") ?? a.Token;
             string handle64 = r.S("Handle64");   // the platform's persona name names a new account (or one with no name yet); a name the player chose stays
-            if (handle64 != null && string.IsNullOrEmpty(a.Handle)) a.Handle = handle64.Length > 0 ? Encoding.UTF8.GetString(Convert.FromBase64String(handle64)) : a.Handle ?? "";
+            if (handle64 != null && string.IsNullOrEmpty(a.Handle)) a.Handle = handle64.Length > 0 ? Encoding.UTF8.GetString(Convert.FromBase64String(handle64)) : "";
             a.ImageUrl = r.S("ImageUrl") ?? a.ImageUrl;
             a.Locale = r.S("Locale") ?? a.Locale;
             a.Email = r.S("Email") ?? a.Email;
