@@ -81,6 +81,6 @@ public static class BootScenes
         LobbyScenes.Menus(menu, ui);
         HudScenes.Fanfare(ui);
         Add<GameModeMainMenu>("GameMode");
-        LobbyPeer<NetworkLobby_Client>(l => { l.m_AutoConnect = true; l.m_AIDefinitions = ZoneScenes.Bots(l.gameObject); });
+        LobbyPeer<NetworkLobby_Client>(l => { l.m_AutoConnect = true; l.m_AIDefinitions = ZoneScenes.RoomBots(l.gameObject); });
     }
 }

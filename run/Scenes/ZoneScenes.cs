@@ -17,10 +17,19 @@ public static class ZoneScenes
         HudScenes.Register();
     }
 
-    /// <summary>The bot presets (ship and weapon indices of the ship registry), for the lobby's bot fill and the zone's bot spawners.</summary>
+    /// <summary>The bot presets (ship and weapon indices of the ship registry), for the zone's bot spawners.</summary>
     public static AIPlayerDefinitions Bots(GameObject go) => Add<AIPlayerDefinitions>(go, d => d.m_Definitions = new[]
     {
         new AIPlayerDefinitions.Def { ShipType = 0, WeaponType = 0 }, new AIPlayerDefinitions.Def { ShipType = 1, WeaponType = 0 },
+    });
+
+    /// <summary>The room fill's bot presets (the lobby server's, and offline the menu's lobby client's): every ship with every weapon,
+    /// since a team takes no ship or weapon twice, so a team of players with distinct picks is always filled.</summary>
+    public static AIPlayerDefinitions RoomBots(GameObject go) => Add<AIPlayerDefinitions>(go, d =>
+    {
+        int weapons = WeaponPrefabs.Length;
+        d.m_Definitions = System.Array.ConvertAll(new int[ShipPrefabList.Length * weapons], i => new AIPlayerDefinitions.Def());
+        for (int i = 0; i < d.m_Definitions.Length; i++) { d.m_Definitions[i].ShipType = i / weapons; d.m_Definitions[i].WeaponType = i % weapons; }
     });
 
     /// <summary>The persistent ship registry: a placeholder prefab per ship, weapon and avatar option of the catalogue (backend options 1, 3, 1301-1303, 1102-1103 ships;

@@ -1,5 +1,5 @@
-// Job 22 (offline match with bots): from the menu (single player, then ready) the lobby client fills the room with nine bots, the battle
-// zone loads, and the bots' ships spawn and fly.
+// Job 22 (offline match with bots): from the menu (single player, then ready) the lobby client fills the room with nine bots (no team
+// repeats a ship or weapon), the battle zone loads, and the bots' ships spawn and fly.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -21,6 +21,8 @@ public class MatchOfflineTests
             return spawned.Count(p => p.Metrics.Team == 0) == 4 + ZoneMatch.Me.Metrics.Team && spawned.Count(p => p.Metrics.Team == 1) == 5 - ZoneMatch.Me.Metrics.Team;
         }, 1200));
         Assert.Equal(10, ZoneMatch.Players().Count);
+        foreach (var team in ZoneMatch.Players().GroupBy(p => p.Metrics.Team))
+            Assert.True(team.Select(p => p.Metrics.ShipType).Distinct().Count() == 5 && team.Select(p => p.Metrics.WeaponType).Distinct().Count() == 5, "a team repeats a ship or weapon");
         var bots = ZoneMatch.Bots(0);
         bots.AddRange(ZoneMatch.Bots(1));
         Vector3[] home = bots.ConvertAll(b => b.transform.position).ToArray();
