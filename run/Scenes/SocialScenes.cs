@@ -134,12 +134,16 @@ public static class SocialScenes
             t.m_BoostDescriptionText = Label("Description", t.gameObject); t.m_BuyCostText = Label("Cost", t.gameObject);
             t.m_BuyButton = Add<UIButton>(Obj("Buy", t.gameObject), b => { b.scriptWithMethodToInvoke = t; b.methodToInvoke = "OnBuyButtonPressed"; }).gameObject;
         });
-        foreach (Menu menu in new[] { Menu.BoostSelector, Menu.BoostSelect })
-            Panel(mm, ui, menu, false, p =>
-            {
-                UIScrollList list = Add<UIScrollList>(Obj("List", p));   // the grid is the list's item: its thumbnails lie under the list, which a rebuild clears
-                Add<BoostThumbnailContainer>(Obj("Grid", list.gameObject), c => { c.m_ScrollList = list; c.m_ThumbnailsPerRow = 4; c.m_ThumbnailPrefab = thumb; });
-            });
+        // One list for the menu bar's boosts and the pre-room's, awake out of view: it hears the pre-room's join and fills both slots, once, from the boosts owned (DoAutoSelectBoost).
+        Add<PrefabLoaderButton>(Obj("ButtonBoostSelector", ui), b => b.m_MenuToLoadOnPress = Menu.BoostSelector);
+        Panel(mm, ui, Menu.BoostSelect, false, p =>
+        {
+            p.SetActive(true);
+            p.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+            UIScrollList list = Add<UIScrollList>(Obj("List", p));   // the grid is the list's item: its thumbnails lie under the list, which a rebuild clears
+            Add<BoostThumbnailContainer>(Obj("Grid", list.gameObject), c => { c.m_ScrollList = list; c.m_ThumbnailsPerRow = 4; c.m_ThumbnailPrefab = thumb; });
+        });
+        mm.m_UIPanels[(int)Menu.BoostSelector] = mm.m_UIPanels[(int)Menu.BoostSelect];
     }
 
     /// <summary>The zone's boost loadouts, by the menu's boost index: a healing draught and a cooldown charm, each with its perk (its option, consumable:

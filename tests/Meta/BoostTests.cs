@@ -61,6 +61,7 @@ public class MetaBoostTests
         foreach (string press in new[] { "MainMenu.JoinGameBox_SinglePlayer", "ButtonBoostSelect.OnPress", "BoostThumb(Clone).OnBoostClicked", "MainMenu.OnReady" })
         {
             PlayerLoop.RunFrames(57);   // one press a second, as the start program makes them
+            if (press == "ButtonBoostSelect.OnPress") Assert.Equal(new[] { (0, 0) }, picks);   // joining filled the first slot, once, from the one copy owned
             MenuBoot.Press(press);
         }
         Assert.Contains((0, 0), picks);
