@@ -139,9 +139,11 @@ public static class Program
         return HudScenes.InView(go) && AdventureScenes.InView(name) && SocialScenes.InView(name) && (drag || Shown(go, target.Substring(name.Length + 1)));
     }
 
-    // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match; an act stage's Play while it can be played; a disabled one, as the evolve under three copies, waits).
+    // A method the object's buttons invoke is pressed once one of them shows (the end panel's Continue shows once the server has saved the match; an act stage's Play while it can be played; a disabled one, as the evolve under three copies, waits);
+    // a tap once its control takes it (a scoreboard row's report button is disabled on the player's own row and bots').
     static bool Shown(GameObject go, string method)
     {
+        if (method == "Tap") return !(go.GetComponent<AutoSpriteControlBase>() is AutoSpriteControlBase control) || control.controlIsEnabled && !control.IsHidden();
         UIButton[] buttons = Array.FindAll(go.GetComponentsInChildren<UIButton>(true), b => b.methodToInvoke == method);
         return buttons.Length == 0 || Array.Exists(buttons, b => b.gameObject.activeInHierarchy && b.controlIsEnabled && !b.IsHidden());
     }

@@ -278,11 +278,13 @@ public static class HudScenes
         p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_OutOfView.Add(p.gameObject));
     });
 
-    /// <summary>Whether the player could press on an object: any object there but a HUD panel out of view, or one beneath it (the options' Quit).</summary>
+    /// <summary>Whether the player could press on an object: any object there but a HUD panel out of view, or one beneath it (the options' Quit), and
+    /// the player report box's controls while it is open (from a report button's player until the report is sent).</summary>
     public static bool InView(GameObject go)
     {
         for (Transform t = go?.transform; t != null; t = t.parent) if (s_OutOfView.Contains(t.gameObject)) return false;
-        return go != null;
+        return go != null && (!(go.GetComponentInParent<PanelPlayerReport>() is PanelPlayerReport report)
+            || (long)typeof(PanelPlayerReport).GetField("m_ReportedEndAccountID", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(report) >= 0);
     }
 
     static GameObject Prefab(string name, Action<GameObject> build) => PlayerLoop.MakePrefab(name, build);
