@@ -143,9 +143,8 @@ public static class Program
     // a tap once its control takes it (a scoreboard row's report button is disabled on the player's own row and bots').
     static bool Shown(GameObject go, string method)
     {
-        if (method == "Tap") return !(go.GetComponent<AutoSpriteControlBase>() is AutoSpriteControlBase control) || control.controlIsEnabled && !control.IsHidden();
-        UIButton[] buttons = Array.FindAll(go.GetComponentsInChildren<UIButton>(true), b => b.methodToInvoke == method);
-        return buttons.Length == 0 || Array.Exists(buttons, b => b.gameObject.activeInHierarchy && b.controlIsEnabled && !b.IsHidden());
+        AutoSpriteControlBase[] controls = method == "Tap" ? go.GetComponents<AutoSpriteControlBase>() : Array.FindAll(go.GetComponentsInChildren<UIButton>(true), b => b.methodToInvoke == method);
+        return controls.Length == 0 || Array.Exists(controls, c => c.gameObject.activeInHierarchy && c.controlIsEnabled && !c.IsHidden());
     }
 
     static void Aim()
