@@ -269,16 +269,22 @@ public static class HudScenes
     /// <summary>A HUD panel; the start program prints when one comes in, and keeps whether it is in view.</summary>
     public static UIPanel Panel(string name, GameObject parent) => Add<UIPanel>(Obj(name, parent), p =>
     {
-        s_OutOfView.Add(p.gameObject);
+        Track(p);
         p.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t =>
-        {
-            s_OutOfView.Remove(p.gameObject);
-            Console.WriteLine("[panel] " + name + string.Concat(Array.ConvertAll(p.GetComponentsInChildren<SpriteText>(), l => l.Text == "" || l.transform.parent != p.transform ? "" : " " + l.name + " " + l.Text)));
-        });
-        p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_OutOfView.Add(p.gameObject));
+            Console.WriteLine("[panel] " + name + string.Concat(Array.ConvertAll(p.GetComponentsInChildren<SpriteText>(), l => l.Text == "" || l.transform.parent != p.transform ? "" : " " + l.name + " " + l.Text))));
     });
 
-    /// <summary>Whether the player could press on an object: any object there but a HUD panel out of view, or one beneath it (the options' Quit), and
+    /// <summary>Keeps whether a panel is in view (InView): out of view until brought in (BringIn), and again once dismissed (Dismiss); a panel of a scene
+    /// since unloaded is forgotten.</summary>
+    public static void Track(UIPanel p)
+    {
+        s_OutOfView.RemoveWhere(go => go == null);
+        s_OutOfView.Add(p.gameObject);
+        p.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => s_OutOfView.Remove(p.gameObject));
+        p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_OutOfView.Add(p.gameObject));
+    }
+
+    /// <summary>Whether the player could press on an object: any object there but a tracked panel out of view (a HUD panel, the menu's boost list), or one beneath it (the options' Quit), and
     /// the player report box's controls while it is open (from a report button's player until the report is sent).</summary>
     public static bool InView(GameObject go)
     {

@@ -140,6 +140,7 @@ public static class SocialScenes
         {
             p.SetActive(true);
             p.GetComponent<UIPanel>().deactivateAllOnDismiss = false;
+            HudScenes.Track(p.GetComponent<UIPanel>());   // its thumbnails pressed only while it is in view
             UIScrollList list = Add<UIScrollList>(Obj("List", p));   // the grid is the list's item: its thumbnails lie under the list, which a rebuild clears
             Add<BoostThumbnailContainer>(Obj("Grid", list.gameObject), c => { c.m_ScrollList = list; c.m_ThumbnailsPerRow = 4; c.m_ThumbnailPrefab = thumb; });
         });
