@@ -52,17 +52,15 @@ public class MetaBoostTests
         MenuBoot.SignIn(ManagedSteam.SteamUser.LoggedOnUser, sameBackend: true);   // the player's next start
         ModeScenes.Register();
         MatchScene.Listen();
-        MenuBoot.Press("ButtonBoostSelector.OnPress");
-        PanelBoostThumbnail[] thumbs = Object.FindObjectsOfType<PanelBoostThumbnail>();
-        Assert.Equal(new[] { (0, "x1"), (1, "x0") }, System.Array.ConvertAll(thumbs, t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
-        MenuBoot.Press("MainMenu.HideMenu");
-
         var picks = MatchScene.Record<int, int>(MsgKeys.SetUserBoostType);
-        foreach (string press in new[] { "MainMenu.JoinGameBox_SinglePlayer", "ButtonBoostSelect.OnPress", "BoostThumb(Clone).OnBoostClicked", "MainMenu.OnReady" })
+        foreach (string press in new[] { "MainMenu.JoinGameBox_SinglePlayer", "ButtonBoostSelector.OnPress", "BoostThumb(Clone).OnBoostClicked", "MainMenu.OnReady" })
         {
             PlayerLoop.RunFrames(57);   // one press a second, as the start program makes them
-            if (press == "ButtonBoostSelect.OnPress") Assert.Equal(new[] { (0, 0) }, picks);   // joining filled the first slot, once, from the one copy owned
+            if (press == "ButtonBoostSelector.OnPress") Assert.Equal(new[] { (0, 0) }, picks);   // joining filled the first slot, once, from the one copy owned, the list never opened
             MenuBoot.Press(press);
+            if (press != "ButtonBoostSelector.OnPress") continue;   // the menu bar's list, first opened here, is brought in and lists the owned boost first
+            Assert.Contains(Object.FindObjectOfType<BoostThumbnailContainer>().GetComponentInParent<UIPanel>(), Object.FindObjectOfType<MainMenuManager>().m_OpenedPopups);
+            Assert.Equal(new[] { (0, "x1"), (1, "x0") }, System.Array.ConvertAll(Object.FindObjectsOfType<PanelBoostThumbnail>(), t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
         }
         Assert.Contains((0, 0), picks);
         PlayerLoop.Paced = false;
