@@ -274,11 +274,9 @@ public static class HudScenes
             Console.WriteLine("[panel] " + name + string.Concat(Array.ConvertAll(p.GetComponentsInChildren<SpriteText>(), l => l.Text == "" || l.transform.parent != p.transform ? "" : " " + l.name + " " + l.Text))));
     });
 
-    /// <summary>Keeps whether a panel is in view (InView): out of view until brought in (BringIn), and again once dismissed (Dismiss); a panel of a scene
-    /// since unloaded is forgotten.</summary>
+    /// <summary>Keeps whether a panel is in view (InView): out of view until brought in (BringIn), and again once dismissed (Dismiss).</summary>
     public static void Track(UIPanel p)
     {
-        s_OutOfView.RemoveWhere(go => go == null);
         s_OutOfView.Add(p.gameObject);
         p.GetTransition(UIPanelManager.SHOW_MODE.BringInForward).AddTransitionStartDelegate(t => s_OutOfView.Remove(p.gameObject));
         p.GetTransition(UIPanelManager.SHOW_MODE.DismissForward).AddTransitionStartDelegate(t => s_OutOfView.Add(p.gameObject));

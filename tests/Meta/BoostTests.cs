@@ -56,10 +56,12 @@ public class MetaBoostTests
         foreach (string press in new[] { "MainMenu.JoinGameBox_SinglePlayer", "ButtonBoostSelector.OnPress", "BoostThumb(Clone).OnBoostClicked", "MainMenu.OnReady" })
         {
             PlayerLoop.RunFrames(57);   // one press a second, as the start program makes them
-            if (press == "ButtonBoostSelector.OnPress") Assert.Equal(new[] { (0, 0) }, picks);   // joining filled the first slot, once, from the one copy owned, the list never opened
+            bool opens = press == "ButtonBoostSelector.OnPress";
+            if (opens) Assert.Equal(new[] { (0, 0) }, picks);   // joining filled the first slot, once, from the one copy owned, the list never opened
+            if (opens) Assert.False(HudScenes.InView(Object.FindObjectOfType<BoostThumbnailContainer>().gameObject));   // its presses wait until it is brought in
             MenuBoot.Press(press);
-            if (press != "ButtonBoostSelector.OnPress") continue;   // the menu bar's list, first opened here, is brought in and lists the owned boost first
-            Assert.Contains(Object.FindObjectOfType<BoostThumbnailContainer>().GetComponentInParent<UIPanel>(), Object.FindObjectOfType<MainMenuManager>().m_OpenedPopups);
+            if (!opens) continue;   // the menu bar's list, first opened here, is brought in and lists the owned boost first
+            Assert.True(HudScenes.InView(Object.FindObjectOfType<BoostThumbnailContainer>().gameObject));
             Assert.Equal(new[] { (0, "x1"), (1, "x0") }, System.Array.ConvertAll(Object.FindObjectsOfType<PanelBoostThumbnail>(), t => (t.boostIndex, t.textSelectedSlotNumber.Text)));
         }
         Assert.Contains((0, 0), picks);
