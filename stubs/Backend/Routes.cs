@@ -216,7 +216,8 @@ namespace Backend
         }
 
         // Catalogue options that are not UserSettable keep count and unlock (purchase or reward only), but a boost may be saved with fewer copies (used);
-        // the game server (server agent) saves its players' awards (achievements, their crystals already in the match's Igc); progress and data are saved.
+        // the game server (server agent) saves its players' awards (achievements): one that unlocks a non-repeatable award pays its crystals once, as Grant
+        // does offline (a repeatable award's are in the match's Igc); progress and data are saved.
         JsonObject SaveOptions(Req r)
         {
             Account a = Acc(r);
@@ -225,10 +226,11 @@ namespace Backend
             {
                 var sent = n.Deserialize<UserOpt>(new JsonSerializerOptions { IncludeFields = true });
                 UserOpt u = a.Opt(sent.OptionID, sent.ParentOptionID, true);
-                bool settable = !Store.Options.TryGetValue(sent.OptionID, out JsonObject o) || Store.Flag(o, "UserSettable") || r.Agent == "Server";
-                if (settable)
+                bool known = Store.Options.TryGetValue(sent.OptionID, out JsonObject o), award = known && r.Agent == "Server" && (string)o["Type"] == "achievement";
+                if (!known || Store.Flag(o, "UserSettable") || award)
                 {
-                    if (sent.Unlocked && !u.Unlocked) u.DateObtained = DateTime.UtcNow;   // dated by the save that unlocks it, as Grant dates
+                    if (award && sent.Unlocked && !u.Unlocked && !Store.Flag(o, "IsRepeatable")) Grant(a, sent.OptionID, sent.ParentOptionID, 1);
+                    else if (sent.Unlocked && !u.Unlocked) u.DateObtained = DateTime.UtcNow;   // dated by the save that unlocks it, as Grant dates
                     u.Count = sent.Count;
                     u.Unlocked = sent.Unlocked;
                 }

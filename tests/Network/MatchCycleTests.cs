@@ -1,7 +1,7 @@
 // Jobs 24, 29, 30 and 35 through the start's scenes: the game server's creep lanes send their first wave; the client's HUD follows its own ship (the hull's
 // upgrade key spends a point; its score is the game server's); a client that leaves a running match (the options' exit, the leaver menu) rejoins it from the menu; the match ends (the team
 // concedes: the client shows its defeat panel, whose Continue, once the game server has saved the match, leads straight to the scoreboard),
-// the game server saves it to the backend (its player's award, Fully operational, unlocked on the account that day) and quits, and the fresh
+// the game server saves it to the backend (its player's award, Fully operational, unlocked on the account that day, its crystals paid once) and quits, and the fresh
 // game server the host starts logs in to the lobby.
 using System.Linq;
 using System.Text.Json;
@@ -15,6 +15,7 @@ public class MatchCycleTests
     {
         using (var host = new RunHost("--developer", "4242"))
         {
+            System.DateTime day = System.DateTime.UtcNow.Date;   // the award is saved after this (a run across midnight UTC: this day or the next)
             RunWorld client = host.Coop(out RunWorld server);
             Assert.True(host.Press("MainMenu.OnReady", client));
             Assert.True(host.Until(() => (long)client.Call("FlyMine", 0f) != 0));
@@ -54,7 +55,12 @@ public class MatchCycleTests
                 JsonElement award = JsonDocument.Parse(http.GetStringAsync(host.Api + "games/dragon/playerachievements?ID=" + me).Result).RootElement
                     .GetProperty("Achievements").EnumerateArray().First(a => a.GetProperty("OptionID").GetInt32() == 46);
                 Assert.True(award.GetProperty("IsUnlocked").GetBoolean());
-                Assert.Equal(System.DateTime.UtcNow.Date, award.GetProperty("DateObtained").GetDateTime().Date);
+                Assert.Contains(award.GetProperty("DateObtained").GetDateTime().Date, new[] { day, System.DateTime.UtcNow.Date });
+                // and pays its 25 crystals once (a new account has none): a second save of it pays nothing
+                System.Func<double> igc = () => JsonDocument.Parse(http.GetStringAsync(host.Api + "account?ID=" + me).Result).RootElement.GetProperty("UserInfo").GetProperty("IgcBalance").GetDouble();
+                Assert.Equal(25, igc());
+                http.GetStringAsync(host.Api + "account/saveoptions?agent=Server&ID=" + me + "&UserOptions=" + System.Uri.EscapeDataString("[{\"OptionID\":46,\"Count\":1,\"Unlocked\":true}]")).Wait();
+                Assert.Equal(25, igc());
             }
             host.Start("server");
             Assert.True(host.Until(() => host.Count("Received Server Verification Info") == 2));
