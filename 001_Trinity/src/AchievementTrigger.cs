@@ -899,8 +899,8 @@ public class AchievementTrigger : MonoBehaviour
                 }
 
                 this.m_Achievement.SetState(Victim.GetInstanceID(), this.m_Achievement.m_DamageTime);
-                // Negated so that lost energy adds a positive amount.
-                this.m_Achievement.AddHistoricDamage(-EnergyDelta, this.m_Achievement.m_DamageTime);
+                // The absolute value is used so that either direction adds a positive amount.
+                this.m_Achievement.AddHistoricDamage(Mathf.Abs(EnergyDelta), this.m_Achievement.m_DamageTime);
 
                 if (this.m_Achievement.m_DamageMultiCount > 1 && this.m_Achievement.GetStatesCount() < this.m_Achievement.m_DamageMultiCount)
                 {
@@ -1175,7 +1175,7 @@ public class AchievementTrigger : MonoBehaviour
 
                 // States are keyed by the attacker, so the multi count means distinct attackers.
                 this.m_Achievement.SetState(Instigator.GetInstanceID(), this.m_Achievement.m_DamagedTime);
-                this.m_Achievement.AddHistoricDamage(-EnergyDelta, this.m_Achievement.m_DamagedTime);
+                this.m_Achievement.AddHistoricDamage(Mathf.Abs(EnergyDelta), this.m_Achievement.m_DamagedTime);
 
                 if (this.m_Achievement.m_DamagedMultiCount > 1 && this.m_Achievement.GetStatesCount() < this.m_Achievement.m_DamagedMultiCount)
                 {
