@@ -62,6 +62,12 @@ public class ActStageList : MonoBehaviour
 
         Messenger.RemoveListener(gameObject, "EndAPI:LoadOptionsComplete", OnLoadOptionsComplete);
         Messenger.RemoveListener(gameObject, "EndAPI:LoadUserInfoComplete", OnLoadUserOptionsComplete);
+
+        if (m_BuildingScrollList)
+        {
+            CancelBuildScrollList();
+            m_OptionsLoaded = false;
+        }
     }
 
     public void Start()
