@@ -197,7 +197,7 @@ public class AlertManager : MonoBehaviour
 			return true;
 		}
 
-		return pendingAlerts.Contains(NewAlert) || recentAlerts.Contains(NewAlert);
+		return pendingAlerts.Exists(a => NewAlert.Equals(a)) || recentAlerts.Exists(a => NewAlert.Equals(a));
 	}
 	
 	/// <summary>

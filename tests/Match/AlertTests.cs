@@ -50,7 +50,11 @@ public class MatchAlertTests
             MatchScene.Hit(home, -50f);   // still inside the 10 s repeat window
             MatchScene.Run(0.1f);
             Assert.False(panel.gameObject.activeSelf);
-            MatchScene.Run(5f);
+            MatchScene.Run(5f);   // its equal left the screen 8 s ago: still held back
+            MatchScene.Hit(home, -50f);
+            MatchScene.Run(0.1f);
+            Assert.False(panel.gameObject.activeSelf);
+            MatchScene.Run(10f);  // past the 10 s that the base's last hit and the shown alert hold back its equals
             MatchScene.Hit(home, -50f);
             MatchScene.Run(0.1f);
             Assert.Equal("Our base is under attack!", line.Text);
