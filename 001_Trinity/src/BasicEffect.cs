@@ -321,11 +321,8 @@ public class BasicEffect : MonoBehaviour
 		m_SourceRenderer = m_SourceGameObject.transform.root.renderer;
 		m_SourceGameObjectExists = true;
 		
-		if( null != TargetGameObject )
-		{
-			m_TargetGameObject = TargetGameObject;
-			m_TargetGameObjectExists = true;
-		}
+		m_TargetGameObject = TargetGameObject;
+		m_TargetGameObjectExists = null != TargetGameObject;
 		
 		// TargetGameObject must be non-null when this is true, since its transform is read
 		// directly.
