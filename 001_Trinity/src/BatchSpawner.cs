@@ -266,7 +266,7 @@ public class BatchSpawner : Spawner {
 			m_SpriteTextStatus.Text = m_NumberOfSpawnedKilled + "/" + m_TotalNumberToBeKilled;	
 		}
 		// With -1 batches the count never reaches 0, so the empty message is never sent.
-		if( m_NumSpawnablesAlive <= 0 && m_NumBatchesToSpawn <= 0 && null != m_MessageSentWhenSpawnerEmpty && m_MessageSentWhenSpawnerEmpty.Length > 0)
+		if( m_NumSpawnablesAlive <= 0 && m_NumBatchesToSpawn == 0 && null != m_MessageSentWhenSpawnerEmpty && m_MessageSentWhenSpawnerEmpty.Length > 0)
 		{
 			// Deferred with Invoke rather than sent during the destroy callback.
 			Invoke("DelayedSpawnerDestroyMessage", 0.001f);
