@@ -9,11 +9,12 @@ public class ButtonFriendNeighbor : MonoBehaviour
 #region Event Handlers
     public void SetAccountInfo(string PlatformID)
     {
-        // A listener must fill userInfo before it is read on the next line. Both IDs are needed
+        // A listener, when one is registered, fills userInfo before it is read. Both IDs are needed
         // for the neighbor request.
         QuavaVoAPIModels.UserRecord userInfo = null;
         Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("EndAPI:GetUserInfo", ref userInfo);
-        m_PlatformIDOfPresser = userInfo.PlatformUserID;
+        if (userInfo != null)
+            m_PlatformIDOfPresser = userInfo.PlatformUserID;
         m_PlatformIDOfButton = PlatformID;
     }
 
