@@ -53,7 +53,7 @@ public class CameraBlurPanel : MonoBehaviour
                 m_BlurPanelInstance.transform.parent = transform;
                 m_BlurPanelInstance.transform.position = Vector3.zero;
                 m_BlurPanelInstance.transform.rotation = Quaternion.identity;
-                m_BlurPanelInstance.transform.localScale = Vector3.zero;
+                m_BlurPanelInstance.transform.localScale = m_BlurPanelPrefab.transform.localScale;
             }
             else
             {
