@@ -68,6 +68,9 @@ public class CameraMovement : MonoBehaviour
 		// disabling resumes here.
 		if (m_CameraIsMoving)
 			StartCoroutine("UpdateCameraMovement");
+		// A shake cut off by disabling resumes here too.
+		if (m_Shaking)
+			StartCoroutine(ShakeRoutine());
 	}
 	
 	public void OnDisable()
