@@ -232,11 +232,12 @@ public class CapitalShieldsPool : MonoBehaviour
 	
 	public float ApplyDirectDamage(float damageAmount)
 	{
-		// Example: 0.1 × 200 = 20. Only a positive product is applied, and it is added to the
+		// Example: 0.1 × 200 = 20. Only a positive product is applied, and it is subtracted from the
 		// pool. The return value is the clamped change actually made.
 		float deflectedDamage = m_DamageDeflection * damageAmount;
 		if (deflectedDamage > 0.0f)
 		{
+			deflectedDamage = -deflectedDamage;
 			TryToAlterPool(ref deflectedDamage, string.Empty);
 		}
 		return deflectedDamage;
