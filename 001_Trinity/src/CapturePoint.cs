@@ -439,7 +439,7 @@ public class CapturePoint : uLink.MonoBehaviour
 				networkView,
 				"OnCapture",
 				Player.np,
-				(int)m_TeamCapturingPoint,
+				(int)(-1 == m_OwningTeam ? -1 : m_TeamCapturingPoint),
 				(int)m_SpawnerID
 			);
 
