@@ -29,6 +29,8 @@ public class CollisionEffect : BasicEffect
 	/// </summary>
 	public bool Play(GameObject SourceGameObject, GameObject CollidingGameObject, float CollisionMagnitude)
 	{
+		this.m_SourceGameObject = SourceGameObject;
+		this.PlayDamage(CollidingGameObject, CollisionMagnitude);
 		if (uLink.Network.isServerOrCellServer)
 		{
 			return true;
