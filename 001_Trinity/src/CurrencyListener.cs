@@ -124,12 +124,11 @@ public class CurrencyListener : MonoBehaviour
         {
             m_Display.Text = newVal;
 
-            // m_OldValue moves only upward, so a drop keeps the old high: 100, then 80, then 90
-            // plays no effect at 90.
-            if(actualValue > m_OldValue && m_Initialized)
+            // m_OldValue follows every change, so 100, then 80, then 90 plays the effect at 90.
+            bool increased = actualValue > m_OldValue;
+            m_OldValue = actualValue;
+            if(increased && m_Initialized)
             {
-                m_OldValue = actualValue;
-
                 // At most one effect plays per m_EffectSpazTimer seconds (0.125 by default);
                 // Invoke clears the block.
                 if (m_OKToPlayEffect && null != m_EffectToPlayOnIncrease)
