@@ -26,6 +26,7 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
 
     private bool                                m_ServerReady;
     private bool                                m_Started;
+    private bool                                m_Killed;
 
     private void OnEnable()
     {
@@ -80,6 +81,7 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
         }
         else
         {
+            m_Killed = true;
             if ( m_DestroyDisabledChildren )
             {
                 Transform obj           = transform;
@@ -105,7 +107,10 @@ public class DestroyChildrenNetworked : uLink.MonoBehaviour
     private void OnServerStarted()
     {
         m_ServerReady = true;
-        ProcessNetworkedObjects();
+        if ( !m_Killed )
+        {
+            ProcessNetworkedObjects();
+        }
     }
 
     private void ProcessNetworkedObjects()
