@@ -57,10 +57,10 @@ public class Devices {
       }
       int diffX = Mathf.Abs(kvp.Value.width - resolution.width);
       int diffY = Mathf.Abs(kvp.Value.height - resolution.height);
-      // A candidate replaces the pick only if it is no farther on both axes. For 1300x700 the pick
-      // moves iPhone3, iPhone4, iPhone5, then HD720 (off by 20, 20), which no later entry beats on
-      // both.
-      if(closestX == -1 || (diffX <= closestX && diffY <= closestY)) {
+      // A candidate replaces the pick only if its combined distance over both axes is no larger. For
+      // 1300x700 the pick moves iPhone3, iPhone4, iPhone5, then HD720 (off by 20, 20), which no later
+      // entry beats.
+      if(closestX == -1 || (diffX + diffY <= closestX + closestY)) {
         closestX = diffX;
         closestY = diffY;
         closestDevice = kvp.Key;
