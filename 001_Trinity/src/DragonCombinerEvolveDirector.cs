@@ -95,19 +95,19 @@ public class DragonCombinerEvolveDirector : MonoBehaviour {
   }
 
   private void RemoveAllChildren() {
-    while(m_CombineDragon1.childCount > 0) {
+    while(m_CombineDragon1 != null && m_CombineDragon1.childCount > 0) {
       Transform child = m_CombineDragon1.GetChild(0);
       // Detaching lowers childCount at once; Destroy only takes effect at frame end, so the loop
       // would not finish otherwise.
       child.parent = null;
       Destroy(child.gameObject);
     }
-    while(m_CombineDragon2.childCount > 0) {
+    while(m_CombineDragon2 != null && m_CombineDragon2.childCount > 0) {
       Transform child = m_CombineDragon2.GetChild(0);
       child.parent = null;
       Destroy(child.gameObject);
     }
-    while(m_ResultDragon.childCount > 0) {
+    while(m_ResultDragon != null && m_ResultDragon.childCount > 0) {
       Transform child = m_ResultDragon.GetChild(0);
       child.parent = null;
       Destroy(child.gameObject);
@@ -127,8 +127,8 @@ public class DragonCombinerEvolveDirector : MonoBehaviour {
         if(m_ResultGameObject != null) {
           m_ResultGameObject.BroadcastMessage("SetUserShipTier", m_OriginalTier+1, SendMessageOptions.DontRequireReceiver);
         }
-        m_CombineDragon1.gameObject.SetActive(false);
-        m_CombineDragon2.gameObject.SetActive(false);
+        if(m_CombineDragon1 != null) { m_CombineDragon1.gameObject.SetActive(false); }
+        if(m_CombineDragon2 != null) { m_CombineDragon2.gameObject.SetActive(false); }
         m_SwappedDragonsForAnimation = true;
       }
     }
