@@ -168,6 +168,7 @@ public class EnergyPool : MonoBehaviour
 	private void Init()
 	{
 		m_PlayerNode = null;
+		m_IsDead = false;
 		
 		// Init leaves the max bonus and add fields as they are, so the restore is capped by
 		// whatever they hold.
@@ -350,9 +351,9 @@ public class EnergyPool : MonoBehaviour
 						m_RegenerationTimer.Reset();
 					}
 				}
-				
-				UpdateProjectileTimers();
 			}
+			
+			UpdateProjectileTimers();
 		}
 
 		if(m_AlertSpazTimer != null)
@@ -753,15 +754,22 @@ public class EnergyPool : MonoBehaviour
 			if(current != m_Current
 				&& !uLink.Network.isServerOrCellServer)
 			{
-				// The client applies the difference through AlterEnergy so that damage effects and
+				// The client takes the server value as it is, and damage effects and
 				// EnergyAltered fire locally.
-				float delta = current - m_Current;
-				AlterEnergy(delta);
+				SetServerEnergy(current);
 			}
 		}
 		
         return true;
     }
+	
+	public void SetServerEnergy(float current)
+	{
+		float previous = m_Current;
+		m_Current = current;
+		UpdateDamageEffects(previous);
+		SendEnergyAlteredNotification();
+	}
 	
 	public void SetDoNetworkUpdates()
 	{
