@@ -115,7 +115,7 @@ public class FollowShip : MonoBehaviour
 		{
 			m_PositionOffset.x *= -1f;
 			m_PositionOffset.y *= -1f;
-			m_Transform.localScale = new Vector3(m_Transform.localScale.x*-1f, m_Transform.localScale.y*-1f);
+			m_Transform.localScale = new Vector3(m_Transform.localScale.x*-1f, m_Transform.localScale.y*-1f, m_Transform.localScale.z);
 		}
 
 		// Remembering the applied state means a repeated call with no change does not flip again.
