@@ -321,6 +321,10 @@ public class ForgeDefinition : MonoBehaviour
                 Messenger<long, int, string>.BroadcastToAllListeners("EndAPI:UpdateForgeLoadout", ref endAccountID, ref weaponID, ref loadoutValue);
             }
         }
+        else
+        {
+            return false;
+        }
 
         return true;
     }
