@@ -101,6 +101,7 @@ public class ForgeManager : MonoBehaviour
 		m_UpdateForgeElementQueueInProgress = false;
 
 		m_DisplayedLobbyConnectionError = false;
+		m_SentLoadRequest = false;
 	}
 
 	public void Start()
