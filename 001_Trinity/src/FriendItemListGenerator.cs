@@ -489,7 +489,7 @@ public class FriendItemListGenerator : MonoBehaviour
         }
         // Case-insensitive substring match on Handle. SetFilter has already lowercased
         // _HandleFilter, and an empty filter passes everyone.
-        if (!string.IsNullOrEmpty(_HandleFilter) && !fInfo.Info.Record.Handle.ToLower().Contains(_HandleFilter))
+        if (!string.IsNullOrEmpty(_HandleFilter) && !(fInfo.Info.Record.Handle ?? string.Empty).ToLower().Contains(_HandleFilter))
         {
             return false;
         }
