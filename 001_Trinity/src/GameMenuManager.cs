@@ -150,6 +150,7 @@ public class GameMenuManager : MonoBehaviour
                         }
                         else
                         {
+                            m_Breadcrumbs.Clear();
                             PopulateMenu(m_Menu);
                         }
                         break;
