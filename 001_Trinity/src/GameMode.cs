@@ -89,7 +89,9 @@ public class GameMode : uLink.MonoBehaviour
 	{
 		// Built in Start rather than in field initialisers so that an inspector-set
 		// m_MatchTimeLimit is used.
-		m_MatchTimer = new Timer(m_MatchTimeLimit);
+		if (m_MatchTimer == null) {
+			m_MatchTimer = new Timer(m_MatchTimeLimit);
+		}
 		m_RespawnTimer = new Timer(0f, true);
 		
 		if( !uLink.Network.isServerOrCellServer )
@@ -539,7 +541,8 @@ public class GameMode : uLink.MonoBehaviour
 			m_MatchTimer.SetRemaining(TimeLeftInMatch);
 		} else {
 			// Covers calls made before Start has created the timer.
-			m_MatchTimer = new Timer(TimeLeftInMatch);
+			m_MatchTimer = new Timer(m_MatchTimeLimit);
+			m_MatchTimer.SetRemaining(TimeLeftInMatch);
 		}
 	}
 
