@@ -78,6 +78,10 @@ public class GameObjectPoolManaged : MonoBehaviour
 
 		foreach( var trail in _trails )
 		{
+			if( null == trail )
+			{
+				continue;
+			}
 			// A trail is held off until trail.time plus 0.1 s have passed since its return. For
 			// example, with time 0.5 and a return 0.2 s ago, it waits 0.4 s so that old segments
 			// fade first.
