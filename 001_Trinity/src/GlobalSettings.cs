@@ -195,9 +195,9 @@ public class GlobalSettings : MonoBehaviour
 
     public void Awake()
     {
-        // Init sets s_Init, so the first instance to reach here survives scene loads. Any later
-        // instance is destroyed while playing.
-        if (!s_Init)
+        // The first instance to reach here survives scene loads, even if a getter already ran
+        // Init. Any later instance is destroyed while playing.
+        if (mySelf == null)
         {
             mySelf = this;
             DontDestroyOnLoad(gameObject);
@@ -324,6 +324,7 @@ public class GlobalSettings : MonoBehaviour
                 NewScreenHeight = sInitialScreenHeight;
             }
             Debug.Log("SetResolution: " + NewScreenWidth + ", " + NewScreenHeight + ", " + DoFullScreen);
+            Screen.SetResolution(NewScreenWidth, NewScreenHeight, DoFullScreen);
         }
     }
 
@@ -425,6 +426,7 @@ public class GlobalSettings : MonoBehaviour
             )
         {
             m_PlayerSettings.sGraphics.sVSyncEnabled = Enabled;
+            QualitySettings.vSyncCount = Enabled ? 1 : 0;
             SetPlayerPref(DeviceSpecificKey(sKeyVSyncEnabled), m_PlayerSettings.sGraphics.sVSyncEnabled);
         }
     }

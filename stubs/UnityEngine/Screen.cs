@@ -33,5 +33,6 @@ namespace UnityEngine
         public static string[] names { get; } = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
         public static int GetQualityLevel() => s_Level;
         public static void SetQualityLevel(int index) => s_Level = Mathf.Clamp(index, 0, names.Length - 1);
+        public static int vSyncCount { get; set; }
     }
 }
