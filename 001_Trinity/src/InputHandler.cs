@@ -886,7 +886,7 @@ public class InputHandler : MonoBehaviour
 	bool Get3DMousePositionandAngle(ref Vector3 Position, ref float Angle)
 	{
 		Vector3 myPos = m_GameObjectToControl.transform.position;
-		Plane myPlane = new Plane(new Vector3(0.0f, 0.0f, 1.0f), myPos.z);
+		Plane myPlane = new Plane(new Vector3(0.0f, 0.0f, 1.0f), myPos);
 		Ray mouseRay = Camera.main.ScreenPointToRay(m_LastMousePosition);
 		float enter;
 		if(myPlane.Raycast(mouseRay, out enter))
