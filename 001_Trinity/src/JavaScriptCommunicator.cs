@@ -1059,7 +1059,7 @@ public class JavaScriptCommunicator : MonoBehaviour
         UnityEngine.Camera.main.Render();
 
         UnityEngine.RenderTexture.active = m_RenderTexture;
-        m_Screenshot.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
+        m_Screenshot.ReadPixels(new Rect(0, 0, shotSize.width, shotSize.height), 0, 0);
 
         Camera.main.targetTexture = null;
         RenderTexture.active = null;
