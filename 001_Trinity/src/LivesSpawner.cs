@@ -459,10 +459,10 @@ public class LivesSpawner : Spawner
             // platform.
             if(option != null)
             {
-                option.Extras.TryGetValue("damage", out szDamageOffsetString);
-                option.Extras.TryGetValue("resistance", out szResistanceOffsetString);
-                fDamageOffset = float.Parse(szDamageOffsetString);
-                fResistanceOffset = float.Parse(szResistanceOffsetString);
+                if(option.Extras != null && option.Extras.TryGetValue("damage", out szDamageOffsetString))
+                    fDamageOffset = float.Parse(szDamageOffsetString, System.Globalization.CultureInfo.InvariantCulture);
+                if(option.Extras != null && option.Extras.TryGetValue("resistance", out szResistanceOffsetString))
+                    fResistanceOffset = float.Parse(szResistanceOffsetString, System.Globalization.CultureInfo.InvariantCulture);
                 if(PlatformExtraInfo.IsMobile(true))
                 {
                     Messenger<float>.Broadcast(Spawnable, "AddDamageIncrease", ref fDamageOffset, true);
@@ -477,7 +477,7 @@ public class LivesSpawner : Spawner
             {
                 if(option.Extras != null && option.Extras.TryGetValue("damage0", out szDamageOffsetString))
                 {
-                    weaponDamageOffset = float.Parse(szDamageOffsetString);
+                    weaponDamageOffset = float.Parse(szDamageOffsetString, System.Globalization.CultureInfo.InvariantCulture);
                     Debug.LogWarning("--- found damage offset of dragon0 [" + weaponDamageOffset + "] ---");
                     playerLoadout = 0;
                     // Ship extras damage0 and damage1 map to loadout indices 0 and 1.
@@ -485,16 +485,18 @@ public class LivesSpawner : Spawner
                 }
                 if(option.Extras != null && option.Extras.TryGetValue("damage1", out szDamageOffsetString))
                 {
-                    weaponDamageOffset = float.Parse(szDamageOffsetString);
+                    weaponDamageOffset = float.Parse(szDamageOffsetString, System.Globalization.CultureInfo.InvariantCulture);
                     Debug.LogWarning("--- found damage offset of dragon1 [" + weaponDamageOffset + "] ---");
                     playerLoadout = 1;
                     Messenger<float, int>.Broadcast(Spawnable, "AddDamageIncreaseByLoadoutIndex", ref weaponDamageOffset, ref playerLoadout, true);
                 }
                 if(option.Extras != null && option.Extras.TryGetValue("resistance", out szResistanceOffsetString))
                 {
-                    extraResistanceOffset = float.Parse(szResistanceOffsetString);
+                    extraResistanceOffset = float.Parse(szResistanceOffsetString, System.Globalization.CultureInfo.InvariantCulture);
                     fResistanceOffset += extraResistanceOffset;
                     Debug.LogWarning("--- found resistance offset of dragon [" + extraResistanceOffset + "] ---");
+                    EnergyPool.Type type = EnergyPool.Type.HEALTH;
+                    Messenger<EnergyPool.Type, float>.Broadcast(Spawnable, "AddDamageAdjust", ref type, ref extraResistanceOffset, true);
                 }
             }
             
@@ -504,7 +506,7 @@ public class LivesSpawner : Spawner
             {
                 if(option.Extras != null && option.Extras.TryGetValue("damage0", out szDamageOffsetString))
                 {
-                    weaponDamageOffset = float.Parse(szDamageOffsetString);
+                    weaponDamageOffset = float.Parse(szDamageOffsetString, System.Globalization.CultureInfo.InvariantCulture);
                     Debug.LogWarning("--- found damage offset of weapon0 [" + weaponDamageOffset + "] ---");
                     // Weapon extras damage0 and damage1 map to loadout indices 2 and 3, after the
                     // ship's two.
@@ -513,16 +515,18 @@ public class LivesSpawner : Spawner
                 }
                 if(option.Extras != null && option.Extras.TryGetValue("damage1", out szDamageOffsetString))
                 {
-                    weaponDamageOffset = float.Parse(szDamageOffsetString);
+                    weaponDamageOffset = float.Parse(szDamageOffsetString, System.Globalization.CultureInfo.InvariantCulture);
                     Debug.LogWarning("--- found damage offset of weapon1 [" + weaponDamageOffset + "] ---");
                     playerLoadout = 3;
                     Messenger<float, int>.Broadcast(Spawnable, "AddDamageIncreaseByLoadoutIndex", ref weaponDamageOffset, ref playerLoadout, true);
                 }
                 if(option.Extras != null && option.Extras.TryGetValue("resistance", out szResistanceOffsetString))
                 {
-                    extraResistanceOffset = float.Parse(szResistanceOffsetString);
+                    extraResistanceOffset = float.Parse(szResistanceOffsetString, System.Globalization.CultureInfo.InvariantCulture);
                     fResistanceOffset += extraResistanceOffset;
                     Debug.LogWarning("--- found resistance offset of weapon [" + extraResistanceOffset + "] ---");
+                    EnergyPool.Type type = EnergyPool.Type.HEALTH;
+                    Messenger<EnergyPool.Type, float>.Broadcast(Spawnable, "AddDamageAdjust", ref type, ref extraResistanceOffset, true);
                 }
             }
                     
