@@ -114,8 +114,18 @@ public class LoadoutStatusEffect : Loadout
         }
         else if (m_InterruptCancelsEffects)
         {
+            RemoveExpiredTempEffects();
             m_ActiveTempEffects.Add(sfx);
         }
+    }
+
+    protected void RemoveExpiredTempEffects()
+    {
+        // An expired effect has left the ship's list and gone back to the pool, where another
+        // ship may take it.
+        List<StatusEffect> shipEffects = null;
+        Messenger<List<StatusEffect>>.Broadcast(transform.root.gameObject, "GetStatusEffectList", ref shipEffects, true);
+        m_ActiveTempEffects.RemoveAll(fx => null == fx || null == shipEffects || !shipEffects.Contains(fx));
     }
 
     protected void UnapplyEffects(List<StatusEffect> effectList)
@@ -149,6 +159,7 @@ public class LoadoutStatusEffect : Loadout
         if (m_InterruptCancelsEffects)
         {
             UnapplyPermanentEffects();
+            RemoveExpiredTempEffects();
             UnapplyTemporaryEffects();
         }
     }
