@@ -19,6 +19,7 @@ public class Localized : MonoBehaviour
 	public LocaleOverrides[]		m_LocaleOverrides		= null;
 
 	private LocaleOverrides			m_CurrentOverride		= null;
+	private string[]				m_StateLabelKeys		= null;
 
 	#region Translation
 	public void Start()
@@ -137,14 +138,18 @@ public class Localized : MonoBehaviour
 				string translate	= null;
 				if (null != Target.stateLabels)
 				{
+					if (null == m_StateLabelKeys)
+					{
+						m_StateLabelKeys = (string[])Target.stateLabels.Clone();
+					}
 					for (int i = 0; i < Target.stateLabels.Length; i++)
 					{
-						// Each non-empty state label is looked up as a key, with the component's
+						// Each non-empty original state label is looked up as a key, with the component's
 						// key as the root for ["] labels. It is replaced only when a translation
 						// exists.
-						if (Target.stateLabels[i].Length > 0)
+						if (m_StateLabelKeys[i].Length > 0)
 						{
-							translate		= LocalizationManager.Translate(Target.stateLabels[i], m_LocalizationStringCode);
+							translate		= LocalizationManager.Translate(m_StateLabelKeys[i], m_LocalizationStringCode);
 							if (!string.IsNullOrEmpty(translate))
 							{
 								Target.stateLabels[i] = translate;
@@ -175,11 +180,15 @@ public class Localized : MonoBehaviour
 				string translate	= null;
 				if (null != Target.stateLabels)
 				{
+					if (null == m_StateLabelKeys)
+					{
+						m_StateLabelKeys = (string[])Target.stateLabels.Clone();
+					}
 					for (int i = 0; i < Target.stateLabels.Length; i++)
 					{
-						if (Target.stateLabels[i].Length > 0)
+						if (m_StateLabelKeys[i].Length > 0)
 						{
-							translate		= LocalizationManager.Translate(Target.stateLabels[i], m_LocalizationStringCode);
+							translate		= LocalizationManager.Translate(m_StateLabelKeys[i], m_LocalizationStringCode);
 							if (!string.IsNullOrEmpty(translate))
 							{
 								Target.stateLabels[i] = translate;
