@@ -649,7 +649,7 @@ public class MainMenuManager : MonoBehaviour
 
 	void OnRequestFriendEndorsement(ref string friendID)
 	{
-		OpenSendRequestMenu(177);
+		OpenSendRequestMenu(174);
 		Messenger<string>.BroadcastToAllListeners("SetSendRequestTarget", ref friendID);
 	}
 
