@@ -417,7 +417,12 @@ public partial class MetricsManager
 			};
 			UnlockedAchievements.Add(key, value);
 		}
-		AddScore_Achievement(value);
+		AddScore_Achievement(new UnlockedAchievement
+		{
+			OptionID = value.OptionID,
+			Count = 1,
+			IgcValue = finalIgcReward
+		});
 	}
 
 	public void DoMatchEndAchievements(int winningTeam, GameObject listener, ArrayList playerList, bool checkFirstWinOfTheDay, bool isPvP)
