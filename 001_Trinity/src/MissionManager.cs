@@ -115,7 +115,7 @@ public class MissionManager : MonoBehaviour
 		Messenger.AddListener(gameObject, "EndAPI:UserInfoRefreshed", OnUserInfoRefreshed);
 	}
 	
-	void OnDisabled()
+	void OnDisable()
 	{
 		Messenger.RemoveListener(gameObject, MsgKeys.MissionAvailable, RefreshControls);
 		Messenger<int>.RemoveListener(gameObject, MsgKeys.MissionUpdate, OnMissionUpdate);
