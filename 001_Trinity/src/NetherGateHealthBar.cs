@@ -56,7 +56,8 @@ public class NetherGateHealthBar : MonoBehaviour
 
 	private void OnNetherGateInitialized( ref int teamID, ref float maxHP )
 	{
-		UpdateDisplay( maxHP, maxHP );
+		if (m_TeamID != -1 && teamID == m_TeamID)
+			UpdateDisplay( maxHP, maxHP );
 	}
 
 	private void UpdateDisplay( float currentGateHP, float maxGateHP )
