@@ -246,7 +246,7 @@ public class NetworkHelpers
 			float Ratio = (FloatValue - Min) / (Max - Min);
 			// Example: range -1..1, value 0 gives ratio 0.5, 32767.5 - 32767 = 0.5, truncated to
 			// 0. That reads back as about -0.000015.
-			short CharValue = (short)(Ratio * 65535.0f - Int16.MaxValue);
+			short CharValue = (short)Mathf.Min(Ratio * 65535.0f - Int16.MaxValue, (float)Int16.MaxValue);
 			stream.Serialize(ref CharValue);
 		}
 		else
