@@ -1075,7 +1075,7 @@ public class NetworkHints : uLink.MonoBehaviour
     void SimulateForward(double SimulationTime, ref NetInputFrame StartFrame, ref NetInputFrame EndFrame)
     {
         int NumSteps = (int)(SimulationTime / Time.fixedDeltaTime) + 1;
-        double LastStepRatio = SimulationTime - (NumSteps * Time.fixedDeltaTime);
+        double LastStepRatio = SimulationTime - ((NumSteps - 1) * Time.fixedDeltaTime);
 
         // Guard against huge step counts from bad times or velocities
         int MaxSteps = 100;
