@@ -481,6 +481,13 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
                         }
                     }
 
+                    List<int> originalGroupList;
+                    if ( originalChatGroups.TryGetValue(chatGroupKey, out originalGroupList) &&
+                         originalGroupList.Exists(id => !platformIDList.Contains(id)) )
+                    {
+                        hasChanges = true ;
+                    }
+
                     m_ChatGroups.Add( chatGroupKey, platformIDList );
                     chatGroupKey++ ;
                 }
