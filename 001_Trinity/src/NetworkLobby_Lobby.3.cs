@@ -249,7 +249,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 			cInfo.IsInPreRoom = true;
 
 			RPCtoPeer( "LocalPlayer", cInfo.Peer, cInfo.ID );
-			RPCtoPeer( "ATPR", cInfo.Peer, cInfo.ID, true, cInfo.SelectedShip[0], cInfo.SelectedShip[1], cInfo.SelectedSkin[2], cInfo.QueueType );
+			RPCtoPeer( "ATPR", cInfo.Peer, cInfo.ID, true, cInfo.SelectedShip[0], cInfo.SelectedShip[1], cInfo.SelectedShip[2], cInfo.QueueType );
 		}
 	}
 
@@ -520,8 +520,9 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
 			}
 			else
 			{
-				if (failClient != null)
-					clientsToAdd.Remove(failClient);
+				if (failClient == null)
+					break;
+				clientsToAdd.Remove(failClient);
 			}
 			clientsInList -= failClient.PartySize;
 		}
