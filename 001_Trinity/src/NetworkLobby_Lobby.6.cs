@@ -1434,7 +1434,6 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
                 if (senderIndex == receiverIndex) continue;
 
                 ClientInfo messageToClient = party.Members[receiverIndex];
-                messageClient.SelectedShip[2] = 0;
                 RPCtoPeer(c_RPCSendSelection[(int)SelectionType.Ship], messageToClient.Peer, messageClient.ID, messageClient.SelectedShip[(int)SelectionType.Ship], messageClient.GetMasteryLevel(SelectionType.Ship));
                 RPCtoPeer(c_RPCSendSelection[(int)SelectionType.Weapon], messageToClient.Peer, messageClient.ID, messageClient.SelectedShip[(int)SelectionType.Weapon], messageClient.GetMasteryLevel(SelectionType.Weapon));
                 RPCtoPeer(c_RPCSendSelection[(int)SelectionType.Avatar], messageToClient.Peer, messageClient.ID, messageClient.SelectedShip[(int)SelectionType.Avatar], messageClient.GetMasteryLevel(SelectionType.Avatar));
