@@ -190,7 +190,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
         (object) false,
         (object) clientInfo.SelectedShip[0],
         (object) clientInfo.SelectedShip[1],
-        (object) clientInfo.SelectedSkin[2],
+        (object) clientInfo.SelectedShip[2],
         (object) clientInfo.QueueType
       });
     }
