@@ -442,7 +442,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
             // m_AnnounceTierRandomRewards is the highest tier announced. At the default 3, both
             // 5611 (tier 2) and 5612 (tier 3) are announced; at 2, only 5611 is; at 1, neither is.
             // At 0 or below, or above 3, nothing is announced.
-            if (update.UserOption.OptionID == 5611 && m_AnnounceTierRandomRewards > 0 && m_AnnounceTierRandomRewards <= 2)
+            if (update.UserOption.OptionID == 5611 && m_AnnounceTierRandomRewards >= 2 && m_AnnounceTierRandomRewards <= 3)
             {
                 announcement = LocalizationManager.Translate("Misc_DragonRewardGlobal", null, new object[] { cInfo.Username, QuavaVoAPIUtilities.GetTieredName(update.UserOption.ParentOptionID, 2, Locale.xx) });
             }
