@@ -2724,10 +2724,10 @@ public partial class NetworkObject : uLink.MonoBehaviour
 								WeaponSkinType = info2.SelectedWeaponSkin;
 								AvatarType = info2.SelectedAvatar;
 								AvatarSkinType = info2.SelectedAvatarSkin;
-								Perk1 = info2.SelectedOps[0];
-								Perk2 = info2.SelectedOps[1];
-								Boost1 = info2.SelectedBoosts[0];
-								Boost2 = info2.SelectedBoosts[1];
+								Perk1 = (0 < info2.SelectedOps.Length) ? info2.SelectedOps[0] : -1;
+								Perk2 = (1 < info2.SelectedOps.Length) ? info2.SelectedOps[1] : -1;
+								Boost1 = (0 < info2.SelectedBoosts.Length) ? info2.SelectedBoosts[0] : -1;
+								Boost2 = (1 < info2.SelectedBoosts.Length) ? info2.SelectedBoosts[1] : -1;
 								Tech = info2.SelectedTech;
 								team = info2.Team;
 								ShipMasteryLevel = info2.ShipMasteryLevel;
@@ -3491,23 +3491,32 @@ public partial class NetworkObject : uLink.MonoBehaviour
 					if(Params.Tech != newSelected)
 					{
 						Params.Tech = newSelected;
-						node.UpdateTechLoadout(newSelected);
+						if(null != node)
+						{
+							node.UpdateTechLoadout(newSelected);
+						}
 					}
 				}
 
-				node.UpdateForgeLoadout(Params.ForgeLoadout);
+				if(null != node)
+				{
+					node.UpdateForgeLoadout(Params.ForgeLoadout);
+				}
 
 				//Check for muted user!
 				QuavaVoAPIModels.UserDiscipline discipline = null;
-				if(QuavaVoAPIUtilities.GetUserDisciplined(uid, QuavaVoAPIModels.UserDiscipline.Action.MUTED, out discipline))
+				if(null != node && QuavaVoAPIUtilities.GetUserDisciplined(uid, QuavaVoAPIModels.UserDiscipline.Action.MUTED, out discipline))
 				{
 					node.m_MutedUntil = discipline.DisciplineEndDate;
 				}
 
-				node.Metrics.HonorFriendly = QuavaVoAPIUtilities.GetOptionCount(uid, 258);
-				node.Metrics.HonorHelpful = QuavaVoAPIUtilities.GetOptionCount(uid, 260);
-				node.Metrics.HonorOpponent = QuavaVoAPIUtilities.GetOptionCount(uid, 261);
-				node.Metrics.HonorTeamwork = QuavaVoAPIUtilities.GetOptionCount(uid, 259);
+				if(null != node)
+				{
+					node.Metrics.HonorFriendly = QuavaVoAPIUtilities.GetOptionCount(uid, 258);
+					node.Metrics.HonorHelpful = QuavaVoAPIUtilities.GetOptionCount(uid, 260);
+					node.Metrics.HonorOpponent = QuavaVoAPIUtilities.GetOptionCount(uid, 261);
+					node.Metrics.HonorTeamwork = QuavaVoAPIUtilities.GetOptionCount(uid, 259);
+				}
 
 
 				AddPlayerToServer(node, Params, playerOptions, false);
