@@ -122,7 +122,8 @@ public class NewItemList : PanelUtility
 				if (QuavaVoAPIUtilities.GetOption(unlockOptionID, out parentOption))
 				{		
 					QuavaVoAPIModels.Option subOption = parentOption;
-					QuavaVoAPIUtilities.GetOption(optionID, out subOption);
+					if (!QuavaVoAPIUtilities.GetOption(optionID, out subOption))
+						subOption = parentOption;
 					
 					if (m_HideBundleOptions && subOption.HasExtra("bundle"))
 						continue;
