@@ -31,6 +31,7 @@ public class OptionOwnedUIToggle : MonoBehaviour
 	private bool m_UserLoaded = false;
 
 	private bool m_IsHidden = false;
+	private bool m_ListenersAdded = false;
 	
 	void Start () 
 	{
@@ -59,6 +60,15 @@ public class OptionOwnedUIToggle : MonoBehaviour
 
 	public void OnEnable()
 	{
+		// Listeners stay registered while the object is hidden with SetActive.
+		if (m_ListenersAdded)
+		{
+			if (m_Started)
+				Toggle();
+			return;
+		}
+		m_ListenersAdded = true;
+		
 		// Before Start has run, this is still the inspector value, because platform overrides are
 		// applied in Start.
 		if (m_OptionID > 0)
@@ -83,6 +93,10 @@ public class OptionOwnedUIToggle : MonoBehaviour
 
 	public void OnDisable()
 	{
+		if (m_UseSetActive && m_IsHidden)
+			return;
+		m_ListenersAdded = false;
+		
 		if (m_OptionID > 0)
 		{
 			Messenger<int>.RemoveListener(gameObject, MsgKeys.MissionComplete, OnMissionUpdate);
@@ -98,6 +112,15 @@ public class OptionOwnedUIToggle : MonoBehaviour
 		}
 		
 		Messenger.RemoveListener(gameObject, MsgKeys.MissionAvailable, OnMissionAvailable);
+	}
+
+	void OnDestroy()
+	{
+		if (m_ListenersAdded)
+		{
+			m_IsHidden = false;
+			OnDisable();
+		}
 	}
 
 
@@ -192,6 +215,8 @@ public class OptionOwnedUIToggle : MonoBehaviour
 	
 	private void Hide()
 	{
+		m_IsHidden = true;
+		
 		if (m_UseSetActive)
 			gameObject.SetActive(false);
 		else if (m_UseHideRecursive)
