@@ -60,7 +60,7 @@ public class POIFollower : MonoBehaviour {
 	public float m_CameraZoom = 0.75f;
 
 	public void Awake() {
-		m_InitialOffset = transform.localPosition;
+		m_InitialOffset = m_DesiredOffset = transform.localPosition;
 		m_DesiredRotation = transform.rotation;
 
 		// setup audio listener
@@ -196,6 +196,7 @@ public class POIFollower : MonoBehaviour {
 		if( cameraShouldBeRotated != m_IsRotated ) {
 			m_DesiredRotation = Quaternion.AngleAxis( 180, Vector3.forward ) * m_DesiredRotation;
 			m_InitialOffset.y *= -1.0f;
+			m_DesiredOffset.y *= -1.0f;
 		}
 		m_IsRotated = cameraShouldBeRotated;
 	}
