@@ -10,6 +10,7 @@ public class PanelAdventureMode : PanelUtility
     public UIPanel[] PanelsToActivate;
     public UnityEngine.GameObject m_InitialPositionGameObject;
     protected bool m_InLobby;
+    private bool m_DismissedExceptInLobby;
     
     public override void OnEnable()
     {
@@ -42,7 +43,8 @@ public class PanelAdventureMode : PanelUtility
         {
             panel.Dismiss();
         }
-        if (!this.m_InLobby)
+        this.m_DismissedExceptInLobby = !this.m_InLobby;
+        if (this.m_DismissedExceptInLobby)
         {
             foreach (UIPanel panel in this.PanelsToRemoveExceptInLobby)
             {
@@ -61,18 +63,18 @@ public class PanelAdventureMode : PanelUtility
     public override void OnDismissStart(EZTransition EZTFinished)
     {
         base.OnDismissStart(EZTFinished);
-        // In a lobby, PanelsToRemove are not brought back, while PanelsToRemoveExceptInLobby
-        // always are, whatever the flag was at bring-in.
-        if (!this.m_InLobby)
+        // PanelsToRemove are always brought back, while PanelsToRemoveExceptInLobby are
+        // brought back only if they were dismissed at bring-in.
+        foreach (UIPanel panel in this.PanelsToRemove)
         {
-            foreach (UIPanel panel in this.PanelsToRemove)
+            panel.BringIn();
+        }
+        if (this.m_DismissedExceptInLobby)
+        {
+            foreach (UIPanel panel in this.PanelsToRemoveExceptInLobby)
             {
                 panel.BringIn();
             }
-        }
-        foreach (UIPanel panel in this.PanelsToRemoveExceptInLobby)
-        {
-            panel.BringIn();
         }
         foreach (UIPanel panel in this.PanelsToActivate)
         {
