@@ -29,9 +29,12 @@ public class PanelBoostFromChest : NewItemList
 
             for (int i = 0; i < rewards.Length; ++i)
             {
-                // Each boost ID becomes a key with count 1. Dictionary.Add throws on a repeated
-                // ID, e.g. rewards {5, 5}.
-                itemDict.Add(rewards[i].ToString(), 1);
+                // Each boost ID becomes a key with count 1. A repeated ID, e.g. rewards {5, 5},
+                // raises the count of its key.
+                string key = rewards[i].ToString();
+                int count;
+                itemDict.TryGetValue(key, out count);
+                itemDict[key] = count + 1;
             }
 
             if (itemDict.Count > 0)
