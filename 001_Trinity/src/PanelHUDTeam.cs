@@ -79,7 +79,7 @@ public class PanelHUDTeam : MonoBehaviour
 	
 			// Local-team players add their player kills under kill PLAYER_ON_PLAYER and their
 			// total deaths under death ALL. Other players add their total deaths to kills under
-			// ALL and to deaths under PLAYER_ON_PLAYER.
+			// ALL and their player kills to deaths under PLAYER_ON_PLAYER.
 			foreach (PlayerNode currPlayer in PlayerStats)
 			{
 				if (currPlayer.Metrics.Team == m_LocalTeamID)
@@ -102,7 +102,7 @@ public class PanelHUDTeam : MonoBehaviour
 					}
 					if (m_DeathCountMethod == CountMethod.PLAYER_ON_PLAYER)
 					{
-						deathCount += currPlayer.Metrics.Totals.TotalDeaths;
+						deathCount += currPlayer.Metrics.Totals.GetKills(Stats.OpponentType.Player);
 					}
 				}
 			}
