@@ -83,6 +83,8 @@ public class PanelHUDTeammate : MonoBehaviour {
         if(m_LocalTeamID != localTeam) {
             m_LocalTeamID = localTeam;
             DestroyIcon();
+            m_MonitorNode = null;
+            SetAllVisible(false);
             FetchCurrentPlayer();
         }
     }
