@@ -539,12 +539,15 @@ public class PanelLord : PanelUtility
             }
         }
 
-        m_AchievementScrollList.BeginBatch();
-        foreach (IUIListObject uiObj in itemsToAdd)
+        if (null != m_AchievementScrollList)
         {
-            m_AchievementScrollList.AddItem(uiObj);
+            m_AchievementScrollList.BeginBatch();
+            foreach (IUIListObject uiObj in itemsToAdd)
+            {
+                m_AchievementScrollList.AddItem(uiObj);
+            }
+            m_AchievementScrollList.EndBatch();
         }
-        m_AchievementScrollList.EndBatch();
         QuavaVoStartup.DecrementLoadingCount();
     }
 
