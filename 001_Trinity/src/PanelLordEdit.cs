@@ -156,7 +156,7 @@ public class PanelLordEdit : PanelUtility
 			string text = m_EditName.Text;
 			// A failed check shows an OK-only box and stops here. Button labels are joined with
 			// '|'.
-			if (!string.IsNullOrEmpty(text) && text != m_StrName && !ValidateName(ref text))
+			if (string.IsNullOrEmpty(text) || (text != m_StrName && !ValidateName(ref text)))
 			{
 				MonoBehaviour monoBehaviour = this;
 				string empty = string.Empty;
