@@ -115,7 +115,7 @@ public class PanelNews : PanelUtility
     //------------------------------------------------------------------------------------------------------
     public void GoTo(int index)
     {
-        if (m_PageTemplate == null || m_News == null)
+        if (m_PageTemplate == null || m_News == null || m_News.NewsItems.Count == 0)
             return;
 
         if (index < 0 || index >= m_News.NewsItems.Count)
