@@ -214,6 +214,8 @@ public class PanelNewsPage : PanelUtility
             m_MainImage.Hide(false);
             m_MainImage.LoadImage(m_NewsItem.Image);
         }
+        else if (m_MainImage != null)
+            m_MainImage.Hide(true);
 
         // Buttons stay hidden and the extra action stays empty until the option lookup completes.
         HideButtons();
