@@ -157,11 +157,13 @@ public class PanelOpsThumbnailBackflip : PanelUtility
 	public void OnMouseEnter()
 	{
 		isMouseOver = true;
+		ShowOrHideControlsBasedOnMouseOver();
 	}
 
 	public void OnMouseExit()
 	{
 		isMouseOver = false;
+		ShowOrHideControlsBasedOnMouseOver();
 	}
 
 	//
