@@ -220,6 +220,10 @@ public class PanelScoreboard : PanelUtility
 		{
 			Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("EndAPI:GetUserInfo", ref this.m_LocalPlayer);
 		}
+		if (this.m_LocalPlayer == null)
+		{
+			return;
+		}
 		// Listeners may replace the stats list before the local player's row is looked up.
 		Messenger<ArrayList>.BroadcastToAllListeners("RefreshPlayersStats", ref this.m_PlayerStats);
 		PlayerNode playerNode = StatsKeeper.GetPlayerNode(this.m_LocalPlayer.EndAccountID, this.m_PlayerStats);
