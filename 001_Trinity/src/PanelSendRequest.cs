@@ -395,7 +395,7 @@ public class PanelSendRequest : PanelUtility
 	private void UpdateSendAllButtonVisibility() 
 	{
 		bool empty = (0 == m_SendToIDList.Count);
-		if(null != m_SendAllButton) m_SendAllButton.Hide(true);
+		if(null != m_SendAllButton) m_SendAllButton.Hide(!empty);
 			
 		// Send is usable only while at least one recipient is selected.
 		if(null != m_SendButton) m_SendButton.controlIsEnabled = !empty;
