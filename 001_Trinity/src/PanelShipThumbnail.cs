@@ -1494,7 +1494,7 @@ public class PanelShipThumbnail : MonoBehaviour
 			masteryFrameInstance = null;
 		}
 		
-		if (level < masteryFrames.Length &&
+		if (level >= 0 && level < masteryFrames.Length &&
 		    null != masteryFrames[level])
 		{
 			// create a new one
