@@ -72,7 +72,7 @@ public class PanelSkinSelector : MonoBehaviour {
 				}	
 
 				//Nothing to show in the selection screen, start hiding.
-				if ((!m_ShowLockedSkins && unlockedCount <= 1) || skinCount < 1)
+				if ((!m_ShowLockedSkins && unlockedCount <= 1) || skinCount <= 1)
 				{
 					HideAll(true);
 				}
