@@ -71,7 +71,7 @@ public class PanelTeammate : PanelUtility
     public override void OnDisable()
     {
         base.OnDisable();
-        Messenger<NetworkLobby_Client.PlayerInfo>.AddListener(this.gameObject, MsgKeys.LobbyPlayerUpdated, OnLobbyPlayerUpdated);
+        Messenger<NetworkLobby_Client.PlayerInfo>.RemoveListener(this.gameObject, MsgKeys.LobbyPlayerUpdated, OnLobbyPlayerUpdated);
     }
     
     /// <summary>
