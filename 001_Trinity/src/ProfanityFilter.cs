@@ -57,7 +57,7 @@ public static class ProfanityFilter
 		string text = input.ToLower();
 
 		// Phrases
-		foreach (KeyValuePair<string, string> phrase in m_Profanity.Phrases)
+		foreach (KeyValuePair<string, string> phrase in new List<KeyValuePair<string, string>>(m_Profanity.Phrases))
 		{
 			int profanityIndex = -1;
 			// After each replacement the search restarts from the start of the updated text.
@@ -80,6 +80,7 @@ public static class ProfanityFilter
 		}
 
 		// Words
+		int offset = 0;
 		for (int i = 0; i < text.Length; ++i)
 		{
 			char c = text[i];
@@ -108,11 +109,12 @@ public static class ProfanityFilter
 					m_Profanity.Words[word] = mask;
 					replacement = mask;
 				}
-				// Positions come from text, which this pass does not update, so only replacements
-				// of the same length keep later words aligned in input. Masks always keep the
-				// length.
-				input = input.Remove(startIndex, length);
-				input = input.Insert(startIndex, replacement);
+				// Positions come from text, which this pass does not update, so the running
+				// difference in length is added to keep later words aligned in input. Masks always
+				// keep the length.
+				input = input.Remove(startIndex + offset, length);
+				input = input.Insert(startIndex + offset, replacement);
+				offset += replacement.Length - length;
 			}
 		}
 
