@@ -154,6 +154,7 @@ public class Projectile : uLink.MonoBehaviour
     protected float m_OriginalEnergyDamage = 0.0f;                 //We need to remember our original damage/energy in case the ScaleColliderOverLifetime has change them
     protected float m_OriginalEnergyDamagePercentCurrent = 0.0f;   //We need to remember our original damage/energy in case the ScaleColliderOverLifetime has change them
     protected bool m_OriginalUseDesiredAngleRotation = false;      //We need to remember our original project flags in case something has adjusted them.
+    protected int m_OriginalHitsToKill = 0;                        //We need to remember our original hit count because hits reduce it.
     protected Timer m_LifeTimer;                                   //How long does this projectile stay alive for. Based on create time.
     protected Timer m_AoEFrequencyTimer;                           //How often to check for AoE effects.
     protected int m_MaxTimesToProcAoE = -1;                        //How many times to proc the AoE in its lifetime.  -1 means no effect.
@@ -222,6 +223,7 @@ public class Projectile : uLink.MonoBehaviour
         m_OriginalEnergyDamage = m_EnergyDamage;
         m_OriginalEnergyDamagePercentCurrent = m_EnergyDamagePercentCurrent;
         m_OriginalUseDesiredAngleRotation = m_UseDesiredAngleRotation;
+        m_OriginalHitsToKill = m_HitsToKill;
 
         m_myTrans = (rigidbody != null) ? rigidbody.transform : transform;
 
@@ -313,6 +315,8 @@ public class Projectile : uLink.MonoBehaviour
         m_EnergyDamage = m_OriginalEnergyDamage;
         m_EnergyDamagePercentCurrent = m_OriginalEnergyDamagePercentCurrent;
         m_UseDesiredAngleRotation = m_OriginalUseDesiredAngleRotation;
+        m_HitsToKill = m_OriginalHitsToKill;
+        m_AOEPulseFrequencyAdjust = 1.0f;
         m_BestTarget = null;
         m_Team = -1;
         m_LastCollisionTimes = new Dictionary<int, float>();
@@ -1087,7 +1091,7 @@ public class Projectile : uLink.MonoBehaviour
     {
         if (m_AreaOfEffectFrequency > 0.0f)
         {
-            return m_AreaOfEffectEnergyDamage * (m_Lifetime / m_AreaOfEffectFrequency);
+            return m_AreaOfEffectEnergyDamage / m_AreaOfEffectFrequency;
         }
         return 0.0f;
     }
