@@ -51,6 +51,9 @@ public partial class QuavaVoAPI : MonoBehaviour
 	/// </summary>
 	private IEnumerator RequestUpdateForgeLoadout(long endAccountID, int optionID, string loadout)
 	{
+		if (endAccountID < 0)
+			endAccountID = m_LocalUserID;
+
 		UserForgeLoadout uLoadout;
 		string originalLoadout;
 		UpdateUserForgeLoadoutLocally(endAccountID, optionID, loadout, out uLoadout, out originalLoadout);
