@@ -475,7 +475,7 @@ public static class QuavaVoAPIUtilities
 			Messenger<int, int, float, string>.BroadcastToAllListeners("EndAPI:SetOption", ref OptionID, ref id, ref progress, ref data);
 		}
 
-		int newCount = opt.UserValues.Count;
+		int newCount = (opt != null && opt.UserValues != null) ? opt.UserValues.Count : GetOptionCount(OptionID);
 		Messenger<int, int>.BroadcastToAllListeners("OptionCountIncremented", ref OptionID, ref newCount);
 	}
 	
@@ -508,7 +508,7 @@ public static class QuavaVoAPIUtilities
 
 		// As in IncrementOptionCount, the count is read from the option fetched before the
 		// broadcast.
-		int newCount = opt.UserValues.Count;
+		int newCount = (opt != null && opt.UserValues != null) ? opt.UserValues.Count : GetOptionCount(OptionID);
         Messenger<int, int>.BroadcastToAllListeners("OptionCountDecremented", ref OptionID, ref newCount);
 	}
 	#endregion USER OPTIONS
@@ -1020,7 +1020,8 @@ public static class QuavaVoAPIUtilities
 	public static bool IsUserAnonymous()
 	{
 		// -999 is the account id for an anonymous user.
-		return (GetCurrentUser().EndAccountID == -999);
+		QuavaVoAPIModels.UserRecord me = GetCurrentUser();
+		return (null == me || me.EndAccountID == -999);
 	}
 	#endregion
 	
@@ -1110,7 +1111,7 @@ public static class QuavaVoAPIUtilities
         QuavaVoAPIModels.Option actOption = GetActOption(actIndex);
         if (actOption == null) { healthyAct = false; }
 
-        if (healthyAct)
+        if (healthyAct && actOption.Children != null)
         {
 
             // Every stage child needs user data with a nonzero total, and a missing act is not
@@ -1204,17 +1205,17 @@ public static class QuavaVoAPIUtilities
             // own. Reward 2 with xpreward 3 gives XP 3 and IGC 2.
             if (option.HasExtra("reward")) // Older colloquially named option is still there for backwards compat
             {
-                multipliers.XP = multipliers.IGC = float.Parse(option.GetExtra("reward"));
+                multipliers.XP = multipliers.IGC = float.Parse(option.GetExtra("reward"), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (option.HasExtra("xpreward"))
             {
-                multipliers.XP = float.Parse(option.GetExtra("xpreward"));
+                multipliers.XP = float.Parse(option.GetExtra("xpreward"), System.Globalization.CultureInfo.InvariantCulture);
             }
 
             if (option.HasExtra("igcreward"))
             {
-                multipliers.IGC = float.Parse(option.GetExtra("igcreward"));
+                multipliers.IGC = float.Parse(option.GetExtra("igcreward"), System.Globalization.CultureInfo.InvariantCulture);
             }
 
         }
