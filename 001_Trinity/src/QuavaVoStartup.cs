@@ -85,7 +85,7 @@ public class QuavaVoStartup : MonoBehaviour
 		Messenger.AddListener(gameObject, "SteamLoginError", OnSteamLoginError);
 		Messenger<string>.AddListener(gameObject, "EndAPI:CreateAccountError", OnCreateAccountError);
 	}
-	void OnDisabled()
+	void OnDisable()
 	{
 		Messenger.RemoveListener(gameObject, "NewsPanelLoaded", OnNewsPanelLoaded);
 		Messenger<string>.RemoveListener(gameObject, "PreSceneLoad", OnPreSceneLoad);
@@ -128,6 +128,8 @@ public class QuavaVoStartup : MonoBehaviour
 			if (m_UserLoaded)
 				OnUserInfoLoaded();
 		}
+		else if (!ShouldLoadTutorial())
+			CheckPreloads();
 		
 		
 		StartCoroutine(FinishStart());
