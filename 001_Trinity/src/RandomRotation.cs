@@ -71,6 +71,7 @@ public class RandomRotation : MonoBehaviour {
 
   void OnDisable() {
     Messenger<bool>.RemoveListener(gameObject, "PauseWorld", OnPauseWorld);
+    StopAllCoroutines();
   }
 
   void OnPauseWorld(ref bool pauseWorld) {

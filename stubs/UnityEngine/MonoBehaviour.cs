@@ -30,5 +30,6 @@ namespace UnityEngine
             return PlayerLoop.StartCoroutine(this, routine, methodName);
         }
         public void StopCoroutine(string methodName) => PlayerLoop.StopCoroutines(this, c => c.m_MethodName == methodName);
+        public void StopAllCoroutines() => PlayerLoop.StopCoroutines(this, c => true);
     }
 }
