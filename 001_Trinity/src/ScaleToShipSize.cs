@@ -27,7 +27,7 @@ public class ScaleToShipSize : MonoBehaviour
 			if (null != m_FollowShip)
 			{
 				m_ship = m_FollowShip.m_FollowObject;
-				m_Collider = m_ship.collider;
+				m_Collider = (null != m_ship) ? m_ship.collider : null;
 			}
 			else if (null != m_FollowXY && null != m_FollowXY.m_FollowTarget)
 			{
