@@ -220,7 +220,8 @@ public class Scenario : MonoBehaviour {
 			{
 				foreach( ScenarioObjective objective in m_Objectives )
 				{
-					if ( !objective.m_Locked && objective.m_Type == ScenarioObjective.ObjectiveTypeEnum.Collect )
+					if ( !objective.m_Locked && objective.m_Type == ScenarioObjective.ObjectiveTypeEnum.Collect &&
+						objective.m_CurrentCount < objective.m_RequiredCount )
 					{
 						UpdateObjectiveStatus(objective, diff);
 					}
