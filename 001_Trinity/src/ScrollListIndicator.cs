@@ -42,6 +42,10 @@ public class ScrollListIndicator : MonoBehaviour {
 				m_Visible = false;
 			}
 		}
+		else
+		{
+			m_Visible = false;
+		}
 		
 		//doo do some wave fun
 		if (m_Visible)
