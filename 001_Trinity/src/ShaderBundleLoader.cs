@@ -36,15 +36,34 @@ public class ShaderBundleLoader : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Only the Android hash field is read or written here, on every platform.
+	/// iOS and web player builds read and write their own hash; the editor and other platforms use the
+	/// Android hash, matching the folder chosen in SceneBundleManager.GetAssetBundlePath.
 	/// </summary>
 	public string GetBundleHash()
 	{
+		if (!Application.isEditor && Application.platform == RuntimePlatform.IPhonePlayer)
+		{
+			return m_BundleHashIOS;
+		}
+		if (!Application.isEditor && Application.isWebPlayer)
+		{
+			return m_BundleHashWeb;
+		}
 		return m_BundleHashAndroid;
 	}
 	
 	public void SetBundleHash(string newHash)
 	{
+		if (!Application.isEditor && Application.platform == RuntimePlatform.IPhonePlayer)
+		{
+			m_BundleHashIOS = newHash;
+			return;
+		}
+		if (!Application.isEditor && Application.isWebPlayer)
+		{
+			m_BundleHashWeb = newHash;
+			return;
+		}
 		m_BundleHashAndroid = newHash;
 	}
 	
