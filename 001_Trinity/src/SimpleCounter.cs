@@ -20,6 +20,7 @@ public class SimpleCounter : MonoBehaviour
     public ContentTrigger m_TriggerToFire;
 
     private int m_CurrentValue = 0;
+    private bool m_HasFired = false;
 
     #region Public Methods
     public void IncrementSpawner(int incrementAmount)
@@ -48,6 +49,13 @@ public class SimpleCounter : MonoBehaviour
     #region Private Methods
     void TriggerCounter()
     {
+        // The public methods are still called on a deactivated counter, so a one-shot counter
+        // remembers that it has fired.
+        if (m_OneShot && m_HasFired)
+        {
+            return;
+        }
+
         if (null != m_TriggerToFire)
         {
             m_TriggerToFire.FireTrigger(m_TriggerToFire.m_OneShotTrigger);
@@ -55,7 +63,8 @@ public class SimpleCounter : MonoBehaviour
 
         if (m_OneShot)
         {
-            gameObject.SetActive(true);
+            m_HasFired = true;
+            gameObject.SetActive(false);
         }
         else
         {
@@ -91,6 +100,11 @@ public class SimpleCounter : MonoBehaviour
     #endregion
 
     #region Unity extension methods  
+    void Awake()
+    {
+        m_CurrentValue = m_StartingValue;
+    }
+
     // Use this for initialization
     void Start()
     {
