@@ -41,7 +41,7 @@ public class Smashable : uLink.MonoBehaviour
 	{
 		// Objects without an assigned view ID were never registered on the network, so no RPC is
 		// sent for them.
-		if(uLink.Network.isServerOrCellServer && networkView.viewID != uLink.NetworkViewID.unassigned)
+		if(uLink.Network.isServerOrCellServer && networkView != null && networkView.viewID != uLink.NetworkViewID.unassigned)
 		{
     		NetworkManager.RPC(networkView, "RPCClientDestroy", uLink.RPCMode.Others);
 		}
