@@ -624,12 +624,8 @@ public class Spawnable : ActOnDisable
 			// object is immune.
 			Messenger<EnergyPool.Type, bool>.Broadcast( gameObject, MsgKeys.GetInvulnerable, ref hType, ref isInvuln, true );
 			
-			// Only an immune state is pushed to the joining player; a non-immune state sends
-			// nothing.
-			if( isInvuln )
-			{
-				NetworkManager.RPC( networkView, "RPCUpdateInvuln", Player.np, isInvuln );
-			}
+			// The current state, immune or not, is pushed to the joining player.
+			NetworkManager.RPC( networkView, "RPCUpdateInvuln", Player.np, isInvuln );
 		}
 	}
 
@@ -969,7 +965,7 @@ public class Spawnable : ActOnDisable
 	
 	private void OnGetEnergySteal( ref float[] increase )
 	{
-		increase = m_EnergyStealAddition;
+		increase = (float[])m_EnergyStealAddition.Clone();
 		// try to find out if we have modified effects
 		List<StatusEffectEnergyDeltaAdjust> modEffects = null;
 		Messenger<List<StatusEffectEnergyDeltaAdjust>>.Broadcast(gameObject, "GetModifiedEnergyDeltaAdjustEffects", ref modEffects, true);
