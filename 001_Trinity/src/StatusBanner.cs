@@ -2,6 +2,7 @@ using UnityEngine;
 
 public class StatusBanner : MonoBehaviour {
 	
+	[SerializeField]
 	private SpriteText m_StatusText;
 
 	/// <summary>
@@ -9,6 +10,10 @@ public class StatusBanner : MonoBehaviour {
 	/// </summary>
 	public virtual void	OnEnable()
 	{
+		if( m_StatusText == null )
+		{
+			m_StatusText = GetComponentInChildren<SpriteText>();
+		}
 		Messenger<string>.AddListener(gameObject, MsgKeys.ShowStatusBannerMessage, OnShowStatusBannerMessage);
 		Messenger.AddListener(gameObject, MsgKeys.HideStatusBannerMessage, OnHideStatusBannerMessage);
 	}
