@@ -37,9 +37,10 @@ public class StatusEffect : MonoBehaviour
             {
                 modifier *= m_DynamicModifiers[i].GetModifierScalar(targetObject);
             }
+            return modifier;
         }
 
-        return 0.0f;
+        return 1.0f;
     }
 
     #region Monobehavior Functions
