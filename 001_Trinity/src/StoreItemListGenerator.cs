@@ -60,6 +60,7 @@ public partial class StoreItemListGenerator : MonoBehaviour
     void OnOptionsLoaded()
     {
         // Rebuilds from scratch on every load event, so entries are never appended twice.
+        StopAllCoroutines();
         _items.Clear();
         _itemCount = 0;
         _scrollList.ClearList(true);
@@ -143,6 +144,7 @@ public partial class StoreItemListGenerator : MonoBehaviour
 			var itemGO = (GameObject)Instantiate(_listEntryPrefab, itemPosition, _listEntryPrefab.transform.rotation);
             var li = itemGO.GetComponent<IUIListObject>();
             li.ParentList = _scrollList;
+            _scrollList.AddItem(li);
             _items.Add(li, new Item { index = _itemCount, optionID = optionID.OptionID });
 			// Entries advance by their pixel size along the scroll axis; vertical lists stack
 			// downward, hence the negative y.
