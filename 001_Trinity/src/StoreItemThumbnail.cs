@@ -604,6 +604,9 @@ public class StoreItemThumbnail : MonoBehaviour
 		// Before Start this only stores the ID, and Start then loads it.
 		if(started)
 		{
+			if(optionID != -1)
+				Load();
+			
 			bool errored = false;
 			Messenger<bool>.BroadcastToAllListeners("EndAPI:IsUserLoaded", ref errored);
 			
