@@ -77,7 +77,7 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
 			{
 				StartCoroutine(SendMatchFinishRequest());
 			}
-			else if (numWarMarksOwned < m_warMarksOwned)
+			else if (numWarMarksOwned < m_warMarksOwned || m_warMarkOptionNeeded == null)
 			{
 				// Something went wrong
 				return;
@@ -196,8 +196,11 @@ public class SurfaceCollectUnclaimed : MonoBehaviour
             // Need to find option to buy in which to buy war marks, if it does not exist, just give us the old ui
             // The number of war marks purchased will determine the IAP/PC needed
             m_warMarkOptionNeeded = Utilities.GetWarMarkOptionsForRequiredNumber(warMarksNeeded);
-            m_warMarksToGain = Utilities.GetWarMarksInOption(m_warMarkOptionNeeded);
-            m_pcNeeded = m_warMarkOptionNeeded.PcCost;
+            if (m_warMarkOptionNeeded != null)
+            {
+                m_warMarksToGain = Utilities.GetWarMarksInOption(m_warMarkOptionNeeded);
+                m_pcNeeded = m_warMarkOptionNeeded.PcCost;
+            }
 			
 			if (m_dragonBucksOwned < m_pcNeeded)
 			{ 
