@@ -48,6 +48,10 @@ public class SurfaceFreeRotation : MonoBehaviour
 					}
 				}
 			}
+			if (count == 0)
+			{
+				break;
+			}
 		}
 	}
 }
