@@ -193,6 +193,8 @@ using UnityEngine;
                     }
                     ++weaponsPopulated;
                 }
+                if ( panel == null )
+                    continue;
                 if ( hasOption )
                 {
                     panel.SetForDisplayOnly(true);
@@ -288,6 +290,8 @@ using UnityEngine;
                     }
                     ++weaponsPopulated;
                 }
+                if ( panel == null )
+                    continue;
                 if ( hasOption )
                 {
                     panel.SetForDisplayOnly(true);
