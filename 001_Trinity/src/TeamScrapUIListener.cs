@@ -71,7 +71,7 @@ public class TeamScrapUIListener : MonoBehaviour
                 ActivateEventObjs(true);
             }
         }
-        else if (_activated)
+        else if (_activated && Team == _team)
         {
             ActivateEventObjs(false);
         }
