@@ -44,9 +44,14 @@ public class TechIconList : MonoBehaviour
         if (null != tech &&
             null != m_TechButtonTemplate)
         {
+            PackedSprite IconPrefab = GetIconPrefab(tech.m_Icon);
+            if (null == IconPrefab)
+            {
+                return null;
+            }
             GameObject TechButtonInst = Instantiate(m_TechButtonTemplate.gameObject) as GameObject;
             TechButton Result = TechButtonInst.GetComponent<TechButton>();
-            Result.InitTech(GetIconPrefab(tech.m_Icon), tech.m_Tier);
+            Result.InitTech(IconPrefab, tech.m_Tier);
             return Result;
         }
         return null;
