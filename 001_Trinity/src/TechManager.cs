@@ -65,8 +65,8 @@ public class TechManager : MonoBehaviour
                     newTech.m_Description = option.Description;
 
                     // Extra looks like "tier@2|msg@AddMaxHealth|val@25|icon@name". Tokens without
-                    // exactly one '@', or with unknown keys, are ignored. The Parse calls use the
-                    // current culture and throw on bad numbers, which ends processing.
+                    // exactly one '@', or with unknown keys, are ignored. The val Parse uses the
+                    // invariant culture; both Parse calls throw on bad numbers, which ends processing.
                     string [] tokens = option.Extra.Split(new char[]{'|'});
                     foreach (string token in tokens)
                     {
@@ -86,7 +86,7 @@ public class TechManager : MonoBehaviour
                                 break;
 
                             case "val":
-                                newTech.m_Value = float.Parse(innerToken[1]);
+                                newTech.m_Value = float.Parse(innerToken[1], System.Globalization.CultureInfo.InvariantCulture);
                                 break;
 
                             case "icon":
