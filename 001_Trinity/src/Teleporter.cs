@@ -11,7 +11,7 @@ public class Teleporter : uLink.MonoBehaviour {
   public BasicEffect m_StartTeleportEffect;
   public BasicEffect m_EndTeleportEffect;
 
-  private Transform last = null;
+  private static Transform last = null;
   protected int m_Team = -1;
 
   void Start() {
