@@ -453,7 +453,7 @@ public class Thruster : MonoBehaviour
             StopReverseThrustingEffects();
             StopAfterburnerEffects();
         }
-        else
+        else if (!m_Cloaked)
         {
             ResumeThrustingEffectsAfterStatusEffectDeath();
         }
