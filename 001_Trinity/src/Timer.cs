@@ -93,9 +93,9 @@ public class Timer
 
     public bool GetIsElapsed()
     {
-        // A zero-length timer never counts as elapsed, so Update keeps adding Delta to it without
-        // any cap.
-        return m_Length > 0f && m_Elapsed >= m_Length;
+        // A zero-length timer counts as elapsed at once, so Update adds no Delta to it. A negative
+        // length never elapses.
+        return m_Length >= 0f && m_Elapsed >= m_Length;
     }
 
     public bool GetIsRunning(bool getRunningVariable = false)
