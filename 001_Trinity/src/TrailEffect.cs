@@ -79,7 +79,7 @@ public class TrailEffect : BasicEffect
     {
         m_FadeState = FadeState.FadedOut;
         m_FadeTimer.Elapse();
-        UpdateTrail();
+        UpdateTrailParameters();
     }
 
     /// <summary>
