@@ -221,14 +221,14 @@ public class TutorialPopup : MonoBehaviour
 	}
 
     /// <summary>
-    /// Time.time is scaled, so while m_PauseGame holds timeScale at 0 the elapsed time stops.
-    /// Neither the timeout nor a deferred dismiss advances during that pause.
+    /// Elapsed time is measured in real time, so it keeps advancing while m_PauseGame holds
+    /// timeScale at 0. Both the timeout and a deferred dismiss advance during that pause.
     /// </summary>
     void Update()
     {
         if (m_IsActive)
         {
-            m_ElapsedTime = Time.time - m_StartTime;
+            m_ElapsedTime = Time.realtimeSinceStartup - m_StartTime;
 
             // The timeout is checked first, then a deferred dismiss, then the conditions. The
             // countdown is sent only when none applies. TurnOff still enforces the minimum: with
@@ -628,7 +628,7 @@ public class TutorialPopup : MonoBehaviour
             {
                 if (TutorialManager.IsTutorialActive())
                 {
-                    m_StartTime = Time.time;
+                    m_StartTime = Time.realtimeSinceStartup;
                     m_IsActive = true;
                     // Set before the conditions are checked, so a popup skipped for failed
                     // conditions also counts as shown.
@@ -690,6 +690,7 @@ public class TutorialPopup : MonoBehaviour
             // Cleared before the broadcasts below, so listeners that call TurnOn or TurnOff see
             // this popup as inactive.
             m_IsActive = false;
+            CancelInvoke("SpecialStart");
 
             m_TutorialManager.DeactivateSequence(m_SequenceID);
 
@@ -821,7 +822,7 @@ public class TutorialPopup : MonoBehaviour
 	
 	protected void OnDestroyedEvent(ref GameObject Destroyed, ref GameObject Instigator, ref PlayerNode InstigatorPlayerNode, ref GameObject Projectile)
 	{
-		if(m_Conditions != null)
+		if(m_IsActive && m_Conditions != null)
 		{
 			// Counts any destruction of a listed prefab, whoever caused it.
 			if( m_Conditions.AnythingCanKill )
