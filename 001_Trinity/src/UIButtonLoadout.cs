@@ -464,7 +464,8 @@ public class UIButtonLoadout : UIButton
         else if (m_MobileToolTip != null) 
         {
             // for MOBILE: show the tooltip if it is aviable
-            m_MyTooltip.gameObject.SetActive(showTooltip);
+            if (null != m_MyTooltip)
+                m_MyTooltip.gameObject.SetActive(showTooltip);
             if (showTooltip)
             {
                 m_MobileToolTip.BringIn();
@@ -760,6 +761,7 @@ public class UIButtonLoadout : UIButton
         m_MyPerk = null;
         m_IconLoaded = false;
         m_TooltipLoaded = false;
+        m_ConvertedMobileFont = false;
     }
 
     private void OnControlPreferencesChanged(ref bool NewState)
