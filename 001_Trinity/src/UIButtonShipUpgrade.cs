@@ -382,6 +382,7 @@ public class UIButtonShipUpgrade : UIButton
         m_MyUpgradePackage  = null;
         m_IconLoaded = false;
         m_TooltipLoaded = false;
+        m_ConvertedMobileFont = false;
     }
 
     private void OnPlayerUpgradePointsAltered(ref int Upgrades)
@@ -510,7 +511,7 @@ public class UIButtonShipUpgrade : UIButton
 
     private void ConvertFontForMobileTooltips()
     {
-        // Runs at most once for each component.
+        // Runs at most once for each tooltip.
         if(m_ConvertedMobileFont)
             return;
 
