@@ -684,7 +684,9 @@ public class UIGamepadManager : MonoBehaviour
 
 	public void PanelClosed()
 	{
-		m_ShowingPanels.Pop();
+		CompassReturnStack crs = m_ShowingPanels.Pop();
+		activeCompass = crs.previousCompass;
+		activeControl = crs.previousControl;
 	}
 
 }
