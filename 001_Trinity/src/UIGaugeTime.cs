@@ -202,15 +202,15 @@ public class UIGaugeTime : UIGaugeNumber
 					{
 						// Shows only the largest nonzero unit: 45 s gives ":45", 150 s gives "02m"
 						// and 7200 s gives "02h".
-						if (TimeSpan.Minutes <= 0)
+						if (TimeSpan.TotalMinutes < 1)
 						{
 							m_SpriteText.Text = string.Format (":{0:" + m_FormatString + "}", TimeSpan.Seconds);
 						} 
-						else if (TimeSpan.Hours <= 0)
+						else if (TimeSpan.TotalHours < 1)
 						{
 							m_SpriteText.Text = string.Format ("{0:" + m_FormatString + "}m", TimeSpan.Minutes);
 						}
-						else if (TimeSpan.Days <= 0)
+						else if (TimeSpan.TotalDays < 1)
 						{
 							m_SpriteText.Text = string.Format ("{0:" + m_FormatString + "}h", TimeSpan.Hours);
 						}
