@@ -174,7 +174,7 @@ public class UIScrollListButton : MonoBehaviour
 			if ((m_MinScrollListItemIndex == CurrentItemIndex && Direction.Backward == m_Direction) 
 			|| (m_MaxScrollListItemIndex == CurrentItemIndex && Direction.Forward == m_Direction))
 			{
-				ButtonEnabled = true;
+				ButtonEnabled = false;
 			}
 
 			// Calls Hide only when the state changes, not every frame.
