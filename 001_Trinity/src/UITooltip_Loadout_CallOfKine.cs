@@ -39,7 +39,7 @@ public class UITooltip_Loadout_CallOfKine : UITooltip_Loadout
                 if (null != contentLauncher)
                 {
                     stickyLauncherInstance = Utilities.GetComponentInChildren<LoadoutLauncher>(contentLauncher.m_ProjectilePrefab.gameObject, true);
-                    if (null != stickyLauncherInstance)
+                    if (null != stickyLauncherInstance && null != stickyLauncherInstance.m_ProjectilePrefab)
                     {
                         stickyProjInstance = stickyLauncherInstance.m_ProjectilePrefab.m_SpawnStickyProjectile;
                     }
@@ -58,7 +58,7 @@ public class UITooltip_Loadout_CallOfKine : UITooltip_Loadout
         {
             case StatFields.Text_Stats1:
                 {
-                    if (null == stickyLauncherInstance.m_ProjectilePrefab)
+                    if (null == stickyLauncherInstance || null == stickyLauncherInstance.m_ProjectilePrefab)
                     {
                         return "---";
                     }
