@@ -42,14 +42,14 @@ public class UITooltip_Loadout_Charge : UITooltip_Loadout
 		{
 			case StatFields.Text_Stats1:
 			{
-				// The placeholder flag comes from the child launcher, not the multi loadout, so
-				// the launcher must exist for both stats.
-				return (Launcher.m_IsPlaceholder || null == Launcher.m_ProjectilePrefab)
+				// The placeholder flag comes from the child launcher, not the multi loadout; with
+				// no launcher both stats show the dash.
+				return (null == Launcher || Launcher.m_IsPlaceholder || null == Launcher.m_ProjectilePrefab)
 					? "---" : Launcher.m_ProjectilePrefab.m_Lifetime.ToString("G4") + LocalizationManager.Translate("Tooltip_s", null);
 			}
 			case StatFields.Text_Stats2:
 			{
-				return Launcher.m_IsPlaceholder
+				return (null == Launcher || Launcher.m_IsPlaceholder)
 					? "---" : forwardSpeed.ToString("G4") + "%";
 			}
 		}
