@@ -27,10 +27,13 @@ public class UITooltip_Loadout_Ghost_Field : UITooltip_Loadout
         {
             if (null != GhostFieldProjectile.m_TargetStatusEffects && GhostFieldProjectile.m_TargetStatusEffects.Length > 0)
             {
-                // This needs at least two target effects, an energy adjust first and a movement
-                // adjust second, because index 1 is read even though only Length > 0 is checked.
+                // This expects an energy adjust first and a movement adjust second; the movement
+                // adjust is read only when a second target effect exists.
                 GhostFieldEnergy = (StatusEffectEnergyDeltaAdjust)GhostFieldProjectile.m_TargetStatusEffects[0];
-                GhostFieldMovement = (StatusEffectMovementAdjust)GhostFieldProjectile.m_TargetStatusEffects[1];
+                if (GhostFieldProjectile.m_TargetStatusEffects.Length > 1)
+                {
+                    GhostFieldMovement = (StatusEffectMovementAdjust)GhostFieldProjectile.m_TargetStatusEffects[1];
+                }
             }
             
             // Only direct children of the prefab are searched. The loop stops at the first child
