@@ -22,7 +22,7 @@ public class UITooltip_Loadout_TongueOfFlame : UITooltip_Loadout
             // Expects the launcher's projectile prefab to be set, because its game object is
             // searched for the nested launcher.
             stickyLauncherInstance = Utilities.GetComponentInChildren<LoadoutLauncher>(launcherInstance.m_ProjectilePrefab.gameObject, true);
-            if (null != stickyLauncherInstance)
+            if (null != stickyLauncherInstance && null != stickyLauncherInstance.m_ProjectilePrefab)
             {
                 stickyProjInstance = stickyLauncherInstance.m_ProjectilePrefab.m_SpawnStickyProjectile;
             }
@@ -32,7 +32,7 @@ public class UITooltip_Loadout_TongueOfFlame : UITooltip_Loadout
         {
             case StatFields.Text_Stats1:
                 {
-                    if (null == stickyLauncherInstance.m_ProjectilePrefab || LoadoutInstance.m_IsPlaceholder)
+                    if (null == stickyLauncherInstance || null == stickyLauncherInstance.m_ProjectilePrefab || LoadoutInstance.m_IsPlaceholder)
                     {
                         return "---";
                     }
