@@ -76,7 +76,8 @@ public class UITooltip_Loadout_Ventilate : UITooltip_Loadout
     //--------------------------
     private void CheckReferences(LoadoutLauncher LoadoutLauncherInstance)
     {
-        m_TargetEffectSpecific = (StatusEffectMovementAdjust)LoadoutLauncherInstance.m_ProjectilePrefab.m_TargetStatusEffects[0];
+        m_TargetEffectSpecific = (null != LoadoutLauncherInstance.m_ProjectilePrefab.m_TargetStatusEffects && LoadoutLauncherInstance.m_ProjectilePrefab.m_TargetStatusEffects.Length > 0)
+            ? (StatusEffectMovementAdjust)LoadoutLauncherInstance.m_ProjectilePrefab.m_TargetStatusEffects[0] : null;
 
         if (null != LoadoutLauncherInstance.m_BuildUpProjectilePrefab && LoadoutLauncherInstance.m_BuildUpProjectilePrefab.Length > 0)
         {
