@@ -89,6 +89,12 @@ public class UserPressedSceneLoad : MonoBehaviour
                 // index at 2.
                 ++m_SceneLoadIndex;
             }
+
+            // No entry matches the current game mode; fall back to the first scene.
+            if (m_SceneLoadIndex >= m_SceneEntries.Length)
+            {
+                m_SceneLoadIndex = 0;
+            }
         }
 
         // Notify objects to clean up
