@@ -201,11 +201,19 @@ public class UsesAssetBundle : MonoBehaviour
 	/// Overriding class(es) can use the hash to check if they need to download a new version.
 	/// Example of a hash might be the creation date/time.
 	/// </summary>
-	/// <returns>The bundle Android hash value.</returns>
+	/// <returns>The bundle hash value for the current platform.</returns>
 	public string GetBundleHash()
 	{
-			// The Android hash is returned on every platform, so _bundleHashWeb and _bundleHashIOS
-			// are never read here.
+			// iOS and web player builds read their own hash; the editor and other platforms
+			// read the Android hash, matching the folder chosen in GetAssetBundleDownloadPath.
+			if (!Application.isEditor && Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return _bundleHashIOS;
+			}
+			if (!Application.isEditor && Application.isWebPlayer)
+			{
+				return _bundleHashWeb;
+			}
 			return _bundleHashAndroid;
 	}
 
@@ -214,6 +222,16 @@ public class UsesAssetBundle : MonoBehaviour
 	/// </summary>
 	public void SetBundleHash( string newHash )
 	{
+			if (!Application.isEditor && Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				_bundleHashIOS = newHash;
+				return;
+			}
+			if (!Application.isEditor && Application.isWebPlayer)
+			{
+				_bundleHashWeb = newHash;
+				return;
+			}
 			_bundleHashAndroid = newHash;
     }
 
