@@ -120,6 +120,12 @@ public class StoreItemThumbnailContainer : MonoBehaviour
         {
             Messenger<int, bool, string>.RemoveListener(gameObject, "PrepareforSpecificParent", PrepareForSpecificParent);
         }
+        
+        if (m_BuildingScrollList)
+        {
+            CancelBuildScrollList();
+            m_OptionsLoaded = false;
+        }
     }
     
     public void Start()
@@ -458,8 +464,10 @@ public class StoreItemThumbnailContainer : MonoBehaviour
                 QuavaVoStartup.IncrementLoadingCount();
                 
                 // Only one row is added per frame, which spreads the instantiation over several
-                // frames. Each row raises the loading count.
+                // frames. Each row raises the loading count until its frame has passed.
                 yield return null;
+
+                QuavaVoStartup.DecrementLoadingCount();
             }
         }
         
@@ -472,6 +480,8 @@ public class StoreItemThumbnailContainer : MonoBehaviour
             QuavaVoStartup.IncrementLoadingCount();
         
             yield return null;
+
+            QuavaVoStartup.DecrementLoadingCount();
         }
 
         // This is cleared before the layout update so a later cancel neither stops a finished
