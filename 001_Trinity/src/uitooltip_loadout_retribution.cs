@@ -31,7 +31,7 @@ public class UITooltip_Loadout_Retribution : UITooltip_Loadout
                 multiLauncher = t.GetComponent<LoadoutLauncher>();
                 if (null != multiLauncher)
                 {
-                    for (int pIter = 0; pIter < multiLauncher.m_BuildUpProjectilePrefab.Length; ++pIter)
+                    for (int pIter = 0; pIter < multiLauncher.m_BuildUpProjectilePrefab.Length && pIter < projectiles.Length; ++pIter)
                     {
                         projectiles[pIter] = multiLauncher.m_BuildUpProjectilePrefab[pIter];
                     }
