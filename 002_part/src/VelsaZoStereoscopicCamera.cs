@@ -39,9 +39,9 @@ public class VelsaZoStereoscopicCamera : MonoBehaviour
 
         Matrix4x4 InvSkew = Matrix4x4.identity;
         // Shears X by Z; a skew of 0.01 shifts a point at depth 10 by 0.1 sideways.
-        InvSkew[2, 0] = -m_Skew;
+        InvSkew[0, 2] = -m_Skew;
 
-        WTV *= InvSkew;
+        WTV = InvSkew * WTV;
 
         m_Camera.worldToCameraMatrix = WTV;
     }
