@@ -356,7 +356,7 @@ public class NodeGeneratorJS : MonoBehaviour
 				temp.Add(curNode);
 				while (true)
 				{
-					if (widthDif == 0)
+					if (widthDif == 0 && i % rowLength + 1 < rowLength)
 					{
 						tanSlope = (nodeGraph[i + 1].pos - nodeGraph[i].pos).normalized.y;
 					}
@@ -402,7 +402,7 @@ public class NodeGeneratorJS : MonoBehaviour
 
 				while (true)
 				{
-					if (heightDif == 0)
+					if (heightDif == 0 && i + rowLength < nodeGraph.Length)
 					{
 						tanSlope = (nodeGraph[i + rowLength].pos - curNode.pos).normalized.y;
 					}
@@ -816,9 +816,11 @@ public class NodeGeneratorJS : MonoBehaviour
 		int sectionNum = 1;
 		Array clusterList = new Array();
 		Node tNode = GetUnsectionedNode();
-		// This dereferences the result before the null check, so it needs at least one walkable
-		// node.
-		tNode.section = sectionNum;
+		// The first unsectioned node starts section 1; with no walkable node the loop does not run.
+		if (!Equals(tNode, null))
+		{
+			tNode.section = sectionNum;
+		}
 		while (!Equals(tNode, null))
 		{
 			Node i_loopVariable;
