@@ -34,6 +34,7 @@ public class TechThumbnailContainer : UnityEngine.MonoBehaviour
 	protected bool m_IsEnabled = false;
 	protected bool m_ListLoaded = false;
 	protected bool m_BuildingScrollList = false;
+	protected bool m_started = false;
 
 	public ThumbnailSortParams[] m_SortingOrder = null;
 
@@ -58,6 +59,11 @@ public class TechThumbnailContainer : UnityEngine.MonoBehaviour
 		Messenger.AddListener(this.gameObject, "EndAPI:LoadOptionsComplete", OnLoadOptionsComplete);
 		Messenger.AddListener(this.gameObject, "EndAPI:LoadUserInfoComplete", OnLoadUserInfoComplete);
 		Messenger<UserOptionUpdateList>.AddListener(this.gameObject, "EndAPI:UserOptionsUpdated", OnUserOptionsUpdated);
+
+		if(m_started && !m_ListLoaded)
+		{
+			ProcessList();
+		}
 	}
 
 	public void OnDisable()
@@ -76,10 +82,16 @@ public class TechThumbnailContainer : UnityEngine.MonoBehaviour
 		Messenger.RemoveListener(this.gameObject, "EndAPI:LoadOptionsComplete", OnLoadOptionsComplete);
 		Messenger.RemoveListener(this.gameObject, "EndAPI:LoadUserInfoComplete", OnLoadUserInfoComplete);
 		Messenger<UserOptionUpdateList>.RemoveListener(this.gameObject, "EndAPI:UserOptionsUpdated", OnUserOptionsUpdated);
+
+		if(m_BuildingScrollList)
+		{
+			ClearList();
+		}
 	}
 
 	public void Start()
 	{
+		m_started = true;
 		ProcessList();
 	}
 
