@@ -52,11 +52,8 @@ public class EnergyPoolRPCHandler : MonoBehaviour
             {
                 if (EnergyType == m_EnergyPools[i].m_EnergyType)
                 {
-                    // The server sends the new absolute value, and AlterEnergy takes a change, so
-                    // the difference is passed. For example, current 40 and received 25 give a
-                    // delta of -15.
-                    float EnergyDelta = Energy - m_EnergyPools[i].m_Current;
-                    m_EnergyPools[i].AlterEnergy(EnergyDelta);
+                    // The server sends the new absolute value, which the client takes as it is.
+                    m_EnergyPools[i].SetServerEnergy(Energy);
                 }
             }
         }
