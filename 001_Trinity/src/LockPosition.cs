@@ -42,7 +42,7 @@ public class LockPosition : MonoBehaviour
 		{
 			m_PositionX *= -1;
 			m_PositionY *= -1;
-			transform.localScale = new Vector3(transform.localScale.x*-1,transform.localScale.y*-1);
+			transform.localScale = new Vector3(transform.localScale.x*-1,transform.localScale.y*-1,transform.localScale.z);
 
 		}
 		m_IsRotated = isCameraRotatedQueryResult;
