@@ -49,4 +49,22 @@ public class MenuProfileTests : MenuTest
         ManagedSteam.SteamFriends.PersonaNames.Remove(steamUser);
         Assert.Equal("Renamed", MenuBoot.User.Handle);
     }
+
+    [Fact]
+    public void RenameToAnEmptyName_IsRefused_AndTheHandleStays()
+    {
+        ManagedSteam.SteamFriends.PersonaNames[9777] = "Ann";   // the platform's name, the new account's handle
+        MenuBoot.SignIn(9777);
+        ManagedSteam.SteamFriends.PersonaNames.Remove(9777);
+        string handle = MenuBoot.User.Handle;
+        Assert.Equal("Ann", handle);
+        MenuBoot.Press("ButtonLord.OnPress");
+        MenuBoot.Find<UIButton>("ButtonEditProfile").OnInput(new POINTER_INFO { evt = POINTER_INFO.INPUT_EVENT.TAP });
+        MenuBoot.Press("PanelLordEdit.OnEdit");
+        Input.TypeText(new string('\b', handle.Length) + "\n");   // the player clears the name field
+        PlayerLoop.RunFrames(3);
+        MenuBoot.Press("PanelLordEdit.OnContinue");
+        Assert.True(MenuBoot.RunUntil(() => Object.FindObjectsOfType<PanelMessageBox>().Any(b => b.gameObject.activeInHierarchy && b.m_MessageText.Text == "That name is not allowed.")));
+        Assert.Equal(handle, MenuBoot.User.Handle);
+    }
 }
