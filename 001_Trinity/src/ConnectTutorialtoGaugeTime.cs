@@ -100,11 +100,11 @@ public class ConnectTutorialtoGaugeTime : MonoBehaviour
 
                 // Only the largest non-zero unit is shown, and ':' marks plain seconds. For
                 // example, 45 s gives ":45.0" with "F1", and 90 s gives "1.0m".
-                if(time.Minutes <= 0)
+                if(time.TotalMinutes < 1)
                     m_SpriteText.Text = string.Format (":{0:"+m_FormatString+"}", time.Seconds);
-                else if(time.Hours <= 0)
+                else if(time.TotalHours < 1)
                     m_SpriteText.Text = string.Format ("{0:"+m_FormatString+"}m", time.Minutes);
-                else if(time.Days <= 0)
+                else if(time.TotalDays < 1)
                     m_SpriteText.Text = string.Format ("{0:"+m_FormatString+"}h", time.Hours);
                 else
                     m_SpriteText.Text = string.Format ("{0}d", time.Days);
