@@ -232,10 +232,19 @@ public class AudioAssetManager : MonoBehaviour
 	/// Overriding class(es) can use the hash to check if they need to download a new version.
 	/// Example of a hash might be the creation date/time.
 	/// </summary>
-	/// <returns>The bundle Android hash value.</returns>
+	/// <returns>The bundle hash value for the current platform.</returns>
 	public static string GetBundleHash(CategoryToBundle c2b)
 	{
-			// The Android hash is used on every platform.
+			// iOS and web player builds read their own hash; the editor and other platforms
+			// read the Android hash, matching the folder chosen for the download path.
+			if (!Application.isEditor && Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				return c2b.bundleHashIOS;
+			}
+			if (!Application.isEditor && Application.isWebPlayer)
+			{
+				return c2b.bundleHashWeb;
+			}
 			return c2b.bundleHashAndroid;
 	}
 
@@ -244,6 +253,16 @@ public class AudioAssetManager : MonoBehaviour
 	/// </summary>
 	public static void SetBundleHash(CategoryToBundle c2b, string newHash)
 	{
+			if (!Application.isEditor && Application.platform == RuntimePlatform.IPhonePlayer)
+			{
+				c2b.bundleHashIOS = newHash;
+				return;
+			}
+			if (!Application.isEditor && Application.isWebPlayer)
+			{
+				c2b.bundleHashWeb = newHash;
+				return;
+			}
 			c2b.bundleHashAndroid = newHash;
     }
 }
