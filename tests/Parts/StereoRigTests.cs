@@ -42,4 +42,18 @@ public class StereoRigTests
         Assert.Equal(new Rect(0, 0, 800, 600), right.pixelRect);
         Assert.Equal(0f, rig.m_LeftCamera.transform.localPosition.x);
     }
+
+    [Fact]
+    public void AutoCamEyesConvergeOnTheScreenPlane()
+    {
+        Screen.SetResolution(800, 600, false);
+        PartsScene.Load();
+        var rig = Object.FindObjectOfType<VelsaZoStereoscopicCameras>();
+        rig.m_UseAutoCam = true;   // the eyes 1/60 apart each side, skewed to converge 1 ahead (screen width 1, camera ratio 1)
+        PlayerLoop.RunFrames(1);
+        // a point on the screen's plane straight ahead of the rig lies on both eyes' view axes
+        Vector3 p = rig.transform.TransformPoint(new Vector3(0, 0, 1));
+        Assert.Equal(0f, rig.m_RightCamera.camera.worldToCameraMatrix.MultiplyPoint(p).x, 4);
+        Assert.Equal(0f, rig.m_LeftCamera.camera.worldToCameraMatrix.MultiplyPoint(p).x, 4);
+    }
 }
