@@ -118,7 +118,7 @@ public class PlayerMatchThumbnail : MonoBehaviour
 		QuavaVoAPIModels.Option rewardModel = null;
 		if (0 < rewardOptionID && QuavaVoAPIUtilities.GetOption(rewardOptionID, out rewardModel, Locale.xx) && rewardModel.HasExtra("reward"))
 		{
-			return float.Parse(rewardModel.GetExtra("reward"));
+			return float.Parse(rewardModel.GetExtra("reward"), System.Globalization.CultureInfo.InvariantCulture);
 		}
 		return 0.0f;
 	}
