@@ -1,4 +1,4 @@
-// Start program: adventure (issue 17) — the menu's world map with its act buttons, the act's stage list, the stage's challenge panel, and the
+// Start program: adventure — the menu's world map with its act buttons, the act's stage list, the stage's challenge panel, and the
 // act scenes a stage loads: "Act<N>-BG" (a zone with the lives, challenges and the sub-map loader) and its sub-maps "Act<N>-<stage>".
 using UnityEngine;
 using static SceneKit;

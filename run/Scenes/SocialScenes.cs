@@ -1,4 +1,4 @@
-// Start program: the main menu's social pieces (issue 17) — friend rows' buttons, the send-request panel, inbox rows, the player report,
+// Start program: the main menu's social pieces — friend rows' buttons, the send-request panel, inbox rows, the player report,
 // the chat name options box — the Steam friends the launch names, a zone's achievement definitions with their banner, and the pre-match boosts
 // (the menu's boost picker and the zone's boost loadouts, index for index), and the menu bar's gamepad navigation.
 using UnityEngine;

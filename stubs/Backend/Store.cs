@@ -89,7 +89,7 @@ namespace Backend
                     // boot: the first-flight mission, current for a new player until played (the start offers the tutorial while it is)
                     Key(Text(Opt(1000, "missions", "First flight", extras: new JsonObject { ["first"] = "1", ["mission"] = "play*all@1" }), "First flight", "Play a match, online or against bots."), "FirstFlight"),
                     Opt(172, "tutorial", "Basic tutorial complete", userSettable: true),   // the ID the code fixes (Constants.Achievements.BasicTutorialComplete)
-                    // social (issue 17): the friend invite and the inbox's ask-friends row (ids the game's code fixes)
+                    // social: the friend invite and the inbox's ask-friends row (ids the game's code fixes)
                     Text(Opt(175, "request", "Invite friends to play", extras: new JsonObject { ["type"] = "invite" }), "{handle} invites you to play", "Accept to become friends."),
                     Text(Opt(189, "request", "Ask friends", extras: new JsonObject { ["type"] = "ask" }), "Ask your friends for help", "Invite friends to fill your inbox."),
                     // achievements the zone's list defines (ids of the game's achievement list), for any ship and mode

@@ -1,4 +1,4 @@
-// Job 4: the web API client (QuavaVoAPI) against a small local server: sign-in and account load, errors, encryption, cache.
+// The web API client (QuavaVoAPI) against a small local server: sign-in and account load, errors, encryption, cache.
 using System.Collections.Generic;
 using QuavaVoAPIModels;
 using Xunit;

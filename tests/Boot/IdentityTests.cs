@@ -1,4 +1,4 @@
-// Job 6: player identity: the host page's user info or a platform sign-in reaches the web API, and the bridge answers login queries.
+// Player identity: the host page's user info or a platform sign-in reaches the web API, and the bridge answers login queries.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

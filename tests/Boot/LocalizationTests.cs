@@ -1,4 +1,4 @@
-// Job 3 (its job test is tests/Start/StartBootTests.cs: the language file the backend names labels the menu): locale switches swap
+// Beside tests/Start/StartBootTests.cs (the language file the backend names labels the menu): locale switches swap
 // objects, translation rules, the chat's locale, the language file's labels.
 using QuavaVo.Localization;
 using UnityEngine;

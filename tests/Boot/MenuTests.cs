@@ -1,4 +1,4 @@
-// Job 7 (its job test is tests/Start/StartBootTests.cs): the run/ main menu's navigation (tabs, main panels, popups) and message boxes made from prefabs.
+// Beside tests/Start/StartBootTests.cs: the run/ main menu's navigation (tabs, main panels, popups) and message boxes made from prefabs.
 using UnityEngine;
 using Xunit;
 using Menu = MainMenuManager.Menu;

@@ -1,4 +1,4 @@
-// Job 8 (its job test is tests/Menu/HomeTests.cs): the daily dice game, and the post-login popups.
+// Beside tests/Menu/HomeTests.cs: the daily dice game, and the post-login popups.
 using UnityEngine;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Job 9 (its job test is tests/Menu/ProfileTests.cs): on the run/ menu over the signed-in API, the leaderboard.
+// Beside tests/Menu/ProfileTests.cs: on the run/ menu over the signed-in API, the leaderboard.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 2: settings: the options panel, player prefs, the settings blob kept by the API, and key bindings.
+// Settings: the options panel, player prefs, the settings blob kept by the API, and key bindings.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

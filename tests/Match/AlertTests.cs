@@ -1,4 +1,4 @@
-// Job 32 (alerts): damaged and destroyed structures raise alerts, shown one at a time with a minimap ping, repeats held back.
+// Alerts: damaged and destroyed structures raise alerts, shown one at a time with a minimap ping, repeats held back.
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine;

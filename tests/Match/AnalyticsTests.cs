@@ -1,4 +1,4 @@
-// Job 39: anti-cheat and analytics — the run/ boot scene holds the analytics hub (metrics on) and the anti-cheat handler; both outlive
+// Anti-cheat and analytics — the run/ boot scene holds the analytics hub (metrics on) and the anti-cheat handler; both outlive
 // the load of a match zone, whose copies (the boot scene loaded again) go, and the analytics area follows the match entered, its held
 // client event reaching the SDK (GameAnalytics, on for the desktop platforms) once the sign-in has started the trackers;
 // the server's match summary for the metrics store.

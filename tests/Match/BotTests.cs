@@ -1,4 +1,4 @@
-// Job 28: bots and AI navigation (in the run/ zone a bot sees an enemy through its visibility trigger, fires at it, and flees home when hurt).
+// Bots and AI navigation (in the run/ zone a bot sees an enemy through its visibility trigger, fires at it, and flees home when hurt).
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

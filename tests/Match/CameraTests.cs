@@ -1,4 +1,4 @@
-// Job 36 (cameras; its job test is HudTests): in the run/ zone the main camera follows the local ship, zooms, glides towards the
+// Cameras (beside HudTests): in the run/ zone the main camera follows the local ship, zooms, glides towards the
 // killer of the ship when it is shot down, and follows it again once it respawns.
 using UnityEngine;
 using Xunit;

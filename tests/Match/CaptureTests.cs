@@ -1,4 +1,4 @@
-// Job 31 in the capture mode through the run/ zone: bots take a point (its spawner gives it to the team, with its turret and shield, and the
+// Map objectives in the capture mode through the run/ zone: bots take a point (its spawner gives it to the team, with its turret and shield, and the
 // HUD shows the team's disc), the points held drain the other team's capital shields, whose fall breaks its base's section and leaves its gate
 // open: the gate's death ends the match for the team holding more.
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Jobs 27 (combat: loadouts, projectiles, health and mana) and 32 (kills, assists, bounties): in the run/ zone the ships shoot
+// Combat (loadouts, projectiles, health and mana) and kills (assists, bounties): in the run/ zone the ships shoot
 // each other down with their hardpoints' launchers; a ship fires its launcher, the projectile hits an enemy unit, and the kill pays the bounty.
 using System.Collections.Generic;
 using System.Linq;

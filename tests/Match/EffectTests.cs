@@ -1,4 +1,4 @@
-// Job 38: visual and audio effects (a ship's death effect and the match's fanfare in the run/ scenes; effect culling and lifetime).
+// Visual and audio effects (a ship's death effect and the match's fanfare in the run/ scenes; effect culling and lifetime).
 using UnityEngine;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Job 26: ship flight and input (in the run/ zone the local ship's input handler turns it to the mouse, thrusts on the key, flies by the arrow keys while the fire key fires, follows the stick).
+// Ship flight and input (in the run/ zone the local ship's input handler turns it to the mouse, thrusts on the key, flies by the arrow keys while the fire key fires, follows the stick).
 using UnityEngine;
 using Xunit;
 

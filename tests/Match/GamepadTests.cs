@@ -1,4 +1,4 @@
-// Job 40: gamepad menu navigation (the stick moves the focus along the menu bar's linked buttons, A presses the focused one, B shows
+// Gamepad menu navigation (the stick moves the focus along the menu bar's linked buttons, A presses the focused one, B shows
 // no menu, a mouse click leaves gamepad mode).
 using UnityEngine;
 using Xunit;

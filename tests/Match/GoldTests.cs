@@ -1,4 +1,4 @@
-// Job 30: gold, deposit, levels, upgrades (pick up gold, carry it home, deposit it to level up and spend the point).
+// Gold, deposit, levels, upgrades (pick up gold, carry it home, deposit it to level up and spend the point).
 using UnityEngine;
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Issue 27: the in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health, kept after a respawn
+// The in-match controls of the run/ HUD and ship prefabs — the hull upgrade button spends an upgrade point and raises max health, kept after a respawn
 // (as a slot learned by a point: slots 1-3 start at level 0),
 // a spell key's HUD button fires its perk, whose status effect goes on the ship, a hit plays the projectile's hit effect, an off-screen enemy gets a radar arrow;
 // the options panel's exit leaves an offline match.

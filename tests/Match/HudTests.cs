@@ -1,4 +1,4 @@
-// Job 36 (HUD, radar, pings, cameras): in the run/ zone the HUD follows the match — the clock counts down, the local ship's health (not a bot's) shows and drops
+// HUD, radar, pings, cameras: in the run/ zone the HUD follows the match — the clock counts down, the local ship's health (not a bot's) shows and drops
 // when it is hit, a ping lands on the minimap (the camera: CameraTests); the low-health alert.
 using UnityEngine;
 using Xunit;

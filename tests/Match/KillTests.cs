@@ -1,4 +1,4 @@
-// Job 32 (kills, bounties, kill feed): in the run/ zone the local ship's shot kills an enemy bot; the player kill is credited (its streak
+// Kills, bounties, kill feed: in the run/ zone the local ship's shot kills an enemy bot; the player kill is credited (its streak
 // counted), the bot's bounty goes to the killer's deposit, and the HUD's kill feed names the killer.
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 35: match end — in the run/ zone the enemy core falls (its KillGameOver names the winner and ends the match); the winners'
+// Match end — in the run/ zone the enemy core falls (its KillGameOver names the winner and ends the match); the winners'
 // panel offers Continue, the reward choice shows the XP and crystals and sends the offline result with the chosen mark, and the
 // scoreboard lists every player of the match; the reward choice's other ends, and the XP, rating and leaver rules.
 using System.Collections;
@@ -41,7 +41,7 @@ public class MatchEndTests
         Assert.Empty(MatchScene.Errors);
     }
 
-    // Job 8: the match's end reaches the current mission (through the HUD's match summary): a played match counts one play.
+    // The match's end reaches the current mission (through the HUD's match summary): a played match counts one play.
     [Fact]
     public void Zone_MatchEnd_CountsAPlayForTheCurrentMission()
     {

@@ -1,4 +1,4 @@
-// Job 31: map objectives (shield batteries keep the core immune and its shields up until they fall; capture points: CaptureTests).
+// Map objectives (shield batteries keep the core immune and its shields up until they fall; capture points: CaptureTests).
 using UnityEngine;
 using Xunit;
 

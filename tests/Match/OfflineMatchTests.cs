@@ -1,4 +1,4 @@
-// Job 22 (offline match with bots): from the menu (single player, then ready) the lobby client fills the room with nine bots (no team
+// Offline match with bots: from the menu (single player, then ready) the lobby client fills the room with nine bots (no team
 // repeats a ship or weapon), the battle zone loads, and the bots' ships spawn and fly.
 using System.Collections.Generic;
 using System.Linq;

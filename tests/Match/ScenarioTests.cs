@@ -1,4 +1,4 @@
-// Job 33: scripted scenarios and triggers (ContentTrigger volumes and actions driving Scenario objectives).
+// Scripted scenarios and triggers (ContentTrigger volumes and actions driving Scenario objectives).
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

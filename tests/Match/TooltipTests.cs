@@ -1,4 +1,4 @@
-// Job 37: loadout tooltips (the run/ zone's HUD ability button shows the equipped launcher's tooltip, its hull button the hull's; the mobile full-screen tooltip;
+// Loadout tooltips (the run/ zone's HUD ability button shows the equipped launcher's tooltip, its hull button the hull's; the mobile full-screen tooltip;
 // a heal's stats, next-level changes only where they differ, placeholders).
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 34: tutorial — a new player's first start against the backend stand-in opens the run/ tutorial zone: it plays offline,
+// Tutorial — a new player's first start against the backend stand-in opens the run/ tutorial zone: it plays offline,
 // the welcome's Play starts the flight step with its gate in view, flying through the gate moves on, and the last step names the
 // player's team the winner and ends the match (the victory panel), which saves the tutorial as done (option 172); popup timing, skipped steps and late listeners.
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 29: waves, spawns, drops, lives (in the run/ zone each base sends creeps, a dead creep drops gold, the player respawns in its base;
+// Waves, spawns, drops, lives (in the run/ zone each base sends creeps, a dead creep drops gold, the player respawns in its base;
 // a spawner's batches grow with the level; lives run out).
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,4 @@
-// Job 11: with three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list (the panel names what each tier adds),
+// With three copies of a dragon (three egg packs) the player evolves it to tier II from the dragon list (the panel names what each tier adds),
 // then sells a copy of the other dragon back, and evolves three tier II copies to tier III; a skin not yet bought is offered for purchase, a bought one is selected on its dragon, and a bought avatar is listed; the evolved dragon has its tier in a match.
 using System.Linq;
 using System.Net.Http;

@@ -1,4 +1,4 @@
-// Job 8: from the main menu the player reads the featured news (its id saved with the account), claims the daily calendar's reward, and claims a completed mission; job 4: a signed session.
+// From the main menu the player reads the featured news (its id saved with the account), claims the daily calendar's reward, and claims a completed mission; a signed session.
 using UnityEngine;
 using Xunit;
 
@@ -39,7 +39,7 @@ public class MenuHomeTests : MenuTest
         Assert.True(MenuBoot.RunUntil(() => MenuBoot.User.IgcBalance == before + 50));
     }
 
-    // Job 4: against a backend started with --secret, the start given the same secret signs its requests and encrypts the sensitive ones: all are accepted.
+    // Against a backend started with --secret, the start given the same secret signs its requests and encrypts the sensitive ones: all are accepted.
     [Fact]
     public void AgainstASecretBackend_SignedAndEncryptedRequestsAreAccepted()
     {

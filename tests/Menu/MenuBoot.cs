@@ -1,4 +1,4 @@
-// Jobs 8-13: the client boots the start program's scenes against the backend stand-in (its own program on a free port) and the player presses menu buttons.
+// The client boots the start program's scenes against the backend stand-in (its own program on a free port) and the player presses menu buttons.
 using System;
 using System.Net;
 using System.Net.Sockets;

@@ -1,4 +1,4 @@
-// Job 10: the player buys the dragon egg pack with the daily crystals, opens it from the dragon list, and hatches the two dragons it holds.
+// The player buys the dragon egg pack with the daily crystals, opens it from the dragon list, and hatches the two dragons it holds.
 using System.Linq;
 using Xunit;
 

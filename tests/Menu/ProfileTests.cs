@@ -1,5 +1,5 @@
-// Job 9: on the commander page the player renames, and loads the match history with each match's crystals; a row's details open.
-// Job 35: an online co-op match (the player and bots against bots) is no player-versus-player match in its history row.
+// On the commander page the player renames, and loads the match history with each match's crystals; a row's details open.
+// An online co-op match (the player and bots against bots) is no player-versus-player match in its history row.
 using System.Linq;
 using System.Net.Http;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 12: the player buys a rune in the store with the daily crystals, finds it in the rune list and sockets it into an open slot; the page is saved with the account;
+// The player buys a rune in the store with the daily crystals, finds it in the rune list and sockets it into an open slot; the page is saved with the account;
 // three runes combine into one.
 using System.Net.Http;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 16: achievements: the player's keeper loads the ship's achievements, deposits advance one, the award goes to the API and the banner shows.
+// Achievements: the player's keeper loads the ship's achievements, deposits advance one, the award goes to the API and the banner shows.
 using System.Collections.Generic;
 using QuavaVoAPIModels;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Job 17: adventure: pick a stage's challenge, its time challenge fails the run, the paid continue (or the premium currency pack a shortfall offers), hearts, the stage chest.
+// Adventure: pick a stage's challenge, its time challenge fails the run, the paid continue (or the premium currency pack a shortfall offers), hearts, the stage chest.
 using System.Collections.Generic;
 using QuavaVoAPIModels;
 using UnityEngine;

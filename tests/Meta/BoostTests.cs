@@ -1,4 +1,4 @@
-// Job 18: pre-match boosts: the grid lists owned boosts first, a click in the pre-room picks one, auto-select draws from owned copies.
+// Pre-match boosts: the grid lists owned boosts first, a click in the pre-room picks one, auto-select draws from owned copies.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 15: chat: typed lines and slash commands, lines logged through the profanity filter, developer-only commands, moderation from a name click.
+// Chat: typed lines and slash commands, lines logged through the profanity filter, developer-only commands, moderation from a name click.
 using System.IO;
 using UnityEngine;
 using Xunit;

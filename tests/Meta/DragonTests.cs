@@ -1,4 +1,4 @@
-// Job 11 (its job test is tests/Menu/DragonTests.cs): the last dragon is not sold.
+// Beside tests/Menu/DragonTests.cs: the last dragon is not sold.
 using System.Collections.Generic;
 using QuavaVoAPIModels;
 using UnityEngine;

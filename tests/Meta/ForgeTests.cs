@@ -1,4 +1,4 @@
-// Job 13: forge: a bought ore is forged in a weapon's forge through the lobby; the definition's rules; the forge page's buttons.
+// Forge: a bought ore is forged in a weapon's forge through the lobby; the definition's rules; the forge page's buttons.
 using System;
 using System.Collections.Generic;
 using QuavaVoAPIModels;

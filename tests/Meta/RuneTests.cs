@@ -1,4 +1,4 @@
-// Job 12 (its job test is tests/Menu/RuneTests.cs): the rune combiner refuses mixed tiers, and buying pages.
+// Beside tests/Menu/RuneTests.cs: the rune combiner refuses mixed tiers, and buying pages.
 using UnityEngine;
 using Xunit;
 

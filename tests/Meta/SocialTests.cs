@@ -1,4 +1,4 @@
-// Job 14: friends (list with lobby status), party invite, social requests and inbox, player report.
+// Friends (list with lobby status), party invite, social requests and inbox, player report.
 using System.Collections.Generic;
 using System.Linq;
 using QuavaVoAPIModels;

@@ -1,4 +1,4 @@
-// Job 10 (its job test is tests/Menu/PackTests.cs): the run/ menu's purchase box refuses what cannot be bought and picks the currency.
+// Beside tests/Menu/PackTests.cs: the run/ menu's purchase box refuses what cannot be bought and picks the currency.
 using UnityEngine;
 using Xunit;
 

@@ -1,5 +1,5 @@
-// Job 19 through the start's scenes: a client's character select sends its picks to the lobby server, which takes an owned
-// ship, refuses an unowned one once, and in the room settles the avatar after one refusal (no resend loop); with job 24's leaver panel,
+// Through the start's scenes: a client's character select sends its picks to the lobby server, which takes an owned
+// ship, refuses an unowned one once, and in the room settles the avatar after one refusal (no resend loop); with the match's leaver panel,
 // its leave during team setup asks first: stay keeps the player in, leave bans the player's own account for the next login.
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Jobs 20 and 21 (their job tests go through the start's roles: MapChoiceTests, OnlineSessionTests): a game server with the
+// Beside MapChoiceTests and OnlineSessionTests (which go through the start's roles): a game server with the
 // wrong token is not registered.
 using System.Collections;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 19 and 20 (their job tests go through the start's roles: CharacterSelectTests, OnlineSessionTests): the client and the
+// Beside CharacterSelectTests and OnlineSessionTests (which go through the start's roles): the client and the
 // lobby server over a loopback P2P link in one process: a second login.
 using System.Collections;
 using Xunit;

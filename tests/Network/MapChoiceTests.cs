@@ -1,4 +1,4 @@
-// Job 23 through the start's scenes: an account the backend marks developer gets the map vote panel on entering a queue; the
+// Through the start's scenes: an account the backend marks developer gets the map vote panel on entering a queue; the
 // map row it taps becomes its preference, the room's map, and the zone the game server loads.
 using Xunit;
 

@@ -1,4 +1,4 @@
-// Jobs 24, 29, 30 and 35 through the start's scenes: the game server's creep lanes send their first wave; the client's HUD follows its own ship (the hull's
+// Through the start's scenes: the game server's creep lanes send their first wave; the client's HUD follows its own ship (the hull's
 // upgrade key spends a point; its score is the game server's); a client that leaves a running match (the options' exit, the leaver menu) rejoins it from the menu; the match ends (the team
 // concedes: the client shows its defeat panel, whose Continue, once the game server has saved the match, leads straight to the scoreboard),
 // the game server saves it to the backend (its player's award, Fully operational, unlocked on the account that day, its crystals paid once) and quits, and the fresh

@@ -1,4 +1,4 @@
-// Job 24 (its job test: MatchCycleTests): the server's clock waits for players, places newcomers on teams and ends the match
+// Beside MatchCycleTests: the server's clock waits for players, places newcomers on teams and ends the match
 // on time.
 using System.Collections;
 using UnityEngine;

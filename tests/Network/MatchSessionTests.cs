@@ -1,4 +1,4 @@
-// Job 25 (its job test: OnlineSessionTests): a login the lobby did not announce is refused.
+// Beside OnlineSessionTests: a login the lobby did not announce is refused.
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 25 through the start's scenes: two clients queue for a co-op match against bots; the lobby fills the room with bots,
+// Through the start's scenes: two clients queue for a co-op match against bots; the lobby fills the room with bots,
 // the game server hosts all ten, the ship one client flies moves on the other client's screen, the other's idle ship stays in its base,
 // dies and comes back, both see the match end, and no role logs an exception.
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 14 through the start's scenes: a party invite between two clients. The inviter enters the co-op pre-room (the lobby takes
+// Through the start's scenes: a party invite between two clients. The inviter enters the co-op pre-room (the lobby takes
 // invites only from there) and presses its Steam friend's row once the lobby shows the friend online; the friend's box asks,
 // its accept makes the party, and the friend shares the inviter's pre-room (its ship pick reaches the inviter too).
 using System.Text.RegularExpressions;

@@ -1,4 +1,4 @@
-// Job 45 of 003_part: the small effect scripts of the parts scene running together over frames.
+// 003_part: the small effect scripts of the parts scene running together over frames.
 using UnityEngine;
 using Xunit;
 
@@ -6,7 +6,7 @@ using Xunit;
 public class EffectsTests
 {
     [Fact]
-    public void Job45_LookAtTurns_LifeBarFollowsMouse_RandomTintSetsColour_HammerAndTeleporterMakeTheirEffects()
+    public void LookAtTurns_LifeBarFollowsMouse_RandomTintSetsColour_HammerAndTeleporterMakeTheirEffects()
     {
         Screen.SetResolution(800, 600, false);
         PartsScene.Load();

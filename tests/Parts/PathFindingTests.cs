@@ -1,4 +1,4 @@
-// Jobs 42-44 of 003_part: the node graph of each generator, A* path query with smoothing, units on paths.
+// 003_part: the node graph of each generator, A* path query with smoothing, units on paths.
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,7 +9,7 @@ public class PathFindingTests
     static readonly Vector3 A = new Vector3(4.5f, 1, 4.5f), B = new Vector3(15.5f, 1, 4.5f);
 
     [Fact]
-    public void Job42_EachGeneratorBuildsItsGraphOverTheFloor()
+    public void EachGeneratorBuildsItsGraphOverTheFloor()
     {
         PartsScene.Load();
         Node[] g = NodeGeneratorJS.GetNodeGraph();
@@ -36,7 +36,7 @@ public class PathFindingTests
     }
 
     [Fact]
-    public void Job43_PathAroundWallIsSmoothed_StraightWhenClear()
+    public void PathAroundWallIsSmoothed_StraightWhenClear()
     {
         PartsScene.Load();
         PathFinderJS.pathFinder.pathSmoothing = _PathSmoothing.LOS;
@@ -62,7 +62,7 @@ public class PathFindingTests
     }
 
     [Fact]
-    public void Job44_UnitsWalkAroundTheWall_TheChaserCatchesItsTarget_AClickOnNothingKeepsTheRoute_AClickOnTheWayPrintsItsRoute()
+    public void UnitsWalkAroundTheWall_TheChaserCatchesItsTarget_AClickOnNothingKeepsTheRoute_AClickOnTheWayPrintsItsRoute()
     {
         PartsScene.Load();
         foreach (string at in new[] { "18.5,1.5", "2.5,1.5", "2.5,17" }) PartsScenes.Click(at);   // the start's --click: the third comes while the unit is on its way

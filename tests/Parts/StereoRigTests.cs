@@ -1,4 +1,4 @@
-// Job 41 of 002_part: the stereo rig's eyes (projection, half-screen viewport), its tuning keys, its fly, the auto camera and un-splitting.
+// 002_part: the stereo rig's eyes (projection, half-screen viewport), its tuning keys, its fly, the auto camera and un-splitting.
 using UnityEngine;
 using Xunit;
 
@@ -6,7 +6,7 @@ using Xunit;
 public class StereoRigTests
 {
     [Fact]
-    public void Job41_EyesGetHalfScreenAndOffsetView_TuningKeysMoveThem_TheFlyMovesTheRig_UnsplitGivesTheWholeScreen()
+    public void EyesGetHalfScreenAndOffsetView_TuningKeysMoveThem_TheFlyMovesTheRig_UnsplitGivesTheWholeScreen()
     {
         Screen.SetResolution(800, 600, false);
         PartsScene.Load();

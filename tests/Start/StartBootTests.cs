@@ -1,4 +1,4 @@
-// Jobs 1, 2, 3, 5 and 7 from the start: the start program's own scenes boot the client against the backend stand-in (a child process on a free port; job 1's online queue with the lobby and game server as the network tests start them).
+// From the start: the start program's own scenes boot the client against the backend stand-in (a child process on a free port; the online queue with the lobby and game server as the network tests start them).
 using System;
 using System.Diagnostics;
 using System.IO;
