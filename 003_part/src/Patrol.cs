@@ -91,7 +91,7 @@ public class Patrol : MonoBehaviour
     
     public virtual void SearchPath(Vector3 point)
     {
-        PathFinderJS.GetPath(transform.position, point, new CompilerGenerated.ab(this.SetPath));
+        PathFinderJS.GetPath(transform.position, point, new CompilerGenerated.PathCallback(this.SetPath));
     }
     
     public virtual void SetPath(Array p)

@@ -134,7 +134,7 @@ public class PatrolChase : MonoBehaviour
     
     public virtual void SearchPath(Vector3 point)
     {
-        PathFinderJS.GetPath(transform.position, point, new CompilerGenerated.ab(this.SetPath));
+        PathFinderJS.GetPath(transform.position, point, new CompilerGenerated.PathCallback(this.SetPath));
     }
     
     public virtual void SetPath(Array p)

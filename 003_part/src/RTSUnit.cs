@@ -67,7 +67,7 @@ public class RTSUnit : MonoBehaviour
     {
         // A new click replaces the route through SetPath while the old one may still be in
         // progress.
-        PathFinderJS.GetPath(transform.position, point, new CompilerGenerated.ab(this.SetPath));
+        PathFinderJS.GetPath(transform.position, point, new CompilerGenerated.PathCallback(this.SetPath));
     }
     
     public virtual void SetPath(Array p)

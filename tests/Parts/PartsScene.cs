@@ -45,7 +45,7 @@ static class PartsScene
     public static Vector3[] Path(Vector3 from, Vector3 to)
     {
         Array got = null;
-        PathFinderJS.GetPath(from, to, new CompilerGenerated.ab(p => got = p));
+        PathFinderJS.GetPath(from, to, new CompilerGenerated.PathCallback(p => got = p));
         PlayerLoop.RunUntil(() => got != null, 100);
         return (Vector3[])got.ToBuiltin(typeof(Vector3));
     }

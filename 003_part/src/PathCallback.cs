@@ -3,11 +3,11 @@ namespace CompilerGenerated
     /// <summary>
     /// The callable type UnityScript made for a path callback (one Array argument, no result).
     /// </summary>
-    public class ab : Boo.Lang.ICallable
+    public class PathCallback : Boo.Lang.ICallable
     {
         private readonly System.Action<UnityScript.Lang.Array> target;
 
-        public ab(System.Action<UnityScript.Lang.Array> target)
+        public PathCallback(System.Action<UnityScript.Lang.Array> target)
         {
             this.target = target;
         }
