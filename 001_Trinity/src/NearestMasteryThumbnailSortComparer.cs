@@ -26,13 +26,13 @@ public class NearestMasteryThumbnailSortComparer : IComparer
 		}
 		// XP still needed, smallest first: next 500 at current 420 leaves 80, which sorts ahead of
 		// 150.
-		int num = ((masterySortInfo.MasteryNextXP > 0) ? (masterySortInfo.MasteryNextXP - masterySortInfo.MasteryXP) : 0);
-		int num2 = ((masterySortInfo2.MasteryNextXP > 0) ? (masterySortInfo2.MasteryNextXP - masterySortInfo2.MasteryXP) : 0);
-		if (num > num2)
+		int xpNeeded = ((masterySortInfo.MasteryNextXP > 0) ? (masterySortInfo.MasteryNextXP - masterySortInfo.MasteryXP) : 0);
+		int xpNeeded2 = ((masterySortInfo2.MasteryNextXP > 0) ? (masterySortInfo2.MasteryNextXP - masterySortInfo2.MasteryXP) : 0);
+		if (xpNeeded > xpNeeded2)
 		{
 			return 1;
 		}
-		if (num2 > num)
+		if (xpNeeded2 > xpNeeded)
 		{
 			return -1;
 		}

@@ -515,11 +515,11 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     /// </summary>
     public int GetCurrentShipTier()
     {
-      int num1 = this.SelectedShip[0];
-      int num2 = -1;
-      if (this.Uid >= 0L && num1 >= 0)
-        Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetShipIDFromIndex, ref num1, ref num2);
-      int highestTier = QuavaVoAPIUtilities.GetHighestTier(this.Uid, num2);
+      int shipIndex = this.SelectedShip[0];
+      int shipID = -1;
+      if (this.Uid >= 0L && shipIndex >= 0)
+        Messenger<int, int>.BroadcastToAllListeners(MsgKeys.GetShipIDFromIndex, ref shipIndex, ref shipID);
+      int highestTier = QuavaVoAPIUtilities.GetHighestTier(this.Uid, shipID);
       return highestTier;
     }
 

@@ -33,14 +33,14 @@ public class PanelCombineDragonsItem : MonoBehaviour {
                 if (m_CombineText != null) {
                     // Copies still needed, e.g. count 1 gives 2. Tier 3 never shows this text
                     // because it was just cleared.
-                    int num = 3 - count;
+                    int copiesNeeded = 3 - count;
                     m_CombineText.Text = string.Empty;
                     if (tier == 1 || tier == 2) {
-                        if (num <= 0) {
+                        if (copiesNeeded <= 0) {
                             Utilities.HideAllRecursively(m_CombineText.gameObject, true);
                         } else {
                             Utilities.HideAllRecursively(m_CombineText.gameObject, false);
-                            m_CombineText.Text = LocalizationManager.Translate("UIMainMenuAssets_EvolveRequiredNum", null, num);
+                            m_CombineText.Text = LocalizationManager.Translate("UIMainMenuAssets_EvolveRequiredNum", null, copiesNeeded);
                         }
                     }
                 }
@@ -64,40 +64,40 @@ public class PanelCombineDragonsItem : MonoBehaviour {
         }
         // Tier 1 is sellable if its option has a sellback extra. Tiers 2 and 3 also need the
         // parent option to have one.
-        bool flag = false;
+        bool sellable = false;
         if (tier == 1) {
             if (option != null && option.HasExtra("sellback")) {
-                flag = true;
+                sellable = true;
             }
         } else if (tier == 2 || tier == 3) {
-            QuavaVoAPIModels.Option option2 = null;
-            Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("EndAPI:GetOption", ref parentOptionID, ref option2);
-            if (option2 != null && option2.HasExtra("sellback") && option != null && option.HasExtra("sellback")) {
-                flag = true;
+            QuavaVoAPIModels.Option parentOption = null;
+            Messenger<int, QuavaVoAPIModels.Option>.BroadcastToAllListeners("EndAPI:GetOption", ref parentOptionID, ref parentOption);
+            if (parentOption != null && parentOption.HasExtra("sellback") && option != null && option.HasExtra("sellback")) {
+                sellable = true;
             }
         }
         // Totals owned ships across every tier. The loop stops once the total passes 1. With a
         // total of 1 or less, selling is turned off, e.g. one tier-1 copy and no tier children
         // gives 1.
-        int num2 = 0;
-        QuavaVoAPIModels.Option[] optionsByType = QuavaVoAPIUtilities.GetOptionsByType("dragontier");
-        QuavaVoAPIModels.Option[] optionsByType2 = QuavaVoAPIUtilities.GetOptionsByType("ship");
-        for (int i = 0; i < optionsByType2.Length && num2 <= 1; i++) {
-            if (optionsByType2[i].UserValues != null) {
-                num2 += optionsByType2[i].UserValues.Count;
-                for (int j = 0; j < optionsByType.Length; j++) {
-                    QuavaVoAPIModels.UserOption child = optionsByType2[i].UserValues.GetChild(optionsByType[j].OptionID);
+        int shipsOwned = 0;
+        QuavaVoAPIModels.Option[] tierOptions = QuavaVoAPIUtilities.GetOptionsByType("dragontier");
+        QuavaVoAPIModels.Option[] shipOptions = QuavaVoAPIUtilities.GetOptionsByType("ship");
+        for (int i = 0; i < shipOptions.Length && shipsOwned <= 1; i++) {
+            if (shipOptions[i].UserValues != null) {
+                shipsOwned += shipOptions[i].UserValues.Count;
+                for (int j = 0; j < tierOptions.Length; j++) {
+                    QuavaVoAPIModels.UserOption child = shipOptions[i].UserValues.GetChild(tierOptions[j].OptionID);
                     if (child != null) {
-                        num2 += child.Count;
+                        shipsOwned += child.Count;
                     }
                 }
             }
         }
-        if (num2 <= 1) {
-            flag = false;
+        if (shipsOwned <= 1) {
+            sellable = false;
         }
         m_SellPrice = 0;
-        if (option != null && flag) {
+        if (option != null && sellable) {
             string extra = option.GetExtra("sellback");
             if (!string.IsNullOrEmpty(extra)) {
                 // int.Parse throws if the extra is not a plain integer.
@@ -111,7 +111,7 @@ public class PanelCombineDragonsItem : MonoBehaviour {
             }
             // The price text updates even when the button ends up hidden, which happens for no
             // copies or an unsellable row.
-            Utilities.HideAllRecursively(m_SellButton.gameObject, count <= 0 || !flag);
+            Utilities.HideAllRecursively(m_SellButton.gameObject, count <= 0 || !sellable);
         }
     }
     private void SellBackSingleItem() {

@@ -104,29 +104,29 @@ public class PanelMessageBoxJoinGame : PanelUtility
 		}
 		UserRecord userRecord = null;
 		Messenger<UserRecord>.BroadcastToAllListeners("EndAPI:GetUserInfo", ref userRecord);
-		int num;
+		int playerLevel;
 		if (userRecord != null)
 		{
-			num = userRecord.Lvl;
+			playerLevel = userRecord.Lvl;
 		}
 		else
 		{
 			// A missing record counts as level 0.
 			int? num2 = null;
-			num = num2.GetValueOrDefault();
+			playerLevel = num2.GetValueOrDefault();
 		}
-		int num3 = num;
+		int level = playerLevel;
 		// Level 4 with a minimum of 5 locks solo practice and shows "Unlocked At Level 5".
-		bool flag = num3 >= _MinLevelForSoloPractice;
+		bool soloPracticeUnlocked = level >= _MinLevelForSoloPractice;
 		if (null != _SoloPracticeButton)
 		{
-			_SoloPracticeButton.controlIsEnabled = flag;
+			_SoloPracticeButton.controlIsEnabled = soloPracticeUnlocked;
 		}
 		if (null != _SoloPracticeDetailText)
 		{
-			_SoloPracticeDetailText.Color = ((!flag) ? _SoloPracticeDetailDisabledColor : _SoloPracticeDetailEnabledColor);
+			_SoloPracticeDetailText.Color = ((!soloPracticeUnlocked) ? _SoloPracticeDetailDisabledColor : _SoloPracticeDetailEnabledColor);
 		}
-		Utilities.UpdateTextOnParentAndChildren(_UnlockMessageText, flag ? string.Empty : ("Unlocked At Level " + _MinLevelForSoloPractice));
+		Utilities.UpdateTextOnParentAndChildren(_UnlockMessageText, soloPracticeUnlocked ? string.Empty : ("Unlocked At Level " + _MinLevelForSoloPractice));
 		if (_DisabledSoloPracticeObjects != null && _DisabledSoloPracticeObjects.Length > 0)
 		{
 			GameObject[] disabledSoloPracticeObjects = _DisabledSoloPracticeObjects;
@@ -135,7 +135,7 @@ public class PanelMessageBoxJoinGame : PanelUtility
 				if (null != gameObject)
 				{
 					// These objects are active only while solo practice is locked.
-					gameObject.SetActive(!flag);
+					gameObject.SetActive(!soloPracticeUnlocked);
 				}
 			}
 		}

@@ -102,11 +102,11 @@ public class PanelRewardSelect : PanelUtility
 	public override void OnBringInEnd(EZTransition EZTFinished)
 	{
 		base.OnBringInEnd(EZTFinished);
-		bool flag = false;
+		bool fullScreenAllowed = false;
 		// Starts false; a listener may set it through the ref, and whatever value remains is
 		// applied.
-		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetIsFullScreenAllowed, ref flag);
-		GlobalSettings.SetFullScreenTemporarily(flag);
+		Messenger<bool>.BroadcastToAllListeners(MsgKeys.SetIsFullScreenAllowed, ref fullScreenAllowed);
+		GlobalSettings.SetFullScreenTemporarily(fullScreenAllowed);
 	}
 
 	private void OnDisplayRewardSelectPanel(ref string stats, ref string gamedata)
@@ -120,23 +120,23 @@ public class PanelRewardSelect : PanelUtility
 		// Reset so that an early exit below cannot leave the previous match's multipliers in
 		// place.
 		PanelRewardSelect.RewardMultiplers = new QuavaVoAPIModels.RewardMultipliers();
-		bool flag = false;
+		bool skipToMainMenu = false;
 		if (OfflineManager.IsOfflineMode())
 		{
 			// Defaults to true, so an offline session with no listener answering is treated as an
 			// active match.
-			bool flag2 = true;
-			Messenger<bool>.BroadcastToAllListeners("IsOfflineMatchActive", ref flag2);
-			if (!flag2)
+			bool offlineMatchActive = true;
+			Messenger<bool>.BroadcastToAllListeners("IsOfflineMatchActive", ref offlineMatchActive);
+			if (!offlineMatchActive)
 			{
-				flag = true;
+				skipToMainMenu = true;
 			}
 		}
 		// With no XP and no IGC there is nothing to choose, so the panel is skipped and the
 		// scoreboard is shown directly.
-		if ((xpReward == 0 && igcReward == 0) || flag)
+		if ((xpReward == 0 && igcReward == 0) || skipToMainMenu)
 		{
-			if (flag)
+			if (skipToMainMenu)
 			{
 				Debug.Log(string.Concat(new object[]
 				{
@@ -145,7 +145,7 @@ public class PanelRewardSelect : PanelUtility
 					", ",
 					igcReward,
 					", ",
-					flag,
+					skipToMainMenu,
 					")"
 				}));
 				// This path skips the scoreboard entirely.
@@ -163,16 +163,16 @@ public class PanelRewardSelect : PanelUtility
 			Utilities.UpdateTextOnParentAndChildren(this.m_TimeRemaining, string.Empty, false);
 			if (this._titanPassExists)
 			{
-				int num = igcReward;
+				int titanPassIgc = igcReward;
 				// This is only a preview of the boosted IGC, and the multiplier is applied only
 				// when it is positive. For example, 50 IGC with a multiplier of 1.5 shows 75, and
 				// a multiplier of 0 leaves 50.
 				QuavaVoAPIModels.RewardMultipliers rewardMultipliers = QuavaVoAPIUtilities.GetRewardMultipliers(5733);
 				if (rewardMultipliers.IGC > 0f)
 				{
-					num = Mathf.RoundToInt((float)num * rewardMultipliers.IGC);
+					titanPassIgc = Mathf.RoundToInt((float)titanPassIgc * rewardMultipliers.IGC);
 				}
-				Utilities.UpdateTextOnParentAndChildren(this.m_TitanPassIgcReward, num.ToString(), false);
+				Utilities.UpdateTextOnParentAndChildren(this.m_TitanPassIgcReward, titanPassIgc.ToString(), false);
 			}
 			// Counts must be refreshed before the button states, which read them.
 			this.UpdateMarkCounts();
@@ -269,7 +269,7 @@ public class PanelRewardSelect : PanelUtility
 
 	private void OnOptionUpdate(ref QuavaVoAPIModels.UserOptionUpdateList optionList)
 	{
-		bool flag = false;
+		bool markCountsChanged = false;
 		foreach (QuavaVoAPIModels.UserOptionUpdate current in optionList.Updates)
 		{
 			QuavaVoAPIModels.UserOption userOption = current.UserOption;
@@ -277,11 +277,11 @@ public class PanelRewardSelect : PanelUtility
 			// trigger one refresh.
 			if (userOption.OptionID == 127 || userOption.OptionID == 128)
 			{
-				flag = true;
+				markCountsChanged = true;
 				break;
 			}
 		}
-		if (flag)
+		if (markCountsChanged)
 		{
 			this.UpdateMarkCounts();
 			this.UpdateButtonStates();
@@ -294,11 +294,11 @@ public class PanelRewardSelect : PanelUtility
 		// this component and the name Skip_Confirm. Otherwise the skip happens at once.
 		if (this.m_MessageBoxSkipName != null && this.m_MessageBoxSkipName.Length > 0)
 		{
-			string text = this.m_MessageBoxSkipName;
-			MonoBehaviour monoBehaviour = this;
-			string text2 = "Skip_Confirm";
-			string text3 = string.Empty;
-			Messenger<string, MonoBehaviour, string, string>.BroadcastToAllListeners("MessageBox", ref text, ref monoBehaviour, ref text2, ref text3);
+			string messageBoxID = this.m_MessageBoxSkipName;
+			MonoBehaviour invoker = this;
+			string methodAccept = "Skip_Confirm";
+			string methodCancel = string.Empty;
+			Messenger<string, MonoBehaviour, string, string>.BroadcastToAllListeners("MessageBox", ref messageBoxID, ref invoker, ref methodAccept, ref methodCancel);
 		}
 		else
 		{
@@ -343,11 +343,11 @@ public class PanelRewardSelect : PanelUtility
 		{
 			if (this.m_MessageBoxEpicWarMarkName != null && this.m_MessageBoxEpicWarMarkName.Length > 0)
 			{
-				string text = this.m_MessageBoxEpicWarMarkName;
-				MonoBehaviour monoBehaviour = this;
-				string text2 = "EpicWarMark_Purchase";
-				string text3 = string.Empty;
-				Messenger<string, MonoBehaviour, string, string>.BroadcastToAllListeners("MessageBox", ref text, ref monoBehaviour, ref text2, ref text3);
+				string messageBoxID = this.m_MessageBoxEpicWarMarkName;
+				MonoBehaviour invoker = this;
+				string methodAccept = "EpicWarMark_Purchase";
+				string methodCancel = string.Empty;
+				Messenger<string, MonoBehaviour, string, string>.BroadcastToAllListeners("MessageBox", ref messageBoxID, ref invoker, ref methodAccept, ref methodCancel);
 			}
 		}
 		else
@@ -383,9 +383,9 @@ public class PanelRewardSelect : PanelUtility
 		// counts as won.
 		bool youWereOnWinningTeam = bestTeamOnSnapshot == teamOnLastSetup;
 		this._elapsedTime = MetricsManager.GetTimeElapsed();
-		bool flag = false;
-		Messenger<bool>.BroadcastToAllListeners("GetLastMatchPVP", ref flag);
-		return MetricsManager.CalcXpForMatch(this._elapsedTime, youWereOnWinningTeam, flag);
+		bool lastMatchPvp = false;
+		Messenger<bool>.BroadcastToAllListeners("GetLastMatchPVP", ref lastMatchPvp);
+		return MetricsManager.CalcXpForMatch(this._elapsedTime, youWereOnWinningTeam, lastMatchPvp);
 	}
 
 	/// <summary>
@@ -394,19 +394,19 @@ public class PanelRewardSelect : PanelUtility
 	/// </summary>
 	public static void CalculateMinimumRewards(ref int igcPossible, float elapsedTime)
 	{
-		int num = 4;
-		int num2 = 80;
-		int num3 = (int)(elapsedTime / 60f) * num;
-		if (num3 > num2)
+		int igcPerMinute = 4;
+		int maxMinimumIgc = 80;
+		int minimumIgc = (int)(elapsedTime / 60f) * igcPerMinute;
+		if (minimumIgc > maxMinimumIgc)
 		{
-			num3 = num2;
+			minimumIgc = maxMinimumIgc;
 		}
-		igcPossible += num3;
+		igcPossible += minimumIgc;
 	}
 
 	private int GetIgcReward()
 	{
-		int num = 0;
+		int igcReward = 0;
 		QuavaVoAPIModels.UserRecord user = null;
 		Messenger<QuavaVoAPIModels.UserRecord>.BroadcastToAllListeners("EndAPI:GetUserInfo", ref user);
 		PlayerNode playerNode = null;
@@ -426,11 +426,11 @@ public class PanelRewardSelect : PanelUtility
 				// Only repeatable achievements contribute IGC.
 				if (option != null && option.IsRepeatable)
 				{
-					num += current.IgcValue;
+					igcReward += current.IgcValue;
 				}
 			}
-			PanelRewardSelect.CalculateMinimumRewards(ref num, this._elapsedTime);
+			PanelRewardSelect.CalculateMinimumRewards(ref igcReward, this._elapsedTime);
 		}
-		return num;
+		return igcReward;
 	}
 }

@@ -183,18 +183,18 @@ public class PanelSearchingForLobby : PanelUtility
 		}
 		if (null != this._gaugeTime)
 		{
-			SpriteText component = this._gaugeTime.GetComponent<SpriteText>();
-			if (null != component)
+			SpriteText timeText = this._gaugeTime.GetComponent<SpriteText>();
+			if (null != timeText)
 			{
-				component.Text = string.Empty;
+				timeText.Text = string.Empty;
 			}
 		}
 		if (null != this._gaugeLastPlayer)
 		{
-			SpriteText component2 = this._gaugeLastPlayer.GetComponent<SpriteText>();
-			if (null != component2)
+			SpriteText lastPlayerText = this._gaugeLastPlayer.GetComponent<SpriteText>();
+			if (null != lastPlayerText)
 			{
-				component2.Text = string.Empty;
+				lastPlayerText.Text = string.Empty;
 			}
 		}
 	}
@@ -203,11 +203,11 @@ public class PanelSearchingForLobby : PanelUtility
 	{
 		// Timers run 100000 s with remaining set to length minus wait, so the elapsed time equals
 		// the reported wait. For example, a 42 s wait gives 99958 remaining and shows 42.
-		float num = 100000f;
+		float timerLength = 100000f;
 		if (null != this._gaugeTime)
 		{
-			this._waitTimer = new Timer(num, false);
-			this._waitTimer.SetRemaining(num - queueInfo.YourWaitTime);
+			this._waitTimer = new Timer(timerLength, false);
+			this._waitTimer.SetRemaining(timerLength - queueInfo.YourWaitTime);
 			this._gaugeTime.m_CountdownStartsAt = -1f;
 			this._gaugeTime.m_ShowElapsed = true;
 			this._gaugeTime.SetTimer(this._waitTimer);
@@ -215,8 +215,8 @@ public class PanelSearchingForLobby : PanelUtility
 		}
 		if (null != this._gaugeLastPlayer)
 		{
-			this._lastWaitTimer = new Timer(num, false);
-			this._lastWaitTimer.SetRemaining(num - queueInfo.LastWaitTime);
+			this._lastWaitTimer = new Timer(timerLength, false);
+			this._lastWaitTimer.SetRemaining(timerLength - queueInfo.LastWaitTime);
 			this._gaugeLastPlayer.m_CountdownStartsAt = -1f;
 			this._gaugeLastPlayer.m_ShowElapsed = true;
 			this._gaugeLastPlayer.SetTimer(this._lastWaitTimer);
@@ -230,36 +230,36 @@ public class PanelSearchingForLobby : PanelUtility
 		{
 			this._textGaugeLastPlayer.Text = this._defaultGaugeLastPlayerText;
 		}
-		bool flag = false;
-		NetworkLobbyBase.MatchTypes param = NetworkLobbyBase.MatchTypes.PVP;
-		Messenger<NetworkLobbyBase.MatchTypes>.BroadcastToAllListeners("GetCurrentQueueType", ref param);
-		flag = (param == NetworkLobbyBase.MatchTypes.PVP || param == NetworkLobbyBase.MatchTypes.PVP_WITH_AI);
-		int num2 = 0;
-		Messenger<int>.BroadcastToAllListeners("GetPartySize", ref num2);
+		bool pvpQueue = false;
+		NetworkLobbyBase.MatchTypes queueType = NetworkLobbyBase.MatchTypes.PVP;
+		Messenger<NetworkLobbyBase.MatchTypes>.BroadcastToAllListeners("GetCurrentQueueType", ref queueType);
+		pvpQueue = (queueType == NetworkLobbyBase.MatchTypes.PVP || queueType == NetworkLobbyBase.MatchTypes.PVP_WITH_AI);
+		int partySize = 0;
+		Messenger<int>.BroadcastToAllListeners("GetPartySize", ref partySize);
 		// For PVP queues a room needs at least twice the party size. A party of 3 raises the
 		// requirement to 6; it is never lowered.
-		if (num2 * 2 > queueInfo.RequiredClientsForRoom && flag)
+		if (partySize * 2 > queueInfo.RequiredClientsForRoom && pvpQueue)
 		{
-			queueInfo.RequiredClientsForRoom = num2 * 2;
+			queueInfo.RequiredClientsForRoom = partySize * 2;
 		}
 		// PVP counts only players in the same tier; other queues count every queued client.
-		int num3 = (!flag) ? queueInfo.QueuedClientCount : queueInfo.PlayersInSameTier;
+		int playersCounted = (!pvpQueue) ? queueInfo.QueuedClientCount : queueInfo.PlayersInSameTier;
 		// Having no empty servers takes precedence over any player count.
 		if (queueInfo.EmptyServers == 0)
 		{
 			this.SetLabel(LocalizationManager.Translate(this._labelNoServers, null, new object[0]));
 		}
-		else if (num3 >= queueInfo.RequiredClientsForRoom)
+		else if (playersCounted >= queueInfo.RequiredClientsForRoom)
 		{
 			this.SetLabel(LocalizationManager.Translate(this._labelSearching, null, new object[0]));
 		}
 		else
 		{
 			// For example, 8 required and 5 counted passes 3 and 8 as format arguments.
-			int num4 = queueInfo.RequiredClientsForRoom - num3;
+			int playersNeeded = queueInfo.RequiredClientsForRoom - playersCounted;
 			this.SetLabel(LocalizationManager.Translate(this._labelWaiting, null, new object[]
 			{
-				num4,
+				playersNeeded,
 				queueInfo.RequiredClientsForRoom
 			}));
 		}
