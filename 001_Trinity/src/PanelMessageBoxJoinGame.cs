@@ -112,12 +112,10 @@ public class PanelMessageBoxJoinGame : PanelUtility
 		else
 		{
 			// A missing record counts as level 0.
-			int? num2 = null;
-			playerLevel = num2.GetValueOrDefault();
+			playerLevel = 0;
 		}
-		int level = playerLevel;
 		// Level 4 with a minimum of 5 locks solo practice and shows "Unlocked At Level 5".
-		bool soloPracticeUnlocked = level >= _MinLevelForSoloPractice;
+		bool soloPracticeUnlocked = playerLevel >= _MinLevelForSoloPractice;
 		if (null != _SoloPracticeButton)
 		{
 			_SoloPracticeButton.controlIsEnabled = soloPracticeUnlocked;
