@@ -3351,7 +3351,7 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 				{
 					// The first skin whose optionID is -99 is the one auto-selected as the forged
 					// skin.
-					if (weaponInfo.skinInfo[i].optionID == -99)
+					if (weaponInfo.skinInfo[i].optionID == Constants.s_ForgeSkinID)
 					{
 						forgedSkinIndex = i;
 						break;

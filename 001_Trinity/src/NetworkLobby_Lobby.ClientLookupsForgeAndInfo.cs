@@ -377,7 +377,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     // nothing is sent.
     for (int index = 0; index < shipInfo.skinInfo.Length; ++index)
     {
-      if (shipInfo.skinInfo[index].optionID == -99)
+      if (shipInfo.skinInfo[index].optionID == Constants.s_ForgeSkinID)
       {
         cInfo.SelectedSkin[(int) selection] = index;
         this.SendSkinSelection(selection, cInfo);
