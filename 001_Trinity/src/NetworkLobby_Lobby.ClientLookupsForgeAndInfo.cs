@@ -137,10 +137,10 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     if (this.m_RequireValidSessionID && clientInfo.SessionID == 0L)
     {
       this.RPCtoPeer("InvalidSession", info.sender, new object[0]);
-      Debug.Log((object) ("Received Client Join Preroom Request with 0 SessionID: " + (object) clientInfo.Uid + "," + (object) clientInfo.Peer.endpoint));
+      Debug.Log("Received Client Join Preroom Request with 0 SessionID: " + clientInfo.Uid + "," + clientInfo.Peer.endpoint);
       return;
     }
-    Debug.Log((object) ("Received Client Join Preroom Request: " + (object) clientInfo.Uid + "," + (object) clientInfo.Peer.endpoint));
+    Debug.Log("Received Client Join Preroom Request: " + clientInfo.Uid + "," + clientInfo.Peer.endpoint);
     clientInfo.QueueType = matchType;
     ClientInfo activeClient;
     ServerInfo activeServer;
@@ -148,10 +148,10 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     // pre-room.
     if (this.GetActiveClient(clientInfo.Uid, out activeClient, out activeServer))
     {
-      Debug.Log((object) ("Client was in existing server match:" + (object) clientInfo.Uid + "," + (object) clientInfo.Peer.endpoint));
+      Debug.Log("Client was in existing server match:" + clientInfo.Uid + "," + clientInfo.Peer.endpoint);
       this.RPCtoPeer("ExistingMatch", clientInfo.Peer, new object[0]);
       if (this.m_ClientsWaitingOnRejoin.ContainsKey(clientInfo.Peer))
-        Debug.LogWarning((object) ("Client was already in the rejoin list:" + (object) clientInfo.Uid + "," + (object) clientInfo.Peer.endpoint));
+        Debug.LogWarning("Client was already in the rejoin list:" + clientInfo.Uid + "," + clientInfo.Peer.endpoint);
       else
         this.m_ClientsWaitingOnRejoin.Add(clientInfo.Peer, clientInfo);
     }
@@ -268,7 +268,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     Messenger<long, int, string>.BroadcastToAllListeners("EndAPI:GetUserForgeLoadout", ref cInfo.Uid, ref weaponID, ref loadout);
     ForgeLoadout forgeLoadout = new ForgeLoadout(loadout);
     loadout = forgeLoadout.ToStringClient();
-    Debug.Log((object) ("Sending Updated Client Forge Loadout (" + (object) weaponID + "): " + loadout));
+    Debug.Log("Sending Updated Client Forge Loadout (" + weaponID + "): " + loadout);
     this.RPCtoPeer("ForgeLoadout", cInfo.Peer, new object[2]
     {
       (object) weaponID,
@@ -311,7 +311,7 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     {
       if (this.m_ForgeUpdateParentObj == null)
         this.m_ForgeUpdateParentObj = new GameObject("ForgeUpdaterParent");
-      GameObject updaterObject = new GameObject("ForgeUpdater-" + (object) cInfo.Uid);
+      GameObject updaterObject = new GameObject("ForgeUpdater-" + cInfo.Uid);
       updaterObject.transform.parent = this.m_ForgeUpdateParentObj.transform;
       cInfo.ForgeUpdater = updaterObject.AddComponent<ForgeLobbyUpdater>();
       cInfo.ForgeUpdater.m_Client = cInfo.Peer;
