@@ -264,11 +264,11 @@ public class ForgeDefinition : MonoBehaviour
                 }
 
                 spentOption = originalForgeOption.OptionID;
-                int num = -1;
+                int optionDelta = -1;
                 string iname = weaponID.ToString() + ":" + bDef.Name;
-                // Takes one of the element option (num = -1), tagged "weaponID:name". For weapon
+                // Takes one of the element option (optionDelta = -1), tagged "weaponID:name". For weapon
                 // 12 that gives "12:Fire".
-                Messenger<long, int, int, string>.BroadcastToAllListeners("EndAPI:ForgeOption", ref endAccountID, ref originalForgeOption.OptionID, ref num, ref iname);
+                Messenger<long, int, int, string>.BroadcastToAllListeners("EndAPI:ForgeOption", ref endAccountID, ref originalForgeOption.OptionID, ref optionDelta, ref iname);
 
                 listModified = new List<string>();
 
@@ -410,10 +410,10 @@ public class ForgeDefinition : MonoBehaviour
         }
 
         //spend our forge token
-        int num = -1;
+        int optionDelta = -1;
         string iname = weaponID.ToString() + ":" + entryName;
         // The token is spent before the entry is finished and the loadout is saved.
-        Messenger<long, int, int, string>.BroadcastToAllListeners("EndAPI:ForgeOption", ref endAccountID, ref forgeTokens.OptionID, ref num, ref iname);
+        Messenger<long, int, int, string>.BroadcastToAllListeners("EndAPI:ForgeOption", ref endAccountID, ref forgeTokens.OptionID, ref optionDelta, ref iname);
 
         listModified = new List<string>();
         FinishForgeEntry(endAccountID, entryName, forgeLoadout, ref listModified);
@@ -449,9 +449,9 @@ public class ForgeDefinition : MonoBehaviour
 
     protected void UnlockReward(RewardDefinition def, ForgeLoadout fLoadout, long endAccountID, int weaponID)
     {
-        int num = 1;
+        int optionDelta = 1;
         string iname = weaponID.ToString() + ":" + def.Name;
-        Messenger<long, int, int, string>.BroadcastToAllListeners("EndAPI:ForgeOption", ref endAccountID, ref def.OptionID, ref num, ref iname);
+        Messenger<long, int, int, string>.BroadcastToAllListeners("EndAPI:ForgeOption", ref endAccountID, ref def.OptionID, ref optionDelta, ref iname);
 
         fLoadout.SetValue(def.Name, string.Empty);
     }
