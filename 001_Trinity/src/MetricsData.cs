@@ -51,12 +51,12 @@ public partial class MetricsManager
 		{
 			get
 			{
-				int num = 0;
+				int totalKills = 0;
 				foreach (int value in Kills.Values)
 				{
-					num += value;
+					totalKills += value;
 				}
-				return num;
+				return totalKills;
 			}
 		}
 
@@ -64,12 +64,12 @@ public partial class MetricsManager
 		{
 			get
 			{
-				int num = 0;
+				int totalDeaths = 0;
 				foreach (int value in Deaths.Values)
 				{
-					num += value;
+					totalDeaths += value;
 				}
-				return num;
+				return totalDeaths;
 			}
 		}
 
@@ -77,12 +77,12 @@ public partial class MetricsManager
 		{
 			get
 			{
-				int num = 0;
+				int totalAssists = 0;
 				foreach (int value in Assists.Values)
 				{
-					num += value;
+					totalAssists += value;
 				}
-				return num;
+				return totalAssists;
 			}
 		}
 
