@@ -635,14 +635,14 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
       if (dragonOptionID == -1)
         return true;
       List<int> intList = (List<int>) null;
-      bool flag = true;
+      bool isUsable = true;
       if (TeamID == 0)
         intList = this.ClaimedDragonsListTeam0;
       else if (TeamID == 1)
         intList = this.ClaimedDragonsListTeam1;
       if (intList.Contains(dragonOptionID))
-        flag = false;
-      return flag;
+        isUsable = false;
+      return isUsable;
     }
 
     public bool IsWeaponUsableOnTeam(int weaponOptionID, int TeamID)
@@ -650,14 +650,14 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
       if (weaponOptionID == -1)
         return true;
       List<int> intList = (List<int>) null;
-      bool flag = true;
+      bool isUsable = true;
       if (TeamID == 0)
         intList = this.ClaimedWeaponsListTeam0;
       else if (TeamID == 1)
         intList = this.ClaimedWeaponsListTeam1;
       if (intList.Contains(weaponOptionID))
-        flag = false;
-      return flag;
+        isUsable = false;
+      return isUsable;
     }
 
     /// <summary>
@@ -686,10 +686,10 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
       // median path, which returns cNoRating.
       if (avg)
       {
-        int num = 0;
+        int ratingSum = 0;
         foreach (ClientInfo client in this.Clients)
-          num += client.PlayerRating;
-        return num / this.Clients.Count;
+          ratingSum += client.PlayerRating;
+        return ratingSum / this.Clients.Count;
       }
       if (this.Clients.Count == 0)
         return -9999;
