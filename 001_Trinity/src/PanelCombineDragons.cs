@@ -108,21 +108,21 @@ public class PanelCombineDragons : PanelUtility {
                 // Loadout 0 describes the tier 2 upgrade and loadout 1 the tier 3 upgrade. A
                 // missing entry gives empty text.
                 string text = (component.m_TierLoadouts.Length <= 0) ? string.Empty : GetTierUpgradeText(component.m_TierLoadouts[0]);
-                string text2 = (component.m_TierLoadouts.Length <= 1) ? string.Empty : GetTierUpgradeText(component.m_TierLoadouts[1]);
+                string tier3Text = (component.m_TierLoadouts.Length <= 1) ? string.Empty : GetTierUpgradeText(component.m_TierLoadouts[1]);
                 if (null != m_Tier2UpgradeText) {
                     m_Tier2UpgradeText.Text = text;
                 }
                 if (null != m_Tier3UpgradeText) {
                     // Tier 3 text is cumulative: the tier 2 effects, a newline, then the tier 3
                     // effects. With no tier 2 text it is just the tier 3 text.
-                    m_Tier3UpgradeText.Text = ((!string.IsNullOrEmpty(text)) ? (text + "\n" + text2) : text2);
+                    m_Tier3UpgradeText.Text = ((!string.IsNullOrEmpty(text)) ? (text + "\n" + tier3Text) : tier3Text);
                 }
             }
         }
-        QuavaVoAPIModels.Option option2 = null;
+        QuavaVoAPIModels.Option shipOption = null;
         // The title changes only when the option resolves. Otherwise the previous title stays.
-        if (QuavaVoAPIUtilities.GetOption(shipOptionID, out option2, QuavaVo.Localization.Locale.xx) && m_PanelTitleText != null) {
-            m_PanelTitleText.Text = LocalizationManager.Translate("UIMainMenuAssets_PanelCombineDragonTitle", null, option2.Name);
+        if (QuavaVoAPIUtilities.GetOption(shipOptionID, out shipOption, QuavaVo.Localization.Locale.xx) && m_PanelTitleText != null) {
+            m_PanelTitleText.Text = LocalizationManager.Translate("UIMainMenuAssets_PanelCombineDragonTitle", null, shipOption.Name);
         }
     }
     /// <summary>
