@@ -252,12 +252,12 @@ public class PanelLordEdit : PanelUtility
 
 	private void ChangeName()
 	{
-		bool flag = false;
+		bool handleSet = false;
 		string message = m_EditName.Text;
 		Messenger<string>.BroadcastToAllListeners("EndAPI:SetUserHandle", ref message);
-		flag = true;
+		handleSet = true;
 		// StateNum 0 means share. A feed option ID of 0 turns the post off.
-		if (flag && null != m_SendToFacebookCheck && m_SendToFacebookCheck.StateNum == 0 && m_FacebookFeedOptionID != 0)
+		if (handleSet && null != m_SendToFacebookCheck && m_SendToFacebookCheck.StateNum == 0 && m_FacebookFeedOptionID != 0)
 		{
 			JavaScriptCommunicator.PostToFeed(m_FacebookFeedOptionID);
 		}
