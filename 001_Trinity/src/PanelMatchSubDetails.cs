@@ -85,10 +85,10 @@ public class PanelMatchSubDetails : MonoBehaviour
 		}
 		if (null != webWeapon)
 		{
-			Option option2 = null;
-			if (QuavaVoAPIUtilities.GetOption(mplayer.WeaponOptionID, out option2))
+			Option weaponOption = null;
+			if (QuavaVoAPIUtilities.GetOption(mplayer.WeaponOptionID, out weaponOption))
 			{
-				webWeapon.LoadImage(option2.ThumbnailUrl);
+				webWeapon.LoadImage(weaponOption.ThumbnailUrl);
 			}
 		}
 	}
