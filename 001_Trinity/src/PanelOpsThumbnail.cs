@@ -271,8 +271,8 @@ public class PanelOpsThumbnail : PanelUtility {
 		}
 
 		if(null != textSelectedSlotNumber) {
-			int num = (isSelected ? selectionSlot : currentSlot) +1;
-			Utilities.UpdateTextOnParentAndChildren(textSelectedSlotNumber, num.ToString());
+			int slotLabelNumber = (isSelected ? selectionSlot : currentSlot) +1;
+			Utilities.UpdateTextOnParentAndChildren(textSelectedSlotNumber, slotLabelNumber.ToString());
 			textSelectedSlotNumber.Hide(!isSelected || !isInLobbyRoom);
 		}
 
