@@ -125,17 +125,17 @@ public class PanelScoreboard : PanelUtility
 
 	private void OnRebuildAchievementTable()
 	{
-		float num = 0f;
+		float scrollPosition = 0f;
 		if (null != this.m_AchievementTable)
 		{
 			// The scroll position is saved so the rebuilt table reopens where the player was.
-			num = this.m_AchievementTable.GetScrollListPosition();
+			scrollPosition = this.m_AchievementTable.GetScrollListPosition();
 		}
 		this.EmptyAchievementTable();
 		this.PopulateAchievementTable();
 		if (null != this.m_AchievementTable)
 		{
-			this.m_AchievementTable.ScrollListToPosition(num);
+			this.m_AchievementTable.ScrollListToPosition(scrollPosition);
 		}
 	}
 
@@ -186,21 +186,21 @@ public class PanelScoreboard : PanelUtility
 		{
 			return;
 		}
-		int num = 0;
+		int wallPostID = 0;
 		List<int> list2 = new List<int>();
 		foreach (int current in list)
 		{
 			list2.Add(current);
 		}
-		num = this.m_MultiAchievementWallPostID;
-		if (num > 0)
+		wallPostID = this.m_MultiAchievementWallPostID;
+		if (wallPostID > 0)
 		{
 			FBPostToWall fBPostToWall = base.gameObject.GetComponent<FBPostToWall>();
 			if (!fBPostToWall)
 			{
 				fBPostToWall = base.gameObject.AddComponent<FBPostToWall>();
 			}
-			fBPostToWall.SetWallPostID(num);
+			fBPostToWall.SetWallPostID(wallPostID);
 			if (list2.Count > 1)
 			{
 				string[] value = Array.ConvertAll<int, string>(list2.ToArray(), new Converter<int, string>(Convert.ToString));
