@@ -84,13 +84,13 @@ public class PanelSearchingForLobby : PanelUtility
 			this._defaultGaugeLastPlayerText = this._textGaugeLastPlayer.text;
 		}
 		this.SetLabel(string.Empty);
-		bool flag = false;
-		Messenger<bool>.BroadcastToAllListeners("GetIsInLobby", ref flag);
+		bool isInLobby = false;
+		Messenger<bool>.BroadcastToAllListeners("GetIsInLobby", ref isInLobby);
 		// If the lobby was joined before this panel started, it is hidden as if the join message
 		// had arrived.
-		if (flag)
+		if (isInLobby)
 		{
-			this.OnJoinedLobbyRoom(ref flag);
+			this.OnJoinedLobbyRoom(ref isInLobby);
 		}
 		base.Start();
 	}
