@@ -14,10 +14,10 @@ public class UITooltip_Loadout_BattleChop : UITooltip_Loadout
 		// LoadoutMulti.
 		LoadoutMulti loadoutMulti = ((!(null != loadoutLauncher) || !(null != loadoutLauncher.m_FireOnOthersDeath.LoadoutToFire)) ? null : ((LoadoutMulti)loadoutLauncher.m_FireOnOthersDeath.LoadoutToFire));
 		LoadoutHeal loadoutHeal = null;
-		float num = 0f;
+		float healPercent = 0f;
 		if (null != loadoutMulti)
 		{
-			// Only the first child with a LoadoutHeal is used. If no child has one, num stays 0
+			// Only the first child with a LoadoutHeal is used. If no child has one, healPercent stays 0
 			// and the field shows "0%" rather than a dash.
 			foreach (Transform item in loadoutMulti.transform)
 			{
@@ -27,7 +27,7 @@ public class UITooltip_Loadout_BattleChop : UITooltip_Loadout
 					loadoutHeal = transform.GetComponent<LoadoutHeal>();
 					if (null != loadoutHeal)
 					{
-						num = loadoutHeal.m_PercentageHeal * 100f;
+						healPercent = loadoutHeal.m_PercentageHeal * 100f;
 					}
 				}
 			}
@@ -46,7 +46,7 @@ public class UITooltip_Loadout_BattleChop : UITooltip_Loadout
 				return "---";
 			}
 			// G4 keeps up to four significant digits, so 0.125 heal shows "12.5%".
-			return num.ToString("G4") + "%";
+			return healPercent.ToString("G4") + "%";
 		default:
 			return base.GetTooltipStatString(LoadoutInstance, EnumIndex);
 		}
