@@ -25,12 +25,12 @@ public class UITooltip_Loadout_SpiritAttack : UITooltip_Loadout
 					Projectile m_ProjectilePrefab = component.m_ProjectilePrefab;
 					if (null != m_ProjectilePrefab)
 					{
-						Hardpoints component2 = m_ProjectilePrefab.GetComponent<Hardpoints>();
+						Hardpoints hardpoints = m_ProjectilePrefab.GetComponent<Hardpoints>();
 						// Only the first hardpoint loadout is considered, and the length check
 						// avoids indexing an empty array.
-						if (null != component2 && component2.m_LoadoutPrefabs.Length > 0)
+						if (null != hardpoints && hardpoints.m_LoadoutPrefabs.Length > 0)
 						{
-							LoadoutLauncher loadoutLauncher2 = (LoadoutLauncher)component2.m_LoadoutPrefabs[0];
+							LoadoutLauncher loadoutLauncher2 = (LoadoutLauncher)hardpoints.m_LoadoutPrefabs[0];
 							if (null != loadoutLauncher2)
 							{
 								projectile2 = loadoutLauncher2.m_ProjectilePrefab;
