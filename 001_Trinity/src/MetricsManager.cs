@@ -499,26 +499,26 @@ public partial class MetricsManager
 				}
 				if (awardFirstWin)
 				{
-					Debug.Log((object)("Awarding First Win of the Day (" + EndAccountID + ")"));
+					Debug.Log("Awarding First Win of the Day (" + EndAccountID + ")");
 					Messenger<Constants.Achievements>.Broadcast(listener, "AchieveMatchEnd", ref achievement);
 				}
 				else
 				{
-					Debug.Log((object)("Hasn't been Long Enough For New First Win Of the Day: " + timeSpan.TotalDays.ToString("F2") + " days (" + EndAccountID + ")"));
+					Debug.Log("Hasn't been Long Enough For New First Win Of the Day: " + timeSpan.TotalDays.ToString("F2") + " days (" + EndAccountID + ")");
 				}
 			}
 			else if (!isPvP)
 			{
-				Debug.Log((object)("Not a PVP match - No First Win of the Day (" + EndAccountID + ")"));
+				Debug.Log("Not a PVP match - No First Win of the Day (" + EndAccountID + ")");
 			}
 			else if (EndAccountID <= 0)
 			{
-				Debug.Log((object)("Not a player account - No First Win of the Day (" + EndAccountID + ")"));
+				Debug.Log("Not a player account - No First Win of the Day (" + EndAccountID + ")");
 			}
 		}
 		else if (checkFirstWinOfTheDay)
 		{
-			Debug.Log((object)("Not on winning team - no First Win of the Day (" + EndAccountID + ")"));
+			Debug.Log("Not on winning team - no First Win of the Day (" + EndAccountID + ")");
 		}
 		achievement = Constants.Achievements.Recreational;
 		Messenger<Constants.Achievements>.Broadcast(listener, "AchieveMatchEnd", ref achievement);
@@ -575,7 +575,7 @@ public partial class MetricsManager
 		}
 		// XP is granted whether or not the player disconnected.
 		XpEarned = CalcXpForMatch(elapsedGameTime, winningTeam == Team, isPVP);
-		Debug.Log((object)("Saving Player Score (" + EndAccountID + ") [" + Handle + "]: " + Score + ", " + SessionID + ", " + AfkVal + ", " + SpeedHackTriggers + ", " + SpeedHackBans + ", " + avgLatency + ", " + disconnected + ", " + DisconnectTime));
+		Debug.Log("Saving Player Score (" + EndAccountID + ") [" + Handle + "]: " + Score + ", " + SessionID + ", " + AfkVal + ", " + SpeedHackTriggers + ", " + SpeedHackBans + ", " + avgLatency + ", " + disconnected + ", " + DisconnectTime);
 	}
 
 	/// <summary>
@@ -602,14 +602,14 @@ public partial class MetricsManager
 	/// </summary>
 	public static void CalculateAndApplyRatings()
 	{
-		Debug.Log((object)"Beginning Rating Calculations -------");
+		Debug.Log("Beginning Rating Calculations -------");
 		ArrayList players = null;
 		Messenger<ArrayList>.BroadcastToAllListeners("GetPlayerList", ref players);
 		// With sm_BotsCancelRating set, any bot skips rating entirely, so the bot branches below
 		// run only when it is cleared.
 		if (sm_BotsCancelRating && MatchContainsBots(players))
 		{
-			Debug.Log((object)"Match Contained Bots - Skipping Rating");
+			Debug.Log("Match Contained Bots - Skipping Rating");
 			return;
 		}
 		int winningTeam = -1;
@@ -618,10 +618,10 @@ public partial class MetricsManager
 		// Prevents division by zero in connectionPercent.
 		if (timeElapsed == 0f)
 		{
-			Debug.LogError((object)"Got Invalid Match Duration During Rating Calculation");
+			Debug.LogError("Got Invalid Match Duration During Rating Calculation");
 			timeElapsed = 1f;
 		}
-		Debug.Log((object)("Winning Team: " + winningTeam + ", Match Duration: " + timeElapsed + ", Player Count: " + players.Count));
+		Debug.Log("Winning Team: " + winningTeam + ", Match Duration: " + timeElapsed + ", Player Count: " + players.Count);
 		int[] teamRatings = new int[2];
 		int[] teamPlayerCounts = new int[2];
 		int[] teamLeaverCounts = new int[2];
@@ -642,12 +642,12 @@ public partial class MetricsManager
 				// nothing to the averages and get no delta.
 				if (userInfo == null)
 				{
-					Debug.LogError((object)("Missing Player API Info (" + player.Metrics.EndAccountID + ")"));
+					Debug.LogError("Missing Player API Info (" + player.Metrics.EndAccountID + ")");
 					continue;
 				}
 				if (userInfo.Rating == 0f)
 				{
-					Debug.LogError((object)("Player API Has 0 Rating! (" + player.Metrics.EndAccountID + ")"));
+					Debug.LogError("Player API Has 0 Rating! (" + player.Metrics.EndAccountID + ")");
 					continue;
 				}
 			}
@@ -691,7 +691,7 @@ public partial class MetricsManager
 			}
 			teamRatings[player.Metrics.Team] += playerRatingInfo.rating;
 			teamPlayerCounts[player.Metrics.Team]++;
-			Debug.Log((object)("Player " + player.Metrics.EndAccountID + " (" + player.Metrics.Team + ") R:" + playerRatingInfo.rating + "/" + baseRating + ", %:" + playerRatingInfo.connectionPercent + ", L:" + playerRatingInfo.leaver + ", Disc:" + player.Metrics.DisconnectTime));
+			Debug.Log("Player " + player.Metrics.EndAccountID + " (" + player.Metrics.Team + ") R:" + playerRatingInfo.rating + "/" + baseRating + ", %:" + playerRatingInfo.connectionPercent + ", L:" + playerRatingInfo.leaver + ", Disc:" + player.Metrics.DisconnectTime);
 			teamRatingInfos[player.Metrics.Team].Add(playerRatingInfo);
 		}
 		for (int i = 0; i < teamRatings.Length; i++)
@@ -699,7 +699,7 @@ public partial class MetricsManager
 			// Integer average, truncated. An empty team uses cDefaultRating.
 			teamRatings[i] = ((teamPlayerCounts[i] > 0) ? (teamRatings[i] / teamPlayerCounts[i]) : cDefaultRating);
 		}
-		Debug.Log((object)("Rating Avg: (0) " + teamRatings[0] + " / " + teamPlayerCounts[0] + ", (1) " + teamRatings[1] + " / " + teamPlayerCounts[1]));
+		Debug.Log("Rating Avg: (0) " + teamRatings[0] + " / " + teamPlayerCounts[0] + ", (1) " + teamRatings[1] + " / " + teamPlayerCounts[1]);
 		int[] teamRatingDeltas = new int[2];
 		int[] teamRatingTotals = new int[2];
 		for (int j = 0; j < teamRatings.Length; j++)
@@ -713,12 +713,12 @@ public partial class MetricsManager
 			float rawDelta = kValue * (actualScore - expectedScore);
 			teamRatingDeltas[j] = Mathf.RoundToInt(rawDelta);
 			teamRatingTotals[j] = teamRatingDeltas[j] * teamPlayerCounts[j];
-			Debug.Log((object)("Rating Sum: (" + j + ") E:" + expectedScore + ", A:" + actualScore + ", K" + kValue + ", R:" + rawDelta + ", D:" + teamRatingDeltas[j] + " => " + teamRatingTotals[j]));
+			Debug.Log("Rating Sum: (" + j + ") E:" + expectedScore + ", A:" + actualScore + ", K" + kValue + ", R:" + rawDelta + ", D:" + teamRatingDeltas[j] + " => " + teamRatingTotals[j]);
 		}
 		// Logged only; processing continues.
 		if (teamRatingDeltas[0] != -teamRatingDeltas[1])
 		{
-			Debug.LogError((object)("Bad Rating Formula!  " + teamRatingDeltas[0] + " vs " + teamRatingDeltas[1]));
+			Debug.LogError("Bad Rating Formula!  " + teamRatingDeltas[0] + " vs " + teamRatingDeltas[1]);
 		}
 		// Negative totals are split by portion, and every included player loses at least 1 point.
 		// Rounding error is then moved onto players whose unrounded loss is deeper than the
@@ -739,9 +739,9 @@ public partial class MetricsManager
 						info.ratingDelta = -1;
 					}
 					leftover -= info.ratingDelta;
-					Debug.Log((object)("PRating " + info.playerNode.Metrics.EndAccountID + ": P:" + info.ratingPortion + ", %:" + share + ", Dp:" + info.ratingDeltaPreRounding + ", D:" + info.ratingDelta));
+					Debug.Log("PRating " + info.playerNode.Metrics.EndAccountID + ": P:" + info.ratingPortion + ", %:" + share + ", Dp:" + info.ratingDeltaPreRounding + ", D:" + info.ratingDelta);
 				}
-				Debug.Log((object)("Leftover Sum (Team " + k + "): " + leftover));
+				Debug.Log("Leftover Sum (Team " + k + "): " + leftover);
 				if (leftover != 0)
 				{
 					List<PlayerRatingInfo> candidates = new List<PlayerRatingInfo>();
@@ -754,7 +754,7 @@ public partial class MetricsManager
 					}
 					if (candidates.Count == 0)
 					{
-						Debug.LogWarning((object)"Had invalid number of players in sum redistribution calculation");
+						Debug.LogWarning("Had invalid number of players in sum redistribution calculation");
 					}
 					else if (leftover > 0)
 					{
@@ -766,13 +766,13 @@ public partial class MetricsManager
 						while (leftover-- > 0)
 						{
 							candidates[index].ratingDelta++;
-							Debug.Log((object)("Add Point To " + candidates[index].playerNode.Metrics.EndAccountID + " (now " + candidates[index].ratingDelta + ")"));
+							Debug.Log("Add Point To " + candidates[index].playerNode.Metrics.EndAccountID + " (now " + candidates[index].ratingDelta + ")");
 							if (candidates[index].ratingDelta >= teamRatingDeltas[k])
 							{
 								candidates.RemoveAt(index);
 								if (candidates.Count == 0)
 								{
-									Debug.Log((object)("No More Players To Give Points To (" + leftover + " remaining)"));
+									Debug.Log("No More Players To Give Points To (" + leftover + " remaining)");
 									break;
 								}
 							}
@@ -795,7 +795,7 @@ public partial class MetricsManager
 						while (leftover++ < 0)
 						{
 							candidates[index].ratingDelta--;
-							Debug.Log((object)("Remove Point From " + candidates[index].playerNode.Metrics.EndAccountID + " (now " + candidates[index].ratingDelta + ")"));
+							Debug.Log("Remove Point From " + candidates[index].playerNode.Metrics.EndAccountID + " (now " + candidates[index].ratingDelta + ")");
 							if (++index >= candidates.Count)
 							{
 								index = 0;
@@ -809,7 +809,7 @@ public partial class MetricsManager
 					// for them. The short cast wraps outside the short range.
 					short oldRating = (short)((finalInfo.userInfo == null) ? sm_BotRating : finalInfo.userInfo.Rating);
 					short newRating = (short)(oldRating + finalInfo.ratingDelta);
-					Debug.Log((object)("Final: " + finalInfo.playerNode.Metrics.EndAccountID + "... (" + finalInfo.ratingDelta + ") + " + oldRating + " => " + newRating));
+					Debug.Log("Final: " + finalInfo.playerNode.Metrics.EndAccountID + "... (" + finalInfo.ratingDelta + ") + " + oldRating + " => " + newRating);
 					if (finalInfo.userInfo != null)
 					{
 						finalInfo.userInfo.Rating = newRating;
@@ -830,9 +830,9 @@ public partial class MetricsManager
 					info.ratingDeltaPreRounding = share * (float)teamRatingTotals[k];
 					info.ratingDelta = Mathf.RoundToInt(info.ratingDeltaPreRounding);
 					leftover -= info.ratingDelta;
-					Debug.Log((object)("PRating " + info.playerNode.Metrics.EndAccountID + ": P:" + info.ratingPortion + ", %:" + share + ", Dp:" + info.ratingDeltaPreRounding + ", D:" + info.ratingDelta));
+					Debug.Log("PRating " + info.playerNode.Metrics.EndAccountID + ": P:" + info.ratingPortion + ", %:" + share + ", Dp:" + info.ratingDeltaPreRounding + ", D:" + info.ratingDelta);
 				}
-				Debug.Log((object)("Leftover Sum (Team " + k + "): " + leftover));
+				Debug.Log("Leftover Sum (Team " + k + "): " + leftover);
 				if (leftover > 0)
 				{
 					// Extra points go to players who stayed before leavers, and to higher scores
@@ -842,7 +842,7 @@ public partial class MetricsManager
 					while (leftover-- > 0)
 					{
 						teamRatingInfos[k][index].ratingDelta++;
-						Debug.Log((object)("Add Point To " + teamRatingInfos[k][index].playerNode.Metrics.EndAccountID + " (now " + teamRatingInfos[k][index].ratingDelta + ")"));
+						Debug.Log("Add Point To " + teamRatingInfos[k][index].playerNode.Metrics.EndAccountID + " (now " + teamRatingInfos[k][index].ratingDelta + ")");
 						if (++index >= teamRatingInfos[k].Count)
 						{
 							index = 0;
@@ -858,7 +858,7 @@ public partial class MetricsManager
 					while (leftover++ < 0)
 					{
 						teamRatingInfos[k][index].ratingDelta--;
-						Debug.Log((object)("Remove Point From " + teamRatingInfos[k][index].playerNode.Metrics.EndAccountID + " (now " + teamRatingInfos[k][index].ratingDelta + ")"));
+						Debug.Log("Remove Point From " + teamRatingInfos[k][index].playerNode.Metrics.EndAccountID + " (now " + teamRatingInfos[k][index].ratingDelta + ")");
 						if (++index >= teamRatingInfos[k].Count)
 						{
 							index = 0;
@@ -869,7 +869,7 @@ public partial class MetricsManager
 				{
 					short oldRating = (short)((finalInfo.userInfo == null) ? sm_BotRating : finalInfo.userInfo.Rating);
 					short newRating = (short)(oldRating + finalInfo.ratingDelta);
-					Debug.Log((object)("Final: " + finalInfo.playerNode.Metrics.EndAccountID + "... (" + finalInfo.ratingDelta + ") + " + oldRating + " => " + newRating));
+					Debug.Log("Final: " + finalInfo.playerNode.Metrics.EndAccountID + "... (" + finalInfo.ratingDelta + ") + " + oldRating + " => " + newRating);
 					if (finalInfo.userInfo != null)
 					{
 						finalInfo.userInfo.Rating = newRating;
@@ -941,7 +941,7 @@ public partial class MetricsManager
 						// 15 otherwise.
 						float K = KValue(record.Lvl <= 5, record.Rating);
 						float result = K * (actualRatingScore - expectedRatingScore);
-						Debug.Log((object)$"A({record.EndAccountID}):{record.Rating} B({userInfo.EndAccountID}):{userInfo.Rating}-{userInfo.Lvl}, {expectedRatingScore} {actualRatingScore} {K} {result}");
+						Debug.Log($"A({record.EndAccountID}):{record.Rating} B({userInfo.EndAccountID}):{userInfo.Rating}-{userInfo.Lvl}, {expectedRatingScore} {actualRatingScore} {K} {result}");
 						subMatch += result;
 						ratingsToCount++;
 					}
@@ -953,7 +953,7 @@ public partial class MetricsManager
 					// becomes 4.
 					float avgVal = (float)Math.Round(subMatch / (float)ratingsToCount);
 					record.Rating += (short)avgVal;
-					Debug.Log((object)$"Delta rating: {record.Rating}+{avgVal} for player:{record.EndAccountID}");
+					Debug.Log($"Delta rating: {record.Rating}+{avgVal} for player:{record.EndAccountID}");
 				}
 			}
 			else
@@ -1169,7 +1169,7 @@ public partial class MetricsManager
 		// Bans up to 60 minutes are shown in minutes, and longer ones in whole hours: 1440 shows
 		// as "24 hours".
 		string duration = ((banMinutes <= 60) ? (banMinutes + " minutes") : (banMinutes / 60 + " hours"));
-		Debug.Log((object)("Banning Player (" + EndAccountID + ") " + duration + " minutes for leaver score " + m_leaveScore));
+		Debug.Log("Banning Player (" + EndAccountID + ") " + duration + " minutes for leaver score " + m_leaveScore);
 		string message = "You have been banned for " + duration + " for leaving a match";
 		int banType = 2;
 		PlatformExtraInfo.Platform platform = PlatformExtraInfo.Platform.AUTO;
