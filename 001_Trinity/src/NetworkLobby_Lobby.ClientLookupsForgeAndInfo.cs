@@ -108,11 +108,11 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     // The client reads these five values by position: idle, queued, in rooms, in matches, solo.
     this.RPCtoAllClients("UpdatedNumUsersInLobby", new object[5]
     {
-      (object) idleCount,
-      (object) queuedCount,
-      (object) roomCount,
-      (object) inMatchCount,
-      (object) soloCount
+      idleCount,
+      queuedCount,
+      roomCount,
+      inMatchCount,
+      soloCount
     });
     this.m_NeedToSendUserCountUpdate = false;
   }
@@ -125,8 +125,8 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     {
       this.RPCtoPeer("LobbyShutdown", info.sender, new object[2]
       {
-        (object) this.m_ShutdownMessage,
-        (object) false
+        this.m_ShutdownMessage,
+        false
       });
       return;
     }
@@ -186,12 +186,12 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
       this.m_IdleClientList.Add(info.sender, clientInfo);
       this.RPCtoPeer("ATPR", info.sender, new object[6]
       {
-        (object) clientInfo.ID,
-        (object) false,
-        (object) clientInfo.SelectedShip[0],
-        (object) clientInfo.SelectedShip[1],
-        (object) clientInfo.SelectedShip[2],
-        (object) clientInfo.QueueType
+        clientInfo.ID,
+        false,
+        clientInfo.SelectedShip[0],
+        clientInfo.SelectedShip[1],
+        clientInfo.SelectedShip[2],
+        clientInfo.QueueType
       });
     }
     if (clientInfo == null || clientInfo.Party == null)
@@ -230,12 +230,12 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
       return;
     this.RPCtoPeer("ForgeDelta", clientInfo.Peer, new object[1]
     {
-      (object) delta.ToArray()
+      delta.ToArray()
     });
     if (usedOptionID > 0)
       this.RPCtoPeer("UsedOption", clientInfo.Peer, new object[1]
       {
-        (object) usedOptionID
+        usedOptionID
       });
     // The delta was just sent, so the refresh is silent. It only updates the updater and the skin,
     // without resending loadouts.
@@ -253,11 +253,11 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
       return;
     this.RPCtoPeer("ForgeDelta", clientInfo.Peer, new object[1]
     {
-      (object) delta.ToArray()
+      delta.ToArray()
     });
     this.RPCtoPeer("UsedOption", clientInfo.Peer, new object[1]
     {
-      (object) 4342
+      4342
     });
     this.UpdatePlayerForgeLoadouts(clientInfo, true);
   }
@@ -271,8 +271,8 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     Debug.Log("Sending Updated Client Forge Loadout (" + weaponID + "): " + loadout);
     this.RPCtoPeer("ForgeLoadout", cInfo.Peer, new object[2]
     {
-      (object) weaponID,
-      (object) loadout
+      weaponID,
+      loadout
     });
   }
 
@@ -298,12 +298,12 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
     if (!silent && requireVisit.Count > 0)
       this.RPCtoPeer("ForgeRequiresVisit", cInfo.Peer, new object[1]
       {
-        (object) requireVisit.ToArray()
+        requireVisit.ToArray()
       });
     if (!silent && cInfo.ActiveForgeLoadout > 0 && modified != null && modified.ContainsKey(cInfo.ActiveForgeLoadout))
       this.RPCtoPeer("ForgeDelta", cInfo.Peer, new object[1]
       {
-        (object) modified[cInfo.ActiveForgeLoadout].ToArray()
+        modified[cInfo.ActiveForgeLoadout].ToArray()
       });
     // The updater is created lazily, only once some weapon has an upgrade in progress. Once it
     // exists it is re-initialised on every call, even when inProgress is null.
