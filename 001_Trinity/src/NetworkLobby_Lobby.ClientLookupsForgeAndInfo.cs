@@ -674,10 +674,10 @@ public partial class NetworkLobby_Lobby : NetworkLobbyBase
       int roomRating = this.GetRoomRating(true);
       string metricsRatingStr = string.Empty;
       foreach (ClientInfo client in this.Clients)
-        metricsRatingStr = metricsRatingStr + (object) client.Team + "-" + (object) client.AccountLevel + " " + (object) client.PlayerRating + ",";
+        metricsRatingStr = metricsRatingStr + client.Team + "-" + client.AccountLevel + " " + client.PlayerRating + ",";
       char[] chArray = new char[1]{ ',' };
       string str = metricsRatingStr.TrimEnd(chArray);
-      return roomRating.ToString() + "--" + (object) this.GetTotalRatingForTeam(0) + "," + (object) this.GetTotalRatingForTeam(1) + ":" + str;
+      return roomRating.ToString() + "--" + this.GetTotalRatingForTeam(0) + "," + this.GetTotalRatingForTeam(1) + ":" + str;
     }
 
     public int GetRoomRating(bool avg)
