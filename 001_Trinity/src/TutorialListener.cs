@@ -172,7 +172,7 @@ public class TutorialListener : MonoBehaviour
 	}
 	private void OnTriggerExit(Collider other)
 	{
-		if (m_InTrigger)
+		if (m_InTrigger && null != other.gameObject.GetComponent<Player>())
 		{
 			if (!string.IsNullOrEmpty(m_TriggerExitBroadcastMessage))
 			{

@@ -1,6 +1,6 @@
 // Tutorial — a new player's first start against the backend stand-in opens the run/ tutorial zone: it plays offline,
 // the welcome's Play starts the flight step with its gate in view, flying through the gate moves on, and the last step names the
-// player's team the winner and ends the match (the victory panel), which saves the tutorial as done (option 172); popup timing, skipped steps and late listeners.
+// player's team the winner and ends the match (the victory panel), which saves the tutorial as done (option 172); popup timing, skipped steps and late listeners; the gate's exit message waits for the player to leave.
 using UnityEngine;
 using Xunit;
 
@@ -36,6 +36,41 @@ public class MatchTutorialTests
             Assert.False(HudScenes.InView(GameObject.Find("PanelDefeat")));
             Assert.Contains(saved, o => o.Item1 == 172);   // beside the mission's progress (1000) the match end counts
             Assert.Empty(MatchScene.Errors);
+        }
+        finally
+        {
+            MenuBoot.Cleanup();
+            TutorialManager.SetTutorialActive(false);
+        }
+    }
+
+    [Fact]
+    public void TutorialGate_SendsItsExitMessageWhenThePlayerLeaves_NotWhenAnotherColliderDoes()
+    {
+        MatchScene.Reset();
+        try
+        {
+            MenuBoot.SignIn(tutorial: true);
+            MatchScene.Listen();
+            PlayerLoop.Paced = false;
+            PlayerLoop.RunUntil(() => (ZoneMatch.Me = ZoneMatch.Players().Find(p => p.m_IsMe)) != null && ZoneMatch.Ship(ZoneMatch.Me) != null, 600);
+            GameObject gate = GameObject.Find("TutorialGate");
+            gate.GetComponent<TutorialListener>().m_TriggerExitBroadcastMessage = "TutorialGateLeft";
+            var left = MatchScene.Count("TutorialGateLeft");
+            MatchScene.Tap(GameObject.Find("TutorialWelcome/Play").GetComponent<UIButton>(), 2);
+            GameObject ship = ZoneMatch.Ship(ZoneMatch.Me);
+            ship.transform.position = gate.transform.position;   // the player flies in and stays
+            var rock = MatchScene.Add<Rigidbody>("rock");
+            rock.isKinematic = true;
+            rock.gameObject.AddComponent<SphereCollider>();
+            rock.transform.position = gate.transform.position;
+            MatchScene.Run(0.5f);
+            rock.transform.position = new Vector3(0f, 0f, 1000f);   // something else passes through
+            MatchScene.Run(0.5f);
+            Assert.Empty(left);
+            ship.transform.position = new Vector3(0f, 0f, -1000f);
+            MatchScene.Run(0.5f);
+            Assert.Single(left);
         }
         finally
         {
