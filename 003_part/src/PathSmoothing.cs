@@ -141,14 +141,14 @@ public class PathSmoothing : MonoBehaviour
 
         float dist = Vector3.Distance((Vector3)p[0], (Vector3)p[1]);
         // Only a first segment longer than two cells gets the extra points. With gridSize 1 and
-        // length 5, points at distances 2 and 1 follow p[0].
+        // length 5, points at distances 1 and 2 follow p[0].
         if (dist > gridSize * 2)
         {
             Pos2 = (Vector3)p[1];
             Pos1 = (Vector3)p[0];
             Vector3 dir = (Pos2 - Pos1).normalized;
-            newP.Add(Pos1 + dir * gridSize * 2);
             newP.Add(Pos1 + dir * gridSize * 1);
+            newP.Add(Pos1 + dir * gridSize * 2);
         }
         float dist1;
         float dist2;

@@ -51,6 +51,15 @@ public class PathFindingTests
         Assert.Equal(new[] { end }, PartsScene.Path(new Vector3(2.5f, 1, 2.5f), end));
     }
 
+    [Fact]
+    public void MeanLOSPathNeverStepsBack()
+    {
+        PartsScene.Load();   // the scene's smoothing is MeanLOS
+        Vector3[] p = PartsScene.Path(A, B);
+        Assert.Equal(B, p[p.Length - 1]);
+        for (int i = 2; i < p.Length; i++) Assert.True(Vector3.Dot(p[i - 1] - p[i - 2], p[i] - p[i - 1]) > 0, "step " + i + " turns back");
+    }
+
     // What the start program prints while the action runs.
     static string Printed(System.Action action)
     {
