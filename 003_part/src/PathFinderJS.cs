@@ -569,8 +569,8 @@ public class PathFinderJS : MonoBehaviour
 		}
 		else if (NodeGeneratorJS.GetGraphType() == _GraphType.Line)
 		{
-			Node startNode = GetNearestNodeLine(startPoint);
-			Node endNode = GetNearestNodeLine(endPoint);
+			Node startNode = GetNearestNodeLine(startPoint) ?? GetNearestNodeBruteForce(startPoint);
+			Node endNode = GetNearestNodeLine(endPoint) ?? GetNearestNodeBruteForce(endPoint);
 			if (startNode.section != endNode.section)
 			{
 				if (pathFinder.searchToNearestCluster)

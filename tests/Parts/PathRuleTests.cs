@@ -75,6 +75,17 @@ public class PathRuleTests
         for (int i = 1; i < p.Length; i++) Assert.False(Physics.Linecast(p[i - 1], p[i]));
     }
 
+    [Fact]
+    public void LineGraph_GoalThatSeesNoWaypointEndsTheRouteFromTheNearestOne()
+    {
+        PartsScene.Load(_GraphType.Line);
+        var top = new Vector3(18, 2.25f, 11.5f);   // just above the plateau's top: its rim hides every waypoint
+        Assert.Null(PathFinderJS.GetNearestNodeLine(top));
+        Vector3[] p = PartsScene.Path(new Vector3(4.5f, 1, 4.5f), top);
+        Assert.Equal(top, p[p.Length - 1]);
+        Assert.Contains(p, v => v.z > 14);   // round the wall's end, over the waypoints
+    }
+
     class FloatTolerance : System.Collections.Generic.IEqualityComparer<float>
     {
         public bool Equals(float x, float y) => System.Math.Abs(x - y) < 1e-3f;
