@@ -61,9 +61,15 @@ public class PatrolChase : MonoBehaviour
                 
             }
         }
-        else
+        else if ((UnityEngine.Object) target != (UnityEngine.Object) null)
         {
             Move(target.position);
+        }
+        else
+        {
+            // A target destroyed during the chase ends it, as a lost sight does.
+            state = _State.Patroling;
+            ResumePatrol();
         }
         
         if ((UnityEngine.Object) target != (UnityEngine.Object) null)

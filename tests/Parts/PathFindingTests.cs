@@ -60,6 +60,16 @@ public class PathFindingTests
         for (int i = 2; i < p.Length; i++) Assert.True(Vector3.Dot(p[i - 1] - p[i - 2], p[i] - p[i - 1]) > 0, "step " + i + " turns back");
     }
 
+    [Fact]
+    public void ChaserWhoseTargetIsDestroyedResumesItsPatrol()
+    {
+        PartsScene.Load();
+        PatrolChase chaser = Object.FindObjectOfType<PatrolChase>();
+        Assert.True(PlayerLoop.RunUntil(() => Vector3.Distance(chaser.transform.position, chaser.target.position) < 0.1f, 600));
+        Object.Destroy(chaser.target.gameObject);
+        Assert.True(PlayerLoop.RunUntil(() => Vector3.Distance(chaser.transform.position, chaser.waypoints[1].position) < 0.02f, 600));   // Chase B
+    }
+
     // What the start program prints while the action runs.
     static string Printed(System.Action action)
     {
