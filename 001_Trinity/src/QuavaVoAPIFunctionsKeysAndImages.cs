@@ -246,7 +246,7 @@ public static class QuavaVoAPIImageHelpers
     }
     /// <summary>
     /// Adds only a format transform, and quality is not written into the link. With MATCH, no
-    /// transform is added, which leaves FormatURL an empty collection.
+    /// transform is added, so FormatURL returns the link unchanged.
     /// </summary>
     public static string TranscodedImage(string imageUrl, ImageFormat format, int quality)
     {
@@ -449,10 +449,15 @@ public static class QuavaVoAPIImageHelpers
     /// <summary>
     /// Rewrites an image link so the transforms sit between the base name and the extension. For
     /// example, "pics/hero.png" with r = "200x" and f = "PNG" becomes "pics/hero._r200x-fPNG_.png".
-    /// Each key is followed directly by its value, and pairs are joined by "-".
+    /// Each key is followed directly by its value, and pairs are joined by "-". With no transforms
+    /// the link is returned unchanged.
     /// </summary>
     public static string FormatURL(string url, NameValueCollection args)
     {
+        if (args.Count == 0)
+        {
+            return url;
+        }
         // The url must contain a '.', or LastIndexOf returns -1 and Substring throws
         // ArgumentOutOfRangeException. The cut is made at the last dot anywhere in the string, not
         // only in the file name.
@@ -467,9 +472,7 @@ public static class QuavaVoAPIImageHelpers
             newArgs.Append(k);
             newArgs.Append(args[k]);
         }
-        // This drops the "-" written before the first pair. If args is empty, the builder is empty
-        // and Remove(0, 1) throws ArgumentOutOfRangeException, so callers must pass at least one
-        // transform.
+        // This drops the "-" written before the first pair.
         newArgs.Remove(0, 1);
         // Path.GetExtension keeps its leading dot, so the original extension stays at the end
         // after the closing "_".
