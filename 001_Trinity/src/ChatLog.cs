@@ -158,11 +158,13 @@ public class ChatLog : MonoBehaviour
         // Reset the camera and re-calculate the clipping rect
         BroadcastMessage( "UpdateCamera" );
         m_ChatScrollList.CalcClippingRect();
-        m_NotifyScrollList.CalcClippingRect();
+        if( null != m_NotifyScrollList )
+            m_NotifyScrollList.CalcClippingRect();
         
         // Re-position the ScrollList
         m_ChatScrollList.RepositionItems();
-        m_NotifyScrollList.RepositionItems();
+        if( null != m_NotifyScrollList )
+            m_NotifyScrollList.RepositionItems();
     }
 
     void UpdateToggles()
@@ -288,6 +290,7 @@ public class ChatLog : MonoBehaviour
                     someText[index].SetTextCharacterSize(m_characterSize);
                 }
             }
+            if( null != m_NotifyScrollList )
             {
                 ChatLineContainer[] someText = m_NotifyScrollList.GetComponentsInChildren<ChatLineContainer>( true );
                 for( int index=0; index<someText.Length; ++index )
@@ -304,6 +307,7 @@ public class ChatLog : MonoBehaviour
                     newContainers[index].FindOuterEdges();
                 }
             }
+            if( null != m_NotifyScrollList )
             {
                 UIListItemContainer[] newContainers = m_NotifyScrollList.GetComponentsInChildren<UIListItemContainer>( true );
                 for( int index=0; index<newContainers.Length; ++index )
@@ -314,7 +318,8 @@ public class ChatLog : MonoBehaviour
 
             // Fix positioning.
             m_ChatScrollList.RepositionItems();
-            m_NotifyScrollList.RepositionItems();
+            if( null != m_NotifyScrollList )
+                m_NotifyScrollList.RepositionItems();
         }
     }
 	

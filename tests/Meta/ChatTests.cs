@@ -82,6 +82,27 @@ public class MetaChatTests : System.IDisposable
         GlobalSettings.SetProfanityFilterEnabled(true);
     }
 
+    // The menu's chat has no separate notification list: a screen resize and the expand button still resize and lay out its lines.
+    [Fact]
+    public void ChatWithoutNotificationList_ResizesAndExpands()
+    {
+        MetaScene.Reset();
+        ChatLog log = Scene(out ChatInputField input);
+        Object.FindObjectOfType<ChatManager>().ApplyGlobalChatText("Bob", "hello", false, null);
+        var line = log.m_ChatScrollList.GetItem(0).gameObject.GetComponent<ChatLineContainer>();
+        float size = line.GetTextCharacterSize();
+        float x = 1024f, y = 384f;
+        Messenger<float, float>.BroadcastToAllListeners("ScreenResolutionChanged", ref x, ref y);
+        Assert.Equal(size * 1.5f, line.GetTextCharacterSize(), 3);
+
+        var errors = new System.Collections.Generic.List<string>();
+        Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) errors.Add(text); });
+        log.SendMessage("ChatExpandButtonPressed");
+        UnityEngine.PlayerLoop.RunFrames(60);   // past the expand animation
+        Application.RegisterLogCallback(null);
+        Assert.Empty(errors);
+    }
+
     // The job from the start's commands: two clients against its lobby; a developer types a line in the menu's chat, the other player, started
     // after it, sees it (the lobby's replay) and clicks the name, whose box's mute of another player, not a developer's, is refused by the backend;
     // he types a line, the developer clicks its name (his chat's second line), whose box mutes the player (the backend takes it from the
