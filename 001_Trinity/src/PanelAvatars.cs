@@ -126,5 +126,7 @@ public class PanelAvatars : PanelUtility
 
         playerInfo.ShipMasteryLevel = 0;
         playerInfo.WeaponMasteryLevel = 0;
+        string identifier = string.Empty; // the local player's preview
+        Messenger<string, NetworkLobby_Client.PlayerInfo>.BroadcastToAllListeners(MsgKeys.ShowPlayerPreview, ref identifier, ref playerInfo);
     }
 }

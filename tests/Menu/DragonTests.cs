@@ -113,4 +113,19 @@ public class MenuDragonTests : MenuTest
             && Messenger<System.Collections.Generic.List<StatusEffect>>.Broadcast(ship, "GetStatusEffectList", ref effects, true) && effects.Exists(e => e.m_StatusName == "Tier II"), 1800));
         NetworkLobby_Client.sm_OfflinePlayerList = null;   // the room's players, which the lobby client keeps across scenes
     }
+
+    // The avatars page, once in, sends its avatar (none chosen yet) to the local player's preview (the preview without an identifier).
+    [Fact]
+    public void AvatarsPage_SendsItsAvatarToThePlayersPreview()
+    {
+        MenuBoot.SignIn();
+        var previews = new System.Collections.Generic.List<(string id, NetworkLobby_Client.PlayerInfo info)>();
+        Messenger<string, NetworkLobby_Client.PlayerInfo>.AddListener(GameObject.Find("MainMenu"), "ShowPlayerPreview", (ref string id, ref NetworkLobby_Client.PlayerInfo info) => previews.Add((id, info)));
+        MenuBoot.Press("ButtonAvatarsMobile.OnPress");
+        Assert.True(MenuBoot.RunUntil(() => previews.Count > 0));
+        Assert.Equal("", previews[0].id);
+        Assert.True(previews[0].info.IsLocalPlayer);
+        Assert.Equal(-1, previews[0].info.SelectedAvatar);   // none chosen yet: the page shows no avatar
+        Assert.Equal("", MenuBoot.Find<PanelAvatars>("PanelAvatarsMobile").m_SelectedAvatarName.Text);
+    }
 }
