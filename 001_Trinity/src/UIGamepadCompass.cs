@@ -84,14 +84,14 @@ public class UIGamepadCompass : MonoBehaviour
 		{
 			if (scrollList.orientation == UIScrollList.ORIENTATION.HORIZONTAL)
 			{
-				// In a horizontal list, RIGHT steps to the lower index and LEFT to the higher.
+				// In a horizontal list, RIGHT steps to the higher index and LEFT to the lower.
 				if (dir == UIGamepadManager.GAMEPAD_DIRECTION.RIGHT)
 				{
-					retObj = GetNextListItem(-1);
+					retObj = GetNextListItem(1);
 				}
 				else if (dir == UIGamepadManager.GAMEPAD_DIRECTION.LEFT)
 				{
-					retObj = GetNextListItem(1);
+					retObj = GetNextListItem(-1);
 				}
 			}
 			if (scrollList.orientation == UIScrollList.ORIENTATION.VERTICAL)
