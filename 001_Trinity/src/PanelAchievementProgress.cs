@@ -47,7 +47,7 @@ public class PanelAchievementProgress : PanelUtility
 
     void OnShipAchievementsLoaded(ref Dictionary<int, Option> OptionsDict)
     {
-        List<object> LoadedAchievements = new List<object>();
+        Dictionary<string, MetricsManager.UnlockedAchievement> LoadedAchievements = new Dictionary<string, MetricsManager.UnlockedAchievement>();
         Dictionary<int, UserOption> userActOption = null;
         Messenger<Dictionary<int, UserOption>>.BroadcastToAllListeners("EndAPI:GetUserOptions", ref userActOption);
         if (null != userActOption && userActOption.ContainsKey(m_CurrentShipOptionID))
@@ -57,12 +57,13 @@ public class PanelAchievementProgress : PanelUtility
             {
                 foreach (KeyValuePair<int, UserOption> ShipPart in ShipPartList)
                 {
-                    LoadedAchievements.Add(ShipPart.Value);
+                    LoadedAchievements[ShipPart.Key.ToString()] = new MetricsManager.UnlockedAchievement { OptionID = ShipPart.Value.OptionID, Count = ShipPart.Value.Count };
                 }
             }
         }
 
         m_AchievementTable.DestroyRows();
+        m_AchievementTable.CreateRows(LoadedAchievements, m_CurrentShipOptionID);
     }
 
     public override void OnToggle()
