@@ -294,7 +294,7 @@ public class ScrapPool : MonoBehaviour {
 
     /// <summary>
     /// Returns false when writing finds nothing changed and no forced update is requested, so
-    /// nothing is sent. Both values go over the wire as 16-bit shorts.
+    /// nothing is sent. Both values go over the wire as ints, as the RPCUpdateScrap ones do.
     /// </summary>
     public bool SubSerializeNetworkView(ref BitStream stream, ref NetworkMessageInfo info, bool forceUpdate) {
         if (stream.isWriting && !forceUpdate) {
@@ -308,8 +308,8 @@ public class ScrapPool : MonoBehaviour {
 
         int previousCurrent = m_CurrentScrapInCargo;
         int previousDeposited = m_Deposited;
-        short current = (short)m_CurrentScrapInCargo;
-        short deposit = (short)m_Deposited;
+        int current = m_CurrentScrapInCargo;
+        int deposit = m_Deposited;
         stream.Serialize(ref current);
         stream.Serialize(ref deposit);
         // A connected client applies the values and sends notifications only for the values that

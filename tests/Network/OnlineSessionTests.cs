@@ -1,6 +1,6 @@
 // Through the start's scenes: two clients queue for a co-op match against bots; the lobby fills the room with bots,
 // the game server hosts all ten, the ship one client flies moves on the other client's screen, the other's idle ship stays in its base,
-// dies and comes back, both see the match end, and no role logs an exception.
+// dies and comes back, both see the match end, and no role logs an exception; a bot's deposit beyond a short's range reaches a client whole.
 using Xunit;
 
 [Collection("Engine")]
@@ -35,6 +35,22 @@ public class OnlineSessionTests
             Assert.True((bool)b.Call("Press", "PanelConcede.OnVoteAccept"));   // the team's majority surrenders: each client shows its defeat
             Assert.True(host.Until(() => host.Count("[panel] PanelDefeat") == 2));
             Assert.DoesNotContain("Exception", host.Log);   // none on the game server (the HUD it loads too) or the clients through the match
+        }
+    }
+
+    [Fact]
+    public void ABotsDepositAboveAShortsRange_ReachesTheClientWhole()
+    {
+        using (var host = new RunHost())
+        {
+            RunWorld client = host.Coop(out RunWorld server);
+            Assert.True(host.Press("MainMenu.OnReady", client));
+            string bot = null;
+            Assert.True(host.Until(() => (bot = (string)client.Call("MateBot")) != null));
+            // 1000 + 2000 + ... + 32000 gold deposited: level 7, whose depot holds 64000; then 33000 more deposited
+            server.Call("SetDeposited", bot, 63000 + 33000);
+            Assert.Equal(33000, (int)server.Call("Deposited", bot));
+            Assert.True(host.Until(() => { client.Call("MateBot"); return (int)client.Call("Deposited", bot) >= 33000; }, 600), "client sees " + client.Call("Deposited", bot));
         }
     }
 }

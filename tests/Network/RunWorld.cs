@@ -181,6 +181,31 @@ public static class RunSide
         Messenger<EnergyPool.AlterEnergyParams>.Broadcast(Ship(uid).gameObject, "AlterEnergy", ref hit, true);
     }
 
+    /// <summary>The handle of a bot on the local player's team (the first by name; null before the match), whose ship the local ship is put on, so its data comes to this client.</summary>
+    public static string MateBot()
+    {
+        var players = NetworkObject.sm_Self == null ? new System.Collections.ArrayList() : NetworkObject.sm_Self.m_PlayerList;
+        PlayerNode me = null, bot = null;
+        foreach (PlayerNode node in players) if (node.m_IsMe) me = node;
+        foreach (PlayerNode node in players)
+            if (!node.m_IsMe && me != null && node.Metrics.Team == me.Metrics.Team && node.m_SpawnedObject?.m_ShipInstance != null && (bot == null || string.CompareOrdinal(node.Metrics.Handle, bot.Metrics.Handle) < 0)) bot = node;
+        if (me?.m_SpawnedObject?.m_ShipInstance == null || bot == null) return null;
+        me.m_SpawnedObject.m_ShipInstance.transform.position = bot.m_SpawnedObject.m_ShipInstance.transform.position;
+        return bot.Metrics.Handle;
+    }
+
+    static ScrapPool Gold(string handle)
+    {
+        foreach (PlayerNode node in NetworkObject.sm_Self == null ? new System.Collections.ArrayList() : NetworkObject.sm_Self.m_PlayerList)
+            if (node.Metrics.Handle == handle) return node.m_SpawnedObject?.m_ShipInstance?.GetComponent<ScrapPool>();
+        return null;
+    }
+
+    /// <summary>A player's gold deposited in this world (on the game server: set to total, levels gained as the depot fills).</summary>
+    public static void SetDeposited(string handle, int total) => Messenger<int>.Broadcast(Gold(handle).gameObject, "SetDepositedScrap", ref total, true);
+
+    public static int Deposited(string handle) => Gold(handle)?.GetDeposited() ?? int.MinValue;
+
     /// <summary>What the HUD shows (the start program's watch line's end) and the lanes' creeps alive in this world.</summary>
     public static string Hud() => HudScenes.Watch();
 
