@@ -407,7 +407,7 @@ public class InputHandler : MonoBehaviour
 			initialState = checkForAfterburner();
 
 			bool isThrusting = InputAdapter.GetKey(Constants.KeyBindID.KeyThrustName) && (!UIManager.Exists() || !UIManager.instance.DidPointerHitUI(0));
-			bool isKeyboardThrusting = InputAdapter.GetKey(Constants.KeyBindID.KeyThrustName);
+			bool isKeyboardThrusting = InputAdapter.GetKey(Constants.KeyBindID.KeyKeyboardModeThrust);
 			bool isReverseThrusting = InputAdapter.GetKey(Constants.KeyBindID.KeyReverseThrustName);
 				
 			// handle direction towards mouse, if enabled
