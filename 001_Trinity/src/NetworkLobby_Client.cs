@@ -1632,8 +1632,9 @@ public class NetworkLobby_Client : NetworkLobbyPeer
 		
 		if (update.UserOption != null)
 		{
-			// Count is decremented only when it is positive, so it never goes below zero. The
-			// update list also carries CountDelta -1 for listeners.
+			// Listeners get a copy whose Count is decremented (never below zero), with CountDelta
+			// -1; the cached user option is left as it is.
+			update.UserOption = new QuavaVoAPIModels.UserOption(update.UserOption);
 			if (update.UserOption.Count > 0)
 				update.UserOption.Count--;
 			

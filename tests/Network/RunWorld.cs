@@ -206,6 +206,9 @@ public static class RunSide
 
     public static int Deposited(string handle) => Gold(handle)?.GetDeposited() ?? int.MinValue;
 
+    /// <summary>The count of an option the user holds, as this world's web API keeps it.</summary>
+    public static int OptionCount(int optionId) => QuavaVoAPIUtilities.GetOptionCount(optionId);
+
     /// <summary>What the HUD shows (the start program's watch line's end) and the lanes' creeps alive in this world.</summary>
     public static string Hud() => HudScenes.Watch();
 
