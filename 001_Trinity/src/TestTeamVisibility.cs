@@ -140,7 +140,8 @@ public class TestTeamVisibility : MonoBehaviour
 	{
 		if (!uLink.Network.isServerOrCellServer)	//don't do any of this on the server or cell server, nobody cares
 		{
-			Color curColor = PlayerNode.GetRelativeTeamColor(m_Team == m_PlayersTeam);
+			// An object no viewer sees is shown clear (hidden).
+			Color curColor = Visible ? PlayerNode.GetRelativeTeamColor(m_Team == m_PlayersTeam) : Color.clear;
 
 			GameObject callback = (null != FollowObject ? FollowObject : gameObject);
 
