@@ -19,6 +19,7 @@ public class MetaForgeTests
         foreach (string press in new[] { "ButtonDaily.OnPress", "PanelDaily.OnClaim", "MainMenu.OpenShopMenu", "Ember ore.OnBuyIgc", "PurchaseDialog(Clone).OnBuyWithIgc", "ButtonForge.OnPress", "Weapon6.OnForgeGoto" })
             Assert.True(host.Press(press, client), press);
         Assert.True(host.UntilLogged("Received Forge Loadout (6)"), host.Log);
+        Assert.Equal(1, (int)client.Call(nameof(RunSide.OptionCount), 1120));
         Assert.True(host.Until(() => (bool)client.Call(nameof(RunSide.Press), "EmberUnlocked.Forge")));
         Assert.True(host.UntilLogged("/forge/forgeoption -> ok"), host.Log);
         // A desktop lobby forges at once (no phone timer): the loadout it saves holds Ember done, and Frost, its ore not bought, is refused in a box.
@@ -27,6 +28,8 @@ public class MetaForgeTests
             Assert.Contains("\"Loadout\":\"Ember\"", http.GetStringAsync(host.Api + "forge/getforgeloadout?ID=1001&optionID=6").Result);
         Assert.True(host.Until(() => (bool)client.Call(nameof(RunSide.Press), "FrostUnlocked.Forge")));
         Assert.True(host.UntilLogged("Message box MessageBox_YesNo: You need to have at least 1 Frost ore to forge."), host.Log);
+        // The lobby's notice of the spent ore goes to the panels; the count the client's web API keeps is left to that API (as the notice's note means).
+        Assert.Equal(1, (int)client.Call(nameof(RunSide.OptionCount), 1120));
     }
 
     [Fact]
