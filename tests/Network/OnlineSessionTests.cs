@@ -45,8 +45,8 @@ public class OnlineSessionTests
         {
             RunWorld client = host.Coop(out RunWorld server);
             Assert.True(host.Press("MainMenu.OnReady", client));
-            string bot = null;
-            Assert.True(host.Until(() => (bot = (string)client.Call("MateBot")) != null));
+            long bot = 0;
+            Assert.True(host.Until(() => (bot = (long)client.Call("MateBot")) != 0));
             // 1000 + 2000 + ... + 32000 gold deposited: level 7, whose depot holds 64000; then 33000 more deposited
             server.Call("SetDeposited", bot, 63000 + 33000);
             Assert.Equal(33000, (int)server.Call("Deposited", bot));

@@ -181,30 +181,23 @@ public static class RunSide
         Messenger<EnergyPool.AlterEnergyParams>.Broadcast(Ship(uid).gameObject, "AlterEnergy", ref hit, true);
     }
 
-    /// <summary>The handle of a bot on the local player's team (the first by name; null before the match), whose ship the local ship is put on, so its data comes to this client.</summary>
-    public static string MateBot()
+    /// <summary>The account id of a bot on the local player's team (the first; 0 before the match), whose ship the local ship is put on, so its data comes to this client.</summary>
+    public static long MateBot()
     {
         var players = NetworkObject.sm_Self == null ? new System.Collections.ArrayList() : NetworkObject.sm_Self.m_PlayerList;
         PlayerNode me = null, bot = null;
         foreach (PlayerNode node in players) if (node.m_IsMe) me = node;
         foreach (PlayerNode node in players)
-            if (!node.m_IsMe && me != null && node.Metrics.Team == me.Metrics.Team && node.m_SpawnedObject?.m_ShipInstance != null && (bot == null || string.CompareOrdinal(node.Metrics.Handle, bot.Metrics.Handle) < 0)) bot = node;
-        if (me?.m_SpawnedObject?.m_ShipInstance == null || bot == null) return null;
+            if (!node.m_IsMe && me != null && node.Metrics.Team == me.Metrics.Team && node.m_SpawnedObject?.m_ShipInstance != null && (bot == null || node.Metrics.EndAccountID > bot.Metrics.EndAccountID)) bot = node;
+        if (me?.m_SpawnedObject?.m_ShipInstance == null || bot == null) return 0;
         me.m_SpawnedObject.m_ShipInstance.transform.position = bot.m_SpawnedObject.m_ShipInstance.transform.position;
-        return bot.Metrics.Handle;
-    }
-
-    static ScrapPool Gold(string handle)
-    {
-        foreach (PlayerNode node in NetworkObject.sm_Self == null ? new System.Collections.ArrayList() : NetworkObject.sm_Self.m_PlayerList)
-            if (node.Metrics.Handle == handle) return node.m_SpawnedObject?.m_ShipInstance?.GetComponent<ScrapPool>();
-        return null;
+        return bot.Metrics.EndAccountID;
     }
 
     /// <summary>A player's gold deposited in this world (on the game server: set to total, levels gained as the depot fills).</summary>
-    public static void SetDeposited(string handle, int total) => Messenger<int>.Broadcast(Gold(handle).gameObject, "SetDepositedScrap", ref total, true);
+    public static void SetDeposited(long uid, int total) => Messenger<int>.Broadcast(Ship(uid).gameObject, "SetDepositedScrap", ref total, true);
 
-    public static int Deposited(string handle) => Gold(handle)?.GetDeposited() ?? int.MinValue;
+    public static int Deposited(long uid) => Ship(uid)?.GetComponent<ScrapPool>()?.GetDeposited() ?? int.MinValue;
 
     /// <summary>The count of an option the user holds, as this world's web API keeps it.</summary>
     public static int OptionCount(int optionId) => QuavaVoAPIUtilities.GetOptionCount(optionId);
